@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GUIDashboardButtonWithCost : GUIDashboardButton
+{
+	public UISprite costIcon;
+	public ELNERO_UILabel costLabel;
+}

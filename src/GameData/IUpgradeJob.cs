@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace GameData
+{
+    public interface IUpgradeJob
+    {
+        Dictionary<string, object> Encode();
+    }
+}

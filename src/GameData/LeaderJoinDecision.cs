@@ -1,0 +1,9 @@
+namespace GameData
+{
+    public enum LeaderJoinDecision
+    {
+        ACCEPT,
+        REJECT,
+        REJECT_AND_BLOCK,
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using NativeDialogModes;
+
+namespace NativeDialogModes
+{
+    /// <summary>
+    /// Selects how the native dialog is presented.
+    /// </summary>
+    public enum eModes
+    {
+        WEBVIEW_DIALOG_MODE,
+        FAST_APP_SWITCH_SHARE_DIALOG
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to PopUpDialogBox.
+/// </summary>
+public class SpecialPopupDialogBox : PopUpDialogBox
+{
+}

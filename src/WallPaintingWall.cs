@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no members beyond its base class.
+/// </summary>
+public class WallPaintingWall : ELNERO_MonoBehaviour {
+}
