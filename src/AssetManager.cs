@@ -57,10 +57,10 @@ public class AssetManager : ELNERO_MonoBehaviour {
 		// Sized from the largest faction value, so indices run 0 to max-1; a faction whose value
 		// equals the max has no slot, and indexing it throws.
 		BaseCollectionsByFaction = new string[maxFaction][];
-		BaseCollectionsByFaction[(int)GameData.Faction.DWARF] = new string[]{ "SC_building_dwarf_cannon_lvl01", "SC_building_dwarf_mortar_lvl01", "SC_buildings_dwarf_lvl01", "SC_buildings_walls_lvl01" };
-		BaseCollectionsByFaction[(int)GameData.Faction.HUMAN] = new string[]{ "SC_building_human_cannon_lvl01", "SC_building_human_mortar_lvl01", "SC_buildings_human_lvl01", "SC_buildings_walls_lvl01" };
-		BaseCollectionsByFaction[(int)GameData.Faction.LIZARD] = new string[]{ "SC_building_tegu_cannon_lvl01", "SC_building_tegu_mortar_lvl01", "SC_buildings_tegu_lvl01", "SC_buildings_walls_lvl01" };
-		BaseCollectionsByFaction[(int)GameData.Faction.ORC] = new string[]{ "SC_building_orc_cannon_lvl01", "SC_building_orc_mortar_lvl01", "SC_buildings_orc_lvl01", "SC_buildings_walls_lvl01" };
+		BaseCollectionsByFaction[(int)GameData.Faction.DWARVES] = new string[]{ "SC_building_dwarf_cannon_lvl01", "SC_building_dwarf_mortar_lvl01", "SC_buildings_dwarf_lvl01", "SC_buildings_walls_lvl01" };
+		BaseCollectionsByFaction[(int)GameData.Faction.HUMANS] = new string[]{ "SC_building_human_cannon_lvl01", "SC_building_human_mortar_lvl01", "SC_buildings_human_lvl01", "SC_buildings_walls_lvl01" };
+		BaseCollectionsByFaction[(int)GameData.Faction.TEGU] = new string[]{ "SC_building_tegu_cannon_lvl01", "SC_building_tegu_mortar_lvl01", "SC_buildings_tegu_lvl01", "SC_buildings_walls_lvl01" };
+		BaseCollectionsByFaction[(int)GameData.Faction.ORCS] = new string[]{ "SC_building_orc_cannon_lvl01", "SC_building_orc_mortar_lvl01", "SC_buildings_orc_lvl01", "SC_buildings_walls_lvl01" };
 		
 		// Gives every faction without its own list an empty list, so lookups by those factions
 		// return no collections instead of null.

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Text;
 using System.Collections.Generic;
 using System.IO;
-using Tcp.MiniJSON;
 
 /// <summary>
 /// Builds the bundle and prefab lookup tables for AssetManager, reusing cached manifests from

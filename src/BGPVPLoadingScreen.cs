@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GarleVel.Realm;
-using GarleVel.Space;
 using GarleVel.Utils;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using GameData;
 using MiniJSON;
 using UnityEngine;
-using GameServer;
 using GarleVel.Player;
 using GarleVel.Realm;
 

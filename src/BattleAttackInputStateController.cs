@@ -10,7 +10,6 @@ using System.Collections.Generic;
 
 using GameData;
 
-using SaveData;
 
 using GarleVel.Battle;
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using GarleVel.Battle;
-using GarleVel.Buffs;
-using Prime31.ZestKit;
 
 //Calculates and executes attack computation
 //Checks for win/loss conditions

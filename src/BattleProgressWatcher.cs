@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Dortarel.Tasks;
 using GameData;
-using Server;
-using ELNERO.Functional;
 using UnityEngine;
 
 /// <summary>

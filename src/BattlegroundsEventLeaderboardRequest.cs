@@ -96,9 +96,9 @@ public class BattlegroundsEventLeaderboardRequest : ServerRequest
             endpoint.Append( "&start=" + start );
         }
 
-        // Faction.Unknown is what the faction-less constructor leaves behind, and it means no
+        // Faction.NONE is what the faction-less constructor leaves behind, and it means no
         // faction filter is sent.
-        if ( faction != Faction.Unknown )
+        if ( faction != Faction.NONE )
         {
             endpoint.Append( "&faction=" + faction.ToString() );
         }

@@ -91,8 +91,8 @@ public class BattlegroundsLeaderboardRequest : ServerRequest
             endpoint.Append( "&start=" + start );
         }
 
-        // The faction filter is added only when a faction other than Unknown was supplied.
-        if ( faction != Faction.Unknown )
+        // The faction filter is added only when a faction other than NONE was supplied.
+        if ( faction != Faction.NONE )
         {
             endpoint.Append( "&faction=" + faction.ToString() );
         }

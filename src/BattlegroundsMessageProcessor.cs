@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameData;
-using GameUI.BasicWindows;
 using MiniJSON;
-using GarleVel.Messaging.Manager;
 using GarleVel.Player;
 using UnityEngine;
 

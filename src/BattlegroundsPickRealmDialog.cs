@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Valteren.Battle;
-using Valteren.Util;
 using System;
 using GarleVel.Utils;
 

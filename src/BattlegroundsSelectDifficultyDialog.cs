@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Valteren.Battle;
-using Valteren.Util;
 
 /// <summary>
 /// Difficulty picker; each choice sends a request and stores the difficulty on the account only

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Valteren.Battle;
-using Valteren.Util;
 using GarleVel.Utils;
 
 /// <summary>

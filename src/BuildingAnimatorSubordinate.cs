@@ -10,6 +10,7 @@ public abstract class BuildingAnimatorSubordinate : ELNERO_MonoBehaviour {
 		TriggerInBothDirections,
 		TriggerOnlyWhenDecreasing,
 		TriggerOnlyWhenIncreasing,
+		ManualTriggerOnly,
 	}
 
 	// Editable inside unity

@@ -1,17 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using HutongGames.PlayMaker;
 using UnityEngine;
 
 using GarleVel;
 
 
-using GarleVel.Faction;
 using GarleVel.Realm;
 using GarleVel.Player;
 
-using ErrorSystem;
 
 /// <summary>
 /// Changewatcher is responsible for observing player data changes (that isn't subscribable, like the Realm) and pushing those changes to the server. 
@@ -683,7 +680,7 @@ public class ChangeWatcher : Singleton<ChangeWatcher>
     void DoStoreUpdate()
     {
         // A scene switch postpones the refresh by one full interval.
-        if(GarleVel.SceneManager.Instance.ActivelySwitchingScenes)
+        if(SceneManager.Instance.ActivelySwitchingScenes)
         {
             playerStoreUpdateTimer.ResetTimer();
             return;

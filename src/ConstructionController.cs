@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using Pathfinding;
 using GarleVel.Realm;
 
 public class ConstructionController
@@ -229,8 +228,8 @@ public class ConstructionController
 
         int costToComplete = GetCostToFinish(building);
         var spendReason = building.status == GameData.BuildingInstance.Status.Constructing
-                        ? CurrencySpend.Reason.PurchaseCrystalsForConstruction
-                        : CurrencySpend.Reason.PurchaseCrystalsForUpgradeTime;
+                        ? CurrencySpend.Reason.SpeedUpConstruction
+                        : CurrencySpend.Reason.SpeedUpBuildingUpgrade;
 
 
         // The skipConfirm flag is passed to the spend so that TrySpendCrystals can decide whether

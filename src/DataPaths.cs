@@ -1,5 +1,4 @@
 using UnityEngine;
-using GarleVel.DataManagement;
 
 /// <summary>
 /// Builds content and save locations with forward slashes and no trailing slash.

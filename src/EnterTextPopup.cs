@@ -1,7 +1,5 @@
 using UnityEngine;
 using GarleVel.Utils;
-using GarleVel.Network;
-using GarleVel.Attributes;
 
 public class EnterTextPopup : SpecialPopupDialogBox 
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Server;
 using GameData;
-using Error;
 using GarleVel.Realm;
-using UI;
 
 using UnityEngine;
 

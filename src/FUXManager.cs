@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Diagnostics;
-using GameData.WarbandPrefab;
 using GameData;
 using GarleVel.Battle;
 using GarleVel.Realm;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Com.WellaZo.Common.Threading;
 using System.Collections;
 
 public class FUXPopupDialogManager : Singleton<FUXPopupDialogManager> 

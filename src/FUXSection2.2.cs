@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GarleVel.Data;
 using GarleVel.Realm;
 using GarleVel.Battle;
 using GameData;

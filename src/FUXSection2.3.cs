@@ -1,4 +1,3 @@
-using Battle;
 using System.Collections;
 using System.Collections.Generic;
 using GarleVel.Battle;

@@ -49,7 +49,7 @@ public class FUXSection3 : FUXSection
                                     false,
                                     (sender, args) =>
                                     {
-                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(Battle.FUXStepCompleteEventArgs.Step.FirstQuestBattleStart, false); } 
+                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(FUXStepCompleteEventArgs.Step.FirstQuestBattleStart, false); } 
                                         // The battle is paused while the opening dialog is shown.
                                         Singleton<GUIBattleState>.Instance.Pause(true);
 
@@ -82,12 +82,12 @@ public class FUXSection3 : FUXSection
 
                                         Singleton<FUXManager>.Instance.fuxEventListener.OnPlayerDeployDelegate = delegate (object s, System.EventArgs a)
                                         {
-                                            if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(Battle.FUXStepCompleteEventArgs.Step.QuestBattleDeployWarband, false); } 
+                                            if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(FUXStepCompleteEventArgs.Step.QuestBattleDeployWarband, false); } 
                                         };
                                     },
                                     (sender, args) =>
                                     {
-                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(Battle.FUXStepCompleteEventArgs.Step.DefeatOrcsDialogueClicked, false); } 
+                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(FUXStepCompleteEventArgs.Step.DefeatOrcsDialogueClicked, false); } 
                                     }));
 
         tempStages.Add(new FUXStage(GameScene.BattleView,
@@ -130,7 +130,7 @@ public class FUXSection3 : FUXSection
                                         Singleton<FUXManager>.Instance.FUX_TriggerPlayerDeployEvent = false;
                                         Singleton<FUXManager>.Instance.fuxEventListener.OnPlayerDeployDelegate = null;
 
-                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(Battle.FUXStepCompleteEventArgs.Step.QuestBattleSummary, false); } 
+                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(FUXStepCompleteEventArgs.Step.QuestBattleSummary, false); } 
 
                                         // Includes inactive objects, because the end HUD may not
                                         // be active yet. If more than one is found, the first is
@@ -161,7 +161,7 @@ public class FUXSection3 : FUXSection
                                     {
                                         // Records whether the heal button was clicked, as "Yes" or
                                         // "No".
-                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(Battle.FUXStepCompleteEventArgs.Step.QuestBattleComplete, false, false, null, Singleton<FUXManager>.Instance.healButtonClicked ? "Yes" : "No"); } 
+                                        if (Singleton<FUXManager>.Exists()) { Singleton<FUXManager>.Instance.RecordBISection(FUXStepCompleteEventArgs.Step.QuestBattleComplete, false, false, null, Singleton<FUXManager>.Instance.healButtonClicked ? "Yes" : "No"); } 
                                         Singleton<FUXManager>.Instance.fuxEventListener.OnBattleEndedDelegate = null;
 
                                         if (Singleton<FUXManager>.Instance.cachedBattleEndHUD != null)

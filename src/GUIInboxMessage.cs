@@ -1,4 +1,3 @@
-using GarleVel.JsonXml;
 using UnityEngine;
 using System;
 using System.Collections;

@@ -1,4 +1,3 @@
-using PlayerDataManagement;
 using System.Collections;
 using System.Collections.Generic;
 using GarleVel;

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
-using Privetor.Rotmg.Packets.Data;
 using System.Collections;
 using GarleVel.Utils;
-using Privetor.Rotmg.Packets.Services.ReqHandlers;
 
 public class GUITournamentRewardCard : FlippableCard {
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using GameData;
 using GarleVel.Battle;
-using GarleVel.Realm.ExpansionChambers;
-using GarleVel.Stats;
 using UnityEngine;
 
 [RequireComponent(typeof(UIGrid))]

@@ -6,11 +6,8 @@ using System.Timers;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression;
-using Json;
 using MiniJSON;
 using GarleVel;
-using GarleVel.Http;
-using GarleVel.Net;
 using GarleVel.Player;
 using UnityEngine;
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using GameData;
-using GarleVel.Unit;
-using GarleVel.Building;
 using GarleVel.Realm;
 using Vectrosity;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using GarleVel.Net;
 using GarleVel.Utils;
 using GarleVel.Realm;
 

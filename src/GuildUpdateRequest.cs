@@ -2,8 +2,6 @@
 
 using System.Collections.Generic;
 using BestHTTP;
-using ClientServerStructs;
-using ExitGames.Client.Photon;
 using GameData;
 using GarleVel.Utils;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameData;
-using GameData.BaseBuildings;
 using GarleVel.Utils;
 
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GameData;
-using GameData.UnitBehavior;
 
 /// <summary>
 /// Runs in edit mode too, so Awake fires in the editor and inEditor can tell edit-time previews

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP;
-using ClientServerStructs;
-using ExitGames.Client.Photon;
 using GameData;
 using GarleVel.Utils;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic; 
 using System.Text;
 using BestHTTP;
-using ClientServerStructs;
 using GameData;
 using GarleVel.Utils;
 using GarleVel.Player;

@@ -40,9 +40,9 @@ public class LocalMessageProcessor
         get
         {
             string realmId = null;
-            if (GarleVel.Realm.PlayerDataManager.Exists())
+            if (PlayerDataManager.Exists())
             {
-                GarleVel.Realm.Realm activeRealm = GarleVel.Realm.PlayerDataManager.Instance.GetActiveRealm();
+                GarleVel.Realm.Realm activeRealm = PlayerDataManager.Instance.GetActiveRealm();
                 realmId = (activeRealm == null) ? null : activeRealm.id;
             }
             return realmId;

@@ -170,7 +170,7 @@ public class MatchAlgoTestHUDItem : HUDPrefabItem
         //hide displaypanels (for all panels currently showing)
         foreach (var panel in (BattleViewHUDManager.Panels[])System.Enum.GetValues(typeof(BattleViewHUDManager.Panels)))
         {
-            if (panel != BattleViewHUDManager.Panels.NONE)
+            if (panel != BattleViewHUDManager.Panels.None)
             {
                 HUDPrefabItem panelItem = hudManager.FindPanel(panel);
                 if (panelItem != null && panelItem.gameObject.activeInHierarchy)

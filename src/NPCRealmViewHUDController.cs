@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using GarleVel.Realm;
 using GarleVel.Utils;
-using GarleVel.Matchmaking;
 
 /// <summary>
 /// Used to control the HUD of the popup that shows up when a player attacks an NPC realm

@@ -5,7 +5,6 @@ using MiniJSON;
 using UnityEngine;
 using System.Collections;
 using System.Diagnostics;
-using UnityEventAid;
 using GarleVel.Player;
 using GarleVel.Utils;
 using Debug=UnityEngine.Debug;

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GameData;
-using I2.Loc;
-using init;
 using System.IO;
-using GarleVel.Realm.MapGen;
 using UnityEngine;
 using Vectrosity;
 using Stopwatch = System.Diagnostics.Stopwatch;

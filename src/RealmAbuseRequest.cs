@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using BestHTTP;
-using ClientServerStructs;
 using GameData; 
 using GarleVel.Utils;
 

@@ -686,7 +686,8 @@ public class BattlegroundsDataUpdateEventArgs : System.EventArgs
 		All = 1,
 		Combat = 2,
 		Voting = 3,
-		CombatAndVoting = 4
+		CombatAndVoting = 4,
+		Points = 5
 	}
 
 	public UpdateType type;

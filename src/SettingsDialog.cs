@@ -1,4 +1,3 @@
-using GarleVel.Language;
 using GooglePlayGames;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using K2.Animation;
 
 public class ShakeCamera : ELNERO_MonoBehaviour
 {

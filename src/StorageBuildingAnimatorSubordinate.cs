@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using GarleVel.Realm;
-using GarleVel.Animation;
 
 /// <summary>
 /// Storage building animator subordinate.

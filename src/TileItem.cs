@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using GarleVel.TileGame;
 using GarleVel.Utils;
 
 // Base class for all draggable items on the tilemap

@@ -1,7 +1,5 @@
 using UnityEngine;
 using GarleVel.Battle;
-using GarleVel.Control;
-using Gamelogic;
 
 /// <summary>
 /// Keeps a warband's sight marker centred on its living members, recomputed every 60 frames or on

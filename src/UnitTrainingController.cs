@@ -523,8 +523,8 @@ public class UnitTrainingController
         List<GameData.ResourceCost> costs     = template.GetAttrsByLevel(level).buildCosts;
         bool isBarracks                       = queue.Building.template.HasTag("barracks");
         CurrencySpend.Reason reason           = (isBarracks ? 
-                                                    CurrencySpend.Reason.BuildUnit :
-                                                    CurrencySpend.Reason.BuildUnitBastion);
+                                                    CurrencySpend.Reason.RecruitUnitBarracks :
+                                                    CurrencySpend.Reason.RecruitUnitBastion);
         CurrencySpend spendReason = new CurrencySpend(
                                         reason,
                                         "unitTmpID", template.id,

@@ -327,7 +327,7 @@ public class UpgradeUnitDialog : HUDPrefabItem {
     private void SetSpecialAbility()
     {
         UnitAbilityTemplate specialAbility = currentUnitTemplate.GetAttrsByLevel(currentLevel).Ability1;
-        if(specialAbility == null || specialAbility.AbilityType == GarleVel.Ability.AbilityType.Undefined) {
+        if(specialAbility == null || specialAbility.AbilityType == Ability.AbilityType.Undefined) {
             viewShifter.panels[SPECIAL_ABILITY_PANEL_INDEX].Skip = true;
             return;
         } else {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using GarleVel.AI;
-using GarleVel.Network;
 using GarleVel.Realm;
 using GarleVel.Utils;
 using Input = UnityEngine.Input;

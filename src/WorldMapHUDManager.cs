@@ -64,7 +64,7 @@ public class WorldMapHUDManager : HUDPrefabItem
     {
         get
         {
-            if (currentPanel == RealmViewHUDManager.Panels.NONE)
+            if (currentPanel == RealmViewHUDManager.Panels.None)
             {
                 return false;
             }
@@ -162,7 +162,7 @@ public class WorldMapHUDManager : HUDPrefabItem
 
     public void CloseCurrentPanel()
     {
-        if (currentPanel != RealmViewHUDManager.Panels.NONE)
+        if (currentPanel != RealmViewHUDManager.Panels.None)
         {
             RequestTransition(currentPanel, RealmViewHUDManager.PanelActions.Hide);
         }
@@ -355,7 +355,7 @@ public class WorldMapHUDManager : HUDPrefabItem
         Manager.TransitionImmediately(currentTransition.panel, currentTransition.action, HandleTransitionFinished);
         // When this is the last queued Show, the exit button and map filter tab are hidden while
         // the panel opens.
-        if (currentTransition != null && currentTransition.panel != RealmViewHUDManager.Panels.NONE && pendingRequests.Count == 0 && currentTransition.action == RealmViewHUDManager.PanelActions.Show)
+        if (currentTransition != null && currentTransition.panel != RealmViewHUDManager.Panels.None && pendingRequests.Count == 0 && currentTransition.action == RealmViewHUDManager.PanelActions.Show)
         {
             if (exitButton != null)
             {
@@ -377,7 +377,7 @@ public class WorldMapHUDManager : HUDPrefabItem
         isTransitioning = false;
         // A battlegrounds dialog left visible keeps the exit button and filter tab hidden;
         // otherwise they are restored unless the first-time flow hides the quest selection HUD.
-        if (currentPanel != RealmViewHUDManager.Panels.NONE && IsBattlegroundsPanel(currentPanel) && pendingRequests.Count == 0 && Manager.GetPanelState(currentPanel) == RealmViewHUDManager.PanelState.Visible)
+        if (currentPanel != RealmViewHUDManager.Panels.None && IsBattlegroundsPanel(currentPanel) && pendingRequests.Count == 0 && Manager.GetPanelState(currentPanel) == RealmViewHUDManager.PanelState.Visible)
         {
             if (exitButton != null)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MiniJSON;
-using Realms;
 using System.Text;
 using System.IO;
 using UnityEngine;

@@ -4,7 +4,6 @@ namespace GameData {
 	using MiniJSON;
 	using GarleVel.Utils;
 	using GarleVel.Realm;
-	using GarleVel.Database;
 	using UnityEngine;
 	
 	/// <summary>

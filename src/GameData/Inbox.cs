@@ -3,7 +3,6 @@ namespace GameData {
     using System.Collections.Generic;
 
     using GarleVel.Battle;
-	using GarleVel.Database;
 	using GarleVel.Realm;
 	using GarleVel.Player;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts;
-using Assets.Scripts.UI.Popups.RealmBuilder;
 using MiniJSON;
 using GarleVel.Utils;
 using UnityEngine;

@@ -1377,17 +1377,17 @@ namespace GameData
 			switch (good)
 			{
 				case VirtualGoodType.PROTECTION:
-					Dispatcher.FireEvent<GameData.VGPurchaseEvent>(this, new GameData.VGPurchaseEvent(ResourceManager.Instance.TemplateDatabase.ShopDatabase.StoreId, this, 1, CrystalCost()));
+					Dispatcher.FireEvent<VGPurchaseEvent>(this, new VGPurchaseEvent(ResourceManager.Instance.TemplateDatabase.ShopDatabase.StoreId, this, 1, CrystalCost()));
 					ApplyProtection(attr);
 					break;
 				case VirtualGoodType.GOLD:
-					Dispatcher.FireEvent<GameData.VGPurchaseEvent>(this, new GameData.VGPurchaseEvent(ResourceManager.Instance.TemplateDatabase.ShopDatabase.StoreId, this, 1, CrystalCost()));
+					Dispatcher.FireEvent<VGPurchaseEvent>(this, new VGPurchaseEvent(ResourceManager.Instance.TemplateDatabase.ShopDatabase.StoreId, this, 1, CrystalCost()));
 					// The currency comes from the name of the VirtualGoodType, so GOLD and IRONITE
 					// must have matching names in ResourceCurrency.
 					ApplyResourceBoost((ResourceCurrency)System.Enum.Parse(typeof(ResourceCurrency), good.ToString()), attr);
 					break;
 				case VirtualGoodType.IRONITE:
-					Dispatcher.FireEvent<GameData.VGPurchaseEvent>(this, new GameData.VGPurchaseEvent(ResourceManager.Instance.TemplateDatabase.ShopDatabase.StoreId, this, 1, CrystalCost()));
+					Dispatcher.FireEvent<VGPurchaseEvent>(this, new VGPurchaseEvent(ResourceManager.Instance.TemplateDatabase.ShopDatabase.StoreId, this, 1, CrystalCost()));
 					ApplyResourceBoost((ResourceCurrency)System.Enum.Parse(typeof(ResourceCurrency), good.ToString()), attr);
 					break;
 				case VirtualGoodType.CRYSTAL:

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Scripts;
 using GarleVel.Utils;
 using UnityEngine;
 

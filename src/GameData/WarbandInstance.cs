@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using GarleVel.Realm;
 
-using GarleVel.BlueprintSystem;
 
 using MiniJSON;
 using GarleVel.Utils;

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using GoKit;
 using UnityEngine;
-using GarleVel.Constants;
-using GarleVel.Extensions;
 using GarleVel.Utils;
 
 namespace GarleVel.Battle

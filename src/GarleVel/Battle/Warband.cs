@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Combat.Components;
 using GarleVel.Battle;
-using GarleVel.Effects;
-using GarleVel.Pools;
 using GarleVel.Utils;
 using UnityEngine;
 

@@ -1,7 +1,4 @@
-using GarleVel.Maps;
 using GarleVel.Utils;
-using GarleVel.Network;
-using GarleVel.Utils.IO;
 
 namespace GarleVel.Player
 {

@@ -1,4 +1,3 @@
-using GarleVel.Network;
 
 namespace GarleVel.Player
 {

@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using GameData;
-using GameData.WWWRequest;
-using GarleVel.Attributes;
-using GarleVel.Events;
-using GarleVel.Logging;
-using GarleVel.Play;
-using GarleVel.Realm.Platform;
 using GarleVel.Utils;
 using UnityEngine;
 
@@ -66,7 +60,7 @@ namespace GarleVel.Realm
 
         public bool IsReplayRealm
         {
-            get { return GameData.RealmID.IsReplay(id); }
+            get { return RealmID.IsReplay(id); }
         }
 
 		public UnitManager UnitManager

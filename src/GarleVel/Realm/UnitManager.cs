@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GarleVel.Numerics; 
 using GameData;
 namespace GarleVel.Realm {
 

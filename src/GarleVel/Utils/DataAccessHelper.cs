@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using UnityEngine;
-using GarleVel.Serialization;
 
 namespace GarleVel.Utils
 {

@@ -1,4 +1,3 @@
-using GarleVel.Battle.Event;
 using UnityEngine;
 
 /// <summary>

@@ -87,7 +87,7 @@ namespace GarleVel.Battle.Replay {
 
 				// Keys starting with 'p' map to the player team, every other key to the opponent;
 				// this team check applies to units only.
-				Team checkTeam = key[0] == 'p' ? Team.PLAYER : Team.OPPONENT;
+				Team checkTeam = key[0] == 'p' ? Team.Player : Team.Enemy;
 
 				string[] vs = kv[1].Split('.');
 
