@@ -123,8 +123,8 @@ public class BIManager : Singleton<BIManager> {
 	/// </summary>
 	private void HandleExceptions (string condition, string stackTrace, LogType type) {
 		if (type == LogType.Exception || type == LogType.Error) {
-			var errorType = type == LogType.Exception ? GameClientErrorEventArgs.ErrorType.UnhandledError :
-				GameClientErrorEventArgs.ErrorType.SharpZipError;
+			var errorType = type == LogType.Exception ? GameClientErrorEventArgs.ErrorType.ClientException :
+				GameClientErrorEventArgs.ErrorType.ClientError;
 			// The payload is "type:condition:stackTrace" in one string, for example
 			// "Exception:NullReferenceException:at Foo()".
 			var data = string.Format ("{0}:{1}:{2}", type, condition, stackTrace);

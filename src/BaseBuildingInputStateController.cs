@@ -820,7 +820,7 @@ public class BaseBuildingInputStateController : InputStateTileMapController
             soundFile = buildingType;
         }
 
-        SoundManager.PlaySoundAndForget(soundFile, delay: delay);
+        SoundManager.PlaySoundAndForget(soundFile, delaySoundTime: delay);
     }
 
     public void PlaceBuildings()

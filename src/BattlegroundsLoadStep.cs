@@ -35,14 +35,15 @@ internal class BattlegroundsLoadStep : LoadStep {
 					Status = StepStatus.COMPLETE;
 				}
 			} else {
+				// Battlegrounds data is secondary: a failed request is logged and the boot goes on.
 				HandleServerError(request.error);
-				Status = StepStatus.FAILED;
+				Status = StepStatus.COMPLETE;
 			}
 		}
 	}
 
 	private void HandleServerError(GameServer.GameServerErrorEventArgs e) {
-		Debug.LogError("BattlegroundsLoadStep error: " + e.ToString());
+		Debug.LogError("BattlegroundsLoadStep error: " + e);
 	}
 
 	/// <summary>

@@ -102,7 +102,7 @@ public class BattlegroundsTileDialog : HUDPrefabItem
 			int timeLeft = (int)tileData.ConquerorBonusExpiry.TotalSeconds;
 			conqBonusTime.text = timeLeft.TimeDurationToString(" ");
 		}
-		if (tileData.special == GameData.BattlegroundsSpecialTile.NOT_SPECIAL)
+		if (tileData.special == GameData.BattlegroundsSpecialTile.NONE)
 		{
 			return;
 		}

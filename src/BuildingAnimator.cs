@@ -121,7 +121,7 @@ public class BuildingAnimator : ELNERO_MonoBehaviour
 	}
 	
 	//Can pass in a callback delegate to be invoked when the animation sequence is complete
-	public void PlayAttack(GarleVel.Utils.Callback cb)
+	public void PlayAttack(GarleVel.Utils.Callback cb = null)
 	{
 		AnimCleanup();
 		if (animator == null)
@@ -222,7 +222,7 @@ public class BuildingAnimator : ELNERO_MonoBehaviour
 		}
 		else if(cb != null)
 		{
-			cb();
+			cb.Invoke();
 		}
 		
 		SetSubordinates(AnimationTypes.Upgrade);
@@ -279,7 +279,7 @@ public class BuildingAnimator : ELNERO_MonoBehaviour
 		}
 		else if(cb != null)
 		{
-			cb();
+			cb.Invoke();
 		}
 		else
 		{
@@ -306,7 +306,7 @@ public class BuildingAnimator : ELNERO_MonoBehaviour
 		}
 		else if(cb != null)
 		{
-			cb();
+			cb.Invoke();
 		}
 		
 		SetSubordinates(AnimationTypes.Death);

@@ -400,7 +400,7 @@ public class ConstructionController
         }
         AssignWorkerToBuilding(building, shouldUseWorker);
         // Wall changes are saved at high priority, and everything else at normal priority.
-        PlayerDataManager.Instance.GetActiveRealm().MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Normal);
+        PlayerDataManager.Instance.GetActiveRealm().MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Low);
 
         // schedule a notification for when it is done.
         if (PushNotificationManager.Exists())
@@ -573,7 +573,7 @@ public class ConstructionController
         // Lets a caller that completes many buildings save the realm once, at the end.
         if (!deferRealmUpdate)
         {
-            realm.MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Normal);
+            realm.MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Low);
         }
 
         PlayCompletedEffect(building);
@@ -929,7 +929,7 @@ public class ConstructionController
         // In a batch, the save and the notification are left to the batch caller.
         if (!isPartOfBatchUpgrade)
         {
-            PlayerDataManager.Instance.GetActiveRealm().MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Normal);
+            PlayerDataManager.Instance.GetActiveRealm().MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Low);
 
             if (PushNotificationManager.Exists())
             {
@@ -978,7 +978,7 @@ public class ConstructionController
             realm.BuildingManager.UpdateCachedValues();
 
             Dispatcher.FireEvent<BuildingUpgradedEventArgs>(this, new BuildingUpgradedEventArgs(building.template, building.level, forceCompleteWithCrystals));
-            realm.MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Normal);
+            realm.MarkDirty(this, building.IsWall() ? RealmChangedEventArgs.Priority.High : RealmChangedEventArgs.Priority.Low);
         }
     }
 

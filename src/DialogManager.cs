@@ -85,7 +85,7 @@ public class DialogManager : Singleton<DialogManager> {
         return state;
     }
 
-    public object ShowDialog(string title, string body, string buttonText, PopUpDialogBox.ButtonClicked buttonClicked, PopUpDialogBox.ButtonClicked cancelClicked, HUDPrefabItem.OnScalingFinished fadeFinished, bool doLocalization = true)
+    public object ShowDialog(string title, string body, string buttonText, PopUpDialogBox.ButtonClicked buttonClicked = null, PopUpDialogBox.ButtonClicked cancelClicked = null, HUDPrefabItem.OnScalingFinished fadeFinished = null, bool doLocalization = true)
   {
       DialogState state = SetupDialogInternal();
 

@@ -96,7 +96,7 @@ public class ELNERO_SpriteAnimator : ELNERO_MonoBehaviour {
 		if (cb != null) {
 			// A given callback takes the place of OnAnimationComplete; both never run for one
 			// play.
-			cb (animName);
+			cb.Invoke (animName);
 		} else if (this.OnAnimationComplete != null) {
 			this.OnAnimationComplete (animName);
 		}
@@ -122,7 +122,7 @@ public class ELNERO_SpriteAnimator : ELNERO_MonoBehaviour {
 		}
 
 		if (cb != null) {
-			cb (animations);
+			cb.Invoke (animations);
 		} else if (this.OnAnimationComplete != null) {
 			// The completion event reports the first animation name in the sequence, not the last.
 			this.OnAnimationComplete (animations[0]);
@@ -144,7 +144,7 @@ public class ELNERO_SpriteAnimator : ELNERO_MonoBehaviour {
 		// 0.3 seconds.
 		yield return new WaitForSeconds (duration - startTime);
 		if (cb != null) {
-			cb (animName);
+			cb.Invoke (animName);
 		} else if (this.OnAnimationComplete != null) {
 			this.OnAnimationComplete (animName);
 		}

@@ -629,7 +629,7 @@ public class FUXManager : Singleton<FUXManager>
 
         // A scene change happens only when the scene or realm differs and the stage names a scene;
         // otherwise the stage is set up in place.
-        if ((SceneManager.Instance.CurrentGameScene != stage.gameScene ||currentFUXRealmId != stage.realmId) && stage.gameScene != GameScene.NONE)
+        if ((SceneManager.Instance.CurrentGameScene != stage.gameScene ||currentFUXRealmId != stage.realmId) && stage.gameScene != GameScene.Undefined)
         {
             // Stored before the transition so the next stage with the same realm and scene skips
             // reloading.

@@ -10,7 +10,8 @@ public class GUIBattleState : Singleton<GUIBattleState>
 	{
 		Warband = 0,
 		Spells = 1,
-		Mercs = 2
+		Mercs = 2,
+		Nothing = 3
 	}
 
 	public enum BattleState

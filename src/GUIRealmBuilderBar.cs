@@ -1372,7 +1372,7 @@ public class GUIRealmBuilderBar : Singleton<GUIRealmBuilderBar>
 	{
 		if (Singleton<MessageDisplay>.Exists())
 		{
-			Singleton<MessageDisplay>.Instance.AddMessage(Localization.Get("realmbuilder.dragtoplace"), MessageDisplay.MsgType.ALERT, null, null, null);
+			Singleton<MessageDisplay>.Instance.AddMessage(Localization.Get("realmbuilder.dragtoplace"), -1, null, null, null);
 		}
 	}
 

@@ -461,7 +461,7 @@ public class GameConfig
 		get
 		{
 			// The id indexes CDN_HOSTS directly. The default of 1 selects the second entry.
-			return CDN_HOSTS[CdnHostID];
+			return ServerSetting ?? CDN_HOSTS[CdnHostID];
 		}
 	}
 
@@ -494,13 +494,29 @@ public class GameConfig
 		// Battleground traffic goes to the same host as the game server.
 		case ServerType.GAME_SERVER:
 		case ServerType.BATTLEGROUNDS_SERVER:
-			return GameServerHost;
+			return ServerSetting != null ? new System.Uri("http://" + ServerSetting).Host : GameServerHost;
 		case ServerType.CHAT_SERVER:
-			return ChatServerHost;
+			return ServerSetting != null ? new System.Uri("http://" + ServerSetting).Host : ChatServerHost;
 		// Any server type without a mapping yields null, so callers must handle it.
 		default:
 			return null;
 		}
+	}
+
+	// The servers' host and port in one setting: the environment variable GAME_SERVER ("host:port") points the game,
+	// chat and CDN hosts there; unset keeps the hosts and port above.
+	private static string ServerSetting
+	{
+		get
+		{
+			string setting = System.Environment.GetEnvironmentVariable("GAME_SERVER");
+			return string.IsNullOrEmpty(setting) ? null : setting;
+		}
+	}
+
+	public static int GetGameServerPort()
+	{
+		return ServerSetting != null ? new System.Uri("http://" + ServerSetting).Port : GameServerPort;
 	}
 
 	public static string GetNetworkTestURL()

@@ -15,8 +15,8 @@ using Vectrosity;
 public class GameManager : Singleton<GameManager>
 {
 
-  private GameData.GameStates currentState = GameData.GameStates.loading_with_logo;
-  private GameData.GameStates previousState = GameData.GameStates.loading_with_logo;
+  private GameData.GameStates currentState = GameData.GameStates.none;
+  private GameData.GameStates previousState = GameData.GameStates.none;
 
   private LevelDataLoader[] levelDataLoaders;
   private LevelDataLoader mainDataLoader;

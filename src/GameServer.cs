@@ -181,7 +181,7 @@ public class HttpGameServer : GameServer
 
 	private string CreateGameServerUri( ServerType serverType, string path )
 	{
-		return string.Format( HOSTNAME_PATTERN, GameConfig.GetGameServerHost( serverType ), 80, path ); 
+		return string.Format( HOSTNAME_PATTERN, GameConfig.GetGameServerHost( serverType ), GameConfig.GetGameServerPort(), path ); 
 	}
 
     public override void SetSession(Session session)

@@ -56,7 +56,7 @@ public class HUDMinePopup : HUDPopup
 	{
 		// A resource still at NONE means Setup has not run yet, so this frame only sets up and
 		// skips the status check.
-		if (resource == ResourceCurrency.NONE)
+		if (resource == ResourceCurrency.UNDEFINED)
 		{
 			Setup (tile);
 			return;

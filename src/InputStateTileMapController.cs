@@ -560,7 +560,7 @@ public abstract class InputStateTileMapController : InputStateController
 		
 		// Starts the fade-in only from hidden or fading out. The removal coroutine starts in the
 		// callback after fade-in ends.
-		if(tilemap.deploymentMaskState == TileMap.DeploymentMaskState.Invisible || tilemap.deploymentMaskState == TileMap.DeploymentMaskState.FadeOut) {
+		if(tilemap.deploymentMaskState == TileMap.DeploymentMaskState.None || tilemap.deploymentMaskState == TileMap.DeploymentMaskState.FadeOut) {
 			tilemap.BeginDeploymentVisualizer(Singleton<Tweakables>.Instance.UI.deploymentMask.fadeInTime, 
 												Singleton<Tweakables>.Instance.UI.deploymentMask.GetRealmFactionColour(GameManager.Instance.CurrentRealm.faction), 
 												() => {

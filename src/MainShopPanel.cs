@@ -163,7 +163,7 @@ public class MainShopPanel : HUDPrefabItem {
 			Manager.SwapWithNoEffects( RealmViewHUDManager.Panels.Shop, RealmViewHUDManager.Panels.Inventory );	
 		}
 		else {
-			Singleton<MessageDisplay>.Instance.AddMessage(LanguageManager.TryAndGetLocString("inventory.empty", null ),  MessageDisplay.MessageStyle.WARNING_WITH_CHAT );
+			Singleton<MessageDisplay>.Instance.AddMessage(LanguageManager.TryAndGetLocString("inventory.empty", null ));
 		}
 
 	}

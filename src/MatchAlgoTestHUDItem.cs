@@ -52,7 +52,7 @@ public class MatchAlgoTestHUDItem : HUDPrefabItem
     {
         RateMatchRequest.MatchType mt = 
             Singleton<BattleManager>.Instance.IsBattlegroundsBattle ?
-                RateMatchRequest.MatchType.BATTLEGROUNDS : RateMatchRequest.MatchType.PVP;
+                RateMatchRequest.MatchType.BG : RateMatchRequest.MatchType.PVP;
         // Outside battlegrounds there is no difficulty setting, so UNDEFINED is sent.
         BattlegroundsDifficulty bgDiff = 
             Singleton<BattleManager>.Instance.IsBattlegroundsBattle ?

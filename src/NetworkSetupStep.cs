@@ -22,7 +22,7 @@ internal class NetworkSetupStep : LoadStep
         Stopwatch watch = Stopwatch.StartNew();
         // The test download has a 5-second limit, and its result is checked only through
         // HasInternet afterwards.
-        using (FileDownloader networkTest = new FileDownloader(GameConfig.GetNetworkTestURL(), 5.0))
+        using (FileDownloader networkTest = new FileDownloader("http://" + GameConfig.GetNetworkTestURL(), 5.0))
         {
             yield return networkTest.Download();
         }

@@ -273,7 +273,7 @@ public class NewItemDetector : ELNERO_MonoBehaviour
             RealmInstance.BuildLimit limit = bl.Value;
 
             // Only templates sold in one of the watched shops and allowed at least once count.
-            bool sell = template.Shop != Shop.None && shopTypes.Contains( template.Shop ) && limit.maximum > 0;
+            bool sell = template.Shop != Shop.NONE && shopTypes.Contains( template.Shop ) && limit.maximum > 0;
 
             if ( sell )
             {

@@ -318,7 +318,7 @@ public class PathFinder2D : Singleton<PathFinder2D>
             queue.Reset(nodeMap, unit, startPos, endPos, listMethod, rangeTarget, mustBeWithinRange, findExactEndPos);
         }
 
-		Warband w = unit.ActiveWarband;
+		Warband w = ((Unit)unit).ActiveWarband;
 
 		// Only one pending queue is kept per warband. A new request replaces the previous one
 		// unless the previous one is an unfinished lead-unit path and the new one is for a
@@ -1540,7 +1540,7 @@ public class PathFinder2D : Singleton<PathFinder2D>
             return movementBaseCostOneEmptyTile;
         }
         //if the wall is alive and we are an enemy, or the base is being viewed or built, attack
-		else if (unit.GetTeam() == GameData.Team.Enemy || Singleton<GameManager>.Exists() && (
+		else if (((Unit)unit).GetTeam() == GameData.Team.Enemy || Singleton<GameManager>.Exists() && (
 			Singleton<GameManager>.Instance.CurrentState == GameData.GameStates.tilemap_view_base || 
 			Singleton<GameManager>.Instance.CurrentState == GameData.GameStates.tilemap_base_building || 
 			Singleton<GameManager>.Instance.CurrentState == GameData.GameStates.tilemap_building_placement

@@ -66,9 +66,9 @@ internal class PlayerDataLoadStep : LoadStep {
 					Status = StepStatus.COMPLETE;
 				}
 			} else {
-				// Status is not set on this path, so the step stays IN_PROGRESS; the error dialog
-				// is the only result.
+				// The error dialog is shown and the step fails.
 				HandleServerError(request.error);
+				Status = StepStatus.FAILED;
 			}
 		}
 	}

@@ -614,7 +614,7 @@ public class RealmViewHUDManager : HUDPrefabManager
     /// ends the wait. Its final yielded value is the result. The current layout is saved and then
     /// reset to the defaults, so it can be restored afterwards.
     /// </summary>
-    public virtual IEnumerator ShowPanelWaitForResult(Panels requestedPanel, bool dimBackground)
+    public virtual IEnumerator ShowPanelWaitForResult(Panels requestedPanel, bool dimBackground = false)
     {
         bool needsTransition = false;
         // If the panel is already Visible, the layout is neither saved nor restored, and the panel
@@ -689,7 +689,7 @@ public class RealmViewHUDManager : HUDPrefabManager
     /// <param name="fromPanel">Panel to remove.</param>
     /// <param name="toPanel">Panel to add.</param>
     /// <param name="onShowFinished">Delegate to run after the swap is complete.</param>
-    public virtual void Swap(Panels fromPanel, Panels toPanel, HUDPrefabItem.ShowFinishedEventHandler onShowFinished)
+    public virtual void Swap(Panels fromPanel, Panels toPanel, HUDPrefabItem.ShowFinishedEventHandler onShowFinished = null)
     {
         PanelState fromState = this.GetPanelState(fromPanel);
         PanelState toState = this.GetPanelState(toPanel);

@@ -363,9 +363,8 @@ public class ResourceManager : ELNERO_MonoBehaviour
 	
 	public bool IsGameDataFilesUpToDate()
 	{
-		// The zip must exist even when downloading is turned off. The version check only applies
-		// when it is on.
-		bool upToDate = (!Singleton<Tweakables>.Instance.Gameplay.downloadGameContent || NetworkManager.Instance.VersionInfo.IsGameDataVersionUpToDate(this.curGameContentVersion)) && new FileInfo(this.ContentZipFilePath).Exists;
+		// With downloading turned off the templates are read from the app's own folder, so no zip is needed.
+		bool upToDate = !Singleton<Tweakables>.Instance.Gameplay.downloadGameContent || (NetworkManager.Instance.VersionInfo.IsGameDataVersionUpToDate(this.curGameContentVersion) && new FileInfo(this.ContentZipFilePath).Exists);
 		return upToDate;
 	}
 	

@@ -34,7 +34,7 @@ public class SceneManager : ELNERO_MonoBehaviour {
     public Realm TargetBattleRealm = null;
     public GameData.QuestBattleInfo QuestInfo = null;
     public GameData.BattlegroundsCombatData BattlegroundsCombat = null;
-    public BattleTrigger BattleTrigger = null;
+    public BattleTrigger BattleTrigger;
     public int newRealmSlotNumber = 1;
     public bool canAttackTargetRealm = false;
 

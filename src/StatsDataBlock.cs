@@ -24,7 +24,7 @@ public class StatDataLine : ELNERO_MonoBehaviour
 	/// <summary>
 	/// When localize is true, name is a localization key; a missing label only logs a warning.
 	/// </summary>
-	public void SetName(string name, bool localize)
+	public void SetName(string name, bool localize = true)
 	{
 		string finalString = name;
 		if (localize)
@@ -42,7 +42,7 @@ public class StatDataLine : ELNERO_MonoBehaviour
 		}
 	}
 
-	public void SetData(string data, bool localize)
+	public void SetData(string data, bool localize = false)
 	{
 		string finalString = data;
 		if (localize)

@@ -50,7 +50,7 @@ internal class StepGroup
     {
         // Only a step that is still active and already COMPLETE moves, so repeat or early calls do
         // nothing.
-        if (activeSteps.Contains(step) && step.Status == LoadStep.StepStatus.COMPLETE)
+        if (activeSteps.Contains(step) && step.Status == StepStatus.COMPLETE)
         {
             activeSteps.Remove(step);
             completedSteps.Add(step);

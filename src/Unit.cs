@@ -595,7 +595,7 @@ public class Unit : PathMoveableGroundUnit, ICombatEntity, IComparable<Unit>
 		currentListeners.Clear();
 	}
 	 
-		public void SelectUnit(bool showSelectionPingAnim){
+		public void SelectUnit(bool showSelectionPingAnim = false){
 		if (gameObject.activeSelf && IsAlive()){
 			selected = true;
 			TweenFade(false);

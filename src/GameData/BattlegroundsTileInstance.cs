@@ -250,12 +250,12 @@ namespace GameData
 			
 			// Zone and region are always required, even on empty tiles, because Encode does not
 			// store them and they must be set separately.
-			if (zone == WorldMapZones.NONE)
+			if (zone == WorldMapZones.UNDEFINED)
 			{
 				reason = id + " has no zone set";
 				return false;
 			}
-			if (region == WorldMapRegions.NONE)
+			if (region == WorldMapRegions.UNDEFINED)
 			{
 				reason = id + " has no region set";
 				return false;

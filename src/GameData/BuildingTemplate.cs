@@ -507,7 +507,7 @@ namespace GameData
 			}
 		}
 
-		public string GetLocalizedBuffAttribute (int level)
+		public string GetLocalizedBuffAttribute (int level = 1)
 		{
 			BuildingLevelAttributes attrs = GetAttrsByLevel (level);
 			BuffBuildingType buffType = attrs.BuffType;

@@ -134,7 +134,7 @@ namespace GameData
 	
 		/// <summary>
 		/// Rebuilds the shop from scratch, so it reflects only templates present right now whose
-		/// Shop is not NOT_ON_SHOP.
+		/// Shop is not NONE.
 		/// </summary>
 		public void RegenerateShopDatabase()
 		{
@@ -146,7 +146,7 @@ namespace GameData
 				foreach(object templateObject in map.Values)
 				{
 					IBuyableItem item = templateObject as IBuyableItem;
-					if (item != null && item.Shop != ShopType.NOT_ON_SHOP)
+					if (item != null && item.Shop != Shop.NONE)
 					{
 						shopDatabase.Add(item);
 					}

@@ -10,7 +10,7 @@ namespace GarleVel.Battle
     public interface ICombatEntity
     {
         bool IsAlive();
-        void Hit(int damage, ICombatEntity aggressor);
+        void Hit(int damage, ICombatEntity aggressor = null);
         /// <summary>
         /// Revival happens only when allowRevive is true; by default a dead entity is not healed
         /// back.

@@ -143,7 +143,7 @@ namespace GarleVel.Utils
             return !string.IsNullOrEmpty(name) && (name.Contains("\n") || name.Contains("\r"));
         }
 
-        public static string StripNewLines(string name)
+        public static string StripNewLines(this string name)
         {
             // Null and empty names are returned unchanged.
             if ( ShouldStripPlayerName(name) )
