@@ -332,21 +332,21 @@ public class ChangeWatcher : Singleton<ChangeWatcher>
                     if (start.error.errorCode == GameServer.Errors.DEFENDER_REALM_LOCKED ||
                         start.error.errorCode == GameServer.Errors.DEFENDER_REALM_SHIELDED)
                     {
-                        errTitle = LanguageManager.TryAndGetLocString<string>("errdialog.attack.locked.title", "Under Attack!");
-                        errMessage = LanguageManager.TryAndGetLocString<string>("errdialog.attack.locked.msg", "Someone else attacked first!");
-                        errButton = LanguageManager.TryAndGetLocString<string>("errdialog.attack.locked.button", "Return Home");
+                        errTitle = LanguageManager.TryAndGetLocString("errdialog.attack.locked.title", "Under Attack!");
+                        errMessage = LanguageManager.TryAndGetLocString("errdialog.attack.locked.msg", "Someone else attacked first!");
+                        errButton = LanguageManager.TryAndGetLocString("errdialog.attack.locked.button", "Return Home");
                     }
                     else if (start.error.errorCode == GameServer.Errors.PLAYER_IS_ACTIVE)
                     {
-                        errTitle = LanguageManager.TryAndGetLocString<string>("errdialog.attack.unavailable.title", "Realm Unavailable");
-                        errMessage = LanguageManager.TryAndGetLocString<string>("errdialog.attack.unavailable.msg", "The player is currently in their realm.");
-                        errButton = LanguageManager.TryAndGetLocString<string>("errdialog.attack.unavailable.button", "Return Home");
+                        errTitle = LanguageManager.TryAndGetLocString("errdialog.attack.unavailable.title", "Realm Unavailable");
+                        errMessage = LanguageManager.TryAndGetLocString("errdialog.attack.unavailable.msg", "The player is currently in their realm.");
+                        errButton = LanguageManager.TryAndGetLocString("errdialog.attack.unavailable.button", "Return Home");
                     }
                     else
                     {
-                        errTitle = LanguageManager.TryAndGetLocString<string>("errdialog.attack.fail.title", "Unable to Load Realm!");
-                        errMessage = LanguageManager.TryAndGetLocString<string>("errdialog.attack.fail.msg", "An error occurred trying to load the player's realm.");
-                        errButton = LanguageManager.TryAndGetLocString<string>("errdialog.attack.fail.button", "OK");
+                        errTitle = LanguageManager.TryAndGetLocString("errdialog.attack.fail.title", "Unable to Load Realm!");
+                        errMessage = LanguageManager.TryAndGetLocString("errdialog.attack.fail.msg", "An error occurred trying to load the player's realm.");
+                        errButton = LanguageManager.TryAndGetLocString("errdialog.attack.fail.button", "OK");
                     }
 
                     // The dialog's enumerator is stepped by hand so this coroutine waits for the

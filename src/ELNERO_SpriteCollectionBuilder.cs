@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Rect = UnityEngine.Rect;
 
 public class ELNERO_SpriteCollectionBuilder : ELNERO_MonoBehaviour 
 {

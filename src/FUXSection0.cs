@@ -9,7 +9,7 @@ public class FUXSection0 : FUXSection {
 	public override void PreloadAndVerifyFUXStages ()
 	{
 		this.stages = new ELNERO_List<FUXStage> {
-			new FUXStage (new FUXStage.StageSetupDelegate(GameScene.CreateFactionView),null),
+			new FUXStage (GameScene.CreateFactionView, null),
 		};
 	}
 }

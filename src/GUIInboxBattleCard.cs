@@ -345,12 +345,12 @@ public class GUIInboxBattleCard : FlippableCard
         args.opposingRealmId = message.opposingRealmId;
 
         if (message.IsAttackMsg())
-            args.type = ViewReplayEventArgs.ReplayType.REPLAY_ATTACK;
+            args.type = ViewReplayEventArgs.ReplayType.Offense;
         else
-            args.type = ViewReplayEventArgs.ReplayType.REPLAY_DEFENSE;
+            args.type = ViewReplayEventArgs.ReplayType.Defense;
 
-        args.bgBattle = message.battleType == (int)Matchmaking.BattleCategory.BATTLEGROUNDS;
-        args.pvpBattle = message.battleType == (int)Matchmaking.BattleCategory.PVP;
+        args.bgBattle = message.battleType == (int)GameData.BattleInboxMessage.BattleMessageType.BATTLEGROUNDS;
+        args.pvpBattle = message.battleType == (int)GameData.BattleInboxMessage.BattleMessageType.PVP;
 
         args.stars = message.stars;
 
@@ -373,12 +373,12 @@ public class GUIInboxBattleCard : FlippableCard
         {
             // this is a fake realm. We saved the id of the replay that was played on this realm
             Matchmaking.ViewNPCRealmFromReplay(message.battleId, message.opposingPlayerName,
-                isAttackButtonRevenge ? Matchmaking.BattleTrigger.PVPDefeat : Matchmaking.BattleTrigger.PVPViewRealm, this);
+                isAttackButtonRevenge ? BattleTrigger.Revenge : BattleTrigger.ViewRealm, this);
         }
         else
         {
             Matchmaking.ViewNPCRealm(message.opposingRealmId, message.opposingPlayerName, attackable,isAttackButtonRevenge ? 
-                Matchmaking.BattleTrigger.PVPDefeat : Matchmaking.BattleTrigger.PVPViewRealm, this);
+                BattleTrigger.Revenge : BattleTrigger.ViewRealm, this);
         }
     }
 

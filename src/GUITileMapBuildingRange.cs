@@ -237,7 +237,7 @@ public class GUITileMapBuildingRange : ELNERO_MonoBehaviour
 
 			//********** Min Range ************//
 
-			int minRangeOfBuilding = currentBuilding.GetCombatStats().minRange;
+			float minRangeOfBuilding = currentBuilding.GetCombatStats().minRange;
 
 			if(minRangeOfBuilding > 0){
 
