@@ -161,7 +161,7 @@ public class BIManager : Singleton<BIManager> {
 
         debug ("Subscribe to Game Events");
 		// Subscribe to all game events
-		Dispatcher.Subscribe<RequestFailureEventArgs> (OnGameServerRequestFail);
+		Dispatcher.Subscribe<GameServer.RequestFailureEventArgs> (OnGameServerRequestFail);
 		Dispatcher.Subscribe<SceneChangeEventArg> (OnSceneChange);
 		Dispatcher.Subscribe<ScreenDisplayedEventArg> (OnScreenDisplayed);
 		Dispatcher.Subscribe<InAppPurchaseEvent> (OnInAppPurchase);
@@ -205,7 +205,7 @@ public class BIManager : Singleton<BIManager> {
     /// here.
     /// </summary>
     private void OnDisable() {
-        Dispatcher.Unsubscribe<RequestFailureEventArgs> (OnGameServerRequestFail);
+        Dispatcher.Unsubscribe<GameServer.RequestFailureEventArgs> (OnGameServerRequestFail);
         Dispatcher.Unsubscribe<SceneChangeEventArg> (OnSceneChange);
         Dispatcher.Unsubscribe<ScreenDisplayedEventArg> (OnScreenDisplayed);
         Dispatcher.Unsubscribe<InAppPurchaseEvent> (OnInAppPurchase);
@@ -970,7 +970,7 @@ public class BIManager : Singleton<BIManager> {
 
         // Only real player realms get detailed defender info. Any other realm is reported only as
         // realPlayer false.
-        if (defenderRealm.data.realmType == Realm.Type.PLAYER_REALM) {
+        if (defenderRealm.data.realmType == RealmInstance.RealmType.REAL_PLAYER) {
             result["realPlayer"] = true;
             result["strongholdLvl"] = defenderRealm.BuildingManager.GetStrongholdLevel();
             result["playerId"] = defenderRealm.data.identifier.playerId;
@@ -1211,7 +1211,7 @@ public class BIManager : Singleton<BIManager> {
     #endregion
 
     #region  Utility methods
-    private void OnGameServerRequestFail(object sender, RequestFailureEventArgs ev) {
+    private void OnGameServerRequestFail(object sender, GameServer.RequestFailureEventArgs ev) {
         if (ev.sendToBI) {
             var attrs = new Dictionary<string, object>();
             AddCorePlayerAttributes (attrs);
@@ -1280,7 +1280,7 @@ public class BIManager : Singleton<BIManager> {
                             attrs ["staff"] = "yes";
                         }
                     }
-                    attrs ["isBGPlayer"] = acct.bgFaction == BGFaction.Unselected ? "no" : "yes";
+                    attrs ["isBGPlayer"] = acct.bgFaction == Faction.NONE ? "no" : "yes";
                     if (acct.Tags != null && acct.Tags.Count > 0) {
                         attrs ["tags"] = MiniJSON.Json.Serialize(acct.Tags);
                     }

@@ -542,7 +542,7 @@ public class BattlegroundsBattleDialog : HUDPrefabItem
                         // Player realms are used unchanged; other realms are remapped to the
                         // target faction, and orc realms also get a template that matches the tile
                         // terrain.
-                        if (ri.realmType == RealmType.Player)
+                        if (ri.realmType == RealmInstance.RealmType.REAL_PLAYER)
                         {
                             ri.originalRealmId = ri.id;
                             targetRealm.initialize(ri);

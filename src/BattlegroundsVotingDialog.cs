@@ -97,7 +97,7 @@ public class BattlegroundsVotingDialog : HUDPrefabItem
 		hexIcon.Reset();
 		bool active = true;
 		// Special tiles set up their special icon first and draw the terrain as inactive.
-		if (tileData.special != GameData.BGSpecialTileType.None)
+		if (tileData.special != GameData.BattlegroundsSpecialTile.NONE)
 		{
 			hexIcon.Setup(tileData.special);
 			active = false;

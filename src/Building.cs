@@ -1554,6 +1554,17 @@ public class Building : TileItem, ICombatEntity
         }
     }
 
+    public void AddOrder(Order order)
+    {
+        if (this.IsAlive())
+        {
+            for (int i = 0; i < this.entityListeners.Count; ++i)
+            {
+                this.entityListeners[i].OnOrderReceived(this, order);
+            }
+        }
+    }
+
     public void Die()
     {
         if (this.IsWall)

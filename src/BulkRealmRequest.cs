@@ -41,6 +41,23 @@ public class BulkRealmRequest : ServerRequest
         this.realmIDs = realmIDs;
 	}
 
+	public BulkRealmRequest () : this( new ELNERO_List<string>() )
+	{
+	}
+
+    public void AddRealmId( string realmId )
+    {
+        realmIDs.Add( realmId );
+    }
+
+    /// <summary>
+    /// True once a response arrived and reports success.
+    /// </summary>
+    public bool Result
+    {
+        get { return response != null && response.success; }
+    }
+
     public BulkRealmDataEventArgs response
     {
         get { return internalResponse as BulkRealmDataEventArgs; }

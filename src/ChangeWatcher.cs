@@ -239,7 +239,7 @@ public class ChangeWatcher : Singleton<ChangeWatcher>
         // A NORMAL change to the active realm is only flagged and goes out on the timer or on
         // leaving the realm. Any other priority, any other realm, or a missing throttle sends at
         // once, unless an update for that realm is already tracked.
-        if(realmArgs.realm == CurrentRealm && realmArgs.priority == RealmChangePriority.NORMAL && realmUpdateThrottle != null)
+        if(realmArgs.realm == CurrentRealm && realmArgs.priority == RealmChangedEventArgs.Priority.Low && realmUpdateThrottle != null)
         {
             hasDeferredRealmUpdate = true;
         }

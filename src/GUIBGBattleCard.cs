@@ -193,7 +193,7 @@ public class GUIBGBattleCard : FlippableCard
 		}
 
 		// Any result other than VICTORY counts as a defeat and always disables claiming.
-		if (source.Result == BattleResult.VICTORY)
+		if (source.Result == BattlegroundsBattleHistory.CombatResult.WIN)
 		{
 			this.winLoseLabel.text = string.Format(Localization.Get("battlegrounds.battleHistory.victory"), Localization.Get("faction." + PlayerDataManager.Instance.GetAccount().bgFaction.ToString()) );
 			this.winLoseLabel.SetStyleColor(WIN_TEXT_COLOR);

@@ -1,7 +1,7 @@
 using System;
 using System.Net.NetworkInformation;
 using UnityEngine;
-using Nito;
+using Nito.Collections;
 
 /// <summary>
 /// Recycled list of in-game help entries: at most MAX_ROWS row objects exist, and rows are moved

@@ -100,7 +100,7 @@ public class HexFillSprite : HexSpriteBase
 
             showMainIcon = false;
 
-            if (mData.zone != GameData.HomestlandZone.CONTESTED)
+            if (mData.zone != GameData.WorldMapZones.UNDEFINED)
             {
                 votingProgress.text.text = GameData.BattlegroundsHelper.CharToZone.AFromB(mData.zone).ToString().ToUpper();
                 votingProgress.text.color = Color.white;
@@ -144,7 +144,7 @@ public class HexFillSprite : HexSpriteBase
                 // it.
                 color = Color.clear;
 
-                if (mData.special == GameData.BattlegroundsSpecial.NONE)
+                if (mData.special == GameData.BattlegroundsSpecialTile.NONE)
                 {
                     showMainIcon = false;
                 }
@@ -158,7 +158,7 @@ public class HexFillSprite : HexSpriteBase
             {
                 color = GameData.BattlegroundsHelper.GetEditorColorForRegion(mData.region);
 
-                if (mData.zone != GameData.HomestlandZone.CONTESTED)
+                if (mData.zone != GameData.WorldMapZones.UNDEFINED)
                 {
                     votingProgress.text.text = GameData.BattlegroundsHelper.CharToZone.AFromB(mData.zone).ToString().ToUpper();
                     votingProgress.text.color = Color.white;
@@ -218,7 +218,7 @@ public class HexFillSprite : HexSpriteBase
 
         // Only the main icon is hidden here; the defence icon is shown when
         // ShouldShowDefensiveIcon holds but is not hidden when it fails.
-        if (mData.special == GameData.BattlegroundsSpecial.NONE || !GameData.BattlegroundsHelper.ShouldShowSpecialIcon(mData))
+        if (mData.special == GameData.BattlegroundsSpecialTile.NONE || !GameData.BattlegroundsHelper.ShouldShowSpecialIcon(mData))
         {
             showMainIcon = false;
         }

@@ -544,7 +544,7 @@ public class NewItemDetector : ELNERO_MonoBehaviour
                     BattlegroundsPlayerCombatData combatData = PlayerDataManager.Instance.battlegrounds.GetPlayerCombatDataByInstanceId( battleHistoryList[i].Instance );
 
                     // An unclaimed win counts every time, whatever the last viewed time.
-                    bool victoryNotClaimed = battleHistoryList[i].Result == BattlegroundsBattleResult.Win && combatData.HasUnclaimedReward;
+                    bool victoryNotClaimed = battleHistoryList[i].Result == BattlegroundsBattleHistory.CombatResult.WIN && combatData.HasUnclaimedReward;
 
                     if ( victoryNotClaimed )
                     {

@@ -112,7 +112,7 @@ public class UnlocksDescription : DescriptionBox
 			int unlockCount = building.GetBuildLimit(curLevel + 1) - building.GetBuildLimit(curLevel);
 			// Buildings marked ignored or with no shop are never offered, even if their limit
 			// grows.
-			if(unlockCount > 0 && !building.ShouldIgnore && building.shop != GameData.BuildingShop.None) {
+			if(unlockCount > 0 && !building.ShouldIgnore && building.shop != GameData.Shop.NONE) {
 				Tuple<GameData.BuildingTemplate, int> element = new Tuple<GameData.BuildingTemplate, int>(building, unlockCount);
 				unlockables.Add(element);
 			}

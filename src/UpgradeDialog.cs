@@ -41,7 +41,7 @@ public class UpgradeDialog : HUDPrefabItem
     {
         if (mBuilding != null)
         {
-            BaseConstructor constructor = Singleton<BaseBuildingManager>.Instance.constructor;
+            ConstructionController constructor = Singleton<BaseBuildingManager>.Instance.constructor;
 
             constructor.UpgradeBuilding(mBuilding);
         }
