@@ -1,0 +1,167 @@
+// UnityEngine stand-in: EngineHost, the stand-in's own frame loop entry points (Post, RegisterScene, Step, RunUntil, Reset) that the start and the tests drive.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+
+namespace UnityEngine
+{
+	public static class EngineHost
+	{
+		internal static readonly Stopwatch clock = Stopwatch.StartNew();
+		internal static float levelLoadTime;
+		static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+		static double lastFrameReal = -1;
+		static bool inStep;
+
+		// Thread-safe: runs work on the frame-loop thread at the next frame.
+		public static void Post(Action work)
+		{
+			if (work != null) {
+				posted.Enqueue(work);
+			}
+		}
+
+		// The builder creates a scene's root objects when Application.LoadLevel(Async) loads that name.
+		public static void RegisterScene(string name, Action build)
+		{
+			Scene.RegisterScene(name, build);
+		}
+
+		// Runs one frame: posted work, fixed steps (FixedUpdate, triggers), Start, Update, coroutines,
+		// Invoke timers, LateUpdate, end of frame, destroys, then a pending level load.
+		public static void Step()
+		{
+			if (inStep) {
+				throw new InvalidOperationException("EngineHost.Step called from inside a frame");
+			}
+			inStep = true;
+			try {
+				AdvanceClock();
+				RunPosted();
+				RunFixedSteps();
+				Lifecycle.RunStarts();
+				Lifecycle.RunMessage("Update");
+				CoroutineRunner.RunPhase(WaitKind.NextFrame);
+				Lifecycle.RunInvokes();
+				Lifecycle.RunStarts();
+				Lifecycle.RunMessage("LateUpdate");
+				CoroutineRunner.RunPhase(WaitKind.EndOfFrame);
+				Lifecycle.ProcessDestroys();
+				if (Scene.ProcessLoadDue()) {
+					levelLoadTime = Time.timeValue;
+				}
+				Lifecycle.ProcessDestroys();
+			} finally {
+				inStep = false;
+			}
+		}
+
+		// Steps frames until done() is true or timeoutSeconds of real time have passed; returns done().
+		public static bool RunUntil(Func<bool> done, float timeoutSeconds)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done()) {
+				if (watch.Elapsed.TotalSeconds >= timeoutSeconds) {
+					return done();
+				}
+				double before = clock.Elapsed.TotalSeconds;
+				Step();
+				if (Time.captureFramerate <= 0) {
+					double spent = clock.Elapsed.TotalSeconds - before;
+					if (spent < 0.001) {
+						Thread.Sleep(1);
+					}
+				}
+			}
+			return true;
+		}
+
+		// Destroys every object and clears the scene, coroutines, timers and clock (one fresh world per test).
+		public static void Reset()
+		{
+			foreach (GameObject go in Scene.AllObjects()) {
+				if (Object.IsAlive(go) && go.transform.parentTransform == null) {
+					try {
+						Lifecycle.DestroyNow(go);
+					} catch (Exception e) {
+						Debug.LogException(e);
+					}
+				}
+			}
+			Scene.Reset();
+			Lifecycle.Reset();
+			CoroutineRunner.Reset();
+			Resources.ClearCache();
+			Action ignored;
+			while (posted.TryDequeue(out ignored)) {
+			}
+			Time.timeValue = 0f;
+			Time.unscaledTimeValue = 0f;
+			Time.deltaTimeValue = 0f;
+			Time.unscaledDeltaTimeValue = 0f;
+			Time.fixedTimeValue = 0f;
+			Time.frameCountValue = 0;
+			Time.timeScale = 1f;
+			Time.captureFramerate = 0;
+			levelLoadTime = 0f;
+			lastFrameReal = -1;
+		}
+
+		static void AdvanceClock()
+		{
+			double now = clock.Elapsed.TotalSeconds;
+			float delta;
+			if (Time.captureFramerate > 0) {
+				delta = 1f / Time.captureFramerate;
+			} else {
+				delta = lastFrameReal < 0 ? 0f : (float)(now - lastFrameReal);
+				if (delta > Time.maximumDeltaTime) {
+					delta = Time.maximumDeltaTime;
+				}
+			}
+			lastFrameReal = now;
+			Time.frameCountValue++;
+			Time.unscaledDeltaTimeValue = delta;
+			Time.unscaledTimeValue += delta;
+			Time.deltaTimeValue = delta * Time.timeScale;
+			Time.timeValue += Time.deltaTimeValue;
+		}
+
+		static void RunPosted()
+		{
+			int count = posted.Count;
+			Action work;
+			for (int i = 0; i < count && posted.TryDequeue(out work); i++) {
+				try {
+					work();
+				} catch (Exception e) {
+					Debug.LogException(e);
+				}
+			}
+		}
+
+		static void RunFixedSteps()
+		{
+			float step = Time.fixedDeltaTime;
+			if (step <= 0f) {
+				return;
+			}
+			int guard = 0;
+			while (Time.fixedTimeValue + step <= Time.timeValue && guard++ < 100) {
+				Time.fixedTimeValue += step;
+				Time.inFixedStep = true;
+				try {
+					Lifecycle.RunMessage("FixedUpdate");
+					PhysicsWorld.FixedStep();
+					CoroutineRunner.RunPhase(WaitKind.FixedUpdate);
+				} finally {
+					Time.inFixedStep = false;
+				}
+			}
+			if (guard >= 100) {
+				Time.fixedTimeValue = Time.timeValue;
+			}
+		}
+	}
+}

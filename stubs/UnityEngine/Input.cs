@@ -1,0 +1,342 @@
+// UnityEngine stand-in: Input with no keyboard, mouse or touches (nothing is queued); location services report failure.
+namespace UnityEngine
+{
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Stationary = 2,
+		Ended = 3,
+		Canceled = 4
+	}
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+
+		public Vector2 position { get; set; }
+
+		public Vector2 rawPosition { get; set; }
+
+		public Vector2 deltaPosition { get; set; }
+
+		public float deltaTime { get; set; }
+
+		public int tapCount { get; set; }
+
+		public TouchPhase phase { get; set; }
+	}
+
+	public enum LocationServiceStatus
+	{
+		Stopped = 0,
+		Initializing = 1,
+		Running = 2,
+		Failed = 3
+	}
+
+	public struct LocationInfo
+	{
+		public float latitude { get; internal set; }
+
+		public float longitude { get; internal set; }
+
+		public float altitude { get; internal set; }
+
+		public float horizontalAccuracy { get; internal set; }
+
+		public float verticalAccuracy { get; internal set; }
+
+		public double timestamp { get; internal set; }
+	}
+
+	public class LocationService
+	{
+		LocationServiceStatus state = LocationServiceStatus.Stopped;
+
+		public bool isEnabledByUser
+		{
+			get { return false; }
+		}
+
+		public LocationServiceStatus status
+		{
+			get { return state; }
+		}
+
+		public LocationInfo lastData
+		{
+			get { return new LocationInfo(); }
+		}
+
+		public void Start()
+		{
+			state = LocationServiceStatus.Failed;
+		}
+
+		public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
+		{
+			Start();
+		}
+
+		public void Stop()
+		{
+			state = LocationServiceStatus.Stopped;
+		}
+	}
+
+	public static class Input
+	{
+		static readonly LocationService locationService = new LocationService();
+		static readonly Touch[] noTouches = new Touch[0];
+
+		public static LocationService location
+		{
+			get { return locationService; }
+		}
+
+		public static Touch[] touches
+		{
+			get { return noTouches; }
+		}
+
+		public static int touchCount
+		{
+			get { return 0; }
+		}
+
+		public static Touch GetTouch(int index)
+		{
+			throw new UnityException("Index out of bounds.");
+		}
+
+		public static bool multiTouchEnabled { get; set; } = true;
+
+		public static bool simulateMouseWithTouches { get; set; }
+
+		public static bool touchSupported
+		{
+			get { return false; }
+		}
+
+		public static Vector3 mousePosition
+		{
+			get { return new Vector3(0f, 0f, 0f); }
+		}
+
+		public static Vector2 mouseScrollDelta
+		{
+			get { return new Vector2(0f, 0f); }
+		}
+
+		public static bool anyKey
+		{
+			get { return false; }
+		}
+
+		public static bool anyKeyDown
+		{
+			get { return false; }
+		}
+
+		public static string inputString
+		{
+			get { return ""; }
+		}
+
+		public static bool GetKey(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetKey(string name)
+		{
+			return false;
+		}
+
+		public static bool GetKeyDown(string name)
+		{
+			return false;
+		}
+
+		public static bool GetKeyUp(string name)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButtonUp(int button)
+		{
+			return false;
+		}
+
+		public static float GetAxis(string axisName)
+		{
+			return 0f;
+		}
+
+		public static float GetAxisRaw(string axisName)
+		{
+			return 0f;
+		}
+
+		public static bool GetButton(string buttonName)
+		{
+			return false;
+		}
+
+		public static bool GetButtonDown(string buttonName)
+		{
+			return false;
+		}
+
+		public static bool GetButtonUp(string buttonName)
+		{
+			return false;
+		}
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Backspace = 8,
+		Tab = 9,
+		Clear = 12,
+		Return = 13,
+		Pause = 19,
+		Escape = 27,
+		Space = 32,
+		Exclaim = 33,
+		DoubleQuote = 34,
+		Hash = 35,
+		Dollar = 36,
+		Ampersand = 38,
+		Quote = 39,
+		LeftParen = 40,
+		RightParen = 41,
+		Asterisk = 42,
+		Plus = 43,
+		Comma = 44,
+		Minus = 45,
+		Period = 46,
+		Slash = 47,
+		Alpha0 = 48,
+		Alpha1 = 49,
+		Alpha2 = 50,
+		Alpha3 = 51,
+		Alpha4 = 52,
+		Alpha5 = 53,
+		Alpha6 = 54,
+		Alpha7 = 55,
+		Alpha8 = 56,
+		Alpha9 = 57,
+		Colon = 58,
+		Semicolon = 59,
+		Less = 60,
+		Equals = 61,
+		Greater = 62,
+		Question = 63,
+		At = 64,
+		LeftBracket = 91,
+		Backslash = 92,
+		RightBracket = 93,
+		Caret = 94,
+		Underscore = 95,
+		BackQuote = 96,
+		A = 97,
+		B = 98,
+		C = 99,
+		D = 100,
+		E = 101,
+		F = 102,
+		G = 103,
+		H = 104,
+		I = 105,
+		J = 106,
+		K = 107,
+		L = 108,
+		M = 109,
+		N = 110,
+		O = 111,
+		P = 112,
+		Q = 113,
+		R = 114,
+		S = 115,
+		T = 116,
+		U = 117,
+		V = 118,
+		W = 119,
+		X = 120,
+		Y = 121,
+		Z = 122,
+		Delete = 127,
+		Keypad0 = 256,
+		Keypad1 = 257,
+		Keypad2 = 258,
+		Keypad3 = 259,
+		Keypad4 = 260,
+		Keypad5 = 261,
+		Keypad6 = 262,
+		Keypad7 = 263,
+		Keypad8 = 264,
+		Keypad9 = 265,
+		KeypadPeriod = 266,
+		KeypadDivide = 267,
+		KeypadMultiply = 268,
+		KeypadMinus = 269,
+		KeypadPlus = 270,
+		KeypadEnter = 271,
+		KeypadEquals = 272,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+		Insert = 277,
+		Home = 278,
+		End = 279,
+		PageUp = 280,
+		PageDown = 281,
+		F1 = 282,
+		F2 = 283,
+		F3 = 284,
+		F4 = 285,
+		F5 = 286,
+		F6 = 287,
+		F7 = 288,
+		F8 = 289,
+		F9 = 290,
+		F10 = 291,
+		F11 = 292,
+		F12 = 293,
+		RightShift = 303,
+		LeftShift = 304,
+		RightControl = 305,
+		LeftControl = 306,
+		RightAlt = 307,
+		LeftAlt = 308,
+		LeftCommand = 310,
+		RightCommand = 309,
+		Mouse0 = 323,
+		Mouse1 = 324,
+		Mouse2 = 325
+	}
+}
