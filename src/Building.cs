@@ -984,7 +984,7 @@ public class Building : TileItem, ICombatEntity
             return;
         }
 
-        HUDSelectionPopup popup = Singleton<BuildingPopupManager>.Instance.AttachNewPopup<HUDSelectionPopup>(this, "SelectionPopup");
+        HUDSelectionPopup popup = Singleton<BuildingPopupManager>.Instance.AttachNewPopup<HUDSelectionPopup>(this, "SelectionPopup") as HUDSelectionPopup;
         if (popup != null)
         {
             popup.SetName(Data.template.name);

@@ -483,7 +483,7 @@ public class ConstructionController
         // Frees the map tiles before the object goes back to the pool, and then removes the
         // building from the realm data.
         TileMap.Instance.RemoveTileItemFromLocation(building.buildingTile);
-        ObjectManager.Instance.ReturnObject(building.buildingTile.gameObject, isInvalidLocation: true);
+        ObjectManager.Instance.ReturnObject(building.buildingTile.gameObject);
         PlayerDataManager.Instance.GetActiveRealm().BuildingManager.RemoveBuilding(building);
     }
 

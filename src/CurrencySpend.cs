@@ -70,16 +70,25 @@ public class CurrencySpend
   protected GameData.ResourceCurrency mCurrency;
   protected Reason mReason;
   protected Dictionary<string, string> mMetaData;
+  protected IList<GameData.ResourceCost> mCosts;
 
   public GameData.ResourceCurrency currency { get { return mCurrency; } set { mCurrency = value; } }
-  public Reason reason { get { return mReason; } }
+  public Reason reason { get { return mReason; } set { mReason = value; } }
   public Dictionary<string,string> metaData { get { return mMetaData; } }
+  public IList<GameData.ResourceCost> costs { get { return mCosts; } set { mCosts = value; } }
 
   /// <summary>
   /// Shared static instances; adding metadata to them changes them for every caller.
   /// </summary>
   public static CurrencySpend DoNotTrack = new CurrencySpend(Reason.DoNotTrack);
   public static CurrencySpend Undefined = new CurrencySpend(Reason.Undefined);
+
+  /// <summary>
+  /// An empty spend for the one who fills it (RealmController.StartAttack sets the reason and costs).
+  /// </summary>
+  public CurrencySpend() : this(Reason.Undefined)
+  {
+  }
 
   public CurrencySpend(Reason reason)
   {
@@ -107,6 +116,18 @@ public class CurrencySpend
       : this(reason, metaDataKey1, metaDataValue1, metaDataKey2, metaDataValue2)
   {
     AddMetaData(metaDataKey3, metaDataValue3.ToString());
+  }
+
+  /// <summary>
+  /// Takes the costs from the player's active realm, each never below zero.
+  /// </summary>
+  public void Spend()
+  {
+    GameData.RealmInstance data = PlayerDataManager.Instance.GetActiveRealm().data;
+    for (int i = 0; i < mCosts.Count; ++i)
+    {
+      data.SpendResource(mCosts[i].resource, mCosts[i].cost, this);
+    }
   }
 
   public void AddMetaData(string key, string value)

@@ -99,7 +99,7 @@ public class DialogManager : Singleton<DialogManager> {
       return state;
   }
 
-  public object ShowDialog(string title, string body, string button1Text, PopUpDialogBox.ButtonClicked button1Clicked, string button2Text, PopUpDialogBox.ButtonClicked button2Clicked, PopUpDialogBox.ButtonClicked cancelClicked, HUDPrefabItem.OnScalingFinished fadeFinished, bool doLocalization = true) {
+  public object ShowDialog(string title, string body, string button1Text, PopUpDialogBox.ButtonClicked button1Clicked, string button2Text, PopUpDialogBox.ButtonClicked button2Clicked, PopUpDialogBox.ButtonClicked cancelClicked = null, HUDPrefabItem.OnScalingFinished fadeFinished = null, bool doLocalization = true) {
       DialogState state     = SetupDialogInternal();
 
       state.button1Clicked  = button1Clicked;
@@ -113,7 +113,7 @@ public class DialogManager : Singleton<DialogManager> {
       return state;
   }
 
-    public object ShowDialog(string title, string body, string button1Text, string button1Style, PopUpDialogBox.ButtonClicked button1Clicked, string button2Text, string button2Style, PopUpDialogBox.ButtonClicked button2Clicked, PopUpDialogBox.ButtonClicked cancelClicked, HUDPrefabItem.OnScalingFinished fadeFinished, bool doLocalization = true, bool showCloseButton= true)
+    public object ShowDialog(string title, string body, string button1Text, string button1Style, PopUpDialogBox.ButtonClicked button1Clicked, string button2Text, string button2Style, PopUpDialogBox.ButtonClicked button2Clicked, PopUpDialogBox.ButtonClicked cancelClicked, HUDPrefabItem.OnScalingFinished fadeFinished = null, bool doLocalization = true, bool showCloseButton= true)
     {
         DialogState state = SetupDialogInternal();
 
@@ -150,7 +150,7 @@ public class DialogManager : Singleton<DialogManager> {
         return state;
     }
 
-  public object ShowSpecialDialog(SpecialPopupDialogBox dialogPrefab, string title, string body, string buttonText, PopUpDialogBox.ButtonClicked buttonClicked, PopUpDialogBox.ButtonClicked cancelClicked, HUDPrefabItem.OnScalingFinished fadeFinished, bool doLocalization = true) {
+  public object ShowSpecialDialog(SpecialPopupDialogBox dialogPrefab, string title, string body, string buttonText, PopUpDialogBox.ButtonClicked buttonClicked, PopUpDialogBox.ButtonClicked cancelClicked = null, HUDPrefabItem.OnScalingFinished fadeFinished = null, bool doLocalization = true) {
       DialogState state   = SetupDialogInternal(dialogPrefab);
 
       state.button1Clicked  = buttonClicked;

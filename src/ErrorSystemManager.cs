@@ -221,7 +221,7 @@ public class ErrorSystemManager : Singleton<ErrorSystemManager>
 		NGUITools.SetActive(updateDialog.gameObject , true);
 	}
 	
-	public void ShowActionAcknowledgementDialog( string title, string message, string buttonTxt, AckButtonClicked callback, bool useSystemDialog = false)
+	public void ShowActionAcknowledgementDialog( string title, string message, string buttonTxt, AckButtonClicked callback = null, bool useSystemDialog = false)
 	{
 		if(IsBlockingDialogActive)
 		{

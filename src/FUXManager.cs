@@ -496,7 +496,7 @@ public class FUXManager : Singleton<FUXManager>
     /// Each call reports seconds since the previous report, using integer division, so 2999 ms
     /// reports as 2.
     /// </summary>
-    public void RecordBISection(FUXStepCompleteEventArgs.Step fuxBIStep, bool isSkipped, bool isFactionReselect = false, string factionPicked = null, string healAllClicked = null, string factionConfirmYesNo = null)
+    public void RecordBISection(FUXStepCompleteEventArgs.Step fuxBIStep, bool isSkipped = false, bool isFactionReselect = false, string factionPicked = null, string healAllClicked = null, string factionConfirmYesNo = null)
     {
         // Do not send BI when going to the reselect invisible tutorial task.
         if (isFactionReselect)

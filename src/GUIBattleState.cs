@@ -154,7 +154,7 @@ public class GUIBattleState : Singleton<GUIBattleState>
 		}
 	}
 
-	public void Pause(bool pause)
+	public void Pause(bool pause = true)
 	{
 		this.paused = pause;
 	}

@@ -208,7 +208,7 @@ public class GUILeaderboardCard : GUILeaderboardCardBase
 			return;
 		}
 		
-		Matchmaking.AttackRealm(realmId, playerName, attackButton, this, doShieldTest: false, hideTooltip: true);
+		Matchmaking.AttackRealm(realmId, playerName, attackButton, this, isFromLeaderboard: true, doShieldTest: false, hideTooltip: true);
 	}
 
 	private bool CanAttackRealm()

@@ -240,7 +240,7 @@ public class GUIWarbandBattlebar : Singleton<GUIWarbandBattlebar>
 		selected = first;
 	}
 	
-	public void OnClickWarbandButton(object btn, System.EventArgs args)
+	public void OnClickWarbandButton(object btn, System.EventArgs args = null)
 	{
 		GUIUnitCard card = btn as GUIUnitCard;
 		card.IsSelected = true;

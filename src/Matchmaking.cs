@@ -33,16 +33,16 @@ public static class Matchmaking
 	/// The coroutine runs on owner, so it stops if owner is destroyed or disabled before the lookup
 	/// completes.
 	/// </summary>
-	public static void AttackRealm(string victimRealmId, string victimPlayerName, UIButton attackBtn, ELNERO_MonoBehaviour owner, bool isRevenge = false, bool isFromLeaderboard = false)
+	public static void AttackRealm(string victimRealmId, string victimPlayerName, UIButton attackBtn, ELNERO_MonoBehaviour owner, bool isRevenge = false, bool isFromLeaderboard = false, bool doShieldTest = true, bool hideTooltip = false)
 	{
-		owner.StartCoroutine(TryAttackRealm(victimRealmId, victimPlayerName, attackBtn, owner, isRevenge, isFromLeaderboard));
+		owner.StartCoroutine(TryAttackRealm(victimRealmId, victimPlayerName, attackBtn, owner, isRevenge, isFromLeaderboard, doShieldTest));
 	}
 	
 	/// <summary>
 	/// Spends the attack cost up front, looks up the defender, and either enters battle or aborts
 	/// the attack through RealmController so the cost is returned.
 	/// </summary>
-	private static IEnumerator TryAttackRealm(string defenderRealmId, string defenderPlayerName, UIButton attackBtn, ELNERO_MonoBehaviour owner, bool isRevenge = false, bool isFromLeaderboard = false)
+	private static IEnumerator TryAttackRealm(string defenderRealmId, string defenderPlayerName, UIButton attackBtn, ELNERO_MonoBehaviour owner, bool isRevenge = false, bool isFromLeaderboard = false, bool doShieldTest = true)
 	{
 		Realm playerRealm = null;
 		IList<UnitInstance> unitsToReturn = null;
@@ -108,7 +108,7 @@ public static class Matchmaking
 					// returned.
 					defenderRealm.data.playerName = defenderPlayerName;
 					
-					AttackAvailability attackAvailablity = GetAttackAvailablity( realmLookup.response, isRevenge, isFromLeaderboard );
+					AttackAvailability attackAvailablity = GetAttackAvailablity( realmLookup.response, isRevenge, isFromLeaderboard, doShieldTest );
 					
 					if ( attackAvailablity == AttackAvailability.Restricted )
 					{
@@ -444,7 +444,7 @@ public static class Matchmaking
 	/// Works out whether the defender can be attacked now; lock, then shield, then the defender
 	/// being online are checked in that order.
 	/// </summary>
-	private static AttackAvailability GetAttackAvailablity( RealmDataEventArgs args, bool isRevenge, bool isFromLeaderboard )
+	private static AttackAvailability GetAttackAvailablity( RealmDataEventArgs args, bool isRevenge, bool isFromLeaderboard, bool doShieldTest = true )
 	{
 		Realm realm = args.realm;
 		
@@ -465,7 +465,7 @@ public static class Matchmaking
 			return AttackAvailability.DefenderLocked;
 		}
 		
-		if ( realm.data.shieldExpiry > ServerTime.ServerNow )
+		if ( doShieldTest && realm.data.shieldExpiry > ServerTime.ServerNow )
 		{
 			return AttackAvailability.DefenderShielded;	
 		}

@@ -298,7 +298,7 @@ public class IAPManager : ELNERO_MonoBehaviour {
 		string title, msg;
 		title = LanguageManager.TryAndGetLocString("errdialog.purchase.inprogress.title","Please Wait!");
 		msg = LanguageManager.TryAndGetLocString("errdialog.purchase.inprogress.msg","Your purchase is being processed.  Please wait.");
-		ErrorSystemManager.Instance.ShowInProgressDialog(title, msg, showBackground:false);
+		ErrorSystemManager.Instance.ShowInProgressDialog(title, msg, false);
 
 		debug("PerformPurchase of {0}", item.id);
 		// Sequence numbers are taken even for attempts that fail validation below.

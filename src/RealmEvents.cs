@@ -316,7 +316,7 @@ public class LoginCompleteEventArg : EventArgs
 	public GamePlatform platform;
 	public string errorReason;
 	
-	public LoginCompleteEventArg(bool success, GamePlatform platform, string err) : base()
+	public LoginCompleteEventArg(bool success, GamePlatform platform, string err = null) : base()
 	{
 		this.success = success;
 		this.platform = platform;

@@ -209,8 +209,7 @@ public class ReplayViewController : ELNERO_MonoBehaviour
             var dialog = Singleton<ErrorSystemManager>.Instance.ShowAcknowledgementDialog(
                 title: errorTitle,
                 message: errorMessage,
-                dismissLabel: errorButton,
-                allowsEmailLog: false
+                buttonTxt: errorButton
             );
             // The dialog is an enumerator driven here by hand, one step per frame, until it is
             // dismissed.

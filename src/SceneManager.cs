@@ -38,6 +38,12 @@ public class SceneManager : ELNERO_MonoBehaviour {
     public int newRealmSlotNumber = 1;
     public bool canAttackTargetRealm = false;
 
+    // The player's own realm, the one an attack starts from.
+    public Realm MyRealm
+    {
+        get { return PlayerDataManager.Instance.GetActiveRealm(); }
+    }
+
     public static SceneManager Instance
     {
         get

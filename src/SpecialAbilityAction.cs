@@ -29,7 +29,7 @@ public class SpecialAbilityAction : BattleAction
             ELNERO_List<Ability> abilitiesByCooldown = new ELNERO_List<Ability>();
             for(int i = 0; i < unit.Abilities.Length; ++i)
             {
-                if(unit.Abilities[i].Type != AbilityData.AbilityType.attack 
+                if(unit.Abilities[i].Type != Ability.AbilityType.Damage 
                    && unit.Abilities[i].IsReady())
                 {
                     abilitiesByCooldown.Add(unit.Abilities[i]);

@@ -1298,7 +1298,7 @@ public class TileMap : Singleton<TileMap>
 	{
 		return GetWorldPosFromTileLoc((int)tileLoc.x, (int)tileLoc.y, 0);
 	}
-	public Vector3 GetWorldPosFromTileLoc(int tileX, int tileY, float zCoord)
+	public Vector3 GetWorldPosFromTileLoc(int tileX, int tileY, float zCoord = 0)
 	{
 		float worldX = tileMapUnitPosTopX + ( (tileX - tileY) * (tileUnitSizeWidth / 2) );
 		float worldY = tileMapUnitPosTopY - (tileUnitSizeHeight + ( (tileX + tileY) * (tileUnitSizeHeight / 2) ) );

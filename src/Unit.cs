@@ -536,7 +536,7 @@ public class Unit : PathMoveableGroundUnit, ICombatEntity, IComparable<Unit>
 		}
 	}
 	
-	public void Hit(int damage, ICombatEntity aggressor)
+	public void Hit(int damage, ICombatEntity aggressor = null)
 	{
 		// Damage is ignored once the unit is dead or the battle has ended, so Die runs at most
 		// once per death through hits.

@@ -149,7 +149,7 @@ namespace GameData
                 {
                     // Only barracks or bastion buildings gain from recruiting-time buffs. Other
                     // buff types are skipped.
-                    if(building.template.HasAnyTag(new string[] { "barracks", "bastion" }) && buffs[i].BuffType == BuffBuildingTemplate.EBuffType.ReductionOfRectutingTime)
+                    if(building.template.HasAnyTag(new string[] { "barracks", "bastion" }) && buffs[i].BuffType == BuffBuildingType.UNIT_BUILD)
                     {
                         timeDiscount += GetTimeDiscount(buffs[i]);
                     }
@@ -165,7 +165,7 @@ namespace GameData
         /// </summary>
         public float GetTimeDiscount(BuffBuildingManager.BuffData buff)
         {
-            if (buff.BuffType != BuffBuildingTemplate.EBuffType.ReductionOfRectutingTime)
+            if (buff.BuffType != BuffBuildingType.UNIT_BUILD)
             {
                 return 0f;
             }

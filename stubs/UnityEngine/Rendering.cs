@@ -223,6 +223,17 @@ namespace UnityEngine
 			return (Color[])pixels.Clone();
 		}
 
+		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+		{
+			Color[] block = new Color[Math.Max(0, blockWidth) * Math.Max(0, blockHeight)];
+			for (int row = 0; row < blockHeight; row++) {
+				for (int col = 0; col < blockWidth; col++) {
+					block[row * blockWidth + col] = GetPixel(x + col, y + row);
+				}
+			}
+			return block;
+		}
+
 		public Color32[] GetPixels32()
 		{
 			Color32[] result = new Color32[pixels.Length];

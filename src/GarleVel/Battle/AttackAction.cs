@@ -485,7 +485,7 @@ namespace GarleVel.Battle
 
                     for(int i = 0; i < unit.Abilities.Length; ++i)
                     {
-                        if(unit.Abilities[i].Type == AbilityData.AbilityType.attack && unit.Abilities[i].IsReady())
+                        if(unit.Abilities[i].Type == Ability.AbilityType.Damage && unit.Abilities[i].IsReady())
                         {
                             availableAbilities.Add(unit.Abilities[i]);
                         }

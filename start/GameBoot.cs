@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using GameData;
+using GameServerStandIn;
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// Unity's part of a run: the game-server stand-in on a free loopback port with the game's server setting pointing
+	/// at it, the device's cached content, the registered scenes, and the frame loop from scene 0 to the home realm.
+	/// </summary>
+	public class GameBoot : IDisposable
+	{
+		private readonly StandInServer server = new StandInServer();
+		private readonly Dictionary<LoadStep, StepStatus> stepStatus = new Dictionary<LoadStep, StepStatus>();
+		private string sceneName;
+		private GameStates gameState;
+
+		public StandInServer Server
+		{
+			get { return server; }
+		}
+
+		/// <summary>Step and state changes, one line each.</summary>
+		public Action<string> Report = delegate { };
+
+		public void Start()
+		{
+			server.Start();
+			Environment.SetEnvironmentVariable("GAME_SERVER", server.HostAndPort);
+			SeedCachedContent();
+			GameScenes.Register();
+			Application.LoadLevel("PreSpashScreen");
+		}
+
+		/// <summary>
+		/// The CDN serves manifests and quest maps only over https, which the local stand-in does not speak; the device
+		/// therefore starts with them cached for the server's content version (empty manifests: no asset bundles), the
+		/// way the AssetManager and ResourceManager setup steps store them after a download.
+		/// </summary>
+		private void SeedCachedContent()
+		{
+			string content = server.State.ContentVersion;
+			PlayerPrefs.SetInt("AssetManager.LastVersion", new GameVersionInfo(server.State.CurrentClientVersion, server.State.MinimumClientVersion, content).ContentVersionInt);
+			PlayerPrefs.SetString("AssetManager.AssetManifest", string.Empty);
+			PlayerPrefs.SetString("AssetManager.PrefabManifest", string.Empty);
+			PlayerPrefs.SetString("CurQuestMapVersion", content);
+			PlayerPrefs.Save();
+		}
+
+		/// <summary>True once RealmView shows the player's realm in tilemap_base_building and the scene switch is over.</summary>
+		public static bool AtHomeRealm()
+		{
+			return GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_base_building
+				&& SceneManager.Instance.CurrentGameScene == GameScene.RealmView && !SceneManager.Instance.ActivelySwitchingScenes;
+		}
+
+		/// <summary>Runs frames until the home realm is reached or the time is up; reports each change on the way.</summary>
+		public bool RunToHomeRealm(float timeoutSeconds)
+		{
+			return EngineHost.RunUntil(() => {
+				Watch();
+				return AtHomeRealm();
+			}, timeoutSeconds);
+		}
+
+		private void Watch()
+		{
+			if (Application.loadedLevelName != sceneName) {
+				sceneName = Application.loadedLevelName;
+				Report("scene " + sceneName);
+			}
+			foreach (LoadStep step in UnityEngine.Object.FindObjectsOfType<LoadStep>()) {
+				StepStatus last;
+				if (stepStatus.TryGetValue(step, out last) ? last != step.Status : step.Status != StepStatus.NOT_STARTED) {
+					stepStatus[step] = step.Status;
+					Report("step " + step.StepName() + ": " + step.Status);
+				}
+			}
+			if (GameManager.Exists() && GameManager.Instance.CurrentState != gameState) {
+				gameState = GameManager.Instance.CurrentState;
+				Report("game state " + gameState);
+			}
+		}
+
+		public void Dispose()
+		{
+			server.Dispose();
+			Environment.SetEnvironmentVariable("GAME_SERVER", null);
+		}
+	}
+}

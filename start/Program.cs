@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// `dotnet run --project start`: boots the game from its first scene against the game-server stand-in and says when
+	/// the home realm is reached (exit 0), or stops after the time limit (exit 1).
+	/// </summary>
+	public static class Program
+	{
+		private const float TIMEOUT_SECONDS = 120f;
+
+		public static int Main()
+		{
+			// A fresh device each run: its player prefs and player.info live in their own folder.
+			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH"))) {
+				string device = Path.Combine(Path.GetTempPath(), "game-device-" + Guid.NewGuid().ToString("N"));
+				Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", device);
+			}
+			using (GameBoot boot = new GameBoot()) {
+				boot.Report = line => Console.WriteLine("[start] " + line);
+				boot.Start();
+				Console.WriteLine("[start] game-server stand-in on " + boot.Server.HostAndPort);
+				if (boot.RunToHomeRealm(TIMEOUT_SECONDS)) {
+					Console.WriteLine("[start] home realm reached: tilemap_base_building, " + TileMap.Instance.ParentBuildings.childCount + " buildings on the tile map");
+					return 0;
+				}
+				Console.WriteLine("[start] home realm not reached after " + TIMEOUT_SECONDS + " s");
+				return 1;
+			}
+		}
+	}
+}

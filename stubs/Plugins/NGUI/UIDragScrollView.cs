@@ -1,0 +1,22 @@
+// NGUI stand-in: UIDragScrollView passes presses and drags on its object to the scroll view.
+using UnityEngine;
+
+public class UIDragScrollView : MonoBehaviour
+{
+	public UIScrollView scrollView;
+
+	void Start()
+	{
+		if (scrollView == null) scrollView = NGUITools.FindInParents<UIScrollView>(transform);
+	}
+
+	void OnPress(bool pressed)
+	{
+		if (scrollView != null && enabled && NGUITools.GetActive(gameObject)) scrollView.Press(pressed);
+	}
+
+	void OnDrag(Vector2 delta)
+	{
+		if (scrollView != null && NGUITools.GetActive(this)) scrollView.Drag();
+	}
+}

@@ -1,0 +1,26 @@
+// Prime31 Google Cloud Messaging stand-in: there is no push service, so registration fails.
+using System;
+
+namespace Prime31
+{
+	public static class GoogleCloudMessaging
+	{
+		public static void register(string gcmSenderId)
+		{
+			UnityEngine.EngineHost.Post(() => GoogleCloudMessagingManager.raiseRegistrationFailed("Push service is not available"));
+		}
+	}
+
+	public static class GoogleCloudMessagingManager
+	{
+		public static event Action<string> registrationSucceededEvent;
+		public static event Action<string> registrationFailedEvent;
+
+		internal static void raiseRegistrationFailed(string error)
+		{
+			if (registrationFailedEvent != null) {
+				registrationFailedEvent(error);
+			}
+		}
+	}
+}
