@@ -22,7 +22,7 @@ namespace GameServerStandIn
 		public JsonArray Achievements = new JsonArray();
 	}
 
-	public class ServerState
+	public partial class ServerState
 	{
 		// The game's error codes for a lost and an expired session.
 		public const int SESSION_NOT_FOUND = 102;

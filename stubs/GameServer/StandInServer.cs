@@ -156,7 +156,15 @@ namespace GameServerStandIn
 			} else if (method == "POST" && endpoint == "/realm/create") {
 				answer = state.CreateRealm(player, ParseObject(body), now, out failure);
 			} else {
-				return Reply.Error(404, 0, "No such endpoint: " + method + " " + endpoint);
+				Func<EndpointCall, JsonObject> feature = state.FindEndpoint(method, endpoint);
+				if (feature == null) {
+					return Reply.Error(404, 0, "No such endpoint: " + method + " " + endpoint);
+				}
+				EndpointCall call = new EndpointCall { Player = player, Path = endpoint, Query = query, Body = ParseObject(body), Now = now };
+				answer = feature(call);
+				if (call.Failure != null) {
+					return Reply.Error(call.FailureStatus, call.FailureCode, call.Failure);
+				}
 			}
 			if (failure != null) {
 				return Reply.Error(400, 0, failure);

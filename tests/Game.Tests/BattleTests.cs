@@ -84,9 +84,10 @@ public class BattleTests
 	{
 		EngineHost.Reset();
 		Dispatcher.Reset();
-		new GameObject("Tweakables").AddComponent<Tweakables>();
+		// The game's own switch for reading templates from src/GameData/Templates.
+		new GameObject("Tweakables").AddComponent<Tweakables>().Gameplay.downloadGameContent = false;
 		ResourceManager.Instance.LoadTemplateDatabase();
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.BUILDING, Parse(ExtraBuildings));
+		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Building, Parse(ExtraBuildings));
 
 		tk2dSpriteAnimation clips = Clips();
 		GameObject unitPrefab = Prefab<Unit>("EmptyUnit", clips);
@@ -138,13 +139,18 @@ public class BattleTests
 		gameManager.ChangeGameState(GameStates.tilemap_battle_attack, defender);
 		Assert.True(EngineHost.RunUntil(() => gameManager.CurrentState == GameStates.tilemap_battle_attack, 5));
 
+		// The map load of GameManager.LoadTileMapData, after the basemap: path grid, the defender's
+		// buildings under their hidden parent, then both sides' units and the deploy area.
+		PathFinder2D.Instance.InitFromTileMap();
+		tileMap.ParentBuildings.gameObject.SetActive(false);
 		levelLoader.CreateBuildingsForRealm(defender, Team.Enemy);
 		levelLoader.CreateUnitsForRealm(defender, Team.Enemy);
+		tileMap.ParentBuildings.gameObject.SetActive(true);
 		levelLoader.CreateUnitsForRealm(attacker, Team.Player);
 		tileMap.CalculateValidDeployment();
 		EngineHost.Step();
 
-		Warband warband = battle.GetPlayerWarbands()[0];
+		Warband warband = new List<Warband>(battle.PlayerTeamWarbands.Values)[0];
 		warband.Deploy(new Vector2(4, 4), false, false);
 		battle.StartCombat();
 		Building stronghold = (Building)defender.data.buildingInstances[0].buildingTile;
