@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using GarleVel.Utils;
 
 /// <summary>
 /// Dialog with three mutually exclusive button layouts: one text button (group 1), two styled

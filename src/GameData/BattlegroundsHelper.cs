@@ -372,7 +372,7 @@ namespace GameData
 			return result;
         }
 
-		public static Color BarColourForFaction(Faction f)
+		public static Color BarColourForFaction(this Faction f)
 		{
 			switch(f)
 			{

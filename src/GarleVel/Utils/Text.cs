@@ -76,7 +76,7 @@ namespace GarleVel.Utils
         /// <summary>
         /// Example: 1234567 gives "1 234 567".
         /// </summary>
-        public static string FormatInteger(int value, string groupSeparator = " ")
+        public static string FormatInteger(this int value, string groupSeparator = " ")
         {
             nfi.NumberGroupSeparator = groupSeparator;
             nfi.NumberDecimalDigits = 0;

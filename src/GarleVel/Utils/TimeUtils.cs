@@ -15,7 +15,7 @@ namespace GarleVel.Utils
             return TimeDurationToString(seconds, string.Empty);
         }
 
-        public static string TimeDurationToString(int seconds, string separator)
+        public static string TimeDurationToString(this int seconds, string separator)
         {
             return TimeDurationToString(seconds, separator, "time.instant");
         }
