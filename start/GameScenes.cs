@@ -163,21 +163,24 @@ namespace GameStart
 
 			GameObject objects = Child(root, "ObjectManager");
 			ObjectManager objectManager = objects.AddComponent<ObjectManager>();
-			objectManager.PooledObjectPrefabSources = new List<PooledObjectSource> { Prefab<Building>(objects, "EmptyBuilding") };
+			objectManager.PooledObjectPrefabSources = new List<PooledObjectSource> { BuildingPrefab(objects, "EmptyBuilding") };
 
 			Child(root, "BaseBuildingManager").AddComponent<BaseBuildingManager>();
 			root.SetActive(true);
 		}
 
 		/// <summary>
-		/// A prefab kept in the scene as an inactive template (ObjectManager pools copies of it), named as the
-		/// templates' "prefab" key names it.
+		/// The building prefab the templates name ("EmptyBuilding"), kept in the scene as an inactive template that
+		/// ObjectManager pools copies of: a Building with its main sprite.
 		/// </summary>
-		private static PooledObjectSource Prefab<T>(GameObject parent, string name) where T : Component
+		private static PooledObjectSource BuildingPrefab(GameObject parent, string name)
 		{
 			GameObject prefab = Child(parent, name);
 			prefab.SetActive(false);
-			prefab.AddComponent<T>();
+			prefab.AddComponent<Building>();
+			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
+			sprite.AddComponent<tk2dSprite>();
+			sprite.AddComponent<ELNERO_Sprite>();
 			return prefab.AddComponent<PooledObjectSource>();
 		}
 

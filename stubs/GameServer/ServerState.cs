@@ -36,6 +36,7 @@ namespace GameServerStandIn
 		public string ContentVersion = "1.0.0";
 		public string GameDataVersion = "1.0.0";
 		public string StoreId = "default";
+		private readonly DateTime storeOpened = DateTime.UtcNow.Date;
 
 		private readonly Dictionary<string, PlayerRecord> players = new Dictionary<string, PlayerRecord>();
 		private readonly Dictionary<string, string> playerByIdentity = new Dictionary<string, string>();
@@ -167,9 +168,32 @@ namespace GameServerStandIn
 			return new JsonObject { ["store"] = Store() };
 		}
 
+		/// <summary>The store runs in weekly windows starting at midnight UTC of the day the server started.</summary>
 		private JsonObject Store()
 		{
-			return new JsonObject { ["id"] = StoreId, ["enabled"] = true, ["inventory"] = new JsonArray() };
+			DateTime opened = storeOpened;
+			while (opened.AddDays(7) <= DateTime.UtcNow) {
+				opened = opened.AddDays(7);
+			}
+			JsonObject schedule = new JsonObject { ["startDate"] = PacificTime(opened), ["endDate"] = PacificTime(opened.AddDays(7)) };
+			return new JsonObject {
+				["id"] = StoreId,
+				["enabled"] = true,
+				["rules"] = new JsonObject { ["schedule"] = schedule },
+				["inventory"] = new JsonArray()
+			};
+		}
+
+		// Store schedules are written in Pacific wall-clock time ("yyyy-MM-dd HH:mm"), as the client reads them.
+		private static string PacificTime(DateTime utc)
+		{
+			DateTime local = utc;
+			try {
+				local = TimeZoneInfo.ConvertTimeFromUtc(utc, TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles"));
+			} catch (TimeZoneNotFoundException) {
+				// Without time-zone data the client cannot convert either and reads the times as UTC.
+			}
+			return local.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>POST /player/stats {statsMap}: the posted counters replace the account's values of the same keys.</summary>

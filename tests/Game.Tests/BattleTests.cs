@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using GameData;
 using GarleVel.Battle;
 using GarleVel.Realm;
@@ -9,12 +10,6 @@ using Xunit;
 [Collection("Engine")]
 public class BattleTests
 {
-	// A weak stronghold and a shooting tower for the defender, on top of the shipped human templates.
-	const string ExtraBuildings = @"{
-  'test_stronghold': {'id':'test_stronghold','faction':'HUMANS','tags':['stronghold'],'shop':'NONE','buildCost':[],'repairRate':0,'buildLimits':{'1':1},
-   'attrsByLevel':[{'level':1,'upgradeCosts':[],'combatStats':{'maxHitPoints':40,'targetElevation':'None','speed':0,'minRange':0},
-     'storageCapacity':{'gold':1000,'ironite':1000,'units':0}}]}}";
-
 	static IDictionary<string, object> Parse(string json)
 	{
 		return Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>;
@@ -72,6 +67,14 @@ public class BattleTests
 		return prefab;
 	}
 
+	// A prefab that is only a sprite (icons, markers).
+	static void SpritePrefab(string name)
+	{
+		GameObject sprite = Child((GameObject)Resources.Load(name), "sprite");
+		sprite.AddComponent<tk2dSprite>();
+		sprite.AddComponent<ELNERO_Sprite>();
+	}
+
 	static Realm MakeRealm(string json)
 	{
 		Realm realm = new Realm();
@@ -79,21 +82,115 @@ public class BattleTests
 		return realm;
 	}
 
-	[Fact]
-	public void KnightDestroysTheDefenderStronghold()
+	// A game server that answers each request at once with the reply the test gives.
+	private class AnsweringServer : GameServer
+	{
+		public Dictionary<string, object> reply;
+		public List<string> endpoints = new List<string>();
+
+		public override Session ActiveSession { get { return null; } }
+		public override void SetSession(Session session) { }
+
+		public override void Send(ServerRequest request)
+		{
+			endpoints.Add(request.GetServerRequestArgs().endpoint);
+			request.SetResponse(200, reply);
+		}
+	}
+
+	public BattleTests()
 	{
 		EngineHost.Reset();
 		Dispatcher.Reset();
 		// The game's own switch for reading templates from src/GameData/Templates.
 		new GameObject("Tweakables").AddComponent<Tweakables>().Gameplay.downloadGameContent = false;
 		ResourceManager.Instance.LoadTemplateDatabase();
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Building, Parse(ExtraBuildings));
+	}
 
+	// The player's home realm: a stronghold (its level prices the match), a barracks with one
+	// knight, 400 gold and a running shield.
+	static Realm PlayerRealm()
+	{
+		Realm attacker = MakeRealm(@"{'id':'attacker_realm','tId':'human_standard_player_realm','faction':'HUMANS','level':3,'shieldExpiry':1900000000000,
+ 'resources':{'gold':400,'ironite':0},
+ 'buildings':[{'id':'b0','tId':'hum_stronghold','lvl':1,'x':14,'y':14,'status':'OPERATING','bm':'NONE'},
+              {'id':'b1','tId':'hum_barracks','lvl':1,'x':2,'y':2,'status':'OPERATING','bm':'NONE'}],
+ 'units':[{'id':'u1','tId':'hum_knight','lvl':1,'loc':'b1'}]}");
+		PlayerDataManager.Instance.AddRealm(attacker);
+		PlayerDataManager.Instance.SetActiveRealm(attacker);
+		return attacker;
+	}
+
+	// Another player's realm: a stronghold over 400 gold.
+	const string DefenderJson = @"{'id':'defender_realm','tId':'human_standard_player_realm','faction':'HUMANS','playerId':'p2','level':3,'score':100,
+ 'resources':{'gold':400,'ironite':0},
+ 'buildings':[{'id':'d1','tId':'hum_stronghold','lvl':1,'x':9,'y':9,'status':'OPERATING','bm':'NONE'}]}";
+
+	[Fact]
+	public void ShieldedRealmRefusesAMatchAttackAndRefundsButATargetAttackGoesToBattle()
+	{
+		AnsweringServer server = new AnsweringServer();
+		typeof(NetworkManager).GetField("gameServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(NetworkManager.Instance, server);
+		IDictionary<string, object> defender = Parse(DefenderJson);
+		defender["shieldExpiry"] = 1900000000000L;
+		server.reply = new Dictionary<string, object> { { "realm", defender }, { "isAttackable", true } };
+
+		// The error dialogs of the scene, hidden until shown.
+		ErrorSystemManager errors = new GameObject("ErrorSystem").AddComponent<ErrorSystemManager>();
+		errors.restartDialog = Child(errors.gameObject, "restart").AddComponent<GameRestartDialog>();
+		errors.purchaseFailureDialog = Child(errors.gameObject, "purchase").AddComponent<PurchaseFailureDialog>();
+		errors.downloadFailedDialogue = Child(errors.gameObject, "download").AddComponent<DownloadFailedDialog>();
+		GameObject underAttack = Child(errors.gameObject, "underAttack");
+		underAttack.SetActive(false);
+		errors.underAttackDialog = underAttack.AddComponent<UnderAttackDialog>();
+		GameObject ack = Child(errors.gameObject, "ack");
+		ack.SetActive(false);
+		errors.actionAckDialog = ack.AddComponent<ActionAckDialog>();
+		errors.actionAckDialog.titleLabel = Child(ack, "title").AddComponent<ELNERO_UILabel>();
+		errors.actionAckDialog.bodyLabel = Child(ack, "body").AddComponent<ELNERO_UILabel>();
+		errors.actionAckDialog.buttonLabel = Child(ack, "button").AddComponent<ELNERO_UILabel>();
+
+		Realm attacker = PlayerRealm();
+		List<int> goldBalances = new List<int>();
+		Dispatcher.Subscribe<CurrencyBalanceChangeEventArg>((sender, args) => goldBalances.Add(args.newBalance));
+		UIButton attackButton = new GameObject("attack").AddComponent<UIButton>();
+
+		Matchmaking.AttackRealm("defender_realm", "Bob", attackButton, errors);
+		EngineHost.Step();
+		EngineHost.Step();
+
+		// The match cost of a level 1 stronghold was paid, then handed back on the refusal, and
+		// the attacker has its shield again.
+		Assert.Equal(new List<string> { "/realm/defender_realm/?lock=1" }, server.endpoints);
+		Assert.Equal(new List<int> { 300, 400 }, goldBalances);
+		Assert.Equal(Localization.Get("errdialog.attack.shield.title"), errors.actionAckDialog.titleLabel.text);
+		Assert.True(attacker.data.shieldExpiry > ServerTime.ServerNow);
+
+		// A leaderboard target attack, as the leaderboard card makes it, skips the shield test and
+		// goes to battle: the cost stays paid and the attacker's own shield is gone.
+		Matchmaking.AttackRealm("defender_realm", "Bob", attackButton, errors, isFromLeaderboard: true, doShieldTest: false, hideTooltip: true);
+		EngineHost.Step();
+		EngineHost.Step();
+		Assert.Equal(new List<int> { 300, 400, 300 }, goldBalances);
+		Assert.Equal(BattleTrigger.Leaderboard, SceneManager.Instance.BattleTrigger);
+		Assert.Equal("defender_realm", SceneManager.Instance.TargetBattleRealm.id);
+		Assert.False(attacker.data.shieldExpiry > ServerTime.ServerNow);
+	}
+
+	[Fact]
+	public void KnightDestroysTheDefenderStronghold()
+	{
 		tk2dSpriteAnimation clips = Clips();
 		GameObject unitPrefab = Prefab<Unit>("EmptyUnit", clips);
 		unitPrefab.AddComponent<UnitAISystem>();
 		GameObject buildingPrefab = Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips);
 		buildingPrefab.AddComponent<BuildingController>();
+		SpritePrefab("WarbandIcon");
+		foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
+			((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
+		}
+		GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
+		healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
 
 		// The scene's battle objects: the tile map with its layers, the path finder, the battle
 		// manager, the game's data loader with its factories, and the object pools.
@@ -115,6 +212,10 @@ public class BattleTests
 		tileMap.baseGridUnitSizeHeight = 15;
 		new GameObject("PathFinder").AddComponent<PathFinder2D>();
 		new GameObject("ObjectManager").AddComponent<ObjectManager>();
+		// Input is there, with no state controller and switched off: nobody touches the screen.
+		new GameObject("InputManager").AddComponent<InputManager>().enabled = false;
+		HUDManager hud = new GameObject("HUDManager").AddComponent<HUDManager>();
+		hud.Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 		GameObject managers = new GameObject("GameManager");
 		GameObject loaders = Child(managers, "GameDataLoader");
 		loaders.AddComponent<GameDataLoader>();
@@ -124,16 +225,12 @@ public class BattleTests
 		levelLoader.isMainDataLoader = true;
 		GameManager gameManager = managers.AddComponent<GameManager>();
 		BattleManager battle = new GameObject("BattleManager").AddComponent<BattleManager>();
+		new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
 
-		Realm attacker = MakeRealm(@"{'id':'attacker_realm','tId':'human_standard_player_realm','faction':'HUMANS','level':3,'resources':{'gold':500,'ironite':0},
- 'buildings':[{'id':'b1','tId':'hum_barracks','lvl':1,'x':2,'y':2,'status':'OPERATING','bm':'NONE'}],
- 'units':[{'id':'u1','tId':'hum_knight','lvl':1,'loc':'b1'}]}");
-		Realm defender = MakeRealm(@"{'id':'defender_realm','tId':'human_standard_player_realm','faction':'HUMANS','playerId':'p2','level':3,'score':100,
- 'resources':{'gold':400,'ironite':0},
- 'buildings':[{'id':'d1','tId':'test_stronghold','lvl':1,'x':20,'y':20,'status':'OPERATING','bm':'NONE'}]}");
-		PlayerDataManager.Instance.AddRealm(attacker);
-		PlayerDataManager.Instance.SetActiveRealm(attacker);
+		Realm attacker = PlayerRealm();
+		Realm defender = MakeRealm(DefenderJson);
 
+		// A fixed 30 frames a second; the first frame lays out the tile map (TileMap.Start).
 		Time.captureFramerate = 30;
 		EngineHost.Step();
 		gameManager.ChangeGameState(GameStates.tilemap_battle_attack, defender);
@@ -155,6 +252,25 @@ public class BattleTests
 		battle.StartCombat();
 		Building stronghold = (Building)defender.data.buildingInstances[0].buildingTile;
 		Assert.True(EngineHost.RunUntil(() => !stronghold.IsAlive(), 60));
-		Assert.Equal(3, battle.BattleStarCount);
+
+		// Every hit paid out loot in proportion to the damage, taken from the defender's stock.
+		Assert.True(battle.GoldLooted > 0);
+		Assert.Equal(400 - battle.GoldLooted, defender.data.GetStoredQuantity(ResourceCurrency.GOLD));
+
+		BattleEndedEventArgs ended = null;
+		Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => ended = args);
+		battle.EndCombat(false);
+		Assert.Equal(3, ended.starsWon);
+		Assert.True(ended.strongholdDestroyed);
+		Assert.Equal(100, ended.percentDamage);
+
+		// The PvP battle was recorded: the replay holds the defender and every hit of the knight.
+		ReplayData replay = ReplayData.Decode(ended.replay);
+		Assert.Equal("defender_realm", replay.defender.id);
+		int damage = 0;
+		foreach (string hit in replay.hitData) {
+			damage += int.Parse(hit.Split(',')[3]);
+		}
+		Assert.Equal(stronghold.Data.CurrentMaxHP(), damage);
 	}
 }

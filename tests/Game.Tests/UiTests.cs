@@ -102,6 +102,7 @@ public class UiTests
 			request.SetResponse(200, new Dictionary<string, object> { { "results", guilds } });
 		};
 
+		new GameObject("Tweakables").AddComponent<Tweakables>();
 		GameObject root = new GameObject("allGuilds");
 		GUIPaginator paginator = new GameObject("pages").AddComponent<GUIPaginator>();
 		paginator.pageNumberLabel = new GameObject("page").AddComponent<UILabel>();
@@ -110,6 +111,7 @@ public class UiTests
 		GuildDialogAllGuildsView.FilterButton all = new GuildDialogAllGuildsView.FilterButton();
 		all.faction = Faction.ALL;
 		all.button = new GameObject("all").AddComponent<ELNERO_UIButton>();
+		all.button.tweenTarget = all.button.gameObject;
 		all.highlight = new GameObject("allOn").AddComponent<UISprite>();
 		GuildDialogAllGuildsView view = root.AddComponent<GuildDialogAllGuildsView>();
 		view.filterButtons = new List<GuildDialogAllGuildsView.FilterButton> { all };
@@ -132,6 +134,24 @@ public class UiTests
 		Assert.Equal(3, paginator.LastPage);
 		Assert.False(paginator.nextButton.isEnabled);
 		Assert.True(paginator.prevButton.isEnabled);
+	}
+
+	[Fact]
+	public void ClaimedDailyBonusOpensTheNextPeriodOnceTheServerExpiryHasPassed()
+	{
+		long now = ServerTime.ToServerMs(DateTime.UtcNow);
+		Dictionary<string, object> bonus = new Dictionary<string, object> {
+			{ "canClaim", false }, { "period", 2 }, { "lastPeriod", 2 }, { "nextPeriod", 3 }, { "missedPeriod", 1 },
+			{ "numPeriods", 7 }, { "amount", 50 }, { "lastClaim", now - 90000000 }, { "expiry", now + 60000 } };
+		DailyBonusManager manager = DailyBonusManager.Instance;
+
+		manager.UpdateBonusClaimData(new BonusClaimData(bonus));
+		Assert.True(manager.HasClaimed());
+		bonus["expiry"] = now - 1000;
+		manager.UpdateBonusClaimData(new BonusClaimData(bonus));
+
+		Assert.False(manager.HasClaimed());
+		Assert.Equal(3, manager.GetCurrentDay());
 	}
 
 	[Fact]

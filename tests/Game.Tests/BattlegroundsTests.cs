@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GameData;
+using GameStart;
+using UnityEngine;
+using Xunit;
+
+// Battlegrounds after a boot against the game-server stand-in: the world loads into the game's battlegrounds data,
+// the player joins with the active realm, votes on a tile and asks for a combat on a contested tile — each through
+// the dialog the world map opens for it.
+public class BattlegroundsTests : IDisposable
+{
+	private GameBoot boot;
+	private RealmViewHUDManager hud;
+
+	public void Dispose()
+	{
+		if (boot != null) {
+			boot.Dispose();
+		}
+	}
+
+	private void Boot()
+	{
+		EngineHost.Reset();
+		PlayerPrefs.DeleteAll();
+		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
+		Time.captureFramerate = 30;
+		boot = new GameBoot();
+		boot.Start();
+		Assert.True(boot.RunToHomeRealm(90f));
+	}
+
+	// The panel's inspector references as its prefab holds them: an object of its own for each empty widget field.
+	private static T Wire<T>(T component, int depth = 2) where T : Component
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+			Type type = field.FieldType;
+			bool wired = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract);
+			if (!wired || depth == 0 || (UnityEngine.Object)field.GetValue(component) != null) {
+				continue;
+			}
+			GameObject child = new GameObject(field.Name);
+			child.transform.parent = component.transform;
+			field.SetValue(component, type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : Wire(child.AddComponent(type), depth - 1));
+		}
+		return component;
+	}
+
+	// The world map's HUD under GameManager with the battlegrounds panels, and the pooled cards the dialogs fetch by name.
+	private void BuildWorldMapHud()
+	{
+		RealmViewHUDManager.Panels[] panels = {
+			RealmViewHUDManager.Panels.WorldMap, RealmViewHUDManager.Panels.BattlegroundsPickRealm,
+			RealmViewHUDManager.Panels.BattlegroundsVoting, RealmViewHUDManager.Panels.BattlegroundsBattleDialog
+		};
+		Type[] types = { typeof(WorldMapHUDManager), typeof(BattlegroundsPickRealmDialog), typeof(BattlegroundsVotingDialog), typeof(BattlegroundsBattleDialog) };
+		GameObject root = new GameObject("HUD");
+		root.SetActive(false);
+		root.transform.parent = GameManager.Instance.transform;
+		hud = root.AddComponent<RealmViewHUDManager>();
+		for (int i = 0; i < panels.Length; i++) {
+			GameObject prefab = new GameObject(types[i].Name);
+			prefab.SetActive(false);
+			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(panels[i], i));
+			hud.childPrefabs.Add((HUDPrefabItem)Wire(prefab.AddComponent(types[i])));
+		}
+		root.SetActive(true);
+		Wire(((GameObject)Resources.Load("BattlegroundsHexSpriteCard")).AddComponent<GUIBGHexSprite>());
+		Wire(((GameObject)Resources.Load("GUIBattlegroundBar")).AddComponent<GUIBattlegroundBar>());
+		// The map is up: its grid shows the battlegrounds data and the quest map behind it is registered.
+		hud.GetPanel(RealmViewHUDManager.Panels.WorldMap).gameObject.SetActive(true);
+		new GameObject("AxialHexGrid").AddComponent<AxialHexGrid>();
+		GameObject questMap = new GameObject("QuestMap");
+		questMap.SetActive(false);
+		questMap.AddComponent<QuestMap>().InitSingleton();
+	}
+
+	// Play As on the pick-realm dialog: the active realm joins for its faction, then the map's data is fetched again.
+	private BattlegroundsInstance Join()
+	{
+		BuildWorldMapHud();
+		BattlegroundsInstance before = PlayerDataManager.Instance.battlegrounds;
+		((BattlegroundsPickRealmDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsPickRealm)).PlayAsClicked();
+		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.battlegrounds != before, 10));
+		Singleton<AxialHexGrid>.Instance.Data = PlayerDataManager.Instance.battlegrounds;
+		return PlayerDataManager.Instance.battlegrounds;
+	}
+
+	[Fact]
+	public void WorldLoadsAtBootIntoTheGamesTilesAndFactions()
+	{
+		Boot();
+
+		BattlegroundsInstance world = PlayerDataManager.Instance.battlegrounds;
+		Assert.Equal(boot.Server.State.BattlegroundsMap, world.map.Encode()["bgMap"]);
+		BattlegroundsTileInstance home = world.map.GetTileById("0,0");
+		Assert.Equal((Faction.DWARVES, BattlegroundsSpecialTile.DWARF_HOME_1, WorldMapRegions.ICEMOOR), (home.owner, home.special, home.region));
+		Assert.Equal(new[] { 6, 5, 6, 2 }, new[] { Faction.DWARVES, Faction.HUMANS, Faction.TEGU, Faction.ORCS }.Select(f => world.factions[f].GetStat("tiles")));
+		Assert.Equal(3, world.combat.Count);
+		// Voting is kept for the player's own faction only, and the player has not joined yet.
+		Assert.Empty(world.voting);
+	}
+
+	[Fact]
+	public void PlayAsJoinsWithTheActiveRealmAndBringsTheFactionsVoting()
+	{
+		Boot();
+
+		BattlegroundsInstance world = Join();
+
+		GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
+		Assert.Equal(PlayerDataManager.Instance.GetActiveRealm().id, account.bgRealmId);
+		Assert.Equal(Faction.HUMANS, account.bgFaction);
+		Assert.Equal(Faction.HUMANS, Assert.Single(world.voting).Faction);
+	}
+
+	[Fact]
+	public void VoteCastsTheChosenVotesOnATileOfTheFactionsVoting()
+	{
+		Boot();
+		BattlegroundsInstance world = Join();
+		BattlegroundsVotingData voting = world.voting[0];
+		BattlegroundsTileInstance tile = world.map.GetTileById(voting.VotesPerTile.Keys.First());
+		BattlegroundsVotingDialog dialog = (BattlegroundsVotingDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsVoting);
+		int votes = PlayerDataManager.Instance.GetAccount().bgVotes;
+
+		dialog.SetData(tile, world.GetVotingByTile(tile, Faction.HUMANS));
+		hud.TransitionImmediately(RealmViewHUDManager.Panels.BattlegroundsVoting, RealmViewHUDManager.PanelActions.Show);
+		dialog.AddVoteClicked();
+		dialog.VoteClicked();
+
+		Assert.True(EngineHost.RunUntil(() => voting.VotesAtTile(tile) == 2, 10));
+		Assert.Equal(votes - 2, PlayerDataManager.Instance.GetAccount().bgVotes);
+	}
+
+	[Fact]
+	public void FightOnAContestedTileGetsTheDefendersRealmAndGoesToBattle()
+	{
+		Boot();
+		BattlegroundsInstance world = Join();
+		BattlegroundsCombatData combat = world.combat.Find(c => c.InvolvesFaction(Faction.HUMANS) && c.GetAttacker() == Faction.HUMANS);
+		BattlegroundsBattleDialog dialog = (BattlegroundsBattleDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
+		ResourceController resources = Singleton<BaseBuildingManager>.Instance.resources;
+		int gold = resources.GetAvailableResource(ResourceCurrency.GOLD);
+
+		dialog.SetData(world.GetCombatByTile(combat.TileInstance), combat.TileInstance);
+		dialog.FightClicked();
+
+		Assert.True(EngineHost.RunUntil(() => SceneManager.Instance.TargetBattleRealm != null, 10));
+		Assert.Equal(BattleTrigger.BattleGrounds, SceneManager.Instance.BattleTrigger);
+		Assert.Same(combat, SceneManager.Instance.BattlegroundsCombat);
+		Assert.Equal(combat.GetDefender(), SceneManager.Instance.TargetBattleRealm.faction);
+		Assert.True(resources.GetAvailableResource(ResourceCurrency.GOLD) < gold);
+	}
+}
