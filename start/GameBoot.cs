@@ -67,7 +67,7 @@ namespace GameStart
 
 		private void Watch()
 		{
-			if (Application.loadedLevelName != sceneName) {
+			if (Application.loadedLevelName != sceneName && !string.IsNullOrEmpty(Application.loadedLevelName)) {
 				sceneName = Application.loadedLevelName;
 				Report("scene " + sceneName);
 			}

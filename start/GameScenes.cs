@@ -163,7 +163,13 @@ namespace GameStart
 
 			GameObject objects = Child(root, "ObjectManager");
 			ObjectManager objectManager = objects.AddComponent<ObjectManager>();
-			objectManager.PooledObjectPrefabSources = new List<PooledObjectSource> { BuildingPrefab(objects, "EmptyBuilding") };
+			objectManager.PooledObjectPrefabSources = new List<PooledObjectSource> {
+				BuildingPrefab(objects, "EmptyBuilding"),
+				Prefab<HUDMinePopup>(objects, "GoldAvailablePopup"),
+				Prefab<HUDMinePopup>(objects, "IroniteAvailablePopup"),
+				CallToActionPrefab(objects)
+			};
+			Child(root, "BuildingPopupManager").AddComponent<BuildingPopupManager>();
 
 			Child(root, "BaseBuildingManager").AddComponent<BaseBuildingManager>();
 			root.SetActive(true);
@@ -181,6 +187,26 @@ namespace GameStart
 			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
 			sprite.AddComponent<tk2dSprite>();
 			sprite.AddComponent<ELNERO_Sprite>();
+			return prefab.AddComponent<PooledObjectSource>();
+		}
+
+		// A prefab kept in the scene as an inactive template that ObjectManager pools copies of.
+		private static PooledObjectSource Prefab<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject prefab = Child(parent, name);
+			prefab.SetActive(false);
+			prefab.AddComponent<T>();
+			return prefab.AddComponent<PooledObjectSource>();
+		}
+
+		private static PooledObjectSource CallToActionPrefab(GameObject parent)
+		{
+			GameObject prefab = Child(parent, "CallToActionPopup");
+			prefab.SetActive(false);
+			HUDCallToActionPopup popup = prefab.AddComponent<HUDCallToActionPopup>();
+			popup.backgroundSprite = Child(prefab, "Background").AddComponent<UISprite>();
+			popup.arrowSprite = Child(prefab, "Arrow").AddComponent<UISprite>();
+			popup.textMesh = Child(prefab, "Text").AddComponent<ELNERO_UILabel>();
 			return prefab.AddComponent<PooledObjectSource>();
 		}
 

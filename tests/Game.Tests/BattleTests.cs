@@ -177,12 +177,14 @@ public class BattleTests
 		Assert.False(attacker.data.shieldExpiry > ServerTime.ServerNow);
 	}
 
-	[Fact]
-	public void KnightDestroysTheDefenderStronghold()
+	// Sets up a PvP battle the way the battle scene and GameManager do, against the given defender,
+	// deploys the player's knight and starts the combat.
+	static BattleManager StartBattle(Realm defender)
 	{
 		tk2dSpriteAnimation clips = Clips();
 		GameObject unitPrefab = Prefab<Unit>("EmptyUnit", clips);
 		unitPrefab.AddComponent<UnitAISystem>();
+		unitPrefab.GetComponentInChildren<ELNERO_Sprite>(true).gameObject.AddComponent<SphereCollider>();
 		GameObject buildingPrefab = Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips);
 		buildingPrefab.AddComponent<BuildingController>();
 		SpritePrefab("WarbandIcon");
@@ -225,10 +227,9 @@ public class BattleTests
 		levelLoader.isMainDataLoader = true;
 		GameManager gameManager = managers.AddComponent<GameManager>();
 		BattleManager battle = new GameObject("BattleManager").AddComponent<BattleManager>();
-		new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
+		GUIBattleState battleState = new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
 
 		Realm attacker = PlayerRealm();
-		Realm defender = MakeRealm(DefenderJson);
 
 		// A fixed 30 frames a second; the first frame lays out the tile map (TileMap.Start).
 		Time.captureFramerate = 30;
@@ -249,7 +250,16 @@ public class BattleTests
 
 		Warband warband = new List<Warband>(battle.PlayerTeamWarbands.Values)[0];
 		warband.Deploy(new Vector2(4, 4), false, false);
-		battle.StartCombat();
+		// The first deploy starts the combat.
+		battleState.StartCombat();
+		return battle;
+	}
+
+	[Fact]
+	public void KnightDestroysTheDefenderStronghold()
+	{
+		Realm defender = MakeRealm(DefenderJson);
+		BattleManager battle = StartBattle(defender);
 		Building stronghold = (Building)defender.data.buildingInstances[0].buildingTile;
 		Assert.True(EngineHost.RunUntil(() => !stronghold.IsAlive(), 60));
 
@@ -259,7 +269,8 @@ public class BattleTests
 
 		BattleEndedEventArgs ended = null;
 		Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => ended = args);
-		battle.EndCombat(false);
+		// The player retreats (or the time runs out) after the stronghold fell.
+		GUIBattleState.Instance.EndCombat();
 		Assert.Equal(3, ended.starsWon);
 		Assert.True(ended.strongholdDestroyed);
 		Assert.Equal(100, ended.percentDamage);
@@ -272,5 +283,30 @@ public class BattleTests
 			damage += int.Parse(hit.Split(',')[3]);
 		}
 		Assert.Equal(stronghold.Data.CurrentMaxHP(), damage);
+	}
+
+	[Fact]
+	public void TowerKillsTheKnightAndTheBattleEndsLost()
+	{
+		// An archer tower: the offensive building AI, shooting at ground and air within 8 tiles.
+		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Building, Parse(@"{'test_tower':{'id':'test_tower','faction':'HUMANS',
+ 'tags':['combat','tower'],'shop':'DEFENCES','combatAIType':'Offensive','buildCost':[],'repairRate':0,'buildLimits':{'1':1},
+ 'attrsByLevel':[{'level':1,'upgradeCosts':[],'storageCapacity':{},
+   'combatStats':{'attackType':'RANGED','range':8,'attackRate':1,'damage':12,'maxHitPoints':800,'targetElevation':'GroundAndAir','speed':0,'minRange':0,'splashRadius':0}}]}}"));
+		IDictionary<string, object> json = Parse(DefenderJson);
+		((IList<object>)json["buildings"]).Add(Parse("{'id':'d2','tId':'test_tower','lvl':1,'x':5,'y':5,'status':'OPERATING','bm':'NONE'}"));
+		Realm defender = new Realm();
+		defender.initialize(new RealmInstance(json, true));
+		BattleEndedEventArgs ended = null;
+		Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => ended = args);
+
+		BattleManager battle = StartBattle(defender);
+		Assert.True(EngineHost.RunUntil(() => ended != null, 60));
+
+		// The last unit of the army died, which ended the battle: no star, trophies lost.
+		Assert.Equal(0, ended.starsWon);
+		Assert.True(ended.trophyCount < 0);
+		Assert.Single(ended.deadPlayerUnits);
+		Assert.True(((Building)defender.data.buildingInstances[1].buildingTile).IsAlive());
 	}
 }

@@ -1,0 +1,226 @@
+// Game-server stand-in: the store the server runs (its goods and the day it runs for), spends and adds on the balances
+// the server keeps (/player/currency), the settlement of in-app purchases of its crystal packs (the receipt must name the
+// pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a day, one claim
+// a period, a missed period starting the cycle again), and the name and language an account's demographics update sends.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+	public partial class ServerState
+	{
+		// The game's error codes: a spend over the balance, a purchase the server can't validate, and a bonus claimed again
+		// in its period.
+		public const int INSUFFICIENT_CURRENCY_AVAILABLE = 140;
+		public const int IAP_PURCHASE_VALIDATION_ERROR = 200;
+		public const int ALREADY_CLAIMED_BONUS = 310;
+
+		private const long BONUS_PERIOD_MS = 24L * 60L * 60L * 1000L;
+		// Crystals a claim gives in each period of the cycle (the client's DailyBonus periods show these as minimums).
+		private static readonly int[] BonusRewards = { 1, 2, 3, 4, 5, 6, 7 };
+
+		// The store's goods in the client's VirtualGoodTemplate form; cash costs are in US cents.
+		private static readonly JsonArray StoreGoods = JsonNode.Parse("""
+			[
+			 {"id": "crystals_500", "name": "Pile of Crystals", "description": "500 crystals", "productId": "crystals_500",
+			  "type": "CRYSTAL", "shop": "CURRENCY", "shopOrder": 1, "cost": {"resource": "CASH", "cost": 499}, "attrs": {"amount": 500}},
+			 {"id": "shield_1d", "name": "Shield (1 day)", "description": "Protects your realm from attacks for a day",
+			  "type": "PROTECTION", "shop": "SPECIAL_OFFERS", "shopOrder": 1, "cost": {"resource": "CRYSTAL", "cost": 100}, "attrs": {"duration": 1}}
+			]
+			""").AsArray();
+
+		private class BonusRecord
+		{
+			// Server ms of the last claim, 0 when the player never claimed; the period (1..n) that claim was for.
+			public long LastClaim;
+			public int LastPeriod;
+		}
+
+		private readonly Dictionary<string, BonusRecord> bonusRecords = new Dictionary<string, BonusRecord>();
+		// Per player id: the language the account last reported.
+		private readonly Dictionary<string, string> playerLanguages = new Dictionary<string, string>();
+		private readonly HashSet<string> settledOrders = new HashSet<string>();
+
+		/// <summary>
+		/// The store the server runs now, as /player/secdata and /player/stores/latest carry it: its goods, and a schedule
+		/// of the current Pacific day (the client reads schedules in Pacific time and asks again when one ends).
+		/// </summary>
+		public JsonObject RunningStore(long now)
+		{
+			TimeZoneInfo pacific = TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles");
+			DateTime today = TimeZoneInfo.ConvertTimeFromUtc(DateTimeOffset.FromUnixTimeMilliseconds(now).UtcDateTime, pacific).Date;
+			return new JsonObject {
+				["id"] = StoreId,
+				["enabled"] = true,
+				["rules"] = new JsonObject {
+					["schedule"] = new JsonObject {
+						["startDate"] = today.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
+						["endDate"] = today.AddDays(1).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
+					}
+				},
+				["inventory"] = StoreGoods.DeepClone()
+			};
+		}
+
+		/// <summary>The good an "ic" names: base64 of "storeId:itemId", for a good of the store the server runs.</summary>
+		private JsonObject StoreGood(string itemCode)
+		{
+			string[] parts;
+			try {
+				parts = Encoding.UTF8.GetString(Convert.FromBase64String(itemCode ?? string.Empty)).Split(':');
+			} catch (FormatException) {
+				return null;
+			}
+			if (parts.Length != 2 || parts[0] != StoreId) {
+				return null;
+			}
+			foreach (JsonNode good in StoreGoods) {
+				if ((string)good["id"] == parts[1]) {
+					return good.AsObject();
+				}
+			}
+			return null;
+		}
+
+		private int AddCrystals(PlayerRecord player, int amount)
+		{
+			int balance;
+			player.Currency.TryGetValue("CRYSTAL", out balance);
+			player.Currency["CRYSTAL"] = balance + amount;
+			return balance + amount;
+		}
+
+		/// <summary>
+		/// POST /player/currency {currency, amount, operation SPEND|ADD, reason, ic, rId}: the server's balance is the one
+		/// that counts; a spend over it is refused. totalSpent is what this spend took (the client adds it to its stat).
+		/// </summary>
+		[Endpoint("POST", "/player/currency")]
+		private JsonObject UpdateCurrency(EndpointCall call)
+		{
+			string currency = (string)call.Body["currency"] ?? string.Empty;
+			int amount = call.Body["amount"] != null ? (int)call.Body["amount"] : 0;
+			bool spend = (string)call.Body["operation"] == "SPEND";
+			int balance;
+			call.Player.Currency.TryGetValue(currency, out balance);
+			if (amount < 0 || (spend && amount > balance)) {
+				call.Failure = "Can't " + (spend ? "spend " : "add ") + amount + " " + currency + " with a balance of " + balance;
+				call.FailureCode = INSUFFICIENT_CURRENCY_AVAILABLE;
+				return null;
+			}
+			call.Player.Currency[currency] = spend ? balance - amount : balance + amount;
+			JsonObject answer = new JsonObject { ["currency"] = currency, ["balance"] = call.Player.Currency[currency] };
+			if (currency == "CRYSTAL") {
+				answer["totalSpent"] = spend ? amount : 0;
+			}
+			return answer;
+		}
+
+		/// <summary>
+		/// POST /purchase/GOOGLE/settle {qty, cost, currency, type, txId, receiptData, signature, ic, rId}: a cash good of
+		/// this store, bought in the order the receipt names and not settled before, gives the good's own crystals.
+		/// </summary>
+		[Endpoint("POST", "/purchase/GOOGLE/settle")]
+		private JsonObject SettlePurchase(EndpointCall call)
+		{
+			JsonObject good = StoreGood((string)call.Body["ic"]);
+			string orderId = (string)call.Body["txId"];
+			JsonObject receipt = null;
+			try {
+				receipt = JsonNode.Parse((string)call.Body["receiptData"] ?? string.Empty) as JsonObject;
+			} catch (System.Text.Json.JsonException) {
+			}
+			call.FailureCode = IAP_PURCHASE_VALIDATION_ERROR;
+			if (good == null || (string)good["cost"]["resource"] != "CASH") {
+				call.Failure = "Not a cash good of store " + StoreId;
+			} else if (string.IsNullOrEmpty(orderId) || receipt == null || (string)receipt["orderId"] != orderId || (string)receipt["productId"] != (string)good["productId"]) {
+				call.Failure = "The receipt is not for this order and product";
+			} else if (!settledOrders.Add(orderId)) {
+				call.Failure = "Order " + orderId + " is settled already";
+			}
+			if (call.Failure != null) {
+				return null;
+			}
+			int crystals = (string)good["type"] == "CRYSTAL" ? (int)good["attrs"]["amount"] : 0;
+			return new JsonObject {
+				["currency"] = "CRYSTAL",
+				["balance"] = AddCrystals(call.Player, crystals),
+				["costInUSD"] = (int)good["cost"]["cost"]
+			};
+		}
+
+		/// <summary>The player's daily bonus in BonusClaimData's keys, as /player/secdata carries it under "bonus".</summary>
+		public JsonObject DailyBonus(PlayerRecord player, long now)
+		{
+			BonusRecord record;
+			if (!bonusRecords.TryGetValue(player.Id, out record)) {
+				record = new BonusRecord();
+				bonusRecords[player.Id] = record;
+			}
+			int periods = BonusRewards.Length;
+			int following = record.LastPeriod % periods + 1;
+			bool canClaim = record.LastClaim == 0 || now >= record.LastClaim + BONUS_PERIOD_MS;
+			bool missed = record.LastClaim != 0 && now >= record.LastClaim + 2 * BONUS_PERIOD_MS;
+			int period = record.LastClaim == 0 || missed ? 1 : (canClaim ? following : record.LastPeriod);
+			JsonObject bonus = new JsonObject {
+				["canClaim"] = canClaim,
+				["amount"] = BonusRewards[period - 1],
+				["period"] = period,
+				["lastPeriod"] = record.LastPeriod,
+				["missedPeriod"] = 1,
+				["nextPeriod"] = canClaim ? period % periods + 1 : following,
+				["numPeriods"] = periods,
+				["lastClaim"] = record.LastClaim
+			};
+			// Claimed: the next period opens a day after the claim; claimable: it must be claimed before the period after.
+			if (record.LastClaim != 0 && !missed) {
+				bonus["expiry"] = record.LastClaim + (canClaim ? 2 : 1) * BONUS_PERIOD_MS;
+			}
+			return bonus;
+		}
+
+		/// <summary>GET /player/bonus-claim: the current period's crystals, once a period.</summary>
+		[Endpoint("GET", "/player/bonus-claim")]
+		private JsonObject ClaimBonus(EndpointCall call)
+		{
+			JsonObject bonus = DailyBonus(call.Player, call.Now);
+			if (!(bool)bonus["canClaim"]) {
+				call.Failure = "The bonus of this period is claimed already";
+				call.FailureCode = ALREADY_CLAIMED_BONUS;
+				return null;
+			}
+			BonusRecord record = bonusRecords[call.Player.Id];
+			record.LastClaim = call.Now;
+			record.LastPeriod = (int)bonus["period"];
+			int amount = (int)bonus["amount"];
+			return new JsonObject {
+				["currency"] = "CRYSTAL",
+				["balance"] = AddCrystals(call.Player, amount),
+				["amount"] = amount,
+				["bonus"] = DailyBonus(call.Player, call.Now)
+			};
+		}
+
+		/// <summary>The language the player's account holds, or null.</summary>
+		public string Language(PlayerRecord player)
+		{
+			string language;
+			return playerLanguages.TryGetValue(player.Id, out language) ? language : null;
+		}
+
+		/// <summary>POST /player/account/demographics {firstName | country | lang}: the account takes the name and language.</summary>
+		[Endpoint("POST", "/player/account/demographics")]
+		private JsonObject UpdateDemographics(EndpointCall call)
+		{
+			if (call.Body["firstName"] != null) {
+				call.Player.Name = (string)call.Body["firstName"];
+			}
+			if (call.Body["lang"] != null) {
+				playerLanguages[call.Player.Id] = (string)call.Body["lang"];
+			}
+			return new JsonObject { ["player"] = Account(call.Player) };
+		}
+	}
+}
