@@ -14,11 +14,23 @@ namespace GameStart
 
 		public static int Main()
 		{
-			// A fresh device each run: its player prefs and player.info live in their own folder.
+			// A fresh device each run: its player prefs and player.info live in their own folder, removed at the end.
+			string device = null;
 			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH"))) {
-				string device = Path.Combine(Path.GetTempPath(), "game-device-" + Guid.NewGuid().ToString("N"));
+				device = Path.Combine(Path.GetTempPath(), "game-device-" + Guid.NewGuid().ToString("N"));
 				Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", device);
 			}
+			try {
+				return Run();
+			} finally {
+				if (device != null && Directory.Exists(device)) {
+					Directory.Delete(device, true);
+				}
+			}
+		}
+
+		private static int Run()
+		{
 			using (GameBoot boot = new GameBoot()) {
 				boot.Report = line => Console.WriteLine("[start] " + line);
 				boot.Start();

@@ -18,7 +18,6 @@ namespace GameServerStandIn
 		private const int BG_ADJACENT_SUPPORT_MOD = 5;
 		private const int BG_SWITCH_CRYSTAL_COST = 50;
 		private const int BG_BOOST_CRYSTAL_COST = 10;
-		private const int BG_STARTING_VOTES = 5;
 		private const long BG_SLOT_LENGTH_MS = 4L * 60L * 60L * 1000L;
 		private static readonly string[] BgFactions = { "DWARVES", "HUMANS", "TEGU" };
 
@@ -113,8 +112,20 @@ namespace GameServerStandIn
 				return null;
 			}
 			bgPlayers[call.Player.Id] = new BgPlayer { RealmId = realmId, Faction = faction };
-			call.Player.Currency["BG_VOTES"] = BG_STARTING_VOTES;
 			return new JsonObject();
+		}
+
+		/// <summary>
+		/// Votes a battlegrounds battle earns its attacker (the battle end's votesEarned); returns the new balance, the
+		/// battle end's voteBalance.
+		/// </summary>
+		public int AwardBattlegroundsVotes(string playerId, int votes)
+		{
+			Dictionary<string, int> currency = players[playerId].Currency;
+			int balance;
+			currency.TryGetValue("BG_VOTES", out balance);
+			currency["BG_VOTES"] = balance + votes;
+			return balance + votes;
 		}
 
 		/// <summary>POST /battlegrounds/switch {realmId, faction}: another realm (and its faction) for crystals.</summary>

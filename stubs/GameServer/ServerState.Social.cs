@@ -24,7 +24,7 @@ namespace GameServerStandIn
 		// The chat server's "no access to this room" (ChatController shows access denied for 403 with it).
 		public const int CHAT_ACCESS_DENIED = 601;
 
-		public int GuildMaxSize = 50;
+		private const int GUILD_MAX_SIZE = 50;
 		private const int GUILD_NAME_MIN_LENGTH = 3;
 		private const int CHAT_ROOM_KEEP = 100;
 
@@ -200,7 +200,7 @@ namespace GameServerStandIn
 				["joinRule"] = guild.JoinRule,
 				["rank"] = RankedGuilds().IndexOf(guild) + 1,
 				["room"] = guild.Room,
-				["maxSize"] = GuildMaxSize,
+				["maxSize"] = GUILD_MAX_SIZE,
 				["stats"] = new JsonObject {
 					["members"] = guild.Members.Count,
 					["score"] = GuildScore(guild),
@@ -283,22 +283,25 @@ namespace GameServerStandIn
 			return new JsonObject { ["guild"] = GuildJson(guild, true) };
 		}
 
+		/// <summary>
+		/// GET /guild/list?start&amp;num[&amp;faction]: guilds from the 1-based rank start (within the faction asked); a
+		/// start past the end gives the last page of num.
+		/// </summary>
 		[Endpoint("GET", "/guild/list")]
 		private JsonObject ListGuilds(EndpointCall call)
 		{
 			int start = Math.Max(1, Number(JsonValue.Create(call.Query["start"]), 1));
-			int num = Math.Max(0, Number(JsonValue.Create(call.Query["num"]), 20));
+			int num = Math.Max(1, Number(JsonValue.Create(call.Query["num"]), 20));
 			string faction = call.Query["faction"];
+			List<Guild> listed = RankedGuilds().FindAll(guild => faction == null || string.Equals(guild.Faction, faction, StringComparison.OrdinalIgnoreCase));
+			if (start > listed.Count && listed.Count > 0) {
+				start = (listed.Count - 1) / num * num + 1;
+			}
 			JsonArray results = new JsonArray();
-			int rank = 0;
-			foreach (Guild guild in RankedGuilds()) {
-				if (faction != null && !string.Equals(guild.Faction, faction, StringComparison.OrdinalIgnoreCase)) {
-					continue;
-				}
-				rank++;
-				if (rank >= start && results.Count < num) {
-					results.Add(GuildJson(guild, false));
-				}
+			for (int i = start - 1; i < listed.Count && results.Count < num; i++) {
+				JsonObject data = GuildJson(listed[i], false);
+				data["rank"] = i + 1;
+				results.Add(data);
 			}
 			return new JsonObject { ["results"] = results };
 		}
@@ -339,7 +342,7 @@ namespace GameServerStandIn
 			if (!string.Equals(Text(realm["faction"]), guild.Faction, StringComparison.OrdinalIgnoreCase)) {
 				return Fail(call, 400, GUILD_WRONG_FACTION, "The guild is of another faction");
 			}
-			if (guild.Members.Count >= GuildMaxSize) {
+			if (guild.Members.Count >= GUILD_MAX_SIZE) {
 				return Fail(call, 400, GUILD_FULL, "The guild is full");
 			}
 			if (inviteId != null) {
@@ -400,7 +403,7 @@ namespace GameServerStandIn
 					RemoveJoinRequest(guild, requestId);
 					return Fail(call, 400, GUILD_ALREADY_IN_GUILD, "The realm joined another guild");
 				}
-				if (guild.Members.Count >= GuildMaxSize) {
+				if (guild.Members.Count >= GUILD_MAX_SIZE) {
 					return Fail(call, 400, GUILD_FULL, "The guild is full");
 				}
 				RemoveJoinRequest(guild, requestId);
@@ -437,11 +440,8 @@ namespace GameServerStandIn
 			if (!string.Equals(Text(realm["faction"]), guild.Faction, StringComparison.OrdinalIgnoreCase)) {
 				return Fail(call, 400, GUILD_WRONG_FACTION, "The realm is of another faction");
 			}
-			bool hasGuildHall = false;
-			foreach (JsonNode building in realm["buildings"] as JsonArray ?? new JsonArray()) {
-				hasGuildHall |= (Text(building?["tId"]) ?? string.Empty).EndsWith("guild_hall", StringComparison.Ordinal);
-			}
-			if (!hasGuildHall) {
+			// A realm with a guild hall carries its guild-hall data ("ghd", kept by the server from the "ghu" level updates).
+			if (realm["ghd"] == null) {
 				return Fail(call, 400, GUILD_NO_GUILD_HALL, "The realm has no guild hall");
 			}
 			string inviteId = NextId("inv");
@@ -464,6 +464,7 @@ namespace GameServerStandIn
 				return Fail(call, 400, GUILD_NOT_PERMITTED, "A member leaves with their own realm");
 			}
 			guild.Members.Remove(member);
+			DropAcceptances(member.PlayerId, guild);
 			if (guild.Members.Count == 0) {
 				guilds.Remove(guild.Id);
 				return new JsonObject();
@@ -497,6 +498,7 @@ namespace GameServerStandIn
 				return Fail(call, 400, GUILD_NOT_PERMITTED, "Not allowed to remove this member");
 			}
 			guild.Members.Remove(kicked);
+			DropAcceptances(kicked.PlayerId, guild);
 			AddInbox(kicked.PlayerId, "player", GuildMessage(NextId("m"), "G_KCK", guild, call.Player, call.Now), call.Now);
 			return new JsonObject();
 		}
@@ -572,6 +574,19 @@ namespace GameServerStandIn
 		{
 			guild.Members.Add(new GuildMember { RealmId = realmId, PlayerId = player.Id, Role = "MEMBER", Join = now });
 			AddInbox(player.Id, "player", GuildMessage(NextId("m"), "G_JRA", guild, player, now), now);
+		}
+
+		/// <summary>
+		/// Once a member is out, the G_JRA of that guild goes from their inbox: the game takes any G_JRA it finds while
+		/// out of a guild as its membership (PlayerDataManager.UpdateGuild).
+		/// </summary>
+		private void DropAcceptances(string playerId, Guild guild)
+		{
+			Dictionary<string, List<InboxItem>> inbox;
+			List<InboxItem> items;
+			if (inboxes.TryGetValue(playerId, out inbox) && inbox.TryGetValue("player", out items)) {
+				items.RemoveAll(item => Text(item.Data["type"]) == "G_JRA" && Text(item.Data["gId"]) == guild.Id);
+			}
 		}
 
 		private void RemoveJoinRequest(Guild guild, string requestId)
@@ -768,10 +783,11 @@ namespace GameServerStandIn
 			}
 			Dictionary<string, List<InboxItem>> own;
 			if (inboxes.TryGetValue(player.Id, out own)) {
+				// Newest first: the game reads a G_KCK only as the newest player message.
 				foreach (KeyValuePair<string, List<InboxItem>> list in own) {
-					foreach (InboxItem item in list.Value) {
-						if (item.Added > since) {
-							inbox[list.Key].AsArray().Add(item.Data.DeepClone());
+					for (int i = list.Value.Count - 1; i >= 0; i--) {
+						if (list.Value[i].Added > since) {
+							inbox[list.Key].AsArray().Add(list.Value[i].Data.DeepClone());
 						}
 					}
 				}

@@ -36,7 +36,6 @@ namespace GameServerStandIn
 		public string ContentVersion = "1.0.0";
 		public string GameDataVersion = "1.0.0";
 		public string StoreId = "default";
-		private readonly DateTime storeOpened = DateTime.UtcNow.Date;
 
 		private readonly Dictionary<string, PlayerRecord> players = new Dictionary<string, PlayerRecord>();
 		private readonly Dictionary<string, string> playerByIdentity = new Dictionary<string, string>();
@@ -157,43 +156,22 @@ namespace GameServerStandIn
 			return new JsonObject { ["player"] = Account(player) };
 		}
 
+		/// <summary>GET /player/secdata: the running store, the player's daily bonus and the guild of the active realm.</summary>
 		public JsonObject SecondaryData(PlayerRecord player)
 		{
-			return new JsonObject { ["store"] = Store() };
+			long now = NowMs();
+			JsonObject answer = new JsonObject { ["store"] = RunningStore(now), ["bonus"] = DailyBonus(player, now) };
+			JsonObject guild = GuildOf(player);
+			if (guild != null) {
+				answer["guild"] = guild;
+			}
+			return answer;
 		}
 
 		/// <summary>GET /player/stores/latest: the store the server runs now.</summary>
 		public JsonObject LatestStore()
 		{
-			return new JsonObject { ["store"] = Store() };
-		}
-
-		/// <summary>The store runs in weekly windows starting at midnight UTC of the day the server started.</summary>
-		private JsonObject Store()
-		{
-			DateTime opened = storeOpened;
-			while (opened.AddDays(7) <= DateTime.UtcNow) {
-				opened = opened.AddDays(7);
-			}
-			JsonObject schedule = new JsonObject { ["startDate"] = PacificTime(opened), ["endDate"] = PacificTime(opened.AddDays(7)) };
-			return new JsonObject {
-				["id"] = StoreId,
-				["enabled"] = true,
-				["rules"] = new JsonObject { ["schedule"] = schedule },
-				["inventory"] = new JsonArray()
-			};
-		}
-
-		// Store schedules are written in Pacific wall-clock time ("yyyy-MM-dd HH:mm"), as the client reads them.
-		private static string PacificTime(DateTime utc)
-		{
-			DateTime local = utc;
-			try {
-				local = TimeZoneInfo.ConvertTimeFromUtc(utc, TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles"));
-			} catch (TimeZoneNotFoundException) {
-				// Without time-zone data the client cannot convert either and reads the times as UTC.
-			}
-			return local.ToString("yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+			return new JsonObject { ["store"] = RunningStore(NowMs()) };
 		}
 
 		/// <summary>POST /player/stats {statsMap}: the posted counters replace the account's values of the same keys.</summary>
@@ -218,18 +196,11 @@ namespace GameServerStandIn
 			return new JsonObject();
 		}
 
-		/// <summary>type=all sends the whole world and the player's part; type=cv only the combat and voting lists.</summary>
+		/// <summary>GET /battlegrounds/world: type=all sends the whole world and the player's part; type=cv only the combat and voting lists.</summary>
 		public JsonObject BattlegroundsWorld(PlayerRecord player, string type)
 		{
-			JsonObject world = new JsonObject {
-				["combatInstances"] = bgCombat.DeepClone(),
-				["votingInstances"] = bgVoting.DeepClone()
-			};
-			JsonObject answer = new JsonObject { ["battlegrounds"] = world };
-			if (type == "all") {
-				world["factions"] = bgFactions.DeepClone();
-				answer["playerData"] = new JsonObject { ["battles"] = new JsonArray(), ["votes"] = new JsonArray() };
-			}
+			JsonObject answer = new JsonObject { ["battlegrounds"] = new JsonObject() };
+			AddBattlegroundsWorld(player, type, answer);
 			return answer;
 		}
 
@@ -334,7 +305,7 @@ namespace GameServerStandIn
 			foreach (KeyValuePair<string, int> balance in player.Currency) {
 				currency[balance.Key] = balance.Value;
 			}
-			return new JsonObject {
+			JsonObject account = new JsonObject {
 				["id"] = player.Id,
 				["name"] = player.Name,
 				["creationDate"] = player.CreationDate,
@@ -348,6 +319,8 @@ namespace GameServerStandIn
 				["achievements"] = player.Achievements.DeepClone(),
 				["tags"] = new JsonArray()
 			};
+			AddBattlegroundsAccount(player, account);
+			return account;
 		}
 
 		/// <summary>The client sends a faction by name ("HUMANS") or, through an enum value, by number.</summary>

@@ -185,8 +185,11 @@ public class BattleTests
 		GameObject unitPrefab = Prefab<Unit>("EmptyUnit", clips);
 		unitPrefab.AddComponent<UnitAISystem>();
 		unitPrefab.GetComponentInChildren<ELNERO_Sprite>(true).gameObject.AddComponent<SphereCollider>();
-		GameObject buildingPrefab = Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips);
-		buildingPrefab.AddComponent<BuildingController>();
+		Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
+		// A tower turns to face what it shoots.
+		GameObject towerPrefab = Prefab<Building>("TestTower", clips);
+		towerPrefab.AddComponent<BuildingController>();
+		towerPrefab.GetComponent<Building>().RotationType = Building.RotateType.EightWay;
 		SpritePrefab("WarbandIcon");
 		foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
 			((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
@@ -289,7 +292,7 @@ public class BattleTests
 	public void TowerKillsTheKnightAndTheBattleEndsLost()
 	{
 		// An archer tower: the offensive building AI, shooting at ground and air within 8 tiles.
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Building, Parse(@"{'test_tower':{'id':'test_tower','faction':'HUMANS',
+		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Building, Parse(@"{'test_tower':{'id':'test_tower','faction':'HUMANS','prefab':'TestTower',
  'tags':['combat','tower'],'shop':'DEFENCES','combatAIType':'Offensive','buildCost':[],'repairRate':0,'buildLimits':{'1':1},
  'attrsByLevel':[{'level':1,'upgradeCosts':[],'storageCapacity':{},
    'combatStats':{'attackType':'RANGED','range':8,'attackRate':1,'damage':12,'maxHitPoints':800,'targetElevation':'GroundAndAir','speed':0,'minRange':0,'splashRadius':0}}]}}"));

@@ -34,7 +34,7 @@ public class BattlegroundsTests : IDisposable
 	}
 
 	// The panel's inspector references as its prefab holds them: an object of its own for each empty widget field.
-	private static T Wire<T>(T component, int depth = 2) where T : Component
+	private static T Wire<T>(T component, int depth = 3) where T : Component
 	{
 		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
 			Type type = field.FieldType;
@@ -65,11 +65,17 @@ public class BattlegroundsTests : IDisposable
 			GameObject prefab = new GameObject(types[i].Name);
 			prefab.SetActive(false);
 			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(panels[i], i));
-			hud.childPrefabs.Add((HUDPrefabItem)Wire(prefab.AddComponent(types[i])));
+			HUDPrefabItem panel = (HUDPrefabItem)Wire(prefab.AddComponent(types[i]));
+			panel.activateOnShow = true;
+			hud.childPrefabs.Add(panel);
 		}
 		root.SetActive(true);
+		// The splash scene's please-wait dialog (start/ builds it without its labels).
+		Wire(Singleton<ErrorSystemManager>.Instance.inProgressDialog);
 		Wire(((GameObject)Resources.Load("BattlegroundsHexSpriteCard")).AddComponent<GUIBGHexSprite>());
-		Wire(((GameObject)Resources.Load("GUIBattlegroundBar")).AddComponent<GUIBattlegroundBar>());
+		GUIBattlegroundBar bar = Wire(((GameObject)Resources.Load("GUIBattlegroundBar")).AddComponent<GUIBattlegroundBar>());
+		bar.leftBar.gameObject.AddComponent<UISprite>();
+		bar.rightBar.gameObject.AddComponent<UISprite>();
 		// The map is up: its grid shows the battlegrounds data and the quest map behind it is registered.
 		hud.GetPanel(RealmViewHUDManager.Panels.WorldMap).gameObject.SetActive(true);
 		new GameObject("AxialHexGrid").AddComponent<AxialHexGrid>();
@@ -82,9 +88,9 @@ public class BattlegroundsTests : IDisposable
 	private BattlegroundsInstance Join()
 	{
 		BuildWorldMapHud();
-		BattlegroundsInstance before = PlayerDataManager.Instance.battlegrounds;
+		hud.TransitionImmediately(RealmViewHUDManager.Panels.BattlegroundsPickRealm, RealmViewHUDManager.PanelActions.Show);
 		((BattlegroundsPickRealmDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsPickRealm)).PlayAsClicked();
-		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.battlegrounds != before, 10));
+		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.battlegrounds.voting.Count > 0, 10));
 		Singleton<AxialHexGrid>.Instance.Data = PlayerDataManager.Instance.battlegrounds;
 		return PlayerDataManager.Instance.battlegrounds;
 	}
@@ -125,15 +131,18 @@ public class BattlegroundsTests : IDisposable
 		BattlegroundsVotingData voting = world.voting[0];
 		BattlegroundsTileInstance tile = world.map.GetTileById(voting.VotesPerTile.Keys.First());
 		BattlegroundsVotingDialog dialog = (BattlegroundsVotingDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsVoting);
-		int votes = PlayerDataManager.Instance.GetAccount().bgVotes;
+		// Votes come from battlegrounds battles: the battle end's voteBalance goes onto the account.
+		GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
+		account.bgVotes = boot.Server.State.AwardBattlegroundsVotes(account.id, 3);
 
 		dialog.SetData(tile, world.GetVotingByTile(tile, Faction.HUMANS));
 		hud.TransitionImmediately(RealmViewHUDManager.Panels.BattlegroundsVoting, RealmViewHUDManager.PanelActions.Show);
 		dialog.AddVoteClicked();
 		dialog.VoteClicked();
-
 		Assert.True(EngineHost.RunUntil(() => voting.VotesAtTile(tile) == 2, 10));
-		Assert.Equal(votes - 2, PlayerDataManager.Instance.GetAccount().bgVotes);
+		dialog.CancelClicked();
+
+		Assert.Equal(1, account.bgVotes);
 	}
 
 	[Fact]
@@ -143,6 +152,11 @@ public class BattlegroundsTests : IDisposable
 		BattlegroundsInstance world = Join();
 		BattlegroundsCombatData combat = world.combat.Find(c => c.InvolvesFaction(Faction.HUMANS) && c.GetAttacker() == Faction.HUMANS);
 		BattlegroundsBattleDialog dialog = (BattlegroundsBattleDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
+		// A knight trained in the barracks to fight with.
+		GarleVel.Realm.Realm realm = PlayerDataManager.Instance.GetActiveRealm();
+		UnitInstance knight = new UnitInstance(ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight"), 1);
+		knight.location = realm.BuildingManager.GetBuildingsWithTag("barracks")[0].id;
+		realm.UnitManager.AddUnit(knight);
 		ResourceController resources = Singleton<BaseBuildingManager>.Instance.resources;
 		int gold = resources.GetAvailableResource(ResourceCurrency.GOLD);
 
@@ -154,5 +168,43 @@ public class BattlegroundsTests : IDisposable
 		Assert.Same(combat, SceneManager.Instance.BattlegroundsCombat);
 		Assert.Equal(combat.GetDefender(), SceneManager.Instance.TargetBattleRealm.faction);
 		Assert.True(resources.GetAvailableResource(ResourceCurrency.GOLD) < gold);
+	}
+
+	[Fact]
+	public void VoteTheServerRefusesLeavesTheTileAndTheBalanceAsTheyWere()
+	{
+		Boot();
+		BattlegroundsInstance world = Join();
+		BattlegroundsVotingData voting = world.voting[0];
+		BattlegroundsTileInstance tile = world.map.GetTileById(voting.VotesPerTile.Keys.First());
+		BattlegroundsVotingDialog dialog = (BattlegroundsVotingDialog)hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsVoting);
+		// The account counts votes the server never gave (no battle earned any).
+		PlayerDataManager.Instance.GetAccount().bgVotes = 2;
+		bool refused = false;
+		Application.LogCallback watch = (message, trace, type) => refused |= message.StartsWith("Voting failed");
+		Application.logMessageReceived += watch;
+
+		dialog.SetData(tile, voting);
+		hud.TransitionImmediately(RealmViewHUDManager.Panels.BattlegroundsVoting, RealmViewHUDManager.PanelActions.Show);
+		dialog.VoteClicked();
+		Assert.True(EngineHost.RunUntil(() => refused, 10));
+		Application.logMessageReceived -= watch;
+		dialog.CancelClicked();
+
+		Assert.Equal(0, voting.VotesAtTile(tile));
+		Assert.Equal(2, PlayerDataManager.Instance.GetAccount().bgVotes);
+	}
+
+	[Fact]
+	public void TileNeighboursAreTheSixAroundItAndFewerAtTheMapsEdge()
+	{
+		EngineHost.Reset();
+		AxialHexGrid grid = new GameObject("AxialHexGrid").AddComponent<AxialHexGrid>();
+		grid.Data = new BattlegroundsInstance(new GameServerStandIn.ServerState().BattlegroundsMap);
+
+		// Column 3, row 1 (odd columns sit half a hex higher): rows 0 and 1 of columns 2 and 4, rows 0 and 2 of its own.
+		Assert.Equal(new[] { "3,-1", "4,-2", "4,-3", "3,-3", "2,-2", "2,-1" }.OrderBy(id => id),
+			grid.GetTileNeighbours(grid.Data.map.GetTileById("3,-2").hexGridPos).Select(t => t.id).OrderBy(id => id));
+		Assert.Equal(new[] { "1,0", "1,-1", "0,-1" }, grid.GetTileNeighbours(new AxialHexCoord(0, 0)).Select(t => t.id));
 	}
 }

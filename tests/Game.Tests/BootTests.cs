@@ -27,14 +27,14 @@ public class BootTests
 
 			Assert.True(boot.RunToHomeRealm(90f), string.Join("\n", log));
 
-			Assert.Contains("step BattlegroundsLoadStep: COMPLETE", log);
 			string realmId = PlayerDataManager.Instance.GetActiveRealm().id;
 			JsonArray stored = boot.Server.State.GetRealm(realmId)["buildings"].AsArray();
 			Building[] onMap = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>();
 			Assert.Equal(stored.Count, onMap.Length);
 			foreach (JsonNode building in stored) {
 				Assert.Contains(onMap, b => b.Data.id == (string)building["id"] && b.Data.template.id == (string)building["tId"]
-					&& b.buildingTileStartPosX == (int)building["x"] && b.buildingTileStartPosY == (int)building["y"]);
+					&& b.buildingTileStartPosX == (int)building["x"] && b.buildingTileStartPosY == (int)building["y"]
+					&& b.TileMapBaseLoc != TileItem.UNSETLOC);
 			}
 		}
 	}

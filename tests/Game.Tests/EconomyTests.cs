@@ -24,6 +24,7 @@ public class EconomyTests : System.IDisposable
 	private readonly GameBoot boot = new GameBoot();
 	private readonly BaseBuildingManager bbm;
 	private readonly GarleVel.Realm.Realm realm;
+	private readonly DialogManager dialogs;
 
 	public EconomyTests()
 	{
@@ -35,6 +36,16 @@ public class EconomyTests : System.IDisposable
 		Assert.True(boot.RunToHomeRealm(90f));
 		bbm = BaseBuildingManager.Instance;
 		realm = PlayerDataManager.Instance.GetActiveRealm();
+		// The error system's wait dialog (shown while a large crystal spend goes to the server) with its labels, as
+		// the scene holds it.
+		InProgressDialog wait = ErrorSystemManager.Instance.inProgressDialog;
+		wait.titleLabel = Label();
+		wait.bodyLabel = Label();
+		wait.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
+		dialogs = DialogManagerOfTheScene();
+		new GameObject("RealmUnitManager").AddComponent<RealmUnitManager>();
+		ProgressBarPrefab();
+		CollectEffectPrefabs();
 	}
 
 	public void Dispose()
@@ -42,16 +53,97 @@ public class EconomyTests : System.IDisposable
 		boot.Dispose();
 	}
 
+	private static ELNERO_UILabel Label()
+	{
+		return new GameObject("Label").AddComponent<ELNERO_UILabel>();
+	}
+
+	// The realm scene's dialog manager and its dialog prefab with the labels the questions fill in.
+	private static DialogManager DialogManagerOfTheScene()
+	{
+		GameObject root = new GameObject("DialogManager");
+		root.SetActive(false);
+		DialogManager manager = root.AddComponent<DialogManager>();
+		GameObject plane = new GameObject("BackPlane");
+		plane.transform.parent = root.transform;
+		manager.backPlane = plane.AddComponent<UISprite>();
+		plane.AddComponent<BoxCollider>();
+		GameObject prefab = new GameObject("PopUpDialog");
+		prefab.transform.parent = root.transform;
+		prefab.SetActive(false);
+		PopUpDialogBox dialog = prefab.AddComponent<PopUpDialogBox>();
+		dialog.activateOnShow = true;
+		dialog.deactivateOnHide = true;
+		dialog.titleLabel = Label();
+		dialog.bodyLabel = Label();
+		dialog.buttonGroup2Button1Label = Label();
+		dialog.buttonGroup2Button2Label = Label();
+		dialog.buttonGroup2Button1 = new GameObject("Yes").AddComponent<ELNERO_UIButton>();
+		dialog.buttonGroup2Button2 = new GameObject("No").AddComponent<ELNERO_UIButton>();
+		manager.dialogPrefab = dialog;
+		new GameObject("LabelTextStyles").AddComponent<LabelTextStyles>();
+		root.SetActive(true);
+		return manager;
+	}
+
+	// The progress bar popup the construction and upgrade timers hang over a building, a prefab the popups are pooled
+	// from: Resources.Load finds it by name.
+	private static void ProgressBarPrefab()
+	{
+		GameObject prefab = (GameObject)Resources.Load("ConstructionProgressBar");
+		GameObject fill = new GameObject("Fill");
+		fill.transform.parent = prefab.transform;
+		fill.AddComponent<MeshRenderer>();
+		fill.AddComponent<tk2dClippedSprite>();
+		HUDBuildBar bar = prefab.AddComponent<HUDBuildBar>();
+		bar.BuildBar = fill.AddComponent<ELNERO_Sprite>();
+		bar.TimeLabel = fill.AddComponent<ELNERO_UILabel>();
+		prefab.AddComponent<HUDConstructionPopup>();
+		prefab.AddComponent<PooledObjectSource>();
+	}
+
+	// The tap effects and the amount label a collection shows over the mine, prefabs found by name.
+	private static void CollectEffectPrefabs()
+	{
+		foreach (string effect in new[] { HUDResourcesCollected.goldEffectLow, HUDResourcesCollected.goldEffectMed, HUDResourcesCollected.goldEffectHigh }) {
+			((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
+		}
+		GameObject amount = (GameObject)Resources.Load(Tweakables.Instance.HUDPopup.amountCollectedObject);
+		amount.AddComponent<HUDResourcesCollected>().textMesh = amount.AddComponent<ELNERO_UILabel>();
+	}
+
 	private int Gold
 	{
 		get { return realm.data.GetStoredQuantity(ResourceCurrency.GOLD); }
 	}
 
-	// Runs one of the controllers' request coroutines on the BaseBuildingManager, as the UI does, to its result.
-	private bool Run(IEnumerator request)
+	private int ServerCrystals()
+	{
+		GameServerStandIn.PlayerRecord player;
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, GameServerStandIn.ServerState.NowMs(), out player);
+		return player.Currency["CRYSTAL"];
+	}
+
+	private Building Find(string templateId)
+	{
+		return realm.BuildingManager.FindAllBuildingsByTemplateID(templateId)[0].buildingTile;
+	}
+
+	// Runs one of the controllers' request coroutines on the BaseBuildingManager, as the UI does, to its result; a
+	// question the request asks on the way gets the given answer.
+	private bool Run(IEnumerator request, PopUpDialogBox.Button answer = PopUpDialogBox.Button.Undefined)
 	{
 		bool? result = null;
 		bbm.StartCoroutine(Await(request, value => result = value));
+		if (answer != PopUpDialogBox.Button.Undefined) {
+			Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f), "no question asked");
+			PopUpDialogBox dialog = dialogs.GetComponentsInChildren<PopUpDialogBox>()[0];
+			if (answer == PopUpDialogBox.Button.Button1) {
+				dialog.Button1Clicked();
+			} else {
+				dialog.CancelClicked();
+			}
+		}
 		Assert.True(EngineHost.RunUntil(() => result != null, 20f), "the request never answered");
 		return result.Value;
 	}
@@ -65,19 +157,23 @@ public class EconomyTests : System.IDisposable
 
 	// What buying a building from the shop does (BuildingTemplate.InitiatePurchase): a level 1 instance in Buying made
 	// into a tile by the factory; then the placement's yes asks the constructor and, once accepted, sets it on the map.
-	private Building Buy(string templateId, int x, int y, out bool accepted)
+	private Building Buy(string templateId, out bool accepted, PopUpDialogBox.Button answer = PopUpDialogBox.Button.Undefined)
 	{
 		BuildingInstance instance = new BuildingInstance(ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId), 1);
 		instance.status = BuildingInstance.Status.Buying;
 		Building tile = GameDataLoader.Instance.MyBuildingFactory.CreateBuilding(instance);
 		tile.SetTeam(Team.Player);
 		if (instance.template.HasTag("workshop")) {
-			// The workshop prefab's worker component.
+			// The workshop prefab's worker component and its busy animation.
+			GameObject visuals = new GameObject("WorkshopVisuals");
+			visuals.transform.parent = tile.transform;
+			visuals.AddComponent<MeshRenderer>();
+			visuals.AddComponent<BuildingAnimatorWorkshopSubordinate>();
 			tile.gameObject.AddComponent<WorkerBuilding>();
 		}
-		accepted = Run(bbm.constructor.RequestStartConstruction(instance));
+		accepted = Run(bbm.constructor.RequestStartConstruction(instance), answer);
 		if (accepted) {
-			TileMap.Instance.SetTileItemLocation(tile, x, y);
+			TileMap.Instance.SetTileItemLocation(tile, 10 + 6 * realm.BuildingManager.FindAllBuildings().Count, 40);
 		}
 		return tile;
 	}
@@ -87,35 +183,184 @@ public class EconomyTests : System.IDisposable
 		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.DATA_KEY_TO_TYPE_MAP["BUILDING_TEMPLATES"],
 			Json.Deserialize(Workshop.Replace('\'', '"')) as IDictionary<string, object>);
 		bool accepted;
-		Building workshop = Buy("hum_workshop", 34, 22, out accepted);
+		Building workshop = Buy("hum_workshop", out accepted);
 		Assert.True(accepted);
 		Assert.True(EngineHost.RunUntil(() => workshop.Data.status == BuildingInstance.Status.Operating, 5f));
 		return workshop;
+	}
+
+	// A job's timer runs out: it started that many seconds earlier.
+	private static void Elapse(BuildingInstance building, int seconds)
+	{
+		building.lastActionTime = building.lastActionTime.Value.AddSeconds(-seconds);
+	}
+
+	[Fact]
+	public void BuyingAWorkshopChargesItsCrystalsOnTheServerAndAddsAWorker()
+	{
+		int crystals = ServerCrystals();
+		Assert.Equal(0, bbm.constructor.TotalWorkers);
+
+		AddWorkshop();
+
+		Assert.Equal(1, bbm.constructor.AvailableWorkers);
+		Assert.Equal(crystals - 250, ServerCrystals());
+		Assert.Equal(crystals - 250, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
 	}
 
 	[Fact]
 	public void BuildingAGoldMineSpendsGoldTakesAWorkerCompletesAndReachesTheServer()
 	{
 		AddWorkshop();
-		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 		int gold = Gold;
 
 		bool accepted;
-		Building mine = Buy("hum_gold_mine", 10, 34, out accepted);
+		Building mine = Buy("hum_gold_mine", out accepted);
 
 		Assert.True(accepted);
 		Assert.Equal(gold - 150, Gold);
 		Assert.Equal(BuildingInstance.Status.Constructing, mine.Data.status);
 		Assert.Equal(0, bbm.constructor.AvailableWorkers);
-		// The mine's 10 s build time runs out.
-		mine.Data.lastActionTime = mine.Data.lastActionTime.Value.AddSeconds(-10);
+		Elapse(mine.Data, 10);
 		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 		Assert.True(bbm.resources.IsBuildingCollecting(mine.Data));
 
 		// The realm's next upload carries the new mine.
-		Object.FindObjectOfType<ChangeWatcher>().GetComponent<WatchdogTimer>().millisecondsUntilExpiry = 100;
+		WatchdogTimer uploadTimer = Object.FindObjectOfType<ChangeWatcher>().GetComponent<WatchdogTimer>();
+		uploadTimer.millisecondsUntilExpiry = 100;
+		uploadTimer.ResetTimer();
 		Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(realm.id)["buildings"].AsArray()
 			.Any(b => (string)b["id"] == mine.Data.id && (string)b["tId"] == "hum_gold_mine" && (string)b["status"] == "OPERATING"), 10f));
+	}
+
+	[Fact]
+	public void SpeedingUpAConstructionWithCrystalsFinishesItAtOnce()
+	{
+		AddWorkshop();
+		bool accepted;
+		Building mine = Buy("hum_gold_mine", out accepted);
+		int crystals = ServerCrystals();
+		int cost = bbm.constructor.GetCostToFinish(mine.Data);
+		Assert.True(cost > 0);
+
+		Assert.True(Run(bbm.constructor.RequestCompleteWorkOnBuilding(mine.Data, true)));
+
+		Assert.Equal(BuildingInstance.Status.Operating, mine.Data.status);
+		Assert.Equal(crystals - cost, ServerCrystals());
+		Assert.Equal(1, bbm.constructor.AvailableWorkers);
+	}
+
+	[Fact]
+	public void UpgradingTheWorkshopSpendsGoldAndRaisesItsLevelWhenTheTimerRunsOut()
+	{
+		Building workshop = AddWorkshop();
+		int gold = Gold;
+
+		Assert.True(Run(bbm.constructor.RequestStartUpgrading(workshop.Data)));
+
+		Assert.Equal(gold - 400, Gold);
+		Assert.Equal(BuildingInstance.Status.Upgrading, workshop.Data.status);
+		Elapse(workshop.Data, 60);
+		Assert.True(EngineHost.RunUntil(() => workshop.Data.status == BuildingInstance.Status.Operating, 5f));
+		Assert.Equal(2, workshop.Data.level);
+	}
+
+	[Fact]
+	public void AMineProducesWhileTheRealmIsLeftAndCollectingMovesItIntoTheRealmsStorage()
+	{
+		AddWorkshop();
+		bool accepted;
+		Building mine = Buy("hum_gold_mine", out accepted);
+		// Its build time ran out an hour ago: the mine has produced for that hour (600 gold an hour).
+		Elapse(mine.Data, 10 + 3600);
+		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
+		int produced = mine.Data.GetStoredAmount(ResourceCurrency.GOLD);
+		Assert.InRange(produced, 600, 610);
+		int gold = Gold;
+
+		mine.CollectStoredResources();
+
+		Assert.Equal(gold + produced, Gold);
+		Assert.Equal(0, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
+	}
+
+	[Fact]
+	public void TrainingAKnightInTheBarracksSpendsGoldAndAddsTheUnitWhenItsTimeIsUp()
+	{
+		Building barracks = Find("hum_barracks");
+		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
+		int gold = Gold;
+		BuildQueue queue = bbm.trainer.GetBuildQueueForBuilding(barracks.Data);
+
+		bbm.trainer.RequestTrainUnit(barracks.Data, knight, 1);
+
+		Assert.True(EngineHost.RunUntil(() => queue.Count == 1, 5f));
+		Assert.Equal(gold - 50, Gold);
+		Assert.Empty(realm.UnitManager.FindUnitsByLocation(barracks.Data.id));
+		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-20);
+		Assert.True(EngineHost.RunUntil(() => queue.Count == 0, 5f));
+		Assert.Equal(knight, Assert.Single(realm.UnitManager.FindUnitsByLocation(barracks.Data.id)).template);
+	}
+
+	[Fact]
+	public void CollectingIntoFullStorageMovesOnlyWhatFitsAndLeavesTheRestInTheMine()
+	{
+		Building mine = Find("hum_gold_mine");
+		int capacity = realm.data.GetStorageCapacity(ResourceCurrency.GOLD);
+		Assert.Equal(0, realm.data.AddResource(ResourceCurrency.GOLD, capacity - 300 - Gold));
+		mine.Data.AddToStore(ResourceCurrency.GOLD, 700);
+
+		mine.CollectStoredResources();
+
+		Assert.Equal(capacity, Gold);
+		Assert.Equal(400, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
+	}
+
+	[Fact]
+	public void NotEnoughGoldRefusesTheBuildingWhenTheOfferToBuyTheRestIsDeclined()
+	{
+		AddWorkshop();
+		realm.data.SpendResource(ResourceCurrency.GOLD, Gold - 100, null);
+
+		bool accepted;
+		Building mine = Buy("hum_gold_mine", out accepted, PopUpDialogBox.Button.Cancel);
+
+		Assert.False(accepted);
+		Assert.Equal(100, Gold);
+		Assert.False(realm.BuildingManager.ContainsBuilding(mine.Data.id));
+		Assert.Equal(1, bbm.constructor.AvailableWorkers);
+	}
+
+	[Fact]
+	public void WithTheOnlyWorkerBusyANewBuildingWaitsForAWorkerAndIsRefusedWhenNoneIsFreedUp()
+	{
+		AddWorkshop();
+		bool accepted;
+		Buy("hum_gold_mine", out accepted);
+		int gold = Gold;
+		int crystals = ServerCrystals();
+
+		Building second = Buy("hum_ironite_mine", out accepted, PopUpDialogBox.Button.Cancel);
+
+		Assert.False(accepted);
+		Assert.Equal(gold, Gold);
+		Assert.Equal(crystals, ServerCrystals());
+		Assert.False(realm.BuildingManager.ContainsBuilding(second.Data.id));
+	}
+
+	[Fact]
+	public void CancellingAConstructionRefundsHalfItsCostAndFreesTheWorker()
+	{
+		AddWorkshop();
+		bool accepted;
+		Building mine = Buy("hum_gold_mine", out accepted);
+		int gold = Gold;
+
+		Assert.True(Run(bbm.constructor.TryCancelConstruction(mine.Data), PopUpDialogBox.Button.Button1));
+
+		Assert.Equal(gold + 75, Gold);
+		Assert.False(realm.BuildingManager.ContainsBuilding(mine.Data.id));
+		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 	}
 }

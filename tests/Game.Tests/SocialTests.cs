@@ -134,8 +134,36 @@ public class SocialTests : IDisposable
 		Assert.Equal(2, Send(new GuildLookupRequest(guildId)).response.guildData.members.Count);
 
 		Assert.True(Send(new GuildLeaveRequest(guildId, PlayerDataManager.Instance.activeRealmId)).response.success);
+		// As GuildDetailsView does on success; the next inbox must not bring the membership back.
+		PlayerDataManager.Instance.ClearGuildData();
+		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
+
+		Assert.False(PlayerDataManager.Instance.IsInGuild());
 		GuildData left = Send(new GuildLookupRequest(guildId)).response.guildData;
 		Assert.Equal(leader.PlayerId, Assert.Single(left.members).pId);
+	}
+
+	[Fact]
+	public void LeaderAcceptsAJoinRequestFromTheInboxAndMessagesTheNewMember()
+	{
+		GuildData guild = Send(new GuildCreateRequest(NewGuild("Iron Wolves"))).response.guild;
+		PlayerDataManager.Instance.UpdateGuild(guild);
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = guild.id });
+		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
+		PlayerInboxMessage request = Assert.Single(PlayerDataManager.Instance.GetInboxPlayerMessages());
+		Assert.True(request.IsRequest());
+
+		// What GUIInboxMessage.HandleJoinRequest and GUIGuildMemberCard send.
+		GuildProcessJoinRequest accept = Send(new GuildProcessJoinRequest(guild.id, request.id, LeaderJoinDecision.ACCEPT));
+		PlayerDataManager.Instance.UpdateInboxMessages(accept.response);
+		Assert.True(Send(new GuildSendMessageRequest(guild.id, "Welcome aboard", other.PlayerId)).response.success);
+
+		Assert.Empty(PlayerDataManager.Instance.GetInboxPlayerMessages());
+		Assert.Equal(2, Send(new GuildLookupRequest(guild.id)).response.guildData.members.Count);
+		JsonNode welcome = other.Call("GET", "/inbox/query/0")["inbox"]["player"][0];
+		Assert.Equal("P_MSG", (string)welcome["type"]);
+		Assert.Equal("Welcome aboard", (string)welcome["msg"]);
 	}
 
 	[Fact]
@@ -189,7 +217,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void GuildChatRoomOfAnotherGuildIsDeniedAndShownAsAccessDenied()
 	{
-		string room = "gld-" + new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves");
+		string room = Send(new GuildLookupRequest(new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves"))).response.guildData.room;
 		ChatController chat = NewChatController(room);
 
 		chat.StartListening();
@@ -204,6 +232,7 @@ public class SocialTests : IDisposable
 		ErrorSystemManager errors = ErrorSystemManager.Instance;
 		errors.inProgressDialog.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
 		errors.inProgressDialog.bodyLabel = new GameObject("Body").AddComponent<ELNERO_UILabel>();
+		errors.inProgressDialog.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
 		errors.actionAckDialog.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
 		errors.actionAckDialog.bodyLabel = new GameObject("Body").AddComponent<ELNERO_UILabel>();
 		errors.actionAckDialog.buttonLabel = new GameObject("Button").AddComponent<ELNERO_UILabel>();
@@ -221,8 +250,9 @@ public class SocialTests : IDisposable
 		string realmId = PlayerDataManager.Instance.activeRealmId;
 		long now = ServerState.NowMs();
 		ServerState server = boot.Server.State;
-		server.AddInbox(playerId, "battles", JsonNode.Parse("{\"id\":\"b1\",\"type\":\"DEF\",\"bid\":\"battle-1\",\"time\":" + now + ",\"prid\":\"" + realmId
-			+ "\",\"rid\":\"r-att\",\"olvl\":4,\"oscore\":300,\"ofact\":\"HUMANS\",\"pname\":\"Ann\",\"pctd\":55,\"tpts\":-12,\"stars\":1,\"loot\":{\"GOLD\":400,\"IRONITE\":90}}").AsObject(), now);
+		// A defence report as the server files it after another player's attack.
+		server.AddInbox(playerId, "battles", new JsonObject { ["id"] = "b1", ["type"] = "DEF", ["bid"] = "battle-1", ["time"] = now, ["prid"] = realmId,
+			["rid"] = "r-att", ["olvl"] = 4, ["oscore"] = 300, ["pname"] = "Ann", ["pctd"] = 55, ["tpts"] = -12, ["loot"] = new JsonObject { ["GOLD"] = 400 } }, now);
 		server.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, now - 1000, -1);
 		server.AddRealmReward(playerId, realmId, "WEEKLY_TOURNAMENT", new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } }, now);
 
@@ -255,7 +285,7 @@ public class SocialTests : IDisposable
 		card.ClaimReward();
 
 		// The failed claim tells the player, gives the button back and leaves the balance alone.
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.gameObject.activeSelf, 5f));
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.IsVisible(), 5f));
 		Assert.True(card.collectButton.isEnabled);
 		Assert.False(reward.HasBeenClaimed());
 		Assert.Equal(crystals, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());

@@ -1,0 +1,91 @@
+// Game-server stand-in: a player's several realms (bulk lookup of their own realms), the nickname check and name
+// suggestions of the first-user experience, and accounts opened for a device before it has any realm.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServerStandIn
+{
+	public partial class ServerState
+	{
+		private static readonly string[] NAME_STARTS = { "Bran", "Tor", "Ald", "Mer", "Gal", "Hel", "Dor", "Ul", "Ryn", "Kae" };
+		private static readonly string[] NAME_ENDS = { "ric", "wyn", "mar", "dan", "gar", "eth", "ian", "ulf", "ora", "ek" };
+		private int namesGiven;
+
+		/// <summary>
+		/// An account opened for a device (platform and id as the client's /session identity) that has no realm yet:
+		/// its first /session finds it by identity and the client starts the first-user experience. Its player id.
+		/// </summary>
+		public string OpenAccountWithoutRealm(string platform, string deviceId, long now)
+		{
+			JsonObject identity = new JsonObject { ["id"] = deviceId, ["platform"] = platform };
+			PlayerRecord player = new PlayerRecord {
+				Id = Guid.NewGuid().ToString("N"),
+				Name = "Player " + (players.Count + 1),
+				CreationDate = now
+			};
+			player.Identities.Add(identity);
+			player.Currency["CRYSTAL"] = STARTING_CRYSTALS;
+			players[player.Id] = player;
+			playerByIdentity[platform + ":" + deviceId] = player.Id;
+			return player.Id;
+		}
+
+		/// <summary>POST /player/realms {realms: [ids]}: those of the asked realms the player owns.</summary>
+		[Endpoint("POST", "/player/realms")]
+		private JsonObject BulkRealms(EndpointCall call)
+		{
+			JsonArray found = new JsonArray();
+			JsonArray asked = call.Body["realms"] as JsonArray ?? new JsonArray();
+			foreach (JsonNode id in asked) {
+				string realmId = (string)id;
+				if (realmId != null && call.Player.RealmIds.Contains(realmId)) {
+					found.Add(realms[realmId].DeepClone());
+				}
+			}
+			return new JsonObject { ["realms"] = found };
+		}
+
+		/// <summary>GET /player/Name/{name}: the account of that name, or 404 when no player has it (the name is free).</summary>
+		[Endpoint("GET", "/player/Name/*")]
+		private JsonObject PlayerByName(EndpointCall call)
+		{
+			string name = Uri.UnescapeDataString(call.Path.Substring("/player/Name/".Length));
+			foreach (PlayerRecord player in players.Values) {
+				if (string.Equals(player.Name, name, StringComparison.OrdinalIgnoreCase)) {
+					return new JsonObject { ["player"] = Account(player) };
+				}
+			}
+			call.Failure = "No player named " + name;
+			call.FailureStatus = 404;
+			call.FailureCode = 111;
+			return null;
+		}
+
+		/// <summary>GET /player/names?num=n&amp;faction=F: n suggested nicknames that no player has.</summary>
+		[Endpoint("GET", "/player/names")]
+		private JsonObject RandomNames(EndpointCall call)
+		{
+			int count;
+			if (!int.TryParse(call.Query["num"], out count) || count < 1) {
+				count = 1;
+			}
+			HashSet<string> taken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			foreach (PlayerRecord player in players.Values) {
+				taken.Add(player.Name);
+			}
+			JsonArray names = new JsonArray();
+			while (names.Count < count) {
+				int n = namesGiven++;
+				string name = NAME_STARTS[n % NAME_STARTS.Length] + NAME_ENDS[(n / NAME_STARTS.Length) % NAME_ENDS.Length];
+				if (n >= NAME_STARTS.Length * NAME_ENDS.Length) {
+					name += n / (NAME_STARTS.Length * NAME_ENDS.Length);
+				}
+				if (!taken.Contains(name)) {
+					names.Add(name);
+				}
+			}
+			return new JsonObject { ["names"] = names };
+		}
+	}
+}

@@ -1,0 +1,344 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using GameData;
+using GameStart;
+using GarleVel.Battle;
+using GarleVel.Battle.Replay;
+using GarleVel.Realm;
+using MiniJSON;
+using UnityEngine;
+using Xunit;
+
+// Quest battles (a quest map node fought against its quest realm, its status and the unlock of the next node) and
+// replays (a PvP battle's recorded replay uploaded to the game-server stand-in, fetched back and played by the
+// replayer) through the game's own classes.
+[Collection("Engine")]
+public class QuestReplayTests
+{
+	// Two campaign nodes: NODE.1 needs NODE.0 won. Both are fought on the quest realm of quest_realm_manifest.
+	const string QuestNodes = @"{'NODE.0':{'id':'NODE.0','type':'BATTLE','x':100,'y':100,
+  'attrs':{'battleInfo':{'realmId':'fake_quest_1_hum','rewards':{'xp':20,'resources':{'GOLD':200,'IRONITE':100,'CRYSTAL':0}}}}},
+ 'NODE.1':{'id':'NODE.1','type':'BATTLE','x':200,'y':100,'requirements':[{'type':'Battle','attrs':{'nodeId':'NODE.0','linked':true}}],
+  'attrs':{'battleInfo':{'realmId':'fake_quest_1_hum','rewards':{'xp':30,'resources':{'GOLD':300,'IRONITE':100,'CRYSTAL':0}}}}}}";
+
+	static IDictionary<string, object> Parse(string json)
+	{
+		return Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>;
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go;
+	}
+
+	static Realm MakeRealm(IDictionary<string, object> data)
+	{
+		Realm realm = new Realm();
+		realm.initialize(new RealmInstance(data, true));
+		return realm;
+	}
+
+	// The player's realm: a barracks with the given number of knights.
+	static Realm PlayerRealm(int knights)
+	{
+		string units = string.Join(",", Enumerable.Range(1, knights).Select(i => "{'id':'u" + i + "','tId':'hum_knight','lvl':1,'loc':'b1'}"));
+		Realm player = MakeRealm(Parse(@"{'id':'attacker_realm','tId':'human_standard_player_realm','faction':'HUMANS','level':3,'pName':'Alice',
+ 'resources':{'gold':400,'ironite':0},
+ 'buildings':[{'id':'b0','tId':'hum_stronghold','lvl':1,'x':14,'y':14,'status':'OPERATING','bm':'NONE'},
+              {'id':'b1','tId':'hum_barracks','lvl':1,'x':2,'y':2,'status':'OPERATING','bm':'NONE'}],
+ 'units':[" + units + "]}"));
+		PlayerDataManager.Instance.AddRealm(player);
+		PlayerDataManager.Instance.SetActiveRealm(player);
+		return player;
+	}
+
+	// The templates from the game's folder with the campaign nodes on top; node links are built by the second load.
+	static void LoadTemplatesWithQuests()
+	{
+		ResourceManager.Instance.LoadTemplateDatabase();
+		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.QuestNode, Parse(QuestNodes));
+		ResourceManager.Instance.LoadTemplateDatabase();
+		ResourceManager.Instance.LoadQuestRealmDatabase();
+	}
+
+	static QuestNodeState Node(QuestMapState map, string id)
+	{
+		return map.VisibleNodes.Find(n => n.node.ID == id);
+	}
+
+	// The battle scene's objects, as BattleTests builds them: prefabs with animated sprites (attack clips hit on their
+	// second frame), the tile map, path finder, pools, HUD, loaders, game manager and battle manager.
+	class Scene
+	{
+		public TileMap tileMap;
+		public JsonLevelDataLoader levelLoader;
+		public GameManager gameManager;
+		public BattleManager battle;
+
+		public Scene(bool makePrefabs = true)
+		{
+			if (makePrefabs) {
+				MakePrefabs();
+			}
+XX.AddComponent<tk2dSpriteAnimation>();
+			List<tk2dSpriteAnimationClip> list = new List<tk2dSpriteAnimationClip>();
+			foreach (string type in new[] { "idle", "walk", "attack" }) {
+				foreach (string dir in new[] { "north", "ne", "east", "se", "south", "sw", "west", "nw", "nne", "ene", "ese", "sse", "ssw", "wsw", "wnw", "nnw" }) {
+					list.Add(Clip(type + "_" + dir, type == "attack"));
+				}
+			}
+			list.Add(Clip("death", false));
+			clips.clips = list.ToArray();
+			Prefab<Unit>("EmptyUnit", clips).AddComponent<UnitAISystem>();
+			Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
+			GameObject icon = Child((GameObject)Resources.Load("WarbandIcon"), "sprite");
+			icon.AddComponent<tk2dSprite>();
+			icon.AddComponent<ELNERO_Sprite>();
+			foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
+				((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
+			}
+			GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
+			healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
+		}
+			GameObject ground = Child(map, "Ground");
+			GameObject air = Child(map, "Air");
+			Child(ground, "Buildings");
+			Child(ground, "GroundUnits");
+			Child(air, "AirUnits");
+			tileMap = map.AddComponent<TileMap>();
+			tileMap.tileMapLayerTransforms = new[] { Child(map, "Basement").transform, ground.transform, air.transform };
+			// The realms' basemap size, from their realm template.
+			RealmTileMapAttributes size = ResourceManager.Instance.TemplateDatabase.LookupRealm("human_standard_player_realm").realmTileMapAttrs;
+			tileMap.tilePixelSizeWidth = size.tilePixelSizeWidth;
+			tileMap.tilePixelSizeHeight = size.tilePixelSizeHeight;
+			tileMap.tileNumberX = size.tileNumberX;
+			tileMap.tileNumberY = size.tileNumberY;
+			tileMap.buildingGridSnapSize = size.buildingGridSnapSize;
+			tileMap.baseGridUnitSizeWidth = size.baseGridUnitSizeWidth;
+			tileMap.baseGridUnitSizeHeight = size.baseGridUnitSizeHeight;
+			new GameObject("PathFinder").AddComponent<PathFinder2D>();
+			new GameObject("ObjectManager").AddComponent<ObjectManager>();
+			new GameObject("InputManager").AddComponent<InputManager>().enabled = false;
+			new GameObject("HUDManager").AddComponent<HUDManager>().Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			GameObject managers = new GameObject("GameManager");
+			GameObject loaders = Child(managers, "GameDataLoader");
+			loaders.AddComponent<GameDataLoader>();
+			Child(loaders, "Buildings").AddComponent<BuildingFactoryTk2d>();
+			Child(loaders, "Units").AddComponent<UnitFactoryTk2d>();
+			levelLoader = Child(managers, "LevelDataLoader").AddComponent<JsonLevelDataLoader>();
+			levelLoader.isMainDataLoader = true;
+			gameManager = managers.AddComponent<GameManager>();
+			battle = new GameObject("BattleManager").AddComponent<BattleManager>();
+			new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
+		}
+
+		static tk2dSpriteAnimationClip Clip(string name, bool hits)
+		{
+			tk2dSpriteAnimationClip clip = new tk2dSpriteAnimationClip();
+			clip.name = name;
+			clip.fps = 4;
+			clip.wrapMode = hits || name == "death" ? tk2dSpriteAnimationClip.WrapMode.Once : tk2dSpriteAnimationClip.WrapMode.Loop;
+			clip.frames = new[] { new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame() };
+			if (hits) {
+				clip.frames[1].triggerEvent = true;
+				clip.frames[1].eventInfo = "hit";
+			}
+			return clip;
+		}
+
+		static GameObject Prefab<T>(string name, tk2dSpriteAnimation clips) where T : Component
+		{
+			GameObject prefab = (GameObject)Resources.Load(name);
+			prefab.AddComponent<T>();
+			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
+			sprite.AddComponent<tk2dSprite>();
+			sprite.AddComponent<tk2dSpriteAnimator>().Library = clips;
+			sprite.AddComponent<ELNERO_SpriteAnimator>();
+			sprite.AddComponent<ELNERO_Sprite>();
+			return prefab;
+		}
+
+		// GameManager.LoadTileMapData after the basemap: path grid, the defender's buildings and units, the attacker's
+		// units and the deploy area.
+		public void LoadMap(Realm defender, Realm attacker)
+		{
+			PathFinder2D.Instance.InitFromTileMap();
+			tileMap.ParentBuildings.gameObject.SetActive(false);
+			levelLoader.CreateBuildingsForRealm(defender, Team.Enemy);
+			levelLoader.CreateUnitsForRealm(defender, Team.Enemy);
+			tileMap.ParentBuildings.gameObject.SetActive(true);
+			levelLoader.CreateUnitsForRealm(attacker, Team.Player);
+			tileMap.CalculateValidDeployment();
+			EngineHost.Step();
+		}
+
+		// Enters the battle state for the target, as BattleViewController does, deploys the army and fights until done.
+		public BattleEndedEventArgs Fight(Realm target, Realm attacker, System.Func<bool> done)
+		{
+			gameManager.ChangeGameState(GameStates.tilemap_battle_attack, target);
+			Assert.True(EngineHost.RunUntil(() => gameManager.CurrentState == GameStates.tilemap_battle_attack, 5));
+			LoadMap(target, attacker);
+			new List<Warband>(battle.PlayerTeamWarbands.Values)[0].Deploy(new Vector2(24, 24), false, false);
+			battle.StartCombat();
+			Assert.True(EngineHost.RunUntil(done, 120));
+			BattleEndedEventArgs ended = null;
+			Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => ended = args);
+			battle.EndCombat(false);
+			return ended;
+		}
+	}
+
+	static void FreshWorld()
+	{
+		EngineHost.Reset();
+		Dispatcher.Reset();
+		Time.captureFramerate = 30;
+		Tweakables tweakables = new GameObject("Tweakables").AddComponent<Tweakables>();
+		tweakables.Gameplay.downloadGameContent = false;
+		// The map as a release build shows it (a debug build may open every node).
+		tweakables.QuestMap.showAllQuests = false;
+		LoadTemplatesWithQuests();
+	}
+
+	[Fact]
+	public void QuestNodeBattleIsWonAndItsStarsOpenTheNextNode()
+	{
+		FreshWorld();
+		Realm player = PlayerRealm(10);
+		Scene scene = new Scene();
+		EngineHost.Step();
+
+		// The quest map shows the first node open and the second one locked behind it.
+		QuestMapState map = new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(Faction.HUMANS));
+		Assert.True(Node(map, "NODE.0").isAvailable);
+		Assert.False(Node(map, "NODE.1").isAvailable);
+
+		// The map's attack button ends in this: the node's quest realm comes from the manifest.
+		SceneManager.Instance.TransitionToQuest(Node(map, "NODE.0").node.BattleInfo);
+		Realm quest = SceneManager.Instance.TargetBattleRealm;
+		Assert.Equal("fake_quest_1_hum", quest.id);
+		scene.battle.CurrentQuestInfo = SceneManager.Instance.QuestInfo;
+
+		BattleEndedEventArgs ended = scene.Fight(quest, player, () => scene.battle.BattleStarCount == 3);
+
+		// Three stars are on record; the loot came out of the quest's bank, the rest stays for a later attempt.
+		Assert.Equal(3, ended.starsWon);
+		Assert.Equal("NODE.0", ended.questInfo.QuestId);
+		QuestStatus status = player.CampaignManager.LookupQuestStatus("NODE.0");
+		Assert.Equal(3, status.StarsEarned);
+		Assert.Equal(1, status.Count);
+		Assert.True(scene.battle.GoldLooted > 0);
+		Assert.Equal(200 - scene.battle.GoldLooted, status.GoldRemaining);
+		map.UpdateState();
+		Assert.True(Node(map, "NODE.1").isAvailable);
+	}
+
+	[Fact]
+	public void ZeroStarAttemptKeepsTheNextNodeLockedAndBestStarsAreKept()
+	{
+		FreshWorld();
+		Realm player = PlayerRealm(1);
+		QuestMapState map = new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(Faction.HUMANS));
+
+		player.CampaignManager.UpdateQuestState("NODE.0", 0, 150, 100);
+		map.UpdateState();
+		Assert.True(Node(map, "NODE.0").HasPlayerAttempted);
+		Assert.False(Node(map, "NODE.1").isAvailable);
+
+		player.CampaignManager.UpdateQuestState("NODE.0", 2, 100, 50);
+		player.CampaignManager.UpdateQuestState("NODE.0", 1, 80, 50);
+		map.UpdateState();
+		Assert.Equal(2, Node(map, "NODE.0").StarsEarned);
+		Assert.Equal(80, Node(map, "NODE.0").GoldRemaining);
+		Assert.True(Node(map, "NODE.1").isAvailable);
+	}
+
+	[Fact]
+	public void ReplayEventsPlayInTimeOrderAndUnknownOnesAreDropped()
+	{
+		EventLog log = new EventLog();
+		log.Parse("S,5.00,2;X,1.00;L,1.50,G,40;S,2.00,1;", new ReverseEntityMapping());
+
+		Assert.Equal(new[] { 1.5f, 2f, 5f }, log.Select(e => e.startTime));
+		Assert.Equal(40, ((LootEvent)log[0]).amount);
+		Assert.Equal(2, ((BattleStarEvent)log[2]).count);
+	}
+
+	// Another player's device on the same stand-in: its session and home realm.
+	static JsonObject OtherPlayersRealm(GameBoot boot, HttpClient http, out string token)
+	{
+		string url = "http://" + boot.Server.HostAndPort + "/game/session";
+		JsonObject identity = new JsonObject { ["identity"] = new JsonObject { ["id"] = "defender-device", ["platform"] = "IOS" } };
+		JsonNode session = JsonNode.Parse(http.PostAsync(url, new StringContent(identity.ToJsonString(), Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+		token = (string)session["sessionData"]["token"];
+		return session["playerData"]["realms"][0].AsObject();
+	}
+
+	[Fact]
+	public void RecordedReplayIsUploadedAndPlaysBackToTheSameOutcome()
+	{
+		EngineHost.Reset();
+		PlayerPrefs.DeleteAll();
+		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
+		Time.captureFramerate = 30;
+		using (GameBoot boot = new GameBoot())
+		using (HttpClient http = new HttpClient()) {
+			boot.Start();
+			Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+			string token;
+			JsonObject defenderJson = OtherPlayersRealm(boot, http, out token);
+
+			// Into a battle scene of our own; the kept managers (network, player data, change watcher) stay.
+			Application.LoadLevel("CleanupScene");
+			EngineHost.Step();
+			EngineHost.Step();
+			Realm player = PlayerRealm(4);
+			Realm defender = MakeRealm(Json.Deserialize(defenderJson.ToJsonString()) as IDictionary<string, object>);
+			Scene scene = new Scene();
+			EngineHost.Step();
+			BattleEndedEventArgs ended = scene.Fight(defender, player, () => scene.battle.DamagePercentage >= 0.1f);
+			Dictionary<string, int> damage = defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken);
+
+			// The battle summary's Continue: ChangeWatcher sends the report with the replay.
+			Dispatcher.FireEvent(this, new BattleCompletionEventArgs(ended));
+			Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10));
+
+			// The defender finds the battle in its inbox.
+			HttpRequestMessage query = new HttpRequestMessage(HttpMethod.Get, "http://" + boot.Server.HostAndPort + "/game/inbox/query/0");
+			query.Headers.Add("stoken", token);
+			JsonNode inbox = JsonNode.Parse(http.Send(query).Content.ReadAsStringAsync().Result)["inbox"];
+			JsonNode report = Assert.Single(inbox["battles"].AsArray());
+			Assert.Equal(ended.battleId, (string)report["bid"]);
+			Assert.Equal("DEF", (string)report["type"]);
+
+			// The replay view: the battle id from the inbox card, the replayer under the game manager.
+			Application.LoadLevel("CleanupScene");
+			EngineHost.Step();
+			EngineHost.Step();
+			PlayerPrefs.SetString("last_battle_id", (string)report["bid"]);
+			scene = new Scene();
+			GameObject replayerObject = Child(scene.gameManager.gameObject, "BattleReplayer");
+			BattleReplayer replayer = replayerObject.AddComponent<BattleReplayer>();
+			replayer.defenderGold = Child(replayerObject, "gold").AddComponent<ELNERO_UILabel>();
+			replayer.defenderIronite = Child(replayerObject, "ironite").AddComponent<ELNERO_UILabel>();
+			replayer.attackerGold = Child(replayerObject, "looted gold").AddComponent<ELNERO_UILabel>();
+			replayer.attackerIronite = Child(replayerObject, "looted ironite").AddComponent<ELNERO_UILabel>();
+			replayer.defenderDamage = Child(replayerObject, "damage").AddComponent<ELNERO_UILabel>();
+			new GameObject("ReplayView").AddComponent<ReplayViewController>();
+			Assert.True(EngineHost.RunUntil(() => scene.gameManager.CurrentState == GameStates.tilemap_replay_video, 10));
+			scene.LoadMap(replayer.Defender, replayer.Attacker);
+			Assert.True(EngineHost.RunUntil(() => replayer.IsPlaying, 10));
+			Assert.True(EngineHost.RunUntil(() => !replayer.IsPlaying, 120));
+
+			Assert.Equal(ended.starsWon, replayer.StarsGained);
+			Assert.Equal(ended.goldLooted, replayer.GoldLooted);
+			Assert.Equal(damage, replayer.Defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken));
+		}
+	}
+}

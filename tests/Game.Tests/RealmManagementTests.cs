@@ -1,0 +1,291 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using GameData;
+using GameStart;
+using GarleVel.Realm;
+using UnityEngine;
+using Xunit;
+
+// A player's several realms (Manage Factions: a new realm in a free slot, switching the active realm) and the first-user
+// experience of a player whose account has no realm yet, through the game's own dialogs and requests after a boot
+// against the game-server stand-in.
+public class RealmManagementTests : IDisposable
+{
+	private readonly GameBoot boot = new GameBoot();
+
+	public RealmManagementTests()
+	{
+		EngineHost.Reset();
+		PlayerPrefs.DeleteAll();
+		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
+		Time.captureFramerate = 30;
+	}
+
+	public void Dispose()
+	{
+		// FUXManager.Init turns the session watcher off until the tutorial completes; the next test starts without it.
+		SessionActivityWatcher.disabled = false;
+		boot.Dispose();
+	}
+
+	[Fact]
+	public void NewRealmInAFreeSlotThenPlayingTheFirstRealmSwitchesHome()
+	{
+		StartGame();
+		Assert.True(boot.RunToHomeRealm(90f));
+		string firstRealm = PlayerDataManager.Instance.GetActiveRealm().id;
+
+		ManageFactionDialog dialog = ManageFactionDialog();
+		Assert.Equal(ManageFactionSlotButton.SlotStatus.REALM, dialog.slotButtons[0].Status);
+		Assert.Equal(ManageFactionSlotButton.SlotStatus.AVAILABLE, dialog.slotButtons[1].Status);
+		Click(dialog, 1);
+		dialog.NewRealm();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
+		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && PlayerDataManager.Instance.GetActiveRealm().id != firstRealm, 30f));
+
+		Realm created = PlayerDataManager.Instance.GetActiveRealm();
+		Assert.Same(created, GameManager.Instance.CurrentRealm);
+		Assert.Equal(2, (int)boot.Server.State.GetRealm(created.id)["slot"]);
+		Assert.Equal(created.id, ServerAccount().activeRealm);
+
+		dialog = ManageFactionDialog();
+		Click(dialog, 0);
+		dialog.Play();
+		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && GameManager.Instance.CurrentRealm.id == firstRealm, 30f));
+		Assert.Equal(firstRealm, ServerAccount().activeRealm);
+		Assert.Equal(2, PlayerDataManager.Instance.RealmCount());
+	}
+
+	[Fact]
+	public void NewRealmInAnOccupiedSlotIsRefusedAndAsksForARestart()
+	{
+		StartGame();
+		Assert.True(boot.RunToHomeRealm(90f));
+		Realm home = PlayerDataManager.Instance.GetActiveRealm();
+
+		SceneManager.Instance.TransitionFactionSelect(home.data.slot);
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
+		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
+		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 10f));
+
+		Assert.Equal(1, PlayerDataManager.Instance.RealmCount());
+		Assert.Same(home, PlayerDataManager.Instance.GetActiveRealm());
+	}
+
+	[Fact]
+	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
+	{
+		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
+		StartGame();
+		AddTutorial();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
+		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
+
+		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
+		EngineHost.Step();
+		FUXPopupDialogManager.Instance.fuxDialogBox.Button1Clicked();
+		Assert.True(EngineHost.RunUntil(() => FUXManager.Instance.SectionIndex == 1, 10f));
+
+		Assert.Equal(Faction.HUMANS, FUXManager.Instance.FUXFaction);
+		Assert.Equal("HUMANS", PlayerPrefs.GetString("fux_faction"));
+		Assert.Equal("fux_attack1_with_humans", FUXManager.Instance.CurrentStage.realmId);
+		Assert.Equal("fux_attack1_with_humans", SceneManager.Instance.TargetBattleRealm.id);
+		Assert.Equal("fux_default_layout_humans", PlayerDataManager.Instance.GetActiveRealm().id);
+	}
+
+	[Fact]
+	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
+	{
+		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
+		boot.Server.State.OpenAccountWithoutRealm("IOS", "another-device", GameServerStandIn.ServerState.NowMs());
+		// The faction picked before the game was closed mid-tutorial.
+		PlayerPrefs.SetString("fux_faction", "HUMANS");
+		StartGame();
+		AddTutorial();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		string playerId = PlayerDataManager.Instance.GetAccount().id;
+
+		FUXManager.Instance.SkipTutorial();
+		EngineHost.Step();
+		FUXEndDialogManager end = FUXEndDialogManager.Instance;
+		end.fuxDialogBox.Button1Clicked();
+		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup1.activeSelf, 5f));
+		EnterName(end, "Player 2");
+		// The name check answers that the name is taken; the name dialog opens again and no realm is made.
+		EngineHost.RunUntil(() => false, 2f);
+		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
+		Assert.True(end.fuxDialogBox.gameObject.activeSelf);
+
+		EnterName(end, "Aldric");
+		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 30f));
+		Realm home = PlayerDataManager.Instance.GetActiveRealm();
+		Assert.Equal(Faction.HUMANS, home.faction);
+		Assert.Equal(playerId, (string)boot.Server.State.GetRealm(home.id)["playerId"]);
+		Assert.False(FUXManager.Exists());
+		Assert.Equal(1, PlayerPrefs.GetInt("fux_iscomplete"));
+		EngineHost.RunUntil(() => false, 2f);
+		Assert.Equal("Aldric", ServerAccount().name);
+	}
+
+	private void StartGame()
+	{
+		boot.Start();
+		// Build indices follow the game's scene list: FactionSelect is scene 6.
+		if (Application.levelCount < 7) {
+			if (Application.levelCount < 5) {
+				EngineHost.RegisterScene("BattleView", delegate { });
+			}
+			if (Application.levelCount < 6) {
+				EngineHost.RegisterScene("IntroMovieView", delegate { });
+			}
+			EngineHost.RegisterScene("FactionSelect", BuildFactionSelect);
+		}
+	}
+
+	// The faction screen: its controller and the three faction buttons.
+	private static void BuildFactionSelect()
+	{
+		new GameObject("FactionSelectViewController").AddComponent<FactionSelectViewController>();
+		GameObject root = Inactive("FactionSelect");
+		FactionSelect select = root.AddComponent<FactionSelect>();
+		select.statBars = new List<FactionSelect.StatBar>();
+		select.buttons = new List<ELNERO_UIButton> { Add<ELNERO_UIButton>(root, "Human"), Add<ELNERO_UIButton>(root, "Dwarf"), Add<ELNERO_UIButton>(root, "Tegu") };
+		select.backButton = Add<ELNERO_UIButton>(root, "Back");
+		root.SetActive(true);
+	}
+
+	// The tutorial's persistent objects, placed once the splash scene is up and before the game-init phase runs.
+	private void AddTutorial()
+	{
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 10f));
+		GameObject fux = Inactive("FUXManager");
+		fux.AddComponent<FUXManager>().IgnoreFUX = false;
+		Add<FUXSection0>(fux, "Section0");
+		Add<FUXSection1>(fux, "Section1");
+		Add<FUXSection2>(fux, "Section2");
+		Add<FUXSection3>(fux, "Section3");
+		Add<FUXSection4>(fux, "Section4");
+		fux.SetActive(true);
+
+		GameObject popups = Inactive("FUXPopupDialogManager");
+		popups.AddComponent<FUXPopupDialogManager>().fuxDialogBox = DialogBox(popups);
+		popups.SetActive(true);
+
+		GameObject ending = Inactive("FUXEndDialogManager");
+		FUXEndDialogManager end = ending.AddComponent<FUXEndDialogManager>();
+		end.fuxDialogBox = DialogBox(ending);
+		end.nicknameField = Add<ELNERO_UILabel>(ending, "Nickname");
+		end.nicknameInput = Add<UIInput>(ending, "NicknameInput");
+		ending.SetActive(true);
+	}
+
+	private static FUXPopupDialogBox DialogBox(GameObject parent)
+	{
+		GameObject box = Inactive("FUXPopupDialogBox");
+		box.transform.parent = parent.transform;
+		FUXPopupDialogBox dialog = box.AddComponent<FUXPopupDialogBox>();
+		dialog.deselectBuildingsOnShow = false;
+		dialog.activateOnShow = true;
+		dialog.titleLabel = Add<ELNERO_UILabel>(box, "Title");
+		dialog.bodyLabel1 = Add<ELNERO_UILabel>(box, "Body");
+		dialog.buttonGroup1 = Child(box, "Buttons1");
+		dialog.buttonGroup2 = Child(box, "Buttons2");
+		dialog.buttonGroup2Button1Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button1");
+		dialog.buttonGroup2Button2Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button2");
+		dialog.topRightKnot = Child(box, "Knot");
+		return dialog;
+	}
+
+	// Types the name into the nickname field and presses the dialog's button.
+	private static void EnterName(FUXEndDialogManager end, string name)
+	{
+		end.nicknameField.text = name;
+		end.fuxDialogBox.Button1Clicked();
+	}
+
+	// The Manage Factions panel under the realm view's GameManager, shown: three slot buttons and the realm info.
+	private static ManageFactionDialog ManageFactionDialog()
+	{
+		GameObject root = Inactive("ManageFaction");
+		root.transform.parent = GameManager.Instance.transform;
+		ManageFactionDialog dialog = root.AddComponent<ManageFactionDialog>();
+		dialog.deselectBuildingsOnShow = false;
+		GameObject bars = Child(root, "Bars");
+		bars.SetActive(false);
+		dialog.info = new ManageFactionDialog.Info {
+			selectedFactionLabel = Add<ELNERO_UILabel>(root, "Faction"), selectedFactionLocationLabel = Add<ELNERO_UILabel>(root, "Location"),
+			selectedFactionGuildContainer = Child(root, "Guild"), selectedFactionGuildSprite = Add<UISprite>(root, "GuildIcon"),
+			selectedFactionGuildLabel = Add<ELNERO_UILabel>(root, "GuildName"), trophiesLabel = Add<ELNERO_UILabel>(root, "Trophies"),
+			xpBar = Add<GUIUpdateXPBar>(bars, "XP"), goldBar = Add<GUIUpdateResourceBar>(bars, "Gold"),
+			ironiteBar = Add<GUIUpdateResourceBar>(bars, "Ironite"), crystalBar = Add<GUIUpdateResourceBar>(bars, "Crystal"),
+			playRealmInfoBox = Child(root, "PlayInfo"), newRealmInfoBox = Child(root, "NewInfo"),
+			selectedRealmXPResources = Child(root, "RealmResources"), startingRealmXPResources = Child(root, "StartResources"),
+			joinBGRealm = Child(root, "JoinBG"), switchBGRealm = Child(root, "SwitchBG"), currentBGRealm = Child(root, "CurrentBG")
+		};
+		dialog.backgrounds = new ManageFactionDialog.Backgrounds {
+			human = Child(root, "Human"), dwarf = Child(root, "Dwarf"), tegu = Child(root, "Tegu"), none = Child(root, "None")
+		};
+		dialog.slotButtons = new List<ManageFactionSlotButton>();
+		for (int slot = 1; slot <= 3; slot++) {
+			GameObject slotObject = Child(root, "Slot" + slot);
+			slotObject.AddComponent<ELNERO_UIButton>();
+			ManageFactionSlotButton button = slotObject.AddComponent<ManageFactionSlotButton>();
+			button.slotNumber = slot;
+			button.slotLabel = Add<ELNERO_UILabel>(slotObject, "Slot");
+			button.factionLabel = Add<ELNERO_UILabel>(slotObject, "Faction");
+			button.levelLabel = Add<ELNERO_UILabel>(slotObject, "Level");
+			button.availableSubtext = Add<ELNERO_UILabel>(slotObject, "Available");
+			button.selectionHighlight = Child(slotObject, "Highlight");
+			button.levelBadge = Child(slotObject, "Badge");
+			button.newItemDetector = Add<NewItemDetector>(slotObject, "New");
+			dialog.slotButtons.Add(button);
+		}
+		dialog.info.xpBar.levelLabel = Add<ELNERO_UILabel>(bars, "Level");
+		root.SetActive(true);
+		dialog.Show();
+		EngineHost.Step();
+		return dialog;
+	}
+
+	// A tap on a slot button: NGUI sets UIButton.current and sends the button's onClick to the dialog.
+	private static void Click(ManageFactionDialog dialog, int index)
+	{
+		UIButton.current = dialog.slotButtons[index].GetComponent<UIButton>();
+		dialog.SelectRealm();
+		EngineHost.Step();
+	}
+
+	// The account as the server holds it, read with the game's own account lookup.
+	private static GarleVel.Player.PlayerAccount ServerAccount()
+	{
+		using (PlayerAccountLookupRequest lookup = new PlayerAccountLookupRequest(PlayerDataManager.Instance.GetAccount().name)) {
+			lookup.SendToServer();
+			Assert.True(EngineHost.RunUntil(() => lookup.IsComplete, 10f));
+			Assert.True(lookup.response != null && lookup.response.account != null, "DEBUG " + lookup.GetErrorMessage() + " " + (lookup.error == null ? "" : lookup.error.statusCode + " " + lookup.error.message) + " " + ErrorSystemManager.Instance.restartDialog.titleLabel.text + "/" + ErrorSystemManager.Instance.restartDialog.bodyLabel.text);
+			return lookup.response.account;
+		}
+	}
+
+	private static GameObject Inactive(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		return go;
+	}
+
+	private static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child;
+	}
+
+	private static T Add<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
+	}
+}
