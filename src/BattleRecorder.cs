@@ -161,7 +161,7 @@ public class BattleRecorder : ELNERO_MonoBehaviour, ICombatEntityListener {
         file.WriteLine("loot:{0},{1}", GoldLootAvailable, IroniteLootAvailable );
         // Elapsed is read while writing, so this gives the battle length only if called when the
         // battle ends.
-        file.WriteLine("duration:{0}", Elapsed ); // Note this needs to come at the end of the battle
+        file.WriteLine("duration:{0:F2}", Elapsed ); // Note this needs to come at the end of the battle
         file.WriteLine( "entity_map:{0}", entityIds.ToString() );
         
         file.Write( "attacks:" );

@@ -46,6 +46,27 @@ namespace GameServerStandIn
 			return new JsonObject { ["realms"] = found };
 		}
 
+		/// <summary>
+		/// GET /player/secdata-lite?realmId=: what the client reloads for the realm it switched to (all keys optional):
+		/// the guild that realm belongs to.
+		/// </summary>
+		[Endpoint("GET", "/player/secdata-lite")]
+		private JsonObject SecondaryDataLite(EndpointCall call)
+		{
+			string realmId = call.Query["realmId"];
+			if (realmId == null || !call.Player.RealmIds.Contains(realmId)) {
+				call.Failure = "Not one of the player's realms: " + realmId;
+				call.FailureCode = 120;
+				return null;
+			}
+			JsonObject answer = new JsonObject();
+			Guild guild = GuildOfRealm(realmId);
+			if (guild != null) {
+				answer["guild"] = GuildJson(guild, true);
+			}
+			return answer;
+		}
+
 		/// <summary>GET /player/Name/{name}: the account of that name, or 404 when no player has it (the name is free).</summary>
 		[Endpoint("GET", "/player/Name/*")]
 		private JsonObject PlayerByName(EndpointCall call)

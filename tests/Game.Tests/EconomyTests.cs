@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using GameData;
 using GameStart;
 using MiniJSON;
@@ -11,7 +10,8 @@ using Xunit;
 
 // The home realm economy after a boot against the game-server stand-in, through the game's own controllers the way the
 // realm's UI calls them: ConstructionController (build, upgrade, speed up with crystals, workers), ResourceController
-// and the mines' Collector (collect into storage), UnitTrainingController (train in the barracks).
+// and the mines' Collector (collect into storage), UnitTrainingController (train in the barracks) and
+// UnitUpgradeController (research in the training hall). Timers run on the clock: a test moves a job's start back.
 public class EconomyTests : System.IDisposable
 {
 	// A workshop (one worker per workshop) for the tests' realm: the boot's templates have none. Level 2 costs gold
@@ -20,6 +20,12 @@ public class EconomyTests : System.IDisposable
  'buildCost':[],'buildTime':0,'repairRate':0,'buildLimits':{'1':2},
  'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':300,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}},
   {'level':2,'upgradeCosts':[{'resource':'GOLD','cost':400}],'upgradeTime':60,'combatStats':{'maxHitPoints':400,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
+
+	// A training hall, where units are upgraded, and the knight's second level of research.
+	private const string TrainingHall = @"{'hum_training_hall': {'id':'hum_training_hall','name':'Training Hall','faction':'HUMANS','tags':['training_center'],
+ 'shop':'DEFENCES','buildCost':[{'resource':'GOLD','cost':100}],'buildTime':0,'repairRate':0,'buildLimits':{'1':1},
+ 'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':500,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
+	private const string KnightResearch = @"{'hum_knight.2': {'id':'hum_knight.2','name':'Knight 2','cost':[{'resource':'GOLD','cost':300}],'researchTime':120,'type':'UNIT_LEVEL','attrs':{}}}";
 
 	private readonly GameBoot boot = new GameBoot();
 	private readonly BaseBuildingManager bbm;
@@ -36,15 +42,16 @@ public class EconomyTests : System.IDisposable
 		Assert.True(boot.RunToHomeRealm(90f));
 		bbm = BaseBuildingManager.Instance;
 		realm = PlayerDataManager.Instance.GetActiveRealm();
-		// The error system's wait dialog (shown while a large crystal spend goes to the server) with its labels, as
-		// the scene holds it.
+		// Parts of the realm scene these jobs use that the start does not build: the error system's wait dialog
+		// (shown while a large crystal spend goes to the server) with its labels, the dialog manager, the realm's unit
+		// manager and the popup and effect prefabs.
 		InProgressDialog wait = ErrorSystemManager.Instance.inProgressDialog;
 		wait.titleLabel = Label();
 		wait.bodyLabel = Label();
 		wait.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
 		dialogs = DialogManagerOfTheScene();
 		new GameObject("RealmUnitManager").AddComponent<RealmUnitManager>();
-		ProgressBarPrefab();
+		ProgressBarPrefabs();
 		CollectEffectPrefabs();
 	}
 
@@ -86,11 +93,23 @@ public class EconomyTests : System.IDisposable
 		return manager;
 	}
 
-	// The progress bar popup the construction and upgrade timers hang over a building, a prefab the popups are pooled
-	// from: Resources.Load finds it by name.
-	private static void ProgressBarPrefab()
+	// The progress bar popups the construction, upgrade and research timers hang over a building, prefabs the popups
+	// are pooled from: Resources.Load finds them by name.
+	private static void ProgressBarPrefabs()
 	{
-		GameObject prefab = (GameObject)Resources.Load("ConstructionProgressBar");
+		ProgressBarPrefab<HUDConstructionPopup>("ConstructionProgressBar");
+		HUDUpgradeUnitPopup research = ProgressBarPrefab<HUDUpgradeUnitPopup>("UpgradeUnitProgressBar");
+		GameObject portrait = new GameObject("Portrait");
+		portrait.transform.parent = research.transform;
+		portrait.AddComponent<MeshRenderer>();
+		research.bg = portrait.AddComponent<tk2dSprite>();
+		research.bg.Collection = new GameObject("Portraits").AddComponent<tk2dSpriteCollectionData>();
+		research.portrait = research.border = portrait.AddComponent<ELNERO_Sprite>();
+	}
+
+	private static T ProgressBarPrefab<T>(string name) where T : HUDPopup
+	{
+		GameObject prefab = (GameObject)Resources.Load(name);
 		GameObject fill = new GameObject("Fill");
 		fill.transform.parent = prefab.transform;
 		fill.AddComponent<MeshRenderer>();
@@ -98,8 +117,8 @@ public class EconomyTests : System.IDisposable
 		HUDBuildBar bar = prefab.AddComponent<HUDBuildBar>();
 		bar.BuildBar = fill.AddComponent<ELNERO_Sprite>();
 		bar.TimeLabel = fill.AddComponent<ELNERO_UILabel>();
-		prefab.AddComponent<HUDConstructionPopup>();
 		prefab.AddComponent<PooledObjectSource>();
+		return prefab.AddComponent<T>();
 	}
 
 	// The tap effects and the amount label a collection shows over the mine, prefabs found by name.
@@ -178,10 +197,15 @@ public class EconomyTests : System.IDisposable
 		return tile;
 	}
 
+	private static void LoadTemplates(string section, string json)
+	{
+		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.DATA_KEY_TO_TYPE_MAP[section],
+			Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>);
+	}
+
 	private Building AddWorkshop()
 	{
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.DATA_KEY_TO_TYPE_MAP["BUILDING_TEMPLATES"],
-			Json.Deserialize(Workshop.Replace('\'', '"')) as IDictionary<string, object>);
+		LoadTemplates("BUILDING_TEMPLATES", Workshop);
 		bool accepted;
 		Building workshop = Buy("hum_workshop", out accepted);
 		Assert.True(accepted);
@@ -301,6 +325,28 @@ public class EconomyTests : System.IDisposable
 		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-20);
 		Assert.True(EngineHost.RunUntil(() => queue.Count == 0, 5f));
 		Assert.Equal(knight, Assert.Single(realm.UnitManager.FindUnitsByLocation(barracks.Data.id)).template);
+	}
+
+	[Fact]
+	public void ResearchingTheKnightsNextLevelInTheTrainingHallSpendsGoldAndCompletesWhenTheTimeIsUp()
+	{
+		AddWorkshop();
+		LoadTemplates("BUILDING_TEMPLATES", TrainingHall);
+		LoadTemplates("RESEARCH_TEMPLATES", KnightResearch);
+		bool accepted;
+		Building hall = Buy("hum_training_hall", out accepted);
+		Assert.True(EngineHost.RunUntil(() => hall.Data.status == BuildingInstance.Status.Operating, 5f));
+		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
+		int gold = Gold;
+
+		Assert.True(Run(bbm.unitUpgrade.RequestUnitUpgrade(knight)));
+
+		Assert.Equal(gold - 300, Gold);
+		Assert.Equal(knight, bbm.unitUpgrade.CurrentUpgrade);
+		bbm.unitUpgrade.currentJob.StartTime = bbm.unitUpgrade.currentJob.StartTime.AddSeconds(-120);
+		Assert.True(EngineHost.RunUntil(() => bbm.unitUpgrade.CurrentUpgrade == null, 5f));
+		Assert.Contains("hum_knight.2", realm.data.completedResearch);
+		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(knight));
 	}
 
 	[Fact]

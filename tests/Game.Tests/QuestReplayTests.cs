@@ -58,13 +58,13 @@ public class QuestReplayTests
 		return player;
 	}
 
-	// The templates from the game's folder with the campaign nodes on top; node links are built by the second load.
-	static void LoadTemplatesWithQuests()
+	// The campaign nodes on top of the loaded templates; the template load links them.
+	static void LoadQuests()
 	{
-		ResourceManager.Instance.LoadTemplateDatabase();
 		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.QuestNode, Parse(QuestNodes));
 		ResourceManager.Instance.LoadTemplateDatabase();
-		ResourceManager.Instance.LoadQuestRealmDatabase();
+		// The map as a release build shows it (a debug build may open every node).
+		Tweakables.Instance.QuestMap.showAllQuests = false;
 	}
 
 	static QuestNodeState Node(QuestMapState map, string id)
@@ -86,26 +86,7 @@ public class QuestReplayTests
 			if (makePrefabs) {
 				MakePrefabs();
 			}
-XX.AddComponent<tk2dSpriteAnimation>();
-			List<tk2dSpriteAnimationClip> list = new List<tk2dSpriteAnimationClip>();
-			foreach (string type in new[] { "idle", "walk", "attack" }) {
-				foreach (string dir in new[] { "north", "ne", "east", "se", "south", "sw", "west", "nw", "nne", "ene", "ese", "sse", "ssw", "wsw", "wnw", "nnw" }) {
-					list.Add(Clip(type + "_" + dir, type == "attack"));
-				}
-			}
-			list.Add(Clip("death", false));
-			clips.clips = list.ToArray();
-			Prefab<Unit>("EmptyUnit", clips).AddComponent<UnitAISystem>();
-			Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
-			GameObject icon = Child((GameObject)Resources.Load("WarbandIcon"), "sprite");
-			icon.AddComponent<tk2dSprite>();
-			icon.AddComponent<ELNERO_Sprite>();
-			foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
-				((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
-			}
-			GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
-			healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
-		}
+			GameObject map = new GameObject("TileMap");
 			GameObject ground = Child(map, "Ground");
 			GameObject air = Child(map, "Air");
 			Child(ground, "Buildings");
@@ -136,6 +117,30 @@ XX.AddComponent<tk2dSpriteAnimation>();
 			gameManager = managers.AddComponent<GameManager>();
 			battle = new GameObject("BattleManager").AddComponent<BattleManager>();
 			new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
+		}
+
+		// The prefabs the factories load by name, filled in once per world.
+		static void MakePrefabs()
+		{
+			tk2dSpriteAnimation clips = ((GameObject)Resources.Load("TestUnitAnimations")).AddComponent<tk2dSpriteAnimation>();
+			List<tk2dSpriteAnimationClip> list = new List<tk2dSpriteAnimationClip>();
+			foreach (string type in new[] { "idle", "walk", "attack" }) {
+				foreach (string dir in new[] { "north", "ne", "east", "se", "south", "sw", "west", "nw", "nne", "ene", "ese", "sse", "ssw", "wsw", "wnw", "nnw" }) {
+					list.Add(Clip(type + "_" + dir, type == "attack"));
+				}
+			}
+			list.Add(Clip("death", false));
+			clips.clips = list.ToArray();
+			Prefab<Unit>("EmptyUnit", clips).AddComponent<UnitAISystem>();
+			Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
+			GameObject icon = Child((GameObject)Resources.Load("WarbandIcon"), "sprite");
+			icon.AddComponent<tk2dSprite>().Collection = Child(icon, "icons").AddComponent<tk2dSpriteCollectionData>();
+			icon.AddComponent<ELNERO_Sprite>();
+			foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
+				((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
+			}
+			GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
+			healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
 		}
 
 		static tk2dSpriteAnimationClip Clip(string name, bool hits)
@@ -194,55 +199,80 @@ XX.AddComponent<tk2dSpriteAnimation>();
 		}
 	}
 
-	static void FreshWorld()
+	// The game booted to its home realm against the server stand-in, then the home scene dropped for the test's own
+	// scene; the kept managers (network, player data, change watcher) stay.
+	static GameBoot Boot()
 	{
 		EngineHost.Reset();
-		Dispatcher.Reset();
+		PlayerPrefs.DeleteAll();
+		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
 		Time.captureFramerate = 30;
-		Tweakables tweakables = new GameObject("Tweakables").AddComponent<Tweakables>();
-		tweakables.Gameplay.downloadGameContent = false;
-		// The map as a release build shows it (a debug build may open every node).
-		tweakables.QuestMap.showAllQuests = false;
-		LoadTemplatesWithQuests();
+		GameBoot boot = new GameBoot();
+		boot.Start();
+		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+		LeaveScene();
+		return boot;
+	}
+
+	static void LeaveScene()
+	{
+		Application.LoadLevel("CleanupScene");
+		EngineHost.Step();
+		EngineHost.Step();
 	}
 
 	[Fact]
-	public void QuestNodeBattleIsWonAndItsStarsOpenTheNextNode()
+	public void QuestNodeBattleIsWonAndItsStarsAreSavedAndOpenTheNextNode()
 	{
-		FreshWorld();
-		Realm player = PlayerRealm(10);
-		Scene scene = new Scene();
-		EngineHost.Step();
+		using (GameBoot boot = Boot()) {
+			LoadQuests();
+			// Ten knights in the home realm's barracks.
+			Realm player = PlayerDataManager.Instance.GetActiveRealm();
+			string barracks = player.data.buildingInstances.First(b => b.template.id == "hum_barracks").id;
+			for (int i = 0; i < 10; i++) {
+				player.UnitManager.AddUnit(new UnitInstance(Parse("{'id':'k" + i + "','tId':'hum_knight','lvl':1,'loc':'" + barracks + "'}")));
+			}
+			Scene scene = new Scene();
+			EngineHost.Step();
 
-		// The quest map shows the first node open and the second one locked behind it.
-		QuestMapState map = new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(Faction.HUMANS));
-		Assert.True(Node(map, "NODE.0").isAvailable);
-		Assert.False(Node(map, "NODE.1").isAvailable);
+			// The quest map shows the first node open and the second one locked behind it.
+			QuestMapState map = new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(player.faction));
+			Assert.True(Node(map, "NODE.0").isAvailable);
+			Assert.False(Node(map, "NODE.1").isAvailable);
 
-		// The map's attack button ends in this: the node's quest realm comes from the manifest.
-		SceneManager.Instance.TransitionToQuest(Node(map, "NODE.0").node.BattleInfo);
-		Realm quest = SceneManager.Instance.TargetBattleRealm;
-		Assert.Equal("fake_quest_1_hum", quest.id);
-		scene.battle.CurrentQuestInfo = SceneManager.Instance.QuestInfo;
+			// The map's attack button ends in this: the node's quest realm comes from the manifest.
+			SceneManager.Instance.TransitionToQuest(Node(map, "NODE.0").node.BattleInfo);
+			Realm quest = SceneManager.Instance.TargetBattleRealm;
+			Assert.Equal("fake_quest_1_hum", quest.id);
+			scene.battle.CurrentQuestInfo = SceneManager.Instance.QuestInfo;
 
-		BattleEndedEventArgs ended = scene.Fight(quest, player, () => scene.battle.BattleStarCount == 3);
+			BattleEndedEventArgs ended = scene.Fight(quest, player, () => scene.battle.BattleStarCount == 3);
 
-		// Three stars are on record; the loot came out of the quest's bank, the rest stays for a later attempt.
-		Assert.Equal(3, ended.starsWon);
-		Assert.Equal("NODE.0", ended.questInfo.QuestId);
-		QuestStatus status = player.CampaignManager.LookupQuestStatus("NODE.0");
-		Assert.Equal(3, status.StarsEarned);
-		Assert.Equal(1, status.Count);
-		Assert.True(scene.battle.GoldLooted > 0);
-		Assert.Equal(200 - scene.battle.GoldLooted, status.GoldRemaining);
-		map.UpdateState();
-		Assert.True(Node(map, "NODE.1").isAvailable);
+			// Three stars are on record; the loot came out of the quest's bank, the rest stays for a later attempt.
+			Assert.Equal("NODE.0", ended.questInfo.QuestId);
+			QuestStatus status = player.CampaignManager.LookupQuestStatus("NODE.0");
+			Assert.Equal(3, status.StarsEarned);
+			Assert.Equal(1, status.Count);
+			Assert.True(ended.goldLooted > 0);
+			Assert.Equal(200 - ended.goldLooted, status.GoldRemaining);
+			map.UpdateState();
+			Assert.True(Node(map, "NODE.1").isAvailable);
+
+			// The battle summary's Continue: the realm with its quest status goes to the server.
+			Dispatcher.FireEvent(this, new BattleCompletionEventArgs(ended));
+			Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(player.id)["campaign"]["quests"]["NODE.0"] != null, 10));
+			string saved = (string)boot.Server.State.GetRealm(player.id)["campaign"]["quests"]["NODE.0"];
+			Assert.StartsWith("3|" + status.GoldRemaining + "|", saved);
+		}
 	}
 
 	[Fact]
 	public void ZeroStarAttemptKeepsTheNextNodeLockedAndBestStarsAreKept()
 	{
-		FreshWorld();
+		EngineHost.Reset();
+		new GameObject("Tweakables").AddComponent<Tweakables>().Gameplay.downloadGameContent = false;
+		ResourceManager.Instance.LoadTemplateDatabase();
+		LoadQuests();
 		Realm player = PlayerRealm(1);
 		QuestMapState map = new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(Faction.HUMANS));
 
@@ -283,26 +313,15 @@ XX.AddComponent<tk2dSpriteAnimation>();
 	[Fact]
 	public void RecordedReplayIsUploadedAndPlaysBackToTheSameOutcome()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		using (GameBoot boot = new GameBoot())
+		using (GameBoot boot = Boot())
 		using (HttpClient http = new HttpClient()) {
-			boot.Start();
-			Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 			string token;
 			JsonObject defenderJson = OtherPlayersRealm(boot, http, out token);
-
-			// Into a battle scene of our own; the kept managers (network, player data, change watcher) stay.
-			Application.LoadLevel("CleanupScene");
-			EngineHost.Step();
-			EngineHost.Step();
-			Realm player = PlayerRealm(4);
+			Realm player = PlayerRealm(8);
 			Realm defender = MakeRealm(Json.Deserialize(defenderJson.ToJsonString()) as IDictionary<string, object>);
 			Scene scene = new Scene();
 			EngineHost.Step();
-			BattleEndedEventArgs ended = scene.Fight(defender, player, () => scene.battle.DamagePercentage >= 0.1f);
+			BattleEndedEventArgs ended = scene.Fight(defender, player, () => scene.battle.BattleStarCount > 0 && scene.battle.GoldLooted > 0);
 			Dictionary<string, int> damage = defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken);
 
 			// The battle summary's Continue: ChangeWatcher sends the report with the replay.
@@ -318,11 +337,9 @@ XX.AddComponent<tk2dSpriteAnimation>();
 			Assert.Equal("DEF", (string)report["type"]);
 
 			// The replay view: the battle id from the inbox card, the replayer under the game manager.
-			Application.LoadLevel("CleanupScene");
-			EngineHost.Step();
-			EngineHost.Step();
+			LeaveScene();
 			PlayerPrefs.SetString("last_battle_id", (string)report["bid"]);
-			scene = new Scene();
+			scene = new Scene(false);
 			GameObject replayerObject = Child(scene.gameManager.gameObject, "BattleReplayer");
 			BattleReplayer replayer = replayerObject.AddComponent<BattleReplayer>();
 			replayer.defenderGold = Child(replayerObject, "gold").AddComponent<ELNERO_UILabel>();

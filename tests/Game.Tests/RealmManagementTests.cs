@@ -76,6 +76,24 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
+	public void RealmsTheAccountListsButTheDeviceDoesNotHoldAreLoadedBeforeTheSlotsFill()
+	{
+		StartGame();
+		Assert.True(boot.RunToHomeRealm(90f));
+		// A realm of the account that this device has not loaded, as a session reply carrying only the active realm leaves it.
+		using (CreateRealmRequest create = new CreateRealmRequest(Faction.HUMANS, 3)) {
+			create.SendToServer();
+			Assert.True(EngineHost.RunUntil(() => create.IsComplete, 10f));
+			PlayerDataManager.Instance.GetAccount().realmIdentifiers.Add(create.response.realmId, create.response.realm.data.identifier.Clone());
+		}
+
+		ManageFactionDialog dialog = ManageFactionDialog();
+		Assert.True(EngineHost.RunUntil(() => dialog.slotButtons[2].Status == ManageFactionSlotButton.SlotStatus.REALM, 10f));
+		Assert.Equal(2, PlayerDataManager.Instance.RealmCount());
+		Assert.Equal(ManageFactionSlotButton.SlotStatus.AVAILABLE, dialog.slotButtons[1].Status);
+	}
+
+	[Fact]
 	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
 	{
 		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
@@ -181,6 +199,12 @@ public class RealmManagementTests : IDisposable
 		end.nicknameField = Add<ELNERO_UILabel>(ending, "Nickname");
 		end.nicknameInput = Add<UIInput>(ending, "NicknameInput");
 		ending.SetActive(true);
+
+		// The name check shows the in-progress dialog; the start's splash scene leaves its labels and wedge unset.
+		InProgressDialog progress = ErrorSystemManager.Instance.inProgressDialog;
+		progress.titleLabel = Add<ELNERO_UILabel>(progress.gameObject, "Title");
+		progress.bodyLabel = Add<ELNERO_UILabel>(progress.gameObject, "Body");
+		progress.movingWedge = Add<UISprite>(progress.gameObject, "Wedge");
 	}
 
 	private static FUXPopupDialogBox DialogBox(GameObject parent)
@@ -265,7 +289,7 @@ public class RealmManagementTests : IDisposable
 		using (PlayerAccountLookupRequest lookup = new PlayerAccountLookupRequest(PlayerDataManager.Instance.GetAccount().name)) {
 			lookup.SendToServer();
 			Assert.True(EngineHost.RunUntil(() => lookup.IsComplete, 10f));
-			Assert.True(lookup.response != null && lookup.response.account != null, "DEBUG " + lookup.GetErrorMessage() + " " + (lookup.error == null ? "" : lookup.error.statusCode + " " + lookup.error.message) + " " + ErrorSystemManager.Instance.restartDialog.titleLabel.text + "/" + ErrorSystemManager.Instance.restartDialog.bodyLabel.text);
+			Assert.NotNull(lookup.response.account);
 			return lookup.response.account;
 		}
 	}
