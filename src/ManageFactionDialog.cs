@@ -426,6 +426,9 @@ public class ManageFactionDialog : HUDPrefabItem
 				if(!bulkRequest.Result) {
 					Debug.LogError("Failed to retrieve all realms.\nerrCode=" + bulkRequest.GetErrorMessage());
 				}
+				else {
+					bulkRequest.response.realms.ForEach(PlayerDataManager.Instance.AddRealm);
+				}
 			}
 		}
 		

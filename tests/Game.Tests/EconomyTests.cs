@@ -27,6 +27,12 @@ public class EconomyTests : System.IDisposable
  'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':500,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
 	private const string KnightResearch = @"{'hum_knight.2': {'id':'hum_knight.2','name':'Knight 2','cost':[{'resource':'GOLD','cost':300}],'researchTime':120,'type':'UNIT_LEVEL','attrs':{}}}";
 
+	// A magic academy, where spells are upgraded, and the fireball's second level.
+	private const string Academy = @"{'hum_academy': {'id':'hum_academy','name':'Academy','faction':'HUMANS','tags':['academy'],
+ 'shop':'DEFENCES','buildCost':[{'resource':'GOLD','cost':100}],'buildTime':0,'repairRate':0,'buildLimits':{'1':1},
+ 'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':500,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
+	private const string FireballResearch = @"{'hum_fireball.2': {'id':'hum_fireball.2','name':'Fireball 2','cost':[{'resource':'GOLD','cost':200}],'researchTime':90,'type':'SPELL_LEVEL','attrs':{}}}";
+
 	private readonly GameBoot boot = new GameBoot();
 	private readonly BaseBuildingManager bbm;
 	private readonly GarleVel.Realm.Realm realm;
@@ -98,13 +104,18 @@ public class EconomyTests : System.IDisposable
 	private static void ProgressBarPrefabs()
 	{
 		ProgressBarPrefab<HUDConstructionPopup>("ConstructionProgressBar");
-		HUDUpgradeUnitPopup research = ProgressBarPrefab<HUDUpgradeUnitPopup>("UpgradeUnitProgressBar");
+		Portrait(ProgressBarPrefab<HUDUpgradeUnitPopup>("UpgradeUnitProgressBar"));
+		Portrait(ProgressBarPrefab<HUDUpgradeSpellPopup>("UpgradeSpellProgressBar"));
+	}
+
+	private static void Portrait(HUDPortraitProgressPopupBase popup)
+	{
 		GameObject portrait = new GameObject("Portrait");
-		portrait.transform.parent = research.transform;
+		portrait.transform.parent = popup.transform;
 		portrait.AddComponent<MeshRenderer>();
-		research.bg = portrait.AddComponent<tk2dSprite>();
-		research.bg.Collection = new GameObject("Portraits").AddComponent<tk2dSpriteCollectionData>();
-		research.portrait = research.border = portrait.AddComponent<ELNERO_Sprite>();
+		popup.bg = portrait.AddComponent<tk2dSprite>();
+		popup.bg.Collection = new GameObject("Portraits").AddComponent<tk2dSpriteCollectionData>();
+		popup.portrait = popup.border = portrait.AddComponent<ELNERO_Sprite>();
 	}
 
 	private static T ProgressBarPrefab<T>(string name) where T : HUDPopup
@@ -347,6 +358,29 @@ public class EconomyTests : System.IDisposable
 		Assert.True(EngineHost.RunUntil(() => bbm.unitUpgrade.CurrentUpgrade == null, 5f));
 		Assert.Contains("hum_knight.2", realm.data.completedResearch);
 		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(knight));
+	}
+
+	[Fact]
+	public void UpgradingTheFireballInTheAcademySpendsGoldAndCompletesWhenTheTimeIsUp()
+	{
+		AddWorkshop();
+		LoadTemplates("BUILDING_TEMPLATES", Academy);
+		LoadTemplates("RESEARCH_TEMPLATES", FireballResearch);
+		bool accepted;
+		Building academy = Buy("hum_academy", out accepted);
+		Assert.True(EngineHost.RunUntil(() => academy.Data.status == BuildingInstance.Status.Operating, 5f));
+		SpellTemplate fireball = ResourceManager.Instance.TemplateDatabase.LookupSpell("hum_fireball");
+		int gold = Gold;
+
+		Assert.True(Run(bbm.spellUpgrade.RequestSpellUpgrade(fireball)));
+
+		Assert.Equal(gold - 200, Gold);
+		Assert.Equal(fireball, bbm.spellUpgrade.CurrentUpgrade);
+		SpellUpgradeJob job = (SpellUpgradeJob)academy.Data.upgradeJob;
+		job.StartTime = job.StartTime.AddSeconds(-90);
+		Assert.True(EngineHost.RunUntil(() => bbm.spellUpgrade.CurrentUpgrade == null, 5f));
+		Assert.Contains("hum_fireball.2", realm.data.completedResearch);
+		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(fireball));
 	}
 
 	[Fact]

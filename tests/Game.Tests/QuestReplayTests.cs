@@ -183,11 +183,9 @@ public class QuestReplayTests
 			EngineHost.Step();
 		}
 
-		// Enters the battle state for the target, as BattleViewController does, deploys the army and fights until done.
+		// The battle's map load, the army deployed and the fight until done; its end as the battle manager reports it.
 		public BattleEndedEventArgs Fight(Realm target, Realm attacker, System.Func<bool> done)
 		{
-			gameManager.ChangeGameState(GameStates.tilemap_battle_attack, target);
-			Assert.True(EngineHost.RunUntil(() => gameManager.CurrentState == GameStates.tilemap_battle_attack, 5));
 			LoadMap(target, attacker);
 			new List<Warband>(battle.PlayerTeamWarbands.Values)[0].Deploy(new Vector2(24, 24), false, false);
 			battle.StartCombat();
@@ -214,6 +212,22 @@ public class QuestReplayTests
 		return boot;
 	}
 
+	Scene scene;
+
+	// The scene switch to the battle view, built with BattleViewController as its scene holds it; returns once the
+	// battle state is entered.
+	Scene EnterBattle(System.Action transition)
+	{
+		EngineHost.RegisterScene("BattleView", () => {
+			scene = new Scene(scene == null);
+			new GameObject("BattleView").AddComponent<BattleViewController>();
+		});
+		transition();
+		Assert.True(EngineHost.RunUntil(() => scene != null && scene.gameManager.CurrentState == GameStates.tilemap_battle_attack
+			&& !SceneManager.Instance.ActivelySwitchingScenes, 20));
+		return scene;
+	}
+
 	static void LeaveScene()
 	{
 		Application.LoadLevel("CleanupScene");
@@ -232,19 +246,17 @@ public class QuestReplayTests
 			for (int i = 0; i < 10; i++) {
 				player.UnitManager.AddUnit(new UnitInstance(Parse("{'id':'k" + i + "','tId':'hum_knight','lvl':1,'loc':'" + barracks + "'}")));
 			}
-			Scene scene = new Scene();
-			EngineHost.Step();
-
 			// The quest map shows the first node open and the second one locked behind it.
 			QuestMapState map = new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(player.faction));
 			Assert.True(Node(map, "NODE.0").isAvailable);
 			Assert.False(Node(map, "NODE.1").isAvailable);
 
 			// The map's attack button ends in this: the node's quest realm comes from the manifest.
-			SceneManager.Instance.TransitionToQuest(Node(map, "NODE.0").node.BattleInfo);
+			QuestBattleInfo info = Node(map, "NODE.0").node.BattleInfo;
+			EnterBattle(() => SceneManager.Instance.TransitionToQuest(info));
 			Realm quest = SceneManager.Instance.TargetBattleRealm;
 			Assert.Equal("fake_quest_1_hum", quest.id);
-			scene.battle.CurrentQuestInfo = SceneManager.Instance.QuestInfo;
+			Assert.Same(info, scene.battle.CurrentQuestInfo);
 
 			BattleEndedEventArgs ended = scene.Fight(quest, player, () => scene.battle.BattleStarCount == 3);
 
@@ -319,8 +331,7 @@ public class QuestReplayTests
 			JsonObject defenderJson = OtherPlayersRealm(boot, http, out token);
 			Realm player = PlayerRealm(8);
 			Realm defender = MakeRealm(Json.Deserialize(defenderJson.ToJsonString()) as IDictionary<string, object>);
-			Scene scene = new Scene();
-			EngineHost.Step();
+			EnterBattle(() => SceneManager.Instance.TransitionToBattle(defender, BattleTrigger.Match));
 			BattleEndedEventArgs ended = scene.Fight(defender, player, () => scene.battle.BattleStarCount > 0 && scene.battle.GoldLooted > 0);
 			Dictionary<string, int> damage = defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken);
 
@@ -336,19 +347,23 @@ public class QuestReplayTests
 			Assert.Equal(ended.battleId, (string)report["bid"]);
 			Assert.Equal("DEF", (string)report["type"]);
 
-			// The replay view: the battle id from the inbox card, the replayer under the game manager.
-			LeaveScene();
+			// The inbox card's Replay: the battle id kept, then the replay view, built as its scene holds it (the
+			// replayer under the game manager with its labels, and ReplayViewController).
 			PlayerPrefs.SetString("last_battle_id", (string)report["bid"]);
-			scene = new Scene(false);
-			GameObject replayerObject = Child(scene.gameManager.gameObject, "BattleReplayer");
-			BattleReplayer replayer = replayerObject.AddComponent<BattleReplayer>();
-			replayer.defenderGold = Child(replayerObject, "gold").AddComponent<ELNERO_UILabel>();
-			replayer.defenderIronite = Child(replayerObject, "ironite").AddComponent<ELNERO_UILabel>();
-			replayer.attackerGold = Child(replayerObject, "looted gold").AddComponent<ELNERO_UILabel>();
-			replayer.attackerIronite = Child(replayerObject, "looted ironite").AddComponent<ELNERO_UILabel>();
-			replayer.defenderDamage = Child(replayerObject, "damage").AddComponent<ELNERO_UILabel>();
-			new GameObject("ReplayView").AddComponent<ReplayViewController>();
-			Assert.True(EngineHost.RunUntil(() => scene.gameManager.CurrentState == GameStates.tilemap_replay_video, 10));
+			BattleReplayer replayer = null;
+			EngineHost.RegisterScene("ReplayView", () => {
+				scene = new Scene(false);
+				GameObject replayerObject = Child(scene.gameManager.gameObject, "BattleReplayer");
+				replayer = replayerObject.AddComponent<BattleReplayer>();
+				replayer.defenderGold = Child(replayerObject, "gold").AddComponent<ELNERO_UILabel>();
+				replayer.defenderIronite = Child(replayerObject, "ironite").AddComponent<ELNERO_UILabel>();
+				replayer.attackerGold = Child(replayerObject, "looted gold").AddComponent<ELNERO_UILabel>();
+				replayer.attackerIronite = Child(replayerObject, "looted ironite").AddComponent<ELNERO_UILabel>();
+				replayer.defenderDamage = Child(replayerObject, "damage").AddComponent<ELNERO_UILabel>();
+				new GameObject("ReplayView").AddComponent<ReplayViewController>();
+			});
+			SceneManager.Instance.TransitionToScene(GameScene.ReplayView);
+			Assert.True(EngineHost.RunUntil(() => replayer != null && scene.gameManager.CurrentState == GameStates.tilemap_replay_video, 20));
 			scene.LoadMap(replayer.Defender, replayer.Attacker);
 			Assert.True(EngineHost.RunUntil(() => replayer.IsPlaying, 10));
 			Assert.True(EngineHost.RunUntil(() => !replayer.IsPlaying, 120));

@@ -1,0 +1,389 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using GameData;
+using GameServerStandIn;
+using GameStart;
+using UnityEngine;
+using Xunit;
+
+// The account jobs through the game's own classes after a boot against the game-server stand-in: the settings toggles
+// (SettingsDialog → SoundManager → MasterAudio, kept in PlayerPrefs) and Google Play sign-in, achievement claims
+// (AchievementProcessor, ChangeWatcher, GUIAchievement), local notifications when the app pauses (PushNotificationManager
+// → EtceteraAndroid), analytics (BIManager → Localytics) and the device link (DeviceLinkDialog).
+public class AccountTests : IDisposable
+{
+	private readonly GameBoot boot = new GameBoot();
+	private readonly PlayerRecord player;
+
+	public AccountTests()
+	{
+		EngineHost.Reset();
+		PlayerPrefs.DeleteAll();
+		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
+		Time.captureFramerate = 30;
+		boot.Start();
+		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
+		// The labels of the error system's dialogs, as the splash scene holds them (the start builds only the restart dialog's).
+		ErrorSystemManager errors = ErrorSystemManager.Instance;
+		foreach (Component dialog in new Component[] { errors.inProgressDialog, errors.actionAckDialog }) {
+			foreach (FieldInfo field in dialog.GetType().GetFields().Where(f => f.FieldType == typeof(ELNERO_UILabel))) {
+				field.SetValue(dialog, new GameObject(field.Name).AddComponent<ELNERO_UILabel>());
+			}
+		}
+		errors.inProgressDialog.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
+	}
+
+	public void Dispose()
+	{
+		boot.Dispose();
+	}
+
+	private static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child.AddComponent<T>();
+	}
+
+	// A settings toggle as the dialog prefab holds it: its state object starts active (on).
+	private static GUIButtonToggle Toggle(GameObject parent, string name)
+	{
+		GameObject toggleObject = new GameObject(name);
+		toggleObject.SetActive(false);
+		toggleObject.transform.parent = parent.transform;
+		GUIButtonToggle toggle = toggleObject.AddComponent<GUIButtonToggle>();
+		toggle.toggleStateObject = new GameObject("On");
+		toggle.toggleStateObject.transform.parent = toggleObject.transform;
+		toggleObject.AddComponent<BoxCollider>();
+		toggleObject.SetActive(true);
+		return toggle;
+	}
+
+	// The settings panel, shut as the HUD keeps it until shown; a button click flips the toggle, then calls the dialog.
+	private static SettingsDialog Settings()
+	{
+		GameObject root = new GameObject("Settings");
+		root.SetActive(false);
+		SettingsDialog settings = root.AddComponent<SettingsDialog>();
+		settings.musicToggle = Toggle(root, "Music");
+		settings.soundToggle = Toggle(root, "Sound");
+		settings.googlePlayConnectedToggle = Toggle(root, "GooglePlay");
+		settings.googlePlayConnectedToggle.State = GUIButtonToggle.ToggleState.Inactive;
+		settings.googlePlayConnectedLabel = Child<ELNERO_UILabel>(root, "GooglePlayLabel");
+		return settings;
+	}
+
+	[Fact]
+	public void MusicAndSoundTogglesMuteTheMixerAndAreReadBackAtTheNextStart()
+	{
+		SettingsDialog settings = Settings();
+
+		settings.musicToggle.OnClick();
+		settings.ToggleMusic();
+		settings.soundToggle.OnClick();
+		settings.ToggleSound();
+
+		Assert.True(MasterAudio.PlaylistsMuted);
+		Assert.True(MasterAudio.MixerMuted);
+		Assert.Equal(PlaylistController.PlaylistStates.Stopped, MasterAudio.OnlyPlaylistController.PlaylistState);
+		// The next launch's sound step reads the choice back.
+		UnityEngine.Object.DestroyImmediate(SoundManager.Instance.gameObject);
+		SoundManager.Instance.Init();
+		Assert.True(SoundManager.Instance.IsMusicMuted);
+		Assert.True(SoundManager.Instance.IsSoundMuted);
+
+		// Music on again restarts the realm track.
+		settings.musicToggle.OnClick();
+		settings.ToggleMusic();
+		Assert.False(MasterAudio.PlaylistsMuted);
+		Assert.Equal(PlaylistController.PlaylistStates.Playing, MasterAudio.OnlyPlaylistController.PlaylistState);
+		Assert.Equal(1, PlayerPrefs.GetInt("PlayMusic"));
+		Assert.Equal(0, PlayerPrefs.GetInt("PlaySounds"));
+	}
+
+	[Fact]
+	public void GooglePlaySignInThatFailsLeavesTheToggleOffAndStopsTheLaunchSignIn()
+	{
+		SettingsDialog settings = Settings();
+		ErrorSystemManager errors = ErrorSystemManager.Instance;
+
+		settings.ToggleGooglePlayBtn();
+		Assert.True(errors.inProgressDialog.gameObject.activeSelf);
+		Assert.False(settings.googlePlayConnectedToggle.GetComponent<Collider>().enabled);
+		Assert.True(EngineHost.RunUntil(() => !errors.inProgressDialog.gameObject.activeSelf, 5f));
+
+		Assert.True(settings.googlePlayConnectedToggle.GetComponent<Collider>().enabled);
+		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.googlePlayConnectedToggle.State);
+		// The game manager takes the failure as "don't ask again at launch".
+		Assert.Equal(1, PlayerPrefs.GetInt("gc_disabled"));
+	}
+
+	// An achievement of three levels on the account stat "TEST", as the templates define them.
+	private static AchievementTemplate Achievement()
+	{
+		string json = "{\"7\": {\"id\": \"7\", \"type\": \"LEVEL\", \"stat\": \"TEST\", \"tags\": [], \"levels\": ["
+			+ "{\"lvl\": 1, \"req\": 1, \"crystals\": 5, \"xp\": 10, \"title\": \"One\", \"desc\": \"\"},"
+			+ "{\"lvl\": 2, \"req\": 5, \"crystals\": 10, \"xp\": 20, \"title\": \"Two\", \"desc\": \"\"},"
+			+ "{\"lvl\": 3, \"req\": 9, \"crystals\": 20, \"xp\": 30, \"title\": \"Three\", \"desc\": \"\"}]}}";
+		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Achievement, (IDictionary<string, object>)MiniJSON.Json.Deserialize(json));
+		return ResourceManager.Instance.TemplateDatabase.LookupAchievement("7");
+	}
+
+	// The achievements panel's card, as the prefab holds it.
+	private static GUIAchievement Card()
+	{
+		GameObject root = new GameObject("Achievement");
+		root.SetActive(false);
+		GUIAchievement card = root.AddComponent<GUIAchievement>();
+		card.achievementName = Child<ELNERO_UILabel>(root, "Name");
+		card.achievementDesc = Child<ELNERO_UILabel>(root, "Desc");
+		card.xpLabel = Child<ELNERO_UILabel>(root, "XP");
+		card.progressLabel = Child<ELNERO_UILabel>(root, "Progress");
+		card.claimCrystalAmount = Child<ELNERO_UILabel>(root, "Crystals");
+		card.star1 = Child<UISprite>(root, "Star1");
+		card.star2 = Child<UISprite>(root, "Star2");
+		card.star3 = Child<UISprite>(root, "Star3");
+		card.starTweeners = new UITweener[] { card.star1.gameObject.AddComponent<TweenScale>(), card.star2.gameObject.AddComponent<TweenScale>(), card.star3.gameObject.AddComponent<TweenScale>() };
+		card.progressBar = Child<UISlider>(root, "Bar");
+		card.progressBarOverlay = Child<UISprite>(root, "Overlay");
+		card.claimButton = Child<ELNERO_UIButton>(root, "Claim");
+		card.claimedLabel = new GameObject("Claimed");
+		card.claimedLabel.transform.parent = root.transform;
+		root.SetActive(true);
+		return card;
+	}
+
+	private bool ServerHasEarned(string id)
+	{
+		return player.Achievements.Any(a => a["id"]?.ToString() == id);
+	}
+
+	private static T Send<T>(T request) where T : ServerRequest
+	{
+		request.SendToServer();
+		Assert.True(EngineHost.RunUntil(() => request.IsComplete, 10f));
+		return request;
+	}
+
+	[Fact]
+	public void EarnedAchievementLevelIsClaimedOnceForItsCrystals()
+	{
+		AchievementTemplate template = Achievement();
+		PlayerDataManager.Instance.GetAccount().stats["TEST"] = 1;
+		PlayerDataManager.Instance.AchievementProcessor.EvaluateAchievements();
+		Singleton<ChangeWatcher>.Instance.ForceAchievementUpdate();
+		Assert.True(EngineHost.RunUntil(() => ServerHasEarned("7"), 5f));
+		int before = player.Currency["CRYSTAL"];
+
+		GUIAchievement card = Card();
+		card.Setup(template, 1);
+		Assert.True(card.claimButton.isEnabled);
+		card.ClaimReward();
+		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetAccount().ClaimedAchievement(template, 1), 5f));
+
+		Assert.Equal(before + 5, player.Currency["CRYSTAL"]);
+		Assert.Equal(before + 5, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
+		Assert.True(card.star1.gameObject.activeSelf);
+		// The card moves on to level 2, not yet earned.
+		Assert.False(card.claimButton.isEnabled);
+		Assert.Equal("1/5", card.progressLabel.text);
+		ClaimAchievementAwardRequest again = Send(new ClaimAchievementAwardRequest("7", 1, 5));
+		Assert.Null(again.response);
+		Assert.Equal(before + 5, player.Currency["CRYSTAL"]);
+	}
+
+	[Fact]
+	public void ClaimTheServerDoesNotKnowAsEarnedFailsAndTheButtonStaysForARetry()
+	{
+		AchievementTemplate template = Achievement();
+		PlayerDataManager.Instance.GetAccount().stats["TEST"] = 1;
+		// Earned on the device, but not yet reported to the server.
+		PlayerDataManager.Instance.GetAccount().AddCompletedAchievements(new List<EarnedAchievement> { new EarnedAchievement(template, 1) });
+		int before = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
+
+		GUIAchievement card = Card();
+		card.Setup(template, 1);
+		card.ClaimReward();
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.gameObject.activeSelf, 5f));
+
+		Assert.True(card.claimButton.isEnabled);
+		Assert.False(PlayerDataManager.Instance.GetAccount().ClaimedAchievement(template, 1));
+		Assert.Equal(before, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
+		Assert.Equal(before, player.Currency["CRYSTAL"]);
+	}
+
+	private static List<Prime31.EtceteraAndroid.ScheduledNotification> Scheduled()
+	{
+		return Prime31.EtceteraAndroid.notifications;
+	}
+
+	[Fact]
+	public void PausingWithAShieldUpSchedulesItsExpiryNotificationsAndResumingCancelsThem()
+	{
+		GameObject manager = PushNotificationManager.Instance.gameObject;
+		PlayerDataManager.Instance.GetActiveRealm().data.shieldExpiry = DateTime.UtcNow.AddHours(2);
+		int reminders = Scheduled().Count;
+
+		manager.SendMessage("OnApplicationPause", true);
+
+		// At the expiry and five minutes before it.
+		Assert.Contains(Scheduled(), n => Math.Abs(n.secondsFromNow - 7200) <= 2);
+		Assert.Contains(Scheduled(), n => Math.Abs(n.secondsFromNow - 6900) <= 2);
+		List<int> stored = PlayerPrefs.GetString("notificationIdList").Split(',').Select(int.Parse).ToList();
+		Assert.Equal(Scheduled().Select(n => n.id).OrderBy(id => id), stored.OrderBy(id => id));
+
+		manager.SendMessage("OnApplicationPause", false);
+
+		// Back in the game: only the launch's 24/48/72 hour reminders stay.
+		Assert.Equal(reminders, Scheduled().Count);
+		Assert.DoesNotContain(Scheduled(), n => n.secondsFromNow < 24 * 3600);
+	}
+
+	[Fact]
+	public void BuildingThatFinishesWithinFifteenMinutesGetsNoNotification()
+	{
+		int before = Scheduled().Count;
+
+		PushNotificationManager.Instance.ScheduleBuildingCompletionNotification(ResourceManager.Instance.TemplateDatabase.LookupBuilding("hum_tower"));
+
+		Assert.Equal(before, Scheduled().Count);
+	}
+
+	[Fact]
+	public void PauseSendsTheSessionSummaryToAnalytics()
+	{
+		Localytics.events.Clear();
+
+		Singleton<BIManager>.Instance.gameObject.SendMessage("OnApplicationPause", true);
+
+		Localytics.TaggedEvent summary = Assert.Single(Localytics.events, e => e.name == "SessionSummary");
+		Assert.Contains(Localytics.events, e => e.name == "CrystalBalance");
+	}
+
+	[Fact]
+	public void CrystalSpendReachingFiveHundredIsRecordedOnceAndKeptInTheAccountStats()
+	{
+		Localytics.events.Clear();
+		ResourceController resources = BaseBuildingManager.Instance.resources;
+
+		foreach (int amount in new[] { 250, 200, 50 }) {
+			Coroutine<bool> spend = BaseBuildingManager.Instance.StartCoroutine<bool>(resources.TrySpendCrystals(amount, new CurrencySpend(CurrencySpend.Reason.Undefined)));
+			Assert.True(EngineHost.RunUntil(() => spend.Done, 10f));
+			Assert.True(spend.Value);
+			Assert.Equal(amount == 250 ? 0 : 1, Localytics.events.Count(e => e.name == "CrystalSpend"));
+		}
+
+		Assert.True(EngineHost.RunUntil(() => player.Stats["milestone.c500"] != null, 5f));
+		Assert.Equal(1, (int)player.Stats["milestone.c500"]);
+		Assert.Equal(1, Localytics.events.Count(e => e.name == "CrystalSpend"));
+	}
+
+	// The device link panel as its prefab holds it, with the label styles its text markup names.
+	private static DeviceLinkDialog LinkDialog()
+	{
+		GameObject styles = new GameObject("LabelTextStyles");
+		styles.SetActive(false);
+		styles.AddComponent<LabelTextStyles>().UILabelColorStyles = new[] {
+			new ELNERO_UILabel.UILabelColorContainer { name = "color.heading.yellow", fontColor = Color.yellow },
+			new ELNERO_UILabel.UILabelColorContainer { name = "color.text.beige", fontColor = Color.white }
+		};
+		styles.SetActive(true);
+		GameObject root = new GameObject("DeviceLink");
+		root.SetActive(false);
+		DeviceLinkDialog dialog = root.AddComponent<DeviceLinkDialog>();
+		GameObject select = Child<Transform>(root, "Select").gameObject;
+		dialog.deviceSelectObjects = new DeviceLinkDialog.DeviceSelectObjects { container = select,
+			tipLabel = Child<ELNERO_UILabel>(select, "Tip"), bodyLabel = Child<ELNERO_UILabel>(select, "Body") };
+		GameObject generate = Child<Transform>(root, "Generate").gameObject;
+		dialog.generateCodeObjects = new DeviceLinkDialog.GenerateCodeObjects { container = generate,
+			progressWheelContainer = Child<Transform>(generate, "Wheel").gameObject, movingWedge = Child<UISprite>(generate, "Wedge"),
+			expireyLabel = Child<ELNERO_UILabel>(generate, "Expiry"), codeContainer = Child<Transform>(generate, "Code").gameObject,
+			codeLabel = Child<ELNERO_UILabel>(generate, "CodeLabel"), bodyLabel = Child<ELNERO_UILabel>(generate, "Body"),
+			tipLabel = Child<ELNERO_UILabel>(generate, "Tip") };
+		GameObject enter = Child<Transform>(root, "Enter").gameObject;
+		dialog.enterCodeObjects = new DeviceLinkDialog.EnterCodeObjects { container = enter,
+			codeInputBox = Child<UIInput>(enter, "Input"), submitButton = Child<ELNERO_UIButton>(enter, "Submit") };
+		root.SetActive(true);
+		return dialog;
+	}
+
+	/// <summary>Another device's own session with the same stand-in.</summary>
+	private JsonNode OtherDevice(string method, string path, JsonObject body, ref string token)
+	{
+		string url = "http://" + boot.Server.HostAndPort + "/game";
+		if (token == null) {
+			token = (string)OtherDevice("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } }, ref url)["sessionData"]["token"];
+			url = "http://" + boot.Server.HostAndPort + "/game";
+		}
+		HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url + path);
+		if (path != "/session") {
+			message.Headers.Add("stoken", token);
+		}
+		if (body != null) {
+			message.Content = new StringContent(body.ToJsonString(), Encoding.UTF8);
+		}
+		using (HttpClient http = new HttpClient()) {
+			return JsonNode.Parse(http.Send(message).Content.ReadAsStringAsync().Result);
+		}
+	}
+
+	[Fact]
+	public void CodeShownOnThisDeviceLinksTheOtherDeviceToThisAccount()
+	{
+		DeviceLinkDialog dialog = LinkDialog();
+		dialog.Show();
+		dialog.ShowGenerateCode();
+		Assert.True(EngineHost.RunUntil(() => dialog.generateCodeObjects.codeContainer.activeSelf, 5f));
+		string shown = dialog.generateCodeObjects.codeLabel.text;
+		Assert.Matches("^[0-9A-F]{4} [0-9A-F]{4} [0-9A-F]{2}$", shown);
+
+		string token = null;
+		OtherDevice("POST", "/player/account/remap", new JsonObject { ["linkToken"] = dialog.Raw(shown) }, ref token);
+
+		string otherNow = (string)OtherDevice("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } }, ref token)["sessionData"]["playerId"];
+		Assert.Equal(player.Id, otherNow);
+	}
+
+	[Fact]
+	public void CodeOfTheOtherDeviceEnteredHereMovesThisDeviceToItsAccountAfterARestart()
+	{
+		string token = null;
+		string code = (string)OtherDevice("GET", "/player/account/link-token", null, ref token)["token"];
+		string otherId = (string)OtherDevice("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } }, ref token)["sessionData"]["playerId"];
+		JsonObject thisDevice = (JsonObject)player.Identities[0].DeepClone();
+		DeviceLinkDialog dialog = LinkDialog();
+
+		dialog.ShowEnterCode();
+		dialog.enterCodeObjects.codeInputBox.value = dialog.Pretty(code);
+		dialog.ValidateInput();
+		Assert.True(dialog.enterCodeObjects.submitButton.isEnabled);
+		dialog.SubmitCode();
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.restartDialog.IsVisible(), 5f));
+
+		JsonObject next = boot.Server.State.StartSession(new JsonObject { ["identity"] = thisDevice }, ServerState.NowMs());
+		Assert.Equal(otherId, (string)next["sessionData"]["playerId"]);
+	}
+
+	[Fact]
+	public void OwnCodeEnteredOnTheSameAccountGivesTheAlreadyLinkedMessage()
+	{
+		DeviceLinkDialog dialog = LinkDialog();
+		GenerateAcctLinkTokenRequest own = Send(new GenerateAcctLinkTokenRequest());
+
+		dialog.ShowEnterCode();
+		dialog.enterCodeObjects.codeInputBox.value = dialog.Pretty(own.response.token);
+		dialog.SubmitCode();
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.gameObject.activeSelf, 5f));
+
+		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.alreadyLinkedError.title"), ErrorSystemManager.Instance.actionAckDialog.titleLabel.text);
+		Assert.False(ErrorSystemManager.Instance.restartDialog.IsVisible());
+		Assert.Equal(1, player.Identities.Count);
+	}
+}
