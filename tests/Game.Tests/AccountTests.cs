@@ -274,15 +274,23 @@ public class AccountTests : IDisposable
 		ResourceController resources = BaseBuildingManager.Instance.resources;
 
 		foreach (int amount in new[] { 250, 200, 50 }) {
-			Coroutine<bool> spend = BaseBuildingManager.Instance.StartCoroutine<bool>(resources.TrySpendCrystals(amount, new CurrencySpend(CurrencySpend.Reason.Undefined)));
-			Assert.True(EngineHost.RunUntil(() => spend.Done, 10f));
-			Assert.True(spend.Value);
+			bool? spent = null;
+			BaseBuildingManager.Instance.StartCoroutine(Spend(resources, amount, value => spent = value));
+			Assert.True(EngineHost.RunUntil(() => spent != null, 10f));
+			Assert.True(spent.Value);
 			Assert.Equal(amount == 250 ? 0 : 1, Localytics.events.Count(e => e.name == "CrystalSpend"));
 		}
 
 		Assert.True(EngineHost.RunUntil(() => player.Stats["milestone.c500"] != null, 5f));
 		Assert.Equal(1, (int)player.Stats["milestone.c500"]);
 		Assert.Equal(1, Localytics.events.Count(e => e.name == "CrystalSpend"));
+	}
+
+	private static System.Collections.IEnumerator Spend(ResourceController resources, int amount, Action<bool> done)
+	{
+		Coroutine<bool> spend = BaseBuildingManager.Instance.StartCoroutine<bool>(resources.TrySpendCrystals(amount, new CurrencySpend(CurrencySpend.Reason.Undefined)));
+		yield return spend.coroutine;
+		done(spend.Value);
 	}
 
 	// The device link panel as its prefab holds it, with the label styles its text markup names.
@@ -314,23 +322,33 @@ public class AccountTests : IDisposable
 		return dialog;
 	}
 
-	/// <summary>Another device's own session with the same stand-in.</summary>
-	private JsonNode OtherDevice(string method, string path, JsonObject body, ref string token)
+	/// <summary>Another device: its own session with the same stand-in.</summary>
+	private class OtherDevice
 	{
-		string url = "http://" + boot.Server.HostAndPort + "/game";
-		if (token == null) {
-			token = (string)OtherDevice("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } }, ref url)["sessionData"]["token"];
+		private readonly string url;
+		private readonly string token;
+		public readonly string PlayerId;
+
+		public OtherDevice(GameBoot boot)
+		{
 			url = "http://" + boot.Server.HostAndPort + "/game";
+			JsonNode session = Call("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } });
+			token = (string)session["sessionData"]["token"];
+			PlayerId = (string)session["sessionData"]["playerId"];
 		}
-		HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url + path);
-		if (path != "/session") {
-			message.Headers.Add("stoken", token);
-		}
-		if (body != null) {
-			message.Content = new StringContent(body.ToJsonString(), Encoding.UTF8);
-		}
-		using (HttpClient http = new HttpClient()) {
-			return JsonNode.Parse(http.Send(message).Content.ReadAsStringAsync().Result);
+
+		public JsonNode Call(string method, string path, JsonObject body = null)
+		{
+			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url + path);
+			if (token != null) {
+				message.Headers.Add("stoken", token);
+			}
+			if (body != null) {
+				message.Content = new StringContent(body.ToJsonString(), Encoding.UTF8);
+			}
+			using (HttpClient http = new HttpClient()) {
+				return JsonNode.Parse(http.Send(message).Content.ReadAsStringAsync().Result);
+			}
 		}
 	}
 
@@ -344,19 +362,17 @@ public class AccountTests : IDisposable
 		string shown = dialog.generateCodeObjects.codeLabel.text;
 		Assert.Matches("^[0-9A-F]{4} [0-9A-F]{4} [0-9A-F]{2}$", shown);
 
-		string token = null;
-		OtherDevice("POST", "/player/account/remap", new JsonObject { ["linkToken"] = dialog.Raw(shown) }, ref token);
+		new OtherDevice(boot).Call("POST", "/player/account/remap", new JsonObject { ["linkToken"] = dialog.Raw(shown) });
 
-		string otherNow = (string)OtherDevice("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } }, ref token)["sessionData"]["playerId"];
-		Assert.Equal(player.Id, otherNow);
+		// The other device's next start opens this account.
+		Assert.Equal(player.Id, new OtherDevice(boot).PlayerId);
 	}
 
 	[Fact]
 	public void CodeOfTheOtherDeviceEnteredHereMovesThisDeviceToItsAccountAfterARestart()
 	{
-		string token = null;
-		string code = (string)OtherDevice("GET", "/player/account/link-token", null, ref token)["token"];
-		string otherId = (string)OtherDevice("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } }, ref token)["sessionData"]["playerId"];
+		OtherDevice other = new OtherDevice(boot);
+		string code = (string)other.Call("GET", "/player/account/link-token")["token"];
 		JsonObject thisDevice = (JsonObject)player.Identities[0].DeepClone();
 		DeviceLinkDialog dialog = LinkDialog();
 
@@ -368,7 +384,7 @@ public class AccountTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.restartDialog.IsVisible(), 5f));
 
 		JsonObject next = boot.Server.State.StartSession(new JsonObject { ["identity"] = thisDevice }, ServerState.NowMs());
-		Assert.Equal(otherId, (string)next["sessionData"]["playerId"]);
+		Assert.Equal(other.PlayerId, (string)next["sessionData"]["playerId"]);
 	}
 
 	[Fact]

@@ -45,10 +45,10 @@ public class QuestReplayTests
 	}
 
 	// The player's realm: a barracks with the given number of knights.
-	static Realm PlayerRealm(int knights)
+	static Realm PlayerRealm(int knights, string owner = "")
 	{
 		string units = string.Join(",", Enumerable.Range(1, knights).Select(i => "{'id':'u" + i + "','tId':'hum_knight','lvl':1,'loc':'b1'}"));
-		Realm player = MakeRealm(Parse(@"{'id':'attacker_realm','tId':'human_standard_player_realm','faction':'HUMANS','level':3,'pName':'Alice',
+		Realm player = MakeRealm(Parse(@"{'id':'attacker_realm','tId':'human_standard_player_realm','faction':'HUMANS','level':3,'pName':'Alice','playerId':'" + owner + @"',
  'resources':{'gold':400,'ironite':0},
  'buildings':[{'id':'b0','tId':'hum_stronghold','lvl':1,'x':14,'y':14,'status':'OPERATING','bm':'NONE'},
               {'id':'b1','tId':'hum_barracks','lvl':1,'x':2,'y':2,'status':'OPERATING','bm':'NONE'}],
@@ -223,8 +223,11 @@ public class QuestReplayTests
 			new GameObject("BattleView").AddComponent<BattleViewController>();
 		});
 		transition();
-		Assert.True(EngineHost.RunUntil(() => scene != null && scene.gameManager.CurrentState == GameStates.tilemap_battle_attack
-			&& !SceneManager.Instance.ActivelySwitchingScenes, 20));
+		Assert.True(EngineHost.RunUntil(() => scene != null && scene.gameManager.CurrentState == GameStates.tilemap_battle_attack, 20));
+		// The test does the map load, so the state change ends within BattleViewController.Start, before it listens
+		// for it: the scene is reported ready as its OnChangedState would.
+		SceneManager.Instance.SceneReady(GameScene.BattleView);
+		Assert.True(EngineHost.RunUntil(() => !SceneManager.Instance.ActivelySwitchingScenes, 5));
 		return scene;
 	}
 
@@ -329,7 +332,7 @@ public class QuestReplayTests
 		using (HttpClient http = new HttpClient()) {
 			string token;
 			JsonObject defenderJson = OtherPlayersRealm(boot, http, out token);
-			Realm player = PlayerRealm(8);
+			Realm player = PlayerRealm(8, PlayerDataManager.Instance.GetAccount().id);
 			Realm defender = MakeRealm(Json.Deserialize(defenderJson.ToJsonString()) as IDictionary<string, object>);
 			EnterBattle(() => SceneManager.Instance.TransitionToBattle(defender, BattleTrigger.Match));
 			BattleEndedEventArgs ended = scene.Fight(defender, player, () => scene.battle.BattleStarCount > 0 && scene.battle.GoldLooted > 0);
@@ -360,7 +363,12 @@ public class QuestReplayTests
 				replayer.attackerGold = Child(replayerObject, "looted gold").AddComponent<ELNERO_UILabel>();
 				replayer.attackerIronite = Child(replayerObject, "looted ironite").AddComponent<ELNERO_UILabel>();
 				replayer.defenderDamage = Child(replayerObject, "damage").AddComponent<ELNERO_UILabel>();
-				new GameObject("ReplayView").AddComponent<ReplayViewController>();
+				ReplayViewController view = new GameObject("ReplayView").AddComponent<ReplayViewController>();
+				view.ReplayEnd = Child(view.gameObject, "ReplayEnd").AddComponent<ReplayEndHUD>();
+				view.ReplayEnd.VictoryLabel = Child(view.ReplayEnd.gameObject, "Victory").AddComponent<ELNERO_UILabel>();
+				view.ReplayEnd.AttackerInfoPosition = view.ReplayEnd.AttackerInfoDisplay = Child(view.ReplayEnd.gameObject, "Attacker");
+				view.ReplayEnd.DefenderInfoPosition = view.ReplayEnd.DefenderInfoDisplay = Child(view.ReplayEnd.gameObject, "Defender");
+				view.ReplayEnd.DamageInfoPosition = view.ReplayEnd.DamageInfoDisplay = Child(view.ReplayEnd.gameObject, "Damage");
 			});
 			SceneManager.Instance.TransitionToScene(GameScene.ReplayView);
 			Assert.True(EngineHost.RunUntil(() => replayer != null && scene.gameManager.CurrentState == GameStates.tilemap_replay_video, 20));
@@ -368,6 +376,8 @@ public class QuestReplayTests
 			Assert.True(EngineHost.RunUntil(() => replayer.IsPlaying, 10));
 			Assert.True(EngineHost.RunUntil(() => !replayer.IsPlaying, 120));
 
+			// The replay's summary, shown to the attacker who watches it: a win, as the battle was.
+			Assert.Equal(Localization.Get("battlesummary.victory"), Object.FindObjectOfType<ReplayEndHUD>().VictoryLabel.text);
 			Assert.Equal(ended.starsWon, replayer.StarsGained);
 			Assert.Equal(ended.goldLooted, replayer.GoldLooted);
 			Assert.Equal(damage, replayer.Defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken));

@@ -119,6 +119,7 @@ public class RealmManagementTests : IDisposable
 	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
 	{
 		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
+		// Another player, whose account the stand-in names "Player 2".
 		boot.Server.State.OpenAccountWithoutRealm("IOS", "another-device", GameServerStandIn.ServerState.NowMs());
 		// The faction picked before the game was closed mid-tutorial.
 		PlayerPrefs.SetString("fux_faction", "HUMANS");
