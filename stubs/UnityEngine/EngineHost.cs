@@ -1,4 +1,4 @@
-// UnityEngine stand-in: EngineHost, the stand-in's own frame loop entry points (Post, RegisterScene, Step, RunUntil, Reset) that the start and the tests drive.
+// UnityEngine stand-in: EngineHost, the stand-in's own frame loop entry points (Post, RegisterScene, Step, RunUntil, Reset, QueueTouch/QueueMouseButton/QueueKey) that the start and the tests drive.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -28,7 +28,28 @@ namespace UnityEngine
 			Scene.RegisterScene(name, build);
 		}
 
-		// Runs one frame: posted work, fixed steps (FixedUpdate, triggers), Start, Update, coroutines,
+		// Queues a finger for Input.touches: Began at the first position on the next frame, one position a frame
+		// (Moved, or Stationary when it stays), Ended at the last; a single position is a tap (Began, then Ended).
+		// A finger already queued goes on after the earlier one ends. Call on the frame-loop thread (or via Post).
+		public static void QueueTouch(int fingerId, params Vector2[] positions)
+		{
+			Input.QueueTouch(fingerId, positions);
+		}
+
+		// Queues a mouse button (0 left) the same way: down at the first position, held, up at the last;
+		// Input.mousePosition follows it and stays where it was released.
+		public static void QueueMouseButton(int button, params Vector2[] positions)
+		{
+			Input.QueueMouseButton(button, positions);
+		}
+
+		// Queues a key press: GetKeyDown on the next frame, GetKeyUp on the frame after.
+		public static void QueueKey(KeyCode key)
+		{
+			Input.QueueKey(key);
+		}
+
+		// Runs one frame: queued input, posted work, fixed steps (FixedUpdate, triggers), Start, Update, coroutines,
 		// Invoke timers, LateUpdate, end of frame, destroys, then a pending level load.
 		public static void Step()
 		{
@@ -38,6 +59,7 @@ namespace UnityEngine
 			inStep = true;
 			try {
 				AdvanceClock();
+				Input.NextFrame();
 				RunPosted();
 				RunFixedSteps();
 				Lifecycle.RunStarts();
@@ -93,6 +115,7 @@ namespace UnityEngine
 			Lifecycle.Reset();
 			CoroutineRunner.Reset();
 			Resources.ClearCache();
+			Input.Reset();
 			Action ignored;
 			while (posted.TryDequeue(out ignored)) {
 			}

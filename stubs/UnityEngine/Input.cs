@@ -1,4 +1,6 @@
-// UnityEngine stand-in: Input with no keyboard, mouse or touches (nothing is queued); location services report failure.
+// UnityEngine stand-in: Input reports only the touches, mouse clicks and keys a caller queued (EngineHost.QueueTouch/QueueMouseButton/QueueKey), frame by frame; location services report failure.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -87,8 +89,100 @@ namespace UnityEngine
 
 	public static class Input
 	{
+		// A queued finger, mouse button or key: one position (or step) per frame, from the frame after it is queued.
+		// Touches are keyed by finger id, mouse buttons by -1 - button, keys by 1000 + key code; one of each key at a time.
+		class Gesture
+		{
+			public int key;
+			public Vector2[] path;
+			public int step = -1;
+		}
+
 		static readonly LocationService locationService = new LocationService();
-		static readonly Touch[] noTouches = new Touch[0];
+		static readonly List<Gesture> queued = new List<Gesture>();
+		static readonly List<Touch> frameTouches = new List<Touch>();
+		static Touch[] touchArray = new Touch[0];
+		static readonly HashSet<int> held = new HashSet<int>();
+		static readonly HashSet<int> down = new HashSet<int>();
+		static readonly HashSet<int> up = new HashSet<int>();
+		static Vector3 mousePos;
+
+		internal static void QueueTouch(int fingerId, Vector2[] path)
+		{
+			Queue(fingerId, path);
+		}
+
+		internal static void QueueMouseButton(int button, Vector2[] path)
+		{
+			Queue(-1 - button, path);
+		}
+
+		internal static void QueueKey(KeyCode key)
+		{
+			Queue(1000 + (int)key, new Vector2[0]);
+		}
+
+		// A single position is a tap: down on one frame, up on the next.
+		static void Queue(int key, Vector2[] path)
+		{
+			Gesture g = new Gesture();
+			g.key = key;
+			g.path = path.Length >= 2 ? path : new Vector2[] { path.Length == 1 ? path[0] : Vector2.zero, path.Length == 1 ? path[0] : Vector2.zero };
+			queued.Add(g);
+		}
+
+		// Called by EngineHost.Step at the start of each frame: every queued gesture whose key is free takes its next step.
+		internal static void NextFrame()
+		{
+			frameTouches.Clear();
+			down.Clear();
+			up.Clear();
+			HashSet<int> busy = new HashSet<int>();
+			for (int i = 0; i < queued.Count; i++) {
+				Gesture g = queued[i];
+				if (!busy.Add(g.key)) {
+					continue;
+				}
+				g.step++;
+				bool first = g.step == 0;
+				bool last = g.step == g.path.Length - 1;
+				Vector2 pos = g.path[g.step];
+				if (first) {
+					held.Add(g.key);
+					down.Add(g.key);
+				} else if (last) {
+					held.Remove(g.key);
+					up.Add(g.key);
+				}
+				if (g.key >= 0 && g.key < 1000) {
+					Vector2 delta = first ? Vector2.zero : pos - g.path[g.step - 1];
+					Touch t = new Touch();
+					t.fingerId = g.key;
+					t.position = pos;
+					t.rawPosition = pos;
+					t.deltaPosition = delta;
+					t.deltaTime = Time.deltaTime;
+					t.tapCount = 1;
+					t.phase = first ? TouchPhase.Began : last ? TouchPhase.Ended : delta == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved;
+					frameTouches.Add(t);
+				} else if (g.key < 0) {
+					mousePos = new Vector3(pos.x, pos.y, 0f);
+				}
+			}
+			queued.RemoveAll(g => g.step == g.path.Length - 1);
+			touchArray = frameTouches.ToArray();
+		}
+
+		internal static void Reset()
+		{
+			queued.Clear();
+			frameTouches.Clear();
+			touchArray = new Touch[0];
+			held.Clear();
+			down.Clear();
+			up.Clear();
+			mousePos = new Vector3(0f, 0f, 0f);
+		}
 
 		public static LocationService location
 		{
@@ -97,17 +191,20 @@ namespace UnityEngine
 
 		public static Touch[] touches
 		{
-			get { return noTouches; }
+			get { return (Touch[])touchArray.Clone(); }
 		}
 
 		public static int touchCount
 		{
-			get { return 0; }
+			get { return touchArray.Length; }
 		}
 
 		public static Touch GetTouch(int index)
 		{
-			throw new UnityException("Index out of bounds.");
+			if (index < 0 || index >= touchArray.Length) {
+				throw new UnityException("Index out of bounds.");
+			}
+			return touchArray[index];
 		}
 
 		public static bool multiTouchEnabled { get; set; } = true;
@@ -121,7 +218,7 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition
 		{
-			get { return new Vector3(0f, 0f, 0f); }
+			get { return mousePos; }
 		}
 
 		public static Vector2 mouseScrollDelta
@@ -129,14 +226,25 @@ namespace UnityEngine
 			get { return new Vector2(0f, 0f); }
 		}
 
+		// Keys and mouse buttons (not touches), as in Unity.
 		public static bool anyKey
 		{
-			get { return false; }
+			get { return Any(held); }
 		}
 
 		public static bool anyKeyDown
 		{
-			get { return false; }
+			get { return Any(down); }
+		}
+
+		static bool Any(HashSet<int> set)
+		{
+			foreach (int key in set) {
+				if (key < 0 || key >= 1000) {
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public static string inputString
@@ -146,17 +254,17 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key)
 		{
-			return false;
+			return held.Contains(1000 + (int)key);
 		}
 
 		public static bool GetKeyDown(KeyCode key)
 		{
-			return false;
+			return down.Contains(1000 + (int)key);
 		}
 
 		public static bool GetKeyUp(KeyCode key)
 		{
-			return false;
+			return up.Contains(1000 + (int)key);
 		}
 
 		public static bool GetKey(string name)
@@ -176,17 +284,17 @@ namespace UnityEngine
 
 		public static bool GetMouseButton(int button)
 		{
-			return false;
+			return held.Contains(-1 - button);
 		}
 
 		public static bool GetMouseButtonDown(int button)
 		{
-			return false;
+			return down.Contains(-1 - button);
 		}
 
 		public static bool GetMouseButtonUp(int button)
 		{
-			return false;
+			return up.Contains(-1 - button);
 		}
 
 		public static float GetAxis(string axisName)

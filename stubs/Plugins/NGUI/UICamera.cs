@@ -43,7 +43,6 @@ public class UICamera : MonoBehaviour
 
 	static readonly List<UICamera> mList = new List<UICamera>();
 	static readonly Dictionary<int, MouseOrTouch> mTouches = new Dictionary<int, MouseOrTouch>();
-	static int mLastFrame = -1;
 
 	Camera mCam;
 
@@ -88,11 +87,14 @@ public class UICamera : MonoBehaviour
 		}
 	}
 
-	/// <summary>Finds the UI object under a screen point: of all UI cameras, the hit of the front-most widget (highest depth), else the nearest hit.</summary>
+	/// <summary>Finds the UI object under a screen point: of the first UI camera (highest depth) with hits, the hit of the front-most widget (highest depth), else the nearest hit.</summary>
 	public static GameObject Raycast(Vector3 screenPos)
 	{
-		for (int c = 0; c < mList.Count; ++c) {
-			UICamera uc = mList[c];
+		// Cameras drawn last (highest depth) are tried first.
+		List<UICamera> cams = new List<UICamera>(mList);
+		cams.Sort((a, b) => (b.cachedCamera != null ? b.cachedCamera.depth : 0f).CompareTo(a.cachedCamera != null ? a.cachedCamera.depth : 0f));
+		for (int c = 0; c < cams.Count; ++c) {
+			UICamera uc = cams[c];
 			Camera cam = uc.cachedCamera;
 			if (cam == null || !cam.enabled || !uc.enabled) continue;
 			Ray ray = cam.ScreenPointToRay(screenPos);
@@ -121,11 +123,22 @@ public class UICamera : MonoBehaviour
 
 	void Update()
 	{
-		// Touches are handled once a frame, by whichever UI camera updates first.
-		if (mLastFrame == Time.frameCount) return;
-		mLastFrame = Time.frameCount;
+		// Touches are handled once a frame, by the first enabled UI camera.
+		if (mList.Count == 0 || mList[0] != this) return;
 		Touch[] touches = Input.touches;
 		for (int i = 0; i < touches.Length; ++i) ProcessTouch(touches[i]);
+		// With no finger down, the left mouse button is touch -1.
+		if (touches.Length == 0) {
+			bool down = Input.GetMouseButtonDown(0);
+			bool up = Input.GetMouseButtonUp(0);
+			if (down || up || Input.GetMouseButton(0)) {
+				Touch mouse = new Touch();
+				mouse.fingerId = -1;
+				mouse.position = Input.mousePosition;
+				mouse.phase = down ? TouchPhase.Began : up ? TouchPhase.Ended : TouchPhase.Moved;
+				ProcessTouch(mouse);
+			}
+		}
 	}
 
 	void ProcessTouch(Touch input)
