@@ -1602,6 +1602,8 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
             warbandStatsTracker.EndCombat(args.starsWon);
         }
 
+        // Read before this battle's stars are saved below, so only a replay of a won quest counts as one.
+        bool questCompletedBefore = CurrentQuestInfo != null && PlayerRealm.CampaignManager.HasCompletedQuest(CurrentQuestInfo.QuestId);
         if (CurrentQuestInfo != null) {
             foreach (var reputationMapping in CurrentQuestInfo.ReputationRewards) {
                 bool destroyedAllBuildings = buildingDeathRemaining == 0;
@@ -1657,7 +1659,7 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
         if (BattleStarCount >= 1) {
             if (CurrentQuestInfo != null) {
                 int rewardXP = CurrentQuestInfo.RewardXP;
-                if (PlayerRealm.CampaignManager.HasCompletedQuest(CurrentQuestInfo.QuestId)) {
+                if (questCompletedBefore) {
                     // Users are only awarded half of a quest's XP for replaying it after doing it once.
                     rewardXP = Mathf.CeilToInt(rewardXP * 0.5f);
                 }

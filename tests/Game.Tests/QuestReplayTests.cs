@@ -261,7 +261,10 @@ public class QuestReplayTests
 			Assert.Equal("fake_quest_1_hum", quest.id);
 			Assert.Same(info, scene.battle.CurrentQuestInfo);
 
+			int xpBefore = player.data.xp;
 			BattleEndedEventArgs ended = scene.Fight(quest, player, () => scene.battle.BattleStarCount == 3);
+			// A first win earns the quest's whole XP; only replays of a won quest earn half.
+			Assert.Equal(xpBefore + 20, player.data.xp);
 
 			// Three stars are on record; the loot came out of the quest's bank, the rest stays for a later attempt.
 			Assert.Equal("NODE.0", ended.questInfo.QuestId);
