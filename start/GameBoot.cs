@@ -30,6 +30,7 @@ namespace GameStart
 			server.Start();
 			Environment.SetEnvironmentVariable("GAME_SERVER", server.HostAndPort);
 			SeedCachedContent();
+			GamePrefabs.Fill();
 			GameScenes.Register();
 			Application.LoadLevel("PreSpashScreen");
 		}

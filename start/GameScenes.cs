@@ -16,6 +16,7 @@ namespace GameStart
 			EngineHost.RegisterScene("SplashScreenView", BuildSplash);
 			EngineHost.RegisterScene("CleanupScene", BuildCleanup);
 			EngineHost.RegisterScene("RealmView", BuildRealmView);
+			EngineHost.RegisterScene("BattleView", BuildBattleView);
 		}
 
 		// Scene 0: only hands over to the splash scene.
@@ -48,6 +49,7 @@ namespace GameStart
 			Single<AppReviewManager>("AppReviewManager");
 			Single<BattlegroundsRules>("BattlegroundsRules");
 			Single<ChangeWatcher>("ChangeWatcher");
+			Single<SessionActivityWatcher>("SessionActivityWatcher");
 
 			GameObject audio = Inactive("MasterAudio");
 			audio.AddComponent<MasterAudio>();
@@ -101,9 +103,6 @@ namespace GameStart
 			GameObject root = Inactive("ErrorSystemManager");
 			ErrorSystemManager errors = root.AddComponent<ErrorSystemManager>();
 			errors.restartDialog = Dialog<GameRestartDialog>(root, "RestartDialog");
-			errors.restartDialog.titleLabel = Child(errors.restartDialog.gameObject, "Title").AddComponent<ELNERO_UILabel>();
-			errors.restartDialog.bodyLabel = Child(errors.restartDialog.gameObject, "Body").AddComponent<ELNERO_UILabel>();
-			errors.restartDialog.buttonLabel = Child(errors.restartDialog.gameObject, "Button").AddComponent<ELNERO_UILabel>();
 			errors.inProgressDialog = Dialog<InProgressDialog>(root, "InProgressDialog");
 			errors.purchaseFailureDialog = Dialog<PurchaseFailureDialog>(root, "PurchaseFailureDialog");
 			errors.updateDialog = Dialog<GameUpdateDialog>(root, "UpdateDialog");
@@ -114,17 +113,64 @@ namespace GameStart
 			root.SetActive(true);
 		}
 
+		// A dialog of the error system, hidden until shown, with its labels, buttons and sprites.
 		private static T Dialog<T>(GameObject parent, string name) where T : Component
 		{
 			GameObject dialog = Child(parent, name);
 			dialog.SetActive(false);
-			return dialog.AddComponent<T>();
+			return GamePrefabs.Wire(dialog.AddComponent<T>(), 1);
 		}
 
 		private static void BuildRealmView()
 		{
 			Single<RealmViewController>("RealmViewController");
 
+			GameObject root = TileMapScene<BaseBuildingInputStateController>();
+			Child(root, "BuildingPopupManager").AddComponent<BuildingPopupManager>();
+			Child(root, "RealmUnitManager").AddComponent<RealmUnitManager>();
+			BuildRealmHud(root);
+			// The quest and battlegrounds map, hidden behind the realm until the map is opened; GameManager registers it.
+			GameObject questMap = Child(root, "QuestMap");
+			questMap.SetActive(false);
+			questMap.AddComponent<QuestMap>();
+			Child(root, "AxialHexGrid").AddComponent<AxialHexGrid>();
+			root.SetActive(true);
+
+			BuildDialogManager();
+			Single<ChatController>("ChatController").room = ChatController.GLOBAL_ROOM;
+		}
+
+		// A PvP, battlegrounds or quest battle: the attacked realm on the tile map, the battle and its HUD state.
+		private static void BuildBattleView()
+		{
+			GameObject root = TileMapScene<BattleAttackInputStateController>();
+			root.SetActive(true);
+
+			Single<BattleManager>("BattleManager");
+			GameObject battleState = Inactive("GUIBattleState");
+			battleState.AddComponent<BattleViewHUDManager>();
+			battleState.AddComponent<GUIBattleState>();
+			// The battle bar: the warband cards in a scroll view, then the spell cards.
+			GameObject warbands = Child(Child(battleState, "WarbandScrollView").AddComponent<UIScrollView>().gameObject, "WarbandBattlebar");
+			warbands.AddComponent<UIGrid>();
+			warbands.AddComponent<UIAnchor>();
+			GUIWarbandBattlebar warbandBar = GamePrefabs.Wire(warbands.AddComponent<GUIWarbandBattlebar>(), 1);
+			warbandBar.contentsBar.Tweener = warbandBar.contentsBar.gameObject.AddComponent<TweenScale>();
+			GameObject spells = Child(battleState, "SpellBattlebar");
+			spells.AddComponent<UIGrid>();
+			spells.AddComponent<GUISpellBattlebar>();
+			battleState.SetActive(true);
+			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			Single<BattleViewController>("BattleViewController");
+		}
+
+		/// <summary>
+		/// What the realm and battle scenes share: GameManager, inactive until the caller has added its own parts, with
+		/// the level loader, input with the scene's input state, GUI, the data loader and its factories, the tile map
+		/// with its layers, its camera, the path finder, the object pools, the base-building manager and the label styles.
+		/// </summary>
+		private static GameObject TileMapScene<TInputState>() where TInputState : InputStateController
+		{
 			GameObject root = Inactive("GameManager");
 			root.AddComponent<GameManager>();
 
@@ -132,7 +178,7 @@ namespace GameStart
 
 			GameObject input = Child(root, "InputManager");
 			input.AddComponent<InputManager>();
-			Child(input, "BaseBuildingInput").AddComponent<BaseBuildingInputStateController>();
+			Child(input, typeof(TInputState).Name).AddComponent<TInputState>();
 
 			GameObject gui = Child(root, "GUIManager");
 			gui.AddComponent<GUIManager>();
@@ -162,52 +208,60 @@ namespace GameStart
 			Child(root, "PathFinder").AddComponent<PathFinder2D>();
 
 			GameObject objects = Child(root, "ObjectManager");
-			ObjectManager objectManager = objects.AddComponent<ObjectManager>();
-			objectManager.PooledObjectPrefabSources = new List<PooledObjectSource> {
-				BuildingPrefab(objects, "EmptyBuilding"),
-				Prefab<HUDMinePopup>(objects, "GoldAvailablePopup"),
-				Prefab<HUDMinePopup>(objects, "IroniteAvailablePopup"),
-				CallToActionPrefab(objects)
-			};
-			Child(root, "BuildingPopupManager").AddComponent<BuildingPopupManager>();
+			objects.AddComponent<ObjectManager>().PooledObjectPrefabSources = GamePrefabs.ScenePools(objects);
 
 			Child(root, "BaseBuildingManager").AddComponent<BaseBuildingManager>();
-			root.SetActive(true);
+			Child(root, "LabelTextStyles").AddComponent<LabelTextStyles>();
+			return root;
 		}
 
 		/// <summary>
-		/// The building prefab the templates name ("EmptyBuilding"), kept in the scene as an inactive template that
-		/// ObjectManager pools copies of: a Building with its main sprite.
+		/// The realm HUD under GameManager with the panels the world map opens: the map itself and the battlegrounds
+		/// pick-realm, voting and battle dialogs.
 		/// </summary>
-		private static PooledObjectSource BuildingPrefab(GameObject parent, string name)
+		private static void BuildRealmHud(GameObject gameManager)
+		{
+			GameObject root = Child(gameManager, "RealmViewHUD");
+			root.SetActive(false);
+			RealmViewHUDManager hud = root.AddComponent<RealmViewHUDManager>();
+			Panel(hud, RealmViewHUDManager.Panels.WorldMap, typeof(WorldMapHUDManager));
+			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, typeof(BattlegroundsPickRealmDialog));
+			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, typeof(BattlegroundsVotingDialog));
+			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsBattleDialog, typeof(BattlegroundsBattleDialog));
+			root.SetActive(true);
+		}
+
+		private static void Panel(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, System.Type type)
+		{
+			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
+			hud.childPrefabs.Add(GamePrefabs.Panel(type));
+		}
+
+		/// <summary>
+		/// The realm's dialog manager: the back plane it fades in behind a dialog, and the dialog prefabs it copies for each
+		/// question (plain, with a portrait, and the call-to-action one).
+		/// </summary>
+		private static void BuildDialogManager()
+		{
+			GameObject root = Inactive("DialogManager");
+			DialogManager dialogs = root.AddComponent<DialogManager>();
+			GameObject plane = Child(root, "BackPlane");
+			dialogs.backPlane = plane.AddComponent<UISprite>();
+			plane.AddComponent<BoxCollider>();
+			dialogs.dialogPrefab = DialogPrefab<PopUpDialogBox>(root, "PopUpDialog");
+			dialogs.portraitDialogPrefab = DialogPrefab<PortraitPopupDialogBox>(root, "PortraitPopUpDialog");
+			dialogs.callToActionDialogPrefab = DialogPrefab<CallToActionPopupDialogBox>(root, "CallToActionPopUpDialog");
+			root.SetActive(true);
+		}
+
+		private static T DialogPrefab<T>(GameObject parent, string name) where T : PopUpDialogBox
 		{
 			GameObject prefab = Child(parent, name);
 			prefab.SetActive(false);
-			prefab.AddComponent<Building>();
-			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
-			sprite.AddComponent<tk2dSprite>();
-			sprite.AddComponent<ELNERO_Sprite>();
-			return prefab.AddComponent<PooledObjectSource>();
-		}
-
-		// A prefab kept in the scene as an inactive template that ObjectManager pools copies of.
-		private static PooledObjectSource Prefab<T>(GameObject parent, string name) where T : Component
-		{
-			GameObject prefab = Child(parent, name);
-			prefab.SetActive(false);
-			prefab.AddComponent<T>();
-			return prefab.AddComponent<PooledObjectSource>();
-		}
-
-		private static PooledObjectSource CallToActionPrefab(GameObject parent)
-		{
-			GameObject prefab = Child(parent, "CallToActionPopup");
-			prefab.SetActive(false);
-			HUDCallToActionPopup popup = prefab.AddComponent<HUDCallToActionPopup>();
-			popup.backgroundSprite = Child(prefab, "Background").AddComponent<UISprite>();
-			popup.arrowSprite = Child(prefab, "Arrow").AddComponent<UISprite>();
-			popup.textMesh = Child(prefab, "Text").AddComponent<ELNERO_UILabel>();
-			return prefab.AddComponent<PooledObjectSource>();
+			T dialog = GamePrefabs.Wire(prefab.AddComponent<T>(), 1);
+			dialog.activateOnShow = true;
+			dialog.deactivateOnHide = true;
+			return dialog;
 		}
 
 		private static T Single<T>(string name) where T : Component

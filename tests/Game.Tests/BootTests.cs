@@ -36,6 +36,11 @@ public class BootTests
 					&& b.buildingTileStartPosX == (int)building["x"] && b.buildingTileStartPosY == (int)building["y"]
 					&& b.TileMapBaseLoc != TileItem.UNSETLOC);
 			}
+			// The starter realm's knight, trained in the barracks, stands on the map as a unit of the player's team.
+			JsonNode knight = Assert.Single(boot.Server.State.GetRealm(realmId)["units"].AsArray());
+			Unit unit = Assert.Single(TileMap.Instance.ParentGroundUnits.GetComponentsInChildren<Unit>(true));
+			Assert.Equal((string)knight["tId"], unit.Data.template.id);
+			Assert.Equal(GameData.Team.Player, unit.GetTeam());
 		}
 	}
 }
