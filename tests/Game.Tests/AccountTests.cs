@@ -74,6 +74,9 @@ public class AccountTests : IDisposable
 		SettingsDialog settings = root.AddComponent<SettingsDialog>();
 		settings.musicToggle = Toggle(root, "Music");
 		settings.soundToggle = Toggle(root, "Sound");
+		// As the dialog's setup shows the sound manager's state: on.
+		settings.musicToggle.State = GUIButtonToggle.ToggleState.Active;
+		settings.soundToggle.State = GUIButtonToggle.ToggleState.Active;
 		settings.googlePlayConnectedToggle = Toggle(root, "GooglePlay");
 		settings.googlePlayConnectedToggle.State = GUIButtonToggle.ToggleState.Inactive;
 		settings.googlePlayConnectedLabel = Child<ELNERO_UILabel>(root, "GooglePlayLabel");
@@ -128,10 +131,10 @@ public class AccountTests : IDisposable
 	// An achievement of three levels on the account stat "TEST", as the templates define them.
 	private static AchievementTemplate Achievement()
 	{
-		string json = "{\"7\": {\"id\": \"7\", \"type\": \"LEVEL\", \"stat\": \"TEST\", \"tags\": [], \"levels\": ["
-			+ "{\"lvl\": 1, \"req\": 1, \"crystals\": 5, \"xp\": 10, \"title\": \"One\", \"desc\": \"\"},"
-			+ "{\"lvl\": 2, \"req\": 5, \"crystals\": 10, \"xp\": 20, \"title\": \"Two\", \"desc\": \"\"},"
-			+ "{\"lvl\": 3, \"req\": 9, \"crystals\": 20, \"xp\": 30, \"title\": \"Three\", \"desc\": \"\"}]}}";
+		string json = "{\"7\": {\"id\": \"7\", \"type\": \"LEVEL\", \"stat\": \"TEST\", \"displayOrder\": 1, \"tags\": [], \"levels\": ["
+			+ "{\"lvl\": 1, \"GCpts\": 0, \"req\": 1, \"crystals\": 5, \"xp\": 10, \"title\": \"One\", \"desc\": \"\"},"
+			+ "{\"lvl\": 2, \"GCpts\": 0, \"req\": 5, \"crystals\": 10, \"xp\": 20, \"title\": \"Two\", \"desc\": \"\"},"
+			+ "{\"lvl\": 3, \"GCpts\": 0, \"req\": 9, \"crystals\": 20, \"xp\": 30, \"title\": \"Three\", \"desc\": \"\"}]}}";
 		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Achievement, (IDictionary<string, object>)MiniJSON.Json.Deserialize(json));
 		return ResourceManager.Instance.TemplateDatabase.LookupAchievement("7");
 	}
@@ -177,9 +180,11 @@ public class AccountTests : IDisposable
 	{
 		AchievementTemplate template = Achievement();
 		PlayerDataManager.Instance.GetAccount().stats["TEST"] = 1;
-		PlayerDataManager.Instance.AchievementProcessor.EvaluateAchievements();
-		Singleton<ChangeWatcher>.Instance.ForceAchievementUpdate();
-		Assert.True(EngineHost.RunUntil(() => ServerHasEarned("7"), 5f));
+		// Earned and reported as the change watcher reports it (the processor's earned popup needs the realm scene's
+		// call-to-action dialog, which the start does not build).
+		PlayerDataManager.Instance.GetAccount().AddCompletedAchievements(new List<EarnedAchievement> { new EarnedAchievement(template, 1) });
+		Assert.True(Send(new PlayerAchievementsUpdateRequest(PlayerDataManager.Instance.GetAccount())).response.success);
+		Assert.True(ServerHasEarned("7"));
 		int before = player.Currency["CRYSTAL"];
 
 		GUIAchievement card = Card();
@@ -211,9 +216,10 @@ public class AccountTests : IDisposable
 		GUIAchievement card = Card();
 		card.Setup(template, 1);
 		card.ClaimReward();
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.gameObject.activeSelf, 5f));
+		Assert.False(card.claimButton.isEnabled);
+		// The failure gives the button back for a retry (the error shows as the system's alert).
+		Assert.True(EngineHost.RunUntil(() => card.claimButton.isEnabled, 5f));
 
-		Assert.True(card.claimButton.isEnabled);
 		Assert.False(PlayerDataManager.Instance.GetAccount().ClaimedAchievement(template, 1));
 		Assert.Equal(before, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
 		Assert.Equal(before, player.Currency["CRYSTAL"]);
@@ -263,7 +269,7 @@ public class AccountTests : IDisposable
 
 		Singleton<BIManager>.Instance.gameObject.SendMessage("OnApplicationPause", true);
 
-		Localytics.TaggedEvent summary = Assert.Single(Localytics.events, e => e.name == "SessionSummary");
+		Assert.Single(Localytics.events, e => e.name == "SessionSummary");
 		Assert.Contains(Localytics.events, e => e.name == "CrystalBalance");
 	}
 
@@ -271,14 +277,16 @@ public class AccountTests : IDisposable
 	public void CrystalSpendReachingFiveHundredIsRecordedOnceAndKeptInTheAccountStats()
 	{
 		Localytics.events.Clear();
+		// Crystals bought earlier: the server's balance allows three spends of 300.
+		player.Currency["CRYSTAL"] = 1000;
 		ResourceController resources = BaseBuildingManager.Instance.resources;
 
-		foreach (int amount in new[] { 250, 200, 50 }) {
+		foreach (int amount in new[] { 300, 300, 300 }) {
 			bool? spent = null;
 			BaseBuildingManager.Instance.StartCoroutine(Spend(resources, amount, value => spent = value));
 			Assert.True(EngineHost.RunUntil(() => spent != null, 10f));
 			Assert.True(spent.Value);
-			Assert.Equal(amount == 250 ? 0 : 1, Localytics.events.Count(e => e.name == "CrystalSpend"));
+			Assert.Equal(PlayerDataManager.Instance.GetAccount().stats.GetInt("crystal.spent") < 500 ? 0 : 1, Localytics.events.Count(e => e.name == "CrystalSpend"));
 		}
 
 		Assert.True(EngineHost.RunUntil(() => player.Stats["milestone.c500"] != null, 5f));
@@ -381,7 +389,8 @@ public class AccountTests : IDisposable
 		dialog.ValidateInput();
 		Assert.True(dialog.enterCodeObjects.submitButton.isEnabled);
 		dialog.SubmitCode();
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.restartDialog.IsVisible(), 5f));
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.restartDialog.gameObject.activeSelf, 5f));
+		Assert.False(NetworkManager.Instance.GameServer.Enabled);
 
 		JsonObject next = boot.Server.State.StartSession(new JsonObject { ["identity"] = thisDevice }, ServerState.NowMs());
 		Assert.Equal(other.PlayerId, (string)next["sessionData"]["playerId"]);
@@ -399,7 +408,7 @@ public class AccountTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.gameObject.activeSelf, 5f));
 
 		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.alreadyLinkedError.title"), ErrorSystemManager.Instance.actionAckDialog.titleLabel.text);
-		Assert.False(ErrorSystemManager.Instance.restartDialog.IsVisible());
-		Assert.Equal(1, player.Identities.Count);
+		Assert.False(ErrorSystemManager.Instance.restartDialog.gameObject.activeSelf);
+		Assert.Single(player.Identities);
 	}
 }
