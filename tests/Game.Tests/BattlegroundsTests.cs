@@ -49,7 +49,7 @@ public class BattlegroundsTests : IDisposable
 		return component;
 	}
 
-	// The world map's HUD under GameManager with the battlegrounds panels, and the pooled cards the dialogs fetch by name.
+	// The world map's HUD under GameManager with the battlegrounds panels.
 	private void BuildWorldMapHud()
 	{
 		RealmViewHUDManager.Panels[] panels = {
@@ -70,18 +70,8 @@ public class BattlegroundsTests : IDisposable
 			hud.childPrefabs.Add(panel);
 		}
 		root.SetActive(true);
-		// The splash scene's please-wait dialog (start/ builds it without its labels).
-		Wire(Singleton<ErrorSystemManager>.Instance.inProgressDialog);
-		Wire(((GameObject)Resources.Load("BattlegroundsHexSpriteCard")).AddComponent<GUIBGHexSprite>());
-		GUIBattlegroundBar bar = Wire(((GameObject)Resources.Load("GUIBattlegroundBar")).AddComponent<GUIBattlegroundBar>());
-		bar.leftBar.gameObject.AddComponent<UISprite>();
-		bar.rightBar.gameObject.AddComponent<UISprite>();
-		// The map is up: its grid shows the battlegrounds data and the quest map behind it is registered.
+		// The map is up: its grid (built by the start, with the quest map behind it) shows the battlegrounds data.
 		hud.GetPanel(RealmViewHUDManager.Panels.WorldMap).gameObject.SetActive(true);
-		new GameObject("AxialHexGrid").AddComponent<AxialHexGrid>();
-		GameObject questMap = new GameObject("QuestMap");
-		questMap.SetActive(false);
-		questMap.AddComponent<QuestMap>().InitSingleton();
 	}
 
 	// Play As on the pick-realm dialog: the active realm joins for its faction, then the map's data is fetched again.

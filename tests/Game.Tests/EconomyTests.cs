@@ -48,17 +48,11 @@ public class EconomyTests : System.IDisposable
 		Assert.True(boot.RunToHomeRealm(90f));
 		bbm = BaseBuildingManager.Instance;
 		realm = PlayerDataManager.Instance.GetActiveRealm();
-		// Parts of the realm scene these jobs use that the start does not build: the error system's wait dialog
-		// (shown while a large crystal spend goes to the server) with its labels, the dialog manager, the realm's unit
-		// manager and the popup and effect prefabs.
-		InProgressDialog wait = ErrorSystemManager.Instance.inProgressDialog;
-		wait.titleLabel = Label();
-		wait.bodyLabel = Label();
-		wait.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
+		// Parts of the realm scene these jobs use that the start does not build: the dialog manager and the popup
+		// prefabs.
 		dialogs = DialogManagerOfTheScene();
-		new GameObject("RealmUnitManager").AddComponent<RealmUnitManager>();
 		ProgressBarPrefabs();
-		CollectEffectPrefabs();
+		AmountCollectedPrefab();
 	}
 
 	public void Dispose()
@@ -132,12 +126,9 @@ public class EconomyTests : System.IDisposable
 		return prefab.AddComponent<T>();
 	}
 
-	// The tap effects and the amount label a collection shows over the mine, prefabs found by name.
-	private static void CollectEffectPrefabs()
+	// The amount label a collection shows over the mine, a prefab found by name.
+	private static void AmountCollectedPrefab()
 	{
-		foreach (string effect in new[] { HUDResourcesCollected.goldEffectLow, HUDResourcesCollected.goldEffectMed, HUDResourcesCollected.goldEffectHigh }) {
-			((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
-		}
 		GameObject amount = (GameObject)Resources.Load(Tweakables.Instance.HUDPopup.amountCollectedObject);
 		amount.AddComponent<HUDResourcesCollected>().textMesh = amount.AddComponent<ELNERO_UILabel>();
 	}
@@ -327,15 +318,19 @@ public class EconomyTests : System.IDisposable
 		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
 		int gold = Gold;
 		BuildQueue queue = bbm.trainer.GetBuildQueueForBuilding(barracks.Data);
+		IList<UnitInstance> before = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
+		int units = before.Count;
 
 		bbm.trainer.RequestTrainUnit(barracks.Data, knight, 1);
 
 		Assert.True(EngineHost.RunUntil(() => queue.Count == 1, 5f));
 		Assert.Equal(gold - 50, Gold);
-		Assert.Empty(realm.UnitManager.FindUnitsByLocation(barracks.Data.id));
+		Assert.Equal(units, realm.UnitManager.FindUnitsByLocation(barracks.Data.id).Count);
 		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-20);
 		Assert.True(EngineHost.RunUntil(() => queue.Count == 0, 5f));
-		Assert.Equal(knight, Assert.Single(realm.UnitManager.FindUnitsByLocation(barracks.Data.id)).template);
+		IList<UnitInstance> after = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
+		Assert.Equal(units + 1, after.Count);
+		Assert.Equal(knight, Assert.Single(after, u => !before.Contains(u)).template);
 	}
 
 	[Fact]

@@ -119,7 +119,8 @@ public class QuestReplayTests
 			new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
 		}
 
-		// The prefabs the factories load by name, filled in once per world.
+		// The building prefab the factories load by name, filled in once per world (the boot's start fills the unit,
+		// warband icon, health bar and tap effect prefabs; its building is a pool of its own scenes only).
 		static void MakePrefabs()
 		{
 			tk2dSpriteAnimation clips = ((GameObject)Resources.Load("TestUnitAnimations")).AddComponent<tk2dSpriteAnimation>();
@@ -131,16 +132,7 @@ public class QuestReplayTests
 			}
 			list.Add(Clip("death", false));
 			clips.clips = list.ToArray();
-			Prefab<Unit>("EmptyUnit", clips).AddComponent<UnitAISystem>();
 			Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
-			GameObject icon = Child((GameObject)Resources.Load("WarbandIcon"), "sprite");
-			icon.AddComponent<tk2dSprite>().Collection = Child(icon, "icons").AddComponent<tk2dSpriteCollectionData>();
-			icon.AddComponent<ELNERO_Sprite>();
-			foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
-				((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
-			}
-			GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
-			healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
 		}
 
 		static tk2dSpriteAnimationClip Clip(string name, bool hits)
@@ -183,11 +175,11 @@ public class QuestReplayTests
 			EngineHost.Step();
 		}
 
-		// The battle's map load, the army deployed and the fight until done; its end as the battle manager reports it.
+		// The battle's map load, the largest warband deployed and the fight until done; its end as the battle manager reports it.
 		public BattleEndedEventArgs Fight(Realm target, Realm attacker, System.Func<bool> done)
 		{
 			LoadMap(target, attacker);
-			new List<Warband>(battle.PlayerTeamWarbands.Values)[0].Deploy(new Vector2(24, 24), false, false);
+			battle.PlayerTeamWarbands.Values.OrderByDescending(w => w.members.Count).First().Deploy(new Vector2(24, 24), false, false);
 			battle.StartCombat();
 			Assert.True(EngineHost.RunUntil(done, 120));
 			BattleEndedEventArgs ended = null;

@@ -183,8 +183,7 @@ public class SocialTests : IDisposable
 
 	private static ChatController NewChatController(string room)
 	{
-		// Scene objects of the realm view that the start does not build.
-		new GameObject("SessionActivityWatcher").AddComponent<SessionActivityWatcher>();
+		// A chat controller of its own, polling the given room quickly.
 		GameObject chatObject = new GameObject("ChatController");
 		chatObject.SetActive(false);
 		ChatController chat = chatObject.AddComponent<ChatController>();

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using GameData;
 using GameServerStandIn;
@@ -39,8 +38,7 @@ public class StoreTests : System.IDisposable
 		boot.Dispose();
 	}
 
-	// The realm scene's dialog manager with its dialog prefab, and the labels of the error system's wait, purchase-failed
-	// and download-failed dialogs, as the scenes hold them (the start builds neither).
+	// The realm scene's dialog manager with its dialog prefab, as the scene holds it.
 	private void BuildSceneDialogs()
 	{
 		GameObject root = new GameObject("DialogManager");
@@ -59,23 +57,6 @@ public class StoreTests : System.IDisposable
 		dialogs.dialogPrefab.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
 		dialogs.dialogPrefab.titleLabel.transform.parent = prefab.transform;
 		root.SetActive(true);
-		ErrorSystemManager errors = ErrorSystemManager.Instance;
-		foreach (Component dialog in new Component[] { errors.inProgressDialog, errors.purchaseFailureDialog, errors.downloadFailedDialogue }) {
-			foreach (FieldInfo field in dialog.GetType().GetFields()) {
-				if (field.FieldType == typeof(ELNERO_UILabel) && field.GetValue(dialog) == null) {
-					field.SetValue(dialog, Label());
-				}
-			}
-		}
-		errors.inProgressDialog.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
-		foreach (HUDCallToActionPopup popup in Singleton<ObjectManager>.Instance.PooledObjectPrefabSources.Select(source => source.GetComponent<HUDCallToActionPopup>()).Where(popup => popup != null && popup.textMesh == null)) {
-			popup.textMesh = Label();
-		}
-	}
-
-	private static ELNERO_UILabel Label()
-	{
-		return new GameObject("Label").AddComponent<ELNERO_UILabel>();
 	}
 
 	// What /player/secdata carries for the store and the daily bonus, handed to the game the way its secondary-data step
