@@ -114,7 +114,7 @@ namespace GameStart
 		/// <summary>
 		/// A unit or building prefab: the entity component and its main sprite, which animates through the library's clips.
 		/// </summary>
-		private static GameObject Entity<T>(GameObject prefab, tk2dSpriteAnimation clips) where T : Component
+		public static GameObject Entity<T>(GameObject prefab, tk2dSpriteAnimation clips) where T : Component
 		{
 			prefab.AddComponent<T>();
 			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
@@ -129,7 +129,7 @@ namespace GameStart
 		/// The clips units and buildings play: idle, walk and attack for each facing, and death. An attack lands on the
 		/// "hit" event of its second frame.
 		/// </summary>
-		private static tk2dSpriteAnimation Clips()
+		public static tk2dSpriteAnimation Clips()
 		{
 			tk2dSpriteAnimation library = Asset(CLIPS).AddComponent<tk2dSpriteAnimation>();
 			List<tk2dSpriteAnimationClip> clips = new List<tk2dSpriteAnimationClip>();

@@ -23,11 +23,7 @@ public class AccountTests : IDisposable
 
 	public AccountTests()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		boot.Start();
+		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
 		// The labels of the error system's dialogs, as the splash scene holds them (the start builds only the restart dialog's).

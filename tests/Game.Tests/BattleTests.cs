@@ -1,72 +1,16 @@
 using System.Collections.Generic;
 using System.Reflection;
 using GameData;
+using GameStart;
 using GarleVel.Battle;
 using GarleVel.Realm;
-using MiniJSON;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 [Collection("Engine")]
 public class BattleTests
 {
-	static IDictionary<string, object> Parse(string json)
-	{
-		return Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	// The clips a unit or building prefab carries: idle, walk and attack for each facing, and death;
-	// every attack clip raises "hit" on its second frame.
-	static tk2dSpriteAnimation Clips()
-	{
-		GameObject holder = (GameObject)Resources.Load("TestUnitAnimations");
-		tk2dSpriteAnimation lib = holder.AddComponent<tk2dSpriteAnimation>();
-		List<tk2dSpriteAnimationClip> clips = new List<tk2dSpriteAnimationClip>();
-		foreach (string type in new[] { "idle", "walk", "attack" }) {
-			foreach (string dir in new[] { "north", "ne", "east", "se", "south", "sw", "west", "nw", "nne", "ene", "ese", "sse", "ssw", "wsw", "wnw", "nnw" }) {
-				clips.Add(Clip(type + "_" + dir, type == "attack"));
-			}
-		}
-		clips.Add(Clip("death", false));
-		lib.clips = clips.ToArray();
-		return lib;
-	}
-
-	static tk2dSpriteAnimationClip Clip(string name, bool hits)
-	{
-		tk2dSpriteAnimationClip clip = new tk2dSpriteAnimationClip();
-		clip.name = name;
-		clip.fps = 4;
-		clip.wrapMode = name.StartsWith("attack") || name == "death" ? tk2dSpriteAnimationClip.WrapMode.Once : tk2dSpriteAnimationClip.WrapMode.Loop;
-		clip.frames = new[] { new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame() };
-		if (hits) {
-			clip.frames[1].triggerEvent = true;
-			clip.frames[1].eventInfo = "hit";
-		}
-		return clip;
-	}
-
-	// Fills the blank prefab the engine hands out for a name with what the game's factories expect:
-	// the entity component and a main sprite that animates.
-	static GameObject Prefab<T>(string name, tk2dSpriteAnimation clips) where T : Component
-	{
-		GameObject prefab = (GameObject)Resources.Load(name);
-		prefab.AddComponent<T>();
-		GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
-		sprite.AddComponent<tk2dSprite>();
-		sprite.AddComponent<tk2dSpriteAnimator>().Library = clips;
-		sprite.AddComponent<ELNERO_SpriteAnimator>();
-		sprite.AddComponent<ELNERO_Sprite>();
-		return prefab;
-	}
-
 	// A prefab that is only a sprite (icons, markers).
 	static void SpritePrefab(string name)
 	{
@@ -181,13 +125,13 @@ public class BattleTests
 	// deploys the player's knight and starts the combat.
 	static BattleManager StartBattle(Realm defender)
 	{
-		tk2dSpriteAnimation clips = Clips();
-		GameObject unitPrefab = Prefab<Unit>("EmptyUnit", clips);
+		tk2dSpriteAnimation clips = GamePrefabs.Clips();
+		GameObject unitPrefab = GamePrefabs.Entity<Unit>((GameObject)Resources.Load("EmptyUnit"), clips);
 		unitPrefab.AddComponent<UnitAISystem>();
 		unitPrefab.GetComponentInChildren<ELNERO_Sprite>(true).gameObject.AddComponent<SphereCollider>();
-		Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
+		GamePrefabs.Entity<Building>((GameObject)Resources.Load(BuildingTemplate.DEFAULT_PREFAB), clips).AddComponent<BuildingController>();
 		// A tower turns to face what it shoots.
-		GameObject towerPrefab = Prefab<Building>("TestTower", clips);
+		GameObject towerPrefab = GamePrefabs.Entity<Building>((GameObject)Resources.Load("TestTower"), clips);
 		towerPrefab.AddComponent<BuildingController>();
 		towerPrefab.GetComponent<Building>().RotationType = Building.RotateType.EightWay;
 		SpritePrefab("WarbandIcon");
@@ -197,65 +141,24 @@ public class BattleTests
 		GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
 		healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
 
-		// The scene's battle objects: the tile map with its layers, the path finder, the battle
-		// manager, the game's data loader with its factories, and the object pools.
-		GameObject map = new GameObject("TileMap");
-		GameObject basement = Child(map, "Basement");
-		GameObject ground = Child(map, "Ground");
-		GameObject air = Child(map, "Air");
-		Child(ground, "Buildings");
-		Child(ground, "GroundUnits");
-		Child(air, "AirUnits");
-		TileMap tileMap = map.AddComponent<TileMap>();
-		tileMap.tileMapLayerTransforms = new[] { basement.transform, ground.transform, air.transform };
-		tileMap.tilePixelSizeWidth = 32;
-		tileMap.tilePixelSizeHeight = 24;
-		tileMap.tileNumberX = 40;
-		tileMap.tileNumberY = 40;
-		tileMap.buildingGridSnapSize = 2;
-		tileMap.baseGridUnitSizeWidth = 20;
-		tileMap.baseGridUnitSizeHeight = 15;
-		new GameObject("PathFinder").AddComponent<PathFinder2D>();
-		new GameObject("ObjectManager").AddComponent<ObjectManager>();
-		// Input is there, with no state controller and switched off: nobody touches the screen.
-		new GameObject("InputManager").AddComponent<InputManager>().enabled = false;
-		HUDManager hud = new GameObject("HUDManager").AddComponent<HUDManager>();
-		hud.Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
-		GameObject managers = new GameObject("GameManager");
-		GameObject loaders = Child(managers, "GameDataLoader");
-		loaders.AddComponent<GameDataLoader>();
-		Child(loaders, "Buildings").AddComponent<BuildingFactoryTk2d>();
-		Child(loaders, "Units").AddComponent<UnitFactoryTk2d>();
-		JsonLevelDataLoader levelLoader = Child(managers, "LevelDataLoader").AddComponent<JsonLevelDataLoader>();
-		levelLoader.isMainDataLoader = true;
-		GameManager gameManager = managers.AddComponent<GameManager>();
-		BattleManager battle = new GameObject("BattleManager").AddComponent<BattleManager>();
-		GUIBattleState battleState = new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
+		// The scene's battle objects on a 40 x 40 tile map.
+		BattleScene scene = new BattleScene(new RealmTileMapAttributes { tileNumberX = 40, tileNumberY = 40, baseGridUnitSizeWidth = 20, baseGridUnitSizeHeight = 15 });
 
 		Realm attacker = PlayerRealm();
 
 		// A fixed 30 frames a second; the first frame lays out the tile map (TileMap.Start).
 		Time.captureFramerate = 30;
 		EngineHost.Step();
-		gameManager.ChangeGameState(GameStates.tilemap_battle_attack, defender);
-		Assert.True(EngineHost.RunUntil(() => gameManager.CurrentState == GameStates.tilemap_battle_attack, 5));
+		scene.gameManager.ChangeGameState(GameStates.tilemap_battle_attack, defender);
+		Assert.True(EngineHost.RunUntil(() => scene.gameManager.CurrentState == GameStates.tilemap_battle_attack, 5));
 
-		// The map load of GameManager.LoadTileMapData, after the basemap: path grid, the defender's
-		// buildings under their hidden parent, then both sides' units and the deploy area.
-		PathFinder2D.Instance.InitFromTileMap();
-		tileMap.ParentBuildings.gameObject.SetActive(false);
-		levelLoader.CreateBuildingsForRealm(defender, Team.Enemy);
-		levelLoader.CreateUnitsForRealm(defender, Team.Enemy);
-		tileMap.ParentBuildings.gameObject.SetActive(true);
-		levelLoader.CreateUnitsForRealm(attacker, Team.Player);
-		tileMap.CalculateValidDeployment();
-		EngineHost.Step();
+		scene.LoadMap(defender, attacker);
 
-		Warband warband = new List<Warband>(battle.PlayerTeamWarbands.Values)[0];
+		Warband warband = new List<Warband>(scene.battle.PlayerTeamWarbands.Values)[0];
 		warband.Deploy(new Vector2(4, 4), false, false);
 		// The first deploy starts the combat.
-		battleState.StartCombat();
-		return battle;
+		scene.battleState.StartCombat();
+		return scene.battle;
 	}
 
 	[Fact]

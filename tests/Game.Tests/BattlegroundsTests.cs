@@ -24,12 +24,7 @@ public class BattlegroundsTests : IDisposable
 
 	private void Boot()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		boot = new GameBoot();
-		boot.Start();
+		boot = TestGame.Start(new GameBoot());
 		Assert.True(boot.RunToHomeRealm(90f));
 	}
 

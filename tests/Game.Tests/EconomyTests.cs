@@ -40,11 +40,7 @@ public class EconomyTests : System.IDisposable
 
 	public EconomyTests()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		boot.Start();
+		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f));
 		bbm = BaseBuildingManager.Instance;
 		realm = PlayerDataManager.Instance.GetActiveRealm();

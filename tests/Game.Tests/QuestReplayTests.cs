@@ -12,6 +12,7 @@ using GarleVel.Realm;
 using MiniJSON;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // Quest battles (a quest map node fought against its quest realm, its status and the unlock of the next node) and
 // replays (a PvP battle's recorded replay uploaded to the game-server stand-in, fetched back and played by the
@@ -24,18 +25,6 @@ public class QuestReplayTests
   'attrs':{'battleInfo':{'realmId':'fake_quest_1_hum','rewards':{'xp':20,'resources':{'GOLD':200,'IRONITE':100,'CRYSTAL':0}}}}},
  'NODE.1':{'id':'NODE.1','type':'BATTLE','x':200,'y':100,'requirements':[{'type':'Battle','attrs':{'nodeId':'NODE.0','linked':true}}],
   'attrs':{'battleInfo':{'realmId':'fake_quest_1_hum','rewards':{'xp':30,'resources':{'GOLD':300,'IRONITE':100,'CRYSTAL':0}}}}}}";
-
-	static IDictionary<string, object> Parse(string json)
-	{
-		return Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
 
 	static Realm MakeRealm(IDictionary<string, object> data)
 	{
@@ -72,107 +61,23 @@ public class QuestReplayTests
 		return map.VisibleNodes.Find(n => n.node.ID == id);
 	}
 
-	// The battle scene's objects, as BattleTests builds them: prefabs with animated sprites (attack clips hit on their
-	// second frame), the tile map, path finder, pools, HUD, loaders, game manager and battle manager.
-	class Scene
+	// The battle scene's objects as BattleTests builds them (BattleScene), on the realms' basemap size, with the building
+	// prefab the factories load.
+	class Scene : BattleScene
 	{
-		public TileMap tileMap;
-		public JsonLevelDataLoader levelLoader;
-		public GameManager gameManager;
-		public BattleManager battle;
-
-		public Scene(bool makePrefabs = true)
+		// The building prefab first (once per world), then the scene's objects at the basemap size of the realms' template.
+		public Scene(bool makePrefabs = true) : base(MakePrefabs(makePrefabs))
 		{
-			if (makePrefabs) {
-				MakePrefabs();
-			}
-			GameObject map = new GameObject("TileMap");
-			GameObject ground = Child(map, "Ground");
-			GameObject air = Child(map, "Air");
-			Child(ground, "Buildings");
-			Child(ground, "GroundUnits");
-			Child(air, "AirUnits");
-			tileMap = map.AddComponent<TileMap>();
-			tileMap.tileMapLayerTransforms = new[] { Child(map, "Basement").transform, ground.transform, air.transform };
-			// The realms' basemap size, from their realm template.
-			RealmTileMapAttributes size = ResourceManager.Instance.TemplateDatabase.LookupRealm("human_standard_player_realm").realmTileMapAttrs;
-			tileMap.tilePixelSizeWidth = size.tilePixelSizeWidth;
-			tileMap.tilePixelSizeHeight = size.tilePixelSizeHeight;
-			tileMap.tileNumberX = size.tileNumberX;
-			tileMap.tileNumberY = size.tileNumberY;
-			tileMap.buildingGridSnapSize = size.buildingGridSnapSize;
-			tileMap.baseGridUnitSizeWidth = size.baseGridUnitSizeWidth;
-			tileMap.baseGridUnitSizeHeight = size.baseGridUnitSizeHeight;
-			new GameObject("PathFinder").AddComponent<PathFinder2D>();
-			new GameObject("ObjectManager").AddComponent<ObjectManager>();
-			new GameObject("InputManager").AddComponent<InputManager>().enabled = false;
-			new GameObject("HUDManager").AddComponent<HUDManager>().Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
-			GameObject managers = new GameObject("GameManager");
-			GameObject loaders = Child(managers, "GameDataLoader");
-			loaders.AddComponent<GameDataLoader>();
-			Child(loaders, "Buildings").AddComponent<BuildingFactoryTk2d>();
-			Child(loaders, "Units").AddComponent<UnitFactoryTk2d>();
-			levelLoader = Child(managers, "LevelDataLoader").AddComponent<JsonLevelDataLoader>();
-			levelLoader.isMainDataLoader = true;
-			gameManager = managers.AddComponent<GameManager>();
-			battle = new GameObject("BattleManager").AddComponent<BattleManager>();
-			new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
 		}
 
 		// The building prefab the factories load by name, filled in once per world (the boot's start fills the unit,
 		// warband icon, health bar and tap effect prefabs; its building is a pool of its own scenes only).
-		static void MakePrefabs()
+		static RealmTileMapAttributes MakePrefabs(bool makePrefabs)
 		{
-			tk2dSpriteAnimation clips = ((GameObject)Resources.Load("TestUnitAnimations")).AddComponent<tk2dSpriteAnimation>();
-			List<tk2dSpriteAnimationClip> list = new List<tk2dSpriteAnimationClip>();
-			foreach (string type in new[] { "idle", "walk", "attack" }) {
-				foreach (string dir in new[] { "north", "ne", "east", "se", "south", "sw", "west", "nw", "nne", "ene", "ese", "sse", "ssw", "wsw", "wnw", "nnw" }) {
-					list.Add(Clip(type + "_" + dir, type == "attack"));
-				}
+			if (makePrefabs) {
+				GamePrefabs.Entity<Building>((GameObject)Resources.Load(BuildingTemplate.DEFAULT_PREFAB), GamePrefabs.Clips()).AddComponent<BuildingController>();
 			}
-			list.Add(Clip("death", false));
-			clips.clips = list.ToArray();
-			Prefab<Building>(BuildingTemplate.DEFAULT_PREFAB, clips).AddComponent<BuildingController>();
-		}
-
-		static tk2dSpriteAnimationClip Clip(string name, bool hits)
-		{
-			tk2dSpriteAnimationClip clip = new tk2dSpriteAnimationClip();
-			clip.name = name;
-			clip.fps = 4;
-			clip.wrapMode = hits || name == "death" ? tk2dSpriteAnimationClip.WrapMode.Once : tk2dSpriteAnimationClip.WrapMode.Loop;
-			clip.frames = new[] { new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame(), new tk2dSpriteAnimationFrame() };
-			if (hits) {
-				clip.frames[1].triggerEvent = true;
-				clip.frames[1].eventInfo = "hit";
-			}
-			return clip;
-		}
-
-		static GameObject Prefab<T>(string name, tk2dSpriteAnimation clips) where T : Component
-		{
-			GameObject prefab = (GameObject)Resources.Load(name);
-			prefab.AddComponent<T>();
-			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
-			sprite.AddComponent<tk2dSprite>();
-			sprite.AddComponent<tk2dSpriteAnimator>().Library = clips;
-			sprite.AddComponent<ELNERO_SpriteAnimator>();
-			sprite.AddComponent<ELNERO_Sprite>();
-			return prefab;
-		}
-
-		// GameManager.LoadTileMapData after the basemap: path grid, the defender's buildings and units, the attacker's
-		// units and the deploy area.
-		public void LoadMap(Realm defender, Realm attacker)
-		{
-			PathFinder2D.Instance.InitFromTileMap();
-			tileMap.ParentBuildings.gameObject.SetActive(false);
-			levelLoader.CreateBuildingsForRealm(defender, Team.Enemy);
-			levelLoader.CreateUnitsForRealm(defender, Team.Enemy);
-			tileMap.ParentBuildings.gameObject.SetActive(true);
-			levelLoader.CreateUnitsForRealm(attacker, Team.Player);
-			tileMap.CalculateValidDeployment();
-			EngineHost.Step();
+			return ResourceManager.Instance.TemplateDatabase.LookupRealm("human_standard_player_realm").realmTileMapAttrs;
 		}
 
 		// The battle's map load, the largest warband deployed and the fight until done; its end as the battle manager reports it.
@@ -193,12 +98,7 @@ public class QuestReplayTests
 	// scene; the kept managers (network, player data, change watcher) stay.
 	static GameBoot Boot()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		GameBoot boot = new GameBoot();
-		boot.Start();
+		GameBoot boot = TestGame.Start(new GameBoot());
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		LeaveScene();
 		return boot;

@@ -6,6 +6,7 @@ using GameStart;
 using GarleVel.Realm;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // A player's several realms (Manage Factions: a new realm in a free slot, switching the active realm) and the first-user
 // experience of a player whose account has no realm yet, through the game's own dialogs and requests after a boot
@@ -300,13 +301,6 @@ public class RealmManagementTests : IDisposable
 		GameObject go = new GameObject(name);
 		go.SetActive(false);
 		return go;
-	}
-
-	private static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
 	}
 
 	private static T Add<T>(GameObject parent, string name) where T : Component

@@ -6,6 +6,7 @@ using GameData;
 using MiniJSON;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class RealmTests
 {
@@ -34,11 +35,6 @@ public class RealmTests
 	{
 		return "{'id':'" + id + "','tId':'" + tId + "','lvl':" + lvl + ",'dmg':0,'c':0,'x':" + (10 + 4 * id.Length) + ",'y':44,'status':'" + status +
 			"','bm':'NONE','lastActionTime':'-1','storage':{'IRONITE':0,'GOLD':" + gold + "}}";
-	}
-
-	static IDictionary<string, object> Parse(string json)
-	{
-		return Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>;
 	}
 
 	/// <summary>

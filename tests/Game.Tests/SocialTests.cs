@@ -18,11 +18,7 @@ public class SocialTests : IDisposable
 
 	public SocialTests()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		boot.Start();
+		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 	}
 

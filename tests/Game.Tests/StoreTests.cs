@@ -21,11 +21,7 @@ public class StoreTests : System.IDisposable
 
 	public StoreTests()
 	{
-		EngineHost.Reset();
-		PlayerPrefs.DeleteAll();
-		File.Delete(DataPaths.PLAYER_IDENTITY_FILE_PATH);
-		Time.captureFramerate = 30;
-		boot.Start();
+		TestGame.Start(boot);
 		Assert.True(EngineHost.RunUntil(() => Singleton<BaseBuildingManager>.Exists()
 			&& Object.FindObjectsOfType<LoadStep>().Any(step => step.StepName() == "IAPSetupStep" && step.Status == StepStatus.COMPLETE), 90f));
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
