@@ -241,20 +241,34 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 	{
 	}
 
-	public abstract void Build();
+	// Nothing is drawn, so building the mesh, material and colours does nothing unless a sprite kind overrides it.
+	public virtual void Build()
+	{
+	}
 
 	public virtual void ForceBuild()
 	{
 		Build();
 	}
 
-	protected abstract void UpdateMaterial();
+	protected virtual void UpdateMaterial()
+	{
+	}
 
-	protected abstract void UpdateColors();
+	protected virtual void UpdateColors()
+	{
+	}
 
-	protected abstract void UpdateVertices();
+	protected virtual void UpdateVertices()
+	{
+	}
 
-	protected abstract void UpdateGeometry();
+	protected virtual void UpdateGeometry()
+	{
+	}
 
-	protected abstract int GetCurrentVertexCount();
+	protected virtual int GetCurrentVertexCount()
+	{
+		return GetNumVertices();
+	}
 }

@@ -12,26 +12,6 @@ public class tk2dClippedSprite : tk2dBaseSprite
 		set { _clipRect = value; }
 	}
 
-	public override void Build()
-	{
-	}
-
-	protected override void UpdateMaterial()
-	{
-	}
-
-	protected override void UpdateColors()
-	{
-	}
-
-	protected override void UpdateVertices()
-	{
-	}
-
-	protected override void UpdateGeometry()
-	{
-	}
-
 	protected override int GetCurrentVertexCount()
 	{
 		return 4;

@@ -1,34 +1,9 @@
 // 2D Toolkit stand-in: tk2dSprite, the plain sprite; keeps its definition, colour and scale and draws nothing.
 public class tk2dSprite : tk2dBaseSprite
 {
-	public override void Build()
-	{
-	}
-
 	// Nothing is drawn, so no texture is reloaded; the sprite re-reads its collection's current data.
 	public void ReloadTextures()
 	{
 		Collection = Collection;
-	}
-
-	protected override void UpdateMaterial()
-	{
-	}
-
-	protected override void UpdateColors()
-	{
-	}
-
-	protected override void UpdateVertices()
-	{
-	}
-
-	protected override void UpdateGeometry()
-	{
-	}
-
-	protected override int GetCurrentVertexCount()
-	{
-		return GetNumVertices();
 	}
 }

@@ -11,29 +11,4 @@ public class tk2dTiledSprite : tk2dBaseSprite
 		get { return _dimensions; }
 		set { _dimensions = value; }
 	}
-
-	public override void Build()
-	{
-	}
-
-	protected override void UpdateMaterial()
-	{
-	}
-
-	protected override void UpdateColors()
-	{
-	}
-
-	protected override void UpdateVertices()
-	{
-	}
-
-	protected override void UpdateGeometry()
-	{
-	}
-
-	protected override int GetCurrentVertexCount()
-	{
-		return GetNumVertices();
-	}
 }
