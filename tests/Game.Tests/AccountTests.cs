@@ -326,36 +326,6 @@ public class AccountTests : IDisposable
 		return dialog;
 	}
 
-	/// <summary>Another device: its own session with the same stand-in.</summary>
-	private class OtherDevice
-	{
-		private readonly string url;
-		private readonly string token;
-		public readonly string PlayerId;
-
-		public OtherDevice(GameBoot boot)
-		{
-			url = "http://" + boot.Server.HostAndPort + "/game";
-			JsonNode session = Call("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = "other-device", ["platform"] = "IOS" } });
-			token = (string)session["sessionData"]["token"];
-			PlayerId = (string)session["sessionData"]["playerId"];
-		}
-
-		public JsonNode Call(string method, string path, JsonObject body = null)
-		{
-			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url + path);
-			if (token != null) {
-				message.Headers.Add("stoken", token);
-			}
-			if (body != null) {
-				message.Content = new StringContent(body.ToJsonString(), Encoding.UTF8);
-			}
-			using (HttpClient http = new HttpClient()) {
-				return JsonNode.Parse(http.Send(message).Content.ReadAsStringAsync().Result);
-			}
-		}
-	}
-
 	[Fact]
 	public void CodeShownOnThisDeviceLinksTheOtherDeviceToThisAccount()
 	{
@@ -366,16 +336,16 @@ public class AccountTests : IDisposable
 		string shown = dialog.generateCodeObjects.codeLabel.text;
 		Assert.Matches("^[0-9A-F]{4} [0-9A-F]{4} [0-9A-F]{2}$", shown);
 
-		new OtherDevice(boot).Call("POST", "/player/account/remap", new JsonObject { ["linkToken"] = dialog.Raw(shown) });
+		new OtherDevice(boot, "other-device").Call("POST", "/player/account/remap", new JsonObject { ["linkToken"] = dialog.Raw(shown) });
 
 		// The other device's next start opens this account.
-		Assert.Equal(player.Id, new OtherDevice(boot).PlayerId);
+		Assert.Equal(player.Id, new OtherDevice(boot, "other-device").PlayerId);
 	}
 
 	[Fact]
 	public void CodeOfTheOtherDeviceEnteredHereMovesThisDeviceToItsAccountAfterARestart()
 	{
-		OtherDevice other = new OtherDevice(boot);
+		OtherDevice other = new OtherDevice(boot, "other-device");
 		string code = (string)other.Call("GET", "/player/account/link-token")["token"];
 		JsonObject thisDevice = (JsonObject)player.Identities[0].DeepClone();
 		DeviceLinkDialog dialog = LinkDialog();

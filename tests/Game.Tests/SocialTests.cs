@@ -34,49 +34,6 @@ public class SocialTests : IDisposable
 		return request;
 	}
 
-	/// <summary>Another player's device: its own session with the same stand-in.</summary>
-	private class OtherDevice
-	{
-		private readonly HttpClient http = new HttpClient();
-		private readonly string url;
-		private readonly string token;
-		public readonly string PlayerId;
-		public readonly JsonObject Realm;
-
-		public OtherDevice(GameBoot boot, string deviceId)
-		{
-			url = "http://" + boot.Server.HostAndPort + "/game";
-			JsonNode session = Call("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = deviceId, ["platform"] = "IOS" } });
-			token = (string)session["sessionData"]["token"];
-			PlayerId = (string)session["sessionData"]["playerId"];
-			Realm = session["playerData"]["realms"][0].AsObject();
-		}
-
-		public JsonNode Call(string method, string path, JsonObject body = null)
-		{
-			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url + path);
-			if (token != null) {
-				message.Headers.Add("stoken", token);
-			}
-			if (body != null) {
-				message.Content = new StringContent(body.ToJsonString(), Encoding.UTF8);
-			}
-			return JsonNode.Parse(http.Send(message).Content.ReadAsStringAsync().Result);
-		}
-
-		/// <summary>This player's guild, made with the create form's defaults; its id.</summary>
-		public string CreateGuild(string name)
-		{
-			JsonObject guild = new JsonObject { ["name"] = name, ["icon"] = "2b", ["joinRule"] = "ALL_WELCOME", ["minLevel"] = 1, ["slogan"] = "" };
-			return (string)Call("POST", "/guild/create", new JsonObject { ["guildData"] = guild })["guild"]["id"];
-		}
-
-		public JsonNode Chat(string room, string text)
-		{
-			return Call("POST", "/chat/messages", new JsonObject { ["room"] = room, ["since"] = 0, ["count"] = 20, ["text"] = text });
-		}
-	}
-
 	private static GuildData NewGuild(string name)
 	{
 		// What GuildDialogEditView's create form starts from.
