@@ -9,10 +9,18 @@ namespace GameStart
 	/// <summary>
 	/// The prefabs the game loads by name (Resources.Load, ObjectManager.GetObject), filled in on the engine's blank
 	/// prefab for that name the way the prefab files hold them: the game's components and the inspector references they
-	/// read, no art. Fill runs once per world, before the first scene loads.
+	/// read, no art. Fill runs once per world, before the first scene loads. Each part of the game fills its own prefabs
+	/// in GamePrefabs.<Part>.cs.
 	/// </summary>
-	public static class GamePrefabs
+	public static partial class GamePrefabs
 	{
+		static partial void EconomyPrefabs();
+		static partial void BattlePrefabs();
+		static partial void SocialPrefabs();
+		static partial void StorePrefabs();
+		static partial void AccountPrefabs();
+		static partial void RealmsPrefabs();
+
 		/// <summary>The prefab of the towers' template (hum_tower): a building that turns to face what it shoots.</summary>
 		public const string TOWER_PREFAB = "ArcherTower";
 
@@ -63,6 +71,13 @@ namespace GameStart
 			GUIBattlegroundBar bar = Wire(Asset("GUIBattlegroundBar").AddComponent<GUIBattlegroundBar>());
 			bar.leftBar.gameObject.AddComponent<UISprite>();
 			bar.rightBar.gameObject.AddComponent<UISprite>();
+
+			EconomyPrefabs();
+			BattlePrefabs();
+			SocialPrefabs();
+			StorePrefabs();
+			AccountPrefabs();
+			RealmsPrefabs();
 		}
 
 		/// <summary>A realm HUD panel prefab: the panel component with its widgets, inactive until the HUD shows it.</summary>

@@ -7,16 +7,37 @@ namespace GameStart
 	/// <summary>
 	/// The scenes of the game's build, in build-index order, each built the way its scene file would hold it: the root
 	/// objects and the game's own components that the code looks up, with their inspector references (no art).
+	/// Each part of the game adds its own scenes, realm-scene objects and realm HUD panels in GameScenes.<Part>.cs.
 	/// </summary>
-	public static class GameScenes
+	public static partial class GameScenes
 	{
+		static partial void EconomyScenes();
+		static partial void BattleScenes();
+		static partial void SocialScenes();
+		static partial void StoreScenes();
+		static partial void AccountScenes();
+		static partial void RealmsScenes();
+
+		// Called with the realm scene's GameManager root still inactive and its HUD built, before the scene wakes.
+		static partial void EconomyRealmView(GameObject gameManager, RealmViewHUDManager hud);
+		static partial void BattleRealmView(GameObject gameManager, RealmViewHUDManager hud);
+		static partial void SocialRealmView(GameObject gameManager, RealmViewHUDManager hud);
+		static partial void StoreRealmView(GameObject gameManager, RealmViewHUDManager hud);
+		static partial void AccountRealmView(GameObject gameManager, RealmViewHUDManager hud);
+		static partial void RealmsRealmView(GameObject gameManager, RealmViewHUDManager hud);
+
 		public static void Register()
 		{
 			EngineHost.RegisterScene("PreSpashScreen", BuildPreSplash);
 			EngineHost.RegisterScene("SplashScreenView", BuildSplash);
 			EngineHost.RegisterScene("CleanupScene", BuildCleanup);
 			EngineHost.RegisterScene("RealmView", BuildRealmView);
-			EngineHost.RegisterScene("BattleView", BuildBattleView);
+			EconomyScenes();
+			BattleScenes();
+			SocialScenes();
+			StoreScenes();
+			AccountScenes();
+			RealmsScenes();
 		}
 
 		// Scene 0: only hands over to the splash scene.
@@ -128,40 +149,22 @@ namespace GameStart
 			GameObject root = TileMapScene<BaseBuildingInputStateController>();
 			Child(root, "BuildingPopupManager").AddComponent<BuildingPopupManager>();
 			Child(root, "RealmUnitManager").AddComponent<RealmUnitManager>();
-			BuildRealmHud(root);
+			RealmViewHUDManager hud = BuildRealmHud(root);
 			// The quest and battlegrounds map, hidden behind the realm until the map is opened; GameManager registers it.
 			GameObject questMap = Child(root, "QuestMap");
 			questMap.SetActive(false);
 			questMap.AddComponent<QuestMap>();
 			Child(root, "AxialHexGrid").AddComponent<AxialHexGrid>();
+			EconomyRealmView(root, hud);
+			BattleRealmView(root, hud);
+			SocialRealmView(root, hud);
+			StoreRealmView(root, hud);
+			AccountRealmView(root, hud);
+			RealmsRealmView(root, hud);
 			root.SetActive(true);
 
 			BuildDialogManager();
 			Single<ChatController>("ChatController").room = ChatController.GLOBAL_ROOM;
-		}
-
-		// A PvP, battlegrounds or quest battle: the attacked realm on the tile map, the battle and its HUD state.
-		private static void BuildBattleView()
-		{
-			GameObject root = TileMapScene<BattleAttackInputStateController>();
-			root.SetActive(true);
-
-			Single<BattleManager>("BattleManager");
-			GameObject battleState = Inactive("GUIBattleState");
-			battleState.AddComponent<BattleViewHUDManager>();
-			battleState.AddComponent<GUIBattleState>();
-			// The battle bar: the warband cards in a scroll view, then the spell cards.
-			GameObject warbands = Child(Child(battleState, "WarbandScrollView").AddComponent<UIScrollView>().gameObject, "WarbandBattlebar");
-			warbands.AddComponent<UIGrid>();
-			warbands.AddComponent<UIAnchor>();
-			GUIWarbandBattlebar warbandBar = GamePrefabs.Wire(warbands.AddComponent<GUIWarbandBattlebar>(), 1);
-			warbandBar.contentsBar.Tweener = warbandBar.contentsBar.gameObject.AddComponent<TweenScale>();
-			GameObject spells = Child(battleState, "SpellBattlebar");
-			spells.AddComponent<UIGrid>();
-			spells.AddComponent<GUISpellBattlebar>();
-			battleState.SetActive(true);
-			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
-			Single<BattleViewController>("BattleViewController");
 		}
 
 		/// <summary>
@@ -219,7 +222,7 @@ namespace GameStart
 		/// The realm HUD under GameManager with the panels the world map opens: the map itself and the battlegrounds
 		/// pick-realm, voting and battle dialogs.
 		/// </summary>
-		private static void BuildRealmHud(GameObject gameManager)
+		private static RealmViewHUDManager BuildRealmHud(GameObject gameManager)
 		{
 			GameObject root = Child(gameManager, "RealmViewHUD");
 			root.SetActive(false);
@@ -229,6 +232,7 @@ namespace GameStart
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, typeof(BattlegroundsVotingDialog));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsBattleDialog, typeof(BattlegroundsBattleDialog));
 			root.SetActive(true);
+			return hud;
 		}
 
 		private static void Panel(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, System.Type type)
