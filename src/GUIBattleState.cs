@@ -11,7 +11,7 @@ public class GUIBattleState : Singleton<GUIBattleState>
 		Warband = 0,
 		Spells = 1,
 		Mercs = 2,
-		Nothing = 3
+		Nothing = Warband
 	}
 
 	public enum BattleState

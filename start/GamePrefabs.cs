@@ -137,6 +137,9 @@ namespace GameStart
 			sprite.AddComponent<tk2dSpriteAnimator>().Library = clips;
 			sprite.AddComponent<ELNERO_SpriteAnimator>();
 			sprite.AddComponent<ELNERO_Sprite>();
+			if (typeof(T) == typeof(Building)) {
+				BuildingShape(prefab);
+			}
 			return prefab;
 		}
 

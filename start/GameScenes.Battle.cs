@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace GameStart
 {
-	/// <summary>The battle part of the game's scenes: BattleView.</summary>
+	/// <summary>The battle part of the game's scenes: BattleView and ReplayView.</summary>
 	public static partial class GameScenes
 	{
 		static partial void BattleScenes()
@@ -10,28 +10,113 @@ namespace GameStart
 			EngineHost.RegisterScene("BattleView", BuildBattleView);
 		}
 
+		// The realm's units on their barracks show their warband's reticles and sight radius, as in battle.
+		static partial void BattleRealmView(GameObject gameManager, RealmViewHUDManager hud)
+		{
+			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+		}
+
 		// A PvP, battlegrounds or quest battle: the attacked realm on the tile map, the battle and its HUD state.
 		private static void BuildBattleView()
 		{
 			GameObject root = TileMapScene<BattleAttackInputStateController>();
+			int ui = BattleHudCamera(root);
 			root.SetActive(true);
 
 			Single<BattleManager>("BattleManager");
 			GameObject battleState = Inactive("GUIBattleState");
-			battleState.AddComponent<BattleViewHUDManager>();
+			BattleViewHUDManager hud = battleState.AddComponent<BattleViewHUDManager>();
 			battleState.AddComponent<GUIBattleState>();
+			battleState.AddComponent<GameEnd>();
+			// The panels' prefabs, kept hidden in the scene; the HUD shows copies of them.
+			GameObject prefabs = Child(battleState, "PanelPrefabs");
+			prefabs.SetActive(false);
+			BattlePanel(hud, BattleViewHUDManager.Panels.RetreatButton, RetreatButton(prefabs));
+			BattlePanel(hud, BattleViewHUDManager.Panels.BattleSummaryScreen, BattleSummary(prefabs));
+			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, BattlePanelPrefab<TauntSendDialog>(prefabs, "SendTauntDialog"));
 			// The battle bar: the warband cards in a scroll view, then the spell cards.
 			GameObject warbands = Child(Child(battleState, "WarbandScrollView").AddComponent<UIScrollView>().gameObject, "WarbandBattlebar");
 			warbands.AddComponent<UIGrid>();
 			warbands.AddComponent<UIAnchor>();
 			GUIWarbandBattlebar warbandBar = GamePrefabs.Wire(warbands.AddComponent<GUIWarbandBattlebar>(), 1);
 			warbandBar.contentsBar.Tweener = warbandBar.contentsBar.gameObject.AddComponent<TweenScale>();
+			warbandBar.CrestAtlas.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
 			GameObject spells = Child(battleState, "SpellBattlebar");
 			spells.AddComponent<UIGrid>();
 			spells.AddComponent<GUISpellBattlebar>();
+			NGUITools.SetLayer(battleState, ui);
 			battleState.SetActive(true);
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 			Single<BattleViewController>("BattleViewController");
+			BuildDialogManager();
+		}
+
+		/// <summary>
+		/// The GUI camera of a tile-map scene sees only the UI layer and sends its touches to the HUD's buttons; a touch
+		/// on a UI collider does not reach the map. Returns the UI layer.
+		/// </summary>
+		private static int BattleHudCamera(GameObject root)
+		{
+			int ui = LayerMask.NameToLayer("UI");
+			Camera camera = root.GetComponentInChildren<GUIManager>(true).GetComponentInChildren<Camera>(true);
+			camera.orthographic = true;
+			camera.cullingMask = 1 << ui;
+			camera.transform.localPosition = new Vector3(0f, 0f, -10f);
+			NGUITools.AddMissingComponent<UICamera>(camera.gameObject);
+			root.GetComponentInChildren<InputManager>(true).layerUIBitMask = 1 << ui;
+			return ui;
+		}
+
+		private static void BattlePanel(BattleViewHUDManager hud, BattleViewHUDManager.Panels id, HUDPrefabItem prefab)
+		{
+			hud.panelSetup.Add(new BattleViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
+			hud.childPrefabs.Add(prefab);
+		}
+
+		private static T BattlePanelPrefab<T>(GameObject parent, string name) where T : HUDPrefabItem
+		{
+			T panel = GamePrefabs.Wire(Child(parent, name).AddComponent<T>(), 2);
+			panel.activateOnShow = true;
+			panel.deactivateOnHide = true;
+			return panel;
+		}
+
+		/// <summary>A button of a prefab: its collider, and its onClick calling the handler the prefab wires it to.</summary>
+		private static void Tap(UIButton button, MonoBehaviour target, string method)
+		{
+			NGUITools.AddMissingComponent<BoxCollider>(button.gameObject);
+			button.onClick.Add(new EventDelegate(target, method));
+		}
+
+		// The round's timer, which ends the battle when it runs out, and the retreat button.
+		private static HUDPrefabItem RetreatButton(GameObject parent)
+		{
+			HUDPrefabItem panel = BattlePanelPrefab<HUDPrefabItem>(parent, "RetreatButton");
+			Child(panel.gameObject, "Timer").AddComponent<HUDBattleTimer>();
+			GameObject retreat = Child(panel.gameObject, "Retreat");
+			Tap(retreat.AddComponent<ELNERO_UIButton>(), retreat.AddComponent<RetreatFromCombat>(), "OnClick");
+			return panel;
+		}
+
+		/// <summary>
+		/// The battle summary: stars, loot, trophies and the army's losses, with Continue (and taunt) to leave. Each star's
+		/// tween starts the next one when it ends.
+		/// </summary>
+		private static BattleEndHUDPrefabItem BattleSummary(GameObject parent)
+		{
+			BattleEndHUDPrefabItem summary = BattlePanelPrefab<BattleEndHUDPrefabItem>(parent, "BattleSummary");
+			summary.starTweeners = new UITweener[3];
+			for (int i = 0; i < summary.starTweeners.Length; i++) {
+				summary.starTweeners[i] = Child(summary.gameObject, "Star" + (i + 1)).AddComponent<TweenScale>();
+				summary.starTweeners[i].onFinished.Add(new EventDelegate(summary, "StartStarAnimation"));
+			}
+			Tap(summary.continueButton, summary, "OnContinueClick");
+			Tap(summary.tauntButton, summary, "TauntClicked");
+			Tap(summary.healAllButton, summary, "OnHealAllButtonClick");
+			Tap(summary.recruitButton, summary, "OnRecruitDeadUnitsClick");
+			Tap(summary.spellButton, summary, "OnBuyAllSpellsClick");
+			Tap(summary.finishNowButton, summary, "OnFinishRecruitClick");
+			return summary;
 		}
 	}
 }

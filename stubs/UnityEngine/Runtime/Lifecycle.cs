@@ -47,6 +47,11 @@ namespace UnityEngine
 			if (!type.Assembly.Equals(typeof(Object).Assembly)) {
 				SerializedFields.ApplyDefaults(c);
 			}
+			// A mesh collider added to an object takes the mesh of the object's mesh filter, as Unity's does.
+			MeshCollider meshCollider = c as MeshCollider;
+			if (meshCollider != null && go.GetComponent<MeshFilter>() != null) {
+				meshCollider.sharedMesh = go.GetComponent<MeshFilter>().sharedMesh;
+			}
 			go.components.Add(c);
 			Attach(c);
 			return c;
