@@ -10,10 +10,45 @@ namespace GameStart
 			EngineHost.RegisterScene("BattleView", BuildBattleView);
 		}
 
-		// The realm's units on their barracks show their warband's reticles and sight radius, as in battle.
+		/// <summary>
+		/// The realm's battle panels: the PvP slider over the map and the matching dialog, each choosing the factions to
+		/// fight and finding a match. The realm's units on their barracks show their warband's reticles, as in battle.
+		/// </summary>
 		static partial void BattleRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			GameObject prefabs = Child(gameManager, "BattlePanelPrefabs");
+			prefabs.SetActive(false);
+
+			QuestSelectionHUDPrefabItem pvp = RealmPanel<QuestSelectionHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvP, prefabs);
+			FactionToggles(pvp.humanButtonParent, pvp.humanCheckBox, pvp.dwarfButtonParent, pvp.dwarfCheckbox, pvp.teguButtonParent, pvp.teguCheckBox);
+			Tap(pvp.findMatchBtn, pvp, "StartFindAMatch");
+
+			PvPHUDPrefabItem matching = RealmPanel<PvPHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvPMatching, prefabs);
+			FactionToggles(matching.humanButtonParent, matching.humanCheckBox, matching.dwarfButtonParent, matching.dwarfCheckbox,
+				matching.teguButtonParent, matching.teguCheckBox);
+			Tap(matching.findMatchBtn, matching, "StartFindAMatch");
+		}
+
+		/// <summary>A realm HUD panel prefab kept hidden in the scene, registered with the HUD, which shows copies of it.</summary>
+		private static T RealmPanel<T>(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, GameObject prefabs) where T : HUDPrefabItem
+		{
+			T panel = GamePrefabs.Wire(Child(prefabs, typeof(T).Name).AddComponent<T>(), 2);
+			panel.activateOnShow = true;
+			panel.deactivateOnHide = true;
+			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
+			hud.childPrefabs.Add(panel);
+			return panel;
+		}
+
+		/// <summary>A faction filter: pairs of a faction's toggle and the checkbox its state ticks.</summary>
+		private static void FactionToggles(params Component[] toggleAndCheckBox)
+		{
+			for (int i = 0; i < toggleAndCheckBox.Length; i += 2) {
+				GUIButtonToggle toggle = (GUIButtonToggle)toggleAndCheckBox[i];
+				toggle.toggleStateObject = toggleAndCheckBox[i + 1].gameObject;
+				toggle.setActive = new[] { toggle.toggleStateObject };
+			}
 		}
 
 		// A PvP, battlegrounds or quest battle: the attacked realm on the tile map, the battle and its HUD state.

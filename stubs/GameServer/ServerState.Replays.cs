@@ -1,6 +1,6 @@
-// Game-server stand-in: PvP battle records — a battle started (/pvp/start), its report with the recorded replay
-// (/pvp/end: kept with the results, a DEF battle report in the defender owner's inbox and an ATT one in the attacker's),
-// and the replay fetched back for viewing (GET /pvp/<battleId>/replay).
+// Game-server stand-in: PvP battle records — a battle started (/pvp/start, which locks the defender's realm), its
+// report with the recorded replay (/pvp/end: kept with the results, a DEF battle report in the defender owner's inbox
+// and an ATT one in the attacker's), and the replay fetched back for viewing (GET /pvp/<battleId>/replay).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,12 +37,19 @@ namespace GameServerStandIn
 			if (string.IsNullOrEmpty(id)) {
 				return Fail(call, 400, 0, "No battle id");
 			}
+			string attackRealmId = Text(call.Body["attackRealmId"]);
+			string defendRealmId = Text(call.Body["defendRealmId"]);
+			int refusal = PvpStartRefusal(attackRealmId, defendRealmId, call.Now);
+			if (refusal != 0) {
+				return Fail(call, 400, refusal, "The defender's realm can't be attacked now");
+			}
 			battles[id] = new BattleRecord {
 				Id = id,
-				AttackRealmId = Text(call.Body["attackRealmId"]),
-				DefendRealmId = Text(call.Body["defendRealmId"]),
+				AttackRealmId = attackRealmId,
+				DefendRealmId = defendRealmId,
 				AttackerName = Text(call.Body["pName"])
 			};
+			LockRealm(defendRealmId, attackRealmId, call.Now);
 			return new JsonObject();
 		}
 
@@ -71,6 +78,7 @@ namespace GameServerStandIn
 			battle.AttackerName = Text(attacker["pName"]) ?? battle.AttackerName;
 			battle.DefenderName = Text(defender["pName"]);
 
+			SettleDefender(battle.DefendRealmId, defender);
 			FileBattleReport(battle, "ATT", battle.AttackRealmId, defender, call.Now);
 			FileBattleReport(battle, "DEF", battle.DefendRealmId, attacker, call.Now);
 			return new JsonObject();
