@@ -8,6 +8,7 @@ namespace GameStart
 		static partial void BattleScenes()
 		{
 			EngineHost.RegisterScene("BattleView", BuildBattleView);
+			EngineHost.RegisterScene("ReplayView", BuildReplayView);
 		}
 
 		/// <summary>
@@ -83,6 +84,47 @@ namespace GameStart
 			battleState.SetActive(true);
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 			Single<BattleViewController>("BattleViewController");
+			BuildDialogManager();
+		}
+
+		/// <summary>
+		/// A recorded battle played back: the defender's realm on the tile map, the replayer under GameManager with its
+		/// labels, and the replay's end screen, hidden until the replay is over, with Replay and Home.
+		/// </summary>
+		private static void BuildReplayView()
+		{
+			GameObject root = TileMapScene<ReplayMapInputStateController>();
+			int ui = BattleHudCamera(root);
+			GamePrefabs.Wire(Child(root, "BattleReplayer").AddComponent<BattleReplayer>(), 2);
+			root.SetActive(true);
+			Single<BattleManager>("BattleManager");
+			// The battle's state, never started here: the recorded army's last death ends nothing.
+			Single<GUIBattleState>("GUIBattleState");
+			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+
+			GameObject view = Inactive("ReplayView");
+			ReplayViewController controller = view.AddComponent<ReplayViewController>();
+			controller.CountdownTimer = GamePrefabs.Wire(Child(view, "Countdown").AddComponent<HUDReplayCountdownTimer>(), 1);
+			ReplayEndHUD end = controller.ReplayEnd = Child(view, "ReplayEnd").AddComponent<ReplayEndHUD>();
+			GameObject screen = Child(end.gameObject, "EndScreen");
+			screen.SetActive(false);
+			end.EnableThese = new[] { screen };
+			end.DisableThese = new GameObject[0];
+			end.VictoryLabel = Child(screen, "Victory").AddComponent<ELNERO_UILabel>();
+			end.AttackerInfoPosition = Child(screen, "AttackerInfoPosition");
+			end.AttackerInfoDisplay = Child(screen, "AttackerInfo");
+			end.DefenderInfoPosition = Child(screen, "DefenderInfoPosition");
+			end.DefenderInfoDisplay = Child(screen, "DefenderInfo");
+			end.DamageInfoPosition = Child(screen, "DamageInfoPosition");
+			end.DamageInfoDisplay = Child(screen, "DamageInfo");
+			end.DeadAttackerUnitsGrid = Child(screen, "DeadAttackerUnits").AddComponent<UIGrid>();
+			end.DeadDefenderUnitsGrid = Child(screen, "DeadDefenderUnits").AddComponent<UIGrid>();
+			Tap(Child(screen, "Replay").AddComponent<ELNERO_UIButton>(), end, "Replay");
+			GameObject home = Child(screen, "Home");
+			home.transform.localPosition = new Vector3(2f, 0f, 0f);
+			Tap(home.AddComponent<ELNERO_UIButton>(), controller, "TransferToHomeRealm");
+			NGUITools.SetLayer(view, ui);
+			view.SetActive(true);
 			BuildDialogManager();
 		}
 
