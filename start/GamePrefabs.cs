@@ -35,8 +35,7 @@ namespace GameStart
 			// Towers find units by the collider on their sprite.
 			unit.GetComponentInChildren<ELNERO_Sprite>(true).gameObject.AddComponent<SphereCollider>();
 
-			GameObject tower = Entity<Building>(Asset(TOWER_PREFAB), clips);
-			tower.AddComponent<BuildingController>();
+			GameObject tower = BuildingPrefab(Asset(TOWER_PREFAB), clips);
 			tower.GetComponent<Building>().RotationType = Building.RotateType.EightWay;
 
 			GameObject icon = Child(Asset("WarbandIcon"), "Sprite");
@@ -80,39 +79,164 @@ namespace GameStart
 			RealmsPrefabs();
 		}
 
-		/// <summary>A realm HUD panel prefab: the panel component with its widgets, inactive until the HUD shows it.</summary>
-		public static HUDPrefabItem Panel(Type type)
+		/// <summary>The layer of the interface: the GUI camera draws it, UICamera and InputManager find taps on it.</summary>
+		public static int UILayer
 		{
-			GameObject prefab = Asset(type.Name);
+			get { return LayerMask.NameToLayer("UI"); }
+		}
+
+		/// <summary>The layer of what a tap on the tile map raycasts for (the placement's yes/no buttons, map nodes).</summary>
+		public static int TileItemLayer
+		{
+			get { return LayerMask.NameToLayer("iTouchTileMapLayer"); }
+		}
+
+		/// <summary>
+		/// A realm HUD panel prefab (named after its type unless a name is given): the panel component with its widgets,
+		/// then what build adds, all on the UI layer, inactive until the HUD shows it. Built once per world.
+		/// </summary>
+		public static HUDPrefabItem Panel(Type type, string name = null, Action<HUDPrefabItem> build = null)
+		{
+			GameObject prefab = Asset(name ?? type.Name);
+			HUDPrefabItem panel = (HUDPrefabItem)prefab.GetComponent(type);
+			if (panel != null) {
+				return panel;
+			}
 			prefab.SetActive(false);
-			HUDPrefabItem panel = (HUDPrefabItem)Wire(prefab.AddComponent(type));
+			prefab.layer = UILayer;
+			panel = (HUDPrefabItem)Wire(prefab.AddComponent(type));
 			panel.activateOnShow = true;
+			panel.deactivateOnHide = true;
+			if (build != null) {
+				build(panel);
+			}
+			NGUITools.SetLayer(prefab, UILayer);
 			return panel;
 		}
 
 		/// <summary>
+		/// A tappable widget: a collider for UICamera's raycast, a background sprite (a widget drawn above the panel's
+		/// plain areas) unless it is a widget already, and the button component the code reads (an ELNERO_UIButton unless
+		/// it has a button already), its onClick calling the target's public method if one is given.
+		/// </summary>
+		public static UIButton Tappable(GameObject widget, MonoBehaviour target = null, string method = null)
+		{
+			if (widget.GetComponent<Collider>() == null) {
+				widget.AddComponent<BoxCollider>().size = new Vector3(80f, 80f, 1f);
+			}
+			if (widget.GetComponent<UIWidget>() == null) {
+				widget.AddComponent<UISprite>().depth = 10;
+			}
+			UIButton button = widget.GetComponent<UIButton>() ?? widget.AddComponent<ELNERO_UIButton>();
+			if (target != null) {
+				button.onClick.Add(new EventDelegate(target, method));
+			}
+			return button;
+		}
+
+		/// <summary>A button that opens a realm HUD panel: tappable, with a RealmViewHUDTrigger showing the panel.</summary>
+		public static RealmViewHUDTrigger Trigger(GameObject widget, RealmViewHUDManager.Panels panel)
+		{
+			Tappable(widget);
+			RealmViewHUDTrigger trigger = widget.AddComponent<RealmViewHUDTrigger>();
+			trigger.targetPanel = panel;
+			trigger.panelAction = RealmViewHUDManager.PanelActions.Show;
+			return trigger;
+		}
+
+		/// <summary>
+		/// A card prefab or prototype (a store item, a list entry): its component wired, tappable, on the UI layer.
+		/// </summary>
+		public static T Card<T>(GameObject card) where T : Component
+		{
+			card.layer = UILayer;
+			Tappable(card);
+			T component = Wire(card.AddComponent<T>(), 2);
+			NGUITools.SetLayer(card, UILayer);
+			return component;
+		}
+
+		/// <summary>A clipped, draggable area (UIPanel and UIScrollView) that grids and lists sit under.</summary>
+		public static UIScrollView ScrollView(GameObject parent, string name)
+		{
+			GameObject view = Child(parent, name);
+			view.AddComponent<UIPanel>();
+			return view.AddComponent<UIScrollView>();
+		}
+
+		/// <summary>
+		/// A list or array field of widgets (filter buttons, slot buttons, tweeners...): count objects under the owner,
+		/// each with the element type (or the given concrete type) wired, tappable if it is a button.
+		/// </summary>
+		public static void Widgets(Component owner, string field, int count, Type type = null)
+		{
+			FieldInfo info = owner.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			Type element = info.FieldType.IsArray ? info.FieldType.GetElementType() : info.FieldType.GetGenericArguments()[0];
+			Array items = Array.CreateInstance(element, count);
+			for (int i = 0; i < count; i++) {
+				items.SetValue(Widget(Child(owner.gameObject, field + i), type ?? element, 2), i);
+			}
+			info.SetValue(owner, info.FieldType.IsArray ? items : Activator.CreateInstance(info.FieldType, items));
+		}
+
+		/// <summary>
 		/// The objects in the ObjectManager's pool list of a tile-map scene, kept in the scene as inactive templates that
-		/// ObjectManager pools copies of: the building the templates name by default, and the popups hung over buildings.
+		/// ObjectManager pools copies of: the building the templates name by default, the popups hung over buildings
+		/// (selection, mines, progress bars of construction, training and research, the daily bonus) and the amount a
+		/// collection shows.
 		/// </summary>
 		public static List<PooledObjectSource> ScenePools(GameObject parent)
 		{
 			GameObject building = Child(parent, BuildingTemplate.DEFAULT_PREFAB);
 			building.SetActive(false);
-			Entity<Building>(building, Asset(CLIPS).GetComponent<tk2dSpriteAnimation>()).AddComponent<BuildingController>();
+			BuildingPrefab(building, Asset(CLIPS).GetComponent<tk2dSpriteAnimation>());
+			HUDResourcesCollected amount = Pooled<HUDResourcesCollected>(parent, Singleton<Tweakables>.Instance.HUDPopup.amountCollectedObject);
+			amount.textMesh = amount.gameObject.AddComponent<ELNERO_UILabel>();
+			amount.scaleTweener = amount.gameObject.AddComponent<TweenScale>();
+			amount.positionTweener = amount.gameObject.AddComponent<TweenPosition>();
 			return new List<PooledObjectSource> {
 				building.AddComponent<PooledObjectSource>(),
-				Pooled<HUDMinePopup>(parent, "GoldAvailablePopup"),
-				Pooled<HUDMinePopup>(parent, "IroniteAvailablePopup"),
+				Wire(Pooled<HUDSelectionPopup>(parent, "SelectionPopup"), 1).GetComponent<PooledObjectSource>(),
+				Pooled<HUDMinePopup>(parent, "GoldAvailablePopup").GetComponent<PooledObjectSource>(),
+				Pooled<HUDMinePopup>(parent, "IroniteAvailablePopup").GetComponent<PooledObjectSource>(),
+				ProgressBar<HUDConstructionPopup>(parent, "ConstructionProgressBar"),
+				ProgressBar<HUDRecruitPopup>(parent, "RecruitUnitProgressBar"),
+				ProgressBar<HUDUpgradeUnitPopup>(parent, "UpgradeUnitProgressBar"),
+				ProgressBar<HUDUpgradeSpellPopup>(parent, "UpgradeSpellProgressBar"),
+				ProgressBar<HUDSummonGateBonusPopup>(parent, "SummonGateBonusBar"),
+				amount.GetComponent<PooledObjectSource>(),
 				CallToActionPopup(parent)
 			};
 		}
 
-		private static PooledObjectSource Pooled<T>(GameObject parent, string name) where T : Component
+		private static T Pooled<T>(GameObject parent, string name) where T : Component
 		{
 			GameObject prefab = Child(parent, name);
 			prefab.SetActive(false);
-			prefab.AddComponent<T>();
-			return prefab.AddComponent<PooledObjectSource>();
+			prefab.AddComponent<PooledObjectSource>();
+			return prefab.AddComponent<T>();
+		}
+
+		/// <summary>
+		/// A progress bar popup: the bar (HUDBuildBar with its clipped fill sprite and time label) and, for the portrait
+		/// kinds (training and research), the portrait with its border and background.
+		/// </summary>
+		private static PooledObjectSource ProgressBar<T>(GameObject parent, string name) where T : HUDPopup
+		{
+			T popup = Pooled<T>(parent, name);
+			HUDBuildBar bar = popup.gameObject.AddComponent<HUDBuildBar>();
+			GameObject fill = Child(popup.gameObject, "Fill");
+			fill.AddComponent<MeshRenderer>();
+			fill.AddComponent<tk2dClippedSprite>().Collection = Resources.Load<tk2dSpriteCollectionData>("SpriteCollection");
+			bar.BuildBar = fill.AddComponent<ELNERO_Sprite>();
+			bar.TimeLabel = Child(popup.gameObject, "TimeLabel").AddComponent<ELNERO_UILabel>();
+			HUDPortraitProgressPopupBase portrait = popup as HUDPortraitProgressPopupBase;
+			if (portrait != null) {
+				portrait.bg = Sprite(popup.gameObject, "Background").GetComponent<tk2dSprite>();
+				portrait.portrait = Sprite(popup.gameObject, "Portrait");
+				portrait.border = Sprite(popup.gameObject, "Border");
+			}
+			return popup.GetComponent<PooledObjectSource>();
 		}
 
 		private static PooledObjectSource CallToActionPopup(GameObject parent)
@@ -138,6 +262,29 @@ namespace GameStart
 			sprite.AddComponent<ELNERO_SpriteAnimator>();
 			sprite.AddComponent<ELNERO_Sprite>();
 			return prefab;
+		}
+
+		/// <summary>
+		/// A building prefab: the entity with its controller and the basement sprite the tile-map grid and range ring
+		/// are laid on when it is selected.
+		/// </summary>
+		public static GameObject BuildingPrefab(GameObject prefab, tk2dSpriteAnimation clips)
+		{
+			Entity<Building>(prefab, clips).AddComponent<BuildingController>();
+			Sprite(prefab, Building.STATIC_BASEMENTSPRITE_NAME);
+			return prefab;
+		}
+
+		/// <summary>
+		/// A tk2d sprite with its renderer, a (blank) sprite collection and the game's wrapper, the way the tile map's
+		/// sprites are made.
+		/// </summary>
+		public static ELNERO_Sprite Sprite(GameObject parent, string name)
+		{
+			GameObject sprite = Child(parent, name);
+			sprite.AddComponent<MeshRenderer>();
+			sprite.AddComponent<tk2dSprite>().Collection = Resources.Load<tk2dSpriteCollectionData>("SpriteCollection");
+			return sprite.AddComponent<ELNERO_Sprite>();
 		}
 
 		/// <summary>
@@ -174,19 +321,69 @@ namespace GameStart
 
 		/// <summary>
 		/// The inspector references of a prefab's component: each empty widget field (an object, a transform or a
-		/// component) gets an object of its own under the component, and so on for the widgets' own fields.
+		/// component) gets an object of its own under the component, and so on for the widgets' own fields; the widgets of
+		/// a nested [Serializable] group sit under an object named after the group. Buttons and toggles are tappable; a
+		/// button field takes the component's own button; a grid sits under the component's scroll view, or one of its own.
 		/// </summary>
 		public static T Wire<T>(T component, int depth = 3) where T : Component
 		{
-			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+			WireFields(component, component.gameObject, depth);
+			return component;
+		}
+
+		private static void WireFields(object target, GameObject owner, int depth)
+		{
+			if (depth == 0) {
+				return;
+			}
+			List<FieldInfo> grids = new List<FieldInfo>();
+			UIScrollView scrollView = null;
+			foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
 				Type type = field.FieldType;
-				bool widget = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract);
-				if (!widget || depth == 0 || (UnityEngine.Object)field.GetValue(component) != null) {
+				object value = field.GetValue(target);
+				if (value != null && !(value is UnityEngine.Object) && type.IsClass && !type.IsArray && !type.IsGenericType
+					&& type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false)) {
+					GameObject group = Child(owner, field.Name);
+					WireFields(value, group, depth);
+					if (group.transform.childCount == 0) {
+						UnityEngine.Object.DestroyImmediate(group);
+					}
 					continue;
 				}
-				GameObject child = Child(component.gameObject, field.Name);
-				field.SetValue(component, type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : Wire(child.AddComponent(type), depth - 1));
+				bool widget = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract);
+				if (!widget || (UnityEngine.Object)value != null) {
+					scrollView = scrollView ?? value as UIScrollView;
+					continue;
+				}
+				if (typeof(UIGrid).IsAssignableFrom(type) || typeof(UITable).IsAssignableFrom(type)) {
+					grids.Add(field);
+					continue;
+				}
+				UIButton own = owner.GetComponent<UIButton>();
+				object wired = typeof(UIButton).IsAssignableFrom(type) && type.IsInstanceOfType(own) ? own : Widget(Child(owner, field.Name), type, depth - 1);
+				field.SetValue(target, wired);
+				scrollView = scrollView ?? wired as UIScrollView;
 			}
+			foreach (FieldInfo grid in grids) {
+				GameObject parent = (scrollView ?? ScrollView(owner, grid.Name + "ScrollView")).gameObject;
+				grid.SetValue(target, Widget(Child(parent, grid.Name), grid.FieldType, depth - 1));
+			}
+		}
+
+		// The value a widget field holds: the object, its transform, or its wired component (tappable if a button or toggle).
+		private static object Widget(GameObject child, Type type, int depth)
+		{
+			if (type == typeof(GameObject)) {
+				return child;
+			}
+			if (type == typeof(Transform)) {
+				return child.transform;
+			}
+			Component component = child.AddComponent(type);
+			if (typeof(UIButton).IsAssignableFrom(type) || type.Name.EndsWith("Button") || type.Name.EndsWith("Toggle")) {
+				Tappable(child);
+			}
+			WireFields(component, child, depth);
 			return component;
 		}
 
@@ -200,6 +397,7 @@ namespace GameStart
 		{
 			GameObject child = new GameObject(name);
 			child.transform.parent = parent.transform;
+			child.layer = parent.layer;
 			return child;
 		}
 	}

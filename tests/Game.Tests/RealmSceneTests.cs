@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameStart;
+using UnityEngine;
+using Xunit;
+
+// The realm scene as a player uses it, from the boot: a tap on a building selects it and brings up its dashboard, a tap
+// on the ground puts it away, and the button bar's buttons open their panels.
+public class RealmSceneTests : IDisposable
+{
+	private readonly GameBoot boot = new GameBoot();
+	private readonly List<string> errors = new List<string>();
+	private readonly Camera guiCamera;
+	private readonly RealmViewHUDManager hud;
+
+	public RealmSceneTests()
+	{
+		TestGame.Start(boot);
+		Assert.True(boot.RunToHomeRealm(90f));
+		Application.logMessageReceived += OnLog;
+		guiCamera = GUIManager.Instance.GetComponentInChildren<Camera>();
+		hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+	}
+
+	public void Dispose()
+	{
+		Application.logMessageReceived -= OnLog;
+		boot.Dispose();
+	}
+
+	private void OnLog(string message, string stackTrace, LogType type)
+	{
+		if (type == LogType.Exception) {
+			errors.Add(message + "\n" + stackTrace);
+		}
+	}
+
+	// A finger down and up at a point of the world as the camera shows it, then the frames the taps' tweens take.
+	private static void Tap(Camera camera, Vector3 world)
+	{
+		Vector3 screen = camera.WorldToScreenPoint(world);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		for (int i = 0; i < 20; i++) {
+			EngineHost.Step();
+		}
+	}
+
+	[Fact]
+	public void TapOnABuildingShowsItsDashboardAndATapOnTheGroundPutsItAway()
+	{
+		Building barracks = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().First(b => b.Data.template.HasTag("barracks"));
+		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>(true);
+
+		Tap(Camera.main, barracks.transform.position);
+
+		Assert.True(barracks.IsSelected);
+		Assert.True(dashboard.gameObject.activeInHierarchy);
+		Assert.Same(barracks.Data, dashboard.Building);
+		// Info for any building, and the barracks' own: training.
+		Assert.Contains(dashboard.ActiveButtons, b => b is InfoDashboardButton);
+		Assert.Contains(dashboard.ActiveButtons, b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training);
+		Assert.DoesNotContain(dashboard.ActiveButtons, b => b is MineDashboardButton || b is CancelDashboardButton);
+
+		Tap(Camera.main, Camera.main.ScreenToWorldPoint(new Vector3(700f, 700f, 0f)));
+
+		Assert.False(barracks.IsSelected);
+		Assert.False(dashboard.gameObject.activeInHierarchy);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void TapOnTheButtonBarsMapButtonOpensTheWorldMapOverTheRealm()
+	{
+		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
+		// The daily bonus prompt holds panels back for its first seconds.
+		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
+
+		Tap(guiCamera, bar.bottomLeftQuestGO.transform.position);
+
+		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.WorldMap));
+		Assert.False(bar.gameObject.activeInHierarchy);
+		Assert.Equal(GameData.GameStates.quest_map, InputManager.Instance.CurrentState);
+		Assert.IsType<InputStateQuestMapController>(InputManager.Instance.CurrentStateController);
+		Assert.Empty(errors);
+	}
+}
