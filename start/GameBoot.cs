@@ -25,9 +25,24 @@ namespace GameStart
 		/// <summary>Step and state changes, one line each.</summary>
 		public Action<string> Report = delegate { };
 
+		/// <summary>
+		/// The device's first launch: the server has no account for it, and the game goes into the tutorial. Otherwise
+		/// (a returning player's launch) the server holds the account an earlier launch left, with its home realm.
+		/// </summary>
+		public bool FirstLaunch;
+
+		public void StartFirstLaunch()
+		{
+			FirstLaunch = true;
+			Start();
+		}
+
 		public void Start()
 		{
 			server.Start();
+			if (!FirstLaunch) {
+				server.State.OpenAccount("IOS", SystemInfo.deviceUniqueIdentifier, "HUMANS", ServerState.NowMs());
+			}
 			Environment.SetEnvironmentVariable("GAME_SERVER", server.HostAndPort);
 			SeedCachedContent();
 			GamePrefabs.Fill();

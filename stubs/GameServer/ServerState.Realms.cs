@@ -1,5 +1,5 @@
 // Game-server stand-in: a player's several realms (bulk lookup of their own realms), the nickname check and name
-// suggestions of the first-user experience, and accounts opened for a device before it has any realm.
+// suggestions of the first-user experience, and the account an earlier launch of a device left.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -13,21 +13,16 @@ namespace GameServerStandIn
 		private int namesGiven;
 
 		/// <summary>
-		/// An account opened for a device (platform and id as the client's /session identity) that has no realm yet:
-		/// its first /session finds it by identity and the client starts the first-user experience. Its player id.
+		/// The account of a device (platform and id as the client's /session identity) as an earlier launch left it: with
+		/// a home realm of the faction in slot 1, or none (null) while the first-user experience has not ended. Its id.
 		/// </summary>
-		public string OpenAccountWithoutRealm(string platform, string deviceId, long now)
+		public string OpenAccount(string platform, string deviceId, string faction, long now)
 		{
 			JsonObject identity = new JsonObject { ["id"] = deviceId, ["platform"] = platform };
-			PlayerRecord player = new PlayerRecord {
-				Id = Guid.NewGuid().ToString("N"),
-				Name = "Player " + (players.Count + 1),
-				CreationDate = now
-			};
-			player.Identities.Add(identity);
-			player.Currency["CRYSTAL"] = STARTING_CRYSTALS;
-			players[player.Id] = player;
-			playerByIdentity[platform + ":" + deviceId] = player.Id;
+			PlayerRecord player = NewPlayer(identity, platform + ":" + deviceId, now);
+			if (faction != null) {
+				player.ActiveRealm = (string)NewRealm(player, Guid.NewGuid().ToString("N"), faction, 1, now)["id"];
+			}
 			return player.Id;
 		}
 

@@ -83,7 +83,7 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// POST /session: the player is found by device identity (or by the player id the client kept); an unknown
-		/// device gets a new account with a home realm of the first starter faction.
+		/// device gets a new account without a realm, which the client fills through the first-user experience.
 		/// </summary>
 		public JsonObject StartSession(JsonObject payload, long now)
 		{
@@ -259,13 +259,6 @@ namespace GameServerStandIn
 			player.Currency["CRYSTAL"] = STARTING_CRYSTALS;
 			players[player.Id] = player;
 			playerByIdentity[identityKey] = player.Id;
-
-			// The stand-in starts every new account with a home realm, so a run reaches the home realm without the
-			// tutorial's faction choice.
-			foreach (KeyValuePair<string, JsonNode> starter in starterRealms) {
-				player.ActiveRealm = NewRealm(player, Guid.NewGuid().ToString("N"), starter.Key, 1, now)["id"].GetValue<string>();
-				break;
-			}
 			return player;
 		}
 

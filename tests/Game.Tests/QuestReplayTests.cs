@@ -213,6 +213,7 @@ public class QuestReplayTests
 	// Another player's device on the same stand-in: its session and home realm.
 	static JsonObject OtherPlayersRealm(GameBoot boot, HttpClient http, out string token)
 	{
+		boot.Server.State.OpenAccount("IOS", "defender-device", "HUMANS", GameServerStandIn.ServerState.NowMs());
 		string url = "http://" + boot.Server.HostAndPort + "/game/session";
 		JsonObject identity = new JsonObject { ["identity"] = new JsonObject { ["id"] = "defender-device", ["platform"] = "IOS" } };
 		JsonNode session = JsonNode.Parse(http.PostAsync(url, new StringContent(identity.ToJsonString(), Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);

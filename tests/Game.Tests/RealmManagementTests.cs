@@ -97,7 +97,7 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
 	{
-		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
+		boot.FirstLaunch = true;
 		StartGame();
 		AddTutorial();
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
@@ -119,9 +119,9 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
 	{
-		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
-		// Another player, whose account the stand-in names "Player 2".
-		boot.Server.State.OpenAccountWithoutRealm("IOS", "another-device", GameServerStandIn.ServerState.NowMs());
+		boot.FirstLaunch = true;
+		// Another player, whose account the stand-in names "Player 1".
+		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
 		// The faction picked before the game was closed mid-tutorial.
 		PlayerPrefs.SetString("fux_faction", "HUMANS");
 		StartGame();
@@ -134,7 +134,7 @@ public class RealmManagementTests : IDisposable
 		FUXEndDialogManager end = FUXEndDialogManager.Instance;
 		end.fuxDialogBox.Button1Clicked();
 		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup1.activeSelf, 5f));
-		EnterName(end, "Player 2");
+		EnterName(end, "Player 1");
 		// The name check answers that the name is taken; the name dialog opens again and no realm is made.
 		EngineHost.RunUntil(() => false, 2f);
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());

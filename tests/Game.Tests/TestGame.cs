@@ -113,7 +113,10 @@ public class OtherDevice
 		JsonNode session = Call("POST", "/session", new JsonObject { ["identity"] = new JsonObject { ["id"] = deviceId, ["platform"] = "IOS" } });
 		token = (string)session["sessionData"]["token"];
 		PlayerId = (string)session["sessionData"]["playerId"];
-		Realm = session["playerData"]["realms"][0].AsObject();
+		JsonArray realms = session["playerData"]["realms"].AsArray();
+		// A new device's account has no realm until its tutorial ends with one.
+		JsonObject create = new JsonObject { ["id"] = System.Guid.NewGuid().ToString("N"), ["faction"] = "HUMANS", ["slot"] = 1 };
+		Realm = realms.Count > 0 ? realms[0].AsObject() : Call("POST", "/realm/create", create)["realm"].AsObject();
 	}
 
 	public JsonNode Call(string method, string path, JsonObject body = null)
