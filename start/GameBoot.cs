@@ -81,6 +81,22 @@ namespace GameStart
 			}, timeoutSeconds);
 		}
 
+		/// <summary>True once the faction screen waits for the player's pick: a first launch's first screen.</summary>
+		public static bool AtFactionPick()
+		{
+			return Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes
+				&& UnityEngine.Object.FindObjectOfType<FactionSelect>() != null;
+		}
+
+		/// <summary>Runs frames until the faction screen waits for the pick or the time is up; reports each change on the way.</summary>
+		public bool RunToFactionPick(float timeoutSeconds)
+		{
+			return EngineHost.RunUntil(() => {
+				Watch();
+				return AtFactionPick();
+			}, timeoutSeconds);
+		}
+
 		private void Watch()
 		{
 			if (Application.loadedLevelName != sceneName && !string.IsNullOrEmpty(Application.loadedLevelName)) {

@@ -32,6 +32,10 @@ namespace GameStart
 			EngineHost.RegisterScene("SplashScreenView", BuildSplash);
 			EngineHost.RegisterScene("CleanupScene", BuildCleanup);
 			EngineHost.RegisterScene("RealmView", BuildRealmView);
+			// The rest of the build's scene list, so that each scene keeps its build index whichever part builds it.
+			foreach (string scene in new[] { "BattleView", "IntroMovieView", "FactionSelect", "ReplayView", "RealmMicroView" }) {
+				EngineHost.RegisterScene(scene, BuildCleanup);
+			}
 			EconomyScenes();
 			BattleScenes();
 			SocialScenes();

@@ -31,32 +31,34 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
-	public void NewRealmInAFreeSlotThenPlayingTheFirstRealmSwitchesHome()
+	public void ManageFactionsListsTheRealmsMakesADwarfAndATeguRealmAndPlaysTheFirstAgain()
 	{
 		StartGame();
 		Assert.True(boot.RunToHomeRealm(90f));
 		string firstRealm = PlayerDataManager.Instance.GetActiveRealm().id;
 
-		ManageFactionDialog dialog = ManageFactionDialog();
-		Assert.Equal(ManageFactionSlotButton.SlotStatus.REALM, dialog.slotButtons[0].Status);
-		Assert.Equal(ManageFactionSlotButton.SlotStatus.AVAILABLE, dialog.slotButtons[1].Status);
-		Click(dialog, 1);
-		dialog.NewRealm();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
-		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && PlayerDataManager.Instance.GetActiveRealm().id != firstRealm, 30f));
+		ManageFactionDialog dialog = OpenManageFactions();
+		Assert.Equal(new[] { ManageFactionSlotButton.SlotStatus.REALM, ManageFactionSlotButton.SlotStatus.AVAILABLE, ManageFactionSlotButton.SlotStatus.AVAILABLE },
+			dialog.slotButtons.ConvertAll(b => b.Status));
+		foreach ((int slot, string faction) in new[] { (2, "DWARVES"), (3, "TEGU") }) {
+			Tap(dialog.slotButtons[slot - 1]);
+			Tap(dialog.info.newRealmInfoBox.transform.Find("NewRealmButton"));
+			Assert.True(EngineHost.RunUntil(GameBoot.AtFactionPick, 30f));
+			PickFaction(faction == "DWARVES" ? "DwarfButton" : "TeguButton");
+			Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && PlayerDataManager.Instance.GetActiveRealm().data.slot == slot, 30f));
 
-		Realm created = PlayerDataManager.Instance.GetActiveRealm();
-		Assert.Same(created, GameManager.Instance.CurrentRealm);
-		Assert.Equal(2, (int)boot.Server.State.GetRealm(created.id)["slot"]);
-		Assert.Equal(created.id, ServerAccount().activeRealm);
+			Realm created = PlayerDataManager.Instance.GetActiveRealm();
+			Assert.Same(created, GameManager.Instance.CurrentRealm);
+			Assert.Equal((faction, slot), ((string)boot.Server.State.GetRealm(created.id)["faction"], (int)boot.Server.State.GetRealm(created.id)["slot"]));
+			Assert.Equal(created.id, ServerPlayer().ActiveRealm);
+			dialog = OpenManageFactions();
+		}
 
-		dialog = ManageFactionDialog();
-		Click(dialog, 0);
-		dialog.Play();
+		Tap(dialog.slotButtons[0]);
+		Tap(dialog.info.playRealmInfoBox.transform.Find("PlayButton"));
 		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && GameManager.Instance.CurrentRealm.id == firstRealm, 30f));
-		Assert.Equal(firstRealm, ServerAccount().activeRealm);
-		Assert.Equal(2, PlayerDataManager.Instance.RealmCount());
+		Assert.Equal(firstRealm, ServerPlayer().ActiveRealm);
+		Assert.Equal(3, PlayerDataManager.Instance.RealmCount());
 	}
 
 	[Fact]
@@ -67,8 +69,8 @@ public class RealmManagementTests : IDisposable
 		Realm home = PlayerDataManager.Instance.GetActiveRealm();
 
 		SceneManager.Instance.TransitionFactionSelect(home.data.slot);
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
+		Assert.True(EngineHost.RunUntil(GameBoot.AtFactionPick, 30f));
+		PickFaction("HumanButton");
 		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
 		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 10f));
 
@@ -88,7 +90,7 @@ public class RealmManagementTests : IDisposable
 			PlayerDataManager.Instance.GetAccount().realmIdentifiers.Add(create.response.realmId, create.response.realm.data.identifier.Clone());
 		}
 
-		ManageFactionDialog dialog = ManageFactionDialog();
+		ManageFactionDialog dialog = OpenManageFactions();
 		Assert.True(EngineHost.RunUntil(() => dialog.slotButtons[2].Status == ManageFactionSlotButton.SlotStatus.REALM, 10f));
 		Assert.Equal(2, PlayerDataManager.Instance.RealmCount());
 		Assert.Equal(ManageFactionSlotButton.SlotStatus.AVAILABLE, dialog.slotButtons[1].Status);
@@ -104,9 +106,7 @@ public class RealmManagementTests : IDisposable
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
 
-		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
-		EngineHost.Step();
-		FUXPopupDialogManager.Instance.fuxDialogBox.Button1Clicked();
+		PickFaction("HumanButton");
 		Assert.True(EngineHost.RunUntil(() => FUXManager.Instance.SectionIndex == 1, 10f));
 
 		Assert.Equal(Faction.HUMANS, FUXManager.Instance.FUXFaction);
@@ -154,28 +154,37 @@ public class RealmManagementTests : IDisposable
 	private void StartGame()
 	{
 		boot.Start();
-		// Build indices follow the game's scene list: FactionSelect is scene 6.
-		if (Application.levelCount < 7) {
-			if (Application.levelCount < 5) {
-				EngineHost.RegisterScene("BattleView", delegate { });
-			}
-			if (Application.levelCount < 6) {
-				EngineHost.RegisterScene("IntroMovieView", delegate { });
-			}
-			EngineHost.RegisterScene("FactionSelect", BuildFactionSelect);
-		}
 	}
 
-	// The faction screen: its controller and the three faction buttons.
-	private static void BuildFactionSelect()
+	// The Manage Factions panel as the button bar's trigger opens it, once the HUD takes a new panel.
+	private static ManageFactionDialog OpenManageFactions()
 	{
-		new GameObject("FactionSelectViewController").AddComponent<FactionSelectViewController>();
-		GameObject root = Inactive("FactionSelect");
-		FactionSelect select = root.AddComponent<FactionSelect>();
-		select.statBars = new List<FactionSelect.StatBar>();
-		select.buttons = new List<ELNERO_UIButton> { Add<ELNERO_UIButton>(root, "Human"), Add<ELNERO_UIButton>(root, "Dwarf"), Add<ELNERO_UIButton>(root, "Tegu") };
-		select.backButton = Add<ELNERO_UIButton>(root, "Back");
-		root.SetActive(true);
+		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.ManageFaction, RealmViewHUDManager.PanelActions.Show), 5f));
+		EngineHost.Step();
+		return (ManageFactionDialog)hud.GetPanel(RealmViewHUDManager.Panels.ManageFaction);
+	}
+
+	// A faction button of the faction screen, then Yes in the popup that asks to confirm it.
+	private static void PickFaction(string button)
+	{
+		Tap(UnityEngine.Object.FindObjectOfType<FactionSelect>().transform.Find(button));
+		Tap(FUXPopupDialogManager.Instance.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
+	}
+
+	// A tap on a button: UICamera sends it OnClick, which runs its onClick with UIButton.current set.
+	private static void Tap(Component button)
+	{
+		button.SendMessage("OnClick");
+		EngineHost.Step();
+	}
+
+	// The account as the stand-in holds it.
+	private GameServerStandIn.PlayerRecord ServerPlayer()
+	{
+		GameServerStandIn.PlayerRecord player;
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, GameServerStandIn.ServerState.NowMs(), out player);
+		return player;
 	}
 
 	// The tutorial's persistent objects, placed once the splash scene is up and before the game-init phase runs.
@@ -190,10 +199,6 @@ public class RealmManagementTests : IDisposable
 		Add<FUXSection3>(fux, "Section3");
 		Add<FUXSection4>(fux, "Section4");
 		fux.SetActive(true);
-
-		GameObject popups = Inactive("FUXPopupDialogManager");
-		popups.AddComponent<FUXPopupDialogManager>().fuxDialogBox = DialogBox(popups);
-		popups.SetActive(true);
 
 		GameObject ending = Inactive("FUXEndDialogManager");
 		FUXEndDialogManager end = ending.AddComponent<FUXEndDialogManager>();
@@ -231,58 +236,6 @@ public class RealmManagementTests : IDisposable
 	{
 		end.nicknameField.text = name;
 		end.fuxDialogBox.Button1Clicked();
-	}
-
-	// The Manage Factions panel under the realm view's GameManager, shown: three slot buttons and the realm info.
-	private static ManageFactionDialog ManageFactionDialog()
-	{
-		GameObject root = Inactive("ManageFaction");
-		root.transform.parent = GameManager.Instance.transform;
-		ManageFactionDialog dialog = root.AddComponent<ManageFactionDialog>();
-		dialog.deselectBuildingsOnShow = false;
-		GameObject bars = Child(root, "Bars");
-		bars.SetActive(false);
-		dialog.info = new ManageFactionDialog.Info {
-			selectedFactionLabel = Add<ELNERO_UILabel>(root, "Faction"), selectedFactionLocationLabel = Add<ELNERO_UILabel>(root, "Location"),
-			selectedFactionGuildContainer = Child(root, "Guild"), selectedFactionGuildSprite = Add<UISprite>(root, "GuildIcon"),
-			selectedFactionGuildLabel = Add<ELNERO_UILabel>(root, "GuildName"), trophiesLabel = Add<ELNERO_UILabel>(root, "Trophies"),
-			xpBar = Add<GUIUpdateXPBar>(bars, "XP"), goldBar = Add<GUIUpdateResourceBar>(bars, "Gold"),
-			ironiteBar = Add<GUIUpdateResourceBar>(bars, "Ironite"), crystalBar = Add<GUIUpdateResourceBar>(bars, "Crystal"),
-			playRealmInfoBox = Child(root, "PlayInfo"), newRealmInfoBox = Child(root, "NewInfo"),
-			selectedRealmXPResources = Child(root, "RealmResources"), startingRealmXPResources = Child(root, "StartResources"),
-			joinBGRealm = Child(root, "JoinBG"), switchBGRealm = Child(root, "SwitchBG"), currentBGRealm = Child(root, "CurrentBG")
-		};
-		dialog.backgrounds = new ManageFactionDialog.Backgrounds {
-			human = Child(root, "Human"), dwarf = Child(root, "Dwarf"), tegu = Child(root, "Tegu"), none = Child(root, "None")
-		};
-		dialog.slotButtons = new List<ManageFactionSlotButton>();
-		for (int slot = 1; slot <= 3; slot++) {
-			GameObject slotObject = Child(root, "Slot" + slot);
-			slotObject.AddComponent<ELNERO_UIButton>();
-			ManageFactionSlotButton button = slotObject.AddComponent<ManageFactionSlotButton>();
-			button.slotNumber = slot;
-			button.slotLabel = Add<ELNERO_UILabel>(slotObject, "Slot");
-			button.factionLabel = Add<ELNERO_UILabel>(slotObject, "Faction");
-			button.levelLabel = Add<ELNERO_UILabel>(slotObject, "Level");
-			button.availableSubtext = Add<ELNERO_UILabel>(slotObject, "Available");
-			button.selectionHighlight = Child(slotObject, "Highlight");
-			button.levelBadge = Child(slotObject, "Badge");
-			button.newItemDetector = Add<NewItemDetector>(slotObject, "New");
-			dialog.slotButtons.Add(button);
-		}
-		dialog.info.xpBar.levelLabel = Add<ELNERO_UILabel>(bars, "Level");
-		root.SetActive(true);
-		dialog.Show();
-		EngineHost.Step();
-		return dialog;
-	}
-
-	// A tap on a slot button: NGUI sets UIButton.current and sends the button's onClick to the dialog.
-	private static void Click(ManageFactionDialog dialog, int index)
-	{
-		UIButton.current = dialog.slotButtons[index].GetComponent<UIButton>();
-		dialog.SelectRealm();
-		EngineHost.Step();
 	}
 
 	// The account as the server holds it, read with the game's own account lookup.
