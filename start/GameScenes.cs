@@ -306,8 +306,7 @@ namespace GameStart
 			Panel<HUDPrefabItem>(hud, RealmViewHUDManager.Panels.BuildingPanel, Dashboard, "BuildingPanel");
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.MainRealmView);
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.BuildingPanel);
-			// The map's "updating" label fades with a tween of its own.
-			Panel<WorldMapHUDManager>(hud, RealmViewHUDManager.Panels.WorldMap, map => map.updatingMapLabel.gameObject.AddComponent<TweenAlpha>());
+			Panel<WorldMapHUDManager>(hud, RealmViewHUDManager.Panels.WorldMap, WorldMap);
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, typeof(BattlegroundsPickRealmDialog));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, typeof(BattlegroundsVotingDialog));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsBattleDialog, typeof(BattlegroundsBattleDialog));
@@ -360,6 +359,15 @@ namespace GameStart
 			GameObject realmBuilder = Child(bar.topRightAnchorGO, "RealmBuilderButton");
 			realmBuilder.transform.localPosition = new Vector3(-50f, -250f - 90f * panels.Length, 0f);
 			GamePrefabs.Tappable(realmBuilder, bar, "ShowRealmBuilderView");
+		}
+
+		// The world map's "updating" label fades with a tween of its own; its exit button in the top right corner goes back
+		// to the realm.
+		private static void WorldMap(WorldMapHUDManager map)
+		{
+			map.updatingMapLabel.gameObject.AddComponent<TweenAlpha>();
+			map.exitButton.transform.localPosition = new Vector3(Screen.width / 2f - 50f, Screen.height / 2f - 50f, 0f);
+			GamePrefabs.Tappable(map.exitButton.gameObject, map, "CloseImmediately");
 		}
 
 		// A corner of the screen with its widgets in a row along the edge, 90 units apart.

@@ -70,7 +70,7 @@ public class RealmSceneTests : IDisposable
 	}
 
 	[Fact]
-	public void TapOnTheButtonBarsMapButtonOpensTheWorldMapOverTheRealm()
+	public void TheButtonBarsMapButtonOpensTheWorldMapAndTheBackKeyBringsTheRealmBack()
 	{
 		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
 		// The daily bonus prompt holds panels back for its first seconds.
@@ -80,8 +80,30 @@ public class RealmSceneTests : IDisposable
 
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.WorldMap));
 		Assert.False(bar.gameObject.activeInHierarchy);
-		Assert.Equal(GameData.GameStates.quest_map, InputManager.Instance.CurrentState);
 		Assert.IsType<InputStateQuestMapController>(InputManager.Instance.CurrentStateController);
+
+		// The back key closes the topmost window: the map, through its exit button.
+		EngineHost.QueueKey(KeyCode.Escape);
+		Assert.True(EngineHost.RunUntil(() => bar.gameObject.activeInHierarchy, 2f));
+		Assert.False(hud.GetPanel(RealmViewHUDManager.Panels.WorldMap).gameObject.activeSelf);
+		Assert.IsType<BaseBuildingInputStateController>(InputManager.Instance.CurrentStateController);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void CallToActionDialogShowsItsPortraitAndItsButtonAnswersByTap()
+	{
+		bool answered = false;
+		// As an earned achievement asks (LocalMessageProcessor): the recruiter's portrait and one button.
+		DialogManager.Instance.ShowCallToActionDialog("achieve.popup.title", "achieve.popup.body2.format", "achieve.popup.button",
+			(sender, e) => answered = e.buttonPressed == PopUpDialogBox.Button.Button1, null, null, "recruiter", null);
+		CallToActionPopupDialogBox dialog = null;
+		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentInChildren<CallToActionPopupDialogBox>()) != null, 2f));
+		Assert.Equal("Achievement!", dialog.titleText);
+
+		Tap(guiCamera, dialog.buttonGroup1.transform.position);
+
+		Assert.True(answered);
 		Assert.Empty(errors);
 	}
 }
