@@ -13,10 +13,88 @@ namespace GameStart
 	{
 		/// <summary>The realm HUD panels of this part, built once per world and listed in each realm scene's HUD.</summary>
 		internal static ManageFactionDialog ManageFaction;
+		internal static RealmBuilderBarHUDPrefabItem RealmBuilderView;
 
 		static partial void RealmsPrefabs()
 		{
 			ManageFaction = ManageFactionPanel();
+			RealmBuilderView = RealmBuilderPanel();
+
+			// The realm builder's card for a building taken out of play, pooled: dragged back onto the map from the bar.
+			GameObject card = Asset("BuildingCardPrototype");
+			card.AddComponent<PooledObjectSource>();
+			card.AddComponent<BoxCollider>();
+			card.AddComponent<ELNERO_UIButton>();
+			card.AddComponent<UIDragScrollView>();
+			Wire(card.AddComponent<GUIBuildingCard>(), 1);
+		}
+
+		/// <summary>
+		/// Panels.RealmBuilderView: the filter, exit, vignette and map-centre parts, the scroll view whose bar (a grid,
+		/// anchored) holds the cards of the buildings out of play, its title and prompt, the Save, Load, Set Live and Help
+		/// buttons, and the save, load, help and welcome dialogs.
+		/// </summary>
+		private static RealmBuilderBarHUDPrefabItem RealmBuilderPanel()
+		{
+			RealmBuilderBarHUDPrefabItem item = (RealmBuilderBarHUDPrefabItem)Panel(typeof(RealmBuilderBarHUDPrefabItem));
+			GameObject root = item.gameObject;
+			UIScrollView scrollView = Child(root, "ScrollView").AddComponent<UIScrollView>();
+			GameObject barObject = Child(scrollView.gameObject, "BuildingBar");
+			barObject.AddComponent<UIGrid>();
+			barObject.AddComponent<UIAnchor>();
+			GUIRealmBuilderBar bar = barObject.AddComponent<GUIRealmBuilderBar>();
+			bar.scrollView = scrollView;
+			item.filterGo.AddComponent<UISprite>();
+			bar.filterController = item.filterGo.AddComponent<RealmBuilderFilterController>();
+			bar.filterController.realmBuilderHud = item;
+			bar.filterController.buildingBar = barObject;
+			Button(item.filterGo, "FilterButton", bar.filterController, "ToggleFilterView");
+			Button(item.filterGo, "HelpButton", bar.filterController, "HelpClicked");
+			Button(item.exitGo, "ExitButton", item, "ExitRealmBuilderView");
+			Button(root, "SaveButton", bar, "SaveClicked");
+			Button(root, "LoadButton", bar, "LoadClicked");
+			Button(root, "SetLiveButton", bar, "TrySetLive");
+
+			bar.saveDialog = SlotDialog<RealmBuilderSaveDialog>(root, "SaveDialog", "saveBtn", "saveNameLabel", "mainSaveButton", "SaveClicked");
+			bar.loadDialog = SlotDialog<RealmBuilderLoadDialog>(root, "LoadDialog", "loadBtn", "loadNameLabel", "mainLoadButton", "LoadClicked");
+			// A save slot's name is typed into its label.
+			foreach (ELNERO_UILabel name in new[] { bar.saveDialog.saveNameLabel1, bar.saveDialog.saveNameLabel2, bar.saveDialog.saveNameLabel3 }) {
+				name.gameObject.AddComponent<UIInput>().label = name;
+			}
+			bar.helpDialog = RealmDialog<RealmBuilderHelpDialog>(root, "HelpDialog");
+			bar.welcomeDialog = RealmDialog<RealmBuilderDialog>(root, "WelcomeDialog");
+			Wire(bar, 1);
+			return item;
+		}
+
+		// A realm builder dialog, hidden until shown, with its sprites and text and its OK button.
+		private static T RealmDialog<T>(GameObject parent, string name) where T : HUDPrefabItem
+		{
+			GameObject dialogObject = Child(parent, name);
+			dialogObject.SetActive(false);
+			T dialog = Wire(dialogObject.AddComponent<T>(), 1);
+			dialog.activateOnShow = true;
+			dialog.deactivateOnHide = true;
+			Button(dialogObject, "OkButton", dialog, "OkClicked");
+			return dialog;
+		}
+
+		// The save or load dialog: three slot buttons (a tap picks the slot), the main button and Cancel.
+		private static T SlotDialog<T>(GameObject parent, string name, string slotButton, string slotLabel, string mainButton, string mainMethod) where T : HUDPrefabItem
+		{
+			GameObject dialogObject = Child(parent, name);
+			dialogObject.SetActive(false);
+			T dialog = (T)dialogObject.AddComponent(typeof(T));
+			dialog.activateOnShow = true;
+			dialog.deactivateOnHide = true;
+			for (int slot = 1; slot <= 3; slot++) {
+				ELNERO_UIButton button = Button(dialogObject, slotButton + slot, dialog, "OnSaveSlot" + slot + "Clicked");
+				typeof(T).GetField(slotButton + slot).SetValue(dialog, button);
+				typeof(T).GetField(slotLabel + slot).SetValue(dialog, Child(button.gameObject, slotLabel + slot).AddComponent<ELNERO_UILabel>());
+			}
+			typeof(T).GetField(mainButton).SetValue(dialog, Button(dialogObject, mainButton, dialog, mainMethod));
+			Button(dialogObject, "CancelButton", dialog, "CancelClicked");
+			return Wire(dialog, 1);
 		}
 
 		/// <summary>

@@ -4,7 +4,7 @@ namespace GameStart
 {
 	/// <summary>
 	/// The realms part of the game's scenes: the faction screen (FactionSelect, where a first launch picks its faction and
-	/// a player starts a realm in a free slot), and the realm HUD's Manage Factions panel.
+	/// a player starts a realm in a free slot), and the realm HUD's Manage Factions and realm builder panels.
 	/// </summary>
 	public static partial class GameScenes
 	{
@@ -16,6 +16,7 @@ namespace GameStart
 		static partial void RealmsRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
 			PanelPrefab(hud, RealmViewHUDManager.Panels.ManageFaction, GamePrefabs.ManageFaction);
+			PanelPrefab(hud, RealmViewHUDManager.Panels.RealmBuilderView, GamePrefabs.RealmBuilderView);
 		}
 
 		// A panel whose prefab is built once per world.

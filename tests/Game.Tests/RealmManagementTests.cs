@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GameData;
 using GameStart;
 using GarleVel.Realm;
@@ -97,6 +98,53 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
+	public void RealmBuilderTakesBuildingsOutSavesLoadsEachLayoutAndExitsToTheLiveLayout()
+	{
+		StartGame();
+		Assert.True(boot.RunToHomeRealm(90f));
+		Dictionary<string, Vector2> live = OnMap();
+		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		// HUDRealmBuilding.ShowRealmBuilderView, as the button bar's realm builder button calls it.
+		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.RealmBuilderView, RealmViewHUDManager.PanelActions.Show), 5f));
+		GUIRealmBuilderBar bar = GUIRealmBuilderBar.Instance;
+		bar.Init();
+		EngineHost.Step();
+		Assert.True(GameManager.Instance.IsInRealmBuilderMode);
+		Tap(bar.welcomeDialog.transform.Find("OkButton"));
+
+		// The selected buildings' remove button: the tower and the storage go to the bar as cards.
+		Building tower = Building("hum_tower"), storage = Building("hum_storage");
+		bar.RemoveBuildingFromMap(tower);
+		bar.RemoveBuildingFromMap(storage);
+		Assert.True(bar.RealmBuilderIsTileRemoved(tower));
+		Assert.Equal(2, bar.GetComponentsInChildren<GUIBuildingCard>().Length);
+
+		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
+		Save(1, null);
+		Answer(PopUpDialogBox.Button.Button1);
+		Assert.Empty(bar.SavedLayouts);
+		Save(1, "Open");
+		Assert.Single(bar.SavedLayouts);
+		Save(1, "Open");
+		Answer(PopUpDialogBox.Button.Button1);
+		Assert.False(bar.saveDialog.gameObject.activeSelf);
+
+		// With the gold mine out of play too, this layout goes to slot 2.
+		Building mine = Building("hum_gold_mine");
+		bar.RemoveBuildingFromMap(mine);
+		Save(2, "Bare");
+
+		Load(1);
+		Assert.Equal(new[] { true, true, false }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+		Load(2);
+		Assert.Equal(new[] { true, true, true }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+
+		Tap(bar.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().exitGo.transform.Find("ExitButton"));
+		Assert.True(EngineHost.RunUntil(() => !GameManager.Instance.IsInRealmBuilderMode, 5f));
+		Assert.Equal(live, OnMap());
+	}
+
+	[Fact]
 	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
 	{
 		boot.FirstLaunch = true;
@@ -175,7 +223,52 @@ public class RealmManagementTests : IDisposable
 	// A tap on a button: UICamera sends it OnClick, which runs its onClick with UIButton.current set.
 	private static void Tap(Component button)
 	{
-		button.SendMessage("OnClick");
+		UICamera.Click(button.gameObject);
+		EngineHost.Step();
+	}
+
+	// Where each building of the realm stands on the tile map.
+	private static Dictionary<string, Vector2> OnMap()
+	{
+		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().ToDictionary(b => b.Data.id, b => b.TileMapBaseLoc);
+	}
+
+	private static Building Building(string templateId)
+	{
+		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.templateId == templateId);
+	}
+
+	// The realm builder's Save button, a slot, its name typed in (none: the placeholder stays), then the dialog's Save.
+	private static void Save(int slot, string name)
+	{
+		RealmBuilderSaveDialog dialog = GUIRealmBuilderBar.Instance.saveDialog;
+		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("SaveButton"));
+		Tap(dialog.transform.Find("saveBtn" + slot));
+		if (name != null) {
+			dialog.transform.Find("saveBtn" + slot).GetComponentInChildren<UIInput>().value = name;
+		}
+		Tap(dialog.mainSaveButton);
+	}
+
+	private static void Load(int slot)
+	{
+		RealmBuilderLoadDialog dialog = GUIRealmBuilderBar.Instance.loadDialog;
+		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("LoadButton"));
+		Tap(dialog.transform.Find("loadBtn" + slot));
+		Tap(dialog.mainLoadButton);
+		Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeSelf, 2f));
+	}
+
+	// The answer to the question the realm's dialog manager shows.
+	private static void Answer(PopUpDialogBox.Button button)
+	{
+		Assert.True(EngineHost.RunUntil(() => DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f), "no question asked");
+		PopUpDialogBox dialog = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>()[0];
+		if (button == PopUpDialogBox.Button.Button1) {
+			dialog.Button1Clicked();
+		} else {
+			dialog.Button2Clicked();
+		}
 		EngineHost.Step();
 	}
 
