@@ -15,10 +15,21 @@ namespace GameStart
 		internal static ManageFactionDialog ManageFaction;
 		internal static RealmBuilderBarHUDPrefabItem RealmBuilderView;
 
+		/// <summary>The tutorial's prefabs: the mask over the path-drawing stage, the battle manager of the surprise attack
+		/// in the realm, and its sound.</summary>
+		internal static GameObject FUXPathDrawMask, FUXBattleManager, FUXBattleSound;
+
 		static partial void RealmsPrefabs()
 		{
 			ManageFaction = ManageFactionPanel();
 			RealmBuilderView = RealmBuilderPanel();
+
+			FUXPathDrawMask = Asset("FUXPathDrawFullScreenMask");
+			FUXFullScreenMask mask = Wire(FUXPathDrawMask.AddComponent<FUXFullScreenMask>(), 1);
+			mask.deselectBuildingsOnShow = false;
+			FUXBattleManager = Asset("FUXBattleManager");
+			FUXBattleManager.AddComponent<BattleManager>();
+			FUXBattleSound = Asset("FUXBattleSound");
 
 			// The realm builder's card for a building taken out of play, pooled: dragged back onto the map from the bar.
 			GameObject card = Asset("BuildingCardPrototype");

@@ -13,6 +13,59 @@ namespace GameStart
 			EngineHost.RegisterScene("FactionSelect", BuildFactionSelect);
 		}
 
+		/// <summary>
+		/// The tutorial, kept across scenes: the stage runner with its five sections (it plays when the player has no realm
+		/// yet; a returning player's launch drops it), its main dialog with the pointing arrow, the screen mask and the skip
+		/// button, and the closing dialogs with the name entry.
+		/// </summary>
+		static partial void RealmsSplash()
+		{
+			GameObject fux = Inactive("FUXManager");
+			FUXManager manager = fux.AddComponent<FUXManager>();
+			manager.IgnoreFUX = false;
+			manager.pathDrawFullScreenMaskPrefab = GamePrefabs.FUXPathDrawMask;
+			manager.battleManagerPrefab = GamePrefabs.FUXBattleManager;
+			manager.battleSoundPrefab = GamePrefabs.FUXBattleSound;
+			Child(fux, "Section0").AddComponent<FUXSection0>();
+			Child(fux, "Section1").AddComponent<FUXSection1>();
+			Child(fux, "Section2").AddComponent<FUXSection2>();
+			Child(fux, "Section3").AddComponent<FUXSection3>();
+			Child(fux, "Section4").AddComponent<FUXSection4>();
+			fux.SetActive(true);
+
+			GameObject mainObject = Inactive("FUXMainDialogManager");
+			FUXMainDialogManager main = GamePrefabs.Wire(mainObject.AddComponent<FUXMainDialogManager>(), 2);
+			FUXMainDialog dialog = main.fuxMainDialog;
+			dialog.activateOnShow = true;
+			dialog.deactivateOnHide = true;
+			dialog.deselectBuildingsOnShow = false;
+			dialog.gameObject.SetActive(false);
+			dialog.button1.gameObject.AddComponent<BoxCollider>();
+			dialog.button1.onClick.Add(new EventDelegate(main, "Button1Clicked"));
+			main.defaultFullScreenMask.deselectBuildingsOnShow = false;
+			main.defaultFullScreenMask.gameObject.SetActive(false);
+			main.pointyArrow.AddComponent<FUXArrow>();
+			Child(main.pointyArrow, "Arrow").AddComponent<UISprite>();
+			main.pointyArrow.SetActive(false);
+			main.skipButton.transform.parent = main.topRightAnchorObj.transform;
+			main.skipButton.gameObject.AddComponent<BoxCollider>();
+			main.skipButton.onClick.Add(new EventDelegate(main, "SkipTutorialClicked"));
+			main.topRightAnchorObj.SetActive(false);
+			mainObject.SetActive(true);
+
+			GameObject endObject = Inactive("FUXEndDialogManager");
+			FUXEndDialogManager end = endObject.AddComponent<FUXEndDialogManager>();
+			end.fuxDialogBox = GamePrefabs.FUXDialogBox(endObject);
+			end.dimPanel = Child(endObject, "DimPanel").AddComponent<UISprite>();
+			end.dimPanel.gameObject.SetActive(false);
+			GameObject nickname = end.fuxDialogBox.nicknameGO;
+			end.nicknameField = Child(nickname, "Nickname").AddComponent<ELNERO_UILabel>();
+			end.nicknameInput = end.nicknameField.gameObject.AddComponent<UIInput>();
+			end.nicknameInput.label = end.nicknameField;
+			GamePrefabs.Button(nickname, "NewNameButton", end.fuxDialogBox, "Button2Clicked");
+			endObject.SetActive(true);
+		}
+
 		static partial void RealmsRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
 			PanelPrefab(hud, RealmViewHUDManager.Panels.ManageFaction, GamePrefabs.ManageFaction);

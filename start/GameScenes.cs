@@ -26,6 +26,9 @@ namespace GameStart
 		static partial void AccountRealmView(GameObject gameManager, RealmViewHUDManager hud);
 		static partial void RealmsRealmView(GameObject gameManager, RealmViewHUDManager hud);
 
+		// Called after the splash scene's objects are built: the tutorial's managers, kept across scenes.
+		static partial void RealmsSplash();
+
 		public static void Register()
 		{
 			EngineHost.RegisterScene("PreSpashScreen", BuildPreSplash);
@@ -94,6 +97,7 @@ namespace GameStart
 			container.splashScreenLogos = new List<GameObject> { logo };
 			controller.splashScreenDefault = container;
 			splash.SetActive(true);
+			RealmsSplash();
 		}
 
 		private static void BuildTransitionManager()

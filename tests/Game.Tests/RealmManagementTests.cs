@@ -147,10 +147,8 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
 	{
-		boot.FirstLaunch = true;
-		StartGame();
-		AddTutorial();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		boot.StartFirstLaunch();
+		Assert.True(boot.RunToFactionPick(90f));
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
 
@@ -167,14 +165,12 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
 	{
-		boot.FirstLaunch = true;
 		// Another player, whose account the stand-in names "Player 1".
 		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
 		// The faction picked before the game was closed mid-tutorial.
 		PlayerPrefs.SetString("fux_faction", "HUMANS");
-		StartGame();
-		AddTutorial();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		boot.StartFirstLaunch();
+		Assert.True(boot.RunToFactionPick(90f));
 		string playerId = PlayerDataManager.Instance.GetAccount().id;
 
 		FUXManager.Instance.SkipTutorial();
@@ -280,50 +276,6 @@ public class RealmManagementTests : IDisposable
 		return player;
 	}
 
-	// The tutorial's persistent objects, placed once the splash scene is up and before the game-init phase runs.
-	private void AddTutorial()
-	{
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 10f));
-		GameObject fux = Inactive("FUXManager");
-		fux.AddComponent<FUXManager>().IgnoreFUX = false;
-		Add<FUXSection0>(fux, "Section0");
-		Add<FUXSection1>(fux, "Section1");
-		Add<FUXSection2>(fux, "Section2");
-		Add<FUXSection3>(fux, "Section3");
-		Add<FUXSection4>(fux, "Section4");
-		fux.SetActive(true);
-
-		GameObject ending = Inactive("FUXEndDialogManager");
-		FUXEndDialogManager end = ending.AddComponent<FUXEndDialogManager>();
-		end.fuxDialogBox = DialogBox(ending);
-		end.nicknameField = Add<ELNERO_UILabel>(ending, "Nickname");
-		end.nicknameInput = Add<UIInput>(ending, "NicknameInput");
-		ending.SetActive(true);
-
-		// The name check shows the in-progress dialog; the start's splash scene leaves its labels and wedge unset.
-		InProgressDialog progress = ErrorSystemManager.Instance.inProgressDialog;
-		progress.titleLabel = Add<ELNERO_UILabel>(progress.gameObject, "Title");
-		progress.bodyLabel = Add<ELNERO_UILabel>(progress.gameObject, "Body");
-		progress.movingWedge = Add<UISprite>(progress.gameObject, "Wedge");
-	}
-
-	private static FUXPopupDialogBox DialogBox(GameObject parent)
-	{
-		GameObject box = Inactive("FUXPopupDialogBox");
-		box.transform.parent = parent.transform;
-		FUXPopupDialogBox dialog = box.AddComponent<FUXPopupDialogBox>();
-		dialog.deselectBuildingsOnShow = false;
-		dialog.activateOnShow = true;
-		dialog.titleLabel = Add<ELNERO_UILabel>(box, "Title");
-		dialog.bodyLabel1 = Add<ELNERO_UILabel>(box, "Body");
-		dialog.buttonGroup1 = Child(box, "Buttons1");
-		dialog.buttonGroup2 = Child(box, "Buttons2");
-		dialog.buttonGroup2Button1Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button1");
-		dialog.buttonGroup2Button2Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button2");
-		dialog.topRightKnot = Child(box, "Knot");
-		return dialog;
-	}
-
 	// Types the name into the nickname field and presses the dialog's button.
 	private static void EnterName(FUXEndDialogManager end, string name)
 	{
@@ -340,17 +292,5 @@ public class RealmManagementTests : IDisposable
 			Assert.NotNull(lookup.response.account);
 			return lookup.response.account;
 		}
-	}
-
-	private static GameObject Inactive(string name)
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		return go;
-	}
-
-	private static T Add<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
 	}
 }
