@@ -36,17 +36,14 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The CDN serves manifests and quest maps only over https, which the local stand-in does not speak; the device
-		/// therefore starts with them cached for the server's content version (empty manifests: no asset bundles), the
-		/// way the AssetManager and ResourceManager setup steps store them after a download.
+		/// The device trusts the stand-in's certificate for its host, so the CDN's https reaches it (manifests and asset
+		/// bundles are downloaded at boot). The quest maps bundle is not on the stand-in's CDN: the device starts with the
+		/// quest maps of the server's content version cached, the way the ResourceManager setup step stores them.
 		/// </summary>
 		private void SeedCachedContent()
 		{
-			string content = server.State.ContentVersion;
-			PlayerPrefs.SetInt("AssetManager.LastVersion", new GameVersionInfo(server.State.CurrentClientVersion, server.State.MinimumClientVersion, content).ContentVersionInt);
-			PlayerPrefs.SetString("AssetManager.AssetManifest", string.Empty);
-			PlayerPrefs.SetString("AssetManager.PrefabManifest", string.Empty);
-			PlayerPrefs.SetString("CurQuestMapVersion", content);
+			EngineHost.TrustCertificate(server.HostAndPort, server.Certificate);
+			PlayerPrefs.SetString("CurQuestMapVersion", server.State.ContentVersion);
 			PlayerPrefs.Save();
 		}
 

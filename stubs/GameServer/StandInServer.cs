@@ -1,15 +1,21 @@
 // Game-server stand-in: a small HTTP server on 127.0.0.1 (free port) that answers the game's endpoints and the CDN paths
-// the boot fetches, each from its in-memory state (ServerState) and the request. Replies are plain JSON: /versions says
-// "noencrypt", so the client never encrypts.
+// the game fetches, each from its in-memory state (ServerState, Cdn) and the request. The same port speaks https with a
+// certificate made at start (the CDN's URLs are https), which the device is told to trust for this host only. Replies are
+// plain JSON: /versions says "noencrypt", so the client never encrypts.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Web;
 
 namespace GameServerStandIn
 {
@@ -17,7 +23,8 @@ namespace GameServerStandIn
 	{
 		private readonly ServerState state = new ServerState();
 		private readonly object stateLock = new object();
-		private HttpListener listener;
+		private Cdn cdn;
+		private TcpListener listener;
 		private Thread acceptThread;
 
 		public int Port { get; private set; }
@@ -28,6 +35,9 @@ namespace GameServerStandIn
 			get { return "127.0.0.1:" + Port; }
 		}
 
+		/// <summary>The self-signed certificate of this run's https, for 127.0.0.1.</summary>
+		public X509Certificate2 Certificate { get; private set; }
+
 		public ServerState State
 		{
 			get { return state; }
@@ -35,82 +45,125 @@ namespace GameServerStandIn
 
 		public void Start()
 		{
-			for (int attempt = 0; listener == null; attempt++) {
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				HttpListener candidate = new HttpListener();
-				candidate.Prefixes.Add("http://127.0.0.1:" + port + "/");
-				try {
-					candidate.Start();
-					listener = candidate;
-					Port = port;
-				} catch (HttpListenerException) {
-					// Someone took the port between the probe and the bind: try another one.
-					candidate.Close();
-					if (attempt > 20) {
-						throw;
-					}
-				}
-			}
+			Certificate = MakeCertificate();
+			cdn = new Cdn(state);
+			listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "GameServerStandIn" };
 			acceptThread.Start();
+		}
+
+		private static X509Certificate2 MakeCertificate()
+		{
+			using (ECDsa key = ECDsa.Create(ECCurve.NamedCurves.nistP256)) {
+				CertificateRequest request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256);
+				SubjectAlternativeNameBuilder names = new SubjectAlternativeNameBuilder();
+				names.AddIpAddress(IPAddress.Loopback);
+				request.CertificateExtensions.Add(names.Build());
+				using (X509Certificate2 made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(1))) {
+					return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
+				}
+			}
 		}
 
 		public void Dispose()
 		{
 			if (listener != null) {
-				listener.Close();
+				listener.Stop();
 				listener = null;
 			}
 		}
 
 		private void AcceptLoop()
 		{
-			HttpListener own = listener;
-			while (own.IsListening) {
-				HttpListenerContext context;
+			TcpListener own = listener;
+			while (true) {
+				TcpClient client;
 				try {
-					context = own.GetContext();
+					client = own.AcceptTcpClient();
 				} catch (Exception) {
 					return;
 				}
-				ThreadPool.QueueUserWorkItem(_ => Handle(context));
+				ThreadPool.QueueUserWorkItem(_ => Handle(client));
 			}
 		}
 
-		private void Handle(HttpListenerContext context)
+		// One request a connection: https when it opens with a TLS handshake, else plain http.
+		private void Handle(TcpClient client)
 		{
-			Reply reply;
-			try {
-				string body;
-				using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) {
-					body = reader.ReadToEnd();
+			using (client) {
+				try {
+					Stream stream = client.GetStream();
+					byte[] first = new byte[1];
+					if (client.Client.Receive(first, SocketFlags.Peek) == 1 && first[0] == 0x16) {
+						SslStream tls = new SslStream(stream);
+						tls.AuthenticateAsServer(Certificate);
+						stream = tls;
+					}
+					Reply reply = Answer(stream);
+					byte[] body = reply.Bytes ?? Encoding.UTF8.GetBytes(reply.Text);
+					byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\nContent-Type: " + reply.ContentType
+						+ "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+					stream.Write(head, 0, head.Length);
+					stream.Write(body, 0, body.Length);
+					stream.Flush();
+				} catch (Exception) {
+					// The client went away or spoke no http; nothing to answer.
 				}
+			}
+		}
+
+		// Reads the request line, the headers and a Content-Length body, and routes it.
+		private Reply Answer(Stream stream)
+		{
+			List<string> lines = new List<string>();
+			StringBuilder line = new StringBuilder();
+			for (int b = stream.ReadByte(); b >= 0; b = stream.ReadByte()) {
+				if (b != '\n') {
+					line.Append((char)b);
+					continue;
+				}
+				string text = line.ToString().TrimEnd('\r');
+				line.Clear();
+				if (text.Length == 0) {
+					break;
+				}
+				lines.Add(text);
+			}
+			string[] request = lines[0].Split(' ');
+			NameValueCollection headers = new NameValueCollection(StringComparer.OrdinalIgnoreCase);
+			for (int i = 1; i < lines.Count; i++) {
+				int colon = lines[i].IndexOf(':');
+				headers[lines[i].Substring(0, colon).Trim()] = lines[i].Substring(colon + 1).Trim();
+			}
+			byte[] body = new byte[int.Parse(headers["Content-Length"] ?? "0")];
+			for (int read = 0; read < body.Length; ) {
+				int n = stream.Read(body, read, body.Length - read);
+				if (n <= 0) {
+					throw new EndOfStreamException();
+				}
+				read += n;
+			}
+			Uri url = new Uri("http://" + HostAndPort + request[1]);
+			try {
 				lock (stateLock) {
-					reply = Route(context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.QueryString, context.Request.Headers["stoken"], body);
+					return Route(request[0], url.AbsolutePath, HttpUtility.ParseQueryString(url.Query), headers["stoken"], Encoding.UTF8.GetString(body));
 				}
 			} catch (Exception e) {
-				reply = Reply.Error(500, 0, e.Message);
-			}
-			try {
-				byte[] bytes = Encoding.UTF8.GetBytes(reply.Text);
-				context.Response.StatusCode = reply.Status;
-				context.Response.ContentType = reply.ContentType;
-				context.Response.ContentLength64 = bytes.Length;
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			} catch (Exception) {
-				// The client went away; nothing to answer.
+				return Reply.Error(500, 0, e.Message);
 			}
 		}
 
-		private Reply Route(string method, string path, System.Collections.Specialized.NameValueCollection query, string token, string body)
+		private Reply Route(string method, string path, NameValueCollection query, string token, string body)
 		{
 			// CDN paths (the same host serves them).
 			if (method == "GET" && path == "/ping.txt") {
 				return Reply.PlainText("pong");
+			}
+			if (method == "GET" && path.StartsWith("/client/", StringComparison.Ordinal)) {
+				byte[] file = cdn.File(path);
+				return file == null ? Reply.Error(404, 0, "No such file: " + path) : new Reply { Status = 200, Bytes = file, ContentType = "application/octet-stream" };
 			}
 			if (!path.StartsWith("/game/", StringComparison.Ordinal)) {
 				return Reply.Error(404, 0, "No such path: " + path);
@@ -200,6 +253,7 @@ namespace GameServerStandIn
 		{
 			public int Status;
 			public string Text;
+			public byte[] Bytes;
 			public string ContentType;
 
 			public static Reply Json(JsonObject data, long now)

@@ -140,7 +140,7 @@ namespace UnityEngine
 
 		public static int levelCount
 		{
-			get { return Scene.builders.Count; }
+			get { return Scene.BuildOrder().Count; }
 		}
 
 		public static bool isLoadingLevel

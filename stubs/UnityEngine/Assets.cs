@@ -1,4 +1,4 @@
-// UnityEngine stand-in: TextAsset, ScriptableObject and AssetBundle (a bundle is read as a zip archive of named entries; prefabs in it are blank placeholders).
+// UnityEngine stand-in: TextAsset, ScriptableObject and AssetBundle (a bundle is read as a zip archive of named entries: text assets, the project's prefabs by name, ScriptableObjects by class name).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,9 +89,13 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+		readonly Dictionary<string, string> kinds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+		string mainAssetName;
 
-		// Entries of a zip archive, keyed by file name with and without extension.
+		// Entries of a zip archive, keyed by file name with and without extension; the first entry is the main asset.
+		// A .prefab entry is the project's prefab of that name, an .asset entry the ScriptableObject class its text names,
+		// any other entry a text asset.
 		internal static AssetBundle FromBytes(byte[] data, string name)
 		{
 			AssetBundle bundle = new AssetBundle();
@@ -106,8 +110,11 @@ namespace UnityEngine
 						using (Stream s = entry.Open()) {
 							s.CopyTo(ms);
 						}
+						string bare = Path.GetFileNameWithoutExtension(entry.Name);
 						bundle.entries[entry.Name] = ms.ToArray();
-						bundle.entries[Path.GetFileNameWithoutExtension(entry.Name)] = ms.ToArray();
+						bundle.entries[bare] = ms.ToArray();
+						bundle.kinds[entry.Name] = bundle.kinds[bare] = Path.GetExtension(entry.Name).ToLowerInvariant();
+						bundle.mainAssetName = bundle.mainAssetName ?? bare;
 					}
 				}
 			} catch (InvalidDataException) {
@@ -118,7 +125,7 @@ namespace UnityEngine
 
 		public Object mainAsset
 		{
-			get { return null; }
+			get { return mainAssetName == null ? null : LoadAsset(mainAssetName); }
 		}
 
 		public bool Contains(string name)
@@ -147,11 +154,18 @@ namespace UnityEngine
 			if (loaded.TryGetValue(key, out o) && IsAlive(o)) {
 				return o;
 			}
-			if (type == typeof(TextAsset) || (type == typeof(Object) && data.Length > 0)) {
+			string kind = kinds[name];
+			if (kind == ".prefab" && type != typeof(TextAsset)) {
+				// The bundle's own copy of the prefab, so that unloading the bundle destroys only what it loaded.
+				GameObject prefab = Cloner.CloneAsset((GameObject)Resources.Load(Path.GetFileNameWithoutExtension(name)));
+				o = type == typeof(GameObject) || type == typeof(Object) ? prefab : prefab.GetComponent(type);
+			} else if (kind == ".asset" && type != typeof(TextAsset)) {
+				ScriptableObject asset = ScriptableObject.CreateInstance(Encoding.UTF8.GetString(data).Trim());
+				asset.name = Path.GetFileNameWithoutExtension(name);
+				o = type.IsInstanceOfType(asset) ? asset : null;
+			} else {
 				o = new TextAsset(data);
 				o.name = Path.GetFileNameWithoutExtension(name);
-			} else {
-				o = Resources.Placeholder(name, type == typeof(Object) ? typeof(GameObject) : type);
 			}
 			loaded[key] = o;
 			return o;

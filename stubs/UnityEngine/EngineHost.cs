@@ -1,7 +1,10 @@
-// UnityEngine stand-in: EngineHost, the stand-in's own frame loop entry points (Post, RegisterScene, Step, RunUntil, Reset, QueueTouch/QueueMouseButton/QueueKey) that the start and the tests drive.
+// UnityEngine stand-in: EngineHost, the stand-in's own frame loop entry points (Post, RegisterScene, Step, RunUntil, Reset, QueueTouch/QueueMouseButton/QueueKey, PauseApplication) and the device's trusted certificates, which the start and the tests drive.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 
 namespace UnityEngine
@@ -11,6 +14,7 @@ namespace UnityEngine
 		internal static readonly Stopwatch clock = Stopwatch.StartNew();
 		internal static float levelLoadTime;
 		static readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+		static readonly ConcurrentDictionary<string, X509Certificate2> trusted = new ConcurrentDictionary<string, X509Certificate2>();
 		static double lastFrameReal = -1;
 		static bool inStep;
 
@@ -25,7 +29,43 @@ namespace UnityEngine
 		// The builder creates a scene's root objects when Application.LoadLevel(Async) loads that name.
 		public static void RegisterScene(string name, Action build)
 		{
-			Scene.RegisterScene(name, build);
+			Scene.RegisterScene(name, build, -1);
+		}
+
+		// The same, at its index in the build's scene list (Application.LoadLevel(index), OnLevelWasLoaded(index)); scenes
+		// registered without one fill the free indices in the order they were registered.
+		public static void RegisterScene(string name, Action build, int buildIndex)
+		{
+			Scene.RegisterScene(name, build, buildIndex);
+		}
+
+		// The OS sending the app to the background (true) or bringing it back (false): OnApplicationPause to every live
+		// script of active objects, between frames.
+		public static void PauseApplication(bool paused)
+		{
+			if (inStep) {
+				throw new InvalidOperationException("EngineHost.PauseApplication called from inside a frame");
+			}
+			Lifecycle.Broadcast("OnApplicationPause", paused);
+		}
+
+		// The device trusts this certificate for this host ("host:port") beside the system's roots, as a certificate the
+		// user installed for that server would be.
+		public static void TrustCertificate(string hostAndPort, X509Certificate2 certificate)
+		{
+			trusted[hostAndPort] = certificate;
+		}
+
+		// The HTTP handler of the device's connections (WWW, BestHTTP): a server certificate passes when the system trusts
+		// it or when it is the one trusted for that host.
+		public static HttpMessageHandler HttpHandler()
+		{
+			return new HttpClientHandler {
+				ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => {
+					X509Certificate2 own;
+					return errors == SslPolicyErrors.None || (trusted.TryGetValue(request.RequestUri.Authority, out own) && own.Equals(certificate));
+				}
+			};
 		}
 
 		// Queues a finger for Input.touches: Began at the first position on the next frame, one position a frame

@@ -1,4 +1,4 @@
-// UnityEngine stand-in: WWW, a real HTTP GET (or file:// read) whose result is handed over on the frame loop.
+// UnityEngine stand-in: WWW, a real HTTP(S) GET over the device's connections (or a file:// read) whose result is handed over on the frame loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	public sealed class WWW : IDisposable
 	{
-		static readonly HttpClient client = new HttpClient();
+		static readonly HttpClient client = new HttpClient(EngineHost.HttpHandler());
 
 		readonly string urlValue;
 		bool done;

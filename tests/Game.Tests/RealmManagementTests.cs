@@ -155,15 +155,7 @@ public class RealmManagementTests : IDisposable
 	{
 		boot.Start();
 		// Build indices follow the game's scene list: FactionSelect is scene 6.
-		if (Application.levelCount < 7) {
-			if (Application.levelCount < 5) {
-				EngineHost.RegisterScene("BattleView", delegate { });
-			}
-			if (Application.levelCount < 6) {
-				EngineHost.RegisterScene("IntroMovieView", delegate { });
-			}
-			EngineHost.RegisterScene("FactionSelect", BuildFactionSelect);
-		}
+		EngineHost.RegisterScene("FactionSelect", BuildFactionSelect, 6);
 	}
 
 	// The faction screen: its controller and the three faction buttons.

@@ -9,7 +9,7 @@ namespace BestHTTP
 	public class HTTPRequest
 	{
 		// BestHTTP's default request timeout.
-		private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+		private static readonly HttpClient client = new HttpClient(UnityEngine.EngineHost.HttpHandler()) { Timeout = TimeSpan.FromSeconds(60) };
 
 		private readonly OnRequestFinishedDelegate callback;
 		private readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();

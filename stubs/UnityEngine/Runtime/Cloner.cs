@@ -51,6 +51,22 @@ namespace UnityEngine
 			return comp != null ? map[comp] : clone;
 		}
 
+		// A copy of a prefab that is itself a prefab (an asset in a bundle): never active, receives no messages.
+		internal static GameObject CloneAsset(GameObject prefab)
+		{
+			Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+			GameObject clone = CloneTree(prefab, map);
+			clone.isAsset = true;
+			Scene.Unregister(clone);
+			foreach (KeyValuePair<Object, Object> pair in map) {
+				Component src = pair.Key as Component;
+				if (src != null && !(src is Transform)) {
+					CopyFields(src, (Component)pair.Value, map);
+				}
+			}
+			return clone;
+		}
+
 		static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
 		{
 			GameObject dst = new GameObject(src.name);

@@ -1,0 +1,87 @@
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// The account part of the game's scenes: the intro movie, the restart scene, the realm HUD's settings, help and device
+	/// link panels, and the label styles the realm's texts name.
+	/// </summary>
+	public static partial class GameScenes
+	{
+		static partial void AccountScenes()
+		{
+			EngineHost.RegisterScene("IntroMovieView", BuildIntroMovieView, 5);
+			EngineHost.RegisterScene("GameRestartScene", BuildGameRestartScene, 9);
+		}
+
+		// The intro movie: its downloader fetches the bundled movie, which holds the view controller and the director.
+		private static void BuildIntroMovieView()
+		{
+			GameObject root = Inactive("IntroMovieDownloader");
+			root.AddComponent<IntroMovieDownloader>().IntroMoviePrefab = GamePrefabs.INTRO_MOVIE_PREFAB;
+			root.SetActive(true);
+		}
+
+		// After an error dialog: the black cover the restart keeps while its controller clears the game world and loads
+		// scene 0.
+		private static void BuildGameRestartScene()
+		{
+			GameObject cover = Inactive("RestartUIRoot");
+			Child(cover, "RestartUIBlackout").AddComponent<UITexture>().color = Color.black;
+			cover.SetActive(true);
+			Single<GameRestartSceneController>("GameRestartSceneController");
+		}
+
+		static partial void AccountRealmView(GameObject gameManager, RealmViewHUDManager hud)
+		{
+			AccountPanel(hud, RealmViewHUDManager.Panels.Settings, Prefab<SettingsDialog>());
+			AccountPanel(hud, RealmViewHUDManager.Panels.HelpPanel, Prefab<HelpDialog>());
+			AccountPanel(hud, RealmViewHUDManager.Panels.DeviceLinkDialog, Prefab<DeviceLinkDialog>());
+			LabelStyles(gameManager.GetComponentInChildren<LabelTextStyles>(true));
+		}
+
+		private static void AccountPanel(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, HUDPrefabItem prefab)
+		{
+			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
+			hud.childPrefabs.Add(prefab);
+		}
+
+		// A panel prefab of GamePrefabs, by its component's name.
+		private static T Prefab<T>() where T : Component
+		{
+			return ((GameObject)Resources.Load(typeof(T).Name)).GetComponent<T>();
+		}
+
+		/// <summary>
+		/// The colour and button styles that texts and buttons name: headings, body text, red, green and disabled text; green,
+		/// red and orange buttons.
+		/// </summary>
+		public static void LabelStyles(LabelTextStyles styles)
+		{
+			styles.UILabelColorStyles = new[] {
+				Colour("color.heading.yellow", new Color(1f, 0.84f, 0.2f)),
+				Colour("color.text.beige", new Color(0.96f, 0.87f, 0.7f)),
+				Colour("color.text.default", Color.white),
+				Colour("color.text.red", new Color(0.9f, 0.2f, 0.15f)),
+				Colour("color.text.green", new Color(0.35f, 0.85f, 0.25f)),
+				Colour("color.text.disabled", Color.grey)
+			};
+			styles.UIButtonStyles = new[] {
+				ButtonStyle("button.green", new Color(0.35f, 0.85f, 0.25f)),
+				ButtonStyle("button.red", new Color(0.9f, 0.2f, 0.15f)),
+				ButtonStyle("button.orange", new Color(1f, 0.6f, 0.1f))
+			};
+		}
+
+		private static ELNERO_UILabel.UILabelColorContainer Colour(string name, Color colour)
+		{
+			return new ELNERO_UILabel.UILabelColorContainer { name = name, fontColor = colour, outlineColor = Color.black, shadowColor = Color.black };
+		}
+
+		private static ELNERO_UIButton.UIButtonStyle ButtonStyle(string name, Color colour)
+		{
+			return new ELNERO_UIButton.UIButtonStyle { name = name, normalColor = colour, pressedColor = colour * 0.8f, disabledColor = Color.grey,
+				textColorStyle = "color.text.default", disabledTextColorStyle = "color.text.disabled" };
+		}
+	}
+}
