@@ -1,10 +1,13 @@
-// Game-server stand-in: the store the server runs (its goods and the day it runs for), spends and adds on the balances
+// Game-server stand-in: the store the server runs (the game's shipped goods and the day it runs for), spends and adds on the balances
 // the server keeps (/player/currency), the settlement of in-app purchases of its crystal packs (the receipt must name the
 // pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a day, one claim
-// a period, a missed period starting the cycle again), and the name and language an account's demographics update sends.
+// a period, a missed period starting the cycle again), the goods a purchase delivers (a package's pending fulfillment, a
+// building good's buildings in the realm's inventory) and the use of inventory items, and the name and language an
+// account's demographics update sends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -22,15 +25,20 @@ namespace GameServerStandIn
 		// Crystals a claim gives in each period of the cycle (the client's DailyBonus periods show these as minimums).
 		private static readonly int[] BonusRewards = { 1, 2, 3, 4, 5, 6, 7 };
 
-		// The store's goods in the client's VirtualGoodTemplate form; cash costs are in US cents.
-		private static readonly JsonArray StoreGoods = JsonNode.Parse("""
-			[
-			 {"id": "crystals_500", "name": "Pile of Crystals", "description": "500 crystals", "productId": "crystals_500",
-			  "type": "CRYSTAL", "shop": "CURRENCY", "shopOrder": 1, "cost": {"resource": "CASH", "cost": 499}, "attrs": {"amount": 500}},
-			 {"id": "shield_1d", "name": "Shield (1 day)", "description": "Protects your realm from attacks for a day",
-			  "type": "PROTECTION", "shop": "SPECIAL_OFFERS", "shopOrder": 1, "cost": {"resource": "CRYSTAL", "cost": 100}, "attrs": {"duration": 1}}
-			]
-			""").AsArray();
+		// The store's goods: the game's shipped virtual good templates (src/GameData/Templates/store.json) in the client's
+		// VirtualGoodTemplate form; cash costs are in US cents.
+		private static readonly JsonArray StoreGoods = ShippedGoods();
+
+		private static JsonArray ShippedGoods()
+		{
+			JsonArray goods = new JsonArray();
+			using (Stream stream = typeof(ServerState).Assembly.GetManifestResourceStream("store.json")) {
+				foreach (KeyValuePair<string, JsonNode> good in JsonNode.Parse(stream)["VIRTUALGOOD_TEMPLATES"].AsObject()) {
+					goods.Add(good.Value.DeepClone());
+				}
+			}
+			return goods;
+		}
 
 		private class BonusRecord
 		{
@@ -43,6 +51,8 @@ namespace GameServerStandIn
 		// Per player id: the language the account last reported.
 		private readonly Dictionary<string, string> playerLanguages = new Dictionary<string, string>();
 		private readonly HashSet<string> settledOrders = new HashSet<string>();
+		// Per realm id: the realm's inventory in RealmInventoryItem's form ({t, q, a: {tid, lvl}}).
+		private readonly Dictionary<string, JsonArray> realmInventories = new Dictionary<string, JsonArray>();
 
 		/// <summary>
 		/// The store the server runs now, as /player/secdata and /player/stores/latest carry it: its goods, and a schedule
@@ -115,7 +125,85 @@ namespace GameServerStandIn
 			if (currency == "CRYSTAL") {
 				answer["totalSpent"] = spend ? amount : 0;
 			}
+			JsonObject good = spend ? StoreGood((string)call.Body["ic"]) : null;
+			string realmId = (string)call.Body["rId"];
+			if (good != null && realmId != null && call.Player.RealmIds.Contains(realmId)) {
+				Deliver(good, realmId, call.Now, answer);
+			}
 			return answer;
+		}
+
+		/// <summary>
+		/// What the server gives for a good bought in a realm: a package's contents wait as a pending fulfillment of that
+		/// realm (the client places them from the shop); a building good's buildings go to the realm's inventory.
+		/// </summary>
+		private void Deliver(JsonObject good, string realmId, long now, JsonObject answer)
+		{
+			string type = (string)good["type"];
+			if (type == "PACKAGE") {
+				answer["pendingFulfillment"] = new JsonObject { ["id"] = Guid.NewGuid().ToString("N"), ["r"] = realmId, ["ts"] = now, ["vg"] = good.DeepClone() };
+			} else if (type == "BUILDING") {
+				JsonNode attrs = good["attrs"];
+				string templateId = (string)attrs[(string)realms[realmId]["faction"]];
+				int level = attrs["level"] != null ? (int)attrs["level"] : 1;
+				JsonObject item = InventoryItem(realmId, templateId, level);
+				if (item == null) {
+					item = new JsonObject { ["t"] = "BUILDING", ["q"] = 0, ["a"] = new JsonObject { ["tid"] = templateId, ["lvl"] = level } };
+					Inventory(realmId).Add(item);
+				}
+				item["q"] = (int)item["q"] + (int)attrs["num"];
+			}
+		}
+
+		private JsonArray Inventory(string realmId)
+		{
+			JsonArray items;
+			if (!realmInventories.TryGetValue(realmId, out items)) {
+				items = new JsonArray();
+				realmInventories[realmId] = items;
+			}
+			return items;
+		}
+
+		// The realm's inventory entry of a building at a level, or null.
+		private JsonObject InventoryItem(string realmId, string templateId, int level)
+		{
+			foreach (JsonNode item in Inventory(realmId)) {
+				if ((string)item["a"]["tid"] == templateId && (int)item["a"]["lvl"] == level) {
+					return item.AsObject();
+				}
+			}
+			return null;
+		}
+
+		/// <summary>The realm's inventory as /player/secdata carries it under "inventory" (empty without a realm).</summary>
+		public JsonArray RealmInventory(string realmId)
+		{
+			return realmId == null ? new JsonArray() : (JsonArray)Inventory(realmId).DeepClone();
+		}
+
+		/// <summary>
+		/// POST /realm/inventory/{realmId}/use {item: {t, q, a: {tid, lvl}}, qty}: the realm's item is used up by qty;
+		/// the answer is the inventory left.
+		/// </summary>
+		[Endpoint("POST", "/realm/inventory/*")]
+		private JsonObject UseInventoryItem(EndpointCall call)
+		{
+			string[] parts = call.Path.Split('/');
+			string realmId = parts.Length == 5 && parts[4] == "use" ? parts[3] : null;
+			JsonNode asked = call.Body["item"]?["a"];
+			int qty = call.Body["qty"] != null ? (int)call.Body["qty"] : 1;
+			JsonObject item = realmId != null && call.Player.RealmIds.Contains(realmId) && asked != null
+				? InventoryItem(realmId, (string)asked["tid"], asked["lvl"] != null ? (int)asked["lvl"] : 1) : null;
+			if (item == null || qty < 1 || (int)item["q"] < qty) {
+				call.Failure = "The realm holds no " + qty + " of that item";
+				return null;
+			}
+			item["q"] = (int)item["q"] - qty;
+			if ((int)item["q"] == 0) {
+				Inventory(realmId).Remove(item);
+			}
+			return new JsonObject { ["inventory"] = RealmInventory(realmId) };
 		}
 
 		/// <summary>

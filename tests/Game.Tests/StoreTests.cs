@@ -1,32 +1,29 @@
-using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using GameData;
 using GameServerStandIn;
 using GameStart;
 using UnityEngine;
 using Xunit;
 
-// The shop and account jobs through the game's own classes after a boot against the game-server stand-in: buying a
-// store good with crystals (VirtualGoodTemplate, as a shop card's click starts it), a crystal pack through in-app
-// purchase (IAPManager; billing answers unpaid unless the test completes the purchase), the daily bonus claim
-// (DailyBonusManager) and the language choice (LanguageManager).
+// The shop jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
+// (the shipped goods the stand-in's store lists), buying with crystals and the shield refusal, a crystal pack through
+// in-app purchase (billing answers unpaid unless the test completes the purchase), the inventory, the daily bonus at the
+// summon gate, achievements, and the language choice.
 public class StoreTests : System.IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 	private readonly PlayerRecord player;
-	private DialogManager dialogs;
+	private readonly RealmViewHUDManager hud;
 
 	public StoreTests()
 	{
 		TestGame.Start(boot);
-		Assert.True(EngineHost.RunUntil(() => Singleton<BaseBuildingManager>.Exists()
-			&& Object.FindObjectsOfType<LoadStep>().Any(step => step.StepName() == "IAPSetupStep" && step.Status == StepStatus.COMPLETE), 90f));
+		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
-		BuildSceneDialogs();
-		LoadSecondaryData();
+		hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		// The daily bonus manager holds the HUD's transitions while the realm comes into view.
+		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 5f));
 	}
 
 	public void Dispose()
@@ -34,132 +31,119 @@ public class StoreTests : System.IDisposable
 		boot.Dispose();
 	}
 
-	// The realm scene's dialog manager with its dialog prefab, as the scene holds it.
-	private void BuildSceneDialogs()
-	{
-		GameObject root = new GameObject("DialogManager");
-		root.SetActive(false);
-		dialogs = root.AddComponent<DialogManager>();
-		GameObject plane = new GameObject("BackPlane");
-		plane.transform.parent = root.transform;
-		dialogs.backPlane = plane.AddComponent<UISprite>();
-		plane.AddComponent<BoxCollider>();
-		GameObject prefab = new GameObject("PopUpDialog");
-		prefab.transform.parent = root.transform;
-		prefab.SetActive(false);
-		dialogs.dialogPrefab = prefab.AddComponent<PopUpDialogBox>();
-		dialogs.dialogPrefab.activateOnShow = true;
-		dialogs.dialogPrefab.deactivateOnHide = true;
-		dialogs.dialogPrefab.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
-		dialogs.dialogPrefab.titleLabel.transform.parent = prefab.transform;
-		root.SetActive(true);
-	}
-
-	// What /player/secdata carries for the store and the daily bonus, handed to the game the way its secondary-data step
-	// and IAP setup step take them (the stand-in's secdata reply does not carry them yet).
-	private void LoadSecondaryData()
-	{
-		ResourceManager.Instance.LoadStoreDefinition(new StoreDefinition(Dict(boot.Server.State.RunningStore(ServerState.NowMs()))));
-		DailyBonusManager.Instance.UpdateBonusClaimData(new BonusClaimData(Dict(boot.Server.State.DailyBonus(player, ServerState.NowMs()))));
-		IAPManager.Instance.Init();
-		Assert.True(EngineHost.RunUntil(IAPManager.Instance.IsPurchaseProductsLoaded, 5f));
-	}
-
-	private static Dictionary<string, object> Dict(JsonObject json)
-	{
-		return MiniJSON.Json.Deserialize(json.ToJsonString()) as Dictionary<string, object>;
-	}
-
-	private static VirtualGoodTemplate Good(string id)
-	{
-		return (VirtualGoodTemplate)ResourceManager.Instance.ShopDatabase.GetItems().First(item => item.Id == id);
-	}
-
 	private int ClientCrystals()
 	{
 		return PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
 	}
 
-	/// <summary>
-	/// A shop card's buy: InitiatePurchase on the realm's building manager, the confirmation answered with its first
-	/// button, and whatever the store gives in the frames after (completeStore may finish a billing purchase).
-	/// </summary>
-	private bool Buy(VirtualGoodTemplate good, System.Func<bool> completeStore = null)
+	// The shop hub's button of a section.
+	private GUIStoreTarget Section(Shop shop)
 	{
-		bool? result = null;
-		BaseBuildingManager owner = Singleton<BaseBuildingManager>.Instance;
-		owner.StartCoroutine(BuyRoutine(owner, good, value => result = value));
-		Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
-		dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
-		bool completed = completeStore == null;
-		Assert.True(EngineHost.RunUntil(() => (completed = completed || completeStore()) && result != null, 10f));
-		return result.Value;
+		return hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>(true).First(target => target.shop == shop);
 	}
 
-	private static IEnumerator BuyRoutine(MonoBehaviour owner, VirtualGoodTemplate good, System.Action<bool> done)
+	// The realm HUD's shop sections and the shop each shows.
+	private static readonly Dictionary<RealmViewHUDManager.Panels, Shop> Sections = new Dictionary<RealmViewHUDManager.Panels, Shop> {
+		{ RealmViewHUDManager.Panels.Shop_Currency, Shop.CURRENCY }, { RealmViewHUDManager.Panels.Shop_Workers, Shop.RESOURCES },
+		{ RealmViewHUDManager.Panels.Shop_Army, Shop.PRODUCTIVITY }, { RealmViewHUDManager.Panels.Shop_Defense, Shop.DEFENCES },
+		{ RealmViewHUDManager.Panels.Shop_Protection, Shop.SUMMON_GATES }, { RealmViewHUDManager.Panels.Shop_Decorations, Shop.SPECIAL_OFFERS },
+		{ RealmViewHUDManager.Panels.Shop_Gamepacks, Shop.PACKAGES }, { RealmViewHUDManager.Panels.Shop_Halfling, Shop.HALFLING }
+	};
+
+	// The cards the section panel shows now, in order.
+	private List<GUIStoreItem> Cards()
 	{
-		Coroutine<bool> purchase = owner.StartCoroutine<bool>(good.InitiatePurchase());
-		yield return purchase.coroutine;
-		done(purchase.Value);
+		return hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
+	}
+
+	// Opens the shop section and taps its card of the good.
+	private GUIStoreItem Open(RealmViewHUDManager.Panels section, string id)
+	{
+		EngineHost.RunUntil(() => !hud.isTransitionInProgress, 2f);
+		Assert.True(hud.Transition(section, RealmViewHUDManager.PanelActions.Show));
+		EngineHost.Step();
+		return Cards().First(card => card.ItemTemplate.Id == id);
+	}
+
+	// Taps the good's card in its section, answers the confirmation with its first button (buy) and runs until the
+	// card's purchase is over.
+	private void Buy(RealmViewHUDManager.Panels section, string id)
+	{
+		UICamera.Click(Open(section, id).gameObject);
+		Confirm();
+	}
+
+	private void Confirm()
+	{
+		DialogManager dialogs = Singleton<DialogManager>.Instance;
+		Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
+		dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
+		EngineHost.RunUntil(() => false, 3f);
 	}
 
 	[Fact]
-	public void ShieldBoughtWithCrystalsIsChargedByTheServerAndCanNotBeBoughtAgainWhileItLasts()
+	public void EveryShopSectionOpensTheCardsOfTheGoodsAndBuildingsItSells()
 	{
-		VirtualGoodTemplate shield = Good("shield_1d");
+		Faction faction = PlayerDataManager.Instance.GetActiveRealm().faction;
+		foreach (KeyValuePair<RealmViewHUDManager.Panels, Shop> section in Sections) {
+			Assert.True(hud.Transition(section.Key, RealmViewHUDManager.PanelActions.Show));
+			EngineHost.Step();
+
+			Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(section.Key));
+			Assert.Equal(ResourceManager.Instance.ShopDatabase.GetItems(section.Value, faction).Select(item => item.Id), Cards().Select(card => card.ItemTemplate.Id));
+			hud.Transition(section.Key, RealmViewHUDManager.PanelActions.Hide);
+			EngineHost.RunUntil(() => !hud.isTransitionInProgress, 2f);
+		}
+		// The shipped goods are what the stand-in's store sells, each in its section.
+		Assert.Equal(new[] { "crystals_500", "crystals_1200", "gold_fill_50" }, ResourceManager.Instance.ShopDatabase.GetItems(Shop.CURRENCY).Select(item => item.Id));
+		Assert.Equal(new[] { "shield_2d", "shield_7d", "shield_1d_gold" }, ResourceManager.Instance.ShopDatabase.GetItems(Shop.SUMMON_GATES).Select(item => item.Id));
+		Assert.Contains(ResourceManager.Instance.ShopDatabase.GetItems(Shop.PACKAGES), item => item.Id == "worker_pack");
+		Assert.Contains(ResourceManager.Instance.ShopDatabase.GetItems(Shop.SPECIAL_OFFERS), item => item.Id == "banner_pack");
+	}
+
+	[Fact]
+	public void ShieldBoughtWithCrystalsIsChargedByTheServerAndAnotherIsRefusedWhileItRuns()
+	{
 		int before = player.Currency["CRYSTAL"];
 
-		Assert.True(Buy(shield));
+		Buy(RealmViewHUDManager.Panels.Shop_Protection, "shield_2d");
 
 		Assert.Equal(before - 100, player.Currency["CRYSTAL"]);
 		Assert.Equal(player.Currency["CRYSTAL"], ClientCrystals());
-		Assert.InRange(PlayerDataManager.Instance.GetActiveRealm().data.shieldExpiry, System.DateTime.UtcNow.AddHours(23), System.DateTime.UtcNow.AddDays(1));
-		Assert.False(shield.ShouldEnable());
+		Assert.InRange(PlayerDataManager.Instance.GetActiveRealm().data.shieldExpiry, System.DateTime.UtcNow.AddDays(2).AddHours(-1), System.DateTime.UtcNow.AddDays(2));
+		// The other shields' cards are disabled with the reason, and a tap on one buys nothing.
+		GUIStoreItem week = Open(RealmViewHUDManager.Panels.Shop_Protection, "shield_7d");
+		Assert.True(week.IsDisabled);
+		Assert.Equal(Localization.Get("shop.shield_active"), week.disabledReasonLabel.text);
+		UICamera.Click(week.gameObject);
+		EngineHost.RunUntil(() => false, 1f);
+		Assert.Empty(Singleton<DialogManager>.Instance.GetComponentsInChildren<PopUpDialogBox>());
+		Assert.Equal(before - 100, player.Currency["CRYSTAL"]);
 	}
 
 	[Fact]
-	public void CrystalPackPurchaseIsRefusedUnpaidAndGrantsNothing()
+	public void CrystalPackIsRefusedUnpaidByBillingAndOnlyACompletedPurchaseIsSettledOnce()
 	{
 		int before = ClientCrystals();
 
-		Assert.False(Buy(Good("crystals_500")));
-
+		Buy(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500");
 		Assert.Equal(before, ClientCrystals());
 		Assert.Equal(before, player.Currency["CRYSTAL"]);
-	}
 
-	[Fact]
-	public void CompletedCrystalPackPurchaseIsSettledOnceByTheServer()
-	{
-		VirtualGoodTemplate pack = Good("crystals_500");
-		int before = ClientCrystals();
-
-		Assert.True(Buy(pack, () => GoogleIAB.completePendingPurchaseForTest("order-1")));
-		// The same store order again: the server's validation refuses it, so nothing more is granted.
-		Assert.False(Buy(pack, () => GoogleIAB.completePendingPurchaseForTest("order-1")));
-
+		// The test's own call completes the store's purchase; the same order again is refused by the server.
+		for (int i = 0; i < 2; i++) {
+			UICamera.Click(Open(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500").gameObject);
+			DialogManager dialogs = Singleton<DialogManager>.Instance;
+			Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
+			dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
+			Assert.True(EngineHost.RunUntil(() => GoogleIAB.completePendingPurchaseForTest("order-1"), 5f));
+			EngineHost.RunUntil(() => false, 3f);
+		}
 		Assert.Equal(before + 500, player.Currency["CRYSTAL"]);
 		Assert.Equal(before + 500, ClientCrystals());
 		Assert.Equal(1, PlayerDataManager.Instance.GetAccount().stats.GetInt("IPC"));
 	}
 
-	[Fact]
-	public void DailyBonusIsClaimedOnceAPeriod()
-	{
-		int before = player.Currency["CRYSTAL"];
-		Assert.False(DailyBonusManager.Instance.HasClaimed());
-
-		DailyBonusManager.Instance.ClaimDailyBonus();
-		Assert.True(EngineHost.RunUntil(DailyBonusManager.Instance.HasClaimed, 5f));
-		using (BonusClaimRequest again = new BonusClaimRequest()) {
-			again.SendToServer();
-			Assert.True(EngineHost.RunUntil(() => again.IsComplete, 5f));
-			Assert.Equal(GameServer.Errors.ALREADY_CLAIMED_BONUS, again.error.errorCode);
-		}
-
-		Assert.Equal(before + 1, player.Currency["CRYSTAL"]);
-		Assert.InRange(DailyBonusManager.Instance.GetNextClaimTimeTicks(), System.DateTime.UtcNow.AddHours(23).Ticks, System.DateTime.UtcNow.AddDays(1).Ticks);
-	}
 	[Fact]
 	public void LanguageChoiceIsKeptOnTheDeviceAndInTheAccountAndOnlyShippedLanguagesAreTaken()
 	{
