@@ -1,9 +1,9 @@
-// Game-server stand-in: the store the server runs (the game's shipped goods and the day it runs for), spends and adds on the balances
-// the server keeps (/player/currency), the settlement of in-app purchases of its crystal packs (the receipt must name the
-// pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a day, one claim
-// a period, a missed period starting the cycle again), the goods a purchase delivers (a package's pending fulfillment, a
-// building good's buildings in the realm's inventory) and the use of inventory items, and the name and language an
-// account's demographics update sends.
+// Game-server stand-in: the store the server runs (the game's shipped goods and the day it runs for), spends and adds on
+// the balances the server keeps (/player/currency), the settlement of in-app purchases of its crystal packs (the receipt
+// must name the pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a
+// day, one claim a period, a missed period starting the cycle again), the goods a purchase delivers (a package's pending
+// fulfillment, a building good's buildings in the realm's inventory) and the use of inventory items, and the name and
+// language an account's demographics update sends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
