@@ -38,12 +38,19 @@ public class GUIPaginator : ELNERO_MonoBehaviour
 	private int lastPage = 1;
 	private bool showLastPage = true;
 
+	/// <summary>
+	/// Setting it back to the first page restarts the paging as the first button does (PageChanged), so the owner
+	/// fetches that page again.
+	/// </summary>
 	public int CurrentPage
 	{
 		get { return currentPage; }
 		set {
 			currentPage = Mathf.Max(1, value);
 			Refresh();
+			if (currentPage == 1 && PageChanged != null) {
+				PageChanged(this, new PaginatorEventArgs(PaginatorEventArgs.PageButton.FIRST));
+			}
 		}
 	}
 

@@ -164,7 +164,6 @@ namespace GameStart
 			root.SetActive(true);
 
 			BuildDialogManager();
-			Single<ChatController>("ChatController").room = ChatController.GLOBAL_ROOM;
 		}
 
 		/// <summary>
@@ -219,12 +218,12 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The realm HUD under GameManager with the panels the world map opens: the map itself and the battlegrounds
+		/// The realm HUD under the GUI manager (the UI root) with the panels the world map opens: the map itself and the battlegrounds
 		/// pick-realm, voting and battle dialogs.
 		/// </summary>
 		private static RealmViewHUDManager BuildRealmHud(GameObject gameManager)
 		{
-			GameObject root = Child(gameManager, "RealmViewHUD");
+			GameObject root = Child(gameManager.transform.Find("GUIManager").gameObject, "RealmViewHUD");
 			root.SetActive(false);
 			RealmViewHUDManager hud = root.AddComponent<RealmViewHUDManager>();
 			Panel(hud, RealmViewHUDManager.Panels.WorldMap, typeof(WorldMapHUDManager));

@@ -48,7 +48,7 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// GET /player/secdata-lite?realmId=: what the client reloads for the realm it switched to (all keys optional):
-		/// the guild that realm belongs to.
+		/// the tournaments and the guild that realm belongs to.
 		/// </summary>
 		[Endpoint("GET", "/player/secdata-lite")]
 		private JsonObject SecondaryDataLite(EndpointCall call)
@@ -59,7 +59,7 @@ namespace GameServerStandIn
 				call.FailureCode = 120;
 				return null;
 			}
-			JsonObject answer = new JsonObject();
+			JsonObject answer = new JsonObject { ["tournaments"] = TournamentsOf(realmId, call.Now) };
 			Guild guild = GuildOfRealm(realmId);
 			if (guild != null) {
 				answer["guild"] = GuildJson(guild, true);

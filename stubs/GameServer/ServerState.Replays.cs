@@ -48,7 +48,7 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// POST /pvp/end: phase 1 (BATTLE_ENDED) keeps the replay and results of the battle and files the battle report
-		/// for both sides; a later phase (heal and taunt) only needs the battle to be on record.
+		/// for both sides; a later phase (heal and taunt) leaves the attacker's taunt in the defender's realm.
 		/// </summary>
 		[Endpoint("POST", "/pvp/end")]
 		private JsonObject EndPvpBattle(EndpointCall call)
@@ -60,6 +60,7 @@ namespace GameServerStandIn
 				return Fail(call, 404, 0, "No such battle");
 			}
 			if (Number(body["phase"], 0) != PHASE_BATTLE_ENDED) {
+				LeaveTaunt(battle.DefendRealmId, body["taunt"] as JsonObject);
 				return new JsonObject();
 			}
 			JsonObject attacker = body["attacker"] as JsonObject ?? new JsonObject();

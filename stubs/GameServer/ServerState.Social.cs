@@ -1,6 +1,7 @@
-// Game-server stand-in: the social side — guilds (members, roles, join requests, invites, block lists), chat rooms,
-// each player's inbox (battle reports, system and player messages, realm rewards) and the PvP and battlegrounds
-// leaderboards ranked from the stored realms.
+// Game-server stand-in: the social side — guilds (members, roles, join requests, invites, block lists, bank, the units
+// members give to each other's guild halls), chat rooms, each player's inbox (battle reports, system and player
+// messages, realm rewards), the PvP, battlegrounds, friends and weekly tournament leaderboards ranked from the stored
+// realms and battle reports, and the taunts attackers leave in the realms they beat.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -40,6 +41,7 @@ namespace GameServerStandIn
 			public int MinScore;
 			public long Created;
 			public string Room;
+			public readonly Dictionary<string, long> Bank = new Dictionary<string, long>();
 			public readonly List<GuildMember> Members = new List<GuildMember>();
 			public readonly List<string> BlockList = new List<string>();
 			// Join requests and invites waiting for an answer: id → (playerId, realmId).
@@ -53,6 +55,9 @@ namespace GameServerStandIn
 			public string PlayerId;
 			public string Role;
 			public long Join;
+			// Units given to other members' guild halls, and received from them.
+			public int Donated;
+			public int Received;
 		}
 
 		private class InboxItem
@@ -176,18 +181,27 @@ namespace GameServerStandIn
 				players.TryGetValue(member.PlayerId, out owner);
 				int score = RealmScore(member.RealmId);
 				highest = Math.Max(highest, score);
-				members.Add(new JsonObject {
+				JsonObject entry = new JsonObject {
 					["rId"] = member.RealmId,
 					["pId"] = member.PlayerId,
 					["name"] = owner != null ? owner.Name : string.Empty,
 					["join"] = member.Join,
 					["role"] = member.Role,
-					["stats"] = new JsonObject { ["score"] = score, ["lvl"] = realm != null ? Number(realm["level"], 1) : 1 }
-				});
+					["stats"] = new JsonObject { ["score"] = score, ["lvl"] = realm != null ? Number(realm["level"], 1) : 1,
+						["tuc"] = member.Donated, ["tur"] = member.Received }
+				};
+				if (realm != null && realm["ghd"] != null) {
+					entry["ghd"] = realm["ghd"].DeepClone();
+				}
+				members.Add(entry);
 			}
 			JsonArray blockList = new JsonArray();
 			foreach (string blocked in guild.BlockList) {
 				blockList.Add(blocked);
+			}
+			JsonObject bank = new JsonObject();
+			foreach (KeyValuePair<string, long> balance in guild.Bank) {
+				bank[balance.Key] = balance.Value;
 			}
 			JsonObject data = new JsonObject {
 				["id"] = guild.Id,
@@ -206,7 +220,8 @@ namespace GameServerStandIn
 					["score"] = GuildScore(guild),
 					["hrp"] = highest,
 					["createdt"] = guild.Created
-				}
+				},
+				["bank"] = bank
 			};
 			if (withMembers) {
 				data["members"] = members;
@@ -552,6 +567,124 @@ namespace GameServerStandIn
 				}
 			}
 			return new JsonObject();
+		}
+
+		/// <summary>POST /guild/bank/donate {guildId, amount, currency}: a member pays into the guild's bank from their own balance.</summary>
+		[Endpoint("POST", "/guild/bank/donate")]
+		private JsonObject DonateToGuildBank(EndpointCall call)
+		{
+			Guild guild;
+			GuildMember member;
+			if (!FindMembership(call, Text(call.Body["guildId"]), out guild, out member)) {
+				return null;
+			}
+			string currency = Text(call.Body["currency"]) ?? string.Empty;
+			long amount = Long(call.Body["amount"]);
+			int balance;
+			if (amount <= 0 || !call.Player.Currency.TryGetValue(currency, out balance) || balance < amount) {
+				return Fail(call, 400, 0, "Not enough " + currency + " to donate " + amount);
+			}
+			call.Player.Currency[currency] = balance - (int)amount;
+			long banked;
+			guild.Bank.TryGetValue(currency, out banked);
+			guild.Bank[currency] = banked + amount;
+			return new JsonObject { ["currency"] = currency, ["balance"] = balance - amount };
+		}
+
+		/// <summary>
+		/// POST /guild/units/contribute {guildId, targetRealmId, units}: a member's units move into another member's guild
+		/// hall; the answer is that hall.
+		/// </summary>
+		[Endpoint("POST", "/guild/units/contribute")]
+		private JsonObject ContributeGuildUnits(EndpointCall call)
+		{
+			Guild guild;
+			GuildMember member;
+			if (!FindMembership(call, Text(call.Body["guildId"]), out guild, out member)) {
+				return null;
+			}
+			string targetId = Text(call.Body["targetRealmId"]);
+			GuildMember target = guild.Members.Find(m => m.RealmId == targetId);
+			JsonObject realm;
+			if (target == null || target == member || !realms.TryGetValue(targetId, out realm) || !(realm["ghd"] is JsonObject)) {
+				return Fail(call, 404, GUILD_NOT_FOUND, "No guild hall of another member: " + targetId);
+			}
+			int given = ChangeGuildHallUnits(realm["ghd"].AsObject(), call.Body["units"] as JsonArray, 1);
+			member.Donated += given;
+			target.Received += given;
+			return new JsonObject { ["realmId"] = targetId, ["guildHall"] = realm["ghd"].DeepClone() };
+		}
+
+		/// <summary>POST /guild/units/remove {guildId, units}: the member sends units away from their own guild hall.</summary>
+		[Endpoint("POST", "/guild/units/remove")]
+		private JsonObject RemoveGuildUnits(EndpointCall call)
+		{
+			Guild guild;
+			GuildMember member;
+			if (!FindMembership(call, Text(call.Body["guildId"]), out guild, out member)) {
+				return null;
+			}
+			JsonObject realm;
+			if (!realms.TryGetValue(member.RealmId, out realm) || !(realm["ghd"] is JsonObject)) {
+				return Fail(call, 404, GUILD_NO_GUILD_HALL, "The realm has no guild hall");
+			}
+			ChangeGuildHallUnits(realm["ghd"].AsObject(), call.Body["units"] as JsonArray, -1);
+			return new JsonObject { ["realmId"] = member.RealmId, ["guildHall"] = realm["ghd"].DeepClone() };
+		}
+
+		/// <summary>
+		/// Adds (sign 1) or takes away (sign -1) the posted units ({templateId, quantity, level}) in a guild hall's
+		/// "templateId.level:count" list; the number of units moved.
+		/// </summary>
+		private static int ChangeGuildHallUnits(JsonObject hall, JsonArray units, int sign)
+		{
+			Dictionary<string, int> counts = new Dictionary<string, int>();
+			foreach (JsonNode entry in hall["u"] as JsonArray ?? new JsonArray()) {
+				string[] parts = Text(entry).Split(':');
+				counts[parts[0]] = int.Parse(parts[1]);
+			}
+			int moved = 0;
+			foreach (JsonNode unit in units ?? new JsonArray()) {
+				string key = Text(unit["templateId"]) + "." + Number(unit["level"], 1);
+				int count;
+				counts.TryGetValue(key, out count);
+				int change = sign > 0 ? Number(unit["quantity"], 0) : -Math.Min(count, Number(unit["quantity"], 0));
+				counts[key] = count + change;
+				moved += Math.Abs(change);
+			}
+			JsonArray list = new JsonArray();
+			foreach (KeyValuePair<string, int> count in counts) {
+				if (count.Value > 0) {
+					list.Add(count.Key + ":" + count.Value);
+				}
+			}
+			hall["u"] = list;
+			return moved;
+		}
+
+		/// <summary>
+		/// The guild hall of a realm the client posts to /realm/update is the server's ("ghd": level and the units members
+		/// gave): kept from the stored realm, made when the client reports a guild hall level ("ghu") for the first
+		/// time, and raised to the level reported.
+		/// </summary>
+		public JsonObject WithGuildHall(JsonObject posted, JsonNode levelUpdate)
+		{
+			JsonObject stored;
+			if (posted == null || !realms.TryGetValue(Text(posted["id"]) ?? string.Empty, out stored)) {
+				return posted;
+			}
+			JsonObject hall = stored["ghd"]?.DeepClone() as JsonObject;
+			int level = Number(levelUpdate, 0);
+			if (hall == null && level > 0) {
+				hall = new JsonObject { ["u"] = new JsonArray() };
+			}
+			if (hall != null) {
+				hall["l"] = Math.Max(level, Number(hall["l"], 1));
+				posted["ghd"] = hall;
+			} else {
+				posted.Remove("ghd");
+			}
+			return posted;
 		}
 
 		private bool FindMembership(EndpointCall call, string guildId, out Guild guild, out GuildMember member)
@@ -952,6 +1085,201 @@ namespace GameServerStandIn
 				return byStars != 0 ? byStars : b["bgp"].GetValue<int>().CompareTo(a["bgp"].GetValue<int>());
 			});
 			return LeaderboardPage(ranked, ownRealmId, call);
+		}
+
+		/// <summary>
+		/// GET /leaderboard//friends: the player's friends' realms by score, with their own; the stand-in knows no friends
+		/// (no social network signs in), so the player's realms.
+		/// </summary>
+		[Endpoint("GET", "/leaderboard//friends")]
+		private JsonObject FriendsLeaderboard(EndpointCall call)
+		{
+			List<JsonObject> ranked = new List<JsonObject>();
+			foreach (KeyValuePair<string, JsonObject> realm in realms) {
+				if (call.Player.RealmIds.Contains(realm.Key)) {
+					ranked.Add(LeaderboardEntry(realm.Key, realm.Value, call.Now));
+				}
+			}
+			ranked.Sort((a, b) => b["score"].GetValue<int>().CompareTo(a["score"].GetValue<int>()));
+			return LeaderboardPage(ranked, call.Player.ActiveRealm, call);
+		}
+
+		// ---------------------------------------------------------------------------------------------------------
+		// Weekly tournaments: each runs from Monday 00:00 UTC for a week, entries closing a day before the end. Every realm
+		// takes part; its standing counts the stars of its PvP battles that week, read from the battle reports filed for
+		// it: the stars it won attacking ("was") and the stars it kept defending ("wds").
+
+		private const long WEEK_MS = 7L * 24 * 3600 * 1000;
+		private const long TOURNAMENT_CUTOFF_MS = 24L * 3600 * 1000;
+		// 1970-01-05, the first Monday of the Unix epoch.
+		private const long FIRST_MONDAY_MS = 4L * 24 * 3600 * 1000;
+
+		private static long WeekStart(long now)
+		{
+			return now - (now - FIRST_MONDAY_MS) % WEEK_MS;
+		}
+
+		private static string TournamentId(long weekStart)
+		{
+			return "weekly-" + DateTimeOffset.FromUnixTimeMilliseconds(weekStart).ToString("yyyy-MM-dd");
+		}
+
+		/// <summary>A week's tournament (TournamentInstance's keys): times, scoring by stars and the prizes by rank.</summary>
+		private static JsonObject TournamentJson(long weekStart, long now)
+		{
+			JsonArray tiers = new JsonArray();
+			foreach (string[] tier in new[] { new[] { "1", "500" }, new[] { "2-3", "250" }, new[] { "4-10", "100" } }) {
+				tiers.Add(new JsonObject { ["p"] = tier[0], ["r"] = new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = int.Parse(tier[1]) } } });
+			}
+			return new JsonObject {
+				["id"] = TournamentId(weekStart),
+				["t"] = "WEEKLY",
+				["s"] = now >= weekStart + WEEK_MS ? "COMPLETE" : "ACTIVE",
+				["start"] = weekStart,
+				["cut"] = weekStart + WEEK_MS - TOURNAMENT_CUTOFF_MS,
+				["end"] = weekStart + WEEK_MS,
+				["v"] = "1",
+				["enabled"] = true,
+				["rR"] = new JsonObject { ["t"] = tiers },
+				["sR"] = new JsonObject { ["scoreType"] = "STARS", ["triggers"] = new JsonArray { "PVP_BATTLES" } }
+			};
+		}
+
+		/// <summary>A realm's week from its battle reports: attack stars, defence stars kept, wins and losses.</summary>
+		private int[] TournamentStanding(string realmId, long weekStart)
+		{
+			int[] standing = new int[4];
+			foreach (Dictionary<string, List<InboxItem>> inbox in inboxes.Values) {
+				List<InboxItem> reports;
+				if (!inbox.TryGetValue("battles", out reports)) {
+					continue;
+				}
+				foreach (InboxItem report in reports) {
+					JsonObject data = report.Data;
+					long time = Long(data["time"]);
+					if (Text(data["prid"]) != realmId || time < weekStart || time >= weekStart + WEEK_MS) {
+						continue;
+					}
+					int stars = Number(data["stars"], 0);
+					bool attack = Text(data["type"]) == "ATT";
+					standing[attack ? 0 : 1] += attack ? stars : 3 - stars;
+					standing[(attack ? stars > 0 : stars == 0) ? 2 : 3]++;
+				}
+			}
+			return standing;
+		}
+
+		/// <summary>The week's standings of every realm, best first: stars won and kept, then score.</summary>
+		private List<JsonObject> TournamentRanking(long weekStart, long now)
+		{
+			List<JsonObject> ranked = new List<JsonObject>();
+			foreach (KeyValuePair<string, JsonObject> realm in realms) {
+				int[] standing = TournamentStanding(realm.Key, weekStart);
+				JsonObject entry = LeaderboardEntry(realm.Key, realm.Value, now);
+				entry["was"] = standing[0];
+				entry["wds"] = standing[1];
+				entry["tpts"] = standing[0] + standing[1];
+				ranked.Add(entry);
+			}
+			ranked.Sort((a, b) => {
+				int byStars = b["tpts"].GetValue<int>().CompareTo(a["tpts"].GetValue<int>());
+				return byStars != 0 ? byStars : b["score"].GetValue<int>().CompareTo(a["score"].GetValue<int>());
+			});
+			return ranked;
+		}
+
+		/// <summary>
+		/// The tournaments as the game reads them (TournamentsData): last week's, this week's and next week's, and the
+		/// realm's standing in this week's.
+		/// </summary>
+		public JsonObject TournamentsOf(string realmId, long now)
+		{
+			long week = WeekStart(now);
+			JsonObject tournaments = new JsonObject {
+				["week"] = new JsonObject {
+					["prev"] = TournamentJson(week - WEEK_MS, now),
+					["curr"] = TournamentJson(week, now),
+					["next"] = TournamentJson(week + WEEK_MS, now)
+				},
+				["r"] = new JsonArray()
+			};
+			JsonObject realm;
+			if (realmId != null && realms.TryGetValue(realmId, out realm)) {
+				int[] standing = TournamentStanding(realmId, week);
+				int rank = TournamentRanking(week, now).FindIndex(entry => Text(entry["realmId"]) == realmId) + 1;
+				tournaments["r"].AsArray().Add(new JsonObject {
+					["id"] = TournamentId(week),
+					["bucket"] = Text(realm["faction"]),
+					["join"] = Math.Max(week, Long(realm["createDt"])),
+					["stats"] = new JsonObject { ["w"] = standing[2], ["l"] = standing[3], ["r"] = rank }
+				});
+			}
+			return tournaments;
+		}
+
+		/// <summary>GET /tournaments/status: the tournaments of the player's active realm as "td".</summary>
+		[Endpoint("GET", "/tournaments/status")]
+		private JsonObject TournamentStatus(EndpointCall call)
+		{
+			return new JsonObject { ["td"] = TournamentsOf(call.Player.ActiveRealm, call.Now) };
+		}
+
+		/// <summary>GET /leaderboard//tournament/&lt;realmId&gt;?instance=&lt;id&gt;[&amp;num][&amp;start]: a week's standings.</summary>
+		[Endpoint("GET", "/leaderboard//tournament/*")]
+		private JsonObject TournamentLeaderboard(EndpointCall call)
+		{
+			string ownRealmId = Uri.UnescapeDataString(call.Path.Substring("/leaderboard//tournament/".Length));
+			long week = WeekStart(call.Now);
+			for (int back = 0; back < 2 && TournamentId(week) != call.Query["instance"]; back++) {
+				week -= WEEK_MS;
+			}
+			if (TournamentId(week) != call.Query["instance"]) {
+				return Fail(call, 404, 0, "No such tournament: " + call.Query["instance"]);
+			}
+			return LeaderboardPage(TournamentRanking(week, call.Now), ownRealmId, call);
+		}
+
+		// ---------------------------------------------------------------------------------------------------------
+		// Taunts
+
+		/// <summary>
+		/// The taunt an attacker left after the battle (a taunt building with its message in its attributes) goes into
+		/// the defender's realm: it replaces the building with its id, or is added with a new id.
+		/// </summary>
+		private void LeaveTaunt(string defenderRealmId, JsonObject taunt)
+		{
+			JsonObject realm;
+			if (taunt == null || defenderRealmId == null || !realms.TryGetValue(defenderRealmId, out realm)) {
+				return;
+			}
+			JsonArray buildings = realm["buildings"] as JsonArray ?? new JsonArray();
+			string id = Text(taunt["id"]);
+			int highest = 0;
+			foreach (JsonNode building in buildings) {
+				int number;
+				if (int.TryParse(Text(building["id"]), out number)) {
+					highest = Math.Max(highest, number);
+				}
+			}
+			foreach (JsonNode unit in realm["units"] as JsonArray ?? new JsonArray()) {
+				int number;
+				if (int.TryParse(Text(unit["id"]), out number)) {
+					highest = Math.Max(highest, number);
+				}
+			}
+			JsonNode old = null;
+			foreach (JsonNode building in buildings) {
+				if (!string.IsNullOrEmpty(id) && Text(building["id"]) == id) {
+					old = building;
+				}
+			}
+			if (old != null) {
+				buildings.Remove(old);
+			} else {
+				taunt["id"] = (highest + 1).ToString();
+			}
+			buildings.Add(taunt.DeepClone());
+			realm["buildings"] = buildings;
 		}
 	}
 }

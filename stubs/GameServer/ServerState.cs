@@ -156,11 +156,11 @@ namespace GameServerStandIn
 			return new JsonObject { ["player"] = Account(player) };
 		}
 
-		/// <summary>GET /player/secdata: the running store, the player's daily bonus and the guild of the active realm.</summary>
+		/// <summary>GET /player/secdata: the running store, the player's daily bonus, the tournaments and the guild of the active realm.</summary>
 		public JsonObject SecondaryData(PlayerRecord player)
 		{
 			long now = NowMs();
-			JsonObject answer = new JsonObject { ["store"] = RunningStore(now), ["bonus"] = DailyBonus(player, now) };
+			JsonObject answer = new JsonObject { ["store"] = RunningStore(now), ["bonus"] = DailyBonus(player, now), ["tournaments"] = TournamentsOf(player.ActiveRealm, now) };
 			JsonObject guild = GuildOf(player);
 			if (guild != null) {
 				answer["guild"] = guild;

@@ -152,7 +152,8 @@ namespace GameServerStandIn
 			} else if (method == "GET" && endpoint == "/battlegrounds/world") {
 				answer = state.BattlegroundsWorld(player, query["type"]);
 			} else if (method == "POST" && endpoint == "/realm/update") {
-				answer = state.UpdateRealm(player, ReadPostedRealm(ParseObject(body)), now, out failure);
+				JsonObject posted = ParseObject(body);
+				answer = state.UpdateRealm(player, state.WithGuildHall(ReadPostedRealm(posted), posted["ghu"]), now, out failure);
 			} else if (method == "POST" && endpoint == "/realm/create") {
 				answer = state.CreateRealm(player, ParseObject(body), now, out failure);
 			} else {

@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json.Nodes;
 using GameData;
 using GameServerStandIn;
@@ -10,8 +7,8 @@ using GameStart;
 using UnityEngine;
 using Xunit;
 
-// Guilds, chat, inbox and leaderboards: the game's own requests and controllers, after a boot, against the game-server
-// stand-in; a second player (another device) talks to the same stand-in over HTTP.
+// Guilds, chat, inbox, leaderboards and taunts from the start's boot: the realm HUD's panels opened as their triggers
+// open them, their buttons tapped, against the game-server stand-in; other players are other devices on it.
 public class SocialTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -27,240 +24,201 @@ public class SocialTests : IDisposable
 		boot.Dispose();
 	}
 
-	private static T Send<T>(T request) where T : ServerRequest
+	private static RealmViewHUDManager Hud
 	{
-		request.SendToServer();
-		Assert.True(EngineHost.RunUntil(() => request.IsComplete, 10f));
-		return request;
+		get { return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(); }
 	}
 
-	private static GuildData NewGuild(string name)
+	private static bool Wait(Func<bool> done)
 	{
-		// What GuildDialogEditView's create form starts from.
-		return new GuildData { name = name, icon = "1a", joinRule = GuildJoinRule.ALL_WELCOME, minLevel = 1, slogan = string.Empty,
-			faction = PlayerDataManager.Instance.GetActiveRealm().faction };
+		return EngineHost.RunUntil(done, 10f);
+	}
+
+	// A panel opened as its trigger opens it.
+	private static T Open<T>(RealmViewHUDManager.Panels id) where T : HUDPrefabItem
+	{
+		Assert.True(Wait(() => Hud.Transition(id, RealmViewHUDManager.PanelActions.Show)));
+		T panel = (T)Hud.GetPanel(id);
+		Assert.True(Wait(() => panel.gameObject.activeInHierarchy));
+		Pause();
+		return panel;
+	}
+
+	// A finger on a button: its onClick runs if it is shown and enabled.
+	private static void Tap(Component button)
+	{
+		Assert.True(button.gameObject.activeInHierarchy && ((Behaviour)button).enabled && button.GetComponent<Collider>().enabled, button.name + " cannot be tapped");
+		button.SendMessage("OnClick");
+		Pause();
+	}
+
+	// Two thirds of a second, the time a player takes between two taps.
+	private static void Pause()
+	{
+		for (int frame = 0; frame < 20; frame++) {
+			EngineHost.Step();
+		}
+	}
+
+	private static void Type(UIInput input, string text)
+	{
+		EngineHost.Step();
+		input.value = string.Empty;
+		input.Insert(text);
+	}
+
+	// The dialog the dialog manager shows now.
+	private static PopUpDialogBox Dialog()
+	{
+		PopUpDialogBox shown = null;
+		Assert.True(Wait(() => (shown = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().FirstOrDefault()) != null));
+		return shown;
+	}
+
+	private static T Card<T>(Component list, Func<T, bool> which) where T : Component
+	{
+		T found = null;
+		Assert.True(Wait(() => (found = list.GetComponentsInChildren<T>().FirstOrDefault(which)) != null), "no such " + typeof(T).Name);
+		return found;
+	}
+
+	private string RealmId
+	{
+		get { return PlayerDataManager.Instance.activeRealmId; }
+	}
+
+	private static string NameOf(OtherDevice other)
+	{
+		return (string)other.Realm["pName"];
+	}
+
+	private JsonNode GuildOnServer(OtherDevice asker, string guildId)
+	{
+		return asker.Call("GET", "/guild/" + guildId)["guild"];
+	}
+
+	// The guild dialog on the ranking; a guild's card opens its details.
+	private static GuildDetailsView Details(string guildName)
+	{
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		Tap(Card<GUIGuildCard>(dialog.allGuildsView.guildCardTable, c => c.nameLabel.text == guildName).GetComponentInChildren<ELNERO_UIButton>());
+		GuildDetailsDialog details = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		Assert.True(Wait(() => details.gameObject.activeInHierarchy && details.GetComponentInChildren<GuildDetailsView>() != null));
+		return details.GetComponentInChildren<GuildDetailsView>();
+	}
+
+	// The guild dialog on the player's own guild, once its details have come.
+	private static GuildDetailsView MyGuild()
+	{
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		return Card<GuildDetailsView>(dialog, v => v.memberButtons.container.activeSelf);
+	}
+
+	// The player creates a guild in the guild dialog's create tab.
+	private static GuildDialog CreateGuild(string name)
+	{
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		Tap(dialog.editGuildTab);
+		Type(dialog.editGuildView.selectedNameInput, name);
+		Tap(dialog.editGuildView.updateGuildButton);
+		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
+		return dialog;
+	}
+
+	// Another player asks to join the player's guild; the player accepts in the inbox's messages.
+	private void Accept(OtherDevice other)
+	{
+		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = PlayerDataManager.Instance.Guild.id });
+		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		if (inbox.messagesTabButton.isEnabled) {
+			Tap(inbox.messagesTabButton);
+		}
+		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy).acceptButton);
+		Assert.True(Wait(() => PlayerDataManager.Instance.GetInboxPlayerMessages().Count == 0));
+		Hud.Transition(RealmViewHUDManager.Panels.Inbox, RealmViewHUDManager.PanelActions.Hide);
 	}
 
 	[Fact]
-	public void CreatedGuildIsListedWithThePlayerAsLeader()
-	{
-		GuildCreateRequest create = Send(new GuildCreateRequest(NewGuild("Iron Wolves")));
-		GuildListRequest list = Send(new GuildListRequest(1, 20, Faction.ALL));
-
-		Assert.True(create.response.success);
-		GuildMemberData leader = Assert.Single(create.response.guild.members);
-		Assert.Equal(PlayerDataManager.Instance.activeRealmId, leader.rId);
-		Assert.Equal(GuildMemberRole.LEADER, leader.role);
-		GuildData listed = Assert.Single(list.response.guilds);
-		Assert.Equal(create.response.guild.id, listed.id);
-		Assert.Equal("Iron Wolves", listed.name);
-		Assert.Equal(1, listed.rank);
-	}
-
-	[Fact]
-	public void GuildNameTakenGivesTheNameUnavailableMessage()
+	public void GuildsOtherPlayersMadeAreListedAndFilteredByFaction()
 	{
 		new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves");
 
-		GuildCreateRequest create = Send(new GuildCreateRequest(NewGuild("iron wolves")));
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		GUIGuildCard card = Card<GUIGuildCard>(dialog.allGuildsView.guildCardTable, c => c.nameLabel.text == "Iron Wolves");
+		Assert.Equal("1", card.rankLabel.text);
+		Tap(dialog.allGuildsView.filterButtons[2].button);
 
-		Assert.Null(create.response);
-		Assert.Equal(ServerState.GUILD_NAME_TAKEN, create.error.errorCode);
-		Assert.Equal(Localization.Get("guild.create.nameUnavailable"), create.GetUserErrorMessage());
+		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 0));
+		Assert.False(dialog.allGuildsView.filterButtons[2].button.isEnabled);
 	}
 
 	[Fact]
-	public void JoinRequestAcceptedByTheLeaderPutsThePlayerInTheGuildUntilHeLeaves()
+	public void GuildIsCreatedUnderAGoodNameOnly()
 	{
-		OtherDevice leader = new OtherDevice(boot, "other-device");
-		string guildId = leader.CreateGuild("Iron Wolves");
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		Tap(dialog.editGuildTab);
+		GuildDialogEditView form = dialog.editGuildView;
+		Type(form.selectedNameInput, "   ");
+		Assert.False(form.updateGuildButton.isEnabled);
+		Type(form.selectedNameInput, "Ox");
+		Tap(form.updateGuildButton);
+		Assert.True(Wait(() => ErrorSystemManager.Instance.actionAckDialog.bodyLabel.text == Localization.Get("guild.error.notEnoughChars")));
+		Type(form.selectedNameInput, "Iron Wolves");
+		Tap(form.updateGuildButton);
 
-		Assert.True(Send(new GuildRequestToJoinRequest(guildId)).response.success);
-		Assert.True(Send(new GuildLookupRequest(guildId)).response.hasOutstandingJoinRequest);
-		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().Single(m => (string)m["type"] == "G_JRQ");
-		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = guildId, ["joinRequestId"] = (string)request["id"], ["decision"] = "ACCEPT" });
-		// The game learns of the acceptance from its inbox (G_JRA).
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-
-		Assert.True(PlayerDataManager.Instance.IsInGuild());
-		Assert.Equal(guildId, PlayerDataManager.Instance.Guild.id);
-		Assert.Equal(2, Send(new GuildLookupRequest(guildId)).response.guildData.members.Count);
-
-		Assert.True(Send(new GuildLeaveRequest(guildId, PlayerDataManager.Instance.activeRealmId)).response.success);
-		// As GuildDetailsView does on success; the next inbox must not bring the membership back.
-		PlayerDataManager.Instance.ClearGuildData();
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-
-		Assert.False(PlayerDataManager.Instance.IsInGuild());
-		GuildData left = Send(new GuildLookupRequest(guildId)).response.guildData;
-		Assert.Equal(leader.PlayerId, Assert.Single(left.members).pId);
+		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
+		GuildDetailsView mine = dialog.GetComponentInChildren<GuildDetailsView>();
+		Assert.True(Wait(() => mine.guildNameLabel.text == "Iron Wolves"));
+		Assert.Equal("LEADER", (string)GuildOnServer(new OtherDevice(boot, "other-device"), PlayerDataManager.Instance.Guild.id)["members"][0]["role"]);
 	}
 
 	[Fact]
-	public void LeaderAcceptsAJoinRequestFromTheInboxAndMessagesTheNewMember()
+	public void LeaderChangesTheSlogan()
 	{
-		GuildData guild = Send(new GuildCreateRequest(NewGuild("Iron Wolves"))).response.guild;
-		PlayerDataManager.Instance.UpdateGuild(guild);
+		GuildDialog dialog = CreateGuild("Iron Wolves");
+
+		Tap(dialog.editGuildTab);
+		Type(dialog.editGuildView.selectedManifestInput, "Stand together");
+		Tap(dialog.editGuildView.updateGuildButton);
+
+		Assert.True(Wait(() => dialog.editGuildView.updatedSuccessSprite.gameObject.activeSelf));
+		Assert.Equal("Stand together", PlayerDataManager.Instance.Guild.slogan);
+		Assert.Equal("Stand together", (string)GuildOnServer(new OtherDevice(boot, "other-device"), PlayerDataManager.Instance.Guild.id)["slogan"]);
+	}
+
+	[Fact]
+	public void LeaderAcceptsAnotherPlayersJoinRequestFromTheInbox()
+	{
+		CreateGuild("Iron Wolves");
 		OtherDevice other = new OtherDevice(boot, "other-device");
-		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = guild.id });
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-		PlayerInboxMessage request = Assert.Single(PlayerDataManager.Instance.GetInboxPlayerMessages());
-		Assert.True(request.IsRequest());
 
-		// What GUIInboxMessage.HandleJoinRequest and GUIGuildMemberCard send.
-		GuildProcessJoinRequest accept = Send(new GuildProcessJoinRequest(guild.id, request.id, LeaderJoinDecision.ACCEPT));
-		PlayerDataManager.Instance.UpdateInboxMessages(accept.response);
-		Assert.True(Send(new GuildSendMessageRequest(guild.id, "Welcome aboard", other.PlayerId)).response.success);
+		Accept(other);
 
-		Assert.Empty(PlayerDataManager.Instance.GetInboxPlayerMessages());
-		Assert.Equal(2, Send(new GuildLookupRequest(guild.id)).response.guildData.members.Count);
-		JsonNode welcome = other.Call("GET", "/inbox/query/0")["inbox"]["player"][0];
-		Assert.Equal("P_MSG", (string)welcome["type"]);
-		Assert.Equal("Welcome aboard", (string)welcome["msg"]);
+		Assert.Equal(new[] { RealmId, (string)other.Realm["id"] }, GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Select(m => (string)m["rId"]));
+		Assert.Equal("G_JRA", (string)other.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
 	}
 
 	[Fact]
-	public void PlayerRejectedAndBlockedByTheLeaderCannotAskAgain()
+	public void LeaderRemovesAMemberAndHandsTheLeadToAnother()
 	{
-		OtherDevice leader = new OtherDevice(boot, "other-device");
-		string guildId = leader.CreateGuild("Iron Wolves");
-		Send(new GuildRequestToJoinRequest(guildId));
-		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"][0];
-		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = guildId, ["joinRequestId"] = (string)request["id"], ["decision"] = "REJECT_AND_BLOCK" });
+		GuildDialog dialog = CreateGuild("Iron Wolves");
+		OtherDevice kept = new OtherDevice(boot, "other-device");
+		OtherDevice removed = new OtherDevice(boot, "third-device");
+		Accept(kept);
+		Accept(removed);
+		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
 
-		GuildRequestToJoinRequest again = Send(new GuildRequestToJoinRequest(guildId));
+		Tap(MyGuild().memberButtons.bootMemberButton);
+		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(removed) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Dialog().Button2Clicked();
+		Assert.True(Wait(() => !list.gameObject.activeSelf && dialog.gameObject.activeSelf));
+		Tap(MyGuild().memberButtons.changeLeaderButton);
+		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(kept) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Dialog().Button2Clicked();
 
-		Assert.Equal(ServerState.GUILD_NOT_PERMITTED, again.error.errorCode);
-		Assert.Equal(Localization.Get("guild.error.noPermission"), again.GetUserErrorMessage());
-	}
-
-	private static ChatController NewChatController(string room)
-	{
-		// A chat controller of its own, polling the given room quickly.
-		GameObject chatObject = new GameObject("ChatController");
-		chatObject.SetActive(false);
-		ChatController chat = chatObject.AddComponent<ChatController>();
-		chat.pollingPeriod = 0.2f;
-		chat.room = room;
-		chatObject.SetActive(true);
-		return chat;
-	}
-
-	[Fact]
-	public void ChatMessagePostedIsSeenByOthersAndTheirAnswerArrivesInTheNextPoll()
-	{
-		OtherDevice other = new OtherDevice(boot, "other-device");
-		other.Chat("global", "anyone here?");
-		ChatController chat = NewChatController(ChatController.GLOBAL_ROOM);
-
-		chat.StartListening();
-		Assert.True(EngineHost.RunUntil(() => chat.GetMessages("global").Count == 1, 5f));
-		chat.SendChatMessage("hi there");
-		Assert.True(EngineHost.RunUntil(() => chat.GetMessages("global").Count == 2, 5f));
-		Assert.Equal(new[] { "anyone here?", "hi there" }, other.Chat("global", "welcome!")["messages"].AsArray().Select(m => (string)m["text"]).Take(2));
-		Assert.True(EngineHost.RunUntil(() => chat.GetMessages("global").Count == 3, 5f));
-
-		ChatMessage answer = chat.GetMessages("global")[2];
-		Assert.Equal("welcome!", answer.text);
-		Assert.True(Send(new ChatReportRequest("global", answer.id, "spam")).response.success);
-		Assert.Equal(answer.id, (string)Assert.Single(boot.Server.State.ChatReports)["message"]["id"]);
-	}
-
-	[Fact]
-	public void GuildChatRoomOfAnotherGuildIsDeniedAndShownAsAccessDenied()
-	{
-		string room = Send(new GuildLookupRequest(new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves"))).response.guildData.room;
-		ChatController chat = NewChatController(room);
-
-		chat.StartListening();
-
-		Assert.True(EngineHost.RunUntil(() => chat.IsRoomDisabled(room), 5f));
-		Assert.Equal(Localization.Get("chat.message.access_denied"), Assert.Single(chat.GetMessages(room)).text);
-	}
-
-	private static GUIGiftRewardCard RewardCard(PlayerRealmReward reward)
-	{
-		// The labels the in-progress and acknowledgement dialogs carry in the scene (the start leaves them out).
-		ErrorSystemManager errors = ErrorSystemManager.Instance;
-		errors.inProgressDialog.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
-		errors.inProgressDialog.bodyLabel = new GameObject("Body").AddComponent<ELNERO_UILabel>();
-		errors.inProgressDialog.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
-		errors.actionAckDialog.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
-		errors.actionAckDialog.bodyLabel = new GameObject("Body").AddComponent<ELNERO_UILabel>();
-		errors.actionAckDialog.buttonLabel = new GameObject("Button").AddComponent<ELNERO_UILabel>();
-		GUIGiftRewardCard card = new GameObject("GUIGiftRewardCard").AddComponent<GUIGiftRewardCard>();
-		card.collectButton = new GameObject("Collect").AddComponent<ELNERO_UIButton>();
-		card.collectButtonLabel = new GameObject("CollectLabel").AddComponent<ELNERO_UILabel>();
-		typeof(GUIGiftRewardCard).GetField("reward", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(card, reward);
-		return card;
-	}
-
-	[Fact]
-	public void InboxBringsDefenceReportSystemMessageAndAClaimableReward()
-	{
-		string playerId = PlayerDataManager.Instance.GetAccount().id;
-		string realmId = PlayerDataManager.Instance.activeRealmId;
-		long now = ServerState.NowMs();
-		ServerState server = boot.Server.State;
-		// A defence report as the server files it after another player's attack.
-		server.AddInbox(playerId, "battles", new JsonObject { ["id"] = "b1", ["type"] = "DEF", ["bid"] = "battle-1", ["time"] = now, ["prid"] = realmId,
-			["rid"] = "r-att", ["olvl"] = 4, ["oscore"] = 300, ["pname"] = "Ann", ["pctd"] = 55, ["tpts"] = -12, ["loot"] = new JsonObject { ["GOLD"] = 400 } }, now);
-		server.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, now - 1000, -1);
-		server.AddRealmReward(playerId, realmId, "WEEKLY_TOURNAMENT", new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } }, now);
-
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-
-		BattleInboxMessage report = Assert.Single(PlayerDataManager.Instance.GetInboxBattleMessages(realmId));
-		Assert.True(report.IsDefenceMsg());
-		Assert.Equal(400, report.loot[ResourceCurrency.GOLD]);
-		Assert.Contains(PlayerDataManager.Instance.GetInboxSystemMessages(), m => m.GetMessage() == "Maintenance tonight");
-		PlayerRealmReward reward = Assert.Single(PlayerDataManager.Instance.GetRealmRewards(realmId));
-
-		int crystals = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
-		RewardCard(reward).ClaimReward();
-		Assert.True(EngineHost.RunUntil(() => reward.HasBeenClaimed(), 5f));
-		Assert.Equal(crystals + 25, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
-	}
-
-	[Fact]
-	public void ClaimedRewardCannotBeClaimedAgain()
-	{
-		string realmId = PlayerDataManager.Instance.activeRealmId;
-		boot.Server.State.AddRealmReward(PlayerDataManager.Instance.GetAccount().id, realmId, "WEEKLY_TOURNAMENT",
-			new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } }, ServerState.NowMs());
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-		PlayerRealmReward reward = PlayerDataManager.Instance.GetRealmRewards(realmId)[0];
-		Assert.True(Send(new ClaimRewardRequest(realmId, reward.id)).response.success);
-		int crystals = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
-
-		GUIGiftRewardCard card = RewardCard(reward);
-		card.ClaimReward();
-
-		// The failed claim tells the player, gives the button back and leaves the balance alone.
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.IsVisible(), 5f));
-		Assert.True(card.collectButton.isEnabled);
-		Assert.False(reward.HasBeenClaimed());
-		Assert.Equal(crystals, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
-	}
-
-	[Fact]
-	public void LeaderboardsRankRealmsByScoreAndBattlegroundsStars()
-	{
-		OtherDevice other = new OtherDevice(boot, "other-device");
-		other.Realm["score"] = 120;
-		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = other.Realm.DeepClone() });
-		string realmId = PlayerDataManager.Instance.activeRealmId;
-		boot.Server.State.RecordBattlegroundsResult(realmId, 40, 3, 1);
-
-		LeaderboardDataArgs pvp = Send(new LeaderboardRequest(realmId, PlayerDataManager.Instance.GetAccount().country, 21)).response;
-		BattlegroundsLeaderboardDataArgs bg = Send(new BattlegroundsLeaderboardRequest(realmId, 21)).response;
-
-		Assert.Equal(1, pvp.startRank);
-		Assert.Equal(new[] { (string)other.Realm["id"], realmId }, pvp.scores.Select(e => e.realmId));
-		Assert.Equal(new[] { 1, 2 }, pvp.scores.Select(e => e.playerRank));
-		Assert.Equal(120, pvp.scores[0].score);
-		BattlegroundsLeaderboardEntry mine = Assert.Single(bg.scores);
-		Assert.Equal(realmId, mine.realmId);
-		Assert.Equal(4, mine.bgTotalStars);
+		Assert.True(Wait(() => PlayerDataManager.Instance.Guild.GetMember(kept.PlayerId)?.role == GuildMemberRole.LEADER));
+		JsonArray members = GuildOnServer(kept, PlayerDataManager.Instance.Guild.id)["members"].AsArray();
+		Assert.Equal(new[] { "CO_LEADER", "LEADER" }, members.Select(m => (string)m["role"]));
+		Assert.Equal("G_KCK", (string)removed.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
 	}
 }

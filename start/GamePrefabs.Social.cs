@@ -1,0 +1,442 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using GameData;
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// The social part of the game's prefabs: the guild, inbox, leaderboard and taunt panels of the realm HUD with the
+	/// views and card prototypes they copy, the cards the inbox and the leaderboards take from the object manager, the
+	/// text-entry popup and the popup over a taunt building.
+	/// </summary>
+	public static partial class GamePrefabs
+	{
+		static partial void SocialPrefabs()
+		{
+			EnterTextPopup enterText = EnterText();
+			GuildDetailsView details = GuildDetails(MemberCard(enterText));
+			GuildDialogPanel(details);
+			HudPanel<GuildDetailsDialog>(dialog => {
+				dialog.guildDetailsViewPrefab = details;
+				dialog.backPanel = Child(dialog.gameObject, "BackPanel").AddComponent<UISprite>();
+			});
+			GuildOptionsPanel();
+			GuildUnitsPanel(details);
+			DonateUnitsPanel();
+			InboxPanel();
+			LeaderboardPanel();
+			LeaderboardInfoPanel();
+			HudPanel<TauntReceiveDialog>(dialog => Tap(dialog, "Revenge", "RevengeClicked"));
+			InboxCards();
+			LeaderboardCard();
+			GameObject cry = Asset(HUDTauntCryPopup.PrefabName());
+			Wire(cry.AddComponent<HUDTauntCryPopup>());
+		}
+
+		/// <summary>
+		/// A realm HUD panel prefab (a dialog, shown and hidden by the HUD): references set first (the prefabs it copies,
+		/// its own views and buttons), then its other widgets, and a close button that hides it through the HUD.
+		/// </summary>
+		private static T HudPanel<T>(Action<T> references) where T : HUDPrefabItem
+		{
+			GameObject prefab = Asset(typeof(T).Name);
+			prefab.SetActive(false);
+			T panel = prefab.AddComponent<T>();
+			references(panel);
+			Wire(panel);
+			panel.activateOnShow = true;
+			panel.deactivateOnHide = true;
+			RealmViewHUDTrigger close = Child(prefab, "Close").AddComponent<RealmViewHUDTrigger>();
+			close.gameObject.AddComponent<BoxCollider>();
+			close.targetPanel = (RealmViewHUDManager.Panels)Enum.Parse(typeof(RealmViewHUDManager.Panels), PanelNames[typeof(T)]);
+			close.panelAction = RealmViewHUDManager.PanelActions.Hide;
+			return panel;
+		}
+
+		private static readonly Dictionary<Type, string> PanelNames = new Dictionary<Type, string> {
+			{ typeof(GuildDialog), "GuildDialog" }, { typeof(GuildDetailsDialog), "GuildDetailsDialog" },
+			{ typeof(GuildOptionsDialog), "GuildOptionsDialog" }, { typeof(GuildUnitsDialog), "GuildUnitsDialog" },
+			{ typeof(DonateUnitsDialog), "DonateUnitsDialog" }, { typeof(InboxDialog), "Inbox" },
+			{ typeof(LeaderboardDialogue), "LeaderboardPanel" }, { typeof(LeaderboardInfoDialog), "LeaderboardInfo" },
+			{ typeof(TauntReceiveDialog), "ReceiveTauntDialog" }
+		};
+
+		/// <summary>A button under parent as the prefab wires it: the collider a tap hits, its onClick calling the handler.</summary>
+		public static ELNERO_UIButton Tap(Component handler, string name, string method, GameObject parent = null)
+		{
+			GameObject button = Child(parent ?? handler.gameObject, name);
+			button.AddComponent<UISprite>();
+			button.AddComponent<BoxCollider>();
+			ELNERO_UIButton tappable = button.AddComponent<ELNERO_UIButton>();
+			tappable.onClick.Add(new EventDelegate((MonoBehaviour)handler, method));
+			return tappable;
+		}
+
+		/// <summary>
+		/// A [Serializable] group of a prefab's widgets: a child of parent holding them, which is the group's container
+		/// when it has one; each widget field gets an object of its own as Wire does for a component.
+		/// </summary>
+		private static T Group<T>(GameObject parent, string name) where T : new()
+		{
+			T group = new T();
+			GameObject root = Child(parent, name);
+			foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+				Type type = field.FieldType;
+				if (field.GetValue(group) != null || !(type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))) {
+					continue;
+				}
+				GameObject child = field.Name == "container" ? root : Child(root, field.Name);
+				field.SetValue(group, type == typeof(GameObject) ? child : Wire(child.AddComponent(type), 1));
+			}
+			return group;
+		}
+
+		/// <summary>A scroll view (with the panel that clips it) and the table or grid of its cards.</summary>
+		private static T Scroller<T>(GameObject parent, string name, out UIScrollView scroller) where T : Component
+		{
+			GameObject view = Child(parent, name);
+			view.AddComponent<UIPanel>();
+			scroller = view.AddComponent<UIScrollView>();
+			return Child(view, "Cards").AddComponent<T>();
+		}
+
+		/// <summary>The named looks a WidgetGroupStyleSwapper switches the object between.</summary>
+		private static void Styles(GameObject target, params string[] names)
+		{
+			WidgetGroupStyleSwapper swapper = target.AddComponent<WidgetGroupStyleSwapper>();
+			swapper.widgetStyleGroups = new List<WidgetGroupStyleSwapper.WidgetStyleGroup>();
+			foreach (string name in names) {
+				swapper.widgetStyleGroups.Add(new WidgetGroupStyleSwapper.WidgetStyleGroup { name = name, styles = new List<WidgetGroupStyleSwapper.WidgetStyle>() });
+			}
+		}
+
+		/// <summary>The card sides a FlippableCard turns (all on one side here).</summary>
+		private static T Card<T>(string name) where T : FlippableCard
+		{
+			T card = Asset(name).AddComponent<T>();
+			card.frontSideItems = new List<GameObject>();
+			card.backSideItems = new List<GameObject>();
+			card.bothSideItems = new List<GameObject>();
+			card.gameObject.AddComponent<UIWidget>();
+			return card;
+		}
+
+		// The popup a guild member card opens to write a message: its text input with the label it shows in, the
+		// characters left, and the OK button that answers the popup.
+		private static EnterTextPopup EnterText()
+		{
+			GameObject prefab = Asset("EnterTextPopup");
+			prefab.SetActive(false);
+			EnterTextPopup popup = prefab.AddComponent<EnterTextPopup>();
+			popup.buttonGroup1 = Child(prefab, "ButtonGroup1");
+			popup.okButton = Tap(popup, "OkButton", "Button1Clicked", popup.buttonGroup1);
+			popup.cancelButton = Tap(popup, "CancelButton", "CancelClicked");
+			popup.messageInput = Child(prefab, "MessageInput").AddComponent<UIInput>();
+			popup.messageInput.label = popup.messageInput.gameObject.AddComponent<ELNERO_UILabel>();
+			popup.messageInput.characterLimit = 140;
+			Wire(popup, 1);
+			popup.activateOnShow = true;
+			popup.deactivateOnHide = true;
+			return popup;
+		}
+
+		// A member row of a guild's member list, with the layouts of the list's modes and their buttons.
+		private static GUIGuildMemberCard MemberCard(EnterTextPopup enterText)
+		{
+			GameObject prefab = Asset("GUIGuildMemberCard");
+			prefab.SetActive(false);
+			GUIGuildMemberCard card = prefab.AddComponent<GUIGuildMemberCard>();
+			card.enterTextPopupPrefab = enterText;
+			card.defaultUI = Group<GUIGuildMemberCard.DefaultUI>(prefab, "Default");
+			card.defaultUI.contextMenuButton.gameObject.AddComponent<BoxCollider>();
+			card.defaultUI.contextMenuButton.onClick.Add(new EventDelegate(card, "ContextMenuClicked"));
+			card.selectMemberUI = Group<GUIGuildMemberCard.SelectMemberUI>(prefab, "SelectMember");
+			Tap(card, "Select", "SelectClicked", card.selectMemberUI.container);
+			card.donateUI = Group<GUIGuildMemberCard.DonateUI>(prefab, "Donate");
+			Tap(card, "Donate", "DonateButtonClicked", card.donateUI.container);
+			Wire(card, 1);
+			return card;
+		}
+
+		// The details of a guild with its member list, which the guild dialogs copy into themselves.
+		private static GuildDetailsView GuildDetails(GUIGuildMemberCard memberCard)
+		{
+			GameObject prefab = Asset("GuildDetailsView");
+			GuildDetailsView view = prefab.AddComponent<GuildDetailsView>();
+			prefab.AddComponent<UIWidget>();
+			view.memberCardPrototype = memberCard;
+			view.memberCardTable = Scroller<UITable>(prefab, "Members", out view.memberCardScroller);
+			view.statValueLabels = new List<ELNERO_UILabel>();
+			foreach (string stat in new[] { "Faction", "Points", "BattlesWon", "Members", "HighestPoints" }) {
+				view.statValueLabels.Add(Child(prefab, stat).AddComponent<ELNERO_UILabel>());
+			}
+			view.joinRequestButton = Tap(view, "JoinRequest", "JoinRequestClicked");
+			view.memberButtons = Group<GuildDetailsView.MemberButtons>(prefab, "MemberButtons");
+			view.memberButtons.leaveGuildButton.onClick.Add(new EventDelegate(view, "LeaveGuildClicked"));
+			view.memberButtons.changeLeaderButton.onClick.Add(new EventDelegate(view, "ChangeLeaderClicked"));
+			view.memberButtons.bootMemberButton.onClick.Add(new EventDelegate(view, "BootPlayerClicked"));
+			view.memberButtons.sendMessageButton.onClick.Add(new EventDelegate(view, "SendMessageClicked"));
+			foreach (ELNERO_UIButton button in view.memberButtons.container.GetComponentsInChildren<ELNERO_UIButton>(true)) {
+				button.gameObject.AddComponent<BoxCollider>();
+			}
+			view.abandonPostGo = Child(prefab, "AbandonPost");
+			Tap(view, "Abandon", "AbandonPostClicked", view.abandonPostGo);
+			Wire(view, 1);
+			return view;
+		}
+
+		// The guild dialog: tabs for the player's guild, creating or editing one, and the ranking of all guilds.
+		private static void GuildDialogPanel(GuildDetailsView details)
+		{
+			HudPanel<GuildDialog>(dialog => {
+				dialog.guildDetailsViewPrefab = details;
+				dialog.tabTable = Child(dialog.gameObject, "Tabs").AddComponent<UITable>();
+				dialog.myGuildTab = Tap(dialog, "MyGuildTab", "ShowMyGuild", dialog.tabTable.gameObject);
+				dialog.editGuildTab = Tap(dialog, "EditGuildTab", "ShowEditGuild", dialog.tabTable.gameObject);
+				dialog.allGuildsTab = Tap(dialog, "AllGuildsTab", "ShowAllGuilds", dialog.tabTable.gameObject);
+				dialog.settingsButton = Tap(dialog, "Settings", "SettingsButtonClicked");
+				dialog.allGuildsView = AllGuilds(dialog);
+				dialog.editGuildView = EditGuild(dialog);
+			});
+		}
+
+		// The ranking of all guilds: faction filters, pages, and a card per guild that opens its details.
+		private static GuildDialogAllGuildsView AllGuilds(GuildDialog dialog)
+		{
+			GuildDialogAllGuildsView view = Child(dialog.gameObject, "AllGuilds").AddComponent<GuildDialogAllGuildsView>();
+			view.guildDialog = dialog;
+			view.filterButtons = new List<GuildDialogAllGuildsView.FilterButton>();
+			foreach (string filter in new[] { "Global", "Humans", "Dwarves", "Tegu" }) {
+				GuildDialogAllGuildsView.FilterButton button = new GuildDialogAllGuildsView.FilterButton();
+				button.faction = filter == "Global" ? Faction.ALL : (Faction)Enum.Parse(typeof(Faction), filter, true);
+				button.button = Tap(view, filter, filter + "Clicked");
+				button.highlight = Child(button.button.gameObject, "Highlight").AddComponent<UISprite>();
+				view.filterButtons.Add(button);
+			}
+			view.pageButtons = Child(view.gameObject, "Pages").AddComponent<GUIPaginator>();
+			foreach (string page in new[] { "first", "prev", "next", "last" }) {
+				ELNERO_UIButton button = Tap(view.pageButtons, page, char.ToUpper(page[0]) + page.Substring(1) + "Clicked");
+				typeof(GUIPaginator).GetField(page + "Button").SetValue(view.pageButtons, button);
+			}
+			Wire(view.pageButtons, 1);
+			view.guildCardTable = Scroller<UITable>(view.gameObject, "Guilds", out view.guildCardScroller);
+			view.guildCardPrototype = Child(view.guildCardTable.gameObject, "GuildCard");
+			GUIGuildCard card = view.guildCardPrototype.AddComponent<GUIGuildCard>();
+			card.view = view;
+			Tap(card, "Details", "ShowDetailsClicked");
+			Wire(card, 1);
+			Wire(view, 1);
+			return view;
+		}
+
+		// The create or edit form: name, crest, join rule, requirement and slogan, each with its selector.
+		private static GuildDialogEditView EditGuild(GuildDialog dialog)
+		{
+			GuildDialogEditView view = Child(dialog.gameObject, "EditGuild").AddComponent<GuildDialogEditView>();
+			view.guildDialog = dialog;
+			foreach (string field in new[] { "selectedNameInput", "selectedManifestInput" }) {
+				UIInput input = Child(view.gameObject, field).AddComponent<UIInput>();
+				input.label = input.gameObject.AddComponent<ELNERO_UILabel>();
+				typeof(GuildDialogEditView).GetField(field).SetValue(view, input);
+			}
+			view.selectedNameInput.characterLimit = 20;
+			view.selectedManifestInput.characterLimit = 80;
+			view.updateGuildButton = Tap(view, "UpdateGuild", "CreateGuildButtonClicked");
+			foreach (string[] button in new[] {
+				new[] { "editNameButton", "EnableNameSelector" }, new[] { "nameButton", "EnableNameSelector" }, new[] { "crestButton", "EnableCrestSelector" },
+				new[] { "joinRuleButton", "EnableJoinRuleSelector" }, new[] { "levelButton", "EnableMinLevelSelector" },
+				new[] { "manifestoButton", "EnableManifestoSelector" }, new[] { "joinRuleEveryoneButton", "JoinRuleAllWelcomeClicked" },
+				new[] { "joinRuleInviteButton", "JoinRuleInviteOnlyClicked" }, new[] { "joinRuleClosedButton", "JoinRuleClosedClicked" } }) {
+				ELNERO_UIButton tappable = Tap(view, button[0], button[1]);
+				Styles(tappable.gameObject, "Default", "Selected", "Disabled");
+				typeof(GuildDialogEditView).GetField(button[0]).SetValue(view, tappable);
+			}
+			view.crestSelector = Child(view.gameObject, "CrestSelector");
+			view.crestButtonTable = Scroller<UIGrid>(view.crestSelector, "Crests", out view.crestButtonScroller);
+			view.crestButtonPrototype = Child(view.crestButtonTable.gameObject, "Crest");
+			view.crestButtonPrototype.SetActive(false);
+			GuildEditCrestButton crest = view.crestButtonPrototype.AddComponent<GuildEditCrestButton>();
+			crest.button = Tap(crest, "Button", "Clicked");
+			Styles(view.crestButtonPrototype, "locked", "unlocked");
+			Wire(crest, 1);
+			view.levelReqSelector = Child(view.gameObject, "LevelSelector");
+			view.levelButtonTable = Scroller<UITable>(view.levelReqSelector, "Levels", out view.levelButtonScroller);
+			view.levelButtonPrototype = Child(view.levelButtonTable.gameObject, "Level");
+			view.levelButtonPrototype.SetActive(false);
+			GuildRequirementButton level = view.levelButtonPrototype.AddComponent<GuildRequirementButton>();
+			level.button = Tap(level, "Button", "Clicked");
+			Styles(level.button.gameObject, "Default", "Selected", "Disabled");
+			Wire(level, 1);
+			Wire(view, 1);
+			return view;
+		}
+
+		// The guild options: the buttons each role may use (leave, message, invite friends; the leaders also hand over the
+		// lead and remove members).
+		private static void GuildOptionsPanel()
+		{
+			HudPanel<GuildOptionsDialog>(dialog => {
+				dialog.buttonTable = Child(dialog.gameObject, "Buttons").AddComponent<UITable>();
+				Dictionary<string, ELNERO_UIButton> buttons = new Dictionary<string, ELNERO_UIButton>();
+				foreach (string handler in new[] { "ChangeLeaderClicked", "BootPlayerClicked", "SendMessageClicked", "FacebookInviteClicked", "LeaveGuildClicked" }) {
+					buttons[handler] = Tap(dialog, handler.Replace("Clicked", string.Empty), handler, dialog.buttonTable.gameObject);
+				}
+				List<ELNERO_UIButton> everyone = new List<ELNERO_UIButton> { buttons["SendMessageClicked"], buttons["FacebookInviteClicked"], buttons["LeaveGuildClicked"] };
+				List<ELNERO_UIButton> leaders = new List<ELNERO_UIButton>(everyone) { buttons["ChangeLeaderClicked"], buttons["BootPlayerClicked"] };
+				dialog.buttonLayouts = new List<GuildOptionsDialog.ButtonLayout> {
+					new GuildOptionsDialog.ButtonLayout { memberRole = GuildMemberRole.LEADER, buttons = leaders },
+					new GuildOptionsDialog.ButtonLayout { memberRole = GuildMemberRole.CO_LEADER, buttons = new List<ELNERO_UIButton>(leaders) },
+					new GuildOptionsDialog.ButtonLayout { memberRole = GuildMemberRole.MEMBER, buttons = everyone }
+				};
+			});
+		}
+
+		// The guild hall's units: the units members gave the player (each removable) and the members to give units to.
+		private static void GuildUnitsPanel(GuildDetailsView details)
+		{
+			HudPanel<GuildUnitsDialog>(dialog => {
+				dialog.guildDetailsViewPrefab = details;
+				dialog.myUnitsGo = Child(dialog.gameObject, "MyUnits");
+				dialog.availableUnitsGrid = Scroller<UIGrid>(dialog.myUnitsGo, "Units", out dialog.availableUnitsScroller);
+				dialog.requestUnitsButton = Tap(dialog, "RequestUnits", "RequestUnitsClicked", dialog.myUnitsGo);
+				dialog.tabButtons = new List<GuildUnitsDialog.TabButton>();
+				foreach (string tab in new[] { "MyUnits", "DonateUnits" }) {
+					GuildUnitsDialog.TabButton button = new GuildUnitsDialog.TabButton { name = tab, button = Tap(dialog, tab + "Tab", tab + "Clicked") };
+					button.highlight = Child(button.button.gameObject, "Highlight").AddComponent<UISprite>();
+					dialog.tabButtons.Add(button);
+				}
+			});
+		}
+
+		// Giving units to a member's guild hall: the player's units to pick from, the ones picked, and the members to
+		// switch between.
+		private static void DonateUnitsPanel()
+		{
+			HudPanel<DonateUnitsDialog>(dialog => {
+				dialog.backButton = Tap(dialog, "Back", "BackButtonClicked");
+				dialog.donateButton = Tap(dialog, "Donate", "DonateClicked");
+				dialog.nextMemberButton = Tap(dialog, "NextMember", "NextMemberClicked");
+				dialog.prevMemberButton = Tap(dialog, "PrevMember", "PreviousMemberClicked");
+				dialog.availableUnitsGrid = Scroller<UIGrid>(dialog.gameObject, "Available", out dialog.availableUnitsScroller);
+				dialog.donatedUnitsGrid = Scroller<UIGrid>(dialog.gameObject, "Donated", out dialog.donatedUnitsScroller);
+			});
+		}
+
+		// The inbox: tabs for attacks, defences, messages and rewards, page buttons, and the lists the cards go in.
+		private static void InboxPanel()
+		{
+			HudPanel<InboxDialog>(dialog => {
+				dialog.PageButtonGo = Child(dialog.gameObject, "Pages");
+				foreach (string page in new[] { "First", "Next", "Prev", "Last" }) {
+					typeof(InboxDialog).GetField(page + "PageButton").SetValue(dialog, Tap(dialog, page, page + "Page", dialog.PageButtonGo));
+				}
+				foreach (string tab in new[] { "offense", "defense", "messages", "rewards" }) {
+					string handler = "Show" + char.ToUpper(tab[0]) + tab.Substring(1) + "Tab";
+					typeof(InboxDialog).GetField(tab + "TabButton").SetValue(dialog, Tap(dialog, tab + "Tab", handler));
+				}
+				dialog.battleHistoryContainer = Child(dialog.gameObject, "Battles");
+				dialog.battleCardGrid = Scroller<UIGrid>(dialog.battleHistoryContainer, "BattleCards", out dialog.cardScroller);
+				dialog.messagesContainer = Child(dialog.gameObject, "Messages");
+				dialog.systemMessageTable = Scroller<UITable>(dialog.messagesContainer, "MessageCards", out dialog.systemMessageScroller);
+				dialog.rewardsContainer = Child(dialog.gameObject, "Rewards");
+				dialog.rewardsCardGrid = Scroller<UIGrid>(dialog.rewardsContainer, "RewardCards", out dialog.rewardsCardScroller);
+			});
+		}
+
+		// The cards the inbox takes from the object manager: a message (delete; accept or reject a request), a battle
+		// report (replay, view, revenge) and a gift (collect).
+		private static void InboxCards()
+		{
+			GUIInboxMessage message = Asset("GUIInboxMessage").AddComponent<GUIInboxMessage>();
+			message.gameObject.AddComponent<UIWidget>();
+			Styles(message.gameObject, "Guild Message", "System Message");
+			message.closeButton = Tap(message, "Delete", "Delete");
+			message.approvalButtonContainer = Child(message.gameObject, "Approval");
+			message.acceptButton = Tap(message, "Accept", "AcceptButtonClicked", message.approvalButtonContainer);
+			message.rejectButton = Tap(message, "Reject", "RejectButtonClicked", message.approvalButtonContainer);
+			Wire(message, 1);
+
+			GUIInboxBattleCard battle = Card<GUIInboxBattleCard>(GUIInboxBattleCard.PREFAB_NAME);
+			foreach (string[] button in new[] { new[] { "viewButton", "ViewRealm" }, new[] { "attackButton", "AttackRealm" },
+				new[] { "revengeButton", "AttackRealm" }, new[] { "replayButton", "ViewReplay" } }) {
+				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, Tap(battle, button[0], button[1]));
+			}
+			Wire(battle, 1);
+
+			GUIGiftRewardCard gift = Card<GUIGiftRewardCard>("GUIGiftRewardCard");
+			gift.collectButton = Tap(gift, "Collect", "ClaimReward");
+			Wire(gift, 1);
+			GUITournamentRewardCard tournament = Card<GUITournamentRewardCard>("GUITournamentRewardCard");
+			tournament.collectButton = Tap(tournament, "Collect", "ClaimReward");
+			Wire(tournament, 1);
+		}
+
+		// The leaderboards: the weekly, global, national and friends tabs, the faction filters, pages, the screens shown
+		// instead of a list, and the weekly tournament's time and info.
+		private static void LeaderboardPanel()
+		{
+			HudPanel<LeaderboardDialogue>(dialog => {
+				dialog.CardGrid = Scroller<UIGrid>(dialog.gameObject, "Cards", out dialog.ScrollingPanel);
+				foreach (string[] tab in new[] { new[] { "Weekly", "ShowWeekly" }, new[] { "Global", "ShowGlobal" }, new[] { "National", "ShowNational" }, new[] { "Friends", "ShowFriends" } }) {
+					ELNERO_UIButton button = Tap(dialog, tab[0] + "Tab", tab[1]);
+					button.gameObject.AddComponent<LeaderboardTab>().sortTarget = button.GetComponent<UISprite>();
+					typeof(LeaderboardDialogue).GetField(tab[0] + "TabButton").SetValue(dialog, button);
+				}
+				dialog.infoScreens = Group<LeaderboardDialogue.InfoScreens>(dialog.gameObject, "InfoScreens");
+				dialog.pageButtonArea = Child(dialog.gameObject, "Pages");
+				foreach (string page in new[] { "First", "Next", "Prev", "Last" }) {
+					typeof(LeaderboardDialogue).GetField(page + "PageButton").SetValue(dialog, Tap(dialog, page, page + "Page", dialog.pageButtonArea));
+				}
+				dialog.facebookConnectButton = Tap(dialog, "ConnectFacebook", "ConnectToFacebook", dialog.infoScreens.connectFacebookScreen);
+				dialog.findMeButton = Tap(dialog, "FindMe", "FindMeButtonClicked", dialog.infoScreens.noCountryScreen);
+				dialog.inviteFriendsArea = Child(dialog.gameObject, "InviteFriends");
+				dialog.inviteFacebookButton = Tap(dialog, "InviteFacebook", "InviteFacebookFriends", dialog.inviteFriendsArea).gameObject;
+				dialog.smsButton = Tap(dialog, "InviteSms", "InviteSMSFriends", dialog.inviteFriendsArea).gameObject;
+				dialog.weeklyInfoButton = Tap(dialog, "WeeklyInfo", "LeaderboardInfoClicked").gameObject;
+				dialog.swapWeekButton = Tap(dialog, "SwapWeek", "SwapCurrentAndPrevWeek");
+				dialog.factionButtonsContainer = Child(dialog.gameObject, "Factions");
+				Tap(dialog, "AllFactions", "NoFactionFilter", dialog.factionButtonsContainer);
+				foreach (string faction in new[] { "human", "dwarf", "tegu" }) {
+					GUIButtonToggle toggle = Wire(Child(dialog.factionButtonsContainer, faction).AddComponent<GUIButtonToggle>(), 1);
+					toggle.gameObject.AddComponent<ELNERO_UIButton>();
+					toggle.setActive = new[] { toggle.toggleStateObject };
+					toggle.setInactive = toggle.toggleObjects = new GameObject[0];
+					typeof(LeaderboardDialogue).GetField(faction + "ButtonParent").SetValue(dialog, toggle);
+				}
+			});
+		}
+
+		// The tournament info: how the weekly tournament works, and the prizes of the running one by rank.
+		private static void LeaderboardInfoPanel()
+		{
+			HudPanel<LeaderboardInfoDialog>(dialog => {
+				dialog.infoTabButton = Tap(dialog, "InfoTab", "ShowInfo");
+				dialog.prizesTabButton = Tap(dialog, "PrizesTab", "ShowPrizes");
+				Tap(dialog, "Back", "BackButtonClicked");
+				dialog.infoTabMembers = Group<LeaderboardInfoDialog.InfoTabMembers>(dialog.gameObject, "Info");
+				dialog.infoContainer = dialog.infoTabMembers.TouramentsHelpLabel.transform.parent.gameObject;
+				dialog.prizeTabMembers = Group<LeaderboardInfoDialog.PrizeTabMembers>(dialog.gameObject, "Prizes");
+				dialog.prizesContainer = dialog.prizeTabMembers.prizesCardGrid.transform.parent.gameObject;
+				dialog.prizeTabMembers.prizeCardPrototype.SetActive(false);
+				Wire(dialog.prizeTabMembers.prizeCardPrototype.AddComponent<GUILeaderboardPrizeCard>(), 1);
+			});
+		}
+
+		// A row of a leaderboard: rank, player, guild, points, and the attack and context menu buttons.
+		private static void LeaderboardCard()
+		{
+			GUILeaderboardCard card = Asset("GUILeaderboardCard").AddComponent<GUILeaderboardCard>();
+			card.gameObject.AddComponent<UIWidget>();
+			card.attackButton = Tap(card, "Attack", "AttackRealm");
+			card.contextMenuButton = Tap(card, "ContextMenu", "ShowContextMenu");
+			card.guildParent = Child(card.gameObject, "Guild");
+			card.labelTable = Child(card.gameObject, "Labels").AddComponent<UITable>();
+			card.guildIcon = Child(card.guildParent, "Icon").AddComponent<UISprite>();
+			card.guildNameLabel = Child(card.labelTable.gameObject, "GuildName").AddComponent<ELNERO_UILabel>();
+			card.rankWidget = Child(card.gameObject, "Rank").AddComponent<UIWidget>();
+			Wire(card, 1);
+		}
+	}
+}

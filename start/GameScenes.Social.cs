@@ -1,0 +1,89 @@
+using System;
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// The social part of the realm scene: the chat drawer under GameManager (its controller polls the room while it is
+	/// open), the context menu of chat, leaderboard and member rows, and the guild, inbox, leaderboard and taunt panels
+	/// of the realm HUD.
+	/// </summary>
+	public static partial class GameScenes
+	{
+		static partial void SocialRealmView(GameObject gameManager, RealmViewHUDManager hud)
+		{
+			foreach (Type panel in new[] { typeof(GuildDialog), typeof(GuildDetailsDialog), typeof(GuildOptionsDialog), typeof(GuildUnitsDialog),
+				typeof(DonateUnitsDialog), typeof(InboxDialog), typeof(LeaderboardDialogue), typeof(LeaderboardInfoDialog), typeof(TauntReceiveDialog) }) {
+				HUDPrefabItem prefab = (HUDPrefabItem)((GameObject)Resources.Load(panel.Name)).GetComponent(panel);
+				RealmViewHUDTrigger close = prefab.GetComponentInChildren<RealmViewHUDTrigger>(true);
+				hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(close.targetPanel, hud.childPrefabs.Count));
+				hud.childPrefabs.Add(prefab);
+			}
+			BuildChat(gameManager);
+			BuildContextMenu(gameManager);
+		}
+
+		/// <summary>
+		/// The chat drawer: off screen to the left until its handle slides it in; the room tabs, the message list (rows
+		/// copied from an inactive prototype), the entry box with its input, and the send and invite buttons.
+		/// </summary>
+		private static void BuildChat(GameObject gameManager)
+		{
+			GameObject root = Child(gameManager, "Chat");
+			ChatController controller = root.AddComponent<ChatController>();
+			controller.room = ChatController.GLOBAL_ROOM;
+			ChatUIController chat = root.AddComponent<ChatUIController>();
+			chat.chatUIParent = Child(root, "ChatUI");
+			chat.chatUIRoot = Child(chat.chatUIParent, "Drawer").AddComponent<UIWidget>();
+			chat.chatUIRoot.width = 400;
+			chat.chatUIRoot.transform.localPosition = new Vector3(-chat.chatUIRoot.width, 0f, 0f);
+			GameObject drawer = chat.chatUIRoot.gameObject;
+			GamePrefabs.Tap(chat, "Handle", "ToggleChat", drawer);
+			chat.globalTab = GamePrefabs.Tap(chat, "GlobalTab", "ChangeToGlobalRoom", drawer);
+			chat.factionTab = GamePrefabs.Tap(chat, "FactionTab", "ChangeToFactionRoom", drawer);
+			chat.guildTab = GamePrefabs.Tap(chat, "GuildTab", "ChangeToGuildRoom", drawer);
+			chat.sendButton = GamePrefabs.Tap(chat, "Send", "SendMessage", drawer);
+			chat.facebookInviteButton = GamePrefabs.Tap(chat, "InviteFacebook", "InviteFacebookFriends", drawer);
+			chat.smsInviteButton = GamePrefabs.Tap(chat, "InviteSms", "InviteSMSFriends", drawer);
+			chat.entryBox = Child(drawer, "Entry").AddComponent<ELNERO_UILabel>();
+			UIInput input = chat.entryBox.gameObject.AddComponent<UIInput>();
+			input.label = chat.entryBox;
+			input.characterLimit = 140;
+			chat.entryBox.gameObject.AddComponent<BoxCollider>();
+			GameObject messages = Child(drawer, "Messages");
+			messages.AddComponent<UIPanel>();
+			messages.AddComponent<UIScrollView>();
+			GameObject grid = Child(messages, "Grid");
+			grid.AddComponent<UIGrid>();
+			GameObject row = Child(grid, "Message");
+			row.SetActive(false);
+			row.AddComponent<UIWidget>();
+			row.AddComponent<BoxCollider>();
+			chat.messagePrototype = GamePrefabs.Wire(row.AddComponent<ChatMessageUI>(), 1);
+			chat.waitIndicator = Child(messages, "Wait").AddComponent<WaitIndicatorSpinner>();
+			chat.newMessageIndicator = Child(drawer, "NewMessages");
+			GamePrefabs.Wire(chat, 1);
+		}
+
+		/// <summary>
+		/// The context menu that opens over a chat message, a leaderboard row or a guild member (inactive until then): view
+		/// the realm, report the message, invite the player to the guild.
+		/// </summary>
+		private static void BuildContextMenu(GameObject gameManager)
+		{
+			GameObject root = Child(gameManager, "ContextMenu");
+			root.SetActive(false);
+			ContextMenuDisplay menu = root.AddComponent<ContextMenuDisplay>();
+			menu.buttonTable = Child(root, "Buttons").AddComponent<UITable>();
+			menu.viewButton = GamePrefabs.Tap(menu, "View", "ViewRealmClicked", menu.buttonTable.gameObject);
+			menu.inviteButton = GamePrefabs.Tap(menu, "Invite", "InviteClicked", menu.buttonTable.gameObject);
+			menu.reportPopup = Child(menu.buttonTable.gameObject, "Report").AddComponent<UIPopupList>();
+			menu.reportPopup.onChange.Add(new EventDelegate(menu, "ReportMessage"));
+			menu.background = Child(root, "Background").AddComponent<UISprite>();
+			menu.background.atlas = Child(root, "Atlas").AddComponent<UIAtlas>();
+			menu.background.atlas.spriteMaterial = new Material((Shader)null) { mainTexture = new Texture2D(2, 2) };
+			menu.tween = root.AddComponent<TweenScale>();
+			GamePrefabs.Wire(menu, 1);
+		}
+	}
+}
