@@ -25,9 +25,24 @@ namespace GameStart
 		/// <summary>Step and state changes, one line each.</summary>
 		public Action<string> Report = delegate { };
 
+		/// <summary>
+		/// The device's first launch: the server has no account for it, and the game goes into the tutorial. Otherwise
+		/// (a returning player's launch) the server holds the account an earlier launch left, with its home realm.
+		/// </summary>
+		public bool FirstLaunch;
+
+		public void StartFirstLaunch()
+		{
+			FirstLaunch = true;
+			Start();
+		}
+
 		public void Start()
 		{
 			server.Start();
+			if (!FirstLaunch) {
+				server.State.OpenAccount("IOS", SystemInfo.deviceUniqueIdentifier, "HUMANS", ServerState.NowMs());
+			}
 			Environment.SetEnvironmentVariable("GAME_SERVER", server.HostAndPort);
 			SeedCachedContent();
 			GamePrefabs.Fill();
@@ -63,6 +78,22 @@ namespace GameStart
 			return EngineHost.RunUntil(() => {
 				Watch();
 				return AtHomeRealm();
+			}, timeoutSeconds);
+		}
+
+		/// <summary>True once the faction screen waits for the player's pick: a first launch's first screen.</summary>
+		public static bool AtFactionPick()
+		{
+			return Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes
+				&& UnityEngine.Object.FindObjectOfType<FactionSelect>() != null;
+		}
+
+		/// <summary>Runs frames until the faction screen waits for the pick or the time is up; reports each change on the way.</summary>
+		public bool RunToFactionPick(float timeoutSeconds)
+		{
+			return EngineHost.RunUntil(() => {
+				Watch();
+				return AtFactionPick();
 			}, timeoutSeconds);
 		}
 
