@@ -184,7 +184,6 @@ namespace GameStart
 			root.SetActive(true);
 
 			BuildDialogManager();
-			Single<ChatController>("ChatController").room = ChatController.GLOBAL_ROOM;
 		}
 
 		// An input state under InputManager, raycasting the tile items' layer.
