@@ -141,7 +141,7 @@ public class ELNERO_UIResourceLabel : ELNERO_UILabel
 	/// </summary>
 	private void SetColourFromResources() {
 
-		if (currentRealm != null) {
+		if (currentRealm != null && cost != null) {
 			
 			//do we *have* we have the resources needed.
 			canAfford = currentRealm.data.CanSpendResource(Cost);

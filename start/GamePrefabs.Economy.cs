@@ -19,6 +19,16 @@ namespace GameStart
 			busy.AddComponent<tk2dSprite>();
 			busy.AddComponent<ELNERO_Sprite>();
 			busy.AddComponent<BuildingAnimatorWorkshopSubordinate>();
+
+			// The unit card of the training and upgrade panels: a tap on it reaches its click, and its sprites draw from the
+			// icon atlas, whose grey copy shows a card that cannot be used.
+			GameObject card = Asset(GUIUnitCard.UNIT_CARD_PREFAB);
+			card.AddComponent<BoxCollider>();
+			UIAtlas icons = Asset("UnitIconAtlas").GetComponent<UIAtlas>();
+			icons.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
+			foreach (UISprite sprite in card.GetComponentsInChildren<UISprite>(true)) {
+				sprite.atlas = icons;
+			}
 		}
 	}
 }
