@@ -25,9 +25,24 @@ namespace GameStart
 		/// <summary>Step and state changes, one line each.</summary>
 		public Action<string> Report = delegate { };
 
+		/// <summary>
+		/// The device's first launch: the server has no account for it, and the game goes into the tutorial. Otherwise
+		/// (a returning player's launch) the server holds the account an earlier launch left, with its home realm.
+		/// </summary>
+		public bool FirstLaunch;
+
+		public void StartFirstLaunch()
+		{
+			FirstLaunch = true;
+			Start();
+		}
+
 		public void Start()
 		{
 			server.Start();
+			if (!FirstLaunch) {
+				server.State.OpenAccount("IOS", SystemInfo.deviceUniqueIdentifier, "HUMANS", ServerState.NowMs());
+			}
 			Environment.SetEnvironmentVariable("GAME_SERVER", server.HostAndPort);
 			SeedCachedContent();
 			GamePrefabs.Fill();
@@ -36,17 +51,14 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The CDN serves manifests and quest maps only over https, which the local stand-in does not speak; the device
-		/// therefore starts with them cached for the server's content version (empty manifests: no asset bundles), the
-		/// way the AssetManager and ResourceManager setup steps store them after a download.
+		/// The device trusts the stand-in's certificate for its host, so the CDN's https reaches it (manifests and asset
+		/// bundles are downloaded at boot). The quest maps bundle is not on the stand-in's CDN: the device starts with the
+		/// quest maps of the server's content version cached, the way the ResourceManager setup step stores them.
 		/// </summary>
 		private void SeedCachedContent()
 		{
-			string content = server.State.ContentVersion;
-			PlayerPrefs.SetInt("AssetManager.LastVersion", new GameVersionInfo(server.State.CurrentClientVersion, server.State.MinimumClientVersion, content).ContentVersionInt);
-			PlayerPrefs.SetString("AssetManager.AssetManifest", string.Empty);
-			PlayerPrefs.SetString("AssetManager.PrefabManifest", string.Empty);
-			PlayerPrefs.SetString("CurQuestMapVersion", content);
+			EngineHost.TrustCertificate(server.HostAndPort, server.Certificate);
+			PlayerPrefs.SetString("CurQuestMapVersion", server.State.ContentVersion);
 			PlayerPrefs.Save();
 		}
 
@@ -63,6 +75,22 @@ namespace GameStart
 			return EngineHost.RunUntil(() => {
 				Watch();
 				return AtHomeRealm();
+			}, timeoutSeconds);
+		}
+
+		/// <summary>True once the faction screen waits for the player's pick: a first launch's first screen.</summary>
+		public static bool AtFactionPick()
+		{
+			return Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes
+				&& UnityEngine.Object.FindObjectOfType<FactionSelect>() != null;
+		}
+
+		/// <summary>Runs frames until the faction screen waits for the pick or the time is up; reports each change on the way.</summary>
+		public bool RunToFactionPick(float timeoutSeconds)
+		{
+			return EngineHost.RunUntil(() => {
+				Watch();
+				return AtFactionPick();
 			}, timeoutSeconds);
 		}
 

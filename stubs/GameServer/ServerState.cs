@@ -83,7 +83,7 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// POST /session: the player is found by device identity (or by the player id the client kept); an unknown
-		/// device gets a new account with a home realm of the first starter faction.
+		/// device gets a new account without a realm, which the client fills through the first-user experience.
 		/// </summary>
 		public JsonObject StartSession(JsonObject payload, long now)
 		{
@@ -156,11 +156,11 @@ namespace GameServerStandIn
 			return new JsonObject { ["player"] = Account(player) };
 		}
 
-		/// <summary>GET /player/secdata: the running store, the player's daily bonus and the guild of the active realm.</summary>
+		/// <summary>GET /player/secdata: the running store, the player's daily bonus, the active realm's inventory, tournaments and guild.</summary>
 		public JsonObject SecondaryData(PlayerRecord player)
 		{
 			long now = NowMs();
-			JsonObject answer = new JsonObject { ["store"] = RunningStore(now), ["bonus"] = DailyBonus(player, now) };
+			JsonObject answer = new JsonObject { ["store"] = RunningStore(now), ["bonus"] = DailyBonus(player, now), ["inventory"] = RealmInventory(player.ActiveRealm), ["tournaments"] = TournamentsOf(player.ActiveRealm, now) };
 			JsonObject guild = GuildOf(player);
 			if (guild != null) {
 				answer["guild"] = guild;
@@ -259,13 +259,6 @@ namespace GameServerStandIn
 			player.Currency["CRYSTAL"] = STARTING_CRYSTALS;
 			players[player.Id] = player;
 			playerByIdentity[identityKey] = player.Id;
-
-			// The stand-in starts every new account with a home realm, so a run reaches the home realm without the
-			// tutorial's faction choice.
-			foreach (KeyValuePair<string, JsonNode> starter in starterRealms) {
-				player.ActiveRealm = NewRealm(player, Guid.NewGuid().ToString("N"), starter.Key, 1, now)["id"].GetValue<string>();
-				break;
-			}
 			return player;
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GameData;
 using GameStart;
 using GarleVel.Realm;
@@ -31,32 +32,34 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
-	public void NewRealmInAFreeSlotThenPlayingTheFirstRealmSwitchesHome()
+	public void ManageFactionsListsTheRealmsMakesADwarfAndATeguRealmAndPlaysTheFirstAgain()
 	{
 		StartGame();
 		Assert.True(boot.RunToHomeRealm(90f));
 		string firstRealm = PlayerDataManager.Instance.GetActiveRealm().id;
 
-		ManageFactionDialog dialog = ManageFactionDialog();
-		Assert.Equal(ManageFactionSlotButton.SlotStatus.REALM, dialog.slotButtons[0].Status);
-		Assert.Equal(ManageFactionSlotButton.SlotStatus.AVAILABLE, dialog.slotButtons[1].Status);
-		Click(dialog, 1);
-		dialog.NewRealm();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
-		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && PlayerDataManager.Instance.GetActiveRealm().id != firstRealm, 30f));
+		ManageFactionDialog dialog = OpenManageFactions();
+		Assert.Equal(new[] { ManageFactionSlotButton.SlotStatus.REALM, ManageFactionSlotButton.SlotStatus.AVAILABLE, ManageFactionSlotButton.SlotStatus.AVAILABLE },
+			dialog.slotButtons.ConvertAll(b => b.Status));
+		foreach ((int slot, string faction) in new[] { (2, "DWARVES"), (3, "TEGU") }) {
+			Tap(dialog.slotButtons[slot - 1]);
+			Tap(dialog.info.newRealmInfoBox.transform.Find("NewRealmButton"));
+			Assert.True(EngineHost.RunUntil(GameBoot.AtFactionPick, 30f));
+			PickFaction(faction == "DWARVES" ? "DwarfButton" : "TeguButton");
+			Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && PlayerDataManager.Instance.GetActiveRealm().data.slot == slot, 30f));
 
-		Realm created = PlayerDataManager.Instance.GetActiveRealm();
-		Assert.Same(created, GameManager.Instance.CurrentRealm);
-		Assert.Equal(2, (int)boot.Server.State.GetRealm(created.id)["slot"]);
-		Assert.Equal(created.id, ServerAccount().activeRealm);
+			Realm created = PlayerDataManager.Instance.GetActiveRealm();
+			Assert.Same(created, GameManager.Instance.CurrentRealm);
+			Assert.Equal((faction, slot), ((string)boot.Server.State.GetRealm(created.id)["faction"], (int)boot.Server.State.GetRealm(created.id)["slot"]));
+			Assert.Equal(created.id, ServerPlayer().ActiveRealm);
+			dialog = OpenManageFactions();
+		}
 
-		dialog = ManageFactionDialog();
-		Click(dialog, 0);
-		dialog.Play();
+		Tap(dialog.slotButtons[0]);
+		Tap(dialog.info.playRealmInfoBox.transform.Find("PlayButton"));
 		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && GameManager.Instance.CurrentRealm.id == firstRealm, 30f));
-		Assert.Equal(firstRealm, ServerAccount().activeRealm);
-		Assert.Equal(2, PlayerDataManager.Instance.RealmCount());
+		Assert.Equal(firstRealm, ServerPlayer().ActiveRealm);
+		Assert.Equal(3, PlayerDataManager.Instance.RealmCount());
 	}
 
 	[Fact]
@@ -67,8 +70,8 @@ public class RealmManagementTests : IDisposable
 		Realm home = PlayerDataManager.Instance.GetActiveRealm();
 
 		SceneManager.Instance.TransitionFactionSelect(home.data.slot);
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
+		Assert.True(EngineHost.RunUntil(GameBoot.AtFactionPick, 30f));
+		PickFaction("HumanButton");
 		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
 		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 10f));
 
@@ -88,25 +91,68 @@ public class RealmManagementTests : IDisposable
 			PlayerDataManager.Instance.GetAccount().realmIdentifiers.Add(create.response.realmId, create.response.realm.data.identifier.Clone());
 		}
 
-		ManageFactionDialog dialog = ManageFactionDialog();
+		ManageFactionDialog dialog = OpenManageFactions();
 		Assert.True(EngineHost.RunUntil(() => dialog.slotButtons[2].Status == ManageFactionSlotButton.SlotStatus.REALM, 10f));
 		Assert.Equal(2, PlayerDataManager.Instance.RealmCount());
 		Assert.Equal(ManageFactionSlotButton.SlotStatus.AVAILABLE, dialog.slotButtons[1].Status);
 	}
 
 	[Fact]
+	public void RealmBuilderTakesBuildingsOutSavesLoadsEachLayoutAndExitsToTheLiveLayout()
+	{
+		StartGame();
+		Assert.True(boot.RunToHomeRealm(90f));
+		Dictionary<string, Vector2> live = OnMap();
+		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		// HUDRealmBuilding.ShowRealmBuilderView, as the button bar's realm builder button calls it.
+		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.RealmBuilderView, RealmViewHUDManager.PanelActions.Show), 5f));
+		GUIRealmBuilderBar bar = GUIRealmBuilderBar.Instance;
+		bar.Init();
+		EngineHost.Step();
+		Assert.True(GameManager.Instance.IsInRealmBuilderMode);
+		Tap(bar.welcomeDialog.transform.Find("OkButton"));
+
+		// The selected buildings' remove button: the tower and the storage go to the bar as cards.
+		Building tower = Building("hum_tower"), storage = Building("hum_storage");
+		bar.RemoveBuildingFromMap(tower);
+		bar.RemoveBuildingFromMap(storage);
+		Assert.True(bar.RealmBuilderIsTileRemoved(tower));
+		Assert.Equal(2, bar.GetComponentsInChildren<GUIBuildingCard>().Length);
+
+		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
+		Save(1, null);
+		Answer(PopUpDialogBox.Button.Button1);
+		Assert.Empty(bar.SavedLayouts);
+		Save(1, "Open");
+		Assert.Single(bar.SavedLayouts);
+		Save(1, "Open");
+		Answer(PopUpDialogBox.Button.Button1);
+		Assert.False(bar.saveDialog.gameObject.activeSelf);
+
+		// With the gold mine out of play too, this layout goes to slot 2.
+		Building mine = Building("hum_gold_mine");
+		bar.RemoveBuildingFromMap(mine);
+		Save(2, "Bare");
+
+		Load(1);
+		Assert.Equal(new[] { true, true, false }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+		Load(2);
+		Assert.Equal(new[] { true, true, true }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+
+		Tap(bar.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().exitGo.transform.Find("ExitButton"));
+		Assert.True(EngineHost.RunUntil(() => !GameManager.Instance.IsInRealmBuilderMode, 5f));
+		Assert.Equal(live, OnMap());
+	}
+
+	[Fact]
 	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
 	{
-		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
-		StartGame();
-		AddTutorial();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		boot.StartFirstLaunch();
+		Assert.True(boot.RunToFactionPick(90f));
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
 
-		UnityEngine.Object.FindObjectOfType<FactionSelect>().HumanButtonClicked();
-		EngineHost.Step();
-		FUXPopupDialogManager.Instance.fuxDialogBox.Button1Clicked();
+		PickFaction("HumanButton");
 		Assert.True(EngineHost.RunUntil(() => FUXManager.Instance.SectionIndex == 1, 10f));
 
 		Assert.Equal(Faction.HUMANS, FUXManager.Instance.FUXFaction);
@@ -119,14 +165,12 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
 	{
-		boot.Server.State.OpenAccountWithoutRealm("IOS", SystemInfo.deviceUniqueIdentifier, GameServerStandIn.ServerState.NowMs());
-		// Another player, whose account the stand-in names "Player 2".
-		boot.Server.State.OpenAccountWithoutRealm("IOS", "another-device", GameServerStandIn.ServerState.NowMs());
+		// Another player, whose account the stand-in names "Player 1".
+		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
 		// The faction picked before the game was closed mid-tutorial.
 		PlayerPrefs.SetString("fux_faction", "HUMANS");
-		StartGame();
-		AddTutorial();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		boot.StartFirstLaunch();
+		Assert.True(boot.RunToFactionPick(90f));
 		string playerId = PlayerDataManager.Instance.GetAccount().id;
 
 		FUXManager.Instance.SkipTutorial();
@@ -134,7 +178,7 @@ public class RealmManagementTests : IDisposable
 		FUXEndDialogManager end = FUXEndDialogManager.Instance;
 		end.fuxDialogBox.Button1Clicked();
 		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup1.activeSelf, 5f));
-		EnterName(end, "Player 2");
+		EnterName(end, "Player 1");
 		// The name check answers that the name is taken; the name dialog opens again and no realm is made.
 		EngineHost.RunUntil(() => false, 2f);
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
@@ -154,76 +198,82 @@ public class RealmManagementTests : IDisposable
 	private void StartGame()
 	{
 		boot.Start();
-		// Build indices follow the game's scene list: FactionSelect is scene 6.
-		if (Application.levelCount < 7) {
-			if (Application.levelCount < 5) {
-				EngineHost.RegisterScene("BattleView", delegate { });
-			}
-			if (Application.levelCount < 6) {
-				EngineHost.RegisterScene("IntroMovieView", delegate { });
-			}
-			EngineHost.RegisterScene("FactionSelect", BuildFactionSelect);
+	}
+
+	// The Manage Factions panel as the button bar's trigger opens it, once the HUD takes a new panel.
+	private static ManageFactionDialog OpenManageFactions()
+	{
+		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.ManageFaction, RealmViewHUDManager.PanelActions.Show), 5f));
+		EngineHost.Step();
+		return (ManageFactionDialog)hud.GetPanel(RealmViewHUDManager.Panels.ManageFaction);
+	}
+
+	// A faction button of the faction screen, then Yes in the popup that asks to confirm it.
+	private static void PickFaction(string button)
+	{
+		Tap(UnityEngine.Object.FindObjectOfType<FactionSelect>().transform.Find(button));
+		Tap(FUXPopupDialogManager.Instance.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
+	}
+
+	// A tap on a button: UICamera sends it OnClick, which runs its onClick with UIButton.current set.
+	private static void Tap(Component button)
+	{
+		UICamera.Click(button.gameObject);
+		EngineHost.Step();
+	}
+
+	// Where each building of the realm stands on the tile map.
+	private static Dictionary<string, Vector2> OnMap()
+	{
+		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().ToDictionary(b => b.Data.id, b => b.TileMapBaseLoc);
+	}
+
+	private static Building Building(string templateId)
+	{
+		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.templateId == templateId);
+	}
+
+	// The realm builder's Save button, a slot, its name typed in (none: the placeholder stays), then the dialog's Save.
+	private static void Save(int slot, string name)
+	{
+		RealmBuilderSaveDialog dialog = GUIRealmBuilderBar.Instance.saveDialog;
+		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("SaveButton"));
+		Tap(dialog.transform.Find("saveBtn" + slot));
+		if (name != null) {
+			dialog.transform.Find("saveBtn" + slot).GetComponentInChildren<UIInput>().value = name;
 		}
+		Tap(dialog.mainSaveButton);
 	}
 
-	// The faction screen: its controller and the three faction buttons.
-	private static void BuildFactionSelect()
+	private static void Load(int slot)
 	{
-		new GameObject("FactionSelectViewController").AddComponent<FactionSelectViewController>();
-		GameObject root = Inactive("FactionSelect");
-		FactionSelect select = root.AddComponent<FactionSelect>();
-		select.statBars = new List<FactionSelect.StatBar>();
-		select.buttons = new List<ELNERO_UIButton> { Add<ELNERO_UIButton>(root, "Human"), Add<ELNERO_UIButton>(root, "Dwarf"), Add<ELNERO_UIButton>(root, "Tegu") };
-		select.backButton = Add<ELNERO_UIButton>(root, "Back");
-		root.SetActive(true);
+		RealmBuilderLoadDialog dialog = GUIRealmBuilderBar.Instance.loadDialog;
+		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("LoadButton"));
+		Tap(dialog.transform.Find("loadBtn" + slot));
+		Tap(dialog.mainLoadButton);
+		Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeSelf, 2f));
 	}
 
-	// The tutorial's persistent objects, placed once the splash scene is up and before the game-init phase runs.
-	private void AddTutorial()
+	// The answer to the question the realm's dialog manager shows.
+	private static void Answer(PopUpDialogBox.Button button)
 	{
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 10f));
-		GameObject fux = Inactive("FUXManager");
-		fux.AddComponent<FUXManager>().IgnoreFUX = false;
-		Add<FUXSection0>(fux, "Section0");
-		Add<FUXSection1>(fux, "Section1");
-		Add<FUXSection2>(fux, "Section2");
-		Add<FUXSection3>(fux, "Section3");
-		Add<FUXSection4>(fux, "Section4");
-		fux.SetActive(true);
-
-		GameObject popups = Inactive("FUXPopupDialogManager");
-		popups.AddComponent<FUXPopupDialogManager>().fuxDialogBox = DialogBox(popups);
-		popups.SetActive(true);
-
-		GameObject ending = Inactive("FUXEndDialogManager");
-		FUXEndDialogManager end = ending.AddComponent<FUXEndDialogManager>();
-		end.fuxDialogBox = DialogBox(ending);
-		end.nicknameField = Add<ELNERO_UILabel>(ending, "Nickname");
-		end.nicknameInput = Add<UIInput>(ending, "NicknameInput");
-		ending.SetActive(true);
-
-		// The name check shows the in-progress dialog; the start's splash scene leaves its labels and wedge unset.
-		InProgressDialog progress = ErrorSystemManager.Instance.inProgressDialog;
-		progress.titleLabel = Add<ELNERO_UILabel>(progress.gameObject, "Title");
-		progress.bodyLabel = Add<ELNERO_UILabel>(progress.gameObject, "Body");
-		progress.movingWedge = Add<UISprite>(progress.gameObject, "Wedge");
+		Assert.True(EngineHost.RunUntil(() => DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f), "no question asked");
+		PopUpDialogBox dialog = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>()[0];
+		if (button == PopUpDialogBox.Button.Button1) {
+			dialog.Button1Clicked();
+		} else {
+			dialog.Button2Clicked();
+		}
+		EngineHost.Step();
 	}
 
-	private static FUXPopupDialogBox DialogBox(GameObject parent)
+	// The account as the stand-in holds it.
+	private GameServerStandIn.PlayerRecord ServerPlayer()
 	{
-		GameObject box = Inactive("FUXPopupDialogBox");
-		box.transform.parent = parent.transform;
-		FUXPopupDialogBox dialog = box.AddComponent<FUXPopupDialogBox>();
-		dialog.deselectBuildingsOnShow = false;
-		dialog.activateOnShow = true;
-		dialog.titleLabel = Add<ELNERO_UILabel>(box, "Title");
-		dialog.bodyLabel1 = Add<ELNERO_UILabel>(box, "Body");
-		dialog.buttonGroup1 = Child(box, "Buttons1");
-		dialog.buttonGroup2 = Child(box, "Buttons2");
-		dialog.buttonGroup2Button1Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button1");
-		dialog.buttonGroup2Button2Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button2");
-		dialog.topRightKnot = Child(box, "Knot");
-		return dialog;
+		GameServerStandIn.PlayerRecord player;
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, GameServerStandIn.ServerState.NowMs(), out player);
+		return player;
 	}
 
 	// Types the name into the nickname field and presses the dialog's button.
@@ -231,58 +281,6 @@ public class RealmManagementTests : IDisposable
 	{
 		end.nicknameField.text = name;
 		end.fuxDialogBox.Button1Clicked();
-	}
-
-	// The Manage Factions panel under the realm view's GameManager, shown: three slot buttons and the realm info.
-	private static ManageFactionDialog ManageFactionDialog()
-	{
-		GameObject root = Inactive("ManageFaction");
-		root.transform.parent = GameManager.Instance.transform;
-		ManageFactionDialog dialog = root.AddComponent<ManageFactionDialog>();
-		dialog.deselectBuildingsOnShow = false;
-		GameObject bars = Child(root, "Bars");
-		bars.SetActive(false);
-		dialog.info = new ManageFactionDialog.Info {
-			selectedFactionLabel = Add<ELNERO_UILabel>(root, "Faction"), selectedFactionLocationLabel = Add<ELNERO_UILabel>(root, "Location"),
-			selectedFactionGuildContainer = Child(root, "Guild"), selectedFactionGuildSprite = Add<UISprite>(root, "GuildIcon"),
-			selectedFactionGuildLabel = Add<ELNERO_UILabel>(root, "GuildName"), trophiesLabel = Add<ELNERO_UILabel>(root, "Trophies"),
-			xpBar = Add<GUIUpdateXPBar>(bars, "XP"), goldBar = Add<GUIUpdateResourceBar>(bars, "Gold"),
-			ironiteBar = Add<GUIUpdateResourceBar>(bars, "Ironite"), crystalBar = Add<GUIUpdateResourceBar>(bars, "Crystal"),
-			playRealmInfoBox = Child(root, "PlayInfo"), newRealmInfoBox = Child(root, "NewInfo"),
-			selectedRealmXPResources = Child(root, "RealmResources"), startingRealmXPResources = Child(root, "StartResources"),
-			joinBGRealm = Child(root, "JoinBG"), switchBGRealm = Child(root, "SwitchBG"), currentBGRealm = Child(root, "CurrentBG")
-		};
-		dialog.backgrounds = new ManageFactionDialog.Backgrounds {
-			human = Child(root, "Human"), dwarf = Child(root, "Dwarf"), tegu = Child(root, "Tegu"), none = Child(root, "None")
-		};
-		dialog.slotButtons = new List<ManageFactionSlotButton>();
-		for (int slot = 1; slot <= 3; slot++) {
-			GameObject slotObject = Child(root, "Slot" + slot);
-			slotObject.AddComponent<ELNERO_UIButton>();
-			ManageFactionSlotButton button = slotObject.AddComponent<ManageFactionSlotButton>();
-			button.slotNumber = slot;
-			button.slotLabel = Add<ELNERO_UILabel>(slotObject, "Slot");
-			button.factionLabel = Add<ELNERO_UILabel>(slotObject, "Faction");
-			button.levelLabel = Add<ELNERO_UILabel>(slotObject, "Level");
-			button.availableSubtext = Add<ELNERO_UILabel>(slotObject, "Available");
-			button.selectionHighlight = Child(slotObject, "Highlight");
-			button.levelBadge = Child(slotObject, "Badge");
-			button.newItemDetector = Add<NewItemDetector>(slotObject, "New");
-			dialog.slotButtons.Add(button);
-		}
-		dialog.info.xpBar.levelLabel = Add<ELNERO_UILabel>(bars, "Level");
-		root.SetActive(true);
-		dialog.Show();
-		EngineHost.Step();
-		return dialog;
-	}
-
-	// A tap on a slot button: NGUI sets UIButton.current and sends the button's onClick to the dialog.
-	private static void Click(ManageFactionDialog dialog, int index)
-	{
-		UIButton.current = dialog.slotButtons[index].GetComponent<UIButton>();
-		dialog.SelectRealm();
-		EngineHost.Step();
 	}
 
 	// The account as the server holds it, read with the game's own account lookup.
@@ -294,17 +292,5 @@ public class RealmManagementTests : IDisposable
 			Assert.NotNull(lookup.response.account);
 			return lookup.response.account;
 		}
-	}
-
-	private static GameObject Inactive(string name)
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		return go;
-	}
-
-	private static T Add<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
 	}
 }

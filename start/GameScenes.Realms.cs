@@ -1,0 +1,106 @@
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// The realms part of the game's scenes: the faction screen (FactionSelect, where a first launch picks its faction and
+	/// a player starts a realm in a free slot), and the realm HUD's Manage Factions and realm builder panels.
+	/// </summary>
+	public static partial class GameScenes
+	{
+		static partial void RealmsScenes()
+		{
+			EngineHost.RegisterScene("FactionSelect", BuildFactionSelect);
+		}
+
+		/// <summary>
+		/// The tutorial, kept across scenes: the stage runner with its five sections (it plays when the player has no realm
+		/// yet; a returning player's launch drops it), its main dialog with the pointing arrow, the screen mask and the skip
+		/// button, and the closing dialogs with the name entry.
+		/// </summary>
+		static partial void RealmsSplash()
+		{
+			GameObject fux = Inactive("FUXManager");
+			FUXManager manager = fux.AddComponent<FUXManager>();
+			manager.IgnoreFUX = false;
+			manager.pathDrawFullScreenMaskPrefab = GamePrefabs.FUXPathDrawMask;
+			manager.battleManagerPrefab = GamePrefabs.FUXBattleManager;
+			manager.battleSoundPrefab = GamePrefabs.FUXBattleSound;
+			Child(fux, "Section0").AddComponent<FUXSection0>();
+			Child(fux, "Section1").AddComponent<FUXSection1>();
+			Child(fux, "Section2").AddComponent<FUXSection2>();
+			Child(fux, "Section3").AddComponent<FUXSection3>();
+			Child(fux, "Section4").AddComponent<FUXSection4>();
+			fux.SetActive(true);
+
+			GameObject mainObject = Inactive("FUXMainDialogManager");
+			FUXMainDialogManager main = GamePrefabs.Wire(mainObject.AddComponent<FUXMainDialogManager>(), 2);
+			FUXMainDialog dialog = main.fuxMainDialog;
+			dialog.activateOnShow = true;
+			dialog.deactivateOnHide = true;
+			dialog.deselectBuildingsOnShow = false;
+			dialog.gameObject.SetActive(false);
+			dialog.button1.gameObject.AddComponent<BoxCollider>();
+			dialog.button1.onClick.Add(new EventDelegate(main, "Button1Clicked"));
+			main.defaultFullScreenMask.deselectBuildingsOnShow = false;
+			main.defaultFullScreenMask.gameObject.SetActive(false);
+			main.pointyArrow.AddComponent<FUXArrow>();
+			Child(main.pointyArrow, "Arrow").AddComponent<UISprite>();
+			main.pointyArrow.SetActive(false);
+			main.skipButton.transform.parent = main.topRightAnchorObj.transform;
+			main.skipButton.gameObject.AddComponent<BoxCollider>();
+			main.skipButton.onClick.Add(new EventDelegate(main, "SkipTutorialClicked"));
+			main.topRightAnchorObj.SetActive(false);
+			mainObject.SetActive(true);
+
+			GameObject endObject = Inactive("FUXEndDialogManager");
+			FUXEndDialogManager end = endObject.AddComponent<FUXEndDialogManager>();
+			end.fuxDialogBox = GamePrefabs.FUXDialogBox(endObject);
+			end.dimPanel = Child(endObject, "DimPanel").AddComponent<UISprite>();
+			end.dimPanel.gameObject.SetActive(false);
+			GameObject nickname = end.fuxDialogBox.nicknameGO;
+			end.nicknameField = Child(nickname, "Nickname").AddComponent<ELNERO_UILabel>();
+			end.nicknameInput = end.nicknameField.gameObject.AddComponent<UIInput>();
+			end.nicknameInput.label = end.nicknameField;
+			GamePrefabs.Button(nickname, "NewNameButton", end.fuxDialogBox, "Button2Clicked");
+			endObject.SetActive(true);
+		}
+
+		static partial void RealmsRealmView(GameObject gameManager, RealmViewHUDManager hud)
+		{
+			PanelPrefab(hud, RealmViewHUDManager.Panels.ManageFaction, GamePrefabs.ManageFaction);
+			PanelPrefab(hud, RealmViewHUDManager.Panels.RealmBuilderView, GamePrefabs.RealmBuilderView);
+		}
+
+		// A panel whose prefab is built once per world.
+		private static void PanelPrefab(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, HUDPrefabItem prefab)
+		{
+			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
+			hud.childPrefabs.Add(prefab);
+		}
+
+		/// <summary>
+		/// Scene 6: the faction buttons (Human, Dwarf, Tegu) and Back, and the popup manager that asks to confirm a pick,
+		/// its dialog box kept in the scene's interface.
+		/// </summary>
+		private static void BuildFactionSelect()
+		{
+			Single<FactionSelectViewController>("FactionSelectViewController");
+			GameObject ui = Inactive("UIRoot");
+			Child(ui, "UICamera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+			FactionSelect select = Child(ui, "FactionSelect").AddComponent<FactionSelect>();
+			foreach (string faction in new[] { "Human", "Dwarf", "Tegu" }) {
+				select.buttons.Add(GamePrefabs.Button(select.gameObject, faction + "Button", select, faction + "ButtonClicked"));
+			}
+			select.backButton = GamePrefabs.Button(select.gameObject, "BackButton", select, "BackButtonClicked");
+
+			GameObject popups = Inactive("FUXPopupDialogManager");
+			FUXPopupDialogManager manager = popups.AddComponent<FUXPopupDialogManager>();
+			manager.fuxDialogBox = GamePrefabs.FUXDialogBox(ui);
+			manager.dimPanel = Child(ui, "DimPanel").AddComponent<UISprite>();
+			manager.dimPanel.gameObject.SetActive(false);
+			ui.SetActive(true);
+			popups.SetActive(true);
+		}
+	}
+}
