@@ -163,9 +163,9 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
         set {
             _enemyRealm = value;
             if (_enemyRealm != null) {
-                // Quest realms are seeded with the quest's remaining resources. Other realms
+                // A quest's realm is seeded with the quest's remaining resources. Other realms
                 // refresh their collectors and, outside FUX, repair every building.
-                if (_enemyRealm.data.IsQuestRealm && CurrentQuestInfo != null) {
+                if (CurrentQuestInfo != null) {
                     // The active realm is used when PlayerRealm is not set yet. This allows
                     // EnemyRealm to be assigned first.
                     GarleVel.Realm.Realm realm = PlayerRealm ?? PlayerDataManager.Instance.GetActiveRealm();

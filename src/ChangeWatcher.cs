@@ -252,12 +252,16 @@ public class ChangeWatcher : Singleton<ChangeWatcher>
     /// \brief Make a realm update request for the given realm
     IEnumerator SendRealmUpdate(GarleVel.Realm.Realm realm, bool timerTriggered = false, bool endOfBattleTriggered = false)
     {
-        // The request isn't awaited: the updater is disposed right after SendToServer, and the
-        // coroutine ends in the frame it starts.
+        // Only a battle's end waits for the server to take the realm, as a battle's report does.
         using (RealmUpdater realmUpdater = new RealmUpdater(realm, endOfBattleTriggered))
         {
             realmUpdater.SendToServer();
+            while (endOfBattleTriggered && !realmUpdater.IsComplete)
+            {
+                yield return null;
+            }
         }
+        BattleEndReportResponseReceived |= endOfBattleTriggered;
         realmUpdaters.Remove(realm);
         // Timer-triggered calls leave the reset to OnRealmUpdateThrottleExpired.
         if(!timerTriggered)

@@ -51,15 +51,12 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The device trusts the stand-in's certificate for its host, so the CDN's https reaches it (manifests and asset
-		/// bundles are downloaded at boot). The quest maps bundle is not on the stand-in's CDN: the device starts with the
-		/// quest maps of the server's content version cached, the way the ResourceManager setup step stores them.
+		/// The device trusts the stand-in's certificate for its host, so the CDN's https reaches it (manifests, asset
+		/// bundles and the quest maps are downloaded at boot).
 		/// </summary>
 		private void SeedCachedContent()
 		{
 			EngineHost.TrustCertificate(server.HostAndPort, server.Certificate);
-			PlayerPrefs.SetString("CurQuestMapVersion", server.State.ContentVersion);
-			PlayerPrefs.Save();
 		}
 
 		/// <summary>True once RealmView shows the player's realm in tilemap_base_building and the scene switch is over.</summary>

@@ -17,6 +17,18 @@ namespace GameStart
 			// The unit cards' sprites draw from the unit icons' atlas, whose texture a greyed-out card copies into a grey atlas.
 			UIAtlas icons = Asset("UnitIconAtlas").GetComponent<UIAtlas>();
 			icons.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
+			// The quest map's markers: a battle node with a pin in each enemy faction's colour and its three stars; an
+			// info node with its place's name and region.
+			QuestMapBattleUINode battle = QuestNode<QuestMapBattleUINode>("QuestMapBattlePrototype");
+			foreach (HUDImageButton pin in new[] { battle.blueSprite, battle.greenSprite, battle.redSprite, battle.yellowSprite }) {
+				pin.target = Sprite(pin.gameObject, "Sprite").GetComponent<tk2dSprite>();
+			}
+			battle.starImages = new ELNERO_Sprite[3];
+			for (int i = 0; i < battle.starImages.Length; i++) {
+				battle.starImages[i] = Sprite(battle.gameObject, "Star" + (i + 1));
+			}
+			QuestNode<QuestMapInfoUINode>("QuestMapInfoPrototype");
+
 			foreach (string card in new[] { "UnitCardPrototype_battle", GUIUnitCard.UNIT_CARD_PREFAB }) {
 				// Cards are pooled: the battle bar marks a hidden card as back in its pool.
 				Asset(card).AddComponent<PooledObjectSource>();
@@ -24,6 +36,20 @@ namespace GameStart
 					sprite.atlas = sprite.atlas ?? icons;
 				}
 			}
+		}
+
+		/// <summary>
+		/// A quest map node's marker, pooled by the object manager: the node component with its pin, tapped through a
+		/// collider on the tile items' layer.
+		/// </summary>
+		private static T QuestNode<T>(string name) where T : QuestMapUINode
+		{
+			GameObject prefab = Asset(name);
+			prefab.AddComponent<PooledObjectSource>();
+			prefab.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.1f);
+			T node = Wire(prefab.AddComponent<T>(), 1);
+			NGUITools.SetLayer(prefab, TileItemLayer);
+			return node;
 		}
 
 		/// <summary>

@@ -18,28 +18,82 @@ namespace GameStart
 		static partial void BattleRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
-			GameObject prefabs = Child(gameManager, "BattlePanelPrefabs");
-			prefabs.SetActive(false);
-
-			QuestSelectionHUDPrefabItem pvp = RealmPanel<QuestSelectionHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvP, prefabs);
-			FactionToggles(pvp.humanButtonParent, pvp.humanCheckBox, pvp.dwarfButtonParent, pvp.dwarfCheckbox, pvp.teguButtonParent, pvp.teguCheckBox);
-			Tap(pvp.findMatchBtn, pvp, "StartFindAMatch");
-
-			PvPHUDPrefabItem matching = RealmPanel<PvPHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvPMatching, prefabs);
-			FactionToggles(matching.humanButtonParent, matching.humanCheckBox, matching.dwarfButtonParent, matching.dwarfCheckbox,
-				matching.teguButtonParent, matching.teguCheckBox);
-			Tap(matching.findMatchBtn, matching, "StartFindAMatch");
+			Panel<QuestSelectionHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvP, pvp => {
+				FactionToggles(pvp.humanButtonParent, pvp.humanCheckBox, pvp.dwarfButtonParent, pvp.dwarfCheckbox, pvp.teguButtonParent, pvp.teguCheckBox);
+				GamePrefabs.Tappable(pvp.findMatchBtn.gameObject, pvp, "StartFindAMatch");
+			});
+			Panel<PvPHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvPMatching, matching => {
+				FactionToggles(matching.humanButtonParent, matching.humanCheckBox, matching.dwarfButtonParent, matching.dwarfCheckbox,
+					matching.teguButtonParent, matching.teguCheckBox);
+				GamePrefabs.Tappable(matching.findMatchBtn.gameObject, matching, "StartFindAMatch");
+			});
+			// The quest map's panels: a place's description and stats, and a quest's offer with its loot and stars.
+			Panel<QuestInfoHUDPrefabItem>(hud, RealmViewHUDManager.Panels.MapInfoPanel, info => GamePrefabs.Widgets(info.statsBox, "infoStats", 3));
+			Panel<QuestBattleHUDPrefabItem>(hud, RealmViewHUDManager.Panels.QuestInfoPanel, quest => GamePrefabs.Widgets(quest, "stars", 3));
+			WorldMapButtons(hud);
+			QuestMapParts(gameManager.GetComponentInChildren<QuestMap>(true));
+			AxialHexGrid grid = gameManager.GetComponentInChildren<AxialHexGrid>(true);
+			grid.highlightHexGridSprite = GamePrefabs.Sprite(grid.gameObject, "Highlight");
+			GamePrefabs.Wire(grid, 2);
 		}
 
-		/// <summary>A realm HUD panel prefab kept hidden in the scene, registered with the HUD, which shows copies of it.</summary>
-		private static T RealmPanel<T>(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, GameObject prefabs) where T : HUDPrefabItem
+		/// <summary>
+		/// The world map's buttons of the battles: the attack button hung over the selected node or tile, and the button
+		/// that opens the PvP matching panel. The map's prefab is built once per world.
+		/// </summary>
+		private static void WorldMapButtons(RealmViewHUDManager hud)
 		{
-			T panel = GamePrefabs.Wire(Child(prefabs, typeof(T).Name).AddComponent<T>(), 2);
-			panel.activateOnShow = true;
-			panel.deactivateOnHide = true;
-			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
-			hud.childPrefabs.Add(panel);
-			return panel;
+			WorldMapHUDManager map = (WorldMapHUDManager)hud.childPrefabs.Find(p => p is WorldMapHUDManager);
+			if (map.transform.Find("PvPButton") != null) {
+				return;
+			}
+			// Out of the way until it follows a node.
+			map.attackButton.transform.localPosition = new Vector3(Screen.width / 2f - 50f, 50f - Screen.height / 2f, 0f);
+			GamePrefabs.Tappable(map.attackButton.gameObject, map.attackButton, "AttackClicked");
+			GameObject pvp = Child(map.gameObject, "PvPButton");
+			pvp.transform.localPosition = new Vector3(50f - Screen.width / 2f, 50f - Screen.height / 2f, 0f);
+			GamePrefabs.Trigger(pvp, RealmViewHUDManager.Panels.PvPMatching);
+			NGUITools.SetLayer(map.gameObject, GamePrefabs.UILayer);
+		}
+
+		/// <summary>
+		/// The quest map's inspector: the piece of map it lays 6 by 4 times (its picture, a 2 x 2 unit quad, under clouds
+		/// with fog at the edges), the border piece of clouds around it, the layers for the pieces and the node markers, and
+		/// the material of the lines between nodes.
+		/// </summary>
+		private static void QuestMapParts(QuestMap map)
+		{
+			GameObject prototypes = Child(map.gameObject, "Prototypes");
+			prototypes.SetActive(false);
+			Material blank = new Material(Shader.Find("Unlit/Transparent Colored"));
+			QuestMapTile piece = Child(prototypes, "MapPiece").AddComponent<QuestMapTile>();
+			piece.tile = MapQuad(piece.gameObject, "Tile", 2f, blank);
+			piece.clouds = MapQuad(piece.gameObject, "Clouds", 2f, blank);
+			piece.northFoW = Child(piece.gameObject, "NorthFoW").AddComponent<ParticleSystem>();
+			piece.eastFoW = Child(piece.gameObject, "EastFoW").AddComponent<ParticleSystem>();
+			piece.southFoW = Child(piece.gameObject, "SouthFoW").AddComponent<ParticleSystem>();
+			piece.westFoW = Child(piece.gameObject, "WestFoW").AddComponent<ParticleSystem>();
+			map.tilePrototpye = piece;
+			QuestMapBorderTile border = Child(prototypes, "BorderPiece").AddComponent<QuestMapBorderTile>();
+			border.clouds = MapQuad(border.gameObject, "Clouds", 1f, blank);
+			map.borderPrototype = border;
+			map.backgroundLayer = Child(map.gameObject, "Background").transform;
+			map.iconLayer = Child(map.gameObject, "Icons").transform;
+			map.mapEffects = Child(map.gameObject, "MapEffects");
+			map.lineMaterial = blank;
+		}
+
+		// A square of the quest map's picture: its mesh, drawn with the material, and the collider its bounds come from.
+		private static GameObject MapQuad(GameObject parent, string name, float size, Material material)
+		{
+			GameObject quad = Child(parent, name);
+			Mesh mesh = new Mesh();
+			float half = size / 2f;
+			mesh.vertices = new[] { new Vector3(-half, -half, 0f), new Vector3(half, -half, 0f), new Vector3(half, half, 0f), new Vector3(-half, half, 0f) };
+			quad.AddComponent<MeshFilter>().sharedMesh = mesh;
+			quad.AddComponent<MeshRenderer>().sharedMaterial = material;
+			quad.AddComponent<BoxCollider>().size = new Vector3(size, size, 0.1f);
+			return quad;
 		}
 
 		/// <summary>A faction filter: pairs of a faction's toggle and the checkbox its state ticks.</summary>
@@ -56,7 +110,6 @@ namespace GameStart
 		private static void BuildBattleView()
 		{
 			GameObject root = TileMapScene<BattleAttackInputStateController>();
-			int ui = BattleHudCamera(root);
 			root.SetActive(true);
 
 			Single<BattleManager>("BattleManager");
@@ -80,7 +133,7 @@ namespace GameStart
 			GameObject spells = Child(battleState, "SpellBattlebar");
 			spells.AddComponent<UIGrid>();
 			spells.AddComponent<GUISpellBattlebar>();
-			NGUITools.SetLayer(battleState, ui);
+			NGUITools.SetLayer(battleState, GamePrefabs.UILayer);
 			battleState.SetActive(true);
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 			Single<BattleViewController>("BattleViewController");
@@ -94,7 +147,6 @@ namespace GameStart
 		private static void BuildReplayView()
 		{
 			GameObject root = TileMapScene<ReplayMapInputStateController>();
-			int ui = BattleHudCamera(root);
 			GamePrefabs.Wire(Child(root, "BattleReplayer").AddComponent<BattleReplayer>(), 2);
 			root.SetActive(true);
 			Single<BattleManager>("BattleManager");
@@ -119,29 +171,13 @@ namespace GameStart
 			end.DamageInfoDisplay = Child(screen, "DamageInfo");
 			end.DeadAttackerUnitsGrid = Child(screen, "DeadAttackerUnits").AddComponent<UIGrid>();
 			end.DeadDefenderUnitsGrid = Child(screen, "DeadDefenderUnits").AddComponent<UIGrid>();
-			Tap(Child(screen, "Replay").AddComponent<ELNERO_UIButton>(), end, "Replay");
+			GamePrefabs.Tappable(Child(screen, "Replay"), end, "Replay");
 			GameObject home = Child(screen, "Home");
-			home.transform.localPosition = new Vector3(2f, 0f, 0f);
-			Tap(home.AddComponent<ELNERO_UIButton>(), controller, "TransferToHomeRealm");
-			NGUITools.SetLayer(view, ui);
+			home.transform.localPosition = new Vector3(100f, 0f, 0f);
+			GamePrefabs.Tappable(home, controller, "TransferToHomeRealm");
+			NGUITools.SetLayer(view, GamePrefabs.UILayer);
 			view.SetActive(true);
 			BuildDialogManager();
-		}
-
-		/// <summary>
-		/// The GUI camera of a tile-map scene sees only the UI layer and sends its touches to the HUD's buttons; a touch
-		/// on a UI collider does not reach the map. Returns the UI layer.
-		/// </summary>
-		private static int BattleHudCamera(GameObject root)
-		{
-			int ui = LayerMask.NameToLayer("UI");
-			Camera camera = root.GetComponentInChildren<GUIManager>(true).GetComponentInChildren<Camera>(true);
-			camera.orthographic = true;
-			camera.cullingMask = 1 << ui;
-			camera.transform.localPosition = new Vector3(0f, 0f, -10f);
-			NGUITools.AddMissingComponent<UICamera>(camera.gameObject);
-			root.GetComponentInChildren<InputManager>(true).layerUIBitMask = 1 << ui;
-			return ui;
 		}
 
 		private static void BattlePanel(BattleViewHUDManager hud, BattleViewHUDManager.Panels id, HUDPrefabItem prefab)
@@ -158,20 +194,13 @@ namespace GameStart
 			return panel;
 		}
 
-		/// <summary>A button of a prefab: its collider, and its onClick calling the handler the prefab wires it to.</summary>
-		private static void Tap(UIButton button, MonoBehaviour target, string method)
-		{
-			NGUITools.AddMissingComponent<BoxCollider>(button.gameObject);
-			button.onClick.Add(new EventDelegate(target, method));
-		}
-
 		// The round's timer, which ends the battle when it runs out, and the retreat button.
 		private static HUDPrefabItem RetreatButton(GameObject parent)
 		{
 			HUDPrefabItem panel = BattlePanelPrefab<HUDPrefabItem>(parent, "RetreatButton");
 			Child(panel.gameObject, "Timer").AddComponent<HUDBattleTimer>();
 			GameObject retreat = Child(panel.gameObject, "Retreat");
-			Tap(retreat.AddComponent<ELNERO_UIButton>(), retreat.AddComponent<RetreatFromCombat>(), "OnClick");
+			GamePrefabs.Tappable(retreat, retreat.AddComponent<RetreatFromCombat>(), "OnClick");
 			return panel;
 		}
 
@@ -187,12 +216,12 @@ namespace GameStart
 				summary.starTweeners[i] = Child(summary.gameObject, "Star" + (i + 1)).AddComponent<TweenScale>();
 				summary.starTweeners[i].onFinished.Add(new EventDelegate(summary, "StartStarAnimation"));
 			}
-			Tap(summary.continueButton, summary, "OnContinueClick");
-			Tap(summary.tauntButton, summary, "TauntClicked");
-			Tap(summary.healAllButton, summary, "OnHealAllButtonClick");
-			Tap(summary.recruitButton, summary, "OnRecruitDeadUnitsClick");
-			Tap(summary.spellButton, summary, "OnBuyAllSpellsClick");
-			Tap(summary.finishNowButton, summary, "OnFinishRecruitClick");
+			GamePrefabs.Tappable(summary.continueButton.gameObject, summary, "OnContinueClick");
+			GamePrefabs.Tappable(summary.tauntButton.gameObject, summary, "TauntClicked");
+			GamePrefabs.Tappable(summary.healAllButton.gameObject, summary, "OnHealAllButtonClick");
+			GamePrefabs.Tappable(summary.recruitButton.gameObject, summary, "OnRecruitDeadUnitsClick");
+			GamePrefabs.Tappable(summary.spellButton.gameObject, summary, "OnBuyAllSpellsClick");
+			GamePrefabs.Tappable(summary.finishNowButton.gameObject, summary, "OnFinishRecruitClick");
 			return summary;
 		}
 	}

@@ -165,9 +165,8 @@ namespace GameStart
 			Child(root, "BuildingPopupManager").AddComponent<BuildingPopupManager>();
 			Child(root, "RealmUnitManager").AddComponent<RealmUnitManager>();
 			RealmViewHUDManager hud = BuildRealmHud(root.GetComponentInChildren<GUIManager>(true).gameObject);
-			// The quest and battlegrounds map, hidden behind the realm until the map is opened; GameManager registers it.
+			// The quest and battlegrounds map, which hides itself on its first frame until the map is opened.
 			GameObject questMap = Child(root, "QuestMap");
-			questMap.SetActive(false);
 			questMap.AddComponent<QuestMap>();
 			Child(root, "AxialHexGrid").AddComponent<AxialHexGrid>();
 			EconomyRealmView(root, hud);
@@ -268,6 +267,8 @@ namespace GameStart
 
 			GameObject cameraObject = Child(root, "TileMapCamera");
 			cameraObject.tag = "MainCamera";
+			// In front of the map, so its rays meet what lies on the map's plane.
+			cameraObject.transform.localPosition = new Vector3(0f, 0f, -10f);
 			cameraObject.AddComponent<Camera>();
 			cameraObject.AddComponent<tk2dCamera>();
 			cameraObject.AddComponent<ELNERO_TileMapCamera>();
