@@ -381,6 +381,13 @@ public class Building : TileItem, ICombatEntity
         {
             Singleton<GameManager>.Instance.CurrentRealm.BuffBuildingManager.UpdateBuildingPosition(Data);
         }
+
+        // A building of the realm that moved to another place is saved with the realm.
+        GarleVel.Realm.Realm realm = Singleton<GameManager>.Instance.CurrentRealm;
+        if (sendDataChangedMsg && updateData && realm != null && realm.BuildingManager.ContainsBuilding(Data.id))
+        {
+            realm.MarkDirty(this);
+        }
     }
 
     private void CreateFootprint()

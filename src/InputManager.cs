@@ -352,8 +352,10 @@ public class InputManager : Singleton<InputManager>
 							currentStateController.TouchCount -= 1;
 							currentStateController.Clicks[touch.fingerId].deltaPosition = touch.deltaPosition;
 							currentStateController.Clicks[touch.fingerId].position = touch.position;
-							currentStateController.ClickUp(currentStateController.Clicks[touch.fingerId]);
-							currentStateController.Clicks[touch.fingerId].inputDownSuccessful = false;
+							// A tap that ends the state (placement's yes) hands over to a controller that may hold no click.
+							ClickClass click = currentStateController.Clicks[touch.fingerId];
+							currentStateController.ClickUp(click);
+							click.inputDownSuccessful = false;
 						}
 						else
 						{

@@ -6,29 +6,19 @@ namespace GameStart
 	/// <summary>
 	/// The economy part of the realm scene: the panels the dashboard of a selected building opens to upgrade it, to train
 	/// units in a barracks or bastion, to research the units' levels in the training hall and the spells' in the academy.
+	/// Their buttons sit apart from each other and from the cards' grids, so that a tap finds the one it aims at.
 	/// </summary>
 	public static partial class GameScenes
 	{
 		static partial void EconomyRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
-			UpgradeBuildingPanel(EconomyPanel<UpgradeDialog>(hud, RealmViewHUDManager.Panels.UpgradeBuilding));
-			TrainingPanel(EconomyPanel<BuildUnitsPanel>(hud, RealmViewHUDManager.Panels.Training));
-			TrainingPanel(EconomyPanel<BuildUnitsPanel>(hud, RealmViewHUDManager.Panels.Bastion));
-			UpgradeTroopsPanel(EconomyPanel<UpgradeUnitsPanel>(hud, RealmViewHUDManager.Panels.UpgradeTroops));
-			UpgradeTroopsDialog(EconomyPanel<UpgradeUnitDialog>(hud, RealmViewHUDManager.Panels.UpgradeTroopsDialog));
-			SpellsPanel(EconomyPanel<HUDSpellsPrefabItem>(hud, RealmViewHUDManager.Panels.Spells));
-		}
-
-		// A panel of the realm HUD whose prefab is named after its id (the barracks and the bastion share a component).
-		private static T EconomyPanel<T>(RealmViewHUDManager hud, RealmViewHUDManager.Panels id) where T : HUDPrefabItem
-		{
-			GameObject prefab = (GameObject)Resources.Load(id.ToString());
-			prefab.SetActive(false);
-			T panel = GamePrefabs.Wire(prefab.AddComponent<T>());
-			panel.activateOnShow = true;
-			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
-			hud.childPrefabs.Add(panel);
-			return panel;
+			Panel<UpgradeDialog>(hud, RealmViewHUDManager.Panels.UpgradeBuilding, UpgradeBuildingPanel);
+			Panel<BuildUnitsPanel>(hud, RealmViewHUDManager.Panels.Training, p => TrainingPanel(p, RealmViewHUDManager.Panels.Training));
+			// The bastion trains its defenders in the same panel, with its buildings' carousel instead of the warband's name.
+			Panel<BuildUnitsPanel>(hud, RealmViewHUDManager.Panels.Bastion, p => TrainingPanel(p, RealmViewHUDManager.Panels.Bastion), "BastionPanel");
+			Panel<UpgradeUnitsPanel>(hud, RealmViewHUDManager.Panels.UpgradeTroops, UpgradeTroopsPanel);
+			Panel<UpgradeUnitDialog>(hud, RealmViewHUDManager.Panels.UpgradeTroopsDialog, UpgradeTroopsDialog);
+			Panel<HUDSpellsPrefabItem>(hud, RealmViewHUDManager.Panels.Spells, SpellsPanel);
 		}
 
 		/// <summary>
@@ -37,47 +27,51 @@ namespace GameStart
 		/// </summary>
 		private static void UpgradeBuildingPanel(UpgradeDialog dialog)
 		{
-			dialog.statBlock.sliders = Items<StatSlider>(dialog.statBlock.gameObject, "Stat", 5);
-			dialog.combatDescription.combatStats = Items<StatDataLine>(dialog.combatDescription.gameObject, "CombatStat", 4);
-			ScrolledGrid(dialog.unlocksDescription.gameObject, "Unlocks");
-			Button(dialog.upgradeButton, dialog, "UpgradeClicked");
-			Closes(dialog.upgradeButton, RealmViewHUDManager.Panels.UpgradeBuilding);
+			GamePrefabs.Widgets(dialog.statBlock, "sliders", 5);
+			GamePrefabs.Widgets(dialog.combatDescription, "combatStats", 4);
+			Child(GamePrefabs.ScrollView(dialog.unlocksDescription.gameObject, "UnlocksScrollView").gameObject, "UnlocksGrid").AddComponent<UIGrid>();
 			Pages(dialog.magicDescription.panelShifter, "infoDialog.magicBuilding.defense", "infoDialog.magicBuilding.offense", "infoDialog.magicBuilding.upgrade");
+			At(dialog.upgradeButton, 0f, -250f).onClick.Add(new EventDelegate(dialog, "UpgradeClicked"));
+			Closes(dialog.upgradeButton, RealmViewHUDManager.Panels.UpgradeBuilding);
 		}
 
 		/// <summary>
 		/// The barracks' (and the bastion's) training panel: the unit cards to train in a scrolled grid, the queue and the
-		/// recruited units in theirs, the warband's name and crest carousel, the bastion's building carousel.
+		/// recruited units in theirs, the warband's name (a tap lets the player type it) and crest carousel, the bastion's
+		/// building carousel, the finish-all and close buttons.
 		/// </summary>
-		private static void TrainingPanel(BuildUnitsPanel panel)
+		private static void TrainingPanel(BuildUnitsPanel panel, RealmViewHUDManager.Panels id)
 		{
 			panel.templateCardSize = new Vector2(100f, 120f);
-			Under(panel.templatesGrid, panel.templatesScrollView);
-			Under(panel.recruitsGrid, panel.recruitsScrollView);
-			Under(panel.buildQueueGrid, panel.buildQueueContainer);
-			Button(panel.FinishButton, panel, "FinishAllClicked");
+			// Each grid of cards in its own scroll view: the units to train, the queue (the unit in training beside it) and
+			// the recruited units.
+			panel.templatesGrid.transform.parent = Clip(panel.templatesScrollView, 100f, 200f, 600f, 140f).transform;
+			panel.buildQueueGrid.transform.parent = Clip(panel.buildQueueContainer, 100f, 30f, 600f, 140f).transform;
+			panel.recruitsGrid.transform.parent = Clip(panel.recruitsScrollView, 100f, -140f, 600f, 140f).transform;
+			panel.currentlyBuildingParent.transform.localPosition = new Vector3(-250f, 30f, 0f);
+			At(panel.FinishButton, 400f, -300f).onClick.Add(new EventDelegate(panel, "FinishAllClicked"));
+			Closes(At(panel.XButton, 400f, 300f), id);
 
+			// The warband's name above its crests, which a carousel shows one at a time, the one dragged to its middle.
 			WarbandConfigContainer warband = panel.warbandConfigPanel;
+			At(warband, -400f, 0f);
 			warband.editTextCharacterLimit = 20;
 			warband.levelStars = Objects(warband.gameObject, "Star", 3);
-			warband.itemNameLabel.gameObject.AddComponent<BoxCollider>();
-			UIGrid crests = warband.crestsGrid;
-			Under(crests, Child(warband.gameObject, "CrestsScrollView").AddComponent<UIScrollView>());
-			crests.transform.parent.gameObject.AddComponent<UIPanel>();
-			crests.gameObject.AddComponent<UICenterOnChild>();
-			warband.crestPrototype.transform.parent = crests.transform;
+			At(warband.itemNameLabel, 0f, 150f).gameObject.AddComponent<BoxCollider>().size = new Vector3(160f, 40f, 1f);
+			UIScrollView crests = Clip(GamePrefabs.ScrollView(warband.gameObject, "CrestsScrollView"), 0f, 0f, 80f, 80f);
+			warband.crestsGrid.transform.parent = crests.transform;
+			warband.crestsGrid.gameObject.AddComponent<UICenterOnChild>();
+			warband.crestPrototype.transform.parent = warband.crestsGrid.transform;
 			warband.crestPrototype.AddComponent<UISprite>();
-			warband.crestPrototype.AddComponent<BoxCollider>();
+			warband.crestPrototype.AddComponent<BoxCollider>().size = new Vector3(60f, 60f, 1f);
 			warband.crestPrototype.AddComponent<UIDragScrollView>();
 
 			BuildingSelectionContainer buildings = panel.buildingSelectionPanel;
+			At(buildings, -350f, 0f);
 			buildings.levelStars = Objects(buildings.gameObject, "Star", 3);
+			buildings.buildingIconParent.transform.parent = Clip(GamePrefabs.ScrollView(buildings.gameObject, "BuildingsScrollView"), 0f, 0f, 120f, 120f).transform;
 			buildings.buildingIconParent.gameObject.AddComponent<UIGrid>();
 			buildings.buildingIconParent.gameObject.AddComponent<UICenterOnChild>();
-			GameObject carousel = Child(buildings.gameObject, "BuildingsScrollView");
-			carousel.AddComponent<UIPanel>();
-			carousel.AddComponent<UIScrollView>();
-			buildings.buildingIconParent.transform.parent = carousel.transform;
 		}
 
 		/// <summary>
@@ -87,11 +81,14 @@ namespace GameStart
 		private static void UpgradeTroopsPanel(UpgradeUnitsPanel panel)
 		{
 			panel.templateCardSize = new Vector2(100f, 120f);
-			Under(panel.templatesGrid, panel.templatesScrollView);
+			Clip(panel.templatesScrollView, 0f, 100f, 600f, 140f);
+			// The running research's card is a unit card placed in the panel; the selected card is only remembered.
 			Object.DestroyImmediate(panel.selectedCard.gameObject);
 			Object.DestroyImmediate(panel.currentlyUpgradingCard.gameObject);
-			panel.currentlyUpgradingCard = UnitCard(panel.gameObject, "CurrentlyUpgrading");
-			Button(panel.finishEarlyBtn, panel, "OnCompleteUpgradePressed");
+			GameObject card = (GameObject)Object.Instantiate(Resources.Load(GUIUnitCard.UNIT_CARD_PREFAB), panel.transform);
+			card.name = "CurrentlyUpgrading";
+			panel.currentlyUpgradingCard = At(card.GetComponent<GUIUnitCard>(), -300f, -200f);
+			At(panel.finishEarlyBtn, 350f, -250f).onClick.Add(new EventDelegate(panel, "OnCompleteUpgradePressed"));
 		}
 
 		/// <summary>
@@ -100,12 +97,10 @@ namespace GameStart
 		/// </summary>
 		private static void UpgradeTroopsDialog(UpgradeUnitDialog dialog)
 		{
-			Button(dialog.initUpgradeButton, dialog, "startUnitUpgrade");
+			At(dialog.initUpgradeButton, 0f, -250f).onClick.Add(new EventDelegate(dialog, "startUnitUpgrade"));
 			dialog.backButton.fromPanel = RealmViewHUDManager.Panels.UpgradeTroopsDialog;
-			Button(dialog.backButton.gameObject.AddComponent<ELNERO_UIButton>(), dialog.backButton, "Transition");
-			Button(dialog.closeButton, null, null);
-			Closes(dialog.closeButton, RealmViewHUDManager.Panels.UpgradeTroopsDialog);
-
+			GamePrefabs.Tappable(At(dialog.backButton, -350f, 250f).gameObject, dialog.backButton, "Transition");
+			Closes(At(dialog.closeButton, 350f, 250f), RealmViewHUDManager.Panels.UpgradeTroopsDialog);
 			Pages(dialog.viewShifter, "upgradeUnitDialog.page.stats", "upgradeUnitDialog.page.traits", "upgradeUnitDialog.page.ability");
 
 			dialog.specialAbilityAttributes = new List<UpgradeUnitDialog.SpecialAbilityAttributeUI>();
@@ -120,8 +115,7 @@ namespace GameStart
 			GUICombatTrait trait = dialog.combatTraitIconPrototype;
 			Object.DestroyImmediate(trait.dialog.gameObject);
 			trait.dialog = dialog;
-			Under(dialog.combatTraitGrid, dialog.combatTraitScroller);
-			dialog.combatTraitScroller.gameObject.AddComponent<UIPanel>();
+			trait.transform.parent = dialog.combatTraitGrid.transform;
 			trait.gameObject.SetActive(false);
 		}
 
@@ -131,19 +125,22 @@ namespace GameStart
 		/// </summary>
 		private static void SpellsPanel(HUDSpellsPrefabItem panel)
 		{
-			Under(panel.spellsGrid, panel.scrollView);
-			panel.slots = Items<GUISpellSlot>(panel.gameObject, "Slot", 3).ToArray();
+			Clip(panel.scrollView, 0f, 50f, 600f, 300f);
+			GamePrefabs.Widgets(panel, "slots", 3);
+			for (int i = 0; i < panel.slots.Length; i++) {
+				At(panel.slots[i], -300f + 100f * i, -250f);
+			}
 			GUISpellCard card = panel.spellCardPrototype;
-			card.statSliderBlock.sliders = Items<StatSlider>(card.statSliderBlock.gameObject, "Stat", 3);
-			card.statDataBlock.data = Items<StatDataLine>(card.statDataBlock.gameObject, "Line", 3);
+			GamePrefabs.Widgets(card.statSliderBlock, "sliders", 3);
+			GamePrefabs.Widgets(card.statDataBlock, "data", 3);
 			// Each side's reason label sits in a message of its own that fades in when the side is tapped.
 			card.disabledReasonLabelFront.transform.parent = Child(card.gameObject, "DisabledMessageFront").transform;
 			card.disabledReasonLabelBack.transform.parent = Child(card.gameObject, "DisabledMessageBack").transform;
-			card.gameObject.AddComponent<BoxCollider>();
-			Button(card.buyButton, card, "BuySpell");
-			Button(card.upgradeButton, card, "UpgradeSpell");
-			Button(card.flipImageButtonFront.gameObject.AddComponent<ELNERO_UIButton>(), card, "FlipOver");
-			Button(card.flipImageButtonBack.gameObject.AddComponent<ELNERO_UIButton>(), card, "FlipOver");
+			// The buy and upgrade buttons take the same place on the card's two sides, the flip buttons theirs.
+			At(card.buyButton, 0f, -80f).onClick.Add(new EventDelegate(card, "BuySpell"));
+			At(card.upgradeButton, 0f, -80f).onClick.Add(new EventDelegate(card, "UpgradeSpell"));
+			GamePrefabs.Tappable(At(card.flipImageButtonFront, 0f, 80f).gameObject, card, "FlipOver");
+			GamePrefabs.Tappable(At(card.flipImageButtonBack, 0f, 80f).gameObject, card, "FlipOver");
 			card.frontSideItems = new List<GameObject> { card.buyButton.gameObject, card.flipImageButtonFront.gameObject, card.spellPortrait.gameObject };
 			card.backSideItems = new List<GameObject> { card.upgradeButton.gameObject, card.flipImageButtonBack.gameObject, card.statSliderBlock.gameObject };
 			card.bothSideItems = new List<GameObject>();
@@ -158,18 +155,8 @@ namespace GameStart
 				page.gameObject = Child(shifter.target.gameObject, title);
 				shifter.panels.Add(page);
 			}
-			Button(shifter.nextButton, shifter, "NextPanel");
-			Button(shifter.previousButton, shifter, "PreviousPanel");
-		}
-
-		// A list of widgets of a panel, each wired like the panel's own.
-		private static List<T> Items<T>(GameObject parent, string name, int count) where T : Component
-		{
-			List<T> items = new List<T>();
-			for (int i = 0; i < count; i++) {
-				items.Add(GamePrefabs.Wire(Child(parent, name + i).AddComponent<T>(), 2));
-			}
-			return items;
+			At(shifter.nextButton, 300f, 0f).onClick.Add(new EventDelegate(shifter, "NextPanel"));
+			At(shifter.previousButton, -300f, 0f).onClick.Add(new EventDelegate(shifter, "PreviousPanel"));
 		}
 
 		private static List<GameObject> Objects(GameObject parent, string name, int count)
@@ -181,41 +168,20 @@ namespace GameStart
 			return objects;
 		}
 
-		// A grid of cards inside a clipped scroll view.
-		private static UIGrid ScrolledGrid(GameObject parent, string name)
+		// A scroll view placed in its panel, showing the area of that size around its place.
+		private static UIScrollView Clip(UIScrollView view, float x, float y, float width, float height)
 		{
-			GameObject view = Child(parent, name + "ScrollView");
-			view.AddComponent<UIPanel>();
-			view.AddComponent<UIScrollView>();
-			return Child(view, name + "Grid").AddComponent<UIGrid>();
+			UIPanel panel = view.GetComponent<UIPanel>() ?? view.gameObject.AddComponent<UIPanel>();
+			panel.clipping = UIPanel.Clipping.SoftClip;
+			panel.baseClipRegion = new Vector4(0f, 0f, width, height);
+			return At(view, x, y);
 		}
 
-		// A grid laid inside its scroll view.
-		private static void Under(UIGrid grid, UIScrollView view)
+		// A widget placed in its panel.
+		private static T At<T>(T widget, float x, float y) where T : Component
 		{
-			grid.transform.parent = view.transform;
-			if (view.GetComponent<UIPanel>() == null) {
-				view.gameObject.AddComponent<UIPanel>();
-			}
-		}
-
-		// A unit card placed in a panel: a copy of the unit card prefab.
-		private static GUIUnitCard UnitCard(GameObject parent, string name)
-		{
-			GameObject card = (GameObject)Object.Instantiate(Resources.Load(GUIUnitCard.UNIT_CARD_PREFAB), parent.transform);
-			card.name = name;
-			return card.GetComponent<GUIUnitCard>();
-		}
-
-		// A button that a tap reaches (its collider) and whose click runs the panel's handler.
-		private static void Button(UIButton button, MonoBehaviour target, string method)
-		{
-			if (button.GetComponent<Collider>() == null) {
-				button.gameObject.AddComponent<BoxCollider>();
-			}
-			if (target != null) {
-				button.onClick.Add(new EventDelegate(target, method));
-			}
+			widget.transform.localPosition = new Vector3(x, y, 0f);
+			return widget;
 		}
 
 		// A tap on the widget also closes the panel.

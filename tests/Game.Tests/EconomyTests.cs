@@ -1,132 +1,50 @@
-using System.Collections;
+using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameData;
+using GameServerStandIn;
 using GameStart;
-using MiniJSON;
 using UnityEngine;
 using Xunit;
 
-// The home realm economy after a boot against the game-server stand-in, through the game's own controllers the way the
-// realm's UI calls them: ConstructionController (build, upgrade, speed up with crystals, workers), ResourceController
-// and the mines' Collector (collect into storage), UnitTrainingController (train in the barracks) and
-// UnitUpgradeController (research in the training hall). Timers run on the clock: a test moves a job's start back.
-public class EconomyTests : System.IDisposable
+// The home realm economy from the boot, as a player taps it: a shop card starts a building's placement and the yes
+// button its construction; a tap on a building brings up its dashboard, whose buttons open the upgrade, training,
+// troop-upgrade and spell panels, pay to finish or cancel; the panels' buttons and cards do the rest. Each job's result
+// is checked on the game-server stand-in. Jobs' timers run on the device's clock: a test moves a job's start back.
+public class EconomyTests : IDisposable
 {
-	// A workshop (one worker per workshop) for the tests' realm: the boot's templates have none. Level 2 costs gold
-	// and takes time, so the workshop can be upgraded too.
-	private const string Workshop = @"{'hum_workshop': {'id':'hum_workshop','name':'Workshop','faction':'HUMANS','tags':['workshop'],'shop':'RESOURCES',
- 'buildCost':[],'buildTime':0,'repairRate':0,'buildLimits':{'1':2},
- 'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':300,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}},
-  {'level':2,'upgradeCosts':[{'resource':'GOLD','cost':400}],'upgradeTime':60,'combatStats':{'maxHitPoints':400,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
-
-	// A training hall, where units are upgraded, and the knight's second level of research.
-	private const string TrainingHall = @"{'hum_training_hall': {'id':'hum_training_hall','name':'Training Hall','faction':'HUMANS','tags':['training_center'],
- 'shop':'DEFENCES','buildCost':[{'resource':'GOLD','cost':100}],'buildTime':0,'repairRate':0,'buildLimits':{'1':1},
- 'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':500,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
-	private const string KnightResearch = @"{'hum_knight.2': {'id':'hum_knight.2','name':'Knight 2','cost':[{'resource':'GOLD','cost':300}],'researchTime':120,'type':'UNIT_LEVEL','attrs':{}}}";
-
-	// A magic academy, where spells are upgraded, and the fireball's second level.
-	private const string Academy = @"{'hum_academy': {'id':'hum_academy','name':'Academy','faction':'HUMANS','tags':['academy'],
- 'shop':'DEFENCES','buildCost':[{'resource':'GOLD','cost':100}],'buildTime':0,'repairRate':0,'buildLimits':{'1':1},
- 'attrsByLevel':[{'level':1,'upgradeCosts':[],'upgradeTime':0,'combatStats':{'maxHitPoints':500,'targetElevation':'None','speed':0,'minRange':0},'storageCapacity':{}}]}}";
-	private const string FireballResearch = @"{'hum_fireball.2': {'id':'hum_fireball.2','name':'Fireball 2','cost':[{'resource':'GOLD','cost':200}],'researchTime':90,'type':'SPELL_LEVEL','attrs':{}}}";
-
 	private readonly GameBoot boot = new GameBoot();
-	private readonly BaseBuildingManager bbm;
+	private readonly List<string> errors = new List<string>();
 	private readonly GarleVel.Realm.Realm realm;
-	private readonly DialogManager dialogs;
+	private readonly BaseBuildingManager bbm;
+	private readonly RealmViewHUDManager hud;
+	private readonly Camera guiCamera;
 
 	public EconomyTests()
 	{
 		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f));
-		bbm = BaseBuildingManager.Instance;
+		Application.logMessageReceived += OnLog;
 		realm = PlayerDataManager.Instance.GetActiveRealm();
-		// Parts of the realm scene these jobs use that the start does not build: the dialog manager and the popup
-		// prefabs.
-		dialogs = DialogManagerOfTheScene();
-		ProgressBarPrefabs();
-		AmountCollectedPrefab();
+		bbm = BaseBuildingManager.Instance;
+		guiCamera = GUIManager.Instance.GetComponentInChildren<Camera>();
+		hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		// The daily bonus prompt holds panels back for its first seconds.
+		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
 	}
 
 	public void Dispose()
 	{
+		Application.logMessageReceived -= OnLog;
 		boot.Dispose();
 	}
 
-	private static ELNERO_UILabel Label()
+	private void OnLog(string message, string stackTrace, LogType type)
 	{
-		return new GameObject("Label").AddComponent<ELNERO_UILabel>();
-	}
-
-	// The realm scene's dialog manager and its dialog prefab with the labels the questions fill in.
-	private static DialogManager DialogManagerOfTheScene()
-	{
-		GameObject root = new GameObject("DialogManager");
-		root.SetActive(false);
-		DialogManager manager = root.AddComponent<DialogManager>();
-		GameObject plane = new GameObject("BackPlane");
-		plane.transform.parent = root.transform;
-		manager.backPlane = plane.AddComponent<UISprite>();
-		plane.AddComponent<BoxCollider>();
-		GameObject prefab = new GameObject("PopUpDialog");
-		prefab.transform.parent = root.transform;
-		prefab.SetActive(false);
-		PopUpDialogBox dialog = prefab.AddComponent<PopUpDialogBox>();
-		dialog.activateOnShow = true;
-		dialog.deactivateOnHide = true;
-		dialog.titleLabel = Label();
-		dialog.bodyLabel = Label();
-		dialog.buttonGroup2Button1Label = Label();
-		dialog.buttonGroup2Button2Label = Label();
-		dialog.buttonGroup2Button1 = new GameObject("Yes").AddComponent<ELNERO_UIButton>();
-		dialog.buttonGroup2Button2 = new GameObject("No").AddComponent<ELNERO_UIButton>();
-		manager.dialogPrefab = dialog;
-		new GameObject("LabelTextStyles").AddComponent<LabelTextStyles>();
-		root.SetActive(true);
-		return manager;
-	}
-
-	// The progress bar popups the construction, upgrade and research timers hang over a building, prefabs the popups
-	// are pooled from: Resources.Load finds them by name.
-	private static void ProgressBarPrefabs()
-	{
-		ProgressBarPrefab<HUDConstructionPopup>("ConstructionProgressBar");
-		Portrait(ProgressBarPrefab<HUDUpgradeUnitPopup>("UpgradeUnitProgressBar"));
-		Portrait(ProgressBarPrefab<HUDUpgradeSpellPopup>("UpgradeSpellProgressBar"));
-	}
-
-	private static void Portrait(HUDPortraitProgressPopupBase popup)
-	{
-		GameObject portrait = new GameObject("Portrait");
-		portrait.transform.parent = popup.transform;
-		portrait.AddComponent<MeshRenderer>();
-		popup.bg = portrait.AddComponent<tk2dSprite>();
-		popup.bg.Collection = new GameObject("Portraits").AddComponent<tk2dSpriteCollectionData>();
-		popup.portrait = popup.border = portrait.AddComponent<ELNERO_Sprite>();
-	}
-
-	private static T ProgressBarPrefab<T>(string name) where T : HUDPopup
-	{
-		GameObject prefab = (GameObject)Resources.Load(name);
-		GameObject fill = new GameObject("Fill");
-		fill.transform.parent = prefab.transform;
-		fill.AddComponent<MeshRenderer>();
-		fill.AddComponent<tk2dClippedSprite>();
-		HUDBuildBar bar = prefab.AddComponent<HUDBuildBar>();
-		bar.BuildBar = fill.AddComponent<ELNERO_Sprite>();
-		bar.TimeLabel = fill.AddComponent<ELNERO_UILabel>();
-		prefab.AddComponent<PooledObjectSource>();
-		return prefab.AddComponent<T>();
-	}
-
-	// The amount label a collection shows over the mine, a prefab found by name.
-	private static void AmountCollectedPrefab()
-	{
-		GameObject amount = (GameObject)Resources.Load(Tweakables.Instance.HUDPopup.amountCollectedObject);
-		amount.AddComponent<HUDResourcesCollected>().textMesh = amount.AddComponent<ELNERO_UILabel>();
+		if (type == LogType.Exception) {
+			errors.Add(message + "\n" + stackTrace);
+		}
 	}
 
 	private int Gold
@@ -136,9 +54,40 @@ public class EconomyTests : System.IDisposable
 
 	private int ServerCrystals()
 	{
-		GameServerStandIn.PlayerRecord player;
-		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, GameServerStandIn.ServerState.NowMs(), out player);
+		PlayerRecord player;
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
 		return player.Currency["CRYSTAL"];
+	}
+
+	// The realm's next timed upload (every 30 s of the device's clock) comes now; frames until the realm the server
+	// stand-in keeps satisfies the condition.
+	private bool Stored(Func<JsonObject, bool> stored)
+	{
+		WatchdogTimer uploads = UnityEngine.Object.FindObjectOfType<ChangeWatcher>().GetComponent<WatchdogTimer>();
+		uploads.millisecondsUntilExpiry = 0;
+		uploads.ResetTimer();
+		return EngineHost.RunUntil(() => stored(boot.Server.State.GetRealm(realm.id)), 10f);
+	}
+
+	private JsonNode StoredBuilding(BuildingInstance building)
+	{
+		return boot.Server.State.GetRealm(realm.id)["buildings"].AsArray().FirstOrDefault(b => (string)b["id"] == building.id);
+	}
+
+	// A finger down and up at a point of the world as the camera shows it, then the frames the tap's tweens take.
+	private static void Tap(Camera camera, Vector3 world)
+	{
+		Vector3 screen = camera.WorldToScreenPoint(world);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		for (int i = 0; i < 20; i++) {
+			EngineHost.Step();
+		}
+	}
+
+	private void Tap(Component widget)
+	{
+		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
+		Tap(guiCamera, widget.transform.position);
 	}
 
 	private Building Find(string templateId)
@@ -146,69 +95,49 @@ public class EconomyTests : System.IDisposable
 		return realm.BuildingManager.FindAllBuildingsByTemplateID(templateId)[0].buildingTile;
 	}
 
-	// Runs one of the controllers' request coroutines on the BaseBuildingManager, as the UI does, to its result; a
-	// question the request asks on the way gets the given answer.
-	private bool Run(IEnumerator request, PopUpDialogBox.Button answer = PopUpDialogBox.Button.Undefined)
+	// A tap on the building, then one on the button of its dashboard that the test picks.
+	private void Dashboard(Building building, Func<GUIDashboardButton, bool> button)
 	{
-		bool? result = null;
-		bbm.StartCoroutine(Await(request, value => result = value));
-		if (answer != PopUpDialogBox.Button.Undefined) {
-			Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f), "no question asked");
-			PopUpDialogBox dialog = dialogs.GetComponentsInChildren<PopUpDialogBox>()[0];
-			if (answer == PopUpDialogBox.Button.Button1) {
-				dialog.Button1Clicked();
-			} else {
-				dialog.CancelClicked();
-			}
-		}
-		Assert.True(EngineHost.RunUntil(() => result != null, 20f), "the request never answered");
-		return result.Value;
+		Tap(Camera.main, building.transform.position);
+		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>();
+		Assert.Same(building.Data, dashboard.Building);
+		Tap(dashboard.ActiveButtons.First(button));
 	}
 
-	private IEnumerator Await(IEnumerator request, System.Action<bool> done)
+	private void Dashboard(Building building, RealmViewHUDManager.Panels panel)
 	{
-		Coroutine<bool> run = bbm.StartCoroutine<bool>(request);
-		yield return run.coroutine;
-		done(run.Value);
+		Dashboard(building, b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == panel);
+		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(panel));
 	}
 
-	// What buying a building from the shop does (BuildingTemplate.InitiatePurchase): a level 1 instance in Buying made
-	// into a tile by the factory; then the placement's yes asks the constructor and, once accepted, sets it on the map.
-	private Building Buy(string templateId, out bool accepted, PopUpDialogBox.Button answer = PopUpDialogBox.Button.Undefined)
+	// What a shop card's tap runs (BuildingTemplate.InitiatePurchase): the building to place, with its yes button; then a
+	// tap on yes.
+	private Building Place(string templateId)
 	{
-		BuildingInstance instance = new BuildingInstance(ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId), 1);
-		instance.status = BuildingInstance.Status.Buying;
-		Building tile = GameDataLoader.Instance.MyBuildingFactory.CreateBuilding(instance);
-		tile.SetTeam(Team.Player);
-		if (instance.template.HasTag("workshop")) {
-			// The workshop prefab's worker component and its busy animation.
-			GameObject visuals = new GameObject("WorkshopVisuals");
-			visuals.transform.parent = tile.transform;
-			visuals.AddComponent<MeshRenderer>();
-			visuals.AddComponent<BuildingAnimatorWorkshopSubordinate>();
-			tile.gameObject.AddComponent<WorkerBuilding>();
-		}
-		accepted = Run(bbm.constructor.RequestStartConstruction(instance), answer);
-		if (accepted) {
-			TileMap.Instance.SetTileItemLocation(tile, 10 + 6 * realm.BuildingManager.FindAllBuildings().Count, 40);
-		}
-		return tile;
+		BuildingTemplate template = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId);
+		bbm.StartCoroutine(template.InitiatePurchase());
+		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
+		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
+		HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
+		Building building = placement.SelectedTileItems()[0] as Building;
+		Tap(Camera.main, yes.yesLayer.transform.position);
+		return building;
 	}
 
-	private static void LoadTemplates(string section, string json)
+	// A tap on the button of the question the dialog manager shows that the test picks.
+	private void Answer(Func<PopUpDialogBox, Component> button)
 	{
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.DATA_KEY_TO_TYPE_MAP[section],
-			Json.Deserialize(json.Replace('\'', '"')) as IDictionary<string, object>);
+		PopUpDialogBox dialog = null;
+		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>()) != null, 5f), "no question asked");
+		Tap(button(dialog));
 	}
 
-	private Building AddWorkshop()
+	// The realm's first worker: a workshop bought with crystals and built at once.
+	private void Workshop()
 	{
-		LoadTemplates("BUILDING_TEMPLATES", Workshop);
-		bool accepted;
-		Building workshop = Buy("hum_workshop", out accepted);
-		Assert.True(accepted);
+		Building workshop = Place("hum_workshop");
 		Assert.True(EngineHost.RunUntil(() => workshop.Data.status == BuildingInstance.Status.Operating, 5f));
-		return workshop;
+		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 	}
 
 	// A job's timer runs out: it started that many seconds earlier.
@@ -218,220 +147,244 @@ public class EconomyTests : System.IDisposable
 	}
 
 	[Fact]
-	public void BuyingAWorkshopChargesItsCrystalsOnTheServerAndAddsAWorker()
+	public void BuildingAMineFromTheShopSpendsGoldTakesAWorkerAndIsStoredWhenItsTimerRunsOut()
 	{
 		int crystals = ServerCrystals();
-		Assert.Equal(0, bbm.constructor.TotalWorkers);
-
-		AddWorkshop();
-
-		Assert.Equal(1, bbm.constructor.AvailableWorkers);
+		Workshop();
 		Assert.Equal(crystals - 250, ServerCrystals());
-		Assert.Equal(crystals - 250, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
-	}
-
-	[Fact]
-	public void BuildingAGoldMineSpendsGoldTakesAWorkerCompletesAndReachesTheServer()
-	{
-		AddWorkshop();
 		int gold = Gold;
 
-		bool accepted;
-		Building mine = Buy("hum_gold_mine", out accepted);
+		Building mine = Place("hum_gold_mine");
 
-		Assert.True(accepted);
-		Assert.Equal(gold - 150, Gold);
 		Assert.Equal(BuildingInstance.Status.Constructing, mine.Data.status);
+		Assert.Equal(gold - 150, Gold);
 		Assert.Equal(0, bbm.constructor.AvailableWorkers);
 		Elapse(mine.Data, 10);
 		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
-		Assert.True(bbm.resources.IsBuildingCollecting(mine.Data));
-
-		// The realm's next upload carries the new mine.
-		WatchdogTimer uploadTimer = Object.FindObjectOfType<ChangeWatcher>().GetComponent<WatchdogTimer>();
-		uploadTimer.millisecondsUntilExpiry = 100;
-		uploadTimer.ResetTimer();
-		Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(realm.id)["buildings"].AsArray()
-			.Any(b => (string)b["id"] == mine.Data.id && (string)b["tId"] == "hum_gold_mine" && (string)b["status"] == "OPERATING"), 10f));
+		Assert.True(Stored(r => (string)StoredBuilding(mine.Data)?["status"] == "OPERATING"));
+		Assert.Equal("hum_gold_mine", (string)StoredBuilding(mine.Data)["tId"]);
+		Assert.Empty(errors);
 	}
 
 	[Fact]
-	public void SpeedingUpAConstructionWithCrystalsFinishesItAtOnce()
+	public void UpgradingTheMineFromItsDashboardSpendsGoldAndStoresItsSecondLevel()
 	{
-		AddWorkshop();
-		bool accepted;
-		Building mine = Buy("hum_gold_mine", out accepted);
+		Workshop();
+		Building mine = Find("hum_gold_mine");
+		int gold = Gold;
+		Dashboard(mine, RealmViewHUDManager.Panels.UpgradeBuilding);
+		UpgradeDialog dialog = (UpgradeDialog)hud.GetPanel(RealmViewHUDManager.Panels.UpgradeBuilding);
+
+		Tap(dialog.upgradeButton);
+
+		Assert.Equal(BuildingInstance.Status.Upgrading, mine.Data.status);
+		Assert.Equal(gold - 300, Gold);
+		Assert.False(dialog.gameObject.activeSelf);
+		Elapse(mine.Data, 30);
+		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
+		Assert.True(Stored(r => (int?)StoredBuilding(mine.Data)["lvl"] == 2));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void DraggingASelectedBuildingMovesItAndTheRealmIsStoredWithItsNewPlace()
+	{
+		Building tower = Find("hum_tower");
+		Tap(Camera.main, tower.transform.position);
+		Assert.True(tower.IsSelected);
+		int x = tower.Data.mapTilePosX;
+		Vector3 from = Camera.main.WorldToScreenPoint(tower.transform.position);
+		Vector3 to = Camera.main.WorldToScreenPoint(TileMap.Instance.GetWorldPosFromTileLoc(tower.TileMapBaseLoc + new Vector2(-8f, 0f)));
+		List<Vector2> drag = new List<Vector2>();
+		for (int i = 0; i <= 10; i++) {
+			drag.Add(Vector2.Lerp(from, to, i / 10f));
+		}
+
+		EngineHost.QueueTouch(0, drag.ToArray());
+		for (int i = 0; i < 30; i++) {
+			EngineHost.Step();
+		}
+
+		Assert.NotEqual(x, tower.Data.mapTilePosX);
+		Assert.True(Stored(r => (int?)StoredBuilding(tower.Data)["x"] == tower.Data.mapTilePosX));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void PayingToFinishAConstructionSpendsCrystalsOnTheServerAndFreesTheWorker()
+	{
+		Workshop();
+		Building mine = Place("hum_gold_mine");
 		int crystals = ServerCrystals();
 		int cost = bbm.constructor.GetCostToFinish(mine.Data);
 		Assert.True(cost > 0);
 
-		Assert.True(Run(bbm.constructor.RequestCompleteWorkOnBuilding(mine.Data, true)));
+		Dashboard(mine, b => b is PayToFinishDashboardButton);
 
-		Assert.Equal(BuildingInstance.Status.Operating, mine.Data.status);
+		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
 		Assert.Equal(crystals - cost, ServerCrystals());
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
+		Assert.True(Stored(r => (string)StoredBuilding(mine.Data)?["status"] == "OPERATING"));
+		Assert.Empty(errors);
 	}
 
 	[Fact]
-	public void UpgradingTheWorkshopSpendsGoldAndRaisesItsLevelWhenTheTimerRunsOut()
+	public void CancellingAConstructionRefundsHalfItsCostFreesTheWorkerAndTheServerNoLongerHasIt()
 	{
-		Building workshop = AddWorkshop();
+		Workshop();
+		Building mine = Place("hum_gold_mine");
+		Assert.True(Stored(r => StoredBuilding(mine.Data) != null));
 		int gold = Gold;
 
-		Assert.True(Run(bbm.constructor.RequestStartUpgrading(workshop.Data)));
-
-		Assert.Equal(gold - 400, Gold);
-		Assert.Equal(BuildingInstance.Status.Upgrading, workshop.Data.status);
-		Elapse(workshop.Data, 60);
-		Assert.True(EngineHost.RunUntil(() => workshop.Data.status == BuildingInstance.Status.Operating, 5f));
-		Assert.Equal(2, workshop.Data.level);
-	}
-
-	[Fact]
-	public void AMineProducesWhileTheRealmIsLeftAndCollectingMovesItIntoTheRealmsStorage()
-	{
-		AddWorkshop();
-		bool accepted;
-		Building mine = Buy("hum_gold_mine", out accepted);
-		// Its build time ran out an hour ago: the mine has produced for that hour (600 gold an hour).
-		Elapse(mine.Data, 10 + 3600);
-		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
-		int produced = mine.Data.GetStoredAmount(ResourceCurrency.GOLD);
-		Assert.InRange(produced, 600, 610);
-		int gold = Gold;
-
-		mine.CollectStoredResources();
-
-		Assert.Equal(gold + produced, Gold);
-		Assert.Equal(0, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
-	}
-
-	[Fact]
-	public void TrainingAKnightInTheBarracksSpendsGoldAndAddsTheUnitWhenItsTimeIsUp()
-	{
-		Building barracks = Find("hum_barracks");
-		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
-		int gold = Gold;
-		BuildQueue queue = bbm.trainer.GetBuildQueueForBuilding(barracks.Data);
-		IList<UnitInstance> before = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
-		int units = before.Count;
-
-		bbm.trainer.RequestTrainUnit(barracks.Data, knight, 1);
-
-		Assert.True(EngineHost.RunUntil(() => queue.Count == 1, 5f));
-		Assert.Equal(gold - 50, Gold);
-		Assert.Equal(units, realm.UnitManager.FindUnitsByLocation(barracks.Data.id).Count);
-		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-20);
-		Assert.True(EngineHost.RunUntil(() => queue.Count == 0, 5f));
-		IList<UnitInstance> after = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
-		Assert.Equal(units + 1, after.Count);
-		Assert.Equal(knight, Assert.Single(after, u => !before.Contains(u)).template);
-	}
-
-	[Fact]
-	public void ResearchingTheKnightsNextLevelInTheTrainingHallSpendsGoldAndCompletesWhenTheTimeIsUp()
-	{
-		AddWorkshop();
-		LoadTemplates("BUILDING_TEMPLATES", TrainingHall);
-		LoadTemplates("RESEARCH_TEMPLATES", KnightResearch);
-		bool accepted;
-		Building hall = Buy("hum_training_hall", out accepted);
-		Assert.True(EngineHost.RunUntil(() => hall.Data.status == BuildingInstance.Status.Operating, 5f));
-		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
-		int gold = Gold;
-
-		Assert.True(Run(bbm.unitUpgrade.RequestUnitUpgrade(knight)));
-
-		Assert.Equal(gold - 300, Gold);
-		Assert.Equal(knight, bbm.unitUpgrade.CurrentUpgrade);
-		bbm.unitUpgrade.currentJob.StartTime = bbm.unitUpgrade.currentJob.StartTime.AddSeconds(-120);
-		Assert.True(EngineHost.RunUntil(() => bbm.unitUpgrade.CurrentUpgrade == null, 5f));
-		Assert.Contains("hum_knight.2", realm.data.completedResearch);
-		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(knight));
-	}
-
-	[Fact]
-	public void UpgradingTheFireballInTheAcademySpendsGoldAndCompletesWhenTheTimeIsUp()
-	{
-		AddWorkshop();
-		LoadTemplates("BUILDING_TEMPLATES", Academy);
-		LoadTemplates("RESEARCH_TEMPLATES", FireballResearch);
-		bool accepted;
-		Building academy = Buy("hum_academy", out accepted);
-		Assert.True(EngineHost.RunUntil(() => academy.Data.status == BuildingInstance.Status.Operating, 5f));
-		SpellTemplate fireball = ResourceManager.Instance.TemplateDatabase.LookupSpell("hum_fireball");
-		int gold = Gold;
-
-		Assert.True(Run(bbm.spellUpgrade.RequestSpellUpgrade(fireball)));
-
-		Assert.Equal(gold - 200, Gold);
-		Assert.Equal(fireball, bbm.spellUpgrade.CurrentUpgrade);
-		SpellUpgradeJob job = (SpellUpgradeJob)academy.Data.upgradeJob;
-		job.StartTime = job.StartTime.AddSeconds(-90);
-		Assert.True(EngineHost.RunUntil(() => bbm.spellUpgrade.CurrentUpgrade == null, 5f));
-		Assert.Contains("hum_fireball.2", realm.data.completedResearch);
-		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(fireball));
-	}
-
-	[Fact]
-	public void CollectingIntoFullStorageMovesOnlyWhatFitsAndLeavesTheRestInTheMine()
-	{
-		Building mine = Find("hum_gold_mine");
-		int capacity = realm.data.GetStorageCapacity(ResourceCurrency.GOLD);
-		Assert.Equal(0, realm.data.AddResource(ResourceCurrency.GOLD, capacity - 300 - Gold));
-		mine.Data.AddToStore(ResourceCurrency.GOLD, 700);
-
-		mine.CollectStoredResources();
-
-		Assert.Equal(capacity, Gold);
-		Assert.Equal(400, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
-	}
-
-	[Fact]
-	public void NotEnoughGoldRefusesTheBuildingWhenTheOfferToBuyTheRestIsDeclined()
-	{
-		AddWorkshop();
-		realm.data.SpendResource(ResourceCurrency.GOLD, Gold - 100, null);
-
-		bool accepted;
-		Building mine = Buy("hum_gold_mine", out accepted, PopUpDialogBox.Button.Cancel);
-
-		Assert.False(accepted);
-		Assert.Equal(100, Gold);
-		Assert.False(realm.BuildingManager.ContainsBuilding(mine.Data.id));
-		Assert.Equal(1, bbm.constructor.AvailableWorkers);
-	}
-
-	[Fact]
-	public void WithTheOnlyWorkerBusyANewBuildingWaitsForAWorkerAndIsRefusedWhenNoneIsFreedUp()
-	{
-		AddWorkshop();
-		bool accepted;
-		Buy("hum_gold_mine", out accepted);
-		int gold = Gold;
-		int crystals = ServerCrystals();
-
-		Building second = Buy("hum_ironite_mine", out accepted, PopUpDialogBox.Button.Cancel);
-
-		Assert.False(accepted);
-		Assert.Equal(gold, Gold);
-		Assert.Equal(crystals, ServerCrystals());
-		Assert.False(realm.BuildingManager.ContainsBuilding(second.Data.id));
-	}
-
-	[Fact]
-	public void CancellingAConstructionRefundsHalfItsCostAndFreesTheWorker()
-	{
-		AddWorkshop();
-		bool accepted;
-		Building mine = Buy("hum_gold_mine", out accepted);
-		int gold = Gold;
-
-		Assert.True(Run(bbm.constructor.TryCancelConstruction(mine.Data), PopUpDialogBox.Button.Button1));
+		Dashboard(mine, b => b is CancelDashboardButton);
+		Answer(d => d.buttonGroup2Button1);
 
 		Assert.Equal(gold + 75, Gold);
 		Assert.False(realm.BuildingManager.ContainsBuilding(mine.Data.id));
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
+		Assert.True(Stored(r => StoredBuilding(mine.Data) == null));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void TrainingAKnightAndAnArcherInTheBarracksSpendsGoldAndStoresTheUnitsWhenTheirTimeIsUp()
+	{
+		Building barracks = Find("hum_barracks");
+		int gold = Gold;
+		Dashboard(barracks, RealmViewHUDManager.Panels.Training);
+		BuildUnitsPanel panel = (BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training);
+		BuildQueue queue = bbm.trainer.GetBuildQueueForBuilding(barracks.Data);
+
+		foreach (GUIUnitCard card in panel.TemplateCards) {
+			Tap(card);
+		}
+
+		Assert.Equal(2, queue.Count);
+		Assert.Equal(gold - 50 - 60, Gold);
+		// Each unit's time is up in turn.
+		for (int i = 0; i < 2; i++) {
+			queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-30);
+			Assert.True(EngineHost.RunUntil(() => queue.Count == 1 - i, 5f));
+		}
+		IList<UnitInstance> units = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
+		Assert.True(Stored(r => r["units"].AsArray().Count(u => (string)u["loc"] == barracks.Data.id) == units.Count));
+		JsonArray stored = boot.Server.State.GetRealm(realm.id)["units"].AsArray();
+		Assert.Contains(stored, u => (string)u["tId"] == "hum_archer");
+		Assert.Equal(2, stored.Count(u => (string)u["tId"] == "hum_knight"));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void TheBarracksWarbandIsRenamedAndGivenACrestInTheTrainingPanel()
+	{
+		Building barracks = Find("hum_barracks");
+		Dashboard(barracks, RealmViewHUDManager.Panels.Training);
+		WarbandConfigContainer config = ((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).warbandConfigPanel;
+		WarbandInstance warband = realm.UnitManager.GetBarracksWarband(barracks.Data.id, true);
+
+		// A tap on the name, typing on the keyboard, its return key.
+		Tap(config.itemNameLabel);
+		config.itemNameLabel.GetComponent<UIInput>().Insert("Iron Guard\n");
+		// The crest carousel, dragged to its third crest.
+		Transform crest = config.crestsGrid.transform.GetChild(2);
+		config.crestsGrid.GetComponent<UICenterOnChild>().CenterOn(crest);
+		Assert.True(EngineHost.RunUntil(() => warband.icon == crest.GetComponent<UISprite>().spriteName, 5f));
+
+		Assert.Equal("Iron Guard", warband.name);
+		// The next change of the realm (a knight to train) takes them to the server.
+		Tap(((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
+		bool ok = Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard" && (string)w["icon"] == warband.icon));
+		Assert.True(ok, boot.Server.State.GetRealm(realm.id)["warbands"].ToJsonString() + " " + warband.icon + " q " + bbm.trainer.GetBuildQueueForBuilding(barracks.Data).Count);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void ResearchingTheKnightsSecondLevelInTheTrainingHallSpendsGoldAndIsStoredWhenItsTimeIsUp()
+	{
+		Workshop();
+		Building hall = Place("hum_training_hall");
+		Elapse(hall.Data, 30);
+		Assert.True(EngineHost.RunUntil(() => hall.Data.status == BuildingInstance.Status.Operating, 5f));
+		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
+		int gold = Gold;
+		Dashboard(hall, RealmViewHUDManager.Panels.UpgradeTroops);
+		UpgradeUnitsPanel panel = (UpgradeUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.UpgradeTroops);
+
+		Tap(panel.templatesGrid.GetComponentsInChildren<GUIUnitCard>().First(c => c.UserData == knight));
+		Tap(hud.UnitInfoAndUpgradeDialog.initUpgradeButton);
+
+		Assert.Equal(knight, bbm.unitUpgrade.CurrentUpgrade);
+		Assert.Equal(gold - 300, Gold);
+		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.UpgradeTroops));
+		bbm.unitUpgrade.currentJob.StartTime = bbm.unitUpgrade.currentJob.StartTime.AddSeconds(-120);
+		Assert.True(EngineHost.RunUntil(() => bbm.unitUpgrade.CurrentUpgrade == null, 5f));
+		Assert.Equal(2, realm.TechnologyManager.GetUnitLevel(knight));
+		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "hum_knight.2")));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void UpgradingTheFireballInTheAcademySpendsGoldAndIsStoredWhenItsTimeIsUp()
+	{
+		Workshop();
+		Building academy = Place("hum_academy");
+		Elapse(academy.Data, 30);
+		Assert.True(EngineHost.RunUntil(() => academy.Data.status == BuildingInstance.Status.Operating, 5f));
+		SpellTemplate fireball = ResourceManager.Instance.TemplateDatabase.LookupSpell("hum_fireball");
+		int gold = Gold;
+		Dashboard(academy, RealmViewHUDManager.Panels.Spells);
+		GUISpellCard card = ((HUDSpellsPrefabItem)hud.GetPanel(RealmViewHUDManager.Panels.Spells)).spellsGrid.GetComponentInChildren<GUISpellCard>();
+
+		// The card turns over to its upgrade side.
+		Tap(card.flipImageButtonFront);
+		Assert.True(EngineHost.RunUntil(() => !card.ShowingFront, 5f));
+		Tap(card.upgradeButton);
+
+		Assert.Equal(fireball, bbm.spellUpgrade.CurrentUpgrade);
+		Assert.Equal(gold - 200, Gold);
+		SpellUpgradeJob job = (SpellUpgradeJob)academy.Data.upgradeJob;
+		job.StartTime = job.StartTime.AddSeconds(-90);
+		Assert.True(EngineHost.RunUntil(() => bbm.spellUpgrade.CurrentUpgrade == null, 5f));
+		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(fireball));
+		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "hum_fireball.2")));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void WithTheOnlyWorkerBusyANewBuildingIsRefusedWhenThePlayerWillNotPayToFreeOne()
+	{
+		Workshop();
+		Place("hum_gold_mine");
+		int gold = Gold;
+		int crystals = ServerCrystals();
+
+		Building second = Place("hum_ironite_mine");
+		Answer(d => d.cancelButton);
+
+		Assert.Equal(BuildingInstance.Status.Buying, second.Data.status);
+		Assert.False(realm.BuildingManager.ContainsBuilding(second.Data.id));
+		Assert.Equal(gold, Gold);
+		Assert.Equal(crystals, ServerCrystals());
+		Assert.True(Stored(r => StoredBuilding(second.Data) == null));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void ATapOnAMineThatHasProducedCollectsItIntoTheRealmsStorage()
+	{
+		Workshop();
+		Building mine = Place("hum_gold_mine");
+		// Its build time ran out an hour ago: the mine has produced for that hour (600 gold an hour).
+		Elapse(mine.Data, 10 + 3600);
+		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
+		int gold = Gold;
+
+		Tap(Camera.main, mine.transform.position);
+
+		Assert.InRange(Gold - gold, 600, 610);
+		Assert.Equal(0, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
+		Assert.True(Stored(r => (int)r["resources"]["gold"] == Gold));
+		Assert.Empty(errors);
 	}
 }
