@@ -43,6 +43,8 @@ namespace GameStart
 		private static void TrainingPanel(BuildUnitsPanel panel, RealmViewHUDManager.Panels id)
 		{
 			panel.templateCardSize = new Vector2(100f, 120f);
+			panel.queueEmptyKey = "buildUnitsDialog.queueEmpty";
+			panel.barracksFullKey = "buildUnitsDialog.barracksFull";
 			// Each grid of cards in its own scroll view: the units to train, the queue (the unit in training beside it) and
 			// the recruited units.
 			panel.templatesGrid.transform.parent = Clip(panel.templatesScrollView, 100f, 200f, 600f, 140f).transform;
