@@ -145,8 +145,10 @@ public class GUIGuildMemberCard : ELNERO_MonoBehaviour
 	{
 		this.donateUI.container.SetActive(true);
 		this.donateUI.unitsDonatedLabel.text = Text.FormatInteger(this.memberData.GetUnitsDonated());
-		// Units needed is free capacity, e.g. capacity 30 with 18 used shows 12.
-		this.donateUI.unitsNeededLabel.text = (this.memberData.ghd.GetUnitCapacity() - this.memberData.ghd.GetUsedStorage()).ToString();
+		// Units needed is free capacity, e.g. capacity 30 with 18 used shows 12; a member without a guild hall (whose
+		// card the list hides) has none.
+		if (this.memberData.ghd != null)
+			this.donateUI.unitsNeededLabel.text = (this.memberData.ghd.GetUnitCapacity() - this.memberData.ghd.GetUsedStorage()).ToString();
 	}
 
 	public void ContextMenuClicked()

@@ -359,6 +359,8 @@ namespace GameStart
 			Wire(message, 1);
 
 			GUIInboxBattleCard battle = Card<GUIInboxBattleCard>(GUIInboxBattleCard.PREFAB_NAME);
+			battle.trophiesEarnedLabel = Child(battle.gameObject, "Trophies").AddComponent<ELNERO_UILabel>();
+			Child(battle.trophiesEarnedLabel.gameObject, "Shadow").AddComponent<ELNERO_UILabel>();
 			foreach (string[] button in new[] { new[] { "viewButton", "ViewRealm" }, new[] { "attackButton", "AttackRealm" },
 				new[] { "revengeButton", "AttackRealm" }, new[] { "replayButton", "ViewReplay" } }) {
 				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, Tap(battle, button[0], button[1]));

@@ -52,12 +52,16 @@ namespace GameStart
 			}
 
 			// The battle bar's cards: one per warband and one per spell, with the spells' cooldown overlay.
+			// The cards' sprites come from one atlas (its material and texture are what greying a card copies).
 			UIAtlas icons = Asset("UnitIconAtlas").AddComponent<UIAtlas>();
+			icons.spriteMaterial = new Material((Shader)null) { mainTexture = new Texture2D(2, 2) };
 			foreach (string card in new[] { "UnitCardPrototype_battle", GUIUnitCard.UNIT_CARD_PREFAB }) {
 				GameObject prefab = Asset(card);
 				prefab.AddComponent<ELNERO_UIButton>();
 				GUIUnitCard unitCard = Wire(prefab.AddComponent<GUIUnitCard>(), 1);
-				unitCard.unitIcon.atlas = icons;
+				foreach (UISprite sprite in prefab.GetComponentsInChildren<UISprite>(true)) {
+					sprite.atlas = icons;
+				}
 				// The heal cost and experience sit in areas of their own, hidden until the card shows them.
 				unitCard.healCostLabel.transform.parent = unitCard.healCostArea.transform;
 				unitCard.healCostArea.SetActive(false);

@@ -74,7 +74,7 @@ namespace GameStart
 			Single<AppReviewManager>("AppReviewManager");
 			Single<BattlegroundsRules>("BattlegroundsRules");
 			Single<ChangeWatcher>("ChangeWatcher");
-			Single<SessionActivityWatcher>("SessionActivityWatcher");
+			Single<SessionActivityWatcher>("SessionActivityWatcher").heartbeatEnabled = true;
 
 			GameObject audio = Inactive("MasterAudio");
 			audio.AddComponent<MasterAudio>();

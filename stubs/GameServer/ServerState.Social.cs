@@ -431,7 +431,7 @@ namespace GameServerStandIn
 				}
 				AddInbox(requester.Id, "player", GuildMessage(NextId("m"), block ? "G_JRRB" : "G_JRR", guild, call.Player, call.Now), call.Now);
 			}
-			return new JsonObject { ["inbox"] = InboxJson(call.Player, 0) };
+			return new JsonObject { ["inbox"] = InboxJson(call.Player) };
 		}
 
 		[Endpoint("POST", "/guild/invite/new")]
@@ -906,35 +906,46 @@ namespace GameServerStandIn
 			return id;
 		}
 
-		private JsonObject InboxJson(PlayerRecord player, long since)
+		/// <summary>The player's whole inbox, and (newest) when its last item came.</summary>
+		private JsonObject InboxJson(PlayerRecord player, out long newest)
 		{
+			newest = 0;
 			JsonObject inbox = new JsonObject { ["battles"] = new JsonArray(), ["msgs"] = new JsonArray(), ["rewards"] = new JsonArray(), ["player"] = new JsonArray() };
 			foreach (InboxItem item in systemMessages) {
-				if (item.Added > since) {
-					inbox["msgs"].AsArray().Add(item.Data.DeepClone());
-				}
+				inbox["msgs"].AsArray().Add(item.Data.DeepClone());
+				newest = Math.Max(newest, item.Added);
 			}
 			Dictionary<string, List<InboxItem>> own;
 			if (inboxes.TryGetValue(player.Id, out own)) {
 				// Newest first: the game reads a G_KCK only as the newest player message.
 				foreach (KeyValuePair<string, List<InboxItem>> list in own) {
 					for (int i = list.Value.Count - 1; i >= 0; i--) {
-						if (list.Value[i].Added > since) {
-							inbox[list.Key].AsArray().Add(list.Value[i].Data.DeepClone());
-						}
+						inbox[list.Key].AsArray().Add(list.Value[i].Data.DeepClone());
+						newest = Math.Max(newest, list.Value[i].Added);
 					}
 				}
 			}
 			return inbox;
 		}
 
-		/// <summary>GET /inbox/query/&lt;since server ms&gt;: what arrived after since (0: everything).</summary>
+		private JsonObject InboxJson(PlayerRecord player)
+		{
+			long newest;
+			return InboxJson(player, out newest);
+		}
+
+		/// <summary>
+		/// GET /inbox/query/&lt;since server ms&gt;: the whole inbox (which the game takes in place of its own) when
+		/// something arrived after since (0: always); nothing when not.
+		/// </summary>
 		[Endpoint("GET", "/inbox/query/*")]
 		private JsonObject QueryInbox(EndpointCall call)
 		{
 			long since;
+			long newest;
 			long.TryParse(call.Path.Substring("/inbox/query/".Length), out since);
-			return new JsonObject { ["inbox"] = InboxJson(call.Player, since) };
+			JsonObject inbox = InboxJson(call.Player, out newest);
+			return since > 0 && newest <= since ? new JsonObject() : new JsonObject { ["inbox"] = inbox };
 		}
 
 		[Endpoint("POST", "/inbox/delete-message")]
@@ -947,7 +958,7 @@ namespace GameServerStandIn
 				|| items.RemoveAll(item => Text(item.Data["id"]) == id) == 0) {
 				return Fail(call, 404, 0, "No such message");
 			}
-			return new JsonObject { ["inbox"] = InboxJson(call.Player, 0) };
+			return new JsonObject { ["inbox"] = InboxJson(call.Player) };
 		}
 
 		/// <summary>POST /realm/reward/claim {realmId, rewardId}: crystals go to the account; the reward becomes CLAIMED.</summary>

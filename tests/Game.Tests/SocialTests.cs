@@ -13,10 +13,18 @@ public class SocialTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 
+	// The game's device launches; each test then runs it to the home realm (the taunt's after another player's attack).
 	public SocialTests()
 	{
 		TestGame.Start(boot);
+	}
+
+	// The home realm, once its HUD takes panels (after the daily bonus prompt's wait).
+	private void Home()
+	{
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+		Assert.True(Wait(() => Hud.allowTransition));
+		Pause();
 	}
 
 	public void Dispose()
@@ -44,11 +52,12 @@ public class SocialTests : IDisposable
 		return panel;
 	}
 
-	// A finger on a button: its onClick runs if it is shown and enabled.
-	private static void Tap(Component button)
+	// A finger on a button or card: its OnClick runs if it is shown and, being a button, enabled.
+	private static void Tap(Component target)
 	{
-		Assert.True(button.gameObject.activeInHierarchy && ((Behaviour)button).enabled && button.GetComponent<Collider>().enabled, button.name + " cannot be tapped");
-		button.SendMessage("OnClick");
+		UIButton button = target.GetComponent<UIButton>();
+		Assert.True(target.gameObject.activeInHierarchy && (button == null || button.isEnabled), target.name + " cannot be tapped");
+		target.SendMessage("OnClick");
 		Pause();
 	}
 
@@ -135,12 +144,73 @@ public class SocialTests : IDisposable
 		}
 		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy).acceptButton);
 		Assert.True(Wait(() => PlayerDataManager.Instance.GetInboxPlayerMessages().Count == 0));
-		Hud.Transition(RealmViewHUDManager.Panels.Inbox, RealmViewHUDManager.PanelActions.Hide);
+		Close(inbox);
+	}
+
+	// Another player's realm with a guild hall, as their client posts it once the hall is built.
+	private static void BuildGuildHall(OtherDevice other)
+	{
+		JsonObject realm = (JsonObject)other.Realm.DeepClone();
+		realm["buildings"].AsArray().Add(new JsonObject { ["id"] = "90", ["tId"] = "hum_guild_hall", ["lvl"] = 1, ["x"] = 30, ["y"] = 16, ["status"] = "OPERATING" });
+		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm, ["ghu"] = 1 });
+	}
+
+	// The player asks to join another player's guild from its details, and the leader answers the request.
+	private static GuildDetailsView AskToJoin(OtherDevice leader, string guildName, string decision)
+	{
+		GuildDetailsView details = Details(guildName);
+		Tap(details.joinRequestButton);
+		Assert.True(Wait(() => details.joinRequestButtonLabel.text == Localization.Get("guild.requestSent")));
+		Close(details.Owner);
+		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().Single(m => (string)m["type"] == "G_JRQ");
+		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = (string)request["gId"], ["joinRequestId"] = (string)request["id"], ["decision"] = decision });
+		return details;
+	}
+
+	// The player joins another player's guild: the acceptance comes with the inbox.
+	private static void Join(OtherDevice leader, string guildName)
+	{
+		AskToJoin(leader, guildName, "ACCEPT");
+		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
+		Close(inbox);
+	}
+
+	// A panel's close button.
+	private static void Close(HUDPrefabItem panel)
+	{
+		Tap(panel.transform.Find("Close"));
+	}
+
+	// Another player's PvP attack on a realm as their client reports it: the battle started, its end with the stars
+	// won, and the taunt they leave.
+	private static void Attack(OtherDevice attacker, string defenderRealmId, int stars, JsonObject taunt)
+	{
+		string battleId = Guid.NewGuid().ToString("N");
+		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = battleId, ["attackRealmId"] = (string)attacker.Realm["id"], ["defendRealmId"] = defenderRealmId, ["pName"] = NameOf(attacker) });
+		JsonObject results = new JsonObject { ["gold"] = 400, ["ironite"] = 0, ["win"] = stars > 0, ["stars"] = stars, ["pctDamage"] = 30 * stars, ["ratingChange"] = 10 };
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 1, ["battleId"] = battleId, ["attacker"] = attacker.Realm.DeepClone(), ["defender"] = new JsonObject { ["id"] = defenderRealmId }, ["results"] = results });
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 2, ["battleId"] = battleId, ["taunt"] = taunt, ["defRid"] = defenderRealmId });
+	}
+
+	// The chat drawer slid in by its handle.
+	private static ChatUIController OpenChat()
+	{
+		ChatUIController chat = GameManager.Instance.GetComponentInChildren<ChatUIController>();
+		Tap(chat.chatUIRoot.transform.Find("Handle"));
+		Assert.True(Singleton<ChatController>.Instance.listening);
+		return chat;
+	}
+
+	private static string[] ChatRoom(OtherDevice reader, string room)
+	{
+		return reader.Chat(room, null)["messages"].AsArray().Select(m => (string)m["text"]).ToArray();
 	}
 
 	[Fact]
 	public void GuildsOtherPlayersMadeAreListedAndFilteredByFaction()
 	{
+		Home();
 		new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves");
 
 		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
@@ -155,6 +225,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void GuildIsCreatedUnderAGoodNameOnly()
 	{
+		Home();
 		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
 		Tap(dialog.editGuildTab);
 		GuildDialogEditView form = dialog.editGuildView;
@@ -175,6 +246,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void LeaderChangesTheSlogan()
 	{
+		Home();
 		GuildDialog dialog = CreateGuild("Iron Wolves");
 
 		Tap(dialog.editGuildTab);
@@ -189,6 +261,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void LeaderAcceptsAnotherPlayersJoinRequestFromTheInbox()
 	{
+		Home();
 		CreateGuild("Iron Wolves");
 		OtherDevice other = new OtherDevice(boot, "other-device");
 
@@ -201,6 +274,7 @@ public class SocialTests : IDisposable
 	[Fact]
 	public void LeaderRemovesAMemberAndHandsTheLeadToAnother()
 	{
+		Home();
 		GuildDialog dialog = CreateGuild("Iron Wolves");
 		OtherDevice kept = new OtherDevice(boot, "other-device");
 		OtherDevice removed = new OtherDevice(boot, "third-device");
@@ -220,5 +294,208 @@ public class SocialTests : IDisposable
 		JsonArray members = GuildOnServer(kept, PlayerDataManager.Instance.Guild.id)["members"].AsArray();
 		Assert.Equal(new[] { "CO_LEADER", "LEADER" }, members.Select(m => (string)m["role"]));
 		Assert.Equal("G_KCK", (string)removed.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
+	}
+
+	[Fact]
+	public void LeaderInvitesAPlayerWhoseMessageIsInTheChat()
+	{
+		Home();
+		Close(CreateGuild("Iron Wolves"));
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		BuildGuildHall(other);
+		other.Chat("global", "looking for a guild");
+
+		Tap(Card<ChatMessageUI>(OpenChat(), row => row.messageLabel.text == "looking for a guild"));
+		Tap(ContextMenuDisplay.Instance.inviteButton);
+
+		JsonNode invite = null;
+		Assert.True(Wait(() => (invite = other.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().FirstOrDefault(m => (string)m["type"] == "G_IRQ")) != null));
+		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = (string)invite["gId"], ["inviteId"] = (string)invite["attr"]["invCode"] });
+		Assert.Equal(2, GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Count);
+	}
+
+	[Fact]
+	public void MemberWritesToAnotherMember()
+	{
+		Home();
+		CreateGuild("Iron Wolves");
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		Accept(other);
+
+		Tap(MyGuild().memberButtons.sendMessageButton);
+		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(other) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		EnterTextPopup popup = (EnterTextPopup)Dialog();
+		Assert.False(popup.okButton.isEnabled);
+		Type(popup.messageInput, "Welcome aboard");
+		Tap(popup.okButton);
+
+		JsonNode message = null;
+		Assert.True(Wait(() => (message = other.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().FirstOrDefault(m => (string)m["type"] == "P_MSG")) != null));
+		Assert.Equal("Welcome aboard", (string)message["msg"]);
+	}
+
+	[Fact]
+	public void PlayerJoinsAnotherPlayersGuildAndLeavesIt()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		string guildId = leader.CreateGuild("Iron Wolves");
+
+		Join(leader, "Iron Wolves");
+		Assert.Equal(guildId, PlayerDataManager.Instance.Guild.id);
+		Tap(MyGuild().memberButtons.leaveGuildButton);
+		Dialog().Button2Clicked();
+
+		Assert.True(Wait(() => !PlayerDataManager.Instance.IsInGuild()));
+		Assert.Equal(leader.PlayerId, (string)GuildOnServer(leader, guildId)["members"].AsArray().Single()["pId"]);
+	}
+
+	[Fact]
+	public void MemberGivesUnitsToAnotherMembersGuildHall()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		leader.CreateGuild("Iron Wolves");
+		BuildGuildHall(leader);
+		Join(leader, "Iron Wolves");
+		int knights = PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count;
+
+		GuildUnitsDialog units = Open<GuildUnitsDialog>(RealmViewHUDManager.Panels.GuildUnitsDialog);
+		Tap(units.tabButtons[1].button);
+		Tap(Card<GUIGuildMemberCard>(units, c => c.nameLabel.text == NameOf(leader) && c.donateUI.container.activeSelf).donateUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		DonateUnitsDialog donate = (DonateUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.DonateUnitsDialog);
+		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
+		Tap(donate.donateButton);
+
+		Assert.True(Wait(() => (string)leader.Call("GET", "/guild/" + PlayerDataManager.Instance.Guild.id)["guild"]["members"][0]["ghd"]["u"][0] == "hum_knight.1:1"));
+		Assert.Equal(knights - 1, PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count);
+	}
+
+	[Fact]
+	public void ChatShowsOtherPlayersMessagesAndSendsThePlayersOwnButNoEmptyOne()
+	{
+		Home();
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		other.Chat("global", "anyone here?");
+
+		ChatUIController chat = OpenChat();
+		Card<ChatMessageUI>(chat, row => row.messageLabel.text == "anyone here?");
+		Tap(chat.sendButton);
+		Type(chat.entryBox.GetComponent<UIInput>(), "hi there");
+		Tap(chat.sendButton);
+		Assert.True(Wait(() => ChatRoom(other, "global").Length == 2));
+		other.Chat("global", "welcome!");
+
+		Assert.Equal(new[] { "anyone here?", "hi there" }, ChatRoom(other, "global").Take(2));
+		Assert.True(EngineHost.RunUntil(() => chat.GetComponentsInChildren<ChatMessageUI>().Any(row => row.messageLabel.text == "welcome!"), 15f));
+	}
+
+	[Fact]
+	public void GuildRoomIsOpenToTheGuildsMembersOnly()
+	{
+		Home();
+		ChatUIController chat = OpenChat();
+		Tap(chat.guildTab);
+		Assert.True(Wait(() => !chat.sendButton.isEnabled));
+		Tap(chat.chatUIRoot.transform.Find("Handle"));
+		Close(CreateGuild("Iron Wolves"));
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		Accept(other);
+
+		OpenChat();
+		Type(chat.entryBox.GetComponent<UIInput>(), "guild meeting");
+		Tap(chat.sendButton);
+
+		Assert.True(Wait(() => ChatRoom(other, PlayerDataManager.Instance.Guild.room).Contains("guild meeting")));
+		Assert.DoesNotContain("guild meeting", ChatRoom(other, "global"));
+	}
+
+	[Fact]
+	public void InboxBringsADefenceReportASystemMessageAndAGiftToCollect()
+	{
+		Home();
+		OtherDevice attacker = new OtherDevice(boot, "other-device");
+		Attack(attacker, RealmId, 2, null);
+		boot.Server.State.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, ServerState.NowMs() - 1000, -1);
+		JsonArray crystals = new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } };
+		boot.Server.State.AddRealmReward(PlayerDataManager.Instance.GetAccount().id, RealmId, "GIFT", crystals, ServerState.NowMs());
+		attacker.CreateGuild("Iron Wolves");
+		AskToJoin(attacker, "Iron Wolves", "REJECT");
+		int balance = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
+
+		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		GUIInboxBattleCard report = Card<GUIInboxBattleCard>(inbox.battleCardGrid, c => c.profileNameLabel.text == NameOf(attacker));
+		Assert.Equal("-400", report.goldLabel.text);
+		Tap(inbox.messagesTabButton);
+		Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.messageLabel.text == "Maintenance tonight");
+		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.closeButton.gameObject.activeSelf).closeButton);
+		// The rewards tab lists the rewards the game had when the inbox opened.
+		Close(inbox);
+		Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		Tap(inbox.rewardsTabButton);
+		Tap(Card<GUIGiftRewardCard>(inbox.rewardsCardGrid, c => true).collectButton);
+
+		Assert.True(Wait(() => PlayerDataManager.Instance.GetAccount().GetCrystalBalance() == balance + 25));
+		Assert.Empty(PlayerDataManager.Instance.GetInboxPlayerMessages());
+	}
+
+	[Fact]
+	public void LeaderboardRanksTheRealmsAndTheNationalTabWantsACountry()
+	{
+		Home();
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		other.Realm["score"] = 120;
+		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = other.Realm.DeepClone() });
+
+		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
+		Tap(board.GlobalTabButton);
+		GUILeaderboardCard first = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "1");
+		GUILeaderboardCard second = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "2");
+		Assert.Equal(new[] { NameOf(other), PlayerDataManager.Instance.GetAccount().name }, new[] { first.PlayerName, second.PlayerName });
+		Tap(board.NationalTabButton);
+
+		Assert.True(board.infoScreens.noCountryScreen.activeInHierarchy);
+		Assert.False(board.pageButtonArea.activeSelf);
+	}
+
+	[Fact]
+	public void WeeklyTournamentRanksThisWeeksBattlesAndItsInfoShowsThePrizes()
+	{
+		Home();
+		Attack(new OtherDevice(boot, "other-device"), RealmId, 3, null);
+
+		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
+		Assert.False(board.WeeklyTabButton.isEnabled);
+		GUILeaderboardCard first = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "1");
+		Assert.Equal("3", first.OffensePointsLabel.text);
+		Tap(board.weeklyInfoButton.GetComponent<ELNERO_UIButton>());
+		LeaderboardInfoDialog info = (LeaderboardInfoDialog)Hud.GetPanel(RealmViewHUDManager.Panels.LeaderboardInfo);
+
+		Assert.True(Wait(() => info.gameObject.activeInHierarchy));
+		Assert.Equal(new[] { "1", "2-3", "4-10" }, info.GetComponentsInChildren<GUILeaderboardPrizeCard>().Select(c => c.positionLabel.text));
+	}
+
+	[Fact]
+	public void TauntAWinningAttackerLeftIsShownWhenTheDefenderTapsIt()
+	{
+		OtherDevice attacker = new OtherDevice(boot, "other-device");
+		string target = (string)attacker.Call("GET", "/leaderboard//realm/" + attacker.Realm["id"] + "?homeNation=--")["scores"].AsArray()
+			.Single(e => (string)e["playerId"] != attacker.PlayerId)["realmId"];
+		JsonObject attrs = new JsonObject { ["tntRId"] = (string)attacker.Realm["id"], ["tntName"] = NameOf(attacker), ["tntTime"] = ServerState.NowMs(),
+			["tntMsg"] = "Better luck next time", ["tntLocKey"] = "" };
+		Attack(attacker, target, 3, new JsonObject { ["tId"] = "hum_taunt_banner", ["lvl"] = 1, ["x"] = 10, ["y"] = 10, ["status"] = "OPERATING", ["attrs"] = attrs });
+
+		Home();
+		Building banner = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building"));
+		Assert.Equal(Localization.Get("tauntDialog.tutorial.receiving"), Dialog().bodyText);
+		Dialog().Button1Clicked();
+		Pause();
+		banner.PreSelect();
+
+		TauntReceiveDialog dialog = (TauntReceiveDialog)Hud.GetPanel(RealmViewHUDManager.Panels.ReceiveTauntDialog);
+		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));
+		Assert.Equal("Better luck next time", dialog.messageLabel.text);
+		Assert.Contains(NameOf(attacker), dialog.titleLabel.text);
 	}
 }
