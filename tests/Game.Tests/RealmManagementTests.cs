@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GameData;
 using GameStart;
 using GarleVel.Realm;
@@ -97,12 +98,57 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
+	public void RealmBuilderTakesBuildingsOutSavesLoadsEachLayoutAndExitsToTheLiveLayout()
+	{
+		StartGame();
+		Assert.True(boot.RunToHomeRealm(90f));
+		Dictionary<string, Vector2> live = OnMap();
+		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		// HUDRealmBuilding.ShowRealmBuilderView, as the button bar's realm builder button calls it.
+		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.RealmBuilderView, RealmViewHUDManager.PanelActions.Show), 5f));
+		GUIRealmBuilderBar bar = GUIRealmBuilderBar.Instance;
+		bar.Init();
+		EngineHost.Step();
+		Assert.True(GameManager.Instance.IsInRealmBuilderMode);
+		Tap(bar.welcomeDialog.transform.Find("OkButton"));
+
+		// The selected buildings' remove button: the tower and the storage go to the bar as cards.
+		Building tower = Building("hum_tower"), storage = Building("hum_storage");
+		bar.RemoveBuildingFromMap(tower);
+		bar.RemoveBuildingFromMap(storage);
+		Assert.True(bar.RealmBuilderIsTileRemoved(tower));
+		Assert.Equal(2, bar.GetComponentsInChildren<GUIBuildingCard>().Length);
+
+		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
+		Save(1, null);
+		Answer(PopUpDialogBox.Button.Button1);
+		Assert.Empty(bar.SavedLayouts);
+		Save(1, "Open");
+		Assert.Single(bar.SavedLayouts);
+		Save(1, "Open");
+		Answer(PopUpDialogBox.Button.Button1);
+		Assert.False(bar.saveDialog.gameObject.activeSelf);
+
+		// With the gold mine out of play too, this layout goes to slot 2.
+		Building mine = Building("hum_gold_mine");
+		bar.RemoveBuildingFromMap(mine);
+		Save(2, "Bare");
+
+		Load(1);
+		Assert.Equal(new[] { true, true, false }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+		Load(2);
+		Assert.Equal(new[] { true, true, true }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+
+		Tap(bar.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().exitGo.transform.Find("ExitButton"));
+		Assert.True(EngineHost.RunUntil(() => !GameManager.Instance.IsInRealmBuilderMode, 5f));
+		Assert.Equal(live, OnMap());
+	}
+
+	[Fact]
 	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
 	{
-		boot.FirstLaunch = true;
-		StartGame();
-		AddTutorial();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		boot.StartFirstLaunch();
+		Assert.True(boot.RunToFactionPick(90f));
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
 
@@ -119,14 +165,12 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
 	{
-		boot.FirstLaunch = true;
 		// Another player, whose account the stand-in names "Player 1".
 		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
 		// The faction picked before the game was closed mid-tutorial.
 		PlayerPrefs.SetString("fux_faction", "HUMANS");
-		StartGame();
-		AddTutorial();
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "FactionSelect" && !SceneManager.Instance.ActivelySwitchingScenes, 90f));
+		boot.StartFirstLaunch();
+		Assert.True(boot.RunToFactionPick(90f));
 		string playerId = PlayerDataManager.Instance.GetAccount().id;
 
 		FUXManager.Instance.SkipTutorial();
@@ -175,7 +219,52 @@ public class RealmManagementTests : IDisposable
 	// A tap on a button: UICamera sends it OnClick, which runs its onClick with UIButton.current set.
 	private static void Tap(Component button)
 	{
-		button.SendMessage("OnClick");
+		UICamera.Click(button.gameObject);
+		EngineHost.Step();
+	}
+
+	// Where each building of the realm stands on the tile map.
+	private static Dictionary<string, Vector2> OnMap()
+	{
+		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().ToDictionary(b => b.Data.id, b => b.TileMapBaseLoc);
+	}
+
+	private static Building Building(string templateId)
+	{
+		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.templateId == templateId);
+	}
+
+	// The realm builder's Save button, a slot, its name typed in (none: the placeholder stays), then the dialog's Save.
+	private static void Save(int slot, string name)
+	{
+		RealmBuilderSaveDialog dialog = GUIRealmBuilderBar.Instance.saveDialog;
+		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("SaveButton"));
+		Tap(dialog.transform.Find("saveBtn" + slot));
+		if (name != null) {
+			dialog.transform.Find("saveBtn" + slot).GetComponentInChildren<UIInput>().value = name;
+		}
+		Tap(dialog.mainSaveButton);
+	}
+
+	private static void Load(int slot)
+	{
+		RealmBuilderLoadDialog dialog = GUIRealmBuilderBar.Instance.loadDialog;
+		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("LoadButton"));
+		Tap(dialog.transform.Find("loadBtn" + slot));
+		Tap(dialog.mainLoadButton);
+		Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeSelf, 2f));
+	}
+
+	// The answer to the question the realm's dialog manager shows.
+	private static void Answer(PopUpDialogBox.Button button)
+	{
+		Assert.True(EngineHost.RunUntil(() => DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f), "no question asked");
+		PopUpDialogBox dialog = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>()[0];
+		if (button == PopUpDialogBox.Button.Button1) {
+			dialog.Button1Clicked();
+		} else {
+			dialog.Button2Clicked();
+		}
 		EngineHost.Step();
 	}
 
@@ -185,50 +274,6 @@ public class RealmManagementTests : IDisposable
 		GameServerStandIn.PlayerRecord player;
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, GameServerStandIn.ServerState.NowMs(), out player);
 		return player;
-	}
-
-	// The tutorial's persistent objects, placed once the splash scene is up and before the game-init phase runs.
-	private void AddTutorial()
-	{
-		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 10f));
-		GameObject fux = Inactive("FUXManager");
-		fux.AddComponent<FUXManager>().IgnoreFUX = false;
-		Add<FUXSection0>(fux, "Section0");
-		Add<FUXSection1>(fux, "Section1");
-		Add<FUXSection2>(fux, "Section2");
-		Add<FUXSection3>(fux, "Section3");
-		Add<FUXSection4>(fux, "Section4");
-		fux.SetActive(true);
-
-		GameObject ending = Inactive("FUXEndDialogManager");
-		FUXEndDialogManager end = ending.AddComponent<FUXEndDialogManager>();
-		end.fuxDialogBox = DialogBox(ending);
-		end.nicknameField = Add<ELNERO_UILabel>(ending, "Nickname");
-		end.nicknameInput = Add<UIInput>(ending, "NicknameInput");
-		ending.SetActive(true);
-
-		// The name check shows the in-progress dialog; the start's splash scene leaves its labels and wedge unset.
-		InProgressDialog progress = ErrorSystemManager.Instance.inProgressDialog;
-		progress.titleLabel = Add<ELNERO_UILabel>(progress.gameObject, "Title");
-		progress.bodyLabel = Add<ELNERO_UILabel>(progress.gameObject, "Body");
-		progress.movingWedge = Add<UISprite>(progress.gameObject, "Wedge");
-	}
-
-	private static FUXPopupDialogBox DialogBox(GameObject parent)
-	{
-		GameObject box = Inactive("FUXPopupDialogBox");
-		box.transform.parent = parent.transform;
-		FUXPopupDialogBox dialog = box.AddComponent<FUXPopupDialogBox>();
-		dialog.deselectBuildingsOnShow = false;
-		dialog.activateOnShow = true;
-		dialog.titleLabel = Add<ELNERO_UILabel>(box, "Title");
-		dialog.bodyLabel1 = Add<ELNERO_UILabel>(box, "Body");
-		dialog.buttonGroup1 = Child(box, "Buttons1");
-		dialog.buttonGroup2 = Child(box, "Buttons2");
-		dialog.buttonGroup2Button1Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button1");
-		dialog.buttonGroup2Button2Label = Add<ELNERO_UILabel>(dialog.buttonGroup2, "Button2");
-		dialog.topRightKnot = Child(box, "Knot");
-		return dialog;
 	}
 
 	// Types the name into the nickname field and presses the dialog's button.
@@ -247,17 +292,5 @@ public class RealmManagementTests : IDisposable
 			Assert.NotNull(lookup.response.account);
 			return lookup.response.account;
 		}
-	}
-
-	private static GameObject Inactive(string name)
-	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		return go;
-	}
-
-	private static T Add<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
 	}
 }
