@@ -48,9 +48,7 @@ namespace GameStart
 			Wire(panel);
 			panel.activateOnShow = true;
 			panel.deactivateOnHide = true;
-			RealmViewHUDTrigger close = Child(prefab, "Close").AddComponent<RealmViewHUDTrigger>();
-			close.gameObject.AddComponent<BoxCollider>();
-			close.targetPanel = (RealmViewHUDManager.Panels)Enum.Parse(typeof(RealmViewHUDManager.Panels), PanelNames[typeof(T)]);
+			RealmViewHUDTrigger close = Trigger(Child(prefab, "Close"), (RealmViewHUDManager.Panels)Enum.Parse(typeof(RealmViewHUDManager.Panels), PanelNames[typeof(T)]));
 			close.panelAction = RealmViewHUDManager.PanelActions.Hide;
 			return panel;
 		}
@@ -63,15 +61,10 @@ namespace GameStart
 			{ typeof(TauntReceiveDialog), "ReceiveTauntDialog" }
 		};
 
-		/// <summary>A button under parent as the prefab wires it: the collider a tap hits, its onClick calling the handler.</summary>
+		/// <summary>A tappable button under parent (the handler's own object by default), its onClick calling the handler.</summary>
 		public static ELNERO_UIButton Tap(Component handler, string name, string method, GameObject parent = null)
 		{
-			GameObject button = Child(parent ?? handler.gameObject, name);
-			button.AddComponent<UISprite>();
-			button.AddComponent<BoxCollider>();
-			ELNERO_UIButton tappable = button.AddComponent<ELNERO_UIButton>();
-			tappable.onClick.Add(new EventDelegate((MonoBehaviour)handler, method));
-			return tappable;
+			return (ELNERO_UIButton)Tappable(Child(parent ?? handler.gameObject, name), (MonoBehaviour)handler, method);
 		}
 
 		/// <summary>
@@ -93,13 +86,11 @@ namespace GameStart
 			return group;
 		}
 
-		/// <summary>A scroll view (with the panel that clips it) and the table or grid of its cards.</summary>
+		/// <summary>A scroll view and the table or grid of its cards.</summary>
 		private static T Scroller<T>(GameObject parent, string name, out UIScrollView scroller) where T : Component
 		{
-			GameObject view = Child(parent, name);
-			view.AddComponent<UIPanel>();
-			scroller = view.AddComponent<UIScrollView>();
-			return Child(view, "Cards").AddComponent<T>();
+			scroller = ScrollView(parent, name);
+			return Child(scroller.gameObject, "Cards").AddComponent<T>();
 		}
 
 		/// <summary>The named looks a WidgetGroupStyleSwapper switches the object between.</summary>
@@ -150,8 +141,7 @@ namespace GameStart
 			GUIGuildMemberCard card = prefab.AddComponent<GUIGuildMemberCard>();
 			card.enterTextPopupPrefab = enterText;
 			card.defaultUI = Group<GUIGuildMemberCard.DefaultUI>(prefab, "Default");
-			card.defaultUI.contextMenuButton.gameObject.AddComponent<BoxCollider>();
-			card.defaultUI.contextMenuButton.onClick.Add(new EventDelegate(card, "ContextMenuClicked"));
+			Tappable(card.defaultUI.contextMenuButton.gameObject, card, "ContextMenuClicked");
 			card.selectMemberUI = Group<GUIGuildMemberCard.SelectMemberUI>(prefab, "SelectMember");
 			Tap(card, "Select", "SelectClicked", card.selectMemberUI.container);
 			card.donateUI = Group<GUIGuildMemberCard.DonateUI>(prefab, "Donate");
@@ -174,13 +164,10 @@ namespace GameStart
 			}
 			view.joinRequestButton = Tap(view, "JoinRequest", "JoinRequestClicked");
 			view.memberButtons = Group<GuildDetailsView.MemberButtons>(prefab, "MemberButtons");
-			view.memberButtons.leaveGuildButton.onClick.Add(new EventDelegate(view, "LeaveGuildClicked"));
-			view.memberButtons.changeLeaderButton.onClick.Add(new EventDelegate(view, "ChangeLeaderClicked"));
-			view.memberButtons.bootMemberButton.onClick.Add(new EventDelegate(view, "BootPlayerClicked"));
-			view.memberButtons.sendMessageButton.onClick.Add(new EventDelegate(view, "SendMessageClicked"));
-			foreach (ELNERO_UIButton button in view.memberButtons.container.GetComponentsInChildren<ELNERO_UIButton>(true)) {
-				button.gameObject.AddComponent<BoxCollider>();
-			}
+			Tappable(view.memberButtons.leaveGuildButton.gameObject, view, "LeaveGuildClicked");
+			Tappable(view.memberButtons.changeLeaderButton.gameObject, view, "ChangeLeaderClicked");
+			Tappable(view.memberButtons.bootMemberButton.gameObject, view, "BootPlayerClicked");
+			Tappable(view.memberButtons.sendMessageButton.gameObject, view, "SendMessageClicked");
 			view.abandonPostGo = Child(prefab, "AbandonPost");
 			Tap(view, "Abandon", "AbandonPostClicked", view.abandonPostGo);
 			Wire(view, 1);

@@ -4,8 +4,8 @@ using UnityEngine;
 namespace GameStart
 {
 	/// <summary>
-	/// The social part of the realm scene: the chat drawer under GameManager (its controller polls the room while it is
-	/// open), the context menu of chat, leaderboard and member rows, and the guild, inbox, leaderboard and taunt panels
+	/// The social part of the realm scene: under GUIManager the chat drawer (its controller polls the room while it is
+	/// open) and the context menu of chat, leaderboard and member rows; the guild, inbox, leaderboard and taunt panels
 	/// of the realm HUD.
 	/// </summary>
 	public static partial class GameScenes
@@ -19,17 +19,18 @@ namespace GameStart
 				hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(close.targetPanel, hud.childPrefabs.Count));
 				hud.childPrefabs.Add(prefab);
 			}
-			BuildChat(gameManager);
-			BuildContextMenu(gameManager);
+			GameObject gui = gameManager.GetComponentInChildren<GUIManager>(true).gameObject;
+			BuildChat(gui);
+			BuildContextMenu(gui);
 		}
 
 		/// <summary>
 		/// The chat drawer: off screen to the left until its handle slides it in; the room tabs, the message list (rows
 		/// copied from an inactive prototype), the entry box with its input, and the send and invite buttons.
 		/// </summary>
-		private static void BuildChat(GameObject gameManager)
+		private static void BuildChat(GameObject gui)
 		{
-			GameObject root = Child(gameManager, "Chat");
+			GameObject root = Child(gui, "Chat");
 			ChatController controller = root.AddComponent<ChatController>();
 			controller.room = ChatController.GLOBAL_ROOM;
 			ChatUIController chat = root.AddComponent<ChatUIController>();
@@ -50,16 +51,12 @@ namespace GameStart
 			input.label = chat.entryBox;
 			input.characterLimit = 140;
 			chat.entryBox.gameObject.AddComponent<BoxCollider>();
-			GameObject messages = Child(drawer, "Messages");
-			messages.AddComponent<UIPanel>();
-			messages.AddComponent<UIScrollView>();
+			GameObject messages = GamePrefabs.ScrollView(drawer, "Messages").gameObject;
 			GameObject grid = Child(messages, "Grid");
 			grid.AddComponent<UIGrid>();
 			GameObject row = Child(grid, "Message");
 			row.SetActive(false);
-			row.AddComponent<UIWidget>();
-			row.AddComponent<BoxCollider>();
-			chat.messagePrototype = GamePrefabs.Wire(row.AddComponent<ChatMessageUI>(), 1);
+			chat.messagePrototype = GamePrefabs.Card<ChatMessageUI>(row);
 			chat.waitIndicator = Child(messages, "Wait").AddComponent<WaitIndicatorSpinner>();
 			chat.newMessageIndicator = Child(drawer, "NewMessages");
 			GamePrefabs.Wire(chat, 1);
@@ -69,9 +66,9 @@ namespace GameStart
 		/// The context menu that opens over a chat message, a leaderboard row or a guild member (inactive until then): view
 		/// the realm, report the message, invite the player to the guild.
 		/// </summary>
-		private static void BuildContextMenu(GameObject gameManager)
+		private static void BuildContextMenu(GameObject gui)
 		{
-			GameObject root = Child(gameManager, "ContextMenu");
+			GameObject root = Child(gui, "ContextMenu");
 			root.SetActive(false);
 			ContextMenuDisplay menu = root.AddComponent<ContextMenuDisplay>();
 			menu.buttonTable = Child(root, "Buttons").AddComponent<UITable>();

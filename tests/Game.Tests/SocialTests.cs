@@ -42,10 +42,16 @@ public class SocialTests : IDisposable
 		return EngineHost.RunUntil(done, 10f);
 	}
 
-	// A panel opened as its trigger opens it.
+	// A panel opened by its button on the realm's button bar, or as the panel that opens it does.
 	private static T Open<T>(RealmViewHUDManager.Panels id) where T : HUDPrefabItem
 	{
-		Assert.True(Wait(() => Hud.Transition(id, RealmViewHUDManager.PanelActions.Show)));
+		RealmViewHUDTrigger trigger = Hud.GetPanel(RealmViewHUDManager.Panels.MainRealmView).GetComponentsInChildren<RealmViewHUDTrigger>()
+			.FirstOrDefault(t => t.targetPanel == id);
+		if (trigger != null) {
+			Tap(trigger);
+		} else {
+			Assert.True(Wait(() => Hud.Transition(id, RealmViewHUDManager.PanelActions.Show)));
+		}
 		T panel = (T)Hud.GetPanel(id);
 		Assert.True(Wait(() => panel.gameObject.activeInHierarchy));
 		Pause();
@@ -226,14 +232,17 @@ public class SocialTests : IDisposable
 	public void GuildIsCreatedUnderAGoodNameOnly()
 	{
 		Home();
+		new OtherDevice(boot, "other-device").CreateGuild("Stone Bears");
 		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
 		Tap(dialog.editGuildTab);
 		GuildDialogEditView form = dialog.editGuildView;
 		Type(form.selectedNameInput, "   ");
 		Assert.False(form.updateGuildButton.isEnabled);
-		Type(form.selectedNameInput, "Ox");
-		Tap(form.updateGuildButton);
-		Assert.True(Wait(() => ErrorSystemManager.Instance.actionAckDialog.bodyLabel.text == Localization.Get("guild.error.notEnoughChars")));
+		foreach (string[] refused in new[] { new[] { "Ox", "guild.error.notEnoughChars" }, new[] { "stone bears", "guild.create.nameUnavailable" } }) {
+			Type(form.selectedNameInput, refused[0]);
+			Tap(form.updateGuildButton);
+			Assert.True(Wait(() => ErrorSystemManager.Instance.actionAckDialog.bodyLabel.text == Localization.Get(refused[1])));
+		}
 		Type(form.selectedNameInput, "Iron Wolves");
 		Tap(form.updateGuildButton);
 
@@ -497,5 +506,53 @@ public class SocialTests : IDisposable
 		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));
 		Assert.Equal("Better luck next time", dialog.messageLabel.text);
 		Assert.Contains(NameOf(attacker), dialog.titleLabel.text);
+	}
+
+	[Fact]
+	public void GuildListPagesForwardWhileTheServerHasMoreGuilds()
+	{
+		Home();
+		for (int guild = 1; guild <= 22; guild++) {
+			new OtherDevice(boot, "device-" + guild).CreateGuild("Guild " + guild);
+		}
+
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		GUIPaginator pages = dialog.allGuildsView.pageButtons;
+		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 20));
+		Tap(pages.nextButton);
+
+		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 2));
+		Assert.Equal(new[] { "21", "22" }, dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Select(c => c.rankLabel.text));
+		Assert.False(pages.nextButton.isEnabled);
+		Assert.True(pages.prevButton.isEnabled);
+	}
+
+	[Fact]
+	public void PlayerRefusedAndBlockedCannotAskAgain()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		leader.CreateGuild("Iron Wolves");
+		AskToJoin(leader, "Iron Wolves", "REJECT_AND_BLOCK");
+
+		Tap(Details("Iron Wolves").joinRequestButton);
+
+		Assert.Equal(Localization.Get("guild.error.noPermission"), Dialog().bodyText);
+	}
+
+	[Fact]
+	public void GuildRoomOfAGuildThePlayerWasRemovedFromIsDeniedAndNoLongerPolled()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		leader.CreateGuild("Iron Wolves");
+		Join(leader, "Iron Wolves");
+		ChatUIController chat = OpenChat();
+		Tap(chat.guildTab);
+		leader.Call("POST", "/guild/member/kick", new JsonObject { ["guildId"] = PlayerDataManager.Instance.Guild.id, ["rId"] = RealmId });
+
+		Assert.True(EngineHost.RunUntil(() => chat.GetComponentsInChildren<ChatMessageUI>().Any(row => row.messageLabel.text == Localization.Get("chat.message.access_denied")), 15f));
+		Assert.True(Singleton<ChatController>.Instance.IsRoomDisabled(PlayerDataManager.Instance.Guild.room));
+		Assert.False(chat.sendButton.isEnabled);
 	}
 }
