@@ -16,26 +16,6 @@ public class CoreTests
 	}
 
 	[Fact]
-	public void GameManagerRegistersItsInactiveSingletonChildren()
-	{
-		// Inactive objects get no Awake, so GameManager hands its inactive singleton children
-		// their InitSingleton when it wakes.
-		GameObject root = new GameObject("GameManager");
-		root.SetActive(false);
-		root.AddComponent<GameManager>();
-		GameObject child = new GameObject("BattlegroundsRules");
-		child.transform.parent = root.transform;
-		BattlegroundsRules rules = child.AddComponent<BattlegroundsRules>();
-		child.SetActive(false);
-		Assert.False(BattlegroundsRules.Exists());
-
-		root.SetActive(true);
-
-		Assert.True(BattlegroundsRules.Exists());
-		Assert.Same(rules, BattlegroundsRules.Instance);
-	}
-
-	[Fact]
 	public void LoadPerformanceLoggerRecordsOnlyWhenOneIsInTheScene()
 	{
 		// A singleton that no scene holds is not created on use: the static entry points do nothing.

@@ -76,6 +76,7 @@ public class RealmSceneTests : IDisposable
 		// The daily bonus prompt holds panels back for its first seconds.
 		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
 
+		// The map shows the quest map, an inactive child of GameManager that GameManager registered as a singleton.
 		Tap(guiCamera, bar.bottomLeftQuestGO.transform.position);
 
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.WorldMap));
