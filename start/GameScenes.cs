@@ -123,19 +123,50 @@ namespace GameStart
 			return background;
 		}
 
+		/// <summary>
+		/// The error system's dialogs in front of every scene, with their camera (tagged for InputManager, which leaves
+		/// taps on them to the interface) and each button calling its dialog's handler.
+		/// </summary>
 		private static void BuildErrorSystem()
 		{
 			GameObject root = Inactive("ErrorSystemManager");
+			root.layer = GamePrefabs.UILayer;
+			root.transform.position = new Vector3(0f, 0f, -20f);
+			GameObject cameraObject = Child(root, "ErrorSystemCamera");
+			cameraObject.tag = "ErrorSystem";
+			GuiCamera(cameraObject).depth = 3f;
+			cameraObject.AddComponent<UICamera>();
 			ErrorSystemManager errors = root.AddComponent<ErrorSystemManager>();
 			errors.restartDialog = Dialog<GameRestartDialog>(root, "RestartDialog");
+			ErrorButton(errors.restartDialog.buttonLabel, errors.restartDialog, "OnClick");
 			errors.inProgressDialog = Dialog<InProgressDialog>(root, "InProgressDialog");
+			GamePrefabs.Tappable(errors.inProgressDialog.cancelBtn.gameObject, errors, "HideInProgressDialog");
 			errors.purchaseFailureDialog = Dialog<PurchaseFailureDialog>(root, "PurchaseFailureDialog");
+			ErrorButton(errors.purchaseFailureDialog.buttonLabel, errors.purchaseFailureDialog, "OnClick");
 			errors.updateDialog = Dialog<GameUpdateDialog>(root, "UpdateDialog");
+			ErrorButton(errors.updateDialog.soloUpdateButtonLabel, errors.updateDialog, "OnUpdateClick");
+			ErrorButton(errors.updateDialog.updateButtonLabel, errors.updateDialog, "OnUpdateClick").transform.localPosition += Vector3.left * 150f;
+			ErrorButton(errors.updateDialog.skipButtonLabel, errors.updateDialog, "OnSkipClick").transform.localPosition += Vector3.right * 150f;
 			errors.actionAckDialog = Dialog<ActionAckDialog>(root, "ActionAckDialog");
+			ErrorButton(errors.actionAckDialog.buttonLabel, errors.actionAckDialog, "OnClick");
 			errors.downloadFailedDialogue = Dialog<DownloadFailedDialog>(root, "DownloadFailedDialog");
+			ErrorButton(errors.downloadFailedDialogue.RetryBtnLabel, errors.downloadFailedDialogue, "OnClickRetry").transform.localPosition += Vector3.left * 150f;
+			ErrorButton(errors.downloadFailedDialogue.ReportBtnLabel, errors.downloadFailedDialogue, "OnClickReport").transform.localPosition += Vector3.right * 150f;
 			errors.underAttackDialog = Dialog<UnderAttackDialog>(root, "UnderAttackDialog");
+			GamePrefabs.Tappable(errors.underAttackDialog.button.gameObject, errors.underAttackDialog, "OnClick");
 			errors.bannedDialog = Dialog<PlayerBannedDialog>(root, "BannedDialog");
+			GamePrefabs.Tappable(errors.bannedDialog.ReportBtn.gameObject, errors.bannedDialog, "OnClickReport");
 			root.SetActive(true);
+		}
+
+		// A button of an error dialog holding its caption, below the text, calling the dialog's handler.
+		private static GameObject ErrorButton(ELNERO_UILabel caption, MonoBehaviour dialog, string handler)
+		{
+			GameObject button = Child(dialog.gameObject, handler + "Button");
+			button.transform.localPosition = new Vector3(0f, -100f, 0f);
+			GamePrefabs.Tappable(button, dialog, handler);
+			caption.transform.parent = button.transform;
+			return button;
 		}
 
 		// A dialog of the error system, hidden until shown, with its labels, buttons and sprites.
