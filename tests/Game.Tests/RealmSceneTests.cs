@@ -100,7 +100,7 @@ public class RealmSceneTests : IDisposable
 			(sender, e) => answered = e.buttonPressed == PopUpDialogBox.Button.Button1, null, null, "recruiter", null);
 		CallToActionPopupDialogBox dialog = null;
 		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentInChildren<CallToActionPopupDialogBox>()) != null, 2f));
-		Assert.Equal("Achievement!", dialog.titleText);
+		Assert.Equal(Localization.Get("achieve.popup.title"), dialog.titleText);
 
 		Tap(guiCamera, dialog.buttonGroup1.transform.position);
 
