@@ -76,6 +76,7 @@ public class RealmSceneTests : IDisposable
 		// The daily bonus prompt holds panels back for its first seconds.
 		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
 
+		// The map shows the quest map, an inactive child of GameManager that GameManager registered as a singleton.
 		Tap(guiCamera, bar.bottomLeftQuestGO.transform.position);
 
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.WorldMap));
@@ -99,7 +100,7 @@ public class RealmSceneTests : IDisposable
 			(sender, e) => answered = e.buttonPressed == PopUpDialogBox.Button.Button1, null, null, "recruiter", null);
 		CallToActionPopupDialogBox dialog = null;
 		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentInChildren<CallToActionPopupDialogBox>()) != null, 2f));
-		Assert.Equal("Achievement!", dialog.titleText);
+		Assert.Equal(Localization.Get("achieve.popup.title"), dialog.titleText);
 
 		Tap(guiCamera, dialog.buttonGroup1.transform.position);
 
