@@ -21,6 +21,10 @@ namespace GameServerStandIn
 {
 	public class StandInServer : IDisposable
 	{
+		// The port of this process's last server: a new one takes it again when it is free, so that the host the game
+		// keeps for the whole process (BaseMap's bundle location) stays right across the runs of one process.
+		private static int lastPort;
+
 		private readonly ServerState state = new ServerState();
 		private readonly object stateLock = new object();
 		private Cdn cdn;
@@ -47,9 +51,14 @@ namespace GameServerStandIn
 		{
 			Certificate = MakeCertificate();
 			cdn = new Cdn(state);
-			listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			try {
+				listener = new TcpListener(IPAddress.Loopback, lastPort);
+				listener.Start();
+			} catch (SocketException) {
+				listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+			}
+			Port = lastPort = ((IPEndPoint)listener.LocalEndpoint).Port;
 			acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "GameServerStandIn" };
 			acceptThread.Start();
 		}

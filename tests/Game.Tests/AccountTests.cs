@@ -12,10 +12,10 @@ using GameStart;
 using UnityEngine;
 using Xunit;
 
-// The account jobs through the game's own classes after a boot against the game-server stand-in: the settings toggles
-// (SettingsDialog → SoundManager → MasterAudio, kept in PlayerPrefs) and Google Play sign-in, achievement claims
-// (AchievementProcessor, ChangeWatcher, GUIAchievement), local notifications when the app pauses (PushNotificationManager
-// → EtceteraAndroid), analytics (BIManager → Localytics) and the device link (DeviceLinkDialog).
+// The account jobs from the start's boot to the home realm: the settings panel (music and sound kept across a restart,
+// the issue report, help, the intro movie, Facebook and Google Play sign-in refused by their stand-ins), the device link
+// both ways, the CDN's bundled assets and the restart, local notifications and analytics when the OS pauses the app, and
+// the achievement claims.
 public class AccountTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -26,14 +26,6 @@ public class AccountTests : IDisposable
 		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
-		// The labels of the error system's dialogs, as the splash scene holds them (the start builds only the restart dialog's).
-		ErrorSystemManager errors = ErrorSystemManager.Instance;
-		foreach (Component dialog in new Component[] { errors.inProgressDialog, errors.actionAckDialog }) {
-			foreach (FieldInfo field in dialog.GetType().GetFields().Where(f => f.FieldType == typeof(ELNERO_UILabel))) {
-				field.SetValue(dialog, new GameObject(field.Name).AddComponent<ELNERO_UILabel>());
-			}
-		}
-		errors.inProgressDialog.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
 	}
 
 	public void Dispose()
@@ -41,87 +33,145 @@ public class AccountTests : IDisposable
 		boot.Dispose();
 	}
 
+	private static RealmViewHUDManager Hud()
+	{
+		return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(true);
+	}
+
+	// The settings panel as the button bar opens it, once the daily bonus prompt has let transitions through.
+	private static SettingsDialog OpenSettings()
+	{
+		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition, 10f));
+		Hud().Transition(RealmViewHUDManager.Panels.Settings, RealmViewHUDManager.PanelActions.Show);
+		SettingsDialog settings = (SettingsDialog)Hud().GetPanel(RealmViewHUDManager.Panels.Settings);
+		EngineHost.Step();
+		Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud().GetPanelState(settings));
+		return settings;
+	}
+
+	// A tap on the widget (or on its child at that path), and the frame it takes.
+	private static void Tap(Component widget, string path = null)
+	{
+		UICamera.Click(path == null ? widget.gameObject : widget.transform.Find(path).gameObject);
+		EngineHost.Step();
+	}
+
+	// The restart an error dialog's button makes, back to the home realm.
+	private void Restart()
+	{
+		SceneManager.Instance.RestartGame();
+		RestartsHome();
+	}
+
+	private void RestartsHome()
+	{
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "GameRestartScene", 5f));
+		Assert.True(boot.RunToHomeRealm(90f), "the restart did not reach the home realm");
+	}
+
+	[Fact]
+	public void SettingsTogglesMuteMusicAndSoundForGoodAndTheIssueReportCarriesThePlayer()
+	{
+		SettingsDialog settings = OpenSettings();
+		Tap(settings.musicToggle);
+		Tap(settings.soundToggle);
+		Assert.True(MasterAudio.PlaylistsMuted);
+		Assert.True(MasterAudio.MixerMuted);
+		Assert.Equal(Localization.Get("settingsDialog.off"), settings.musicButtonLabel.text);
+
+		Restart();
+		Assert.True(SoundManager.Instance.IsMusicMuted);
+		Assert.True(SoundManager.Instance.IsSoundMuted);
+		settings = OpenSettings();
+		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.musicToggle.State);
+		Tap(settings.musicToggle);
+		Assert.False(MasterAudio.PlaylistsMuted);
+		Assert.Equal(PlaylistController.PlaylistStates.Playing, MasterAudio.OnlyPlaylistController.PlaylistState);
+
+		List<string> opened = new List<string>();
+		Application.LogCallback log = (text, stack, type) => opened.Add(text);
+		Application.logMessageReceived += log;
+		Tap(settings, "optionsContainer/ReportButton");
+		EngineHost.Step();
+		Application.logMessageReceived -= log;
+		Assert.Contains(opened, text => text.StartsWith("Application.OpenURL: mailto:") && text.Contains(Uri.EscapeUriString(player.Id)));
+	}
+
+	[Fact]
+	public void HelpFromSettingsListsTheHelpEntries()
+	{
+		SettingsDialog settings = OpenSettings();
+		Tap(settings, "optionsContainer/HelpButton");
+		HelpDialog help = (HelpDialog)Hud().GetPanel(RealmViewHUDManager.Panels.HelpPanel);
+		Assert.True(EngineHost.RunUntil(() => help.gameObject.activeInHierarchy, 2f));
+
+		Assert.False(settings.gameObject.activeSelf);
+		HelpContent[] rows = help.helpPanel.GetComponentsInChildren<HelpContent>();
+		Assert.Equal(5, rows.Length);
+		Assert.Contains(rows, row => row.header.text == Localization.Get("helpContent.0.header") && row.body.text == Localization.Get("helpContent.0.body"));
+		Tap(help.innerRealmTabButton);
+		Assert.True(help.innerRealmPanel.activeSelf);
+		Assert.False(help.helpPanel.activeSelf);
+	}
+
+	[Fact]
+	public void IntroMovieFromSettingsShowsItsSubtitlesAndItsSkipButtonLeadsHome()
+	{
+		Tap(OpenSettings(), "optionsContainer/IntroMovieButton");
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<IntroMovieViewController>() != null && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+		Assert.Equal(GameScene.IntroMovieView, SceneManager.Instance.CurrentGameScene);
+		IntroMovieViewController movie = UnityEngine.Object.FindObjectOfType<IntroMovieViewController>();
+		Assert.True(EngineHost.RunUntil(() => movie.director.subtitleLabel.text == Localization.Get("intromovie.subtitle.01"), 5f));
+
+		Tap(movie, "SkipButton");
+		Assert.True(boot.RunToHomeRealm(30f));
+	}
+
+	[Fact]
+	public void SignInTogglesThatTheirServicesRefuseShowTheFailureAndTurnBackOff()
+	{
+		SettingsDialog settings = OpenSettings();
+		ErrorSystemManager errors = ErrorSystemManager.Instance;
+		Tap(settings.facebookConnectedToggle);
+		Assert.True(EngineHost.RunUntil(() => errors.actionAckDialog.gameObject.activeSelf, 5f));
+		Assert.Equal(Localization.Get("errdialog.fbconnect.fail.title"), errors.actionAckDialog.titleLabel.text);
+		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.facebookConnectedToggle.State);
+		Assert.True(settings.facebookConnectedToggle.GetComponent<Collider>().enabled);
+		errors.actionAckDialog.OnClick();
+
+		Tap(settings.googlePlayConnectedToggle);
+		Assert.True(EngineHost.RunUntil(() => !errors.inProgressDialog.gameObject.activeSelf, 5f));
+		EngineHost.Step();
+		Assert.True(settings.googlePlayConnectedToggle.GetComponent<Collider>().enabled);
+		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.googlePlayConnectedToggle.State);
+		Assert.Equal(Localization.Get("settingsDialog.connect"), settings.googlePlayConnectedLabel.text);
+		// The game takes the failure as "don't ask again at launch".
+		Assert.Equal(1, PlayerPrefs.GetInt("gc_disabled"));
+	}
+
+	[Fact]
+	public void BundledAssetsLoadFromTheCdnAndOneItCannotHaveRestartsTheGameHome()
+	{
+		Assert.Equal(AssetManager.AssetState.LOADED, AssetManager.Instance.GetSpriteCollectionState("SC_buildings_human_lvl01"));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<BaseMap>().sourceBundle);
+		GameObject crystal = null;
+		AssetManager.Instance.GetBundledPrefabAsync("DailyBonusCrystal", (prefab, args) => crystal = prefab);
+		Assert.True(EngineHost.RunUntil(() => crystal != null, 10f));
+		Assert.NotNull(crystal.GetComponent<DailyBonusCrystal>());
+		Assert.NotNull(crystal.GetComponent<tk2dSprite>());
+		Assert.False(SceneManager.Instance.Paused);
+
+		// The download failure's alert answers "retry", which restarts the game.
+		AssetManager.Instance.GetBundledPrefabAsync("NoSuchPrefab", (prefab, args) => { });
+		Assert.True(SceneManager.Instance.Paused);
+		RestartsHome();
+	}
+
 	private static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		GameObject child = new GameObject(name);
 		child.transform.parent = parent.transform;
 		return child.AddComponent<T>();
-	}
-
-	// A settings toggle as the dialog prefab holds it: its state object starts active (on).
-	private static GUIButtonToggle Toggle(GameObject parent, string name)
-	{
-		GameObject toggleObject = new GameObject(name);
-		toggleObject.SetActive(false);
-		toggleObject.transform.parent = parent.transform;
-		GUIButtonToggle toggle = toggleObject.AddComponent<GUIButtonToggle>();
-		toggle.toggleStateObject = new GameObject("On");
-		toggle.toggleStateObject.transform.parent = toggleObject.transform;
-		toggleObject.AddComponent<BoxCollider>();
-		toggleObject.SetActive(true);
-		return toggle;
-	}
-
-	// The settings panel, shut as the HUD keeps it until shown; a button click flips the toggle, then calls the dialog.
-	private static SettingsDialog Settings()
-	{
-		GameObject root = new GameObject("Settings");
-		root.SetActive(false);
-		SettingsDialog settings = root.AddComponent<SettingsDialog>();
-		settings.musicToggle = Toggle(root, "Music");
-		settings.soundToggle = Toggle(root, "Sound");
-		// As the dialog's setup shows the sound manager's state: on.
-		settings.musicToggle.State = GUIButtonToggle.ToggleState.Active;
-		settings.soundToggle.State = GUIButtonToggle.ToggleState.Active;
-		settings.googlePlayConnectedToggle = Toggle(root, "GooglePlay");
-		settings.googlePlayConnectedToggle.State = GUIButtonToggle.ToggleState.Inactive;
-		settings.googlePlayConnectedLabel = Child<ELNERO_UILabel>(root, "GooglePlayLabel");
-		return settings;
-	}
-
-	[Fact]
-	public void MusicAndSoundTogglesMuteTheMixerAndAreReadBackAtTheNextStart()
-	{
-		SettingsDialog settings = Settings();
-
-		settings.musicToggle.OnClick();
-		settings.ToggleMusic();
-		settings.soundToggle.OnClick();
-		settings.ToggleSound();
-
-		Assert.True(MasterAudio.PlaylistsMuted);
-		Assert.True(MasterAudio.MixerMuted);
-		Assert.Equal(PlaylistController.PlaylistStates.Stopped, MasterAudio.OnlyPlaylistController.PlaylistState);
-		// The next launch's sound step reads the choice back.
-		UnityEngine.Object.DestroyImmediate(SoundManager.Instance.gameObject);
-		SoundManager.Instance.Init();
-		Assert.True(SoundManager.Instance.IsMusicMuted);
-		Assert.True(SoundManager.Instance.IsSoundMuted);
-
-		// Music on again restarts the realm track.
-		settings.musicToggle.OnClick();
-		settings.ToggleMusic();
-		Assert.False(MasterAudio.PlaylistsMuted);
-		Assert.Equal(PlaylistController.PlaylistStates.Playing, MasterAudio.OnlyPlaylistController.PlaylistState);
-		Assert.Equal(1, PlayerPrefs.GetInt("PlayMusic"));
-		Assert.Equal(0, PlayerPrefs.GetInt("PlaySounds"));
-	}
-
-	[Fact]
-	public void GooglePlaySignInThatFailsLeavesTheToggleOffAndStopsTheLaunchSignIn()
-	{
-		SettingsDialog settings = Settings();
-		ErrorSystemManager errors = ErrorSystemManager.Instance;
-
-		settings.ToggleGooglePlayBtn();
-		Assert.True(errors.inProgressDialog.gameObject.activeSelf);
-		Assert.False(settings.googlePlayConnectedToggle.GetComponent<Collider>().enabled);
-		Assert.True(EngineHost.RunUntil(() => !errors.inProgressDialog.gameObject.activeSelf, 5f));
-
-		Assert.True(settings.googlePlayConnectedToggle.GetComponent<Collider>().enabled);
-		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.googlePlayConnectedToggle.State);
-		// The game manager takes the failure as "don't ask again at launch".
-		Assert.Equal(1, PlayerPrefs.GetInt("gc_disabled"));
 	}
 
 	// An achievement of three levels on the account stat "TEST", as the templates define them.
@@ -229,11 +279,10 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void PausingWithAShieldUpSchedulesItsExpiryNotificationsAndResumingCancelsThem()
 	{
-		GameObject manager = PushNotificationManager.Instance.gameObject;
 		PlayerDataManager.Instance.GetActiveRealm().data.shieldExpiry = DateTime.UtcNow.AddHours(2);
 		int reminders = Scheduled().Count;
 
-		manager.SendMessage("OnApplicationPause", true);
+		EngineHost.PauseApplication(true);
 
 		// At the expiry and five minutes before it.
 		Assert.Contains(Scheduled(), n => Math.Abs(n.secondsFromNow - 7200) <= 2);
@@ -241,7 +290,7 @@ public class AccountTests : IDisposable
 		List<int> stored = PlayerPrefs.GetString("notificationIdList").Split(',').Select(int.Parse).ToList();
 		Assert.Equal(Scheduled().Select(n => n.id).OrderBy(id => id), stored.OrderBy(id => id));
 
-		manager.SendMessage("OnApplicationPause", false);
+		EngineHost.PauseApplication(false);
 
 		// Back in the game: only the launch's 24/48/72 hour reminders stay.
 		Assert.Equal(reminders, Scheduled().Count);
@@ -263,7 +312,7 @@ public class AccountTests : IDisposable
 	{
 		Localytics.events.Clear();
 
-		Singleton<BIManager>.Instance.gameObject.SendMessage("OnApplicationPause", true);
+		EngineHost.PauseApplication(true);
 
 		Assert.Single(Localytics.events, e => e.name == "SessionSummary");
 		Assert.Contains(Localytics.events, e => e.name == "CrystalBalance");
@@ -297,46 +346,32 @@ public class AccountTests : IDisposable
 		done(spend.Value);
 	}
 
-	// The device link panel as its prefab holds it, with the label styles its text markup names.
-	private static DeviceLinkDialog LinkDialog()
+	// The device link panel, opened from the settings panel.
+	private static DeviceLinkDialog OpenDeviceLink()
 	{
-		GameObject styles = new GameObject("LabelTextStyles");
-		styles.SetActive(false);
-		styles.AddComponent<LabelTextStyles>().UILabelColorStyles = new[] {
-			new ELNERO_UILabel.UILabelColorContainer { name = "color.heading.yellow", fontColor = Color.yellow },
-			new ELNERO_UILabel.UILabelColorContainer { name = "color.text.beige", fontColor = Color.white }
-		};
-		styles.SetActive(true);
-		GameObject root = new GameObject("DeviceLink");
-		root.SetActive(false);
-		DeviceLinkDialog dialog = root.AddComponent<DeviceLinkDialog>();
-		GameObject select = Child<Transform>(root, "Select").gameObject;
-		dialog.deviceSelectObjects = new DeviceLinkDialog.DeviceSelectObjects { container = select,
-			tipLabel = Child<ELNERO_UILabel>(select, "Tip"), bodyLabel = Child<ELNERO_UILabel>(select, "Body") };
-		GameObject generate = Child<Transform>(root, "Generate").gameObject;
-		dialog.generateCodeObjects = new DeviceLinkDialog.GenerateCodeObjects { container = generate,
-			progressWheelContainer = Child<Transform>(generate, "Wheel").gameObject, movingWedge = Child<UISprite>(generate, "Wedge"),
-			expireyLabel = Child<ELNERO_UILabel>(generate, "Expiry"), codeContainer = Child<Transform>(generate, "Code").gameObject,
-			codeLabel = Child<ELNERO_UILabel>(generate, "CodeLabel"), bodyLabel = Child<ELNERO_UILabel>(generate, "Body"),
-			tipLabel = Child<ELNERO_UILabel>(generate, "Tip") };
-		GameObject enter = Child<Transform>(root, "Enter").gameObject;
-		dialog.enterCodeObjects = new DeviceLinkDialog.EnterCodeObjects { container = enter,
-			codeInputBox = Child<UIInput>(enter, "Input"), submitButton = Child<ELNERO_UIButton>(enter, "Submit") };
-		root.SetActive(true);
+		Tap(OpenSettings(), "optionsContainer/DeviceLinkButton");
+		DeviceLinkDialog dialog = (DeviceLinkDialog)Hud().GetPanel(RealmViewHUDManager.Panels.DeviceLinkDialog);
+		Assert.True(EngineHost.RunUntil(() => dialog.deviceSelectObjects.container.activeInHierarchy, 2f));
 		return dialog;
+	}
+
+	private static void EnterCode(DeviceLinkDialog dialog, string code)
+	{
+		Tap(dialog.deviceSelectObjects.container.transform, "EnterCodeButton");
+		dialog.enterCodeObjects.codeInputBox.Insert(code);
+		Tap(dialog.enterCodeObjects.submitButton);
 	}
 
 	[Fact]
 	public void CodeShownOnThisDeviceLinksTheOtherDeviceToThisAccount()
 	{
-		DeviceLinkDialog dialog = LinkDialog();
-		dialog.Show();
-		dialog.ShowGenerateCode();
+		DeviceLinkDialog dialog = OpenDeviceLink();
+		Tap(dialog.deviceSelectObjects.container.transform, "GenerateCodeButton");
 		Assert.True(EngineHost.RunUntil(() => dialog.generateCodeObjects.codeContainer.activeSelf, 5f));
 		string shown = dialog.generateCodeObjects.codeLabel.text;
 		Assert.Matches("^[0-9A-F]{4} [0-9A-F]{4} [0-9A-F]{2}$", shown);
 
-		new OtherDevice(boot, "other-device").Call("POST", "/player/account/remap", new JsonObject { ["linkToken"] = dialog.Raw(shown) });
+		new OtherDevice(boot, "other-device").Call("POST", "/player/account/remap", new JsonObject { ["linkToken"] = shown.Replace(" ", "").ToLowerInvariant() });
 
 		// The other device's next start opens this account.
 		Assert.Equal(player.Id, new OtherDevice(boot, "other-device").PlayerId);
@@ -347,33 +382,34 @@ public class AccountTests : IDisposable
 	{
 		OtherDevice other = new OtherDevice(boot, "other-device");
 		string code = (string)other.Call("GET", "/player/account/link-token")["token"];
-		JsonObject thisDevice = (JsonObject)player.Identities[0].DeepClone();
-		DeviceLinkDialog dialog = LinkDialog();
 
-		dialog.ShowEnterCode();
-		dialog.enterCodeObjects.codeInputBox.value = dialog.Pretty(code);
-		dialog.ValidateInput();
-		Assert.True(dialog.enterCodeObjects.submitButton.isEnabled);
-		dialog.SubmitCode();
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.restartDialog.gameObject.activeSelf, 5f));
+		EnterCode(OpenDeviceLink(), code.ToUpperInvariant());
+		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
+		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 5f));
 		Assert.False(NetworkManager.Instance.GameServer.Enabled);
 
-		JsonObject next = boot.Server.State.StartSession(new JsonObject { ["identity"] = thisDevice }, ServerState.NowMs());
-		Assert.Equal(other.PlayerId, (string)next["sessionData"]["playerId"]);
+		restart.OnClick();
+		RestartsHome();
+		Assert.Equal(other.PlayerId, PlayerDataManager.Instance.GetAccount().id);
 	}
 
 	[Fact]
-	public void OwnCodeEnteredOnTheSameAccountGivesTheAlreadyLinkedMessage()
+	public void CodesThatLinkNothingAreRefused()
 	{
-		DeviceLinkDialog dialog = LinkDialog();
+		DeviceLinkDialog dialog = OpenDeviceLink();
+		ActionAckDialog ack = ErrorSystemManager.Instance.actionAckDialog;
+		EnterCode(dialog, "ABCD 1234 EF");
+		Assert.True(EngineHost.RunUntil(() => ack.gameObject.activeSelf, 5f));
+		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.fail.title"), ack.titleLabel.text);
+		ack.OnClick();
+
+		// This account's own code.
 		GenerateAcctLinkTokenRequest own = Send(new GenerateAcctLinkTokenRequest());
+		Tap(dialog, "BackButton");
+		EnterCode(dialog, own.response.token);
+		Assert.True(EngineHost.RunUntil(() => ack.gameObject.activeSelf, 5f));
+		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.alreadyLinkedError.title"), ack.titleLabel.text);
 
-		dialog.ShowEnterCode();
-		dialog.enterCodeObjects.codeInputBox.value = dialog.Pretty(own.response.token);
-		dialog.SubmitCode();
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.gameObject.activeSelf, 5f));
-
-		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.alreadyLinkedError.title"), ErrorSystemManager.Instance.actionAckDialog.titleLabel.text);
 		Assert.False(ErrorSystemManager.Instance.restartDialog.gameObject.activeSelf);
 		Assert.Single(player.Identities);
 	}
