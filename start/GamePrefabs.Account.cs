@@ -33,9 +33,9 @@ namespace GameStart
 
 			IntroMovie();
 			HelpContent();
-			SettingsPanel();
-			HelpPanel();
-			DeviceLinkPanel();
+			Panel(typeof(SettingsDialog), null, SettingsPanel);
+			Panel(typeof(HelpDialog), null, HelpPanel);
+			Panel(typeof(DeviceLinkDialog), null, DeviceLinkPanel);
 		}
 
 		// The intro movie: the view controller, its director with the subtitle, the fade covers and the nine segments
@@ -52,27 +52,27 @@ namespace GameStart
 			}
 			IntroMovieViewController controller = movie.AddComponent<IntroMovieViewController>();
 			controller.director = director;
-			Tap(Child(movie, "SkipButton"), controller, "OnSkipButtonClick");
+			Tappable(Child(movie, "SkipButton"), controller, "OnSkipButtonClick");
 		}
 
 		// One help entry of the help panel's list, pooled by name: its heading and body over its widget.
 		private static void HelpContent()
 		{
 			GameObject entry = Asset("HelpContent");
-			HelpContent content = Wire(entry.AddComponent<HelpContent>(), 1);
+			HelpContent content = entry.AddComponent<HelpContent>();
 			content.widget = entry.AddComponent<UIWidget>();
+			Wire(content, 1);
 			entry.AddComponent<PooledObjectSource>();
 		}
 
 		/// <summary>
-		/// The settings panel: music, sound, Facebook and Google Play toggles (each flips its state on the tap, then its
-		/// button calls the dialog), the current-language button that opens the language picker, whose scroll view and grid
-		/// take a copy of it per language, and the help, report, device link, intro movie and close buttons.
+		/// The settings panel: music, sound, Facebook and Google Play toggles (each flips its state on the tap and its button
+		/// calls the dialog), the current-language button that opens the language picker, whose grid under its scroll view
+		/// takes a copy of that button per language, and the help, report, device link, intro movie and close buttons.
 		/// </summary>
-		private static void SettingsPanel()
+		private static void SettingsPanel(HUDPrefabItem panel)
 		{
-			SettingsDialog settings = (SettingsDialog)Panel(typeof(SettingsDialog));
-			settings.deactivateOnHide = true;
+			SettingsDialog settings = (SettingsDialog)panel;
 			GameObject options = settings.optionsContainer;
 			foreach (Component widget in new Component[] { settings.musicToggle, settings.soundToggle, settings.facebookConnectedToggle, settings.googlePlayConnectedToggle,
 				settings.musicButtonLabel, settings.soundButtonLabel, settings.facebookButtonLabel, settings.googlePlayConnectedLabel, settings.languageSelectButton, settings.LoginPrompt }) {
@@ -82,14 +82,13 @@ namespace GameStart
 			settings.soundToggle = Toggle(settings.soundToggle, settings, "ToggleSound", false);
 			settings.facebookConnectedToggle = Toggle(settings.facebookConnectedToggle, settings, "ToggleFacebook", true);
 			settings.googlePlayConnectedToggle = Toggle(settings.googlePlayConnectedToggle, settings, "ToggleGooglePlayBtn", true);
-			Tap(settings.languageSelectButton.gameObject, settings, "ShowLanguagePicker");
-			Tap(Child(options, "HelpButton"), settings, "ShowHelp");
-			Tap(Child(options, "ReportButton"), settings, "OnReportAnIssueClick");
-			Tap(Child(options, "DeviceLinkButton"), settings, "StartDeviceLinkFlow");
-			Tap(Child(options, "IntroMovieButton"), settings, "OnIntroMovieClick");
-			Tap(Child(settings.gameObject, "CloseButton"), settings, "Hide");
+			Tappable(settings.languageSelectButton.gameObject, settings, "ShowLanguagePicker");
+			Tappable(Child(options, "HelpButton"), settings, "ShowHelp");
+			Tappable(Child(options, "ReportButton"), settings, "OnReportAnIssueClick");
+			Tappable(Child(options, "DeviceLinkButton"), settings, "StartDeviceLinkFlow");
+			Tappable(Child(options, "IntroMovieButton"), settings, "OnIntroMovieClick");
+			Tappable(Child(settings.gameObject, "CloseButton"), settings, "Hide");
 			settings.languagesScroller.transform.parent = settings.languagePickerContainer.transform;
-			settings.languagesGrid.transform.parent = settings.languagesScroller.transform;
 			settings.languagePickerContainer.SetActive(false);
 		}
 
@@ -105,7 +104,7 @@ namespace GameStart
 			if (handlerFirst) {
 				Object.DestroyImmediate(toggle);
 			}
-			Tap(widget, settings, method);
+			Tappable(widget, settings, method);
 			if (handlerFirst) {
 				toggle = widget.AddComponent<GUIButtonToggle>();
 				toggle.toggleStateObject = state;
@@ -117,59 +116,46 @@ namespace GameStart
 		/// The help panel: its two tabs, the help tab's list of entries (the loader fills the table under the scroll view),
 		/// the inner realm tab's web page button, and the close button.
 		/// </summary>
-		private static void HelpPanel()
+		private static void HelpPanel(HUDPrefabItem panel)
 		{
-			HelpDialog help = (HelpDialog)Panel(typeof(HelpDialog));
-			help.deactivateOnHide = true;
-			Tap(help.helpTabButton.gameObject, help, "ShowHelp");
-			Tap(help.innerRealmTabButton.gameObject, help, "ShowInnerRealm");
+			HelpDialog help = (HelpDialog)panel;
+			Tappable(help.helpTabButton.gameObject, help, "ShowHelp");
+			Tappable(help.innerRealmTabButton.gameObject, help, "ShowInnerRealm");
 			HelpContentLoader loader = Child(help.helpPanel, "HelpContentLoader").AddComponent<HelpContentLoader>();
-			loader.scrollview = Child(help.helpPanel, "ScrollView").AddComponent<UIScrollView>();
-			loader.scrollview.gameObject.AddComponent<UIPanel>();
+			loader.scrollview = ScrollView(help.helpPanel, "ScrollView");
 			loader.table = Child(loader.scrollview.gameObject, "Table").AddComponent<UITable>();
-			Tap(Child(help.innerRealmPanel, "WebPageButton"), help, "OpenInnerRealmWebPage");
-			Tap(Child(help.gameObject, "CloseButton"), help, "Hide");
+			Tappable(Child(help.innerRealmPanel, "WebPageButton"), help, "OpenInnerRealmWebPage");
+			Tappable(Child(help.gameObject, "CloseButton"), help, "Hide");
 		}
 
 		/// <summary>
-		/// The device link panel: its three pages (choose, show a code, enter a code) with their widgets, the buttons that
-		/// open the two code pages, the submit button and the back button.
+		/// The device link panel: its three pages (choose, show a code, enter a code), each page's widgets in its container,
+		/// the buttons that open the two code pages, the submit button and the back button.
 		/// </summary>
-		private static void DeviceLinkPanel()
+		private static void DeviceLinkPanel(HUDPrefabItem panel)
 		{
-			DeviceLinkDialog link = (DeviceLinkDialog)Panel(typeof(DeviceLinkDialog));
-			link.deactivateOnHide = true;
-			GameObject select = Child(link.gameObject, "DeviceSelect");
-			link.deviceSelectObjects = new DeviceLinkDialog.DeviceSelectObjects { container = select, tipLabel = Label(select, "Tip"), bodyLabel = Label(select, "Body") };
-			Tap(Child(select, "GenerateCodeButton"), link, "ShowGenerateCode");
-			Tap(Child(select, "EnterCodeButton"), link, "ShowEnterCode");
-			GameObject generate = Child(link.gameObject, "GenerateCode");
-			GameObject wheel = Child(generate, "ProgressWheel");
-			GameObject code = Child(generate, "Code");
-			link.generateCodeObjects = new DeviceLinkDialog.GenerateCodeObjects { container = generate, progressWheelContainer = wheel,
-				movingWedge = Child(wheel, "Wedge").AddComponent<UISprite>(), expireyLabel = Label(generate, "Expiry"), codeContainer = code,
-				codeLabel = Label(code, "CodeLabel"), bodyLabel = Label(generate, "Body"), tipLabel = Label(generate, "Tip") };
-			GameObject enter = Child(link.gameObject, "EnterCode");
-			GameObject submit = Child(enter, "SubmitButton");
-			link.enterCodeObjects = new DeviceLinkDialog.EnterCodeObjects { container = enter, codeInputBox = Child(enter, "CodeInput").AddComponent<UIInput>(),
-				submitButton = (ELNERO_UIButton)Tap(submit, link, "SubmitCode") };
-			Tap(Child(link.gameObject, "BackButton"), link, "Back");
+			DeviceLinkDialog link = (DeviceLinkDialog)panel;
+			DeviceLinkDialog.DeviceSelectObjects select = link.deviceSelectObjects;
+			In(select.container, select.tipLabel, select.bodyLabel);
+			Tappable(Child(select.container, "GenerateCodeButton"), link, "ShowGenerateCode");
+			Tappable(Child(select.container, "EnterCodeButton"), link, "ShowEnterCode");
+			DeviceLinkDialog.GenerateCodeObjects generate = link.generateCodeObjects;
+			In(generate.container, generate.progressWheelContainer.transform, generate.expireyLabel, generate.codeContainer.transform, generate.bodyLabel, generate.tipLabel);
+			In(generate.progressWheelContainer, generate.movingWedge);
+			In(generate.codeContainer, generate.codeLabel);
+			DeviceLinkDialog.EnterCodeObjects enter = link.enterCodeObjects;
+			In(enter.container, enter.codeInputBox, enter.submitButton);
+			Tappable(enter.submitButton.gameObject, link, "SubmitCode");
+			Tappable(Child(link.gameObject, "BackButton"), link, "Back");
 		}
 
-		private static ELNERO_UILabel Label(GameObject parent, string name)
+		// Widgets placed in a container that shows and hides them.
+		private static void In(GameObject container, params Component[] widgets)
 		{
-			return Child(parent, name).AddComponent<ELNERO_UILabel>();
-		}
-
-		// A tappable widget: a collider and the button (an ELNERO_UIButton unless it has one) that calls the target's method.
-		private static UIButton Tap(GameObject widget, MonoBehaviour target, string method)
-		{
-			if (widget.GetComponent<Collider>() == null) {
-				widget.AddComponent<BoxCollider>();
+			foreach (Component widget in widgets) {
+				widget.transform.parent = container.transform;
 			}
-			UIButton button = widget.GetComponent<UIButton>() ?? widget.AddComponent<ELNERO_UIButton>();
-			button.onClick.Add(new EventDelegate(target, method));
-			return button;
 		}
+
 	}
 }

@@ -10,8 +10,9 @@ namespace GameStart
 	{
 		static partial void AccountScenes()
 		{
-			EngineHost.RegisterScene("IntroMovieView", BuildIntroMovieView, 5);
-			EngineHost.RegisterScene("GameRestartScene", BuildGameRestartScene, 9);
+			EngineHost.RegisterScene("IntroMovieView", BuildIntroMovieView);
+			// Loaded by name (SceneManager.RestartGame), after the scenes SceneManager numbers.
+			EngineHost.RegisterScene("GameRestartScene", BuildGameRestartScene);
 		}
 
 		// The intro movie: its downloader fetches the bundled movie, which holds the view controller and the director.
@@ -34,22 +35,11 @@ namespace GameStart
 
 		static partial void AccountRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
-			AccountPanel(hud, RealmViewHUDManager.Panels.Settings, Prefab<SettingsDialog>());
-			AccountPanel(hud, RealmViewHUDManager.Panels.HelpPanel, Prefab<HelpDialog>());
-			AccountPanel(hud, RealmViewHUDManager.Panels.DeviceLinkDialog, Prefab<DeviceLinkDialog>());
+			// The panels' prefabs are GamePrefabs' (GamePrefabs.Account).
+			Panel(hud, RealmViewHUDManager.Panels.Settings, typeof(SettingsDialog));
+			Panel(hud, RealmViewHUDManager.Panels.HelpPanel, typeof(HelpDialog));
+			Panel(hud, RealmViewHUDManager.Panels.DeviceLinkDialog, typeof(DeviceLinkDialog));
 			LabelStyles(gameManager.GetComponentInChildren<LabelTextStyles>(true));
-		}
-
-		private static void AccountPanel(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, HUDPrefabItem prefab)
-		{
-			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
-			hud.childPrefabs.Add(prefab);
-		}
-
-		// A panel prefab of GamePrefabs, by its component's name.
-		private static T Prefab<T>() where T : Component
-		{
-			return ((GameObject)Resources.Load(typeof(T).Name)).GetComponent<T>();
 		}
 
 		/// <summary>

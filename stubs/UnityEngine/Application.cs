@@ -140,7 +140,7 @@ namespace UnityEngine
 
 		public static int levelCount
 		{
-			get { return Scene.BuildOrder().Count; }
+			get { return Scene.builders.Count; }
 		}
 
 		public static bool isLoadingLevel

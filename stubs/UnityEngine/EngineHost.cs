@@ -29,14 +29,7 @@ namespace UnityEngine
 		// The builder creates a scene's root objects when Application.LoadLevel(Async) loads that name.
 		public static void RegisterScene(string name, Action build)
 		{
-			Scene.RegisterScene(name, build, -1);
-		}
-
-		// The same, at its index in the build's scene list (Application.LoadLevel(index), OnLevelWasLoaded(index)); scenes
-		// registered without one fill the free indices in the order they were registered.
-		public static void RegisterScene(string name, Action build, int buildIndex)
-		{
-			Scene.RegisterScene(name, build, buildIndex);
+			Scene.RegisterScene(name, build);
 		}
 
 		// The OS sending the app to the background (true) or bringing it back (false): OnApplicationPause to every live

@@ -38,13 +38,12 @@ public class AccountTests : IDisposable
 		return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(true);
 	}
 
-	// The settings panel as the button bar opens it, once the daily bonus prompt has let transitions through.
+	// The settings panel, opened by the button bar's settings button once the daily bonus prompt lets panels through.
 	private static SettingsDialog OpenSettings()
 	{
 		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition, 10f));
-		Hud().Transition(RealmViewHUDManager.Panels.Settings, RealmViewHUDManager.PanelActions.Show);
+		Tap(Hud().GetComponentInChildren<HUDRealmBuilding>().topLeftSettingsGO.transform);
 		SettingsDialog settings = (SettingsDialog)Hud().GetPanel(RealmViewHUDManager.Panels.Settings);
-		EngineHost.Step();
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud().GetPanelState(settings));
 		return settings;
 	}

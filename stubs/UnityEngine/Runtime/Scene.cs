@@ -8,8 +8,7 @@ namespace UnityEngine
 	{
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly HashSet<GameObject> objectSet = new HashSet<GameObject>();
-		static readonly List<KeyValuePair<string, Action>> builders = new List<KeyValuePair<string, Action>>();
-		static readonly Dictionary<string, int> buildIndices = new Dictionary<string, int>();
+		internal static readonly List<KeyValuePair<string, Action>> builders = new List<KeyValuePair<string, Action>>();
 		internal static string loadedLevelName = "";
 		internal static int loadedLevel = -1;
 		static string pendingLevel;
@@ -35,11 +34,8 @@ namespace UnityEngine
 			return objects.ToArray();
 		}
 
-		internal static void RegisterScene(string name, Action build, int buildIndex)
+		internal static void RegisterScene(string name, Action build)
 		{
-			if (buildIndex >= 0) {
-				buildIndices[name] = buildIndex;
-			}
 			for (int i = 0; i < builders.Count; i++) {
 				if (builders[i].Key == name) {
 					builders[i] = new KeyValuePair<string, Action>(name, build);
@@ -51,36 +47,7 @@ namespace UnityEngine
 
 		internal static string NameOf(int index)
 		{
-			List<string> order = BuildOrder();
-			return index >= 0 && index < order.Count ? order[index] : null;
-		}
-
-		// The build's scene list: a scene registered with a build index sits there, the others fill the free places in
-		// the order they were registered.
-		internal static List<string> BuildOrder()
-		{
-			List<string> order = new List<string>();
-			foreach (KeyValuePair<string, int> fixedIndex in buildIndices) {
-				while (order.Count <= fixedIndex.Value) {
-					order.Add(null);
-				}
-				order[fixedIndex.Value] = fixedIndex.Key;
-			}
-			int free = 0;
-			foreach (KeyValuePair<string, Action> builder in builders) {
-				if (buildIndices.ContainsKey(builder.Key)) {
-					continue;
-				}
-				while (free < order.Count && order[free] != null) {
-					free++;
-				}
-				if (free == order.Count) {
-					order.Add(builder.Key);
-				} else {
-					order[free] = builder.Key;
-				}
-			}
-			return order;
+			return index >= 0 && index < builders.Count ? builders[index].Key : null;
 		}
 
 		internal static void RequestLoad(string name)
@@ -130,11 +97,12 @@ namespace UnityEngine
 					Lifecycle.DestroyNow(go);
 				}
 			}
-			int index = BuildOrder().IndexOf(name);
+			int index = -1;
 			Action build = null;
-			foreach (KeyValuePair<string, Action> builder in builders) {
-				if (builder.Key == name) {
-					build = builder.Value;
+			for (int i = 0; i < builders.Count; i++) {
+				if (builders[i].Key == name) {
+					index = i;
+					build = builders[i].Value;
 				}
 			}
 			loadedLevelName = name;
