@@ -145,49 +145,44 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
-	public void NewPlayerStartsTheTutorialAtTheFactionPickAndGoesOnToItsFirstBattle()
+	public void FirstLaunchPicksAFactionGoesIntoItsAttackThenSkipsAndTakesAFreeNameIntoItsNewRealm()
 	{
+		// Another player, whose account the stand-in names "Player 1".
+		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
 		boot.StartFirstLaunch();
 		Assert.True(boot.RunToFactionPick(90f));
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
-
-		PickFaction("HumanButton");
-		Assert.True(EngineHost.RunUntil(() => FUXManager.Instance.SectionIndex == 1, 10f));
-
-		Assert.Equal(Faction.HUMANS, FUXManager.Instance.FUXFaction);
-		Assert.Equal("HUMANS", PlayerPrefs.GetString("fux_faction"));
-		Assert.Equal("fux_attack1_with_humans", FUXManager.Instance.CurrentStage.realmId);
-		Assert.Equal("fux_attack1_with_humans", SceneManager.Instance.TargetBattleRealm.id);
-		Assert.Equal("fux_default_layout_humans", PlayerDataManager.Instance.GetActiveRealm().id);
-	}
-
-	[Fact]
-	public void SkippedTutorialTakesAFreeNameOnlyAndEndsInTheNewHomeRealm()
-	{
-		// Another player, whose account the stand-in names "Player 1".
-		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
-		// The faction picked before the game was closed mid-tutorial.
-		PlayerPrefs.SetString("fux_faction", "HUMANS");
-		boot.StartFirstLaunch();
-		Assert.True(boot.RunToFactionPick(90f));
 		string playerId = PlayerDataManager.Instance.GetAccount().id;
 
-		FUXManager.Instance.SkipTutorial();
-		EngineHost.Step();
+		// The pick starts the tutorial's attack on the orc camp with the dwarf tutorial realm's army; its first dialog
+		// waits for a tap.
+		PickFaction("DwarfButton");
+		FUXMainDialog main = FUXMainDialogManager.Instance.fuxMainDialog;
+		Assert.True(EngineHost.RunUntil(() => main.gameObject.activeSelf && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack, 30f));
+		Assert.Equal((1, "DWARVES"), (FUXManager.Instance.SectionIndex, PlayerPrefs.GetString("fux_faction")));
+		Assert.Equal("fux_attack1_with_dwarves", SceneManager.Instance.TargetBattleRealm.id);
+		Assert.Equal("fux_default_layout_dwarves", PlayerDataManager.Instance.GetActiveRealm().id);
+		Tap(main.button1);
+		Assert.Equal(1, FUXManager.Instance.StageIndex);
+
+		// Skipped from the battle: the name dialog. Each refused name (the server's name check finds "Player 1" taken)
+		// opens it again, and no realm is made.
+		Tap(FUXMainDialogManager.Instance.skipButton);
 		FUXEndDialogManager end = FUXEndDialogManager.Instance;
-		end.fuxDialogBox.Button1Clicked();
-		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup1.activeSelf, 5f));
-		EnterName(end, "Player 1");
-		// The name check answers that the name is taken; the name dialog opens again and no realm is made.
-		EngineHost.RunUntil(() => false, 2f);
-		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
-		Assert.True(end.fuxDialogBox.gameObject.activeSelf);
+		Tap(end.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
+		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.nicknameGO.activeInHierarchy, 5f));
+		foreach (string refused in new[] { " ", "Stupidface", "Player 1" }) {
+			EnterName(end, refused);
+			EngineHost.RunUntil(() => false, 2f);
+			Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
+			Assert.True(end.fuxDialogBox.nicknameGO.activeInHierarchy);
+		}
 
 		EnterName(end, "Aldric");
 		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 30f));
 		Realm home = PlayerDataManager.Instance.GetActiveRealm();
-		Assert.Equal(Faction.HUMANS, home.faction);
+		Assert.Equal(Faction.DWARVES, home.faction);
 		Assert.Equal(playerId, (string)boot.Server.State.GetRealm(home.id)["playerId"]);
 		Assert.False(FUXManager.Exists());
 		Assert.Equal(1, PlayerPrefs.GetInt("fux_iscomplete"));
@@ -276,11 +271,11 @@ public class RealmManagementTests : IDisposable
 		return player;
 	}
 
-	// Types the name into the nickname field and presses the dialog's button.
+	// Types the name into the nickname field and taps the dialog's OK.
 	private static void EnterName(FUXEndDialogManager end, string name)
 	{
-		end.nicknameField.text = name;
-		end.fuxDialogBox.Button1Clicked();
+		end.nicknameInput.value = name;
+		Tap(end.fuxDialogBox.buttonGroup1.transform.Find("Button1"));
 	}
 
 	// The account as the server holds it, read with the game's own account lookup.
