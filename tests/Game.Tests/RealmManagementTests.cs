@@ -145,7 +145,7 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
-	public void FirstLaunchPicksAFactionGoesIntoItsAttackThenSkipsAndTakesAFreeNameIntoItsNewRealm()
+	public void FirstLaunchPicksAFactionPlaysIntoItsAttackThenSkipsAndTakesAFreeNameIntoItsNewRealm()
 	{
 		// Another player, whose account the stand-in names "Player 1".
 		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
@@ -155,16 +155,19 @@ public class RealmManagementTests : IDisposable
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
 		string playerId = PlayerDataManager.Instance.GetAccount().id;
 
-		// The pick starts the tutorial's attack on the orc camp with the dwarf tutorial realm's army; its first dialog
-		// waits for a tap.
+		// The pick starts the tutorial's attack on the orc camp with the dwarf tutorial realm's army; once the battle is
+		// loaded, its first dialog waits for a tap, then the next stage for a tap on the warband's card.
 		PickFaction("DwarfButton");
 		FUXMainDialog main = FUXMainDialogManager.Instance.fuxMainDialog;
-		Assert.True(EngineHost.RunUntil(() => main.gameObject.activeSelf && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack, 30f));
+		Assert.True(EngineHost.RunUntil(() => main.gameObject.activeSelf && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
+			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
 		Assert.Equal((1, "DWARVES"), (FUXManager.Instance.SectionIndex, PlayerPrefs.GetString("fux_faction")));
 		Assert.Equal("fux_attack1_with_dwarves", SceneManager.Instance.TargetBattleRealm.id);
 		Assert.Equal("fux_default_layout_dwarves", PlayerDataManager.Instance.GetActiveRealm().id);
 		Tap(main.button1);
 		Assert.Equal(1, FUXManager.Instance.StageIndex);
+		Tap(BattleManager.Instance.PlayerTeamWarbands.Values.Single(w => w.name == "Warband").GuiWarbandButton);
+		Assert.Equal(2, FUXManager.Instance.StageIndex);
 
 		// Skipped from the battle: the name dialog. Each refused name (the server's name check finds "Player 1" taken)
 		// opens it again, and no realm is made.
