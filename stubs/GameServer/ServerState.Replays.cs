@@ -1,6 +1,6 @@
-// Game-server stand-in: PvP battle records — a battle started (/pvp/start), its report with the recorded replay
-// (/pvp/end: kept with the results, a DEF battle report in the defender owner's inbox and an ATT one in the attacker's),
-// and the replay fetched back for viewing (GET /pvp/<battleId>/replay).
+// Game-server stand-in: PvP battle records — a battle started (/pvp/start, which locks the defender's realm), its
+// report with the recorded replay (/pvp/end: kept with the results, a DEF battle report in the defender owner's inbox
+// and an ATT one in the attacker's), and the replay fetched back for viewing (GET /pvp/<battleId>/replay).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,18 +37,25 @@ namespace GameServerStandIn
 			if (string.IsNullOrEmpty(id)) {
 				return Fail(call, 400, 0, "No battle id");
 			}
+			string attackRealmId = Text(call.Body["attackRealmId"]);
+			string defendRealmId = Text(call.Body["defendRealmId"]);
+			int refusal = PvpStartRefusal(attackRealmId, defendRealmId, call.Now);
+			if (refusal != 0) {
+				return Fail(call, 400, refusal, "The defender's realm can't be attacked now");
+			}
 			battles[id] = new BattleRecord {
 				Id = id,
-				AttackRealmId = Text(call.Body["attackRealmId"]),
-				DefendRealmId = Text(call.Body["defendRealmId"]),
+				AttackRealmId = attackRealmId,
+				DefendRealmId = defendRealmId,
 				AttackerName = Text(call.Body["pName"])
 			};
+			LockRealm(defendRealmId, attackRealmId, call.Now);
 			return new JsonObject();
 		}
 
 		/// <summary>
 		/// POST /pvp/end: phase 1 (BATTLE_ENDED) keeps the replay and results of the battle and files the battle report
-		/// for both sides; a later phase (heal and taunt) only needs the battle to be on record.
+		/// for both sides; a later phase (heal and taunt) leaves the attacker's taunt in the defender's realm.
 		/// </summary>
 		[Endpoint("POST", "/pvp/end")]
 		private JsonObject EndPvpBattle(EndpointCall call)
@@ -60,6 +67,7 @@ namespace GameServerStandIn
 				return Fail(call, 404, 0, "No such battle");
 			}
 			if (Number(body["phase"], 0) != PHASE_BATTLE_ENDED) {
+				LeaveTaunt(battle.DefendRealmId, body["taunt"] as JsonObject);
 				return new JsonObject();
 			}
 			JsonObject attacker = body["attacker"] as JsonObject ?? new JsonObject();
@@ -71,6 +79,7 @@ namespace GameServerStandIn
 			battle.AttackerName = Text(attacker["pName"]) ?? battle.AttackerName;
 			battle.DefenderName = Text(defender["pName"]);
 
+			SettleDefender(battle.DefendRealmId, defender);
 			FileBattleReport(battle, "ATT", battle.AttackRealmId, defender, call.Now);
 			FileBattleReport(battle, "DEF", battle.DefendRealmId, attacker, call.Now);
 			return new JsonObject();

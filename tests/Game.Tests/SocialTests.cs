@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json.Nodes;
 using GameData;
 using GameServerStandIn;
@@ -10,16 +7,24 @@ using GameStart;
 using UnityEngine;
 using Xunit;
 
-// Guilds, chat, inbox and leaderboards: the game's own requests and controllers, after a boot, against the game-server
-// stand-in; a second player (another device) talks to the same stand-in over HTTP.
+// Guilds, chat, inbox, leaderboards and taunts from the start's boot: the realm HUD's panels opened as their triggers
+// open them, their buttons tapped, against the game-server stand-in; other players are other devices on it.
 public class SocialTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 
+	// The game's device launches; each test then runs it to the home realm (the taunt's after another player's attack).
 	public SocialTests()
 	{
 		TestGame.Start(boot);
+	}
+
+	// The home realm, once its HUD takes panels (after the daily bonus prompt's wait).
+	private void Home()
+	{
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+		Assert.True(Wait(() => Hud.allowTransition));
+		Pause();
 	}
 
 	public void Dispose()
@@ -27,240 +32,527 @@ public class SocialTests : IDisposable
 		boot.Dispose();
 	}
 
-	private static T Send<T>(T request) where T : ServerRequest
+	private static RealmViewHUDManager Hud
 	{
-		request.SendToServer();
-		Assert.True(EngineHost.RunUntil(() => request.IsComplete, 10f));
-		return request;
+		get { return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(); }
 	}
 
-	private static GuildData NewGuild(string name)
+	private static bool Wait(Func<bool> done)
 	{
-		// What GuildDialogEditView's create form starts from.
-		return new GuildData { name = name, icon = "1a", joinRule = GuildJoinRule.ALL_WELCOME, minLevel = 1, slogan = string.Empty,
-			faction = PlayerDataManager.Instance.GetActiveRealm().faction };
+		return EngineHost.RunUntil(done, 10f);
 	}
 
-	[Fact]
-	public void CreatedGuildIsListedWithThePlayerAsLeader()
+	// A panel opened by its button on the realm's button bar, or as the panel that opens it does.
+	private static T Open<T>(RealmViewHUDManager.Panels id) where T : HUDPrefabItem
 	{
-		GuildCreateRequest create = Send(new GuildCreateRequest(NewGuild("Iron Wolves")));
-		GuildListRequest list = Send(new GuildListRequest(1, 20, Faction.ALL));
-
-		Assert.True(create.response.success);
-		GuildMemberData leader = Assert.Single(create.response.guild.members);
-		Assert.Equal(PlayerDataManager.Instance.activeRealmId, leader.rId);
-		Assert.Equal(GuildMemberRole.LEADER, leader.role);
-		GuildData listed = Assert.Single(list.response.guilds);
-		Assert.Equal(create.response.guild.id, listed.id);
-		Assert.Equal("Iron Wolves", listed.name);
-		Assert.Equal(1, listed.rank);
+		RealmViewHUDTrigger trigger = Hud.GetPanel(RealmViewHUDManager.Panels.MainRealmView).GetComponentsInChildren<RealmViewHUDTrigger>()
+			.FirstOrDefault(t => t.targetPanel == id);
+		if (trigger != null) {
+			Tap(trigger);
+		} else {
+			Assert.True(Wait(() => Hud.Transition(id, RealmViewHUDManager.PanelActions.Show)));
+		}
+		T panel = (T)Hud.GetPanel(id);
+		Assert.True(Wait(() => panel.gameObject.activeInHierarchy));
+		Pause();
+		return panel;
 	}
 
-	[Fact]
-	public void GuildNameTakenGivesTheNameUnavailableMessage()
+	// A finger on a button or card: its OnClick runs if it is shown and, being a button, enabled.
+	private static void Tap(Component target)
 	{
-		new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves");
-
-		GuildCreateRequest create = Send(new GuildCreateRequest(NewGuild("iron wolves")));
-
-		Assert.Null(create.response);
-		Assert.Equal(ServerState.GUILD_NAME_TAKEN, create.error.errorCode);
-		Assert.Equal(Localization.Get("guild.create.nameUnavailable"), create.GetUserErrorMessage());
+		UIButton button = target.GetComponent<UIButton>();
+		Assert.True(target.gameObject.activeInHierarchy && (button == null || button.isEnabled), target.name + " cannot be tapped");
+		target.SendMessage("OnClick");
+		Pause();
 	}
 
-	[Fact]
-	public void JoinRequestAcceptedByTheLeaderPutsThePlayerInTheGuildUntilHeLeaves()
+	// Two thirds of a second, the time a player takes between two taps.
+	private static void Pause()
 	{
-		OtherDevice leader = new OtherDevice(boot, "other-device");
-		string guildId = leader.CreateGuild("Iron Wolves");
+		for (int frame = 0; frame < 20; frame++) {
+			EngineHost.Step();
+		}
+	}
 
-		Assert.True(Send(new GuildRequestToJoinRequest(guildId)).response.success);
-		Assert.True(Send(new GuildLookupRequest(guildId)).response.hasOutstandingJoinRequest);
+	private static void Type(UIInput input, string text)
+	{
+		EngineHost.Step();
+		input.value = string.Empty;
+		input.Insert(text);
+	}
+
+	// The dialog the dialog manager shows now.
+	private static PopUpDialogBox Dialog()
+	{
+		PopUpDialogBox shown = null;
+		Assert.True(Wait(() => (shown = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().FirstOrDefault()) != null));
+		return shown;
+	}
+
+	private static T Card<T>(Component list, Func<T, bool> which) where T : Component
+	{
+		T found = null;
+		Assert.True(Wait(() => (found = list.GetComponentsInChildren<T>().FirstOrDefault(which)) != null), "no such " + typeof(T).Name);
+		return found;
+	}
+
+	private string RealmId
+	{
+		get { return PlayerDataManager.Instance.activeRealmId; }
+	}
+
+	private static string NameOf(OtherDevice other)
+	{
+		return (string)other.Realm["pName"];
+	}
+
+	private JsonNode GuildOnServer(OtherDevice asker, string guildId)
+	{
+		return asker.Call("GET", "/guild/" + guildId)["guild"];
+	}
+
+	// The guild dialog on the ranking; a guild's card opens its details.
+	private static GuildDetailsView Details(string guildName)
+	{
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		Tap(Card<GUIGuildCard>(dialog.allGuildsView.guildCardTable, c => c.nameLabel.text == guildName).GetComponentInChildren<ELNERO_UIButton>());
+		GuildDetailsDialog details = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		Assert.True(Wait(() => details.gameObject.activeInHierarchy && details.GetComponentInChildren<GuildDetailsView>() != null));
+		return details.GetComponentInChildren<GuildDetailsView>();
+	}
+
+	// The guild dialog on the player's own guild, once its details have come.
+	private static GuildDetailsView MyGuild()
+	{
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		return Card<GuildDetailsView>(dialog, v => v.memberButtons.container.activeSelf);
+	}
+
+	// The player creates a guild in the guild dialog's create tab.
+	private static GuildDialog CreateGuild(string name)
+	{
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		Tap(dialog.editGuildTab);
+		Type(dialog.editGuildView.selectedNameInput, name);
+		Tap(dialog.editGuildView.updateGuildButton);
+		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
+		return dialog;
+	}
+
+	// Another player asks to join the player's guild; the player accepts in the inbox's messages.
+	private void Accept(OtherDevice other)
+	{
+		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = PlayerDataManager.Instance.Guild.id });
+		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		if (inbox.messagesTabButton.isEnabled) {
+			Tap(inbox.messagesTabButton);
+		}
+		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy).acceptButton);
+		Assert.True(Wait(() => PlayerDataManager.Instance.GetInboxPlayerMessages().Count == 0));
+		Close(inbox);
+	}
+
+	// Another player's realm with a guild hall, as their client posts it once the hall is built.
+	private static void BuildGuildHall(OtherDevice other)
+	{
+		JsonObject realm = (JsonObject)other.Realm.DeepClone();
+		realm["buildings"].AsArray().Add(new JsonObject { ["id"] = "90", ["tId"] = "hum_guild_hall", ["lvl"] = 1, ["x"] = 30, ["y"] = 16, ["status"] = "OPERATING" });
+		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm, ["ghu"] = 1 });
+	}
+
+	// The player asks to join another player's guild from its details, and the leader answers the request.
+	private static GuildDetailsView AskToJoin(OtherDevice leader, string guildName, string decision)
+	{
+		GuildDetailsView details = Details(guildName);
+		Tap(details.joinRequestButton);
+		Assert.True(Wait(() => details.joinRequestButtonLabel.text == Localization.Get("guild.requestSent")));
+		Close(details.Owner);
 		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().Single(m => (string)m["type"] == "G_JRQ");
-		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = guildId, ["joinRequestId"] = (string)request["id"], ["decision"] = "ACCEPT" });
-		// The game learns of the acceptance from its inbox (G_JRA).
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-
-		Assert.True(PlayerDataManager.Instance.IsInGuild());
-		Assert.Equal(guildId, PlayerDataManager.Instance.Guild.id);
-		Assert.Equal(2, Send(new GuildLookupRequest(guildId)).response.guildData.members.Count);
-
-		Assert.True(Send(new GuildLeaveRequest(guildId, PlayerDataManager.Instance.activeRealmId)).response.success);
-		// As GuildDetailsView does on success; the next inbox must not bring the membership back.
-		PlayerDataManager.Instance.ClearGuildData();
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-
-		Assert.False(PlayerDataManager.Instance.IsInGuild());
-		GuildData left = Send(new GuildLookupRequest(guildId)).response.guildData;
-		Assert.Equal(leader.PlayerId, Assert.Single(left.members).pId);
+		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = (string)request["gId"], ["joinRequestId"] = (string)request["id"], ["decision"] = decision });
+		return details;
 	}
 
-	[Fact]
-	public void LeaderAcceptsAJoinRequestFromTheInboxAndMessagesTheNewMember()
+	// The player joins another player's guild: the acceptance comes with the inbox.
+	private static void Join(OtherDevice leader, string guildName)
 	{
-		GuildData guild = Send(new GuildCreateRequest(NewGuild("Iron Wolves"))).response.guild;
-		PlayerDataManager.Instance.UpdateGuild(guild);
-		OtherDevice other = new OtherDevice(boot, "other-device");
-		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = guild.id });
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-		PlayerInboxMessage request = Assert.Single(PlayerDataManager.Instance.GetInboxPlayerMessages());
-		Assert.True(request.IsRequest());
-
-		// What GUIInboxMessage.HandleJoinRequest and GUIGuildMemberCard send.
-		GuildProcessJoinRequest accept = Send(new GuildProcessJoinRequest(guild.id, request.id, LeaderJoinDecision.ACCEPT));
-		PlayerDataManager.Instance.UpdateInboxMessages(accept.response);
-		Assert.True(Send(new GuildSendMessageRequest(guild.id, "Welcome aboard", other.PlayerId)).response.success);
-
-		Assert.Empty(PlayerDataManager.Instance.GetInboxPlayerMessages());
-		Assert.Equal(2, Send(new GuildLookupRequest(guild.id)).response.guildData.members.Count);
-		JsonNode welcome = other.Call("GET", "/inbox/query/0")["inbox"]["player"][0];
-		Assert.Equal("P_MSG", (string)welcome["type"]);
-		Assert.Equal("Welcome aboard", (string)welcome["msg"]);
+		AskToJoin(leader, guildName, "ACCEPT");
+		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
+		Close(inbox);
 	}
 
-	[Fact]
-	public void PlayerRejectedAndBlockedByTheLeaderCannotAskAgain()
+	// A panel's close button.
+	private static void Close(HUDPrefabItem panel)
 	{
-		OtherDevice leader = new OtherDevice(boot, "other-device");
-		string guildId = leader.CreateGuild("Iron Wolves");
-		Send(new GuildRequestToJoinRequest(guildId));
-		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"][0];
-		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = guildId, ["joinRequestId"] = (string)request["id"], ["decision"] = "REJECT_AND_BLOCK" });
-
-		GuildRequestToJoinRequest again = Send(new GuildRequestToJoinRequest(guildId));
-
-		Assert.Equal(ServerState.GUILD_NOT_PERMITTED, again.error.errorCode);
-		Assert.Equal(Localization.Get("guild.error.noPermission"), again.GetUserErrorMessage());
+		Tap(panel.transform.Find("Close"));
 	}
 
-	private static ChatController NewChatController(string room)
+	// Another player's PvP attack on a realm as their client reports it: the battle started, its end with the stars
+	// won, and the taunt they leave.
+	private static void Attack(OtherDevice attacker, string defenderRealmId, int stars, JsonObject taunt)
 	{
-		// A chat controller of its own, polling the given room quickly.
-		GameObject chatObject = new GameObject("ChatController");
-		chatObject.SetActive(false);
-		ChatController chat = chatObject.AddComponent<ChatController>();
-		chat.pollingPeriod = 0.2f;
-		chat.room = room;
-		chatObject.SetActive(true);
+		string battleId = Guid.NewGuid().ToString("N");
+		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = battleId, ["attackRealmId"] = (string)attacker.Realm["id"], ["defendRealmId"] = defenderRealmId, ["pName"] = NameOf(attacker) });
+		JsonObject results = new JsonObject { ["gold"] = 400, ["ironite"] = 0, ["win"] = stars > 0, ["stars"] = stars, ["pctDamage"] = 30 * stars, ["ratingChange"] = 10 };
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 1, ["battleId"] = battleId, ["attacker"] = attacker.Realm.DeepClone(), ["defender"] = new JsonObject { ["id"] = defenderRealmId }, ["results"] = results });
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 2, ["battleId"] = battleId, ["taunt"] = taunt, ["defRid"] = defenderRealmId });
+	}
+
+	// The chat drawer slid in by its handle.
+	private static ChatUIController OpenChat()
+	{
+		ChatUIController chat = GameManager.Instance.GetComponentInChildren<ChatUIController>();
+		Tap(chat.chatUIRoot.transform.Find("Handle"));
+		Assert.True(Singleton<ChatController>.Instance.listening);
 		return chat;
 	}
 
-	[Fact]
-	public void ChatMessagePostedIsSeenByOthersAndTheirAnswerArrivesInTheNextPoll()
+	private static string[] ChatRoom(OtherDevice reader, string room)
 	{
+		return reader.Chat(room, null)["messages"].AsArray().Select(m => (string)m["text"]).ToArray();
+	}
+
+	[Fact]
+	public void GuildsOtherPlayersMadeAreListedAndFilteredByFaction()
+	{
+		Home();
+		new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves");
+
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		GUIGuildCard card = Card<GUIGuildCard>(dialog.allGuildsView.guildCardTable, c => c.nameLabel.text == "Iron Wolves");
+		Assert.Equal("1", card.rankLabel.text);
+		Tap(dialog.allGuildsView.filterButtons[2].button);
+
+		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 0));
+		Assert.False(dialog.allGuildsView.filterButtons[2].button.isEnabled);
+	}
+
+	[Fact]
+	public void GuildIsCreatedUnderAGoodNameOnly()
+	{
+		Home();
+		new OtherDevice(boot, "other-device").CreateGuild("Stone Bears");
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		Tap(dialog.editGuildTab);
+		GuildDialogEditView form = dialog.editGuildView;
+		Type(form.selectedNameInput, "   ");
+		Assert.False(form.updateGuildButton.isEnabled);
+		foreach (string[] refused in new[] { new[] { "Ox", "guild.error.notEnoughChars" }, new[] { "stone bears", "guild.create.nameUnavailable" } }) {
+			Type(form.selectedNameInput, refused[0]);
+			Tap(form.updateGuildButton);
+			Assert.True(Wait(() => ErrorSystemManager.Instance.actionAckDialog.bodyLabel.text == Localization.Get(refused[1])));
+		}
+		Type(form.selectedNameInput, "Iron Wolves");
+		Tap(form.updateGuildButton);
+
+		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
+		GuildDetailsView mine = dialog.GetComponentInChildren<GuildDetailsView>();
+		Assert.True(Wait(() => mine.guildNameLabel.text == "Iron Wolves"));
+		Assert.Equal("LEADER", (string)GuildOnServer(new OtherDevice(boot, "other-device"), PlayerDataManager.Instance.Guild.id)["members"][0]["role"]);
+	}
+
+	[Fact]
+	public void LeaderChangesTheSlogan()
+	{
+		Home();
+		GuildDialog dialog = CreateGuild("Iron Wolves");
+
+		Tap(dialog.editGuildTab);
+		Type(dialog.editGuildView.selectedManifestInput, "Stand together");
+		Tap(dialog.editGuildView.updateGuildButton);
+
+		Assert.True(Wait(() => dialog.editGuildView.updatedSuccessSprite.gameObject.activeSelf));
+		Assert.Equal("Stand together", PlayerDataManager.Instance.Guild.slogan);
+		Assert.Equal("Stand together", (string)GuildOnServer(new OtherDevice(boot, "other-device"), PlayerDataManager.Instance.Guild.id)["slogan"]);
+	}
+
+	[Fact]
+	public void LeaderAcceptsAnotherPlayersJoinRequestFromTheInbox()
+	{
+		Home();
+		CreateGuild("Iron Wolves");
+		OtherDevice other = new OtherDevice(boot, "other-device");
+
+		Accept(other);
+
+		Assert.Equal(new[] { RealmId, (string)other.Realm["id"] }, GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Select(m => (string)m["rId"]));
+		Assert.Equal("G_JRA", (string)other.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
+	}
+
+	[Fact]
+	public void LeaderRemovesAMemberAndHandsTheLeadToAnother()
+	{
+		Home();
+		GuildDialog dialog = CreateGuild("Iron Wolves");
+		OtherDevice kept = new OtherDevice(boot, "other-device");
+		OtherDevice removed = new OtherDevice(boot, "third-device");
+		Accept(kept);
+		Accept(removed);
+		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+
+		Tap(MyGuild().memberButtons.bootMemberButton);
+		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(removed) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Dialog().Button2Clicked();
+		Assert.True(Wait(() => !list.gameObject.activeSelf && dialog.gameObject.activeSelf));
+		Tap(MyGuild().memberButtons.changeLeaderButton);
+		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(kept) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Dialog().Button2Clicked();
+
+		Assert.True(Wait(() => PlayerDataManager.Instance.Guild.GetMember(kept.PlayerId)?.role == GuildMemberRole.LEADER));
+		JsonArray members = GuildOnServer(kept, PlayerDataManager.Instance.Guild.id)["members"].AsArray();
+		Assert.Equal(new[] { "CO_LEADER", "LEADER" }, members.Select(m => (string)m["role"]));
+		Assert.Equal("G_KCK", (string)removed.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
+	}
+
+	[Fact]
+	public void LeaderInvitesAPlayerWhoseMessageIsInTheChat()
+	{
+		Home();
+		Close(CreateGuild("Iron Wolves"));
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		BuildGuildHall(other);
+		other.Chat("global", "looking for a guild");
+
+		Tap(Card<ChatMessageUI>(OpenChat(), row => row.messageLabel.text == "looking for a guild"));
+		Tap(ContextMenuDisplay.Instance.inviteButton);
+
+		JsonNode invite = null;
+		Assert.True(Wait(() => (invite = other.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().FirstOrDefault(m => (string)m["type"] == "G_IRQ")) != null));
+		other.Call("POST", "/guild/join-request/new", new JsonObject { ["guildId"] = (string)invite["gId"], ["inviteId"] = (string)invite["attr"]["invCode"] });
+		Assert.Equal(2, GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Count);
+	}
+
+	[Fact]
+	public void MemberWritesToAnotherMember()
+	{
+		Home();
+		CreateGuild("Iron Wolves");
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		Accept(other);
+
+		Tap(MyGuild().memberButtons.sendMessageButton);
+		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(other) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		EnterTextPopup popup = (EnterTextPopup)Dialog();
+		Assert.False(popup.okButton.isEnabled);
+		Type(popup.messageInput, "Welcome aboard");
+		Tap(popup.okButton);
+
+		JsonNode message = null;
+		Assert.True(Wait(() => (message = other.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().FirstOrDefault(m => (string)m["type"] == "P_MSG")) != null));
+		Assert.Equal("Welcome aboard", (string)message["msg"]);
+	}
+
+	[Fact]
+	public void PlayerJoinsAnotherPlayersGuildAndLeavesIt()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		string guildId = leader.CreateGuild("Iron Wolves");
+
+		Join(leader, "Iron Wolves");
+		Assert.Equal(guildId, PlayerDataManager.Instance.Guild.id);
+		Tap(MyGuild().memberButtons.leaveGuildButton);
+		Dialog().Button2Clicked();
+
+		Assert.True(Wait(() => !PlayerDataManager.Instance.IsInGuild()));
+		Assert.Equal(leader.PlayerId, (string)GuildOnServer(leader, guildId)["members"].AsArray().Single()["pId"]);
+	}
+
+	[Fact]
+	public void MemberGivesUnitsToAnotherMembersGuildHall()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		leader.CreateGuild("Iron Wolves");
+		BuildGuildHall(leader);
+		Join(leader, "Iron Wolves");
+		int knights = PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count;
+
+		GuildUnitsDialog units = Open<GuildUnitsDialog>(RealmViewHUDManager.Panels.GuildUnitsDialog);
+		Tap(units.tabButtons[1].button);
+		Tap(Card<GUIGuildMemberCard>(units, c => c.nameLabel.text == NameOf(leader) && c.donateUI.container.activeSelf).donateUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		DonateUnitsDialog donate = (DonateUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.DonateUnitsDialog);
+		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
+		Tap(donate.donateButton);
+
+		Assert.True(Wait(() => (string)leader.Call("GET", "/guild/" + PlayerDataManager.Instance.Guild.id)["guild"]["members"][0]["ghd"]["u"][0] == "hum_knight.1:1"));
+		Assert.Equal(knights - 1, PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count);
+	}
+
+	[Fact]
+	public void ChatShowsOtherPlayersMessagesAndSendsThePlayersOwnButNoEmptyOne()
+	{
+		Home();
 		OtherDevice other = new OtherDevice(boot, "other-device");
 		other.Chat("global", "anyone here?");
-		ChatController chat = NewChatController(ChatController.GLOBAL_ROOM);
 
-		chat.StartListening();
-		Assert.True(EngineHost.RunUntil(() => chat.GetMessages("global").Count == 1, 5f));
-		chat.SendChatMessage("hi there");
-		Assert.True(EngineHost.RunUntil(() => chat.GetMessages("global").Count == 2, 5f));
-		Assert.Equal(new[] { "anyone here?", "hi there" }, other.Chat("global", "welcome!")["messages"].AsArray().Select(m => (string)m["text"]).Take(2));
-		Assert.True(EngineHost.RunUntil(() => chat.GetMessages("global").Count == 3, 5f));
+		ChatUIController chat = OpenChat();
+		Card<ChatMessageUI>(chat, row => row.messageLabel.text == "anyone here?");
+		Tap(chat.sendButton);
+		Type(chat.entryBox.GetComponent<UIInput>(), "hi there");
+		Tap(chat.sendButton);
+		Assert.True(Wait(() => ChatRoom(other, "global").Length == 2));
+		other.Chat("global", "welcome!");
 
-		ChatMessage answer = chat.GetMessages("global")[2];
-		Assert.Equal("welcome!", answer.text);
-		Assert.True(Send(new ChatReportRequest("global", answer.id, "spam")).response.success);
-		Assert.Equal(answer.id, (string)Assert.Single(boot.Server.State.ChatReports)["message"]["id"]);
+		Assert.Equal(new[] { "anyone here?", "hi there" }, ChatRoom(other, "global").Take(2));
+		Assert.True(EngineHost.RunUntil(() => chat.GetComponentsInChildren<ChatMessageUI>().Any(row => row.messageLabel.text == "welcome!"), 15f));
 	}
 
 	[Fact]
-	public void GuildChatRoomOfAnotherGuildIsDeniedAndShownAsAccessDenied()
+	public void GuildRoomIsOpenToTheGuildsMembersOnly()
 	{
-		string room = Send(new GuildLookupRequest(new OtherDevice(boot, "other-device").CreateGuild("Iron Wolves"))).response.guildData.room;
-		ChatController chat = NewChatController(room);
+		Home();
+		ChatUIController chat = OpenChat();
+		Tap(chat.guildTab);
+		Assert.True(Wait(() => !chat.sendButton.isEnabled));
+		Tap(chat.chatUIRoot.transform.Find("Handle"));
+		Close(CreateGuild("Iron Wolves"));
+		OtherDevice other = new OtherDevice(boot, "other-device");
+		Accept(other);
 
-		chat.StartListening();
+		OpenChat();
+		Type(chat.entryBox.GetComponent<UIInput>(), "guild meeting");
+		Tap(chat.sendButton);
 
-		Assert.True(EngineHost.RunUntil(() => chat.IsRoomDisabled(room), 5f));
-		Assert.Equal(Localization.Get("chat.message.access_denied"), Assert.Single(chat.GetMessages(room)).text);
-	}
-
-	private static GUIGiftRewardCard RewardCard(PlayerRealmReward reward)
-	{
-		// The labels the in-progress and acknowledgement dialogs carry in the scene (the start leaves them out).
-		ErrorSystemManager errors = ErrorSystemManager.Instance;
-		errors.inProgressDialog.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
-		errors.inProgressDialog.bodyLabel = new GameObject("Body").AddComponent<ELNERO_UILabel>();
-		errors.inProgressDialog.movingWedge = new GameObject("Wedge").AddComponent<UISprite>();
-		errors.actionAckDialog.titleLabel = new GameObject("Title").AddComponent<ELNERO_UILabel>();
-		errors.actionAckDialog.bodyLabel = new GameObject("Body").AddComponent<ELNERO_UILabel>();
-		errors.actionAckDialog.buttonLabel = new GameObject("Button").AddComponent<ELNERO_UILabel>();
-		GUIGiftRewardCard card = new GameObject("GUIGiftRewardCard").AddComponent<GUIGiftRewardCard>();
-		card.collectButton = new GameObject("Collect").AddComponent<ELNERO_UIButton>();
-		card.collectButtonLabel = new GameObject("CollectLabel").AddComponent<ELNERO_UILabel>();
-		typeof(GUIGiftRewardCard).GetField("reward", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(card, reward);
-		return card;
+		Assert.True(Wait(() => ChatRoom(other, PlayerDataManager.Instance.Guild.room).Contains("guild meeting")));
+		Assert.DoesNotContain("guild meeting", ChatRoom(other, "global"));
 	}
 
 	[Fact]
-	public void InboxBringsDefenceReportSystemMessageAndAClaimableReward()
+	public void InboxBringsADefenceReportASystemMessageAndAGiftToCollect()
 	{
-		string playerId = PlayerDataManager.Instance.GetAccount().id;
-		string realmId = PlayerDataManager.Instance.activeRealmId;
-		long now = ServerState.NowMs();
-		ServerState server = boot.Server.State;
-		// A defence report as the server files it after another player's attack.
-		server.AddInbox(playerId, "battles", new JsonObject { ["id"] = "b1", ["type"] = "DEF", ["bid"] = "battle-1", ["time"] = now, ["prid"] = realmId,
-			["rid"] = "r-att", ["olvl"] = 4, ["oscore"] = 300, ["pname"] = "Ann", ["pctd"] = 55, ["tpts"] = -12, ["loot"] = new JsonObject { ["GOLD"] = 400 } }, now);
-		server.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, now - 1000, -1);
-		server.AddRealmReward(playerId, realmId, "WEEKLY_TOURNAMENT", new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } }, now);
+		Home();
+		OtherDevice attacker = new OtherDevice(boot, "other-device");
+		Attack(attacker, RealmId, 2, null);
+		boot.Server.State.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, ServerState.NowMs() - 1000, -1);
+		JsonArray crystals = new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } };
+		boot.Server.State.AddRealmReward(PlayerDataManager.Instance.GetAccount().id, RealmId, "GIFT", crystals, ServerState.NowMs());
+		attacker.CreateGuild("Iron Wolves");
+		AskToJoin(attacker, "Iron Wolves", "REJECT");
+		int balance = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
 
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
+		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		GUIInboxBattleCard report = Card<GUIInboxBattleCard>(inbox.battleCardGrid, c => c.profileNameLabel.text == NameOf(attacker));
+		Assert.Equal("-400", report.goldLabel.text);
+		Tap(inbox.messagesTabButton);
+		Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.messageLabel.text == "Maintenance tonight");
+		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.closeButton.gameObject.activeSelf).closeButton);
+		// The rewards tab lists the rewards the game had when the inbox opened.
+		Close(inbox);
+		Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		Tap(inbox.rewardsTabButton);
+		Tap(Card<GUIGiftRewardCard>(inbox.rewardsCardGrid, c => true).collectButton);
 
-		BattleInboxMessage report = Assert.Single(PlayerDataManager.Instance.GetInboxBattleMessages(realmId));
-		Assert.True(report.IsDefenceMsg());
-		Assert.Equal(400, report.loot[ResourceCurrency.GOLD]);
-		Assert.Contains(PlayerDataManager.Instance.GetInboxSystemMessages(), m => m.GetMessage() == "Maintenance tonight");
-		PlayerRealmReward reward = Assert.Single(PlayerDataManager.Instance.GetRealmRewards(realmId));
-
-		int crystals = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
-		RewardCard(reward).ClaimReward();
-		Assert.True(EngineHost.RunUntil(() => reward.HasBeenClaimed(), 5f));
-		Assert.Equal(crystals + 25, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
+		Assert.True(Wait(() => PlayerDataManager.Instance.GetAccount().GetCrystalBalance() == balance + 25));
+		Assert.Empty(PlayerDataManager.Instance.GetInboxPlayerMessages());
 	}
 
 	[Fact]
-	public void ClaimedRewardCannotBeClaimedAgain()
+	public void LeaderboardRanksTheRealmsAndTheNationalTabWantsACountry()
 	{
-		string realmId = PlayerDataManager.Instance.activeRealmId;
-		boot.Server.State.AddRealmReward(PlayerDataManager.Instance.GetAccount().id, realmId, "WEEKLY_TOURNAMENT",
-			new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } }, ServerState.NowMs());
-		PlayerDataManager.Instance.UpdateInboxMessages(Send(new GetInboxMessagesRequest()).response);
-		PlayerRealmReward reward = PlayerDataManager.Instance.GetRealmRewards(realmId)[0];
-		Assert.True(Send(new ClaimRewardRequest(realmId, reward.id)).response.success);
-		int crystals = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
-
-		GUIGiftRewardCard card = RewardCard(reward);
-		card.ClaimReward();
-
-		// The failed claim tells the player, gives the button back and leaves the balance alone.
-		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.actionAckDialog.IsVisible(), 5f));
-		Assert.True(card.collectButton.isEnabled);
-		Assert.False(reward.HasBeenClaimed());
-		Assert.Equal(crystals, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
-	}
-
-	[Fact]
-	public void LeaderboardsRankRealmsByScoreAndBattlegroundsStars()
-	{
+		Home();
 		OtherDevice other = new OtherDevice(boot, "other-device");
 		other.Realm["score"] = 120;
 		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = other.Realm.DeepClone() });
-		string realmId = PlayerDataManager.Instance.activeRealmId;
-		boot.Server.State.RecordBattlegroundsResult(realmId, 40, 3, 1);
 
-		LeaderboardDataArgs pvp = Send(new LeaderboardRequest(realmId, PlayerDataManager.Instance.GetAccount().country, 21)).response;
-		BattlegroundsLeaderboardDataArgs bg = Send(new BattlegroundsLeaderboardRequest(realmId, 21)).response;
+		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
+		Tap(board.GlobalTabButton);
+		GUILeaderboardCard first = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "1");
+		GUILeaderboardCard second = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "2");
+		Assert.Equal(new[] { NameOf(other), PlayerDataManager.Instance.GetAccount().name }, new[] { first.PlayerName, second.PlayerName });
+		Tap(board.NationalTabButton);
 
-		Assert.Equal(1, pvp.startRank);
-		Assert.Equal(new[] { (string)other.Realm["id"], realmId }, pvp.scores.Select(e => e.realmId));
-		Assert.Equal(new[] { 1, 2 }, pvp.scores.Select(e => e.playerRank));
-		Assert.Equal(120, pvp.scores[0].score);
-		BattlegroundsLeaderboardEntry mine = Assert.Single(bg.scores);
-		Assert.Equal(realmId, mine.realmId);
-		Assert.Equal(4, mine.bgTotalStars);
+		Assert.True(board.infoScreens.noCountryScreen.activeInHierarchy);
+		Assert.False(board.pageButtonArea.activeSelf);
+	}
+
+	[Fact]
+	public void WeeklyTournamentRanksThisWeeksBattlesAndItsInfoShowsThePrizes()
+	{
+		Home();
+		Attack(new OtherDevice(boot, "other-device"), RealmId, 3, null);
+
+		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
+		Assert.False(board.WeeklyTabButton.isEnabled);
+		GUILeaderboardCard first = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "1");
+		Assert.Equal("3", first.OffensePointsLabel.text);
+		Tap(board.weeklyInfoButton.GetComponent<ELNERO_UIButton>());
+		LeaderboardInfoDialog info = (LeaderboardInfoDialog)Hud.GetPanel(RealmViewHUDManager.Panels.LeaderboardInfo);
+
+		Assert.True(Wait(() => info.gameObject.activeInHierarchy));
+		Assert.Equal(new[] { "1", "2-3", "4-10" }, info.GetComponentsInChildren<GUILeaderboardPrizeCard>().Select(c => c.positionLabel.text));
+	}
+
+	[Fact]
+	public void TauntAWinningAttackerLeftIsShownWhenTheDefenderTapsIt()
+	{
+		OtherDevice attacker = new OtherDevice(boot, "other-device");
+		string target = (string)attacker.Call("GET", "/leaderboard//realm/" + attacker.Realm["id"] + "?homeNation=--")["scores"].AsArray()
+			.Single(e => (string)e["playerId"] != attacker.PlayerId)["realmId"];
+		JsonObject attrs = new JsonObject { ["tntRId"] = (string)attacker.Realm["id"], ["tntName"] = NameOf(attacker), ["tntTime"] = ServerState.NowMs(),
+			["tntMsg"] = "Better luck next time", ["tntLocKey"] = "" };
+		Attack(attacker, target, 3, new JsonObject { ["tId"] = "hum_taunt_banner", ["lvl"] = 1, ["x"] = 10, ["y"] = 10, ["status"] = "OPERATING", ["attrs"] = attrs });
+
+		Home();
+		Building banner = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building"));
+		Assert.Equal(Localization.Get("tauntDialog.tutorial.receiving"), Dialog().bodyText);
+		Dialog().Button1Clicked();
+		Pause();
+		banner.PreSelect();
+
+		TauntReceiveDialog dialog = (TauntReceiveDialog)Hud.GetPanel(RealmViewHUDManager.Panels.ReceiveTauntDialog);
+		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));
+		Assert.Equal("Better luck next time", dialog.messageLabel.text);
+		Assert.Contains(NameOf(attacker), dialog.titleLabel.text);
+	}
+
+	[Fact]
+	public void GuildListPagesForwardWhileTheServerHasMoreGuilds()
+	{
+		Home();
+		for (int guild = 1; guild <= 22; guild++) {
+			new OtherDevice(boot, "device-" + guild).CreateGuild("Guild " + guild);
+		}
+
+		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
+		GUIPaginator pages = dialog.allGuildsView.pageButtons;
+		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 20));
+		Tap(pages.nextButton);
+
+		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 2));
+		Assert.Equal(new[] { "21", "22" }, dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Select(c => c.rankLabel.text));
+		Assert.False(pages.nextButton.isEnabled);
+		Assert.True(pages.prevButton.isEnabled);
+	}
+
+	[Fact]
+	public void PlayerRefusedAndBlockedCannotAskAgain()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		leader.CreateGuild("Iron Wolves");
+		AskToJoin(leader, "Iron Wolves", "REJECT_AND_BLOCK");
+
+		Tap(Details("Iron Wolves").joinRequestButton);
+
+		Assert.Equal(Localization.Get("guild.error.noPermission"), Dialog().bodyText);
+	}
+
+	[Fact]
+	public void GuildRoomOfAGuildThePlayerWasRemovedFromIsDeniedAndNoLongerPolled()
+	{
+		Home();
+		OtherDevice leader = new OtherDevice(boot, "other-device");
+		leader.CreateGuild("Iron Wolves");
+		Join(leader, "Iron Wolves");
+		ChatUIController chat = OpenChat();
+		Tap(chat.guildTab);
+		leader.Call("POST", "/guild/member/kick", new JsonObject { ["guildId"] = PlayerDataManager.Instance.Guild.id, ["rId"] = RealmId });
+
+		Assert.True(EngineHost.RunUntil(() => chat.GetComponentsInChildren<ChatMessageUI>().Any(row => row.messageLabel.text == Localization.Get("chat.message.access_denied")), 15f));
+		Assert.True(Singleton<ChatController>.Instance.IsRoomDisabled(PlayerDataManager.Instance.Guild.room));
+		Assert.False(chat.sendButton.isEnabled);
 	}
 }

@@ -1,0 +1,161 @@
+using UnityEngine;
+
+namespace GameStart
+{
+	/// <summary>
+	/// The account part of the game's prefabs: the settings, help and device link panels with their help entries, and the
+	/// prefabs of the CDN's asset bundles (sprite collections, the daily bonus crystal and prompts, the intro movie).
+	/// </summary>
+	public static partial class GamePrefabs
+	{
+		/// <summary>The bundled prefab that holds the intro movie (IntroMovieDownloader.IntroMoviePrefab).</summary>
+		public const string INTRO_MOVIE_PREFAB = "IntroMovie";
+
+		static partial void AccountPrefabs()
+		{
+			// The faction base collections AssetManager loads with the realm, each in its bundle.
+			foreach (string faction in new[] { "dwarf", "human", "tegu", "orc" }) {
+				foreach (string collection in new[] { "SC_buildings_{0}_lvl01", "SC_building_{0}_cannon_lvl01", "SC_building_{0}_mortar_lvl01" }) {
+					Asset(string.Format(collection, faction)).AddComponent<tk2dSpriteCollectionData>();
+				}
+			}
+			Asset("SC_buildings_walls_lvl01").AddComponent<tk2dSpriteCollectionData>();
+
+			// A claimed daily bonus's crystal clump: its sprite, hidden while it flies in, over its background.
+			GameObject crystal = Asset("DailyBonusCrystal");
+			crystal.AddComponent<tk2dSprite>();
+			crystal.AddComponent<MeshRenderer>();
+			Child(crystal, "Background").AddComponent<UISprite>();
+			crystal.AddComponent<DailyBonusCrystal>().PossibleSpriteNames = new[] { "crystal_clump_01" };
+			Asset("DailyBonusPrompt_Dwarf");
+			Asset("DailyBonusPrompt_Human");
+			Asset("DailyBonusPrompt_Tegu");
+
+			IntroMovie();
+			HelpContent();
+			Panel(typeof(SettingsDialog), null, SettingsPanel);
+			Panel(typeof(HelpDialog), null, HelpPanel);
+			Panel(typeof(DeviceLinkDialog), null, DeviceLinkPanel);
+		}
+
+		// The intro movie: the view controller, its director with the subtitle, the fade covers and the nine segments
+		// (each a layer that the segment animates), and the skip button.
+		private static void IntroMovie()
+		{
+			GameObject movie = Asset(INTRO_MOVIE_PREFAB);
+			IntroMovieDirector director = Wire(movie.AddComponent<IntroMovieDirector>(), 1);
+			for (int i = 1; i <= 9; i++) {
+				GameObject segment = Child(movie, string.Format("Segment_{0:D2}", i));
+				segment.SetActive(false);
+				Child(segment, "Layer01").AddComponent<UITexture>();
+				director.segments.Add(segment.AddComponent<SegmentAnimationController>());
+			}
+			IntroMovieViewController controller = movie.AddComponent<IntroMovieViewController>();
+			controller.director = director;
+			Tappable(Child(movie, "SkipButton"), controller, "OnSkipButtonClick");
+		}
+
+		// One help entry of the help panel's list, pooled by name: its heading and body over its widget.
+		private static void HelpContent()
+		{
+			GameObject entry = Asset("HelpContent");
+			HelpContent content = entry.AddComponent<HelpContent>();
+			content.widget = entry.AddComponent<UIWidget>();
+			Wire(content, 1);
+			entry.AddComponent<PooledObjectSource>();
+		}
+
+		/// <summary>
+		/// The settings panel: music, sound, Facebook and Google Play toggles (each flips its state on the tap and its button
+		/// calls the dialog), the current-language button that opens the language picker, whose grid under its scroll view
+		/// takes a copy of that button per language, and the help, report, device link, intro movie and close buttons.
+		/// </summary>
+		private static void SettingsPanel(HUDPrefabItem panel)
+		{
+			SettingsDialog settings = (SettingsDialog)panel;
+			GameObject options = settings.optionsContainer;
+			foreach (Component widget in new Component[] { settings.musicToggle, settings.soundToggle, settings.facebookConnectedToggle, settings.googlePlayConnectedToggle,
+				settings.musicButtonLabel, settings.soundButtonLabel, settings.facebookButtonLabel, settings.googlePlayConnectedLabel, settings.languageSelectButton, settings.LoginPrompt }) {
+				widget.transform.parent = options.transform;
+			}
+			settings.musicToggle = Toggle(settings.musicToggle, settings, "ToggleMusic", false);
+			settings.soundToggle = Toggle(settings.soundToggle, settings, "ToggleSound", false);
+			settings.facebookConnectedToggle = Toggle(settings.facebookConnectedToggle, settings, "ToggleFacebook", true);
+			settings.googlePlayConnectedToggle = Toggle(settings.googlePlayConnectedToggle, settings, "ToggleGooglePlayBtn", true);
+			Tappable(settings.languageSelectButton.gameObject, settings, "ShowLanguagePicker");
+			Tappable(Child(options, "HelpButton"), settings, "ShowHelp");
+			Tappable(Child(options, "ReportButton"), settings, "OnReportAnIssueClick");
+			Tappable(Child(options, "DeviceLinkButton"), settings, "StartDeviceLinkFlow");
+			Tappable(Child(options, "IntroMovieButton"), settings, "OnIntroMovieClick");
+			Tappable(Child(settings.gameObject, "CloseButton"), settings, "Hide");
+			settings.languagesScroller.transform.parent = settings.languagePickerContainer.transform;
+			settings.languagePickerContainer.SetActive(false);
+		}
+
+		/// <summary>
+		/// A settings toggle, tapped as one widget: its button calls the dialog and its GUIButtonToggle flips the state. The
+		/// flip comes first where the handler reads the new state (music, sound), after it where the handler acts on the
+		/// state before the tap (the sign-in toggles), the order of the components on the prefab.
+		/// </summary>
+		private static GUIButtonToggle Toggle(GUIButtonToggle toggle, SettingsDialog settings, string method, bool handlerFirst)
+		{
+			GameObject widget = toggle.gameObject;
+			GameObject state = toggle.toggleStateObject;
+			if (handlerFirst) {
+				Object.DestroyImmediate(toggle);
+			}
+			Tappable(widget, settings, method);
+			if (handlerFirst) {
+				toggle = widget.AddComponent<GUIButtonToggle>();
+				toggle.toggleStateObject = state;
+			}
+			return toggle;
+		}
+
+		/// <summary>
+		/// The help panel: its two tabs, the help tab's list of entries (the loader fills the table under the scroll view),
+		/// the inner realm tab's web page button, and the close button.
+		/// </summary>
+		private static void HelpPanel(HUDPrefabItem panel)
+		{
+			HelpDialog help = (HelpDialog)panel;
+			Tappable(help.helpTabButton.gameObject, help, "ShowHelp");
+			Tappable(help.innerRealmTabButton.gameObject, help, "ShowInnerRealm");
+			HelpContentLoader loader = Child(help.helpPanel, "HelpContentLoader").AddComponent<HelpContentLoader>();
+			loader.scrollview = ScrollView(help.helpPanel, "ScrollView");
+			loader.table = Child(loader.scrollview.gameObject, "Table").AddComponent<UITable>();
+			Tappable(Child(help.innerRealmPanel, "WebPageButton"), help, "OpenInnerRealmWebPage");
+			Tappable(Child(help.gameObject, "CloseButton"), help, "Hide");
+		}
+
+		/// <summary>
+		/// The device link panel: its three pages (choose, show a code, enter a code), each page's widgets in its container,
+		/// the buttons that open the two code pages, the submit button and the back button.
+		/// </summary>
+		private static void DeviceLinkPanel(HUDPrefabItem panel)
+		{
+			DeviceLinkDialog link = (DeviceLinkDialog)panel;
+			DeviceLinkDialog.DeviceSelectObjects select = link.deviceSelectObjects;
+			In(select.container, select.tipLabel, select.bodyLabel);
+			Tappable(Child(select.container, "GenerateCodeButton"), link, "ShowGenerateCode");
+			Tappable(Child(select.container, "EnterCodeButton"), link, "ShowEnterCode");
+			DeviceLinkDialog.GenerateCodeObjects generate = link.generateCodeObjects;
+			In(generate.container, generate.progressWheelContainer.transform, generate.expireyLabel, generate.codeContainer.transform, generate.bodyLabel, generate.tipLabel);
+			In(generate.progressWheelContainer, generate.movingWedge);
+			In(generate.codeContainer, generate.codeLabel);
+			DeviceLinkDialog.EnterCodeObjects enter = link.enterCodeObjects;
+			In(enter.container, enter.codeInputBox, enter.submitButton);
+			Tappable(enter.submitButton.gameObject, link, "SubmitCode");
+			Tappable(Child(link.gameObject, "BackButton"), link, "Back");
+		}
+
+		// Widgets placed in a container that shows and hides them.
+		private static void In(GameObject container, params Component[] widgets)
+		{
+			foreach (Component widget in widgets) {
+				widget.transform.parent = container.transform;
+			}
+		}
+
+	}
+}
