@@ -13,9 +13,9 @@ using UnityEngine;
 using Xunit;
 
 // The account jobs through the game's own classes after a boot against the game-server stand-in: the settings toggles
-// (SettingsDialog → SoundManager → MasterAudio, kept in PlayerPrefs) and Google Play sign-in, achievement claims
-// (AchievementProcessor, ChangeWatcher, GUIAchievement), local notifications when the app pauses (PushNotificationManager
-// → EtceteraAndroid), analytics (BIManager → Localytics) and the device link (DeviceLinkDialog).
+// (SettingsDialog → SoundManager → MasterAudio, kept in PlayerPrefs) and Google Play sign-in, local notifications when
+// the app pauses (PushNotificationManager → EtceteraAndroid), analytics (BIManager → Localytics) and the device link
+// (DeviceLinkDialog).
 public class AccountTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -124,101 +124,11 @@ public class AccountTests : IDisposable
 		Assert.Equal(1, PlayerPrefs.GetInt("gc_disabled"));
 	}
 
-	// An achievement of three levels on the account stat "TEST", as the templates define them.
-	private static AchievementTemplate Achievement()
-	{
-		string json = "{\"7\": {\"id\": \"7\", \"type\": \"LEVEL\", \"stat\": \"TEST\", \"displayOrder\": 1, \"tags\": [], \"levels\": ["
-			+ "{\"lvl\": 1, \"GCpts\": 0, \"req\": 1, \"crystals\": 5, \"xp\": 10, \"title\": \"One\", \"desc\": \"\"},"
-			+ "{\"lvl\": 2, \"GCpts\": 0, \"req\": 5, \"crystals\": 10, \"xp\": 20, \"title\": \"Two\", \"desc\": \"\"},"
-			+ "{\"lvl\": 3, \"GCpts\": 0, \"req\": 9, \"crystals\": 20, \"xp\": 30, \"title\": \"Three\", \"desc\": \"\"}]}}";
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Achievement, (IDictionary<string, object>)MiniJSON.Json.Deserialize(json));
-		return ResourceManager.Instance.TemplateDatabase.LookupAchievement("7");
-	}
-
-	// The achievements panel's card, as the prefab holds it.
-	private static GUIAchievement Card()
-	{
-		GameObject root = new GameObject("Achievement");
-		root.SetActive(false);
-		GUIAchievement card = root.AddComponent<GUIAchievement>();
-		card.achievementName = Child<ELNERO_UILabel>(root, "Name");
-		card.achievementDesc = Child<ELNERO_UILabel>(root, "Desc");
-		card.xpLabel = Child<ELNERO_UILabel>(root, "XP");
-		card.progressLabel = Child<ELNERO_UILabel>(root, "Progress");
-		card.claimCrystalAmount = Child<ELNERO_UILabel>(root, "Crystals");
-		card.star1 = Child<UISprite>(root, "Star1");
-		card.star2 = Child<UISprite>(root, "Star2");
-		card.star3 = Child<UISprite>(root, "Star3");
-		card.starTweeners = new UITweener[] { card.star1.gameObject.AddComponent<TweenScale>(), card.star2.gameObject.AddComponent<TweenScale>(), card.star3.gameObject.AddComponent<TweenScale>() };
-		card.progressBar = Child<UISlider>(root, "Bar");
-		card.progressBarOverlay = Child<UISprite>(root, "Overlay");
-		card.claimButton = Child<ELNERO_UIButton>(root, "Claim");
-		card.claimedLabel = new GameObject("Claimed");
-		card.claimedLabel.transform.parent = root.transform;
-		root.SetActive(true);
-		return card;
-	}
-
-	private bool ServerHasEarned(string id)
-	{
-		return player.Achievements.Any(a => a["id"]?.ToString() == id);
-	}
-
 	private static T Send<T>(T request) where T : ServerRequest
 	{
 		request.SendToServer();
 		Assert.True(EngineHost.RunUntil(() => request.IsComplete, 10f));
 		return request;
-	}
-
-	[Fact]
-	public void EarnedAchievementLevelIsClaimedOnceForItsCrystals()
-	{
-		AchievementTemplate template = Achievement();
-		PlayerDataManager.Instance.GetAccount().stats["TEST"] = 1;
-		// Earned and reported as the change watcher reports it (the processor's earned popup needs the realm scene's
-		// call-to-action dialog, which the start does not build).
-		PlayerDataManager.Instance.GetAccount().AddCompletedAchievements(new List<EarnedAchievement> { new EarnedAchievement(template, 1) });
-		Assert.True(Send(new PlayerAchievementsUpdateRequest(PlayerDataManager.Instance.GetAccount())).response.success);
-		Assert.True(ServerHasEarned("7"));
-		int before = player.Currency["CRYSTAL"];
-
-		GUIAchievement card = Card();
-		card.Setup(template, 1);
-		Assert.True(card.claimButton.isEnabled);
-		card.ClaimReward();
-		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetAccount().ClaimedAchievement(template, 1), 5f));
-
-		Assert.Equal(before + 5, player.Currency["CRYSTAL"]);
-		Assert.Equal(before + 5, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
-		Assert.True(card.star1.gameObject.activeSelf);
-		// The card moves on to level 2, not yet earned.
-		Assert.False(card.claimButton.isEnabled);
-		Assert.Equal("1/5", card.progressLabel.text);
-		ClaimAchievementAwardRequest again = Send(new ClaimAchievementAwardRequest("7", 1, 5));
-		Assert.Null(again.response);
-		Assert.Equal(before + 5, player.Currency["CRYSTAL"]);
-	}
-
-	[Fact]
-	public void ClaimTheServerDoesNotKnowAsEarnedFailsAndTheButtonStaysForARetry()
-	{
-		AchievementTemplate template = Achievement();
-		PlayerDataManager.Instance.GetAccount().stats["TEST"] = 1;
-		// Earned on the device, but not yet reported to the server.
-		PlayerDataManager.Instance.GetAccount().AddCompletedAchievements(new List<EarnedAchievement> { new EarnedAchievement(template, 1) });
-		int before = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
-
-		GUIAchievement card = Card();
-		card.Setup(template, 1);
-		card.ClaimReward();
-		Assert.False(card.claimButton.isEnabled);
-		// The failure gives the button back for a retry (the error shows as the system's alert).
-		Assert.True(EngineHost.RunUntil(() => card.claimButton.isEnabled, 5f));
-
-		Assert.False(PlayerDataManager.Instance.GetAccount().ClaimedAchievement(template, 1));
-		Assert.Equal(before, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
-		Assert.Equal(before, player.Currency["CRYSTAL"]);
 	}
 
 	private static List<Prime31.EtceteraAndroid.ScheduledNotification> Scheduled()

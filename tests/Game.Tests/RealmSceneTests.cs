@@ -73,8 +73,8 @@ public class RealmSceneTests : IDisposable
 	public void TheButtonBarsMapButtonOpensTheWorldMapAndTheBackKeyBringsTheRealmBack()
 	{
 		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
-		// The daily bonus prompt holds panels back for its first seconds.
-		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
+		// The daily bonus prompt holds panels back for its first seconds, then opens.
+		Assert.True(EngineHost.RunUntil(() => hud.allowTransition && !hud.isTransitionInProgress, 10f));
 
 		Tap(guiCamera, bar.bottomLeftQuestGO.transform.position);
 

@@ -6,24 +6,22 @@ using GameStart;
 using UnityEngine;
 using Xunit;
 
-// The shop jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
+// The store jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
 // (the shipped goods the stand-in's store lists), buying with crystals and the shield refusal, a crystal pack through
-// in-app purchase (billing answers unpaid unless the test completes the purchase), the inventory, the daily bonus at the
-// summon gate, achievements, and the language choice.
+// in-app purchase (billing answers unpaid unless the test completes the purchase), a building good through the
+// inventory, the daily bonus at the summon gate, achievements, and the language choice.
 public class StoreTests : System.IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 	private readonly PlayerRecord player;
-	private readonly RealmViewHUDManager hud;
 
 	public StoreTests()
 	{
 		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
-		hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
 		// The daily bonus manager holds the HUD's transitions while the realm comes into view.
-		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 5f));
+		Assert.True(EngineHost.RunUntil(() => Hud.allowTransition, 5f));
 	}
 
 	public void Dispose()
@@ -31,69 +29,84 @@ public class StoreTests : System.IDisposable
 		boot.Dispose();
 	}
 
-	private int ClientCrystals()
+	private static RealmViewHUDManager Hud
+	{
+		get { return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(); }
+	}
+
+	private static int ClientCrystals()
 	{
 		return PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
 	}
 
-	// The shop hub's button of a section.
-	private GUIStoreTarget Section(Shop shop)
-	{
-		return hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>(true).First(target => target.shop == shop);
-	}
-
-	// The realm HUD's shop sections and the shop each shows.
-	private static readonly Dictionary<RealmViewHUDManager.Panels, Shop> Sections = new Dictionary<RealmViewHUDManager.Panels, Shop> {
-		{ RealmViewHUDManager.Panels.Shop_Currency, Shop.CURRENCY }, { RealmViewHUDManager.Panels.Shop_Workers, Shop.RESOURCES },
-		{ RealmViewHUDManager.Panels.Shop_Army, Shop.PRODUCTIVITY }, { RealmViewHUDManager.Panels.Shop_Defense, Shop.DEFENCES },
-		{ RealmViewHUDManager.Panels.Shop_Protection, Shop.SUMMON_GATES }, { RealmViewHUDManager.Panels.Shop_Decorations, Shop.SPECIAL_OFFERS },
-		{ RealmViewHUDManager.Panels.Shop_Gamepacks, Shop.PACKAGES }, { RealmViewHUDManager.Panels.Shop_Halfling, Shop.HALFLING }
-	};
-
 	// The cards the section panel shows now, in order.
-	private List<GUIStoreItem> Cards()
+	private static List<GUIStoreItem> Cards()
 	{
-		return hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
+		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
 	}
 
-	// Opens the shop section and taps its card of the good.
-	private GUIStoreItem Open(RealmViewHUDManager.Panels section, string id)
+	// A tap on a widget of the interface, and the frame it takes.
+	private static void Tap(Component widget)
 	{
-		EngineHost.RunUntil(() => !hud.isTransitionInProgress, 2f);
-		Assert.True(hud.Transition(section, RealmViewHUDManager.PanelActions.Show));
+		UICamera.Click(widget.gameObject);
 		EngineHost.Step();
-		return Cards().First(card => card.ItemTemplate.Id == id);
 	}
 
-	// Taps the good's card in its section, answers the confirmation with its first button (buy) and runs until the
-	// card's purchase is over.
-	private void Buy(RealmViewHUDManager.Panels section, string id)
+	// A finger down and up on a point of the realm, and the frames the tap takes.
+	private static void Tap(Vector3 world)
 	{
-		UICamera.Click(Open(section, id).gameObject);
-		Confirm();
+		Vector3 screen = Camera.main.WorldToScreenPoint(world);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		for (int i = 0; i < 20; i++) {
+			EngineHost.Step();
+		}
 	}
 
-	private void Confirm()
+	// Shows a realm HUD panel as its button does, once the HUD takes a new panel.
+	private static HUDPrefabItem Show(RealmViewHUDManager.Panels panel)
 	{
-		DialogManager dialogs = Singleton<DialogManager>.Instance;
+		EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 2f);
+		Assert.True(Hud.Transition(panel, RealmViewHUDManager.PanelActions.Show));
+		EngineHost.Step();
+		return Hud.GetPanel(panel);
+	}
+
+	// Opens the shop section (as the realm's buttons for it do) and taps the good's card, then answers the purchase's
+	// confirmation with its first button (buy) and runs until the purchase is over.
+	private static void Buy(RealmViewHUDManager.Panels section, string id)
+	{
+		Show(section);
+		Tap(Cards().First(card => card.ItemTemplate.Id == id));
+		DialogManager dialogs = DialogManager.Instance;
 		Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
 		dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
 		EngineHost.RunUntil(() => false, 3f);
 	}
 
+	// The game's own restart (as when the player comes back after a while): a new launch against the same server.
+	private void Relaunch()
+	{
+		SceneManager.Instance.RestartGame();
+		Assert.True(EngineHost.RunUntil(() => !GameManager.Exists(), 5f));
+		Assert.True(boot.RunToHomeRealm(90f), "the relaunch did not reach the home realm");
+		Assert.True(EngineHost.RunUntil(() => Hud.allowTransition, 5f));
+	}
+
 	[Fact]
-	public void EveryShopSectionOpensTheCardsOfTheGoodsAndBuildingsItSells()
+	public void EveryShopSectionOfTheShopHubOpensTheCardsOfTheGoodsAndBuildingsItSells()
 	{
 		Faction faction = PlayerDataManager.Instance.GetActiveRealm().faction;
-		foreach (KeyValuePair<RealmViewHUDManager.Panels, Shop> section in Sections) {
-			Assert.True(hud.Transition(section.Key, RealmViewHUDManager.PanelActions.Show));
-			EngineHost.Step();
+		HUDPrefabItem shop = Show(RealmViewHUDManager.Panels.Shop);
+		foreach (GUIStoreTarget section in shop.GetComponentsInChildren<GUIStoreTarget>()) {
+			Tap(section);
 
-			Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(section.Key));
-			Assert.Equal(ResourceManager.Instance.ShopDatabase.GetItems(section.Value, faction).Select(item => item.Id), Cards().Select(card => card.ItemTemplate.Id));
-			hud.Transition(section.Key, RealmViewHUDManager.PanelActions.Hide);
-			EngineHost.RunUntil(() => !hud.isTransitionInProgress, 2f);
+			Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud.GetPanelState(RealmViewHUDManager.Panels.ShopSubPanel));
+			Assert.Equal(ResourceManager.Instance.ShopDatabase.GetItems(section.shop, faction).Select(item => item.Id), Cards().Select(card => card.ItemTemplate.Id));
+			// Back to the hub.
+			Tap(Hud.StoreController.backButton);
+			Assert.True(shop.gameObject.activeSelf);
 		}
+		Assert.Equal(8, shop.GetComponentsInChildren<GUIStoreTarget>().Length);
 		// The shipped goods are what the stand-in's store sells, each in its section.
 		Assert.Equal(new[] { "crystals_500", "crystals_1200", "gold_fill_50" }, ResourceManager.Instance.ShopDatabase.GetItems(Shop.CURRENCY).Select(item => item.Id));
 		Assert.Equal(new[] { "shield_2d", "shield_7d", "shield_1d_gold" }, ResourceManager.Instance.ShopDatabase.GetItems(Shop.SUMMON_GATES).Select(item => item.Id));
@@ -112,12 +125,13 @@ public class StoreTests : System.IDisposable
 		Assert.Equal(player.Currency["CRYSTAL"], ClientCrystals());
 		Assert.InRange(PlayerDataManager.Instance.GetActiveRealm().data.shieldExpiry, System.DateTime.UtcNow.AddDays(2).AddHours(-1), System.DateTime.UtcNow.AddDays(2));
 		// The other shields' cards are disabled with the reason, and a tap on one buys nothing.
-		GUIStoreItem week = Open(RealmViewHUDManager.Panels.Shop_Protection, "shield_7d");
+		Show(RealmViewHUDManager.Panels.Shop_Protection);
+		GUIStoreItem week = Cards().First(card => card.ItemTemplate.Id == "shield_7d");
 		Assert.True(week.IsDisabled);
-		Assert.Equal(Localization.Get("shop.shield_active"), week.disabledReasonLabel.text);
-		UICamera.Click(week.gameObject);
+		Assert.Equal("Your realm's shield is already up.", week.disabledReasonLabel.text);
+		Tap(week);
 		EngineHost.RunUntil(() => false, 1f);
-		Assert.Empty(Singleton<DialogManager>.Instance.GetComponentsInChildren<PopUpDialogBox>());
+		Assert.Empty(DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>());
 		Assert.Equal(before - 100, player.Currency["CRYSTAL"]);
 	}
 
@@ -132,8 +146,9 @@ public class StoreTests : System.IDisposable
 
 		// The test's own call completes the store's purchase; the same order again is refused by the server.
 		for (int i = 0; i < 2; i++) {
-			UICamera.Click(Open(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500").gameObject);
-			DialogManager dialogs = Singleton<DialogManager>.Instance;
+			Show(RealmViewHUDManager.Panels.Shop_Currency);
+			Tap(Cards().First(card => card.ItemTemplate.Id == "crystals_500"));
+			DialogManager dialogs = DialogManager.Instance;
 			Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
 			dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
 			Assert.True(EngineHost.RunUntil(() => GoogleIAB.completePendingPurchaseForTest("order-1"), 5f));
@@ -142,6 +157,92 @@ public class StoreTests : System.IDisposable
 		Assert.Equal(before + 500, player.Currency["CRYSTAL"]);
 		Assert.Equal(before + 500, ClientCrystals());
 		Assert.Equal(1, PlayerDataManager.Instance.GetAccount().stats.GetInt("IPC"));
+	}
+
+	[Fact]
+	public void BuildingGoodBoughtWithCrystalsComesToTheInventoryAndIsPlacedFromItsCard()
+	{
+		int before = player.Currency["CRYSTAL"];
+		string realmId = PlayerDataManager.Instance.GetActiveRealm().id;
+		Buy(RealmViewHUDManager.Panels.Shop_Decorations, "banner_pack");
+		Assert.Equal(before - 50, player.Currency["CRYSTAL"]);
+
+		// The next launch's secondary data brings the realm's inventory; the shop's inventory button opens it.
+		Relaunch();
+		HUDPrefabItem shop = Show(RealmViewHUDManager.Panels.Shop);
+		Tap(shop.transform.Find("InventoryButton"));
+		EngineHost.Step();
+		GUIInventoryItem card = Hud.GetPanel(RealmViewHUDManager.Panels.Inventory).GetComponentsInChildren<GUIInventoryItem>().Single();
+		Assert.Equal("1", card.quantityLabel.text);
+		Assert.False(shop.gameObject.activeSelf);
+
+		// Tapped, the card starts the banner's placement; the placement's yes uses the item and sets the banner down.
+		Tap(card);
+		HUDYesNoPopup yes = Object.FindObjectsOfType<HUDYesNoPopup>().First(popup => popup.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes && popup.IsShowing);
+		Tap(yes.transform.position);
+
+		Assert.True(EngineHost.RunUntil(() => boot.Server.State.RealmInventory(realmId).Count == 0
+			&& PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_banner").Count == 1, 10f));
+		Assert.Equal(0, PlayerDataManager.Instance.GetActiveRealm().InventoryManager.ItemCount);
+		Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(realmId)["buildings"].AsArray().Any(b => (string)b["tId"] == "hum_banner"), 10f));
+	}
+
+	[Fact]
+	public void DailyBonusPromptOpensAtTheStartAndATapOnTheSummonGateClaimsItOnceForTheServersCrystals()
+	{
+		Assert.True(EngineHost.RunUntil(() => Hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible, 5f));
+		Tap(Hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).transform.Find("CloseButton"));
+		Building gate = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().First(b => b.Data.template.HasTag("summon_gate"));
+		int before = player.Currency["CRYSTAL"];
+
+		Tap(gate.transform.position);
+		Assert.True(EngineHost.RunUntil(() => DailyBonusManager.Instance.HasClaimed() && DailyBonusManager.Instance.ClaimInProgress(), 5f));
+
+		Assert.Equal(before + 1, player.Currency["CRYSTAL"]);
+		Assert.Equal(player.Currency["CRYSTAL"], ClientCrystals());
+		Assert.True(gate.GetComponent<SummonGateController>().DailyBonusClickEffect.activeSelf);
+		// The gate's next tap selects it; the server refuses a second claim in the period.
+		Tap(gate.transform.position);
+		Assert.True(gate.IsSelected);
+		using (BonusClaimRequest again = new BonusClaimRequest()) {
+			again.SendToServer();
+			Assert.True(EngineHost.RunUntil(() => again.IsComplete, 5f));
+			Assert.Equal(GameServer.Errors.ALREADY_CLAIMED_BONUS, again.error.errorCode);
+		}
+		Assert.Equal(before + 1, player.Currency["CRYSTAL"]);
+	}
+
+	[Fact]
+	public void AchievementEarnedByTheCountedStatsIsClaimedOnceFromItsCardForItsCrystals()
+	{
+		// The session count the game keeps reaches the server with each launch's stats upload; by the third launch the
+		// count the launch reads from the server earns the achievement.
+		for (int session = 1; session <= 2; session++) {
+			Assert.True(EngineHost.RunUntil(() => (int?)player.Stats["SCT"] == session, 30f));
+			Relaunch();
+		}
+		int before = player.Currency["CRYSTAL"];
+		HUDPrefabItem panel = Show(RealmViewHUDManager.Panels.Achievements);
+		GUIAchievement card = null;
+		// Shown, the panel sends the earned level to the server; its card offers the claim.
+		Assert.True(EngineHost.RunUntil(() => player.Achievements.Count > 0
+			&& (card = panel.GetComponentsInChildren<GUIAchievement>().FirstOrDefault(c => c.template != null && c.template.id == "sessions")) != null, 5f));
+		Assert.True(card.claimButton.isEnabled);
+
+		Tap(card.claimButton);
+		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetAccount().ClaimedAchievement(card.template, 1), 5f));
+
+		Assert.Equal(before + 5, player.Currency["CRYSTAL"]);
+		Assert.Equal(before + 5, ClientCrystals());
+		Assert.True(card.star1.gameObject.activeSelf);
+		// The card moves on to level 2, not yet earned; the server refuses level 1 again.
+		Assert.False(card.claimButton.isEnabled);
+		using (ClaimAchievementAwardRequest again = new ClaimAchievementAwardRequest("sessions", 1, 5)) {
+			again.SendToServer();
+			Assert.True(EngineHost.RunUntil(() => again.IsComplete, 5f));
+			Assert.Null(again.response);
+		}
+		Assert.Equal(before + 5, player.Currency["CRYSTAL"]);
 	}
 
 	[Fact]
