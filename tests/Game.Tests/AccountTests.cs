@@ -136,7 +136,7 @@ public class AccountTests : IDisposable
 		Assert.Equal(Localization.Get("errdialog.fbconnect.fail.title"), errors.actionAckDialog.titleLabel.text);
 		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.facebookConnectedToggle.State);
 		Assert.True(settings.facebookConnectedToggle.GetComponent<Collider>().enabled);
-		errors.actionAckDialog.OnClick();
+		Tap(errors.actionAckDialog, "OnClickButton");
 
 		Tap(settings.googlePlayConnectedToggle);
 		Assert.True(EngineHost.RunUntil(() => !errors.inProgressDialog.gameObject.activeSelf, 5f));
@@ -171,6 +171,28 @@ public class AccountTests : IDisposable
 		GameObject child = new GameObject(name);
 		child.transform.parent = parent.transform;
 		return child.AddComponent<T>();
+	}
+
+	[Fact]
+	public void RealmUnderAttackStopsTheBootAtItsDialogAndComingBackAfterTheBattleRestartsHome()
+	{
+		OtherDevice attacker = new OtherDevice(boot, "attacker");
+		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = "raid", ["attackRealmId"] = (string)attacker.Realm["id"],
+			["defendRealmId"] = PlayerDataManager.Instance.GetActiveRealm().id, ["pName"] = "Raider" });
+
+		SceneManager.Instance.RestartGame();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 5f));
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.underAttackDialog.gameObject.activeSelf, 30f));
+		UnderAttackDialog dialog = ErrorSystemManager.Instance.underAttackDialog;
+		Assert.Equal(Localization.Get("errdialog.underAttack.title"), dialog.titleLabel.text);
+		Assert.False(dialog.button.isEnabled);
+		Assert.False(EngineHost.RunUntil(GameBoot.AtHomeRealm, 2f));
+
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["battleId"] = "raid", ["phase"] = 1 });
+		// The player leaves the game for a while and comes back to it.
+		EngineHost.PauseApplication(true);
+		EngineHost.PauseApplication(false);
+		RestartsHome();
 	}
 
 	// An achievement of three levels on the account stat "TEST", as the templates define them.
@@ -387,7 +409,7 @@ public class AccountTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 5f));
 		Assert.False(NetworkManager.Instance.GameServer.Enabled);
 
-		restart.OnClick();
+		Tap(restart, "OnClickButton");
 		RestartsHome();
 		Assert.Equal(other.PlayerId, PlayerDataManager.Instance.GetAccount().id);
 	}
@@ -400,7 +422,7 @@ public class AccountTests : IDisposable
 		EnterCode(dialog, "ABCD 1234 EF");
 		Assert.True(EngineHost.RunUntil(() => ack.gameObject.activeSelf, 5f));
 		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.fail.title"), ack.titleLabel.text);
-		ack.OnClick();
+		Tap(ack, "OnClickButton");
 
 		// This account's own code.
 		GenerateAcctLinkTokenRequest own = Send(new GenerateAcctLinkTokenRequest());
