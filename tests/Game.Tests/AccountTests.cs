@@ -97,6 +97,26 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
+	public void LanguagePickedInSettingsRestartsTheGameInThatLanguageAndIsKept()
+	{
+		SettingsDialog settings = OpenSettings();
+		Tap(settings.languageSelectButton);
+		Assert.True(settings.languagePickerContainer.activeSelf);
+		Assert.Equal(LanguageManager.LocalLanguageName("de"), settings.languagesGrid.transform.Find("SelectLanguage de").GetComponent<GUILanguageButton>().langLabel.text);
+		Tap(settings.languagesGrid.transform, "SelectLanguage de");
+		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
+		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 2f));
+		Assert.Equal(Localization.Get("errdialog.restartForChanges.title"), restart.titleLabel.text);
+
+		Tap(restart, "OnClickButton");
+		RestartsHome();
+		Assert.Equal("de", LanguageManager.Instance.GetCurrentLanguage());
+		Assert.Equal("An", Localization.Get("settingsDialog.on"));
+		Assert.Equal("de", boot.Server.State.Language(player));
+		Assert.Equal(LanguageManager.LocalLanguageName("de"), OpenSettings().languageSelectButton.langLabel.text);
+	}
+
+	[Fact]
 	public void HelpFromSettingsListsTheHelpEntries()
 	{
 		SettingsDialog settings = OpenSettings();
