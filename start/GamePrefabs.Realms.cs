@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 namespace GameStart
@@ -11,19 +8,12 @@ namespace GameStart
 	/// </summary>
 	public static partial class GamePrefabs
 	{
-		/// <summary>The realm HUD panels of this part, built once per world and listed in each realm scene's HUD.</summary>
-		internal static ManageFactionDialog ManageFaction;
-		internal static RealmBuilderBarHUDPrefabItem RealmBuilderView;
-
 		/// <summary>The tutorial's prefabs: the mask over the path-drawing stage, the battle manager of the surprise attack
 		/// in the realm, and its sound.</summary>
 		internal static GameObject FUXPathDrawMask, FUXBattleManager, FUXBattleSound;
 
 		static partial void RealmsPrefabs()
 		{
-			ManageFaction = ManageFactionPanel();
-			RealmBuilderView = RealmBuilderPanel();
-
 			FUXPathDrawMask = Asset("FUXPathDrawFullScreenMask");
 			FUXFullScreenMask mask = Wire(FUXPathDrawMask.AddComponent<FUXFullScreenMask>(), 1);
 			mask.deselectBuildingsOnShow = false;
@@ -34,10 +24,8 @@ namespace GameStart
 			// The realm builder's card for a building taken out of play, pooled: dragged back onto the map from the bar.
 			GameObject card = Asset("BuildingCardPrototype");
 			card.AddComponent<PooledObjectSource>();
-			card.AddComponent<BoxCollider>();
-			card.AddComponent<ELNERO_UIButton>();
 			card.AddComponent<UIDragScrollView>();
-			Wire(card.AddComponent<GUIBuildingCard>(), 1);
+			Card<GUIBuildingCard>(card);
 		}
 
 		/// <summary>
@@ -45,11 +33,10 @@ namespace GameStart
 		/// anchored) holds the cards of the buildings out of play, its title and prompt, the Save, Load, Set Live and Help
 		/// buttons, and the save, load, help and welcome dialogs.
 		/// </summary>
-		private static RealmBuilderBarHUDPrefabItem RealmBuilderPanel()
+		public static void RealmBuilderPanel(RealmBuilderBarHUDPrefabItem item)
 		{
-			RealmBuilderBarHUDPrefabItem item = (RealmBuilderBarHUDPrefabItem)Panel(typeof(RealmBuilderBarHUDPrefabItem));
 			GameObject root = item.gameObject;
-			UIScrollView scrollView = Child(root, "ScrollView").AddComponent<UIScrollView>();
+			UIScrollView scrollView = ScrollView(root, "ScrollView");
 			GameObject barObject = Child(scrollView.gameObject, "BuildingBar");
 			barObject.AddComponent<UIGrid>();
 			barObject.AddComponent<UIAnchor>();
@@ -75,7 +62,6 @@ namespace GameStart
 			bar.helpDialog = RealmDialog<RealmBuilderHelpDialog>(root, "HelpDialog");
 			bar.welcomeDialog = RealmDialog<RealmBuilderDialog>(root, "WelcomeDialog");
 			Wire(bar, 1);
-			return item;
 		}
 
 		// A realm builder dialog, hidden until shown, with its sprites and text and its OK button.
@@ -109,32 +95,24 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// Panels.ManageFaction: the selected realm's info and faction backgrounds, three slot buttons (a tap selects the
-		/// slot), and the Play, New Realm and battlegrounds Join/Switch buttons of the info boxes.
+		/// Panels.ManageFaction: the selected realm's info and faction backgrounds (wired groups), three slot buttons (a tap
+		/// selects the slot), and the Play, New Realm and battlegrounds Join/Switch buttons of the info boxes.
 		/// </summary>
-		private static ManageFactionDialog ManageFactionPanel()
+		public static void ManageFactionPanel(ManageFactionDialog dialog)
 		{
-			ManageFactionDialog dialog = (ManageFactionDialog)Panel(typeof(ManageFactionDialog));
-			GameObject root = dialog.gameObject;
-			dialog.deactivateOnHide = true;
-			dialog.info = Group<ManageFactionDialog.Info>(Child(root, "Info"));
-			dialog.backgrounds = Group<ManageFactionDialog.Backgrounds>(Child(root, "Backgrounds"));
 			dialog.info.goldBar.resource = GameData.ResourceCurrency.GOLD;
 			dialog.info.ironiteBar.resource = GameData.ResourceCurrency.IRONITE;
 			dialog.info.crystalBar.resource = GameData.ResourceCurrency.CRYSTAL;
-			dialog.slotButtons = new List<ManageFactionSlotButton>();
-			for (int slot = 1; slot <= 3; slot++) {
-				GameObject slotObject = Button(root, "Slot" + slot, dialog, "SelectRealm").gameObject;
-				ManageFactionSlotButton button = Wire(slotObject.AddComponent<ManageFactionSlotButton>(), 1);
-				button.slotNumber = slot;
-				dialog.slotButtons.Add(button);
+			Widgets(dialog, "slotButtons", 3);
+			for (int i = 0; i < dialog.slotButtons.Count; i++) {
+				dialog.slotButtons[i].slotNumber = i + 1;
+				dialog.slotButtons[i].GetComponent<UIButton>().onClick.Add(new EventDelegate(dialog, "SelectRealm"));
 			}
 			Button(dialog.info.playRealmInfoBox, "PlayButton", dialog, "Play");
 			Button(dialog.info.newRealmInfoBox, "NewRealmButton", dialog, "NewRealm");
 			Button(dialog.info.joinBGRealm, "JoinButton", dialog, "SwitchRealm");
 			Button(dialog.info.switchBGRealm, "SwitchButton", dialog, "SwitchRealm");
-			Button(root, "CloseButton", dialog, "Hide");
-			return dialog;
+			Button(dialog.gameObject, "CloseButton", dialog, "Hide");
 		}
 
 		/// <summary>
@@ -153,37 +131,14 @@ namespace GameStart
 			Button(dialog.buttonGroup1, "Button1", dialog, "Button1Clicked");
 			dialog.buttonGroup2Button1Label.transform.parent = Button(dialog.buttonGroup2, "Button1", dialog, "Button1Clicked").transform;
 			dialog.buttonGroup2Button2Label.transform.parent = Button(dialog.buttonGroup2, "Button2", dialog, "Button2Clicked").transform;
-			dialog.cancelButton.gameObject.AddComponent<BoxCollider>();
 			dialog.cancelButton.onClick.Add(new EventDelegate(dialog, "CancelClicked"));
 			return dialog;
 		}
 
-		/// <summary>A button under the parent: its collider, and its onClick calling the target's public method.</summary>
+		/// <summary>A button under the parent: tappable, its onClick calling the target's public method.</summary>
 		public static ELNERO_UIButton Button(GameObject parent, string name, MonoBehaviour target, string method)
 		{
-			GameObject buttonObject = Child(parent, name);
-			buttonObject.AddComponent<BoxCollider>();
-			ELNERO_UIButton button = buttonObject.AddComponent<ELNERO_UIButton>();
-			button.onClick.Add(new EventDelegate(target, method));
-			return button;
-		}
-
-		/// <summary>
-		/// A nested [Serializable] group of a component's inspector references: each widget field gets an object of its own
-		/// under the parent, its component wired one level down.
-		/// </summary>
-		private static T Group<T>(GameObject parent) where T : new()
-		{
-			T group = new T();
-			foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance)) {
-				Type type = field.FieldType;
-				if (type == typeof(GameObject)) {
-					field.SetValue(group, Child(parent, field.Name));
-				} else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) {
-					field.SetValue(group, Wire(Child(parent, field.Name).AddComponent(type), 1));
-				}
-			}
-			return group;
+			return (ELNERO_UIButton)Tappable(Child(parent, name), target, method);
 		}
 	}
 }

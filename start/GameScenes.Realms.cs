@@ -68,15 +68,8 @@ namespace GameStart
 
 		static partial void RealmsRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
-			PanelPrefab(hud, RealmViewHUDManager.Panels.ManageFaction, GamePrefabs.ManageFaction);
-			PanelPrefab(hud, RealmViewHUDManager.Panels.RealmBuilderView, GamePrefabs.RealmBuilderView);
-		}
-
-		// A panel whose prefab is built once per world.
-		private static void PanelPrefab(RealmViewHUDManager hud, RealmViewHUDManager.Panels id, HUDPrefabItem prefab)
-		{
-			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
-			hud.childPrefabs.Add(prefab);
+			Panel<ManageFactionDialog>(hud, RealmViewHUDManager.Panels.ManageFaction, GamePrefabs.ManageFactionPanel);
+			Panel<RealmBuilderBarHUDPrefabItem>(hud, RealmViewHUDManager.Panels.RealmBuilderView, GamePrefabs.RealmBuilderPanel);
 		}
 
 		/// <summary>

@@ -98,26 +98,26 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
-	public void RealmBuilderTakesBuildingsOutSavesLoadsEachLayoutAndExitsToTheLiveLayout()
+	public void RealmBuilderTakesBuildingsOutSavesDragsOneBackLoadsEachLayoutAndExitsToTheLiveLayout()
 	{
 		StartGame();
 		Assert.True(boot.RunToHomeRealm(90f));
 		Dictionary<string, Vector2> live = OnMap();
-		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
-		// HUDRealmBuilding.ShowRealmBuilderView, as the button bar's realm builder button calls it.
-		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.RealmBuilderView, RealmViewHUDManager.PanelActions.Show), 5f));
+		// The button bar's realm builder button, tapped until the HUD takes the panel.
+		GameObject builderButton = GUIManager.Instance.GetComponentsInChildren<Transform>(true).Single(t => t.name == "RealmBuilderButton").gameObject;
+		Assert.True(EngineHost.RunUntil(() => {
+			UICamera.Click(builderButton);
+			return GameManager.Instance.IsInRealmBuilderMode;
+		}, 5f));
 		GUIRealmBuilderBar bar = GUIRealmBuilderBar.Instance;
-		bar.Init();
-		EngineHost.Step();
-		Assert.True(GameManager.Instance.IsInRealmBuilderMode);
 		Tap(bar.welcomeDialog.transform.Find("OkButton"));
 
-		// The selected buildings' remove button: the tower and the storage go to the bar as cards.
-		Building tower = Building("hum_tower"), storage = Building("hum_storage");
-		bar.RemoveBuildingFromMap(tower);
-		bar.RemoveBuildingFromMap(storage);
-		Assert.True(bar.RealmBuilderIsTileRemoved(tower));
-		Assert.Equal(2, bar.GetComponentsInChildren<GUIBuildingCard>().Length);
+		// A selected building's remove button takes it out of play, to the bar as a card: the tower, then the storage.
+		Building tower = Building("hum_tower"), storage = Building("hum_storage"), mine = Building("hum_gold_mine");
+		Remove(tower);
+		Remove(storage);
+		Assert.True(bar.RealmBuilderIsTileRemoved(tower) && bar.RealmBuilderIsTileRemoved(storage));
+		GUIBuildingCard towerCard = bar.GetComponentsInChildren<GUIBuildingCard>().Single(c => c.DummyBuilding.Data.templateId == "hum_tower");
 
 		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
 		Save(1, null);
@@ -129,15 +129,25 @@ public class RealmManagementTests : IDisposable
 		Answer(PopUpDialogBox.Button.Button1);
 		Assert.False(bar.saveDialog.gameObject.activeSelf);
 
-		// With the gold mine out of play too, this layout goes to slot 2.
-		Building mine = Building("hum_gold_mine");
-		bar.RemoveBuildingFromMap(mine);
-		Save(2, "Bare");
+		// The tower's card dragged up from the bar onto its old place, where the finger lets go (UICamera's drag messages,
+		// then the input state's release of that finger): the tower is back. With the mine out, this layout goes to slot 2.
+		Vector3 screen = Camera.main.WorldToScreenPoint(TileMap.Instance.GetWorldPosFromTileLoc(live[tower.Data.id]));
+		UICamera.currentTouchID = 0;
+		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = screen, delta = new Vector2(0f, 100f), totalDelta = new Vector2(0f, 100f) };
+		towerCard.SendMessage("OnDragStart");
+		towerCard.SendMessage("OnDrag", new Vector2(0f, 100f));
+		UICamera.currentTouch = null;
+		BaseBuildingInputStateController input = (BaseBuildingInputStateController)InputManager.Instance.CurrentStateController;
+		input.ClickUp(input.Clicks[0]);
+		EngineHost.Step();
+		Assert.False(bar.RealmBuilderIsTileRemoved(tower));
+		Remove(mine);
+		Save(2, "Tower");
 
 		Load(1);
 		Assert.Equal(new[] { true, true, false }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
 		Load(2);
-		Assert.Equal(new[] { true, true, true }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
+		Assert.Equal(new[] { false, true, true }, new[] { tower, storage, mine }.Select(bar.RealmBuilderIsTileRemoved));
 
 		Tap(bar.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().exitGo.transform.Find("ExitButton"));
 		Assert.True(EngineHost.RunUntil(() => !GameManager.Instance.IsInRealmBuilderMode, 5f));
@@ -198,13 +208,18 @@ public class RealmManagementTests : IDisposable
 		boot.Start();
 	}
 
-	// The Manage Factions panel as the button bar's trigger opens it, once the HUD takes a new panel.
+	// The button bar's Manage Factions button, tapped until the HUD shows the panel.
 	private static ManageFactionDialog OpenManageFactions()
 	{
-		RealmViewHUDManager hud = GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
-		Assert.True(EngineHost.RunUntil(() => hud.Transition(RealmViewHUDManager.Panels.ManageFaction, RealmViewHUDManager.PanelActions.Show), 5f));
+		RealmViewHUDTrigger button = GUIManager.Instance.GetComponentsInChildren<RealmViewHUDTrigger>(true).Single(t => t.targetPanel == RealmViewHUDManager.Panels.ManageFaction);
+		ManageFactionDialog dialog = null;
+		Assert.True(EngineHost.RunUntil(() => {
+			UICamera.Click(button.gameObject);
+			dialog = GUIManager.Instance.GetComponentInChildren<ManageFactionDialog>();
+			return dialog != null;
+		}, 5f));
 		EngineHost.Step();
-		return (ManageFactionDialog)hud.GetPanel(RealmViewHUDManager.Panels.ManageFaction);
+		return dialog;
 	}
 
 	// A faction button of the faction screen, then Yes in the popup that asks to confirm it.
@@ -225,6 +240,15 @@ public class RealmManagementTests : IDisposable
 	private static Dictionary<string, Vector2> OnMap()
 	{
 		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().ToDictionary(b => b.Data.id, b => b.TileMapBaseLoc);
+	}
+
+	// A tap on the building, then on the remove button of its dashboard.
+	private static void Remove(Building building)
+	{
+		Vector3 screen = Camera.main.WorldToScreenPoint(building.transform.position);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		Assert.True(EngineHost.RunUntil(() => building.IsSelected, 2f));
+		Tap(GUIManager.Instance.GetComponentsInChildren<GUIDashboardButtonRealmBuilderModeOnly>().First(b => b.button.onClick[0].methodName == "RemoveSelectedBuildingsFromMap"));
 	}
 
 	private static Building Building(string templateId)
