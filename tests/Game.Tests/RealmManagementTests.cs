@@ -7,11 +7,10 @@ using GameStart;
 using GarleVel.Realm;
 using UnityEngine;
 using Xunit;
-using static TestGame;
 
-// A player's several realms (Manage Factions: a new realm in a free slot, switching the active realm) and the first-user
-// experience of a player whose account has no realm yet, through the game's own dialogs and requests after a boot
-// against the game-server stand-in.
+// A player's several realms (Manage Factions: a new realm of each faction in a free slot, switching the active realm), the
+// realm builder's layouts, and a new device's first launch into the tutorial, through the start's scenes, panels and
+// dialogs and the game-server stand-in.
 public class RealmManagementTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -201,6 +200,13 @@ public class RealmManagementTests : IDisposable
 		Assert.Equal(1, PlayerPrefs.GetInt("fux_iscomplete"));
 		EngineHost.RunUntil(() => false, 2f);
 		Assert.Equal("Aldric", ServerAccount().name);
+
+		// A later launch (the game restarted) goes straight to the new home realm.
+		SceneManager.Instance.RestartGame();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 10f));
+		Assert.True(boot.RunToHomeRealm(90f));
+		Assert.Equal(home.id, PlayerDataManager.Instance.GetActiveRealm().id);
+		Assert.False(FUXManager.Exists());
 	}
 
 	private void StartGame()
