@@ -208,6 +208,13 @@ public class AccountTests : IDisposable
 		RestartsHome();
 	}
 
+	private static T Send<T>(T request) where T : ServerRequest
+	{
+		request.SendToServer();
+		Assert.True(EngineHost.RunUntil(() => request.IsComplete, 10f));
+		return request;
+	}
+
 	private static List<Prime31.EtceteraAndroid.ScheduledNotification> Scheduled()
 	{
 		return Prime31.EtceteraAndroid.notifications;
