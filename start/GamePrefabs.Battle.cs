@@ -29,9 +29,22 @@ namespace GameStart
 			}
 			QuestNode<QuestMapInfoUINode>("QuestMapInfoPrototype");
 
+			// The battlegrounds' cards: a realm's standing on the leaderboard, and a battle fought with its reward to claim.
+			Battlegrounds_GUILeaderboardCard standing = Card<Battlegrounds_GUILeaderboardCard>(Asset("Battlegrounds_GUILeaderboardCard"));
+			standing.gameObject.AddComponent<PooledObjectSource>();
+			// The rank's progress bar is a sprite the card moves with the guild's name.
+			standing.rankProgressBar.gameObject.AddComponent<UISprite>();
+			GUIBGBattleCard battleCard = Card<GUIBGBattleCard>(Asset(GUIBGBattleCard.PREFAB_NAME));
+			battleCard.gameObject.AddComponent<PooledObjectSource>();
+			battleCard.frontSideItems = new List<GameObject>();
+			battleCard.backSideItems = new List<GameObject>();
+			battleCard.bothSideItems = new List<GameObject>();
+			Tappable(battleCard.claimButton.gameObject, battleCard, "ClaimReward");
+
 			foreach (string card in new[] { "UnitCardPrototype_battle", GUIUnitCard.UNIT_CARD_PREFAB }) {
-				// Cards are pooled: the battle bar marks a hidden card as back in its pool.
+				// Cards are pooled (the battle bar marks a hidden card as back in its pool) and tapped through a collider.
 				Asset(card).AddComponent<PooledObjectSource>();
+				Asset(card).AddComponent<BoxCollider>().size = new Vector3(60f, 60f, 1f);
 				foreach (UISprite sprite in Asset(card).GetComponentsInChildren<UISprite>(true)) {
 					sprite.atlas = sprite.atlas ?? icons;
 				}

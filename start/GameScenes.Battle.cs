@@ -20,21 +20,96 @@ namespace GameStart
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 			Panel<QuestSelectionHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvP, pvp => {
 				FactionToggles(pvp.humanButtonParent, pvp.humanCheckBox, pvp.dwarfButtonParent, pvp.dwarfCheckbox, pvp.teguButtonParent, pvp.teguCheckBox);
-				GamePrefabs.Tappable(pvp.findMatchBtn.gameObject, pvp, "StartFindAMatch");
+				FindMatchButton(pvp.findMatchBtn, pvp);
 			});
 			Panel<PvPHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvPMatching, matching => {
 				FactionToggles(matching.humanButtonParent, matching.humanCheckBox, matching.dwarfButtonParent, matching.dwarfCheckbox,
 					matching.teguButtonParent, matching.teguCheckBox);
-				GamePrefabs.Tappable(matching.findMatchBtn.gameObject, matching, "StartFindAMatch");
+				FindMatchButton(matching.findMatchBtn, matching);
 			});
 			// The quest map's panels: a place's description and stats, and a quest's offer with its loot and stars.
 			Panel<QuestInfoHUDPrefabItem>(hud, RealmViewHUDManager.Panels.MapInfoPanel, info => GamePrefabs.Widgets(info.statsBox, "infoStats", 3));
 			Panel<QuestBattleHUDPrefabItem>(hud, RealmViewHUDManager.Panels.QuestInfoPanel, quest => GamePrefabs.Widgets(quest, "stars", 3));
+			BattlegroundsPanels(hud);
 			WorldMapButtons(hud);
 			QuestMapParts(gameManager.GetComponentInChildren<QuestMap>(true));
 			AxialHexGrid grid = gameManager.GetComponentInChildren<AxialHexGrid>(true);
 			grid.highlightHexGridSprite = GamePrefabs.Sprite(grid.gameObject, "Highlight");
 			GamePrefabs.Wire(grid, 2);
+			// The battlegrounds' hexes over the map's pieces: a row and a column of hexes a piece.
+			grid.meshGrid.columns = QuestMap.mapWidth;
+			grid.meshGrid.rows = QuestMap.mapHeight;
+		}
+
+		/// <summary>
+		/// The battlegrounds' panels on the world map: the welcome, the dashboard with its buttons to the other panels, the
+		/// join dialog (the pick-realm dialog joining for the first time), the difficulty, the leaderboard, a tile's
+		/// details, the switch of realm, the overview with its messages, the tutorial and the tile types.
+		/// </summary>
+		private static void BattlegroundsPanels(RealmViewHUDManager hud)
+		{
+			Panel<BattlegroundsWelcomeDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsWelcome, welcome => {
+				Button(welcome, "BattleNow", "BattleNowClicked", 0f, -150f);
+				Button(welcome, "Cancel", "CancelClicked", 150f, -150f);
+			});
+			Panel<BattlegroundsDashboard>(hud, RealmViewHUDManager.Panels.BattlegroundsDashboard, dashboard => {
+				RealmViewHUDManager.Panels[] panels = { RealmViewHUDManager.Panels.BattlegroundsOverview, RealmViewHUDManager.Panels.BattlegroundsLeaderboard,
+					RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty, RealmViewHUDManager.Panels.BattlegroundsTutorial, RealmViewHUDManager.Panels.BattlegroundsTileTypes };
+				// The map filter's sidebar is its own sprite.
+				dashboard.bgMapFilterController.gameObject.AddComponent<UISprite>();
+				dashboard.buttonGrid.transform.localPosition = new Vector3(Screen.width / 2f - 50f, 0f, 0f);
+				for (int i = 0; i < panels.Length; i++) {
+					GameObject button = Child(dashboard.buttonGrid, panels[i] + "Button");
+					button.transform.localPosition = new Vector3(0f, 200f - 90f * i, 0f);
+					GamePrefabs.Trigger(button, panels[i]);
+				}
+			});
+			Panel<BattlegroundsPickRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsJoin, join => {
+				join.isJoinDialog = true;
+				GamePrefabs.Tappable(join.playAsButton.gameObject, join, "PlayAsClicked");
+				Button(join, "Cancel", "CancelClicked", 150f, -150f);
+			}, "BattlegroundsJoinDialog");
+			Panel<BattlegroundsSelectDifficultyDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty, difficulty => {
+				UIButton[] buttons = { difficulty.easyBtn, difficulty.medBtn, difficulty.hardBtn };
+				string[] handlers = { "EasyClicked", "MediumClicked", "HardClicked" };
+				for (int i = 0; i < buttons.Length; i++) {
+					buttons[i].transform.localPosition = new Vector3(-150f + 150f * i, 0f, 0f);
+					GamePrefabs.Tappable(buttons[i].gameObject, difficulty, handlers[i]);
+				}
+				Button(difficulty, "Cancel", "CancelClicked", 150f, -150f);
+			});
+			Panel<Battlegrounds_LeaderboardDialogue>(hud, RealmViewHUDManager.Panels.BattlegroundsLeaderboard, leaderboard => {
+				// The cards' grid in its clipped, scrolling panel.
+				leaderboard.ScrollingPanel.gameObject.AddComponent<UIPanel>();
+				leaderboard.CardGrid.transform.parent = leaderboard.ScrollingPanel.transform;
+				UIButton[] buttons = { leaderboard.AllTab, leaderboard.HumanTab, leaderboard.DwarfTab, leaderboard.TeguTab,
+					leaderboard.FirstPageButton, leaderboard.PrevPageButton, leaderboard.NextPageButton, leaderboard.LastPageButton };
+				string[] handlers = { "ShowAll", "ShowHumans", "ShowDwarves", "ShowTegu", "FirstPage", "PrevPage", "NextPage", "LastPage" };
+				for (int i = 0; i < buttons.Length; i++) {
+					buttons[i].transform.localPosition = new Vector3(-300f + 90f * i, 250f, 0f);
+					GamePrefabs.Tappable(buttons[i].gameObject, leaderboard, handlers[i]);
+				}
+			});
+			Panel<BattlegroundsTileDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTileDialog, tile => Button(tile, "Cancel", "CancelClicked", 150f, -150f));
+			Panel<BattlegroundsSwitchRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsSwitchRealm, swap => {
+				Button(swap, "ManageRealms", "ManageRealmsClicked", 0f, -150f);
+				Button(swap, "Cancel", "CancelClicked", 150f, -150f);
+			});
+			Panel<BattlegroundsOverviewDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsOverview, overview => { });
+			Panel<BattlegroundsTutorialDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTutorial, tutorial => {
+				GamePrefabs.Tappable(tutorial.mapTabButton.gameObject, tutorial, "MapClicked");
+				GamePrefabs.Tappable(tutorial.scoringTabButton.gameObject, tutorial, "ScoringClicked");
+				GamePrefabs.Tappable(tutorial.votingTabButton.gameObject, tutorial, "VotingClicked");
+			});
+			Panel<BattlegroundsTileTypesDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTileTypes, types => { });
+		}
+
+		// A button of a panel, at its place on the panel, calling the panel's handler.
+		private static void Button(HUDPrefabItem panel, string name, string method, float x, float y)
+		{
+			GameObject button = Child(panel.gameObject, name);
+			button.transform.localPosition = new Vector3(x, y, 0f);
+			GamePrefabs.Tappable(button, panel, method);
 		}
 
 		/// <summary>
@@ -96,11 +171,21 @@ namespace GameStart
 			return quad;
 		}
 
-		/// <summary>A faction filter: pairs of a faction's toggle and the checkbox its state ticks.</summary>
+		// The find match button, under the factions' cards.
+		private static void FindMatchButton(UIButton button, MonoBehaviour panel)
+		{
+			button.transform.localPosition = new Vector3(0f, -150f, 0f);
+			GamePrefabs.Tappable(button.gameObject, panel, "StartFindAMatch");
+		}
+
+		/// <summary>
+		/// A faction filter: pairs of a faction's toggle (where its card goes, in a row) and the checkbox its state ticks.
+		/// </summary>
 		private static void FactionToggles(params Component[] toggleAndCheckBox)
 		{
 			for (int i = 0; i < toggleAndCheckBox.Length; i += 2) {
 				GUIButtonToggle toggle = (GUIButtonToggle)toggleAndCheckBox[i];
+				toggle.transform.localPosition = new Vector3(-150f + 75f * i, 0f, 0f);
 				toggle.toggleStateObject = toggleAndCheckBox[i + 1].gameObject;
 				toggle.setActive = new[] { toggle.toggleStateObject };
 			}
@@ -216,6 +301,9 @@ namespace GameStart
 				summary.starTweeners[i] = Child(summary.gameObject, "Star" + (i + 1)).AddComponent<TweenScale>();
 				summary.starTweeners[i].onFinished.Add(new EventDelegate(summary, "StartStarAnimation"));
 			}
+			// The battlegrounds screen: the two factions' shields grow in.
+			summary.attackerSprite.gameObject.AddComponent<TweenScale>();
+			summary.defenderSprite.gameObject.AddComponent<TweenScale>();
 			GamePrefabs.Tappable(summary.continueButton.gameObject, summary, "OnContinueClick");
 			GamePrefabs.Tappable(summary.tauntButton.gameObject, summary, "TauntClicked");
 			GamePrefabs.Tappable(summary.healAllButton.gameObject, summary, "OnHealAllButtonClick");

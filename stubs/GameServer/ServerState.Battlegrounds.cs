@@ -1,5 +1,6 @@
 // Game-server stand-in: the battlegrounds world (hex map, factions, combat and voting instances, each player's
-// battlegrounds realm, faction, votes and difficulty) and the endpoints that join, switch, vote and start a combat.
+// battlegrounds realm, faction, votes, difficulty and battles) and the endpoints that join, switch, vote, start a combat,
+// report its result (/battlegrounds/battle/end, or /pvp/end of a battlegrounds battle) and claim a resolved combat's reward.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -43,6 +44,7 @@ namespace GameServerStandIn
 			public string Difficulty = "EASY";
 			public int Switches;
 			public readonly JsonArray Votes = new JsonArray();
+			public readonly JsonArray Battles = new JsonArray();
 		}
 
 		private readonly Dictionary<string, BgPlayer> bgPlayers = new Dictionary<string, BgPlayer>();
@@ -71,6 +73,7 @@ namespace GameServerStandIn
 		public void AddBattlegroundsWorld(PlayerRecord player, string type, JsonObject answer)
 		{
 			OpenBattlegrounds(NowMs());
+			ResolveBattlegrounds(NowMs());
 			JsonObject world = (JsonObject)answer["battlegrounds"];
 			world["combatInstances"] = bgCombat.DeepClone();
 			world["votingInstances"] = bgVoting.DeepClone();
@@ -80,7 +83,9 @@ namespace GameServerStandIn
 				answer["rules"] = BattlegroundsRules();
 				BgPlayer bg;
 				bgPlayers.TryGetValue(player.Id, out bg);
-				answer["playerData"] = new JsonObject { ["battles"] = new JsonArray(), ["votes"] = bg == null ? new JsonArray() : bg.Votes.DeepClone() };
+				answer["playerData"] = new JsonObject {
+					["battles"] = bg == null ? new JsonArray() : bg.Battles.DeepClone(), ["votes"] = bg == null ? new JsonArray() : bg.Votes.DeepClone()
+				};
 			}
 		}
 
@@ -272,6 +277,136 @@ namespace GameServerStandIn
 			return new JsonObject { ["realm"] = opponent, ["f"] = allFought, ["balance"] = crystals };
 		}
 
+		// The ranks (rules' rankDefinitions): the points a player needs for each, and what 1, 2 and 3 stars earn at it.
+		private static readonly int[] BgRankPoints = { 0, 100, 300 };
+		private static readonly int[][] BgRankPointsForStars = { new[] { 10, 20, 30 }, new[] { 15, 30, 45 }, new[] { 20, 40, 60 } };
+		// A vote for every so many points a player earns in a combat; a resolved combat pays each point in resources.
+		private const int BG_VOTE_POINT_COST = 10;
+		private const int BG_GOLD_PER_POINT = 10;
+		private const int BG_IRONITE_PER_POINT = 5;
+		private const int BG_POINTS_PER_CRYSTAL = 10;
+
+		/// <summary>
+		/// POST /battlegrounds/battle/end {instance, stars, ...}: the result of the player's battle in a combat.
+		/// </summary>
+		[Endpoint("POST", "/battlegrounds/battle/end")]
+		private JsonObject EndBattlegroundsBattle(EndpointCall call)
+		{
+			return BattlegroundsBattleEnded(call, (string)call.Body["instance"], Number(call.Body["stars"], 0));
+		}
+
+		/// <summary>
+		/// A battlegrounds battle's stars count for the player's faction in the combat: points by the player's difficulty,
+		/// a win or a loss, and votes (one a star); the player's own battle in that combat keeps the sums. The answer has
+		/// the combat as it stands (its keys, and under "instance") and the player's points, votes and balance.
+		/// </summary>
+		private JsonObject BattlegroundsBattleEnded(EndpointCall call, string instanceId, int stars)
+		{
+			BgPlayer bg = BattlegroundsPlayer(call);
+			JsonObject combat = FindSlot(bgCombat, instanceId);
+			if (bg == null || combat == null || (string)combat["status"] != "IN_PROGRESS") {
+				return Fail(call, 400, BG_INVALID_BATTLE, "No combat of the player's in progress: " + instanceId);
+			}
+			int rank = BattlegroundsRank(bg);
+			int points = stars > 0 ? BgRankPointsForStars[rank - 1][Math.Min(stars, 3) - 1] : 0;
+			foreach (JsonNode standing in combat["factionData"].AsArray()) {
+				if ((string)standing["faction"] == bg.Faction) {
+					standing["points"] = standing["points"].GetValue<int>() + points;
+					string tally = stars > 0 ? "wins" : "losses";
+					standing[tally] = standing[tally].GetValue<int>() + 1;
+				}
+			}
+			JsonObject battle = FindSlot(bg.Battles, instanceId);
+			if (battle == null) {
+				battle = new JsonObject { ["id"] = instanceId, ["t"] = (string)combat["tile"], ["sts"] = "IN_PROGRESS", ["p"] = 0, ["w"] = 0, ["l"] = 0, ["ts"] = call.Now };
+				bg.Battles.Add(battle);
+			}
+			battle["p"] = battle["p"].GetValue<int>() + points;
+			string own = stars > 0 ? "w" : "l";
+			battle[own] = battle[own].GetValue<int>() + 1;
+			int votes = battle["p"].GetValue<int>() / BG_VOTE_POINT_COST - (battle["vTot"]?.GetValue<int>() ?? 0);
+			battle["vTot"] = battle["p"].GetValue<int>() / BG_VOTE_POINT_COST;
+			RecordBattlegroundsResult(bg.RealmId, points, stars, 0);
+			JsonObject answer = (JsonObject)combat.DeepClone();
+			answer["instance"] = combat.DeepClone();
+			answer["pointsEarned"] = points;
+			answer["playerPoints"] = BattlegroundsPoints(bg);
+			answer["playerRank"] = BattlegroundsRank(bg);
+			answer["votesEarned"] = votes;
+			answer["voteBalance"] = AwardBattlegroundsVotes(call.Player.Id, votes);
+			return answer;
+		}
+
+		private static int BattlegroundsPoints(BgPlayer bg)
+		{
+			int points = 0;
+			foreach (JsonNode fought in bg.Battles) {
+				points += fought["p"].GetValue<int>();
+			}
+			return points;
+		}
+
+		/// <summary>The highest rank (from 1) whose points the player has.</summary>
+		private static int BattlegroundsRank(BgPlayer bg)
+		{
+			int points = BattlegroundsPoints(bg);
+			int rank = 1;
+			while (rank < BgRankPoints.Length && points >= BgRankPoints[rank]) {
+				rank++;
+			}
+			return rank;
+		}
+
+		/// <summary>
+		/// Combats whose time is up are decided: the attacker (the first faction) wins when its share of the points
+		/// reaches its win percentage. Each player's battle in it is complete, with resources for its points to claim.
+		/// </summary>
+		private void ResolveBattlegrounds(long now)
+		{
+			foreach (JsonNode slot in bgCombat) {
+				if ((string)slot["status"] != "IN_PROGRESS" || slot["resolveTS"].GetValue<long>() > now) {
+					continue;
+				}
+				JsonArray standings = slot["factionData"].AsArray();
+				int attacker = standings[0]["points"].GetValue<int>();
+				int total = attacker + standings[1]["points"].GetValue<int>();
+				int needed = slot["winConditions"][(string)standings[0]["faction"]]["pctToWin"].GetValue<int>();
+				slot["status"] = "COMPLETE";
+				slot["faction"] = (string)standings[total > 0 && attacker * 100 >= needed * total ? 0 : 1]["faction"];
+				foreach (BgPlayer bg in bgPlayers.Values) {
+					JsonObject battle = FindSlot(bg.Battles, (string)slot["id"]);
+					if (battle != null && (string)battle["sts"] == "IN_PROGRESS") {
+						int points = battle["p"].GetValue<int>();
+						battle["sts"] = "COMPLETE";
+						battle["rG"] = points * BG_GOLD_PER_POINT;
+						battle["rI"] = points * BG_IRONITE_PER_POINT;
+						battle["rC"] = points / BG_POINTS_PER_CRYSTAL;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// POST /battlegrounds/battle/claim {instanceId}: the crystals of the player's battle in a decided combat, once
+		/// (the client adds the gold and ironite the battle shows).
+		/// </summary>
+		[Endpoint("POST", "/battlegrounds/battle/claim")]
+		private JsonObject ClaimBattlegroundsReward(EndpointCall call)
+		{
+			ResolveBattlegrounds(call.Now);
+			BgPlayer bg = BattlegroundsPlayer(call);
+			JsonObject battle = bg == null ? null : FindSlot(bg.Battles, (string)call.Body["instanceId"]);
+			if (battle == null || (string)battle["sts"] != "COMPLETE") {
+				return Fail(call, 400, BG_INVALID_BATTLE, "No decided battle to claim: " + call.Body["instanceId"]);
+			}
+			int crystals;
+			call.Player.Currency.TryGetValue("CRYSTAL", out crystals);
+			int amount = battle["rC"].GetValue<int>();
+			call.Player.Currency["CRYSTAL"] = crystals + amount;
+			battle["sts"] = "CLAIMED";
+			return new JsonObject { ["currency"] = "CRYSTAL", ["amount"] = amount, ["balance"] = crystals + amount };
+		}
+
 		/// <summary>A realm no player owns, laid out from a starter realm, for the faction to defend with.</summary>
 		private JsonObject NonPlayerRealm(string faction, string instanceId)
 		{
@@ -317,6 +452,13 @@ namespace GameServerStandIn
 
 		private JsonObject BattlegroundsRules()
 		{
+			JsonArray ranks = new JsonArray();
+			for (int i = 0; i < BgRankPoints.Length; i++) {
+				ranks.Add(new JsonObject {
+					["rank"] = i + 1, ["points"] = BgRankPoints[i],
+					["pointsForStars"] = new JsonArray(BgRankPointsForStars[i][0], BgRankPointsForStars[i][1], BgRankPointsForStars[i][2])
+				});
+			}
 			StringBuilder regions = new StringBuilder(bgWidth.ToString("00") + bgHeight.ToString("00"));
 			foreach (string row in BgRegionRows) {
 				regions.Append(row);
@@ -327,8 +469,10 @@ namespace GameServerStandIn
 				["generalRules"] = new JsonObject {
 					["adjacentTileSupportMod"] = BG_ADJACENT_SUPPORT_MOD,
 					["factionSwitchCrystalCost"] = BG_SWITCH_CRYSTAL_COST,
-					["battleBoostCrystalCost"] = BG_BOOST_CRYSTAL_COST
-				}
+					["battleBoostCrystalCost"] = BG_BOOST_CRYSTAL_COST,
+					["baseVotePointCost"] = BG_VOTE_POINT_COST
+				},
+				["rankDefinitions"] = ranks
 			};
 		}
 

@@ -165,7 +165,7 @@ namespace GameServerStandIn
 		{
 			JsonObject realm;
 			if (realmId != null && realms.TryGetValue(realmId, out realm)) {
-				realm["lockExpiry"] = 0;
+				realm["lockExpiry"] = 0L;
 			}
 			pvpLockHolders.Remove(realmId ?? string.Empty);
 		}

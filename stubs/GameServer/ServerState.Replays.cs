@@ -25,6 +25,7 @@ namespace GameServerStandIn
 			public JsonObject Results;
 			public string Replay;
 			public bool Compressed;
+			public string BgInstanceId;
 		}
 
 		private readonly Dictionary<string, BattleRecord> battles = new Dictionary<string, BattleRecord>();
@@ -47,7 +48,8 @@ namespace GameServerStandIn
 				Id = id,
 				AttackRealmId = attackRealmId,
 				DefendRealmId = defendRealmId,
-				AttackerName = Text(call.Body["pName"])
+				AttackerName = Text(call.Body["pName"]),
+				BgInstanceId = Text(call.Body["bgInstanceId"])
 			};
 			LockRealm(defendRealmId, attackRealmId, call.Now);
 			return new JsonObject();
@@ -82,7 +84,16 @@ namespace GameServerStandIn
 			SettleDefender(battle.DefendRealmId, defender);
 			FileBattleReport(battle, "ATT", battle.AttackRealmId, defender, call.Now);
 			FileBattleReport(battle, "DEF", battle.DefendRealmId, attacker, call.Now);
-			return new JsonObject();
+			JsonObject answer = new JsonObject();
+			if (battle.BgInstanceId != null) {
+				// A combat decided meanwhile takes no more results; the report stands.
+				JsonObject result = BattlegroundsBattleEnded(call, battle.BgInstanceId, Number(battle.Results["stars"], 0));
+				if (call.Failure == null) {
+					answer["battlegroundsResult"] = result;
+				}
+				call.Failure = null;
+			}
+			return answer;
 		}
 
 		/// <summary>A battle report (BattleInboxMessage's keys) in the inbox of the owner of ownRealmId, if a player owns it.</summary>

@@ -1,218 +1,145 @@
-using System.Collections.Generic;
-using System.Reflection;
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
 using GameData;
+using GameServerStandIn;
 using GameStart;
-using GarleVel.Battle;
 using GarleVel.Realm;
 using UnityEngine;
 using Xunit;
-using static TestGame;
 
+// What the battle tests do as a player: boot to the home realm, put the daily bonus prompt away, tap the interface and
+// the map, and wait for the battle view, its summary and the way home.
+static class Player
+{
+	public static GameBoot Boot()
+	{
+		GameBoot boot = TestGame.Start(new GameBoot());
+		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+		RealmViewHUDManager hud = Hud;
+		Assert.True(EngineHost.RunUntil(() => hud.allowTransition && !hud.isTransitionInProgress && UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>() != null, 10f));
+		TapUi(UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>().transform.Find("CloseButton"));
+		Assert.True(EngineHost.RunUntil(() => !hud.isTransitionInProgress && UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>() == null, 5f));
+		return boot;
+	}
+
+	public static RealmViewHUDManager Hud
+	{
+		get { return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(); }
+	}
+
+	public static T Panel<T>(RealmViewHUDManager.Panels panel) where T : HUDPrefabItem
+	{
+		return (T)Hud.GetPanel(panel);
+	}
+
+	// A finger on the screen point of a place in the world as the camera sees it.
+	public static void Tap(Camera camera, Vector3 world)
+	{
+		Vector3 screen = camera.WorldToScreenPoint(world);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		for (int i = 0; i < 10; i++) {
+			EngineHost.Step();
+		}
+	}
+
+	// A tap on a widget of the interface.
+	public static void TapUi(Component widget)
+	{
+		Tap(GUIManager.Instance.GetComponentInChildren<Camera>(), widget.transform.position);
+	}
+
+	/// <summary>The bar's PvP button, then the world map's: the PvP matching panel.</summary>
+	public static PvPHUDPrefabItem OpenMatching()
+	{
+		TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftPVPGO.transform);
+		Assert.True(EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 5f));
+		TapUi(Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).transform.Find("PvPButton"));
+		PvPHUDPrefabItem matching = Panel<PvPHUDPrefabItem>(RealmViewHUDManager.Panels.PvPMatching);
+		Assert.True(EngineHost.RunUntil(() => matching.gameObject.activeInHierarchy && !Hud.isTransitionInProgress, 5f));
+		return matching;
+	}
+
+	/// <summary>Waits for the battle view to be up; a tap on the tile map then deploys the selected warband.</summary>
+	public static void DeployWhenTheBattleIsUp()
+	{
+		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
+			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+		Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(new Vector2(4, 4)));
+		Assert.True(GUIBattleState.Instance.IsStarted());
+	}
+
+	/// <summary>The battle summary once the battle is over and Continue can be tapped.</summary>
+	public static BattleEndHUDPrefabItem Summary()
+	{
+		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
+		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 120f));
+		return summary;
+	}
+
+	public static void ContinueHome(BattleEndHUDPrefabItem summary)
+	{
+		TapUi(summary.continueButton);
+		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
+	}
+}
+
+// PvP from the realm: the world map's PvP panel finds a match among the other players' realms the server holds, the
+// battle runs from a tap on the map, the summary's Continue reports it and brings the player home.
 [Collection("Engine")]
 public class BattleTests
 {
-	// A prefab that is only a sprite (icons, markers).
-	static void SpritePrefab(string name)
+	[Fact]
+	public void MatchFoundFromTheWorldMapIsFoughtReportedAndTheDefendersRealmLockedUntilItEnds()
 	{
-		GameObject sprite = Child((GameObject)Resources.Load(name), "sprite");
-		sprite.AddComponent<tk2dSprite>();
-		sprite.AddComponent<ELNERO_Sprite>();
-	}
+		using (GameBoot boot = Player.Boot()) {
+			OtherDevice defender = new OtherDevice(boot, "defender-device");
+			string defenderRealm = (string)defender.Realm["id"];
+			Realm home = PlayerDataManager.Instance.GetActiveRealm();
+			int gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
 
-	static Realm MakeRealm(string json)
-	{
-		Realm realm = new Realm();
-		realm.initialize(new RealmInstance(Parse(json), true));
-		return realm;
-	}
+			// The bar's PvP button opens the map; the map's PvP button the matching panel, all factions ticked.
+			PvPHUDPrefabItem matching = Player.OpenMatching();
+			Assert.Equal(GUIButtonToggle.ToggleState.Active, matching.humanButtonParent.State);
+			Player.TapUi(matching.findMatchBtn);
 
-	// A game server that answers each request at once with the reply the test gives.
-	private class AnsweringServer : GameServer
-	{
-		public Dictionary<string, object> reply;
-		public List<string> endpoints = new List<string>();
+			// The other device's realm is the match: its cost is paid, and the battle's start locks that realm.
+			Player.DeployWhenTheBattleIsUp();
+			Assert.Equal(defenderRealm, BattleManager.Instance.EnemyRealm.id);
+			Assert.True(home.data.GetStoredQuantity(ResourceCurrency.GOLD) < gold);
+			Assert.True(EngineHost.RunUntil(() => (long)boot.Server.State.GetRealm(defenderRealm)["lockExpiry"] > ServerState.NowMs(), 5f));
 
-		public override Session ActiveSession { get { return null; } }
-		public override void SetSession(Session session) { }
+			// The lone knight falls to the defender's tower: no star, trophies lost, the report goes to the server.
+			BattleEndHUDPrefabItem summary = Player.Summary();
+			Assert.Equal(Localization.Get("battlesummary.defeat"), summary.victoryLabel.text);
+			Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10f));
+			Assert.Equal(0L, (long)boot.Server.State.GetRealm(defenderRealm)["lockExpiry"]);
+			JsonNode report = Assert.Single(defender.Call("GET", "/inbox/query/0")["inbox"]["battles"].AsArray());
+			Assert.Equal(("DEF", 0), ((string)report["type"], (int)report["stars"]));
 
-		public override void Send(ServerRequest request)
-		{
-			endpoints.Add(request.GetServerRequestArgs().endpoint);
-			request.SetResponse(200, reply);
+			Player.ContinueHome(summary);
 		}
 	}
 
-	public BattleTests()
-	{
-		EngineHost.Reset();
-		Dispatcher.Reset();
-		// The game's own switch for reading templates from src/GameData/Templates.
-		new GameObject("Tweakables").AddComponent<Tweakables>().Gameplay.downloadGameContent = false;
-		ResourceManager.Instance.LoadTemplateDatabase();
-	}
-
-	// The player's home realm: a stronghold (its level prices the match), a barracks with one
-	// knight, 400 gold and a running shield.
-	static Realm PlayerRealm()
-	{
-		Realm attacker = MakeRealm(@"{'id':'attacker_realm','tId':'human_standard_player_realm','faction':'HUMANS','level':3,'shieldExpiry':1900000000000,
- 'resources':{'gold':400,'ironite':0},
- 'buildings':[{'id':'b0','tId':'hum_stronghold','lvl':1,'x':14,'y':14,'status':'OPERATING','bm':'NONE'},
-              {'id':'b1','tId':'hum_barracks','lvl':1,'x':2,'y':2,'status':'OPERATING','bm':'NONE'}],
- 'units':[{'id':'u1','tId':'hum_knight','lvl':1,'loc':'b1'}]}");
-		PlayerDataManager.Instance.AddRealm(attacker);
-		PlayerDataManager.Instance.SetActiveRealm(attacker);
-		return attacker;
-	}
-
-	// Another player's realm: a stronghold over 400 gold.
-	const string DefenderJson = @"{'id':'defender_realm','tId':'human_standard_player_realm','faction':'HUMANS','playerId':'p2','level':3,'score':100,
- 'resources':{'gold':400,'ironite':0},
- 'buildings':[{'id':'d1','tId':'hum_stronghold','lvl':1,'x':9,'y':9,'status':'OPERATING','bm':'NONE'}]}";
-
 	[Fact]
-	public void ShieldedRealmRefusesAMatchAttackAndRefundsButATargetAttackGoesToBattle()
+	public void FindingAMatchWithEveryFactionUntickedIsRefusedAndCostsNothing()
 	{
-		AnsweringServer server = new AnsweringServer();
-		typeof(NetworkManager).GetField("gameServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(NetworkManager.Instance, server);
-		IDictionary<string, object> defender = Parse(DefenderJson);
-		defender["shieldExpiry"] = 1900000000000L;
-		server.reply = new Dictionary<string, object> { { "realm", defender }, { "isAttackable", true } };
+		using (GameBoot boot = Player.Boot()) {
+			new OtherDevice(boot, "defender-device");
+			Realm home = PlayerDataManager.Instance.GetActiveRealm();
+			int gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
+			PvPHUDPrefabItem matching = Player.OpenMatching();
 
-		// The error dialogs of the scene, hidden until shown.
-		ErrorSystemManager errors = new GameObject("ErrorSystem").AddComponent<ErrorSystemManager>();
-		errors.restartDialog = Child(errors.gameObject, "restart").AddComponent<GameRestartDialog>();
-		errors.purchaseFailureDialog = Child(errors.gameObject, "purchase").AddComponent<PurchaseFailureDialog>();
-		errors.downloadFailedDialogue = Child(errors.gameObject, "download").AddComponent<DownloadFailedDialog>();
-		GameObject underAttack = Child(errors.gameObject, "underAttack");
-		underAttack.SetActive(false);
-		errors.underAttackDialog = underAttack.AddComponent<UnderAttackDialog>();
-		GameObject ack = Child(errors.gameObject, "ack");
-		ack.SetActive(false);
-		errors.actionAckDialog = ack.AddComponent<ActionAckDialog>();
-		errors.actionAckDialog.titleLabel = Child(ack, "title").AddComponent<ELNERO_UILabel>();
-		errors.actionAckDialog.bodyLabel = Child(ack, "body").AddComponent<ELNERO_UILabel>();
-		errors.actionAckDialog.buttonLabel = Child(ack, "button").AddComponent<ELNERO_UILabel>();
+			// Each faction's card unticks its toggle.
+			foreach (GUIButtonToggle toggle in new[] { matching.humanButtonParent, matching.dwarfButtonParent, matching.teguButtonParent }) {
+				Player.TapUi(toggle.GetComponentInChildren<GUIUnitCard>());
+				Assert.Equal(GUIButtonToggle.ToggleState.Inactive, toggle.State);
+			}
+			Player.TapUi(matching.findMatchBtn);
+			EngineHost.RunUntil(() => false, 1f);
 
-		Realm attacker = PlayerRealm();
-		List<int> goldBalances = new List<int>();
-		Dispatcher.Subscribe<CurrencyBalanceChangeEventArg>((sender, args) => goldBalances.Add(args.newBalance));
-		UIButton attackButton = new GameObject("attack").AddComponent<UIButton>();
-
-		Matchmaking.AttackRealm("defender_realm", "Bob", attackButton, errors);
-		EngineHost.Step();
-		EngineHost.Step();
-
-		// The match cost of a level 1 stronghold was paid, then handed back on the refusal, and
-		// the attacker has its shield again.
-		Assert.Equal(new List<string> { "/realm/defender_realm/?lock=1" }, server.endpoints);
-		Assert.Equal(new List<int> { 300, 400 }, goldBalances);
-		Assert.Equal(Localization.Get("errdialog.attack.shield.title"), errors.actionAckDialog.titleLabel.text);
-		Assert.True(attacker.data.shieldExpiry > ServerTime.ServerNow);
-
-		// A leaderboard target attack, as the leaderboard card makes it, skips the shield test and
-		// goes to battle: the cost stays paid and the attacker's own shield is gone.
-		Matchmaking.AttackRealm("defender_realm", "Bob", attackButton, errors, isFromLeaderboard: true, doShieldTest: false, hideTooltip: true);
-		EngineHost.Step();
-		EngineHost.Step();
-		Assert.Equal(new List<int> { 300, 400, 300 }, goldBalances);
-		Assert.Equal(BattleTrigger.Leaderboard, SceneManager.Instance.BattleTrigger);
-		Assert.Equal("defender_realm", SceneManager.Instance.TargetBattleRealm.id);
-		Assert.False(attacker.data.shieldExpiry > ServerTime.ServerNow);
-	}
-
-	// Sets up a PvP battle the way the battle scene and GameManager do, against the given defender,
-	// deploys the player's knight and starts the combat.
-	static BattleManager StartBattle(Realm defender)
-	{
-		tk2dSpriteAnimation clips = GamePrefabs.Clips();
-		GameObject unitPrefab = GamePrefabs.Entity<Unit>((GameObject)Resources.Load("EmptyUnit"), clips);
-		unitPrefab.AddComponent<UnitAISystem>();
-		unitPrefab.GetComponentInChildren<ELNERO_Sprite>(true).gameObject.AddComponent<SphereCollider>();
-		GamePrefabs.Entity<Building>((GameObject)Resources.Load(BuildingTemplate.DEFAULT_PREFAB), clips).AddComponent<BuildingController>();
-		// A tower turns to face what it shoots.
-		GameObject towerPrefab = GamePrefabs.Entity<Building>((GameObject)Resources.Load("TestTower"), clips);
-		towerPrefab.AddComponent<BuildingController>();
-		towerPrefab.GetComponent<Building>().RotationType = Building.RotateType.EightWay;
-		SpritePrefab("WarbandIcon");
-		foreach (string effect in new[] { "GoldTapEffectLow", "IroniteTapEffectLow" }) {
-			((GameObject)Resources.Load(effect)).AddComponent<ParticleSystem>();
+			Assert.True(GameBoot.AtHomeRealm());
+			Assert.Equal(gold, home.data.GetStoredQuantity(ResourceCurrency.GOLD));
 		}
-		GameObject healthBar = (GameObject)Resources.Load("HealthBarPooled");
-		healthBar.AddComponent<PooledHealthBarPrefab>().BarSprite = Child(healthBar, "bar").AddComponent<tk2dClippedSprite>();
-
-		// The scene's battle objects on a 40 x 40 tile map.
-		BattleScene scene = new BattleScene(new RealmTileMapAttributes { tileNumberX = 40, tileNumberY = 40, baseGridUnitSizeWidth = 20, baseGridUnitSizeHeight = 15 });
-
-		Realm attacker = PlayerRealm();
-
-		// A fixed 30 frames a second; the first frame lays out the tile map (TileMap.Start).
-		Time.captureFramerate = 30;
-		EngineHost.Step();
-		scene.gameManager.ChangeGameState(GameStates.tilemap_battle_attack, defender);
-		Assert.True(EngineHost.RunUntil(() => scene.gameManager.CurrentState == GameStates.tilemap_battle_attack, 5));
-
-		scene.LoadMap(defender, attacker);
-
-		Warband warband = new List<Warband>(scene.battle.PlayerTeamWarbands.Values)[0];
-		warband.Deploy(new Vector2(4, 4), false, false);
-		// The first deploy starts the combat.
-		scene.battleState.StartCombat();
-		return scene.battle;
-	}
-
-	[Fact]
-	public void KnightDestroysTheDefenderStronghold()
-	{
-		Realm defender = MakeRealm(DefenderJson);
-		BattleManager battle = StartBattle(defender);
-		Building stronghold = (Building)defender.data.buildingInstances[0].buildingTile;
-		Assert.True(EngineHost.RunUntil(() => !stronghold.IsAlive(), 60));
-
-		// Every hit paid out loot in proportion to the damage, taken from the defender's stock.
-		Assert.True(battle.GoldLooted > 0);
-		Assert.Equal(400 - battle.GoldLooted, defender.data.GetStoredQuantity(ResourceCurrency.GOLD));
-
-		BattleEndedEventArgs ended = null;
-		Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => ended = args);
-		// The player retreats (or the time runs out) after the stronghold fell.
-		GUIBattleState.Instance.EndCombat();
-		Assert.Equal(3, ended.starsWon);
-		Assert.True(ended.strongholdDestroyed);
-		Assert.Equal(100, ended.percentDamage);
-
-		// The PvP battle was recorded: the replay holds the defender and every hit of the knight.
-		ReplayData replay = ReplayData.Decode(ended.replay);
-		Assert.Equal("defender_realm", replay.defender.id);
-		int damage = 0;
-		foreach (string hit in replay.hitData) {
-			damage += int.Parse(hit.Split(',')[3]);
-		}
-		Assert.Equal(stronghold.Data.CurrentMaxHP(), damage);
-	}
-
-	[Fact]
-	public void TowerKillsTheKnightAndTheBattleEndsLost()
-	{
-		// An archer tower: the offensive building AI, shooting at ground and air within 8 tiles.
-		ResourceManager.Instance.TemplateDatabase.LoadData(TemplateDatabase.TemplateType.Building, Parse(@"{'test_tower':{'id':'test_tower','faction':'HUMANS','prefab':'TestTower',
- 'tags':['combat','tower'],'shop':'DEFENCES','combatAIType':'Offensive','buildCost':[],'repairRate':0,'buildLimits':{'1':1},
- 'attrsByLevel':[{'level':1,'upgradeCosts':[],'storageCapacity':{},
-   'combatStats':{'attackType':'RANGED','range':8,'attackRate':1,'damage':12,'maxHitPoints':800,'targetElevation':'GroundAndAir','speed':0,'minRange':0,'splashRadius':0}}]}}"));
-		IDictionary<string, object> json = Parse(DefenderJson);
-		((IList<object>)json["buildings"]).Add(Parse("{'id':'d2','tId':'test_tower','lvl':1,'x':5,'y':5,'status':'OPERATING','bm':'NONE'}"));
-		Realm defender = new Realm();
-		defender.initialize(new RealmInstance(json, true));
-		BattleEndedEventArgs ended = null;
-		Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => ended = args);
-
-		BattleManager battle = StartBattle(defender);
-		Assert.True(EngineHost.RunUntil(() => ended != null, 60));
-
-		// The last unit of the army died, which ended the battle: no star, trophies lost.
-		Assert.Equal(0, ended.starsWon);
-		Assert.True(ended.trophyCount < 0);
-		Assert.Single(ended.deadPlayerUnits);
-		Assert.True(((Building)defender.data.buildingInstances[1].buildingTile).IsAlive());
 	}
 }

@@ -38,66 +38,6 @@ static class TestGame
 	}
 }
 
-// The battle scene's objects as the battle tests build them: the tile map with its layers at the given basemap size, the
-// path finder, the object pools, input (switched off: nobody touches the screen), the HUD, the game's data loader with
-// its factories, the level loader, the game manager, the battle manager and the battle's HUD state.
-class BattleScene
-{
-	public TileMap tileMap;
-	public JsonLevelDataLoader levelLoader;
-	public GameManager gameManager;
-	public BattleManager battle;
-	public GUIBattleState battleState;
-
-	public BattleScene(RealmTileMapAttributes size)
-	{
-		GameObject map = new GameObject("TileMap");
-		GameObject basement = TestGame.Child(map, "Basement");
-		GameObject ground = TestGame.Child(map, "Ground");
-		GameObject air = TestGame.Child(map, "Air");
-		TestGame.Child(ground, "Buildings");
-		TestGame.Child(ground, "GroundUnits");
-		TestGame.Child(air, "AirUnits");
-		tileMap = map.AddComponent<TileMap>();
-		tileMap.tileMapLayerTransforms = new[] { basement.transform, ground.transform, air.transform };
-		tileMap.tilePixelSizeWidth = size.tilePixelSizeWidth;
-		tileMap.tilePixelSizeHeight = size.tilePixelSizeHeight;
-		tileMap.tileNumberX = size.tileNumberX;
-		tileMap.tileNumberY = size.tileNumberY;
-		tileMap.buildingGridSnapSize = size.buildingGridSnapSize;
-		tileMap.baseGridUnitSizeWidth = size.baseGridUnitSizeWidth;
-		tileMap.baseGridUnitSizeHeight = size.baseGridUnitSizeHeight;
-		new GameObject("PathFinder").AddComponent<PathFinder2D>();
-		new GameObject("ObjectManager").AddComponent<ObjectManager>();
-		new GameObject("InputManager").AddComponent<InputManager>().enabled = false;
-		new GameObject("HUDManager").AddComponent<HUDManager>().Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
-		GameObject managers = new GameObject("GameManager");
-		GameObject loaders = TestGame.Child(managers, "GameDataLoader");
-		loaders.AddComponent<GameDataLoader>();
-		TestGame.Child(loaders, "Buildings").AddComponent<BuildingFactoryTk2d>();
-		TestGame.Child(loaders, "Units").AddComponent<UnitFactoryTk2d>();
-		levelLoader = TestGame.Child(managers, "LevelDataLoader").AddComponent<JsonLevelDataLoader>();
-		levelLoader.isMainDataLoader = true;
-		gameManager = managers.AddComponent<GameManager>();
-		battle = new GameObject("BattleManager").AddComponent<BattleManager>();
-		battleState = new GameObject("GUIBattleState").AddComponent<GUIBattleState>();
-	}
-
-	// GameManager.LoadTileMapData after the basemap: path grid, the defender's buildings under their hidden parent, then
-	// both sides' units and the deploy area.
-	public void LoadMap(Realm defender, Realm attacker)
-	{
-		PathFinder2D.Instance.InitFromTileMap();
-		tileMap.ParentBuildings.gameObject.SetActive(false);
-		levelLoader.CreateBuildingsForRealm(defender, Team.Enemy);
-		levelLoader.CreateUnitsForRealm(defender, Team.Enemy);
-		tileMap.ParentBuildings.gameObject.SetActive(true);
-		levelLoader.CreateUnitsForRealm(attacker, Team.Player);
-		tileMap.CalculateValidDeployment();
-		EngineHost.Step();
-	}
-}
-
 /// <summary>Another player's device: its own session with the same stand-in.</summary>
 public class OtherDevice
 {
