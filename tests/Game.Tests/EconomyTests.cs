@@ -110,12 +110,15 @@ public class EconomyTests : IDisposable
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(panel));
 	}
 
-	// What a shop card's tap runs (BuildingTemplate.InitiatePurchase): the building to place, with its yes button; then a
-	// tap on yes.
+	// The building bought in the shop: the button bar's shop button, the section that sells it, its card; then a tap on
+	// the yes button over the building the player places.
 	private Building Place(string templateId)
 	{
-		BuildingTemplate template = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId);
-		bbm.StartCoroutine(template.InitiatePurchase());
+		Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
+		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
+		// The store's card takes a click (its collider is not on the interface's layer, so a finger does not reach it).
+		UICamera.Click(hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId).gameObject);
 		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
 		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
 		HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
