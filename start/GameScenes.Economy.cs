@@ -54,14 +54,18 @@ namespace GameStart
 			At(panel.FinishButton, 400f, -300f).onClick.Add(new EventDelegate(panel, "FinishAllClicked"));
 			Closes(At(panel.XButton, 400f, 300f), id);
 
-			// The warband's name above its crests, which a carousel shows one at a time, the one dragged to its middle.
+			// The warband's name above its crests, which a carousel down the panel's left side shows one at a time, the one
+			// dragged to its middle.
 			WarbandConfigContainer warband = panel.warbandConfigPanel;
-			At(warband, -400f, 0f);
+			At(warband, -420f, 150f);
 			warband.editTextCharacterLimit = 20;
 			warband.levelStars = Objects(warband.gameObject, "Star", 3);
 			At(warband.itemNameLabel, 0f, 150f).gameObject.AddComponent<BoxCollider>().size = new Vector3(160f, 40f, 1f);
 			UIScrollView crests = Clip(GamePrefabs.ScrollView(warband.gameObject, "CrestsScrollView"), 0f, 0f, 80f, 80f);
+			crests.movement = UIScrollView.Movement.Vertical;
 			warband.crestsGrid.transform.parent = crests.transform;
+			warband.crestsGrid.arrangement = UIGrid.Arrangement.Vertical;
+			warband.crestsGrid.cellHeight = 80f;
 			warband.crestsGrid.gameObject.AddComponent<UICenterOnChild>();
 			warband.crestPrototype.transform.parent = warband.crestsGrid.transform;
 			warband.crestPrototype.AddComponent<UISprite>();
@@ -69,10 +73,14 @@ namespace GameStart
 			warband.crestPrototype.AddComponent<UIDragScrollView>();
 
 			BuildingSelectionContainer buildings = panel.buildingSelectionPanel;
-			At(buildings, -350f, 0f);
+			At(buildings, -420f, 150f);
 			buildings.levelStars = Objects(buildings.gameObject, "Star", 3);
-			buildings.buildingIconParent.transform.parent = Clip(GamePrefabs.ScrollView(buildings.gameObject, "BuildingsScrollView"), 0f, 0f, 120f, 120f).transform;
-			buildings.buildingIconParent.gameObject.AddComponent<UIGrid>();
+			UIScrollView carousel = Clip(GamePrefabs.ScrollView(buildings.gameObject, "BuildingsScrollView"), 0f, 0f, 120f, 120f);
+			carousel.movement = UIScrollView.Movement.Vertical;
+			buildings.buildingIconParent.transform.parent = carousel.transform;
+			UIGrid icons = buildings.buildingIconParent.gameObject.AddComponent<UIGrid>();
+			icons.arrangement = UIGrid.Arrangement.Vertical;
+			icons.cellHeight = 120f;
 			buildings.buildingIconParent.gameObject.AddComponent<UICenterOnChild>();
 		}
 

@@ -289,16 +289,17 @@ public class EconomyTests : IDisposable
 		// A tap on the name, typing on the keyboard, its return key.
 		Tap(config.itemNameLabel);
 		config.itemNameLabel.GetComponent<UIInput>().Insert("Iron Guard\n");
-		// The crest carousel, dragged to its third crest.
-		Transform crest = config.crestsGrid.transform.GetChild(2);
-		config.crestsGrid.GetComponent<UICenterOnChild>().CenterOn(crest);
-		Assert.True(EngineHost.RunUntil(() => warband.icon == crest.GetComponent<UISprite>().spriteName, 5f));
+		// The crest carousel, dragged up: the crest that stops in its middle is the warband's.
+		UICenterOnChild carousel = config.crestsGrid.GetComponent<UICenterOnChild>();
+		string first = warband.icon;
+		Vector3 from = guiCamera.WorldToScreenPoint(carousel.centeredObject.transform.position);
+		EngineHost.QueueTouch(0, Enumerable.Range(0, 9).Select(i => new Vector2(from.x, from.y + 20f * i)).ToArray());
+		Assert.True(EngineHost.RunUntil(() => warband.icon != first && warband.icon == carousel.centeredObject.GetComponent<UISprite>().spriteName, 5f));
 
 		Assert.Equal("Iron Guard", warband.name);
 		// The next change of the realm (a knight to train) takes them to the server.
 		Tap(((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
-		bool ok = Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard" && (string)w["icon"] == warband.icon));
-		Assert.True(ok, boot.Server.State.GetRealm(realm.id)["warbands"].ToJsonString() + " " + warband.icon + " q " + bbm.trainer.GetBuildQueueForBuilding(barracks.Data).Count);
+		Assert.True(Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard" && (string)w["icon"] == warband.icon)));
 		Assert.Empty(errors);
 	}
 
@@ -388,6 +389,25 @@ public class EconomyTests : IDisposable
 		Assert.InRange(Gold - gold, 600, 610);
 		Assert.Equal(0, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
 		Assert.True(Stored(r => (int)r["resources"]["gold"] == Gold));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void TheBastionsDashboardOpensItsPanelWithItsBuildingsWhereADefenderIsTrained()
+	{
+		Workshop();
+		Building bastion = Place("hum_bastion");
+		Elapse(bastion.Data, 30);
+		Assert.True(EngineHost.RunUntil(() => bastion.Data.status == BuildingInstance.Status.Operating, 5f));
+		Dashboard(bastion, RealmViewHUDManager.Panels.Bastion);
+		BuildUnitsPanel panel = (BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Bastion);
+		Assert.True(panel.buildingSelectionPanel.gameObject.activeInHierarchy);
+		Assert.False(panel.warbandConfigPanel.gameObject.activeInHierarchy);
+
+		Tap(panel.TemplateCards[0]);
+
+		Assert.Equal(1, bbm.trainer.GetBuildQueueForBuilding(bastion.Data).Count);
+		Assert.True(Stored(r => StoredBuilding(bastion.Data)?["workQueue"]?.AsArray().Count == 1));
 		Assert.Empty(errors);
 	}
 }
