@@ -108,9 +108,8 @@ public class RealmUnitManager : Singleton<RealmUnitManager>
         }
         Unit unit = GameDataLoader.Instance.MyUnitFactory.CreateUnit(data, Team.Player);
         // Deployment spot is the building's base tile offset by its first perimeter tile;
-        // RedeployAtLocation uses the same formula so added and redeployed squads land alike. A
-        // building with no perimeter (LevelDataLoader leaves its squad undeployed) keeps its base tile.
-        Vector2 tileloc = bldg.tile.Perimeter == null ? bldg.tile.TileMapBaseLoc : bldg.tile.TileMapBaseLoc - bldg.tile.Perimeter[0];
+        // RedeployAtLocation uses the same formula so added and redeployed squads land alike.
+        Vector2 tileloc = bldg.tile.TileMapBaseLoc - bldg.tile.Perimeter[0];
         GarleVel.Battle.Warband warband = this.FindWarband(data);
         if (warband != null)
         {

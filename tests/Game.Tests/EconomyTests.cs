@@ -30,8 +30,10 @@ public class EconomyTests : IDisposable
 		bbm = BaseBuildingManager.Instance;
 		guiCamera = GUIManager.Instance.GetComponentInChildren<Camera>();
 		hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
-		// The daily bonus prompt holds panels back for its first seconds.
-		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
+		// The daily bonus prompt comes up first; the player closes it.
+		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible, 10f));
+		Tap(hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).transform.Find("CloseButton"));
+		Assert.True(EngineHost.RunUntil(() => !hud.isTransitionInProgress, 5f));
 	}
 
 	public void Dispose()
