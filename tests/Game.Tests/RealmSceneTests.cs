@@ -73,9 +73,11 @@ public class RealmSceneTests : IDisposable
 	public void TheButtonBarsMapButtonOpensTheWorldMapAndTheBackKeyBringsTheRealmBack()
 	{
 		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
-		// The daily bonus prompt holds panels back for its first seconds, then opens.
-		Assert.True(EngineHost.RunUntil(() => hud.allowTransition && !hud.isTransitionInProgress, 10f));
+		// The daily bonus prompt opens after the realm's first seconds; the player closes it.
+		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible && !hud.isTransitionInProgress, 10f));
+		hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).Hide();
 
+		// The map shows the quest map, an inactive child of GameManager that GameManager registered as a singleton.
 		Tap(guiCamera, bar.bottomLeftQuestGO.transform.position);
 
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.WorldMap));
@@ -99,7 +101,7 @@ public class RealmSceneTests : IDisposable
 			(sender, e) => answered = e.buttonPressed == PopUpDialogBox.Button.Button1, null, null, "recruiter", null);
 		CallToActionPopupDialogBox dialog = null;
 		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentInChildren<CallToActionPopupDialogBox>()) != null, 2f));
-		Assert.Equal("Achievement!", dialog.titleText);
+		Assert.Equal(Localization.Get("achieve.popup.title"), dialog.titleText);
 
 		Tap(guiCamera, dialog.buttonGroup1.transform.position);
 
