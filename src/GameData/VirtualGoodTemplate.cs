@@ -278,7 +278,7 @@ namespace GameData
 					BuildingFactory bFactory = Singleton<GameDataLoader>.Instance.MyBuildingFactory;
 					Building b = bFactory.CreateBuilding(building);
 					b.SetTeam(Team.Player);
-					bibpc.SetBuilding(b);
+					bibpc.SetBuilding(b, true);
 
 					if (template.HasTag("wall"))
 					{

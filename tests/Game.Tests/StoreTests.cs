@@ -8,8 +8,9 @@ using Xunit;
 
 // The store jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
 // (the shipped goods the stand-in's store lists), buying with crystals and the shield refusal, a crystal pack through
-// in-app purchase (billing answers unpaid unless the test completes the purchase), a building good through the
-// inventory, the daily bonus at the summon gate, achievements, and the language choice.
+// in-app purchase (billing answers unpaid unless the test completes the purchase), the worker package placed from the
+// Workers section, a building good through the inventory, the daily bonus at the summon gate, achievements, and the
+// language choice.
 public class StoreTests : System.IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -81,6 +82,14 @@ public class StoreTests : System.IDisposable
 		Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
 		dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
 		EngineHost.RunUntil(() => false, 3f);
+	}
+
+	// A tap on a card that starts a building's placement, then on the placement's yes.
+	private static void Place(Component card)
+	{
+		Tap(card);
+		HUDYesNoPopup yes = Object.FindObjectsOfType<HUDYesNoPopup>().First(popup => popup.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes && popup.IsShowing);
+		Tap(yes.transform.position);
 	}
 
 	// The game's own restart (as when the player comes back after a while): a new launch against the same server.
@@ -160,6 +169,26 @@ public class StoreTests : System.IDisposable
 	}
 
 	[Fact]
+	public void WorkerPackageBoughtWithCrystalsWaitsInTheWorkersSectionAndItsWorkshopIsPlacedForAWorker()
+	{
+		int before = player.Currency["CRYSTAL"];
+		Buy(RealmViewHUDManager.Panels.Shop_Gamepacks, "worker_pack");
+		Assert.Equal(before - 250, player.Currency["CRYSTAL"]);
+		// The server's pending fulfillment leaves the workshop to place, as the game says.
+		Assert.Single(PlayerDataManager.Instance.GetAccount().PendingFulfillments);
+		DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().Button1Clicked();
+
+		Show(RealmViewHUDManager.Panels.Shop_Workers);
+		GUIStoreItem workshop = Cards().First(card => card.ItemTemplate is VirtualGoodTemplate.VirtualGoodFulfillmentItem);
+		Assert.Equal("hum_workshop", workshop.ItemTemplate.Id);
+		Place(workshop);
+
+		Assert.True(EngineHost.RunUntil(() => BaseBuildingManager.Instance.constructor.TotalWorkers == 1, 5f));
+		Assert.Single(PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_workshop"));
+		Assert.Equal(before - 250, player.Currency["CRYSTAL"]);
+	}
+
+	[Fact]
 	public void BuildingGoodBoughtWithCrystalsComesToTheInventoryAndIsPlacedFromItsCard()
 	{
 		int before = player.Currency["CRYSTAL"];
@@ -177,9 +206,7 @@ public class StoreTests : System.IDisposable
 		Assert.False(shop.gameObject.activeSelf);
 
 		// Tapped, the card starts the banner's placement; the placement's yes uses the item and sets the banner down.
-		Tap(card);
-		HUDYesNoPopup yes = Object.FindObjectsOfType<HUDYesNoPopup>().First(popup => popup.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes && popup.IsShowing);
-		Tap(yes.transform.position);
+		Place(card);
 
 		Assert.True(EngineHost.RunUntil(() => boot.Server.State.RealmInventory(realmId).Count == 0
 			&& PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_banner").Count == 1, 10f));
