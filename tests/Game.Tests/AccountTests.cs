@@ -14,8 +14,7 @@ using Xunit;
 
 // The account jobs from the start's boot to the home realm: the settings panel (music and sound kept across a restart,
 // the issue report, help, the intro movie, Facebook and Google Play sign-in refused by their stand-ins), the device link
-// both ways, the CDN's bundled assets and the restart, local notifications and analytics when the OS pauses the app, and
-// the achievement claims.
+// both ways, the CDN's bundled assets and the restart, and local notifications and analytics when the OS pauses the app.
 public class AccountTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();

@@ -30,8 +30,9 @@ public class EconomyTests : IDisposable
 		bbm = BaseBuildingManager.Instance;
 		guiCamera = GUIManager.Instance.GetComponentInChildren<Camera>();
 		hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
-		// The daily bonus prompt holds panels back for its first seconds.
-		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
+		// The daily bonus prompt opens after the realm's first seconds; the player closes it.
+		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible && !hud.isTransitionInProgress, 10f));
+		hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).Hide();
 	}
 
 	public void Dispose()
