@@ -38,10 +38,11 @@ public class AccountTests : IDisposable
 		return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(true);
 	}
 
-	// The settings panel, opened by the button bar's settings button once the daily bonus prompt lets panels through.
+	// The settings panel, opened by the button bar's settings button once the daily bonus prompt, shown at the start, lets
+	// other panels through.
 	private static SettingsDialog OpenSettings()
 	{
-		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition, 10f));
+		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition && !Hud().isTransitionInProgress, 10f));
 		Tap(Hud().GetComponentInChildren<HUDRealmBuilding>().topLeftSettingsGO.transform);
 		SettingsDialog settings = (SettingsDialog)Hud().GetPanel(RealmViewHUDManager.Panels.Settings);
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud().GetPanelState(settings));
