@@ -102,12 +102,9 @@ public class RealmManagementTests : IDisposable
 		StartGame();
 		Assert.True(boot.RunToHomeRealm(90f));
 		Dictionary<string, Vector2> live = OnMap();
-		// The button bar's realm builder button, tapped until the HUD takes the panel.
+		// The button bar's realm builder button, tapped again while the HUD is still busy with the prompts it opens with.
 		GameObject builderButton = GUIManager.Instance.GetComponentsInChildren<Transform>(true).Single(t => t.name == "RealmBuilderButton").gameObject;
-		Assert.True(EngineHost.RunUntil(() => {
-			UICamera.Click(builderButton);
-			return GameManager.Instance.IsInRealmBuilderMode;
-		}, 5f));
+		Assert.True(TapUntil(builderButton, () => GameManager.Instance.IsInRealmBuilderMode));
 		GUIRealmBuilderBar bar = GUIRealmBuilderBar.Instance;
 		Tap(bar.welcomeDialog.transform.Find("OkButton"));
 
@@ -218,14 +215,18 @@ public class RealmManagementTests : IDisposable
 	private static ManageFactionDialog OpenManageFactions()
 	{
 		RealmViewHUDTrigger button = GUIManager.Instance.GetComponentsInChildren<RealmViewHUDTrigger>(true).Single(t => t.targetPanel == RealmViewHUDManager.Panels.ManageFaction);
-		ManageFactionDialog dialog = null;
-		Assert.True(EngineHost.RunUntil(() => {
-			UICamera.Click(button.gameObject);
-			dialog = GUIManager.Instance.GetComponentInChildren<ManageFactionDialog>();
-			return dialog != null;
-		}, 5f));
-		EngineHost.Step();
-		return dialog;
+		Assert.True(TapUntil(button.gameObject, () => GUIManager.Instance.GetComponentInChildren<ManageFactionDialog>() != null));
+		return GUIManager.Instance.GetComponentInChildren<ManageFactionDialog>();
+	}
+
+	// Taps the button, then again after the two thirds of a second a player waits, until the tap has its effect.
+	private static bool TapUntil(GameObject button, Func<bool> done)
+	{
+		for (int tries = 0; tries < 10 && !done(); tries++) {
+			UICamera.Click(button);
+			EngineHost.RunUntil(done, 0.7f);
+		}
+		return done();
 	}
 
 	// A faction button of the faction screen, then Yes in the popup that asks to confirm it.
