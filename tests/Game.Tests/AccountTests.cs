@@ -14,8 +14,7 @@ using Xunit;
 
 // The account jobs from the start's boot to the home realm: the settings panel (music and sound kept across a restart,
 // the issue report, help, the intro movie, Facebook and Google Play sign-in refused by their stand-ins), the device link
-// both ways, the CDN's bundled assets and the restart, local notifications and analytics when the OS pauses the app, and
-// the achievement claims.
+// both ways, the CDN's bundled assets and the restart, and local notifications and analytics when the OS pauses the app.
 public class AccountTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -38,10 +37,11 @@ public class AccountTests : IDisposable
 		return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(true);
 	}
 
-	// The settings panel, opened by the button bar's settings button once the daily bonus prompt lets panels through.
+	// The settings panel, opened by the button bar's settings button once the daily bonus prompt, shown at the start, lets
+	// other panels through.
 	private static SettingsDialog OpenSettings()
 	{
-		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition, 10f));
+		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition && !Hud().isTransitionInProgress, 10f));
 		Tap(Hud().GetComponentInChildren<HUDRealmBuilding>().topLeftSettingsGO.transform);
 		SettingsDialog settings = (SettingsDialog)Hud().GetPanel(RealmViewHUDManager.Panels.Settings);
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud().GetPanelState(settings));

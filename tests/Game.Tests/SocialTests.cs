@@ -19,11 +19,12 @@ public class SocialTests : IDisposable
 		TestGame.Start(boot);
 	}
 
-	// The home realm, once its HUD takes panels (after the daily bonus prompt's wait).
+	// The home realm, once its HUD takes panels (after the daily bonus prompt, which the player closes).
 	private void Home()
 	{
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
-		Assert.True(Wait(() => Hud.allowTransition));
+		Assert.True(Wait(() => Hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible && !Hud.isTransitionInProgress));
+		Hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).Hide();
 		Pause();
 	}
 
