@@ -97,6 +97,26 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
+	public void LanguagePickedInSettingsRestartsTheGameInThatLanguageAndIsKept()
+	{
+		SettingsDialog settings = OpenSettings();
+		Tap(settings.languageSelectButton);
+		Assert.True(settings.languagePickerContainer.activeSelf);
+		Assert.Equal(LanguageManager.LocalLanguageName("de"), settings.languagesGrid.transform.Find("SelectLanguage de").GetComponent<GUILanguageButton>().langLabel.text);
+		Tap(settings.languagesGrid.transform, "SelectLanguage de");
+		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
+		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 2f));
+		Assert.Equal(Localization.Get("errdialog.restartForChanges.title"), restart.titleLabel.text);
+
+		Tap(restart, "OnClickButton");
+		RestartsHome();
+		Assert.Equal("de", LanguageManager.Instance.GetCurrentLanguage());
+		Assert.Equal("An", Localization.Get("settingsDialog.on"));
+		Assert.Equal("de", boot.Server.State.Language(player));
+		Assert.Equal(LanguageManager.LocalLanguageName("de"), OpenSettings().languageSelectButton.langLabel.text);
+	}
+
+	[Fact]
 	public void HelpFromSettingsListsTheHelpEntries()
 	{
 		SettingsDialog settings = OpenSettings();
@@ -136,7 +156,7 @@ public class AccountTests : IDisposable
 		Assert.Equal(Localization.Get("errdialog.fbconnect.fail.title"), errors.actionAckDialog.titleLabel.text);
 		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.facebookConnectedToggle.State);
 		Assert.True(settings.facebookConnectedToggle.GetComponent<Collider>().enabled);
-		errors.actionAckDialog.OnClick();
+		Tap(errors.actionAckDialog, "OnClickButton");
 
 		Tap(settings.googlePlayConnectedToggle);
 		Assert.True(EngineHost.RunUntil(() => !errors.inProgressDialog.gameObject.activeSelf, 5f));
@@ -163,6 +183,28 @@ public class AccountTests : IDisposable
 		// The download failure's alert answers "retry", which restarts the game.
 		AssetManager.Instance.GetBundledPrefabAsync("NoSuchPrefab", (prefab, args) => { });
 		Assert.True(SceneManager.Instance.Paused);
+		RestartsHome();
+	}
+
+	[Fact]
+	public void RealmUnderAttackStopsTheBootAtItsDialogAndComingBackAfterTheBattleRestartsHome()
+	{
+		OtherDevice attacker = new OtherDevice(boot, "attacker");
+		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = "raid", ["attackRealmId"] = (string)attacker.Realm["id"],
+			["defendRealmId"] = PlayerDataManager.Instance.GetActiveRealm().id, ["pName"] = "Raider" });
+
+		SceneManager.Instance.RestartGame();
+		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "SplashScreenView", 5f));
+		Assert.True(EngineHost.RunUntil(() => ErrorSystemManager.Instance.underAttackDialog.gameObject.activeSelf, 30f));
+		UnderAttackDialog dialog = ErrorSystemManager.Instance.underAttackDialog;
+		Assert.Equal(Localization.Get("errdialog.underAttack.title"), dialog.titleLabel.text);
+		Assert.False(dialog.button.isEnabled);
+		Assert.False(EngineHost.RunUntil(GameBoot.AtHomeRealm, 2f));
+
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["battleId"] = "raid", ["phase"] = 1 });
+		// The player leaves the game for a while and comes back to it.
+		EngineHost.PauseApplication(true);
+		EngineHost.PauseApplication(false);
 		RestartsHome();
 	}
 
@@ -290,7 +332,7 @@ public class AccountTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 5f));
 		Assert.False(NetworkManager.Instance.GameServer.Enabled);
 
-		restart.OnClick();
+		Tap(restart, "OnClickButton");
 		RestartsHome();
 		Assert.Equal(other.PlayerId, PlayerDataManager.Instance.GetAccount().id);
 	}
@@ -303,7 +345,7 @@ public class AccountTests : IDisposable
 		EnterCode(dialog, "ABCD 1234 EF");
 		Assert.True(EngineHost.RunUntil(() => ack.gameObject.activeSelf, 5f));
 		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.fail.title"), ack.titleLabel.text);
-		ack.OnClick();
+		Tap(ack, "OnClickButton");
 
 		// This account's own code.
 		GenerateAcctLinkTokenRequest own = Send(new GenerateAcctLinkTokenRequest());
