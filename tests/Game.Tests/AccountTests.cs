@@ -37,11 +37,11 @@ public class AccountTests : IDisposable
 		return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(true);
 	}
 
-	// The settings panel, opened by the button bar's settings button once the daily bonus prompt is closed.
+	// The settings panel, opened by the button bar's settings button once the daily bonus prompt, shown at the start, lets
+	// other panels through.
 	private static SettingsDialog OpenSettings()
 	{
-		Assert.True(EngineHost.RunUntil(() => Hud().GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible && !Hud().isTransitionInProgress, 10f));
-		Hud().GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).Hide();
+		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition && !Hud().isTransitionInProgress, 10f));
 		Tap(Hud().GetComponentInChildren<HUDRealmBuilding>().topLeftSettingsGO.transform);
 		SettingsDialog settings = (SettingsDialog)Hud().GetPanel(RealmViewHUDManager.Panels.Settings);
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud().GetPanelState(settings));
