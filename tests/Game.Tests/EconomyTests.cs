@@ -30,8 +30,10 @@ public class EconomyTests : IDisposable
 		bbm = BaseBuildingManager.Instance;
 		guiCamera = GUIManager.Instance.GetComponentInChildren<Camera>();
 		hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
-		// The daily bonus prompt holds panels back for its first seconds.
-		Assert.True(EngineHost.RunUntil(() => hud.allowTransition, 10f));
+		// The daily bonus prompt comes up first; the player closes it.
+		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible, 10f));
+		Tap(hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).transform.Find("CloseButton"));
+		Assert.True(EngineHost.RunUntil(() => !hud.isTransitionInProgress, 5f));
 	}
 
 	public void Dispose()
@@ -110,12 +112,15 @@ public class EconomyTests : IDisposable
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(panel));
 	}
 
-	// What a shop card's tap runs (BuildingTemplate.InitiatePurchase): the building to place, with its yes button; then a
-	// tap on yes.
+	// The building bought in the shop: the button bar's shop button, the section that sells it, its card; then a tap on
+	// the yes button over the building the player places.
 	private Building Place(string templateId)
 	{
-		BuildingTemplate template = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId);
-		bbm.StartCoroutine(template.InitiatePurchase());
+		Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
+		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
+		// The store's card takes a click (its collider is not on the interface's layer, so a finger does not reach it).
+		UICamera.Click(hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId).gameObject);
 		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
 		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
 		HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
@@ -286,16 +291,17 @@ public class EconomyTests : IDisposable
 		// A tap on the name, typing on the keyboard, its return key.
 		Tap(config.itemNameLabel);
 		config.itemNameLabel.GetComponent<UIInput>().Insert("Iron Guard\n");
-		// The crest carousel, dragged to its third crest.
-		Transform crest = config.crestsGrid.transform.GetChild(2);
-		config.crestsGrid.GetComponent<UICenterOnChild>().CenterOn(crest);
-		Assert.True(EngineHost.RunUntil(() => warband.icon == crest.GetComponent<UISprite>().spriteName, 5f));
+		// The crest carousel, dragged up: the crest that stops in its middle is the warband's.
+		UICenterOnChild carousel = config.crestsGrid.GetComponent<UICenterOnChild>();
+		string first = warband.icon;
+		Vector3 from = guiCamera.WorldToScreenPoint(carousel.centeredObject.transform.position);
+		EngineHost.QueueTouch(0, Enumerable.Range(0, 9).Select(i => new Vector2(from.x, from.y + 20f * i)).ToArray());
+		Assert.True(EngineHost.RunUntil(() => warband.icon != first && warband.icon == carousel.centeredObject.GetComponent<UISprite>().spriteName, 5f));
 
 		Assert.Equal("Iron Guard", warband.name);
 		// The next change of the realm (a knight to train) takes them to the server.
 		Tap(((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
-		bool ok = Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard" && (string)w["icon"] == warband.icon));
-		Assert.True(ok, boot.Server.State.GetRealm(realm.id)["warbands"].ToJsonString() + " " + warband.icon + " q " + bbm.trainer.GetBuildQueueForBuilding(barracks.Data).Count);
+		Assert.True(Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard" && (string)w["icon"] == warband.icon)));
 		Assert.Empty(errors);
 	}
 
@@ -385,6 +391,25 @@ public class EconomyTests : IDisposable
 		Assert.InRange(Gold - gold, 600, 610);
 		Assert.Equal(0, mine.Data.GetStoredAmount(ResourceCurrency.GOLD));
 		Assert.True(Stored(r => (int)r["resources"]["gold"] == Gold));
+		Assert.Empty(errors);
+	}
+
+	[Fact]
+	public void TheBastionsDashboardOpensItsPanelWithItsBuildingsWhereADefenderIsTrained()
+	{
+		Workshop();
+		Building bastion = Place("hum_bastion");
+		Elapse(bastion.Data, 30);
+		Assert.True(EngineHost.RunUntil(() => bastion.Data.status == BuildingInstance.Status.Operating, 5f));
+		Dashboard(bastion, RealmViewHUDManager.Panels.Bastion);
+		BuildUnitsPanel panel = (BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Bastion);
+		Assert.True(panel.buildingSelectionPanel.gameObject.activeInHierarchy);
+		Assert.False(panel.warbandConfigPanel.gameObject.activeInHierarchy);
+
+		Tap(panel.TemplateCards[0]);
+
+		Assert.Equal(1, bbm.trainer.GetBuildQueueForBuilding(bastion.Data).Count);
+		Assert.True(Stored(r => StoredBuilding(bastion.Data)?["workQueue"]?.AsArray().Count == 1));
 		Assert.Empty(errors);
 	}
 }
