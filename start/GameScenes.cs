@@ -66,6 +66,8 @@ namespace GameStart
 			Tweakables tweakables = tweakablesObject.AddComponent<Tweakables>();
 			// Templates come from the game's own folder (src/GameData/Templates), not from a downloaded zip.
 			tweakables.Gameplay.downloadGameContent = false;
+			// The quest map opens the campaign's nodes as the player wins them, not all at once as a debug build may.
+			tweakables.QuestMap.showAllQuests = false;
 			tweakablesObject.SetActive(true);
 
 			BuildTransitionManager();
