@@ -12,8 +12,10 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The realm's battle panels: the PvP slider over the map and the matching dialog, each choosing the factions to
-		/// fight and finding a match. The realm's units on their barracks show their warband's reticles, as in battle.
+		/// The realm's battle parts: the PvP slider over the map and the matching dialog (each choosing the factions to
+		/// fight and finding a match), the quest map's panels, the battlegrounds' panels, the world map's attack and PvP
+		/// buttons, the quest map's pieces and the battlegrounds' hex grid. The realm's units on their barracks show their
+		/// warband's reticles, as in battle.
 		/// </summary>
 		static partial void BattleRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
