@@ -306,12 +306,13 @@ namespace GameStart
 			// The battlegrounds screen: the two factions' shields grow in.
 			summary.attackerSprite.gameObject.AddComponent<TweenScale>();
 			summary.defenderSprite.gameObject.AddComponent<TweenScale>();
-			GamePrefabs.Tappable(summary.continueButton.gameObject, summary, "OnContinueClick");
-			GamePrefabs.Tappable(summary.tauntButton.gameObject, summary, "TauntClicked");
-			GamePrefabs.Tappable(summary.healAllButton.gameObject, summary, "OnHealAllButtonClick");
-			GamePrefabs.Tappable(summary.recruitButton.gameObject, summary, "OnRecruitDeadUnitsClick");
-			GamePrefabs.Tappable(summary.spellButton.gameObject, summary, "OnBuyAllSpellsClick");
-			GamePrefabs.Tappable(summary.finishNowButton.gameObject, summary, "OnFinishRecruitClick");
+			// Its buttons in a row along the bottom.
+			UIButton[] buttons = { summary.continueButton, summary.tauntButton, summary.healAllButton, summary.recruitButton, summary.spellButton, summary.finishNowButton };
+			string[] handlers = { "OnContinueClick", "TauntClicked", "OnHealAllButtonClick", "OnRecruitDeadUnitsClick", "OnBuyAllSpellsClick", "OnFinishRecruitClick" };
+			for (int i = 0; i < buttons.Length; i++) {
+				buttons[i].transform.localPosition = new Vector3(-250f + 100f * i, -200f, 0f);
+				GamePrefabs.Tappable(buttons[i].gameObject, summary, handlers[i]);
+			}
 			return summary;
 		}
 	}

@@ -60,6 +60,29 @@ static class Player
 		return matching;
 	}
 
+	/// <summary>
+	/// An army that wins: knights trained in the barracks from its dashboard's training panel, their time run out, and
+	/// the panel closed again.
+	/// </summary>
+	public static void TrainKnights(int count)
+	{
+		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_barracks")[0].buildingTile;
+		Tap(Camera.main, barracks.transform.position);
+		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>();
+		TapUi(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
+		BuildUnitsPanel training = Panel<BuildUnitsPanel>(RealmViewHUDManager.Panels.Training);
+		for (int i = 0; i < count; i++) {
+			TapUi(training.TemplateCards[0]);
+		}
+		BuildQueue queue = BaseBuildingManager.Instance.trainer.GetBuildQueueForBuilding(barracks.Data);
+		while (queue.Count > 0) {
+			queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-60);
+			EngineHost.Step();
+		}
+		TapUi(training.XButton);
+		Assert.True(EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 5f));
+	}
+
 	/// <summary>Waits for the battle view to be up; a tap on the tile map then deploys the selected warband.</summary>
 	public static void DeployWhenTheBattleIsUp()
 	{
@@ -74,6 +97,15 @@ static class Player
 	{
 		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
 		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 120f));
+		return summary;
+	}
+
+	/// <summary>The summary of a battle won: a first victory explains taunts first, and OK puts that away.</summary>
+	public static BattleEndHUDPrefabItem VictorySummary()
+	{
+		BattleEndHUDPrefabItem summary = Summary();
+		TapUi(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup1.transform);
+		Assert.Null(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>());
 		return summary;
 	}
 

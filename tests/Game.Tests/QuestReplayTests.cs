@@ -18,10 +18,11 @@ public class QuestReplayTests
 	}
 
 	[Fact]
-	public void QuestNodeFoughtFromTheWorldMapKeepsItsStatusOnTheServerAndTheNextNodeLocked()
+	public void QuestNodeWonFromTheWorldMapKeepsItsStarsOnTheServerAndOpensTheNextNode()
 	{
 		using (GameBoot boot = Player.Boot()) {
 			Realm home = PlayerDataManager.Instance.GetActiveRealm();
+			Player.TrainKnights(5);
 			// The bar's quest button opens the map with the humans' campaign: the first node open, the second behind it.
 			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
 			QuestMapBattleUINode first = Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node.ID == "NODEv2_50");
@@ -36,16 +37,17 @@ public class QuestReplayTests
 			Player.DeployWhenTheBattleIsUp();
 			Assert.Equal("NODEv2_50", BattleManager.Instance.CurrentQuestInfo.QuestId);
 
-			// The lone knight runs out of time on the stronghold: a first attempt without a star, its loot out of the
-			// quest's bank, and the realm with its quest status goes to the server.
-			BattleEndHUDPrefabItem summary = Player.Summary();
+			// The knights take the outpost: its stars, and the realm with its quest status goes to the server.
+			BattleEndHUDPrefabItem summary = Player.VictorySummary();
 			QuestStatus status = home.CampaignManager.LookupQuestStatus("NODEv2_50");
-			Assert.Equal((0, 1), (status.StarsEarned, status.Count));
-			Assert.True(status.GoldRemaining < 200);
+			Assert.True(status.StarsEarned > 0);
 			Player.ContinueHome(summary);
 			string saved = (string)boot.Server.State.GetRealm(home.id)["campaign"]["quests"]["NODEv2_50"];
-			Assert.StartsWith("0|" + status.GoldRemaining + "|", saved);
-			Assert.False(Node(new QuestMapState(ResourceManager.Instance.TemplateDatabase.LookupQuestNodesForFaction(Faction.HUMANS)), "NODEv2_51").isAvailable);
+			Assert.StartsWith(status.StarsEarned + "|" + status.GoldRemaining + "|", saved);
+
+			// Back on the map, the next node is open.
+			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
+			Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<QuestMapBattleUINode>().Any(n => n.node.ID == "NODEv2_51" && n.NodeState.isAvailable), 5f));
 		}
 	}
 
