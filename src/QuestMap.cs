@@ -920,11 +920,13 @@ public class QuestMap : Singleton<QuestMap> {
     }
 
     /// <summary>
-    /// Unsubscribes the scene-change handler that the lineManager getter added.
+    /// Unsubscribes the scene-change handler that the lineManager getter added, and the battlegrounds one of a map left
+    /// in battlegrounds mode.
     /// </summary>
     protected override void OnDestroy()
     {
         Dispatcher.Unsubscribe<SceneChangeStartEvent>(KillTheLineManager);
+        Dispatcher.Unsubscribe<BattlegroundsDataUpdateEventArgs>(OnBattlegroundsDataUpdate);
 
         base.OnDestroy();
     }

@@ -112,6 +112,8 @@ public class WorldMapHUDManager : HUDPrefabItem
     /// </summary>
     private void OnDisable()
     {
+        // A map left for a battle (its scene unloaded, never hidden) stops hearing of the battlegrounds' updates.
+        Dispatcher.Unsubscribe<BattlegroundsDataUpdateEventArgs>(HandleBattlegroundsDataUpdate);
         if (isTransitioning)
         {
             isTransitioning = false;

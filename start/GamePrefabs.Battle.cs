@@ -40,6 +40,10 @@ namespace GameStart
 			battleCard.backSideItems = new List<GameObject>();
 			battleCard.bothSideItems = new List<GameObject>();
 			Tappable(battleCard.claimButton.gameObject, battleCard, "ClaimReward");
+			// The card's small bar of the two factions' points.
+			GUIBattlegroundBar bar = Wire(Asset("GUIBattlegroundBar_Small").AddComponent<GUIBattlegroundBar>());
+			bar.leftBar.gameObject.AddComponent<UISprite>();
+			bar.rightBar.gameObject.AddComponent<UISprite>();
 
 			foreach (string card in new[] { "UnitCardPrototype_battle", GUIUnitCard.UNIT_CARD_PREFAB }) {
 				// Cards are pooled (the battle bar marks a hidden card as back in its pool) and tapped through a collider.

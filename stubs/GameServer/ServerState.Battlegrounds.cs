@@ -359,7 +359,8 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// Combats whose time is up are decided: the attacker (the first faction) wins when its share of the points
-		/// reaches its win percentage. Each player's battle in it is complete, with resources for its points to claim.
+		/// reaches its win percentage. Each faction's battle history gets its side of the combat; each player's battle in
+		/// it is complete, with resources for its points to claim when the player's faction won.
 		/// </summary>
 		private void ResolveBattlegrounds(long now)
 		{
@@ -371,12 +372,25 @@ namespace GameServerStandIn
 				int attacker = standings[0]["points"].GetValue<int>();
 				int total = attacker + standings[1]["points"].GetValue<int>();
 				int needed = slot["winConditions"][(string)standings[0]["faction"]]["pctToWin"].GetValue<int>();
+				string winner = (string)standings[total > 0 && attacker * 100 >= needed * total ? 0 : 1]["faction"];
 				slot["status"] = "COMPLETE";
-				slot["faction"] = (string)standings[total > 0 && attacker * 100 >= needed * total ? 0 : 1]["faction"];
+				slot["faction"] = winner;
+				for (int side = 0; side < 2; side++) {
+					JsonNode standing = standings[side];
+					JsonNode faction = FindFaction((string)standing["faction"]);
+					if (faction["battleHistory"] == null) {
+						faction["battleHistory"] = new JsonArray();
+					}
+					faction["battleHistory"].AsArray().Add(new JsonObject {
+						["t"] = (string)slot["tile"], ["i"] = (string)slot["id"], ["r"] = (string)standing["faction"] == winner ? "WIN" : "LOSS",
+						["ct"] = side == 0 ? "ATTACK" : "DEFEND", ["p"] = standing["points"].GetValue<int>(), ["w"] = standing["wins"].GetValue<int>(),
+						["l"] = standing["losses"].GetValue<int>(), ["ts"] = now
+					});
+				}
 				foreach (BgPlayer bg in bgPlayers.Values) {
 					JsonObject battle = FindSlot(bg.Battles, (string)slot["id"]);
 					if (battle != null && (string)battle["sts"] == "IN_PROGRESS") {
-						int points = battle["p"].GetValue<int>();
+						int points = bg.Faction == winner ? battle["p"].GetValue<int>() : 0;
 						battle["sts"] = "COMPLETE";
 						battle["rG"] = points * BG_GOLD_PER_POINT;
 						battle["rI"] = points * BG_IRONITE_PER_POINT;
@@ -384,6 +398,16 @@ namespace GameServerStandIn
 					}
 				}
 			}
+		}
+
+		private JsonNode FindFaction(string faction)
+		{
+			foreach (JsonNode f in bgFactions) {
+				if ((string)f["faction"] == faction) {
+					return f;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>

@@ -49,15 +49,19 @@ namespace GameServerStandIn
 
 		public ServerState()
 		{
+			ClockAheadMs = 0;
 			using (Stream stream = typeof(ServerState).Assembly.GetManifestResourceStream("StarterRealms.json")) {
 				JsonDocumentOptions options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip };
 				starterRealms = JsonNode.Parse(stream, null, options).AsObject();
 			}
 		}
 
+		/// <summary>How far the server's clock runs ahead of the machine's: a test moves it forward; a new server's is 0.</summary>
+		public static long ClockAheadMs;
+
 		public static long NowMs()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ClockAheadMs;
 		}
 
 		/// <summary>The realm as the server holds it (a copy), or null.</summary>

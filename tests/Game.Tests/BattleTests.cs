@@ -15,12 +15,18 @@ static class Player
 	public static GameBoot Boot()
 	{
 		GameBoot boot = TestGame.Start(new GameBoot());
+		Home(boot);
+		return boot;
+	}
+
+	// The home realm reached, with the daily bonus prompt it opens with put away.
+	public static void Home(GameBoot boot)
+	{
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		RealmViewHUDManager hud = Hud;
 		Assert.True(EngineHost.RunUntil(() => hud.allowTransition && !hud.isTransitionInProgress && UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>() != null, 10f));
 		TapUi(UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>().transform.Find("CloseButton"));
 		Assert.True(EngineHost.RunUntil(() => !hud.isTransitionInProgress && UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>() == null, 5f));
-		return boot;
 	}
 
 	public static RealmViewHUDManager Hud

@@ -1,5 +1,6 @@
 using System.Linq;
 using GameData;
+using GameServerStandIn;
 using GameStart;
 using UnityEngine;
 using Xunit;
@@ -43,9 +44,10 @@ public class BattlegroundsTests
 	}
 
 	[Fact]
-	public void JoinedPlayerChoosesADifficultyFightsForAContestedTileAndItsStandingIsOnTheLeaderboard()
+	public void JoinedPlayerChoosesADifficultyWinsForAContestedTileIsOnTheLeaderboardAndClaimsTheRewardOnceTheCombatIsDecided()
 	{
 		using (GameBoot boot = Player.Boot()) {
+			Player.TrainKnights(5);
 			BattlegroundsInstance world = Join();
 			GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
 			Assert.Equal((PlayerDataManager.Instance.GetActiveRealm().id, Faction.HUMANS), (account.bgRealmId, account.bgFaction));
@@ -68,25 +70,60 @@ public class BattlegroundsTests
 			Player.DeployWhenTheBattleIsUp();
 			Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
 
-			// The result counts for the faction: a loss, on record for the player's battle in that combat.
-			BattleEndHUDPrefabItem summary = Player.Summary();
+			// The result counts for the faction: a win, on record for the player's battle in that combat.
+			BattleEndHUDPrefabItem summary = Player.VictorySummary();
 			Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10f));
 			BattlegroundsCombatFactionData humans = world.GetCombatByTile(combat.TileInstance).FactionStandings.Find(f => f.Faction == Faction.HUMANS);
-			Assert.Equal((0, 1), (humans.Wins, humans.Losses));
+			Assert.Equal((1, 0), (humans.Wins, humans.Losses));
 			// A battlegrounds summary has a second screen before Continue leaves.
 			Player.TapUi(summary.continueButton);
 			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
 			Player.ContinueHome(summary);
 
 			// The leaderboard lists the player's realm.
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
-			dashboard = Player.Panel<BattlegroundsDashboard>(RealmViewHUDManager.Panels.BattlegroundsDashboard);
-			Assert.True(EngineHost.RunUntil(() => dashboard.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+			dashboard = OpenMap();
 			Player.TapUi(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsLeaderboard + "Button"));
 			Battlegrounds_LeaderboardDialogue leaderboard = Player.Panel<Battlegrounds_LeaderboardDialogue>(RealmViewHUDManager.Panels.BattlegroundsLeaderboard);
 			Assert.True(EngineHost.RunUntil(() => leaderboard.CardGrid.GetComponentsInChildren<Battlegrounds_GUILeaderboardCard>(true)
 				.Any(c => c.leaderboardEntry != null && c.leaderboardEntry.realmId == account.bgRealmId), 10f));
+
+			// Four hours on the combat is decided for the humans. The session has run out by then: the next request's failure
+			// brings up the restart dialog, and the restarted game fetches the whole world.
+			ServerState.ClockAheadMs = 4L * 60L * 60L * 1000L;
+			GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
+			Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeInHierarchy, 30f));
+			Player.Tap(ErrorSystemManager.Instance.GetComponentInChildren<Camera>(), restart.transform.Find("OnClickButton").position);
+			Player.Home(boot);
+			account = PlayerDataManager.Instance.GetAccount();
+			Assert.Equal(BattlegroundsSlotData.SlotStatus.COMPLETE, PlayerDataManager.Instance.battlegrounds.GetPlayerCombatDataByInstanceId(combat.ID).Status);
+
+			// The battle's card in the inbox's rewards: its claim pays the crystals once; a second claim is refused.
+			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
+			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+			// The inbox's tabs lie one on another (the social part's prefab): the rewards tab's handler.
+			inbox.ShowRewardsTab();
+			GUIBGBattleCard card = null;
+			Assert.True(EngineHost.RunUntil(() => (card = inbox.rewardsCardGrid.GetComponentInChildren<GUIBGBattleCard>()) != null, 10f));
+			int crystals = account.GetCrystalBalance();
+			int reward = PlayerDataManager.Instance.battlegrounds.GetPlayerCombatDataByInstanceId(combat.ID).RewardCrystals;
+			Assert.True(reward > 0);
+			Player.TapUi(card.claimButton);
+			Assert.True(EngineHost.RunUntil(() => account.GetCrystalBalance() == crystals + reward, 10f));
+			card.ClaimReward();
+			Assert.True(EngineHost.RunUntil(() => card.claimButton.isEnabled, 10f));
+			Assert.Equal(crystals + reward, account.GetCrystalBalance());
 		}
+	}
+
+	// The bar's battlegrounds button, once the bar is back: the map, its dashboard shown.
+	private static BattlegroundsDashboard OpenMap()
+	{
+		HUDRealmBuilding bar = null;
+		Assert.True(EngineHost.RunUntil(() => (bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>()) != null, 5f));
+		Player.TapUi(bar.bottomLeftBGGO.transform);
+		BattlegroundsDashboard dashboard = Player.Panel<BattlegroundsDashboard>(RealmViewHUDManager.Panels.BattlegroundsDashboard);
+		Assert.True(EngineHost.RunUntil(() => dashboard.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+		return dashboard;
 	}
 
 	[Fact]
