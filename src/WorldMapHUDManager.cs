@@ -193,7 +193,8 @@ public class WorldMapHUDManager : HUDPrefabItem
 
         RealmViewHUDManager.Panels panel = currentPanel;
         RealmViewHUDManager.PanelState panelState = Manager.GetPanelState(mainPanel);
-        RealmViewHUDManager.PanelState panelState2 = Manager.GetPanelState(panel);
+        // No panel open yet (None has no panel, so its state is Unknown) counts as a hidden one.
+        RealmViewHUDManager.PanelState panelState2 = panel == RealmViewHUDManager.Panels.None ? RealmViewHUDManager.PanelState.Hidden : Manager.GetPanelState(panel);
         if (mainPanel == panel && panelState != RealmViewHUDManager.PanelState.Hidden)
         {
             return;

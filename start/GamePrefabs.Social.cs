@@ -353,6 +353,7 @@ namespace GameStart
 				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, Tap(battle, button[0], button[1]));
 			}
 			Wire(battle, 1);
+			NGUITools.SetLayer(battle.gameObject, UILayer);
 
 			GUIGiftRewardCard gift = Card<GUIGiftRewardCard>("GUIGiftRewardCard");
 			gift.collectButton = Tap(gift, "Collect", "ClaimReward");

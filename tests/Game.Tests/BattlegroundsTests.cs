@@ -21,7 +21,7 @@ public class BattlegroundsTests
 		Player.TapUi(welcome.transform.Find("BattleNow"));
 		BattlegroundsPickRealmDialog pick = Player.Panel<BattlegroundsPickRealmDialog>(RealmViewHUDManager.Panels.BattlegroundsPickRealm);
 		Assert.True(EngineHost.RunUntil(() => pick.gameObject.activeInHierarchy, 5f));
-		pick.PlayAsClicked();
+		Player.TapUi(pick.playAsButton);
 		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.battlegrounds.voting.Count > 0 && !hud.isTransitionInProgress, 10f));
 		return PlayerDataManager.Instance.battlegrounds;
 	}
@@ -61,12 +61,14 @@ public class BattlegroundsTests
 			Player.TapUi(difficulty.hardBtn);
 			Assert.True(EngineHost.RunUntil(() => account.bgDifficulty == BattlegroundsDifficulty.HARD, 5f));
 
-			// Fight on the humans' contested tile (the tile's dialog as the map's tap fills it): its gold is paid, the
-			// defender's realm fought in the battle view.
+			// A tap on the humans' contested tile opens its fight dialog with the attack button over the tile; the attack
+			// pays its gold and the defender's realm is fought in the battle view.
 			BattlegroundsCombatData combat = world.combat.Find(c => c.GetAttacker() == Faction.HUMANS);
+			Player.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
 			BattlegroundsBattleDialog fight = Player.Panel<BattlegroundsBattleDialog>(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
-			fight.SetData(world.GetCombatByTile(combat.TileInstance), combat.TileInstance);
-			fight.FightClicked();
+			Assert.True(EngineHost.RunUntil(() => fight.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+			Assert.Equal(combat.ID, fight.CombatInstance.ID);
+			Player.TapUi(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
 			Player.DeployWhenTheBattleIsUp();
 			Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
 

@@ -110,8 +110,7 @@ public class QuestReplayTests
 			Player.TapUi(inbox.offenseTabButton);
 			GUIInboxBattleCard card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
-			// The card's button as the inbox's own tests press it.
-			card.replayButton.SendMessage("OnClick");
+			Player.TapUi(card.replayButton);
 			BattleReplayer replayer = null;
 			Assert.True(EngineHost.RunUntil(() => (replayer = Object.FindObjectOfType<BattleReplayer>()) != null && replayer.IsPlaying, 30f));
 			ReplayEndHUD end = Object.FindObjectOfType<ReplayEndHUD>();
