@@ -29,11 +29,15 @@ namespace GameStart
 			}
 			QuestNode<QuestMapInfoUINode>("QuestMapInfoPrototype");
 
-			// The battlegrounds' cards: a realm's standing on the leaderboard, and a battle fought with its reward to claim.
+			// The battlegrounds' cards: a realm's standing on the leaderboard and on the event's, and a battle fought with
+			// its reward to claim.
 			Battlegrounds_GUILeaderboardCard standing = Card<Battlegrounds_GUILeaderboardCard>(Asset("Battlegrounds_GUILeaderboardCard"));
 			standing.gameObject.AddComponent<PooledObjectSource>();
 			// The rank's progress bar is a sprite the card moves with the guild's name.
 			standing.rankProgressBar.gameObject.AddComponent<UISprite>();
+			BattlegroundsEventLeaderboardCard eventStanding = Card<BattlegroundsEventLeaderboardCard>(Asset("Battlegrounds_GUIEventLeaderboardCard"));
+			eventStanding.gameObject.AddComponent<PooledObjectSource>();
+			eventStanding.rankProgressBar.gameObject.AddComponent<UISprite>();
 			GUIBGBattleCard battleCard = Card<GUIBGBattleCard>(Asset(GUIBGBattleCard.PREFAB_NAME));
 			battleCard.gameObject.AddComponent<PooledObjectSource>();
 			battleCard.frontSideItems = new List<GameObject>();

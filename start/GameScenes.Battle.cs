@@ -45,8 +45,8 @@ namespace GameStart
 
 		/// <summary>
 		/// The battlegrounds' panels on the world map: the welcome, the dashboard with its buttons to the other panels, the
-		/// join dialog (the pick-realm dialog joining for the first time), the difficulty, the leaderboard, a tile's
-		/// details, the switch of realm, the overview with its messages, the tutorial and the tile types.
+		/// join dialog (the pick-realm dialog joining for the first time), the difficulty, the leaderboard, the event, a
+		/// tile's details, the switch of realm, the overview with its messages, the tutorial and the tile types.
 		/// </summary>
 		private static void BattlegroundsPanels(RealmViewHUDManager hud)
 		{
@@ -65,6 +65,10 @@ namespace GameStart
 					button.transform.localPosition = new Vector3(0f, 200f - 90f * i, 0f);
 					GamePrefabs.Trigger(button, panels[i]);
 				}
+				// The running event's button, under the others.
+				GameObject events = Child(dashboard.buttonGrid, "EventButton");
+				events.transform.localPosition = new Vector3(0f, 200f - 90f * panels.Length, 0f);
+				GamePrefabs.Tappable(events, dashboard, "ShowEventStatsDialog");
 			});
 			Panel<BattlegroundsPickRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsJoin, join => {
 				join.isJoinDialog = true;
@@ -95,6 +99,19 @@ namespace GameStart
 				for (int i = 0; i < buttons.Length; i++) {
 					buttons[i].transform.localPosition = new Vector3(-300f + 90f * i, 250f, 0f);
 					GamePrefabs.Tappable(buttons[i].gameObject, leaderboard, handlers[i]);
+				}
+			});
+			// The event's dialog: its stats, its leaders (cards in a clipped, scrolling panel, with pages), its prizes and
+			// the last event, a tab each, along the bottom.
+			Panel<BattlegroundsEventDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsEventStats, events => {
+				events.ScrollingPanel.gameObject.AddComponent<UIPanel>();
+				events.CardGrid.transform.parent = events.ScrollingPanel.transform;
+				UIButton[] buttons = { events.StatsTabButton, events.LeadersTabButton, events.PrizesTabButton, events.LastEventTabButton,
+					events.FirstPageButton, events.PrevPageButton, events.NextPageButton, events.LastPageButton };
+				string[] handlers = { "ShowStats", "ShowLeaders", "ShowPrizes", "ShowLastEvent", "FirstPage", "PrevPage", "NextPage", "LastPage" };
+				for (int i = 0; i < buttons.Length; i++) {
+					buttons[i].transform.localPosition = new Vector3(-300f + 90f * i, -250f, 0f);
+					GamePrefabs.Tappable(buttons[i].gameObject, events, handlers[i]);
 				}
 			});
 			Panel<BattlegroundsTileDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTileDialog, tile => Button(tile, "Cancel", "CancelClicked", 150f, -150f));

@@ -1,6 +1,7 @@
 // Game-server stand-in: the battlegrounds world (hex map, factions, combat and voting instances, each player's
 // battlegrounds realm, faction, votes, difficulty and battles) and the endpoints that join, switch, vote, start a combat,
-// report its result (/battlegrounds/battle/end, or /pvp/end of a battlegrounds battle) and claim a resolved combat's reward.
+// report its result (/battlegrounds/battle/end, or /pvp/end of a battlegrounds battle) and claim a resolved combat's reward;
+// the season's event (an orc invasion) and its leaderboard.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -20,6 +21,7 @@ namespace GameServerStandIn
 		private const int BG_SWITCH_CRYSTAL_COST = 50;
 		private const int BG_BOOST_CRYSTAL_COST = 10;
 		private const long BG_SLOT_LENGTH_MS = 4L * 60L * 60L * 1000L;
+		private const long BG_EVENT_LENGTH_MS = 7L * 24L * 60L * 60L * 1000L;
 		private static readonly string[] BgFactions = { "DWARVES", "HUMANS", "TEGU" };
 
 		// Columns left to right, rows top to bottom: terrain, owner, special (BattlegroundsTileInstance's 4-letter code).
@@ -52,6 +54,7 @@ namespace GameServerStandIn
 		private int bgWidth;
 		private int bgHeight;
 		private int bgSeq;
+		private JsonObject bgEvent;
 
 		/// <summary>The world as the server holds it now: the map string (2 digits width, 2 height, 4 letters a tile).</summary>
 		public string BattlegroundsMap
@@ -77,6 +80,7 @@ namespace GameServerStandIn
 			JsonObject world = (JsonObject)answer["battlegrounds"];
 			world["combatInstances"] = bgCombat.DeepClone();
 			world["votingInstances"] = bgVoting.DeepClone();
+			answer["event"] = BattlegroundsEvent(player);
 			if (type == "all") {
 				world["map"] = BattlegroundsMap;
 				world["factions"] = bgFactions.DeepClone();
@@ -431,6 +435,76 @@ namespace GameServerStandIn
 			return new JsonObject { ["currency"] = "CRYSTAL", ["amount"] = amount, ["balance"] = crystals + amount };
 		}
 
+		/// <summary>
+		/// The season's event as a player sees it: its schedule, each faction's and the player's wins and losses and the
+		/// player's points (vp) in the battlegrounds' battles while it runs, and the combats the orcs take part in.
+		/// </summary>
+		private JsonObject BattlegroundsEvent(PlayerRecord player)
+		{
+			JsonObject answer = (JsonObject)bgEvent.DeepClone();
+			JsonArray factions = new JsonArray();
+			foreach (string faction in BgFactions) {
+				int wins = 0, losses = 0;
+				foreach (JsonNode combat in bgCombat) {
+					foreach (JsonNode standing in combat["factionData"].AsArray()) {
+						if ((string)standing["faction"] == faction) {
+							wins += standing["wins"].GetValue<int>();
+							losses += standing["losses"].GetValue<int>();
+						}
+					}
+				}
+				factions.Add(new JsonObject { ["faction"] = faction, ["stats"] = new JsonObject { ["wins"] = wins, ["losses"] = losses } });
+			}
+			JsonObject mine = new JsonObject { ["wins"] = 0, ["losses"] = 0, ["vp"] = 0 };
+			BgPlayer bg;
+			if (bgPlayers.TryGetValue(player.Id, out bg)) {
+				foreach (JsonNode battle in bg.Battles) {
+					mine["wins"] = mine["wins"].GetValue<int>() + battle["w"].GetValue<int>();
+					mine["losses"] = mine["losses"].GetValue<int>() + battle["l"].GetValue<int>();
+				}
+				mine["vp"] = BattlegroundsPoints(bg);
+			}
+			JsonArray active = new JsonArray();
+			JsonArray completed = new JsonArray();
+			foreach (JsonNode combat in bgCombat) {
+				if (SlotHasFaction((JsonObject)combat, "ORCS")) {
+					((string)combat["status"] == "IN_PROGRESS" ? active : completed).Add(combat.DeepClone());
+				}
+			}
+			answer["worldState"] = new JsonObject {
+				["stats"] = new JsonObject(), ["factions"] = factions, ["playerData"] = new JsonObject { ["stats"] = mine },
+				["activeBattles"] = active, ["completedBattles"] = completed
+			};
+			return answer;
+		}
+
+		/// <summary>
+		/// GET /leaderboard/bg-event/&lt;eventId&gt;?realmId[&amp;num][&amp;start][&amp;faction]: the event's players (their
+		/// battlegrounds realms) by the points their battles won while it runs.
+		/// </summary>
+		[Endpoint("GET", "/leaderboard/bg-event/*")]
+		private JsonObject BattlegroundsEventLeaderboard(EndpointCall call)
+		{
+			string eventId = Uri.UnescapeDataString(call.Path.Substring("/leaderboard/bg-event/".Length));
+			if (bgEvent == null || (string)bgEvent["id"] != eventId) {
+				return Fail(call, 404, 0, "No such event: " + eventId);
+			}
+			string faction = call.Query["faction"];
+			List<JsonObject> ranked = new List<JsonObject>();
+			foreach (BgPlayer bg in bgPlayers.Values) {
+				if (faction == null || bg.Faction == faction) {
+					JsonObject entry = LeaderboardEntry(bg.RealmId, realms[bg.RealmId], call.Now);
+					entry.Remove("lockInfo");
+					entry["realmName"] = Text(realms[bg.RealmId]["name"]) ?? string.Empty;
+					entry["faction"] = bg.Faction;
+					entry["score"] = BattlegroundsPoints(bg);
+					ranked.Add(entry);
+				}
+			}
+			ranked.Sort((a, b) => b["score"].GetValue<int>().CompareTo(a["score"].GetValue<int>()));
+			return LeaderboardPage(ranked, call.Query["realmId"], call);
+		}
+
 		/// <summary>A realm no player owns, laid out from a starter realm, for the faction to defend with.</summary>
 		private JsonObject NonPlayerRealm(string faction, string instanceId)
 		{
@@ -519,6 +593,11 @@ namespace GameServerStandIn
 				bgFactions.Add(new JsonObject { ["faction"] = faction, ["stats"] = new JsonObject { ["tiles"] = TilesOf(faction).Count } });
 			}
 			bgFactions.Add(new JsonObject { ["faction"] = "ORCS", ["npc"] = true, ["stats"] = new JsonObject { ["tiles"] = TilesOf("ORCS").Count } });
+			bgEvent = new JsonObject {
+				["id"] = "event-" + (++bgSeq), ["type"] = "ORC_INVASION", ["status"] = "IN_PROGRESS",
+				["schedule"] = new JsonObject { ["startDate"] = now, ["endDate"] = now + BG_EVENT_LENGTH_MS }, ["attrs"] = new JsonObject(),
+				["rewardRules"] = new JsonObject { ["topPlayers"] = new JsonArray(), ["topFactionPlayers"] = new JsonArray(), ["topFaction"] = new JsonArray() }
+			};
 			foreach (string faction in BgFactions) {
 				List<int> front = Frontier(faction);
 				if (front.Count == 0) {

@@ -82,8 +82,15 @@ public class BattlegroundsTests
 			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
 			Player.ContinueHome(summary);
 
-			// The leaderboard lists the player's realm.
+			// The event's leaders (the dashboard's event button, then the leaders tab) and the leaderboard list the
+			// player's realm.
 			dashboard = OpenMap();
+			Player.TapUi(dashboard.buttonGrid.transform.Find("EventButton"));
+			BattlegroundsEventDialog events = Player.Panel<BattlegroundsEventDialog>(RealmViewHUDManager.Panels.BattlegroundsEventStats);
+			Assert.True(EngineHost.RunUntil(() => events.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+			Player.TapUi(events.LeadersTabButton);
+			Assert.True(EngineHost.RunUntil(() => events.CardGrid.GetComponentsInChildren<BattlegroundsEventLeaderboardCard>(true)
+				.Any(c => c.leaderboardEntry != null && c.leaderboardEntry.realmId == account.bgRealmId && c.leaderboardEntry.score > 0), 10f));
 			Player.TapUi(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsLeaderboard + "Button"));
 			Battlegrounds_LeaderboardDialogue leaderboard = Player.Panel<Battlegrounds_LeaderboardDialogue>(RealmViewHUDManager.Panels.BattlegroundsLeaderboard);
 			Assert.True(EngineHost.RunUntil(() => leaderboard.CardGrid.GetComponentsInChildren<Battlegrounds_GUILeaderboardCard>(true)
