@@ -46,8 +46,9 @@ namespace GameStart
 					shop.normalOrder.Add(target);
 				}
 			}
-			Tappable(Child(shop.gameObject, "InventoryButton"), shop, "ShowInventory");
-			Tappable(Child(shop.gameObject, "CloseButton"), shop, "Hide");
+			// The inventory and close buttons sit in the corners, apart from the sections' grid.
+			Tappable(Child(shop.gameObject, "InventoryButton"), shop, "ShowInventory").transform.localPosition = new Vector3(-450f, 330f, 0f);
+			Tappable(Child(shop.gameObject, "CloseButton"), shop, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 		}
 
 		/// <summary>
@@ -66,7 +67,9 @@ namespace GameStart
 			back.fromPanel = RealmViewHUDManager.Panels.ShopSubPanel;
 			back.toPanel = RealmViewHUDManager.Panels.Shop;
 			store.backButton.onClick.Add(new EventDelegate(back, "Transition"));
-			Tappable(Child(panel.gameObject, "CloseButton"), panel, "Hide");
+			// The back and close buttons sit in the top corners, above the cards the grids lay out from the middle.
+			store.backButton.transform.localPosition = new Vector3(-450f, 330f, 0f);
+			Tappable(Child(panel.gameObject, "CloseButton"), panel, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 		}
 
 		/// <summary>
@@ -105,8 +108,8 @@ namespace GameStart
 			RealmViewDirectPanelSwitch back = Child(inventory.gameObject, "BackButton").AddComponent<RealmViewDirectPanelSwitch>();
 			back.fromPanel = RealmViewHUDManager.Panels.Inventory;
 			back.toPanel = RealmViewHUDManager.Panels.Shop;
-			Tappable(back.gameObject, back, "Transition");
-			Tappable(Child(inventory.gameObject, "CloseButton"), inventory, "Hide");
+			Tappable(back.gameObject, back, "Transition").transform.localPosition = new Vector3(-450f, 330f, 0f);
+			Tappable(Child(inventory.gameObject, "CloseButton"), inventory, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 		}
 
 		/// <summary>
@@ -131,7 +134,7 @@ namespace GameStart
 			card.gameObject.SetActive(false);
 			card.claimButton.onClick.Add(new EventDelegate(card, "ClaimReward"));
 			card.starTweeners = new UITweener[] { card.star1.gameObject.AddComponent<TweenScale>(), card.star2.gameObject.AddComponent<TweenScale>(), card.star3.gameObject.AddComponent<TweenScale>() };
-			Tappable(Child(hud.gameObject, "CloseButton"), hud, "Hide");
+			Tappable(Child(hud.gameObject, "CloseButton"), hud, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 		}
 
 		// The card's looks when it can and can't be used: its target widget white, or greyed.

@@ -119,8 +119,7 @@ public class EconomyTests : IDisposable
 		Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
 		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
-		// The store's card takes a click (its collider is not on the interface's layer, so a finger does not reach it).
-		UICamera.Click(hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId).gameObject);
+		Tap(hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId));
 		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
 		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
 		HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);

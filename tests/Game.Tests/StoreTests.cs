@@ -21,8 +21,14 @@ public class StoreTests : System.IDisposable
 		TestGame.Start(boot);
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
-		// The daily bonus manager holds the HUD's transitions while the realm comes into view.
-		Assert.True(EngineHost.RunUntil(() => Hud.allowTransition, 5f));
+		ClosePrompt();
+	}
+
+	// The daily bonus prompt comes up first at each launch; the player closes it.
+	private static void ClosePrompt()
+	{
+		Assert.True(EngineHost.RunUntil(() => Hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible, 10f));
+		Tap(Hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).transform.Find("CloseButton"));
 	}
 
 	public void Dispose()
@@ -46,17 +52,17 @@ public class StoreTests : System.IDisposable
 		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
 	}
 
-	// A tap on a widget of the interface, and the frame it takes.
+	// A finger on a widget of the interface, as the interface's camera shows it.
 	private static void Tap(Component widget)
 	{
-		UICamera.Click(widget.gameObject);
-		EngineHost.Step();
+		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
+		Tap(widget.transform.position, GUIManager.Instance.GetComponentInChildren<Camera>());
 	}
 
-	// A finger down and up on a point of the realm, and the frames the tap takes.
-	private static void Tap(Vector3 world)
+	// A finger down and up on a point of the realm (or of the interface), and the frames the tap takes.
+	private static void Tap(Vector3 world, Camera camera = null)
 	{
-		Vector3 screen = Camera.main.WorldToScreenPoint(world);
+		Vector3 screen = (camera ?? Camera.main).WorldToScreenPoint(world);
 		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
 		for (int i = 0; i < 20; i++) {
 			EngineHost.Step();
@@ -98,7 +104,7 @@ public class StoreTests : System.IDisposable
 		SceneManager.Instance.RestartGame();
 		Assert.True(EngineHost.RunUntil(() => !GameManager.Exists(), 5f));
 		Assert.True(boot.RunToHomeRealm(90f), "the relaunch did not reach the home realm");
-		Assert.True(EngineHost.RunUntil(() => Hud.allowTransition, 5f));
+		ClosePrompt();
 	}
 
 	[Fact]
@@ -217,8 +223,7 @@ public class StoreTests : System.IDisposable
 	[Fact]
 	public void DailyBonusPromptOpensAtTheStartAndATapOnTheSummonGateClaimsItOnceForTheServersCrystals()
 	{
-		Assert.True(EngineHost.RunUntil(() => Hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible, 5f));
-		Tap(Hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).transform.Find("CloseButton"));
+		// The prompt came up at the start (the constructor closed it).
 		Building gate = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().First(b => b.Data.template.HasTag("summon_gate"));
 		int before = player.Currency["CRYSTAL"];
 
