@@ -342,7 +342,7 @@ namespace GameStart
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.MainRealmView);
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.BuildingPanel);
 			Panel<WorldMapHUDManager>(hud, RealmViewHUDManager.Panels.WorldMap, WorldMap);
-			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, typeof(BattlegroundsPickRealmDialog));
+			Panel<BattlegroundsPickRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, pick => GamePrefabs.Tappable(pick.playAsButton.gameObject, pick, "PlayAsClicked"));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, typeof(BattlegroundsVotingDialog));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsBattleDialog, typeof(BattlegroundsBattleDialog));
 			root.SetActive(true);

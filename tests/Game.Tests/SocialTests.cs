@@ -162,6 +162,33 @@ public class SocialTests : IDisposable
 		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm, ["ghu"] = 1 });
 	}
 
+	// The bar's battlegrounds button, Battle Now and Play As: the active realm is the player's battlegrounds realm. The
+	// world map's exit goes back to it.
+	private void JoinBattlegrounds()
+	{
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
+		HUDPrefabItem welcome = Hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsWelcome);
+		Assert.True(Wait(() => welcome.gameObject.activeInHierarchy && !Hud.isTransitionInProgress));
+		Tap(welcome.transform.Find("BattleNow"));
+		BattlegroundsPickRealmDialog pick = (BattlegroundsPickRealmDialog)Hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsPickRealm);
+		Tap(Card<ELNERO_UIButton>(pick, b => b == pick.playAsButton));
+		Assert.True(Wait(() => PlayerDataManager.Instance.GetAccount().bgRealmId == RealmId && !Hud.isTransitionInProgress));
+		Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).exitButton);
+	}
+
+	// A building bought in the shop (the bar's shop button, its section, its card) and placed by the yes button where
+	// the game puts it.
+	private static Building Place(string templateId)
+	{
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
+		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
+		UICamera.Click(Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId).gameObject);
+		Building building = (Building)BaseInitialBuildingPlacementStateController.Instance.SelectedTileItems()[0];
+		Player.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
+		return building;
+	}
+
 	// The player asks to join another player's guild from its details, and the leader answers the request.
 	private static GuildDetailsView AskToJoin(OtherDevice leader, string guildName, string decision)
 	{
@@ -362,24 +389,38 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void MemberGivesUnitsToAnotherMembersGuildHall()
+	public void GuildHallInTheBattlegroundsRealmGetsTheUnitsThePlayerAsksForAndThePlayerGivesSome()
 	{
 		Home();
-		OtherDevice leader = new OtherDevice(boot, "other-device");
-		leader.CreateGuild("Iron Wolves");
-		BuildGuildHall(leader);
-		Join(leader, "Iron Wolves");
-		int knights = PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count;
+		OtherDevice donor = new OtherDevice(boot, "other-device");
+		BuildGuildHall(donor);
+		JoinBattlegrounds();
+		Building workshop = Place("hum_workshop");
+		Assert.True(Wait(() => workshop.Data.status == BuildingInstance.Status.Operating));
+		Building hall = Place("hum_guild_hall");
+		// Its building time has passed; the realm's upload then makes the server keep a guild hall for it.
+		hall.Data.lastActionTime = hall.Data.lastActionTime.Value.AddSeconds(-30);
+		Assert.True(Wait(() => boot.Server.State.GetRealm(RealmId)["ghd"] != null));
+		Close(CreateGuild("Iron Wolves"));
+		Accept(donor);
 
-		GuildUnitsDialog units = Open<GuildUnitsDialog>(RealmViewHUDManager.Panels.GuildUnitsDialog);
+		Player.Tap(Camera.main, hall.transform.position);
+		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b is GuildUnitsDashboardButton));
+		GuildUnitsDialog units = (GuildUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildUnitsDialog);
+		Tap(units.requestUnitsButton);
+		Dialog().Button1Clicked();
+		string guildId = PlayerDataManager.Instance.Guild.id;
+		Assert.Contains("REQUEST_UNITS", ChatRoom(donor, PlayerDataManager.Instance.Guild.room));
+		JsonArray knight = new JsonArray { new JsonObject { ["templateId"] = "hum_knight", ["quantity"] = 1, ["level"] = 1 } };
+		donor.Call("POST", "/guild/units/contribute", new JsonObject { ["guildId"] = guildId, ["targetRealmId"] = RealmId, ["units"] = knight });
 		Tap(units.tabButtons[1].button);
-		Tap(Card<GUIGuildMemberCard>(units, c => c.nameLabel.text == NameOf(leader) && c.donateUI.container.activeSelf).donateUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(Card<GUIGuildMemberCard>(units, c => c.nameLabel.text == NameOf(donor) && c.donateUI.container.activeSelf).donateUI.container.GetComponentInChildren<ELNERO_UIButton>());
 		DonateUnitsDialog donate = (DonateUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.DonateUnitsDialog);
 		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
 		Tap(donate.donateButton);
 
-		Assert.True(Wait(() => (string)leader.Call("GET", "/guild/" + PlayerDataManager.Instance.Guild.id)["guild"]["members"][0]["ghd"]["u"][0] == "hum_knight.1:1"));
-		Assert.Equal(knights - 1, PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count);
+		Assert.True(Wait(() => (string)GuildOnServer(donor, guildId)["members"][1]["ghd"]?["u"]?[0] == "hum_knight.1:1"));
+		Assert.Equal("hum_knight.1:1", (string)boot.Server.State.GetRealm(RealmId)["ghd"]["u"][0]);
 	}
 
 	[Fact]
@@ -556,4 +597,5 @@ public class SocialTests : IDisposable
 		Assert.True(Singleton<ChatController>.Instance.IsRoomDisabled(PlayerDataManager.Instance.Guild.room));
 		Assert.False(chat.sendButton.isEnabled);
 	}
+
 }
