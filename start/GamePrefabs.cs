@@ -26,6 +26,9 @@ namespace GameStart
 
 		private const string CLIPS = "EntityAnimations";
 
+		// The sprite collection of the portrait progress bars' backgrounds.
+		private const string PORTRAIT_BACKGROUNDS = "PortraitBackgrounds";
+
 		public static void Fill()
 		{
 			tk2dSpriteAnimation clips = Clips();
@@ -68,6 +71,13 @@ namespace GameStart
 				unitCard.experienceArea.SetActive(false);
 			}
 			Asset("CooldownSprite").AddComponent<UISprite>();
+
+			// Each faction's portrait background (blank), which the training and research bars show behind the portrait.
+			List<tk2dSpriteDefinition> backgrounds = new List<tk2dSpriteDefinition>();
+			foreach (Faction faction in new[] { Faction.DWARVES, Faction.HUMANS, Faction.TEGU }) {
+				backgrounds.Add(new tk2dSpriteDefinition { name = GUIUnitCard.GetBackgroundForFaction(faction) });
+			}
+			Asset(PORTRAIT_BACKGROUNDS).AddComponent<tk2dSpriteCollectionData>().spriteDefinitions = backgrounds.ToArray();
 
 			// The battlegrounds cards the world map's dialogs take from the object manager.
 			Wire(Asset("BattlegroundsHexSpriteCard").AddComponent<GUIBGHexSprite>());
@@ -237,6 +247,7 @@ namespace GameStart
 			HUDPortraitProgressPopupBase portrait = popup as HUDPortraitProgressPopupBase;
 			if (portrait != null) {
 				portrait.bg = Sprite(popup.gameObject, "Background").GetComponent<tk2dSprite>();
+				portrait.bg.Collection = Asset(PORTRAIT_BACKGROUNDS).GetComponent<tk2dSpriteCollectionData>();
 				portrait.portrait = Sprite(popup.gameObject, "Portrait");
 				portrait.border = Sprite(popup.gameObject, "Border");
 			}
