@@ -44,7 +44,7 @@ namespace GameStart
 
 		/// <summary>
 		/// The colour and button styles that texts and buttons name: headings, body text, red, green and disabled text; green,
-		/// red and orange buttons.
+		/// red and orange buttons, the leaderboard's and the shop's (by faction for packages).
 		/// </summary>
 		public static void LabelStyles(LabelTextStyles styles)
 		{
@@ -59,7 +59,9 @@ namespace GameStart
 			styles.UIButtonStyles = new[] {
 				ButtonStyle("button.green", new Color(0.35f, 0.85f, 0.25f)),
 				ButtonStyle("button.red", new Color(0.9f, 0.2f, 0.15f)),
-				ButtonStyle("button.orange", new Color(1f, 0.6f, 0.1f))
+				ButtonStyle("button.orange", new Color(1f, 0.6f, 0.1f)), ButtonStyle("button.orangeCustomText", new Color(1f, 0.6f, 0.1f)), ButtonStyle("button.image", Color.white),
+				ButtonStyle("button.shop.default", Color.white), ButtonStyle("button.shop.disabled", Color.grey), ButtonStyle("button.shop.HUMANS", new Color(0.3f, 0.45f, 0.9f)),
+				ButtonStyle("button.shop.DWARVES", new Color(0.85f, 0.55f, 0.2f)), ButtonStyle("button.shop.TEGU", new Color(0.35f, 0.75f, 0.35f))
 			};
 		}
 
