@@ -23,7 +23,7 @@ namespace GameStart
 
 			// A claimed daily bonus's crystal clump: its sprite, hidden while it flies in, over its background.
 			GameObject crystal = Asset("DailyBonusCrystal");
-			crystal.AddComponent<tk2dSprite>();
+			crystal.AddComponent<tk2dSprite>().Collection = SpriteCollection("DailyBonusCrystals", "crystal_clump_01");
 			crystal.AddComponent<MeshRenderer>();
 			Child(crystal, "Background").AddComponent<UISprite>();
 			crystal.AddComponent<DailyBonusCrystal>().PossibleSpriteNames = new[] { "crystal_clump_01" };

@@ -29,6 +29,9 @@ namespace GameStart
 		// The sprite collection of the portrait progress bars' backgrounds.
 		private const string PORTRAIT_BACKGROUNDS = "PortraitBackgrounds";
 
+		/// <summary>The prefab of a message MessageDisplay shows.</summary>
+		public const string MESSAGE_PREFAB = "MessageLabel";
+
 		public static void Fill()
 		{
 			tk2dSpriteAnimation clips = Clips();
@@ -72,12 +75,10 @@ namespace GameStart
 			}
 			Asset("CooldownSprite").AddComponent<UISprite>();
 
-			// Each faction's portrait background (blank), which the training and research bars show behind the portrait.
-			List<tk2dSpriteDefinition> backgrounds = new List<tk2dSpriteDefinition>();
-			foreach (Faction faction in new[] { Faction.DWARVES, Faction.HUMANS, Faction.TEGU }) {
-				backgrounds.Add(new tk2dSpriteDefinition { name = GUIUnitCard.GetBackgroundForFaction(faction) });
-			}
-			Asset(PORTRAIT_BACKGROUNDS).AddComponent<tk2dSpriteCollectionData>().spriteDefinitions = backgrounds.ToArray();
+			// Each faction's portrait background, which the training and research bars show behind the portrait.
+			SpriteCollection(PORTRAIT_BACKGROUNDS, Array.ConvertAll(new[] { Faction.DWARVES, Faction.HUMANS, Faction.TEGU }, GUIUnitCard.GetBackgroundForFaction));
+			// A message of MessageDisplay: its label.
+			Asset(MESSAGE_PREFAB).AddComponent<ELNERO_UILabel>();
 
 			// The battlegrounds cards the world map's dialogs take from the object manager.
 			Wire(Asset("BattlegroundsHexSpriteCard").AddComponent<GUIBGHexSprite>());
@@ -291,6 +292,14 @@ namespace GameStart
 			Entity<Building>(prefab, clips).AddComponent<BuildingController>();
 			Sprite(prefab, Building.STATIC_BASEMENTSPRITE_NAME);
 			return prefab;
+		}
+
+		/// <summary>A sprite collection prefab holding blank sprites of the given names.</summary>
+		public static tk2dSpriteCollectionData SpriteCollection(string name, params string[] sprites)
+		{
+			tk2dSpriteCollectionData collection = Asset(name).AddComponent<tk2dSpriteCollectionData>();
+			collection.spriteDefinitions = Array.ConvertAll(sprites, sprite => new tk2dSpriteDefinition { name = sprite });
+			return collection;
 		}
 
 		/// <summary>

@@ -39,7 +39,6 @@ namespace GameStart
 			Panel(hud, RealmViewHUDManager.Panels.Settings, typeof(SettingsDialog));
 			Panel(hud, RealmViewHUDManager.Panels.HelpPanel, typeof(HelpDialog));
 			Panel(hud, RealmViewHUDManager.Panels.DeviceLinkDialog, typeof(DeviceLinkDialog));
-			LabelStyles(gameManager.GetComponentInChildren<LabelTextStyles>(true));
 		}
 
 		/// <summary>
@@ -48,6 +47,7 @@ namespace GameStart
 		/// </summary>
 		public static void LabelStyles(LabelTextStyles styles)
 		{
+			styles.UILabelTextStyles = System.Array.ConvertAll(new[] { "text.medium", "text.medium.shadow", "text.huge", "text.huge.shadow" }, name => new ELNERO_UILabel.UILabelContainer { name = name, fontSize = 24 });
 			styles.UILabelColorStyles = new[] {
 				Colour("color.heading.yellow", new Color(1f, 0.84f, 0.2f)),
 				Colour("color.text.beige", new Color(0.96f, 0.87f, 0.7f)),

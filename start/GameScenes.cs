@@ -162,6 +162,8 @@ namespace GameStart
 			GamePrefabs.Tappable(errors.underAttackDialog.button.gameObject, errors.underAttackDialog, "OnClick");
 			errors.bannedDialog = Dialog<PlayerBannedDialog>(root, "BannedDialog");
 			GamePrefabs.Tappable(errors.bannedDialog.ReportBtn.gameObject, errors.bannedDialog, "OnClickReport");
+			// The text, colour and button styles that every scene's labels and buttons read, kept with the error system.
+			LabelStyles(Child(root, "LabelTextStyles").AddComponent<LabelTextStyles>());
 			root.SetActive(true);
 		}
 
@@ -248,7 +250,7 @@ namespace GameStart
 		/// <summary>
 		/// What the realm and battle scenes share: GameManager, inactive until the caller has added its own parts, with
 		/// the level loader, input with the scene's input state, GUI, the data loader and its factories, the tile map
-		/// with its layers, its camera, the path finder, the object pools, the base-building manager and the label styles.
+		/// with its layers, its camera, the path finder, the object pools and the base-building manager.
 		/// </summary>
 		private static GameObject TileMapScene<TInputState>() where TInputState : InputStateController
 		{
@@ -272,6 +274,8 @@ namespace GameStart
 			GameObject guiCamera = Child(gui, "GUICamera");
 			GuiCamera(guiCamera).depth = 1f;
 			guiCamera.AddComponent<UICamera>();
+			// The messages the game shows over the interface (a refusal, a hint), each a label that fades out.
+			Child(gui, "MessageDisplay").AddComponent<MessageDisplay>().MessagePrefab = GamePrefabs.MESSAGE_PREFAB;
 
 			GameObject loaders = Child(root, "GameDataLoader");
 			loaders.AddComponent<GameDataLoader>();
@@ -312,7 +316,6 @@ namespace GameStart
 			objects.AddComponent<ObjectManager>().PooledObjectPrefabSources = GamePrefabs.ScenePools(objects);
 
 			Child(root, "BaseBuildingManager").AddComponent<BaseBuildingManager>();
-			Child(root, "LabelTextStyles").AddComponent<LabelTextStyles>();
 			return root;
 		}
 
