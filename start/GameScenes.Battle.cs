@@ -209,7 +209,7 @@ namespace GameStart
 			prefabs.SetActive(false);
 			BattlePanel(hud, BattleViewHUDManager.Panels.RetreatButton, RetreatButton(prefabs));
 			BattlePanel(hud, BattleViewHUDManager.Panels.BattleSummaryScreen, BattleSummary(prefabs));
-			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, BattlePanelPrefab<TauntSendDialog>(prefabs, "SendTauntDialog"));
+			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, SendTaunt(BattlePanelPrefab<TauntSendDialog>(prefabs, "SendTauntDialog")));
 			// The battle bar: the warband cards in a scroll view, then the spell cards.
 			GameObject warbands = Child(Child(battleState, "WarbandScrollView").AddComponent<UIScrollView>().gameObject, "WarbandBattlebar");
 			warbands.AddComponent<UIGrid>();

@@ -63,6 +63,22 @@ namespace GameStart
 		}
 
 		/// <summary>
+		/// The battle view's taunt dialog: the preset messages (copies of the inactive option, tapped to pick one) or the
+		/// player's own message with its input, and the button that leaves the taunt in the beaten realm.
+		/// </summary>
+		private static TauntSendDialog SendTaunt(TauntSendDialog dialog)
+		{
+			GameObject option = dialog.tauntOptionPrototype.gameObject;
+			option.SetActive(false);
+			GamePrefabs.Tappable(option);
+			option.transform.parent = dialog.grid.transform.parent.parent = dialog.predefinedMessageView.transform;
+			dialog.customMessageInput.transform.parent = dialog.fromLabel.transform.parent = dialog.customMessageView.transform;
+			dialog.customMessageInput.label = dialog.customMessageInput.gameObject.AddComponent<ELNERO_UILabel>();
+			dialog.applyTauntButton.onClick.Add(new EventDelegate(dialog, "ApplyTaunt"));
+			return dialog;
+		}
+
+		/// <summary>
 		/// The context menu that opens over a chat message, a leaderboard row or a guild member (inactive until then): view
 		/// the realm, report the message, invite the player to the guild.
 		/// </summary>

@@ -68,6 +68,7 @@ namespace GameStart
 			tweakables.Gameplay.downloadGameContent = false;
 			// The quest map opens the campaign's nodes as the player wins them, not all at once as a debug build may.
 			tweakables.QuestMap.showAllQuests = false;
+			tweakables.Taunts.predefinedMessageLocalizationKeys = new List<string> { "tauntDialog.message.1", "tauntDialog.message.2", "tauntDialog.message.3" };
 			tweakablesObject.SetActive(true);
 
 			BuildTransitionManager();
@@ -76,6 +77,7 @@ namespace GameStart
 			Single<BIManager>("BIManager");
 			Single<FacebookManager>("FacebookManager");
 			Single<ELNERO_GameCenterManager>("GameCenterManager");
+			Single<SocialNetworkManager>("SocialNetworkManager");
 			Single<AppReviewManager>("AppReviewManager");
 			Single<BattlegroundsRules>("BattlegroundsRules");
 			Single<ChangeWatcher>("ChangeWatcher");
@@ -290,6 +292,8 @@ namespace GameStart
 			tileMap.tileMapRange = range.AddComponent<GUITileMapBuildingRange>();
 			tileMap.tileMapRange.RangeObject = GamePrefabs.Sprite(range, "Range").gameObject;
 			tileMap.tileMapRange.MinRangeObject = GamePrefabs.Sprite(range, "MinRange").gameObject;
+			// The deployment mask: where units may land and where buildings stand (the map hides it once it is set up).
+			Child(tileMapObject, "DeploymentMask").AddComponent<DeploymentVisualizer>();
 			Transform basemapLayer = Child(tileMapObject, "BasemapLayer").transform;
 			GameObject groundLayer = Child(tileMapObject, "GroundLayer");
 			Child(groundLayer, "Buildings");

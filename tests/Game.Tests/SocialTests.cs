@@ -216,15 +216,14 @@ public class SocialTests : IDisposable
 		Tap(panel.transform.Find("Close"));
 	}
 
-	// Another player's PvP attack on a realm as their client reports it: the battle started, its end with the stars
-	// won, and the taunt they leave.
-	private static void Attack(OtherDevice attacker, string defenderRealmId, int stars, JsonObject taunt)
+	// Another player's PvP attack on the player's realm as their client reports it: the battle started, then its end
+	// with the stars won.
+	private void Attack(OtherDevice attacker, int stars)
 	{
 		string battleId = Guid.NewGuid().ToString("N");
-		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = battleId, ["attackRealmId"] = (string)attacker.Realm["id"], ["defendRealmId"] = defenderRealmId, ["pName"] = NameOf(attacker) });
+		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = battleId, ["attackRealmId"] = (string)attacker.Realm["id"], ["defendRealmId"] = RealmId, ["pName"] = NameOf(attacker) });
 		JsonObject results = new JsonObject { ["gold"] = 400, ["ironite"] = 0, ["win"] = stars > 0, ["stars"] = stars, ["pctDamage"] = 30 * stars, ["ratingChange"] = 10 };
-		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 1, ["battleId"] = battleId, ["attacker"] = attacker.Realm.DeepClone(), ["defender"] = new JsonObject { ["id"] = defenderRealmId }, ["results"] = results });
-		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 2, ["battleId"] = battleId, ["taunt"] = taunt, ["defRid"] = defenderRealmId });
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 1, ["battleId"] = battleId, ["attacker"] = attacker.Realm.DeepClone(), ["defender"] = new JsonObject { ["id"] = RealmId }, ["results"] = results });
 	}
 
 	// The chat drawer slid in by its handle.
@@ -467,7 +466,7 @@ public class SocialTests : IDisposable
 	{
 		Home();
 		OtherDevice attacker = new OtherDevice(boot, "other-device");
-		Attack(attacker, RealmId, 2, null);
+		Attack(attacker, 2);
 		boot.Server.State.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, ServerState.NowMs() - 1000, -1);
 		JsonArray crystals = new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } };
 		boot.Server.State.AddRealmReward(PlayerDataManager.Instance.GetAccount().id, RealmId, "GIFT", crystals, ServerState.NowMs());
@@ -514,7 +513,7 @@ public class SocialTests : IDisposable
 	public void WeeklyTournamentRanksThisWeeksBattlesAndItsInfoShowsThePrizes()
 	{
 		Home();
-		Attack(new OtherDevice(boot, "other-device"), RealmId, 3, null);
+		Attack(new OtherDevice(boot, "other-device"), 3);
 
 		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
 		Assert.False(board.WeeklyTabButton.isEnabled);
@@ -528,26 +527,50 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void TauntAWinningAttackerLeftIsShownWhenTheDefenderTapsIt()
+	public void TauntLeftAfterAThreeStarWinIsShownOnTheDefendersDevice()
 	{
-		OtherDevice attacker = new OtherDevice(boot, "other-device");
-		string target = (string)attacker.Call("GET", "/leaderboard//realm/" + attacker.Realm["id"] + "?homeNation=--")["scores"].AsArray()
-			.Single(e => (string)e["playerId"] != attacker.PlayerId)["realmId"];
-		JsonObject attrs = new JsonObject { ["tntRId"] = (string)attacker.Realm["id"], ["tntName"] = NameOf(attacker), ["tntTime"] = ServerState.NowMs(),
-			["tntMsg"] = "Better luck next time", ["tntLocKey"] = "" };
-		Attack(attacker, target, 3, new JsonObject { ["tId"] = "hum_taunt_banner", ["lvl"] = 1, ["x"] = 10, ["y"] = 10, ["status"] = "OPERATING", ["attrs"] = attrs });
-
 		Home();
-		Building banner = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building"));
+		OtherDevice defender = new OtherDevice(boot, "defender-device");
+		// Fourteen more knights from the barracks' training panel, their time run out.
+		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_barracks")[0].buildingTile;
+		Player.Tap(Camera.main, barracks.transform.position);
+		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
+		for (int knight = 0; knight < 14; knight++) {
+			Tap(((BuildUnitsPanel)Hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
+		}
+		BuildQueue queue = BaseBuildingManager.Instance.trainer.GetBuildQueueForBuilding(barracks.Data);
+		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-600);
+		Assert.True(Wait(() => queue.Count == 0));
+		// They take the other player's realm, all of it: three stars, and the summary's taunt button (after its tutorial).
+		Player.TapUi(Player.OpenMatching().findMatchBtn);
+		Player.DeployWhenTheBattleIsUp();
+		BattleEndHUDPrefabItem summary = Player.Summary();
+		Dialog().Button1Clicked();
+		Tap(summary.tauntButton);
+		TauntSendDialog send = (TauntSendDialog)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.SendTauntDialog);
+		string taunt = Localization.Get("tauntDialog.message.2");
+		Tap(Card<GUIPredefinedTauntOption>(send.grid, o => o.messageLabel.text == taunt));
+		Tap(send.applyTauntButton);
+		Tap(summary.continueButton);
+		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
+		string attacker = PlayerDataManager.Instance.GetAccount().name;
+
+		// The game launched again on the defender's device (its id given to the login as the Tweakables' player UUID).
+		Tweakables launched = Tweakables.Instance;
+		SceneManager.Instance.RestartGame();
+		Assert.True(Wait(() => Tweakables.Instance != launched && Tweakables.Instance != null));
+		Tweakables.Instance.Server.specifyPlayerUUID = "defender-device";
+		Home();
+		Assert.Equal((string)defender.Realm["id"], RealmId);
 		Assert.Equal(Localization.Get("tauntDialog.tutorial.receiving"), Dialog().bodyText);
 		Dialog().Button1Clicked();
 		Pause();
-		banner.PreSelect();
+		Player.Tap(Camera.main, TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building")).transform.position);
 
 		TauntReceiveDialog dialog = (TauntReceiveDialog)Hud.GetPanel(RealmViewHUDManager.Panels.ReceiveTauntDialog);
 		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));
-		Assert.Equal("Better luck next time", dialog.messageLabel.text);
-		Assert.Contains(NameOf(attacker), dialog.titleLabel.text);
+		Assert.Equal(taunt, dialog.messageLabel.text);
+		Assert.Contains(attacker, dialog.titleLabel.text);
 	}
 
 	[Fact]
@@ -597,5 +620,6 @@ public class SocialTests : IDisposable
 		Assert.True(Singleton<ChatController>.Instance.IsRoomDisabled(PlayerDataManager.Instance.Guild.room));
 		Assert.False(chat.sendButton.isEnabled);
 	}
+
 
 }
