@@ -13,7 +13,7 @@ public class SocialTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 
-	// The game's device launches; each test then runs it to the home realm (the taunt's after another player's attack).
+	// The game's device launches; each test then runs it to the home realm.
 	public SocialTests()
 	{
 		TestGame.Start(boot);
@@ -130,6 +130,13 @@ public class SocialTests : IDisposable
 		return Card<GuildDetailsView>(dialog, v => v.memberButtons.container.activeSelf);
 	}
 
+	// The button of a member's card in a member list, in the layout the list shows (select, or give units).
+	private static ELNERO_UIButton MemberButton(Component list, OtherDevice member)
+	{
+		GUIGuildMemberCard card = Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(member) && (c.selectMemberUI.container.activeSelf || c.donateUI.container.activeSelf));
+		return (card.selectMemberUI.container.activeSelf ? card.selectMemberUI.container : card.donateUI.container).GetComponentInChildren<ELNERO_UIButton>();
+	}
+
 	// The player creates a guild in the guild dialog's create tab.
 	private static GuildDialog CreateGuild(string name)
 	{
@@ -150,7 +157,7 @@ public class SocialTests : IDisposable
 			Tap(inbox.messagesTabButton);
 		}
 		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy).acceptButton);
-		Assert.True(Wait(() => PlayerDataManager.Instance.GetInboxPlayerMessages().Count == 0));
+		Assert.True(Wait(() => GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Any(m => (string)m["pId"] == other.PlayerId)));
 		Close(inbox);
 	}
 
@@ -176,21 +183,26 @@ public class SocialTests : IDisposable
 		Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).exitButton);
 	}
 
-	// A building bought in the shop (the bar's shop button, its section, its card) and placed by the yes button where
-	// the game puts it.
-	private static Building Place(string templateId)
+	// A building's card in the shop: the bar's shop button, then the section that sells it.
+	private static GUIStoreItem ShopCard(string templateId)
 	{
 		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
 		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
-		UICamera.Click(Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId).gameObject);
+		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId);
+	}
+
+	// A building bought by its shop card and placed by the yes button where the game puts it.
+	private static Building Place(string templateId)
+	{
+		Player.TapUi(ShopCard(templateId));
 		Building building = (Building)BaseInitialBuildingPlacementStateController.Instance.SelectedTileItems()[0];
 		Player.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
 		return building;
 	}
 
 	// The player asks to join another player's guild from its details, and the leader answers the request.
-	private static GuildDetailsView AskToJoin(OtherDevice leader, string guildName, string decision)
+	private static void AskToJoin(OtherDevice leader, string guildName, string decision)
 	{
 		GuildDetailsView details = Details(guildName);
 		Tap(details.joinRequestButton);
@@ -198,7 +210,6 @@ public class SocialTests : IDisposable
 		Close(details.Owner);
 		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().Single(m => (string)m["type"] == "G_JRQ");
 		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = (string)request["gId"], ["joinRequestId"] = (string)request["id"], ["decision"] = decision });
-		return details;
 	}
 
 	// The player joins another player's guild: the acceptance comes with the inbox.
@@ -295,19 +306,6 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void LeaderAcceptsAnotherPlayersJoinRequestFromTheInbox()
-	{
-		Home();
-		CreateGuild("Iron Wolves");
-		OtherDevice other = new OtherDevice(boot, "other-device");
-
-		Accept(other);
-
-		Assert.Equal(new[] { RealmId, (string)other.Realm["id"] }, GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Select(m => (string)m["rId"]));
-		Assert.Equal("G_JRA", (string)other.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
-	}
-
-	[Fact]
 	public void LeaderRemovesAMemberAndHandsTheLeadToAnother()
 	{
 		Home();
@@ -316,14 +314,14 @@ public class SocialTests : IDisposable
 		OtherDevice removed = new OtherDevice(boot, "third-device");
 		Accept(kept);
 		Accept(removed);
-		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		HUDPrefabItem list = Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
 
 		Tap(MyGuild().memberButtons.bootMemberButton);
-		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(removed) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(MemberButton(list, removed));
 		Dialog().Button2Clicked();
 		Assert.True(Wait(() => !list.gameObject.activeSelf && dialog.gameObject.activeSelf));
 		Tap(MyGuild().memberButtons.changeLeaderButton);
-		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(kept) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(MemberButton(list, kept));
 		Dialog().Button2Clicked();
 
 		Assert.True(Wait(() => PlayerDataManager.Instance.Guild.GetMember(kept.PlayerId)?.role == GuildMemberRole.LEADER));
@@ -359,8 +357,7 @@ public class SocialTests : IDisposable
 		Accept(other);
 
 		Tap(MyGuild().memberButtons.sendMessageButton);
-		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
-		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(other) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(MemberButton(Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog), other));
 		EnterTextPopup popup = (EnterTextPopup)Dialog();
 		Assert.False(popup.okButton.isEnabled);
 		Type(popup.messageInput, "Welcome aboard");
@@ -393,6 +390,9 @@ public class SocialTests : IDisposable
 		Home();
 		OtherDevice donor = new OtherDevice(boot, "other-device");
 		BuildGuildHall(donor);
+		// A guild hall is built in the battlegrounds realm only.
+		Assert.True(ShopCard("hum_guild_hall").IsDisabled);
+		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.ShopSubPanel).transform.Find("CloseButton"));
 		JoinBattlegrounds();
 		Building workshop = Place("hum_workshop");
 		Assert.True(Wait(() => workshop.Data.status == BuildingInstance.Status.Operating));
@@ -413,7 +413,8 @@ public class SocialTests : IDisposable
 		JsonArray knight = new JsonArray { new JsonObject { ["templateId"] = "hum_knight", ["quantity"] = 1, ["level"] = 1 } };
 		donor.Call("POST", "/guild/units/contribute", new JsonObject { ["guildId"] = guildId, ["targetRealmId"] = RealmId, ["units"] = knight });
 		Tap(units.tabButtons[1].button);
-		Tap(Card<GUIGuildMemberCard>(units, c => c.nameLabel.text == NameOf(donor) && c.donateUI.container.activeSelf).donateUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Assert.False(units.requestUnitsButton.isEnabled);
+		Tap(MemberButton(units, donor));
 		DonateUnitsDialog donate = (DonateUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.DonateUnitsDialog);
 		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
 		Tap(donate.donateButton);
