@@ -26,6 +26,12 @@ namespace GameStart
 
 		private const string CLIPS = "EntityAnimations";
 
+		// The sprite collection of the portrait progress bars' backgrounds.
+		private const string PORTRAIT_BACKGROUNDS = "PortraitBackgrounds";
+
+		/// <summary>The prefab of a message MessageDisplay shows.</summary>
+		public const string MESSAGE_PREFAB = "MessageLabel";
+
 		public static void Fill()
 		{
 			tk2dSpriteAnimation clips = Clips();
@@ -68,6 +74,11 @@ namespace GameStart
 				unitCard.experienceArea.SetActive(false);
 			}
 			Asset("CooldownSprite").AddComponent<UISprite>();
+
+			// Each faction's portrait background, which the training and research bars show behind the portrait.
+			SpriteCollection(PORTRAIT_BACKGROUNDS, Array.ConvertAll(new[] { Faction.DWARVES, Faction.HUMANS, Faction.TEGU }, GUIUnitCard.GetBackgroundForFaction));
+			// A message of MessageDisplay: its label.
+			Asset(MESSAGE_PREFAB).AddComponent<ELNERO_UILabel>();
 
 			// The battlegrounds cards the world map's dialogs take from the object manager.
 			Wire(Asset("BattlegroundsHexSpriteCard").AddComponent<GUIBGHexSprite>());
@@ -237,6 +248,7 @@ namespace GameStart
 			HUDPortraitProgressPopupBase portrait = popup as HUDPortraitProgressPopupBase;
 			if (portrait != null) {
 				portrait.bg = Sprite(popup.gameObject, "Background").GetComponent<tk2dSprite>();
+				portrait.bg.Collection = Asset(PORTRAIT_BACKGROUNDS).GetComponent<tk2dSpriteCollectionData>();
 				portrait.portrait = Sprite(popup.gameObject, "Portrait");
 				portrait.border = Sprite(popup.gameObject, "Border");
 			}
@@ -280,6 +292,14 @@ namespace GameStart
 			Entity<Building>(prefab, clips).AddComponent<BuildingController>();
 			Sprite(prefab, Building.STATIC_BASEMENTSPRITE_NAME);
 			return prefab;
+		}
+
+		/// <summary>A sprite collection prefab holding blank sprites of the given names.</summary>
+		public static tk2dSpriteCollectionData SpriteCollection(string name, params string[] sprites)
+		{
+			tk2dSpriteCollectionData collection = Asset(name).AddComponent<tk2dSpriteCollectionData>();
+			collection.spriteDefinitions = Array.ConvertAll(sprites, sprite => new tk2dSpriteDefinition { name = sprite });
+			return collection;
 		}
 
 		/// <summary>
