@@ -68,6 +68,7 @@ namespace GameStart
 			tweakables.Gameplay.downloadGameContent = false;
 			// The quest map opens the campaign's nodes as the player wins them, not all at once as a debug build may.
 			tweakables.QuestMap.showAllQuests = false;
+			tweakables.Taunts.predefinedMessageLocalizationKeys = new List<string> { "tauntDialog.message.1", "tauntDialog.message.2", "tauntDialog.message.3" };
 			tweakablesObject.SetActive(true);
 
 			BuildTransitionManager();
@@ -76,6 +77,7 @@ namespace GameStart
 			Single<BIManager>("BIManager");
 			Single<FacebookManager>("FacebookManager");
 			Single<ELNERO_GameCenterManager>("GameCenterManager");
+			Single<SocialNetworkManager>("SocialNetworkManager");
 			Single<AppReviewManager>("AppReviewManager");
 			Single<BattlegroundsRules>("BattlegroundsRules");
 			Single<ChangeWatcher>("ChangeWatcher");
@@ -162,6 +164,8 @@ namespace GameStart
 			GamePrefabs.Tappable(errors.underAttackDialog.button.gameObject, errors.underAttackDialog, "OnClick");
 			errors.bannedDialog = Dialog<PlayerBannedDialog>(root, "BannedDialog");
 			GamePrefabs.Tappable(errors.bannedDialog.ReportBtn.gameObject, errors.bannedDialog, "OnClickReport");
+			// The text, colour and button styles that every scene's labels and buttons read, kept with the error system.
+			LabelStyles(Child(root, "LabelTextStyles").AddComponent<LabelTextStyles>());
 			root.SetActive(true);
 		}
 
@@ -248,7 +252,7 @@ namespace GameStart
 		/// <summary>
 		/// What the realm and battle scenes share: GameManager, inactive until the caller has added its own parts, with
 		/// the level loader, input with the scene's input state, GUI, the data loader and its factories, the tile map
-		/// with its layers, its camera, the path finder, the object pools, the base-building manager and the label styles.
+		/// with its layers, its camera, the path finder, the object pools and the base-building manager.
 		/// </summary>
 		private static GameObject TileMapScene<TInputState>() where TInputState : InputStateController
 		{
@@ -272,6 +276,8 @@ namespace GameStart
 			GameObject guiCamera = Child(gui, "GUICamera");
 			GuiCamera(guiCamera).depth = 1f;
 			guiCamera.AddComponent<UICamera>();
+			// The messages the game shows over the interface (a refusal, a hint), each a label that fades out.
+			Child(gui, "MessageDisplay").AddComponent<MessageDisplay>().MessagePrefab = GamePrefabs.MESSAGE_PREFAB;
 
 			GameObject loaders = Child(root, "GameDataLoader");
 			loaders.AddComponent<GameDataLoader>();
@@ -290,6 +296,8 @@ namespace GameStart
 			tileMap.tileMapRange = range.AddComponent<GUITileMapBuildingRange>();
 			tileMap.tileMapRange.RangeObject = GamePrefabs.Sprite(range, "Range").gameObject;
 			tileMap.tileMapRange.MinRangeObject = GamePrefabs.Sprite(range, "MinRange").gameObject;
+			// The deployment mask: where units may land and where buildings stand (the map hides it once it is set up).
+			Child(tileMapObject, "DeploymentMask").AddComponent<DeploymentVisualizer>();
 			Transform basemapLayer = Child(tileMapObject, "BasemapLayer").transform;
 			GameObject groundLayer = Child(tileMapObject, "GroundLayer");
 			Child(groundLayer, "Buildings");
@@ -312,7 +320,6 @@ namespace GameStart
 			objects.AddComponent<ObjectManager>().PooledObjectPrefabSources = GamePrefabs.ScenePools(objects);
 
 			Child(root, "BaseBuildingManager").AddComponent<BaseBuildingManager>();
-			Child(root, "LabelTextStyles").AddComponent<LabelTextStyles>();
 			return root;
 		}
 
@@ -344,7 +351,7 @@ namespace GameStart
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.MainRealmView);
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.BuildingPanel);
 			Panel<WorldMapHUDManager>(hud, RealmViewHUDManager.Panels.WorldMap, WorldMap);
-			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, typeof(BattlegroundsPickRealmDialog));
+			Panel<BattlegroundsPickRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, pick => GamePrefabs.Tappable(pick.playAsButton.gameObject, pick, "PlayAsClicked"));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, typeof(BattlegroundsVotingDialog));
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsBattleDialog, typeof(BattlegroundsBattleDialog));
 			root.SetActive(true);
