@@ -75,11 +75,6 @@ namespace GameStart
 				GamePrefabs.Tappable(join.playAsButton.gameObject, join, "PlayAsClicked");
 				Button(join, "Cancel", "CancelClicked", 150f, -150f);
 			}, "BattlegroundsJoinDialog");
-			// The realm HUD's pick-realm dialog: Play As joins with the active realm.
-			BattlegroundsPickRealmDialog pick = (BattlegroundsPickRealmDialog)GamePrefabs.Panel(typeof(BattlegroundsPickRealmDialog));
-			if (pick.playAsButton.onClick.Count == 0) {
-				GamePrefabs.Tappable(pick.playAsButton.gameObject, pick, "PlayAsClicked");
-			}
 			Panel<BattlegroundsSelectDifficultyDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty, difficulty => {
 				UIButton[] buttons = { difficulty.easyBtn, difficulty.medBtn, difficulty.hardBtn };
 				string[] handlers = { "EasyClicked", "MediumClicked", "HardClicked" };
