@@ -154,8 +154,11 @@ namespace GameStart
 		public static T Card<T>(GameObject card) where T : Component
 		{
 			card.layer = UILayer;
+			// The card's component comes before its button: a tap runs the card's own handler first (the tutorial's
+			// shop stage finds the building that handler starts to buy).
+			T component = card.AddComponent<T>();
 			Tappable(card);
-			T component = Wire(card.AddComponent<T>(), 2);
+			Wire(component, 2);
 			NGUITools.SetLayer(card, UILayer);
 			return component;
 		}
@@ -261,6 +264,8 @@ namespace GameStart
 		{
 			prefab.AddComponent<T>();
 			GameObject sprite = Child(prefab, TileItem.STATIC_MAINSPRITE_NAME);
+			// On the tile items' layer, where a finger drawing a battle's path raycasts for its enemy.
+			sprite.layer = TileItemLayer;
 			sprite.AddComponent<tk2dSprite>();
 			sprite.AddComponent<tk2dSpriteAnimator>().Library = clips;
 			sprite.AddComponent<ELNERO_SpriteAnimator>();

@@ -201,11 +201,13 @@ namespace GameStart
 
 			Single<BattleManager>("BattleManager");
 			GameObject battleState = Inactive("GUIBattleState");
+			// The battle's HUD is part of the interface, under GUIManager (the tutorial's quest stage finds its summary there).
+			battleState.transform.parent = root.GetComponentInChildren<GUIManager>(true).transform;
 			BattleViewHUDManager hud = battleState.AddComponent<BattleViewHUDManager>();
 			battleState.AddComponent<GUIBattleState>();
 			battleState.AddComponent<GameEnd>();
 			// The panels' prefabs, kept hidden in the scene; the HUD shows copies of them.
-			GameObject prefabs = Child(battleState, "PanelPrefabs");
+			GameObject prefabs = Inactive("BattlePanelPrefabs");
 			prefabs.SetActive(false);
 			BattlePanel(hud, BattleViewHUDManager.Panels.RetreatButton, RetreatButton(prefabs));
 			BattlePanel(hud, BattleViewHUDManager.Panels.BattleSummaryScreen, BattleSummary(prefabs));
@@ -221,6 +223,7 @@ namespace GameStart
 			spells.AddComponent<UIGrid>();
 			spells.AddComponent<GUISpellBattlebar>();
 			NGUITools.SetLayer(battleState, GamePrefabs.UILayer);
+			NGUITools.SetLayer(prefabs, GamePrefabs.UILayer);
 			battleState.SetActive(true);
 			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 			Single<BattleViewController>("BattleViewController");

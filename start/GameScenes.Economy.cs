@@ -15,7 +15,7 @@ namespace GameStart
 			Panel<UpgradeDialog>(hud, RealmViewHUDManager.Panels.UpgradeBuilding, UpgradeBuildingPanel);
 			Panel<BuildUnitsPanel>(hud, RealmViewHUDManager.Panels.Training, p => TrainingPanel(p, RealmViewHUDManager.Panels.Training));
 			// The bastion trains its defenders in the same panel, with its buildings' carousel instead of the warband's name.
-			Panel<BuildUnitsPanel>(hud, RealmViewHUDManager.Panels.Bastion, p => TrainingPanel(p, RealmViewHUDManager.Panels.Bastion), "BastionPanel");
+			hud.panelSetup.Add(new RealmViewHUDManager.PanelObject(RealmViewHUDManager.Panels.Bastion, hud.childPrefabs.Count - 1));
 			Panel<UpgradeUnitsPanel>(hud, RealmViewHUDManager.Panels.UpgradeTroops, UpgradeTroopsPanel);
 			Panel<UpgradeUnitDialog>(hud, RealmViewHUDManager.Panels.UpgradeTroopsDialog, UpgradeTroopsDialog);
 			Panel<HUDSpellsPrefabItem>(hud, RealmViewHUDManager.Panels.Spells, SpellsPanel);

@@ -280,6 +280,8 @@ namespace GameStart
 
 			GameObject tileMapObject = Child(root, "TileMap");
 			TileMap tileMap = tileMapObject.AddComponent<TileMap>();
+			// Its inspector's size, the realms' 92 x 92 tiles: the battle input sizes its path drawing grid from it at Start.
+			tileMap.tileNumberX = tileMap.tileNumberY = 92;
 			// The grid and the range ring laid under a selected building, hidden until then.
 			GameObject grid = Child(tileMapObject, "TileMapGrid");
 			grid.SetActive(false);

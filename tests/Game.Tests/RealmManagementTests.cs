@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using GameData;
 using GameStart;
+using GarleVel.Battle;
 using GarleVel.Realm;
 using UnityEngine;
 using Xunit;
@@ -151,7 +152,7 @@ public class RealmManagementTests : IDisposable
 	}
 
 	[Fact]
-	public void FirstLaunchPicksAFactionPlaysIntoItsAttackThenSkipsAndTakesAFreeNameIntoItsNewRealm()
+	public void FirstLaunchPlaysTheWholeTutorialByTapsThenTakesAFreeNameIntoItsNewRealm()
 	{
 		// Another player, whose account the stand-in names "Player 1".
 		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
@@ -161,26 +162,114 @@ public class RealmManagementTests : IDisposable
 		Assert.Equal(GameScene.CreateFactionView, FUXManager.Instance.CurrentStage.gameScene);
 		string playerId = PlayerDataManager.Instance.GetAccount().id;
 
-		// The pick starts the tutorial's attack on the orc camp with the dwarf tutorial realm's army; once the battle is
-		// loaded, its first dialog waits for a tap, then the next stage for a tap on the warband's card.
+		// The pick starts the attack on the orc camp with the dwarf tutorial realm's army, its first dialog waiting for a tap.
 		PickFaction("DwarfButton");
-		FUXMainDialog main = FUXMainDialogManager.Instance.fuxMainDialog;
-		Assert.True(EngineHost.RunUntil(() => main.gameObject.activeSelf && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
-			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		Assert.Equal((1, "DWARVES"), (FUXManager.Instance.SectionIndex, PlayerPrefs.GetString("fux_faction")));
-		Assert.Equal("fux_attack1_with_dwarves", SceneManager.Instance.TargetBattleRealm.id);
+		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack && !SceneManager.Instance.ActivelySwitchingScenes
+			&& FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
+		Assert.Equal(("DWARVES", "fux_attack1_with_dwarves"), (PlayerPrefs.GetString("fux_faction"), SceneManager.Instance.TargetBattleRealm.id));
 		Assert.Equal("fux_default_layout_dwarves", PlayerDataManager.Instance.GetActiveRealm().id);
-		Tap(main.button1);
-		Assert.Equal(1, FUXManager.Instance.StageIndex);
-		Tap(BattleManager.Instance.PlayerTeamWarbands.Values.Single(w => w.name == "Warband").GuiWarbandButton);
-		Assert.Equal(2, FUXManager.Instance.StageIndex);
+		NextDialog(1, 1);
+		// The warband's card, then the map: it deploys where the tutorial puts it. A finger held on one of its units and
+		// drawn to the stronghold sends it there; its first blow moves on to the spell.
+		Tap(Warband("Warband").GuiWarbandButton);
+		Stage(1, 2);
+		TapTile(new Vector2(40, 40));
+		Stage(1, 3);
+		Building stronghold = BattleManager.Instance.GetEntitiesForTeam(Team.Enemy).OfType<Building>().Single(b => b.HasTag("stronghold"));
+		Draw(Warband("Warband").LeadUnit.transform.position, stronghold.transform.position);
+		Stage(1, 5, 30f);
+		Tap(GUISpellBattlebar.Instance.Buttons[0]);
+		Stage(1, 6);
+		TapTile(new Vector2(40, 40));
+		Stage(1, 7);
+		Tap(Warband("Siege").GuiWarbandButton);
+		Stage(1, 8);
+		TapTile(new Vector2(40, 40));
+		// The camp's war tower has the last word: the battle ends with the stronghold down.
+		Stage(1, 10, 60f);
+		Assert.False(stronghold.IsAlive());
+		NextDialog(2, 0, 60f);
 
-		// Skipped from the battle: the name dialog. Each refused name (the server's name check finds "Player 1" taken)
-		// opens it again, and no realm is made.
-		Tap(FUXMainDialogManager.Instance.skipButton);
+		// The home realm: the summon gate, three dialogs, then the buildings come back one by one.
+		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
+		NextDialog(2, 1);
+		TapBuilding("summon_gate");
+		Stage(2, 2);
+		NextDialog(2, 3);
+		NextDialog(2, 4);
+		NextDialog(2, 5);
+		Stage(2, 6, 20f);
+		// Four buildings bought in the shop: the bar's shop button, the card, the yes over the building where the tutorial
+		// places it, and the dashboard's pay-to-finish button.
+		Realm fux = PlayerDataManager.Instance.GetActiveRealm();
+		foreach (string bought in new[] { "dwarf_gold_mine", "dwarf_gold_storage", "dwarf_ironite_mine", "dwarf_ironite_storage" }) {
+			int stage = FUXManager.Instance.StageIndex;
+			TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO);
+			Stage(2, stage + 1);
+			GUIStoreItem card = null;
+			Assert.True(EngineHost.RunUntil(() => (card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().FirstOrDefault(c => c.ItemTemplate.Id == bought)) != null, 5f));
+			// The store's card takes a click (its collider is not on the interface's layer).
+			UICamera.Click(card.gameObject);
+			Stage(2, stage + 2);
+			HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
+			TapAt(Camera.main, yes.yesLayer.transform.position);
+			Stage(2, stage + 4);
+			TapDashboardButton(b => b is PayToFinishDashboardButton, stage + 5);
+			Assert.Equal(BuildingInstance.Status.Operating, fux.BuildingManager.FindAllBuildingsByTemplateID(bought).Last().status);
+		}
+		// The bastion: its dashboard's units button, five taps on its unit card; then the raiders' attack on the realm.
+		NextDialog(2, 27);
+		TapBuilding("bastion");
+		Stage(2, 28);
+		TapDashboardButton(b => b is BastionDashboardButton, 29);
+		Recruit(30);
+		Stage(2, 34, 60f);
+		// The barracks: its dashboard's train button and five taps on its unit card.
+		NextDialog(2, 35);
+		TapBuilding("barracks");
+		Stage(2, 36);
+		TapDashboardButton(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training, 37);
+		Recruit(38);
+		Stage(2, 39);
+		// The quest button, the first quest's node on the map, and its attack button.
+		TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO);
+		Stage(2, 40);
+		QuestMapBattleUINode node = UnityEngine.Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node == FUXManager.Instance.FUX_CanOnlySelectQuestBattleNode);
+		TapAt(Camera.main, node.transform.position);
+		Stage(2, 41);
+		TapUi(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
+
+		// The first quest: its dialog, then each warband's card and a tap on the map, until the battle's summary.
+		Stage(3, 0, 30f);
+		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack && !SceneManager.Instance.ActivelySwitchingScenes
+			&& FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
+		Assert.Equal("NODEv2_0", BattleManager.Instance.CurrentQuestInfo.QuestId);
+		NextDialog(3, 1);
+		int y = 40;
+		foreach (Warband warband in BattleManager.Instance.PlayerTeamWarbands.Values.ToList()) {
+			Tap(warband.GuiWarbandButton);
+			TapTile(new Vector2(36, y += 8));
+			Pause();
+		}
+		Stage(3, 2, 120f);
+		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
+		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 60f));
+		TapUi(summary.continueButton);
+
+		// Home again: the protection button, the farewell, then the faction confirmed and the name entered.
+		Stage(4, 0, 60f);
+		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
+		NextDialog(4, 1);
+		TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().topLeftProtectionGO.GetComponentInChildren<ELNERO_UIButton>());
+		Stage(4, 2);
+		NextDialog(4, 3);
 		FUXEndDialogManager end = FUXEndDialogManager.Instance;
+		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup2.activeInHierarchy, 5f));
 		Tap(end.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
 		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.nicknameGO.activeInHierarchy, 5f));
+
+		// Each refused name (empty, profane, and "Player 1", which the server's name check finds taken) opens the name
+		// dialog again, and no realm is made.
 		foreach (string refused in new[] { " ", "Stupidface", "Player 1" }) {
 			EnterName(end, refused);
 			EngineHost.RunUntil(() => false, 2f);
@@ -189,7 +278,7 @@ public class RealmManagementTests : IDisposable
 		}
 
 		EnterName(end, "Aldric");
-		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 30f));
+		Assert.True(EngineHost.RunUntil(() => !FUXManager.Exists() && GameBoot.AtHomeRealm() && GameManager.Instance.CurrentRealm == PlayerDataManager.Instance.GetActiveRealm(), 30f));
 		Realm home = PlayerDataManager.Instance.GetActiveRealm();
 		Assert.Equal(Faction.DWARVES, home.faction);
 		Assert.Equal(playerId, (string)boot.Server.State.GetRealm(home.id)["playerId"]);
@@ -204,6 +293,103 @@ public class RealmManagementTests : IDisposable
 		Assert.True(boot.RunToHomeRealm(90f));
 		Assert.Equal(home.id, PlayerDataManager.Instance.GetActiveRealm().id);
 		Assert.False(FUXManager.Exists());
+	}
+
+	// Frames until the tutorial is at the stage, then the second a player takes to read it.
+	private static void Stage(int section, int stage, float seconds = 10f)
+	{
+		Assert.True(EngineHost.RunUntil(() => FUXManager.Instance.SectionIndex == section && FUXManager.Instance.StageIndex == stage, seconds),
+			"tutorial at " + FUXManager.Instance.SectionIndex + "/" + FUXManager.Instance.StageIndex + ", not " + section + "/" + stage);
+		Pause();
+	}
+
+	private static void Pause()
+	{
+		for (int i = 0; i < 30; i++) {
+			EngineHost.Step();
+		}
+	}
+
+	// The tap on the tutorial's dialog that moves it on to the stage.
+	private static void NextDialog(int section, int stage, float seconds = 10f)
+	{
+		Tap(FUXMainDialogManager.Instance.fuxMainDialog.button1);
+		Stage(section, stage, seconds);
+	}
+
+	private static Warband Warband(string name)
+	{
+		return BattleManager.Instance.PlayerTeamWarbands.Values.Single(w => w.name == name);
+	}
+
+	private static RealmViewHUDManager Hud
+	{
+		get { return GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>(); }
+	}
+
+	// A finger down and up at a point of the world as the camera shows it.
+	private static void TapAt(Camera camera, Vector3 world)
+	{
+		Vector3 screen = camera.WorldToScreenPoint(world);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		for (int i = 0; i < 10; i++) {
+			EngineHost.Step();
+		}
+	}
+
+	private static void TapTile(Vector2 tile)
+	{
+		TapAt(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(tile));
+	}
+
+	private static void TapUi(Component widget)
+	{
+		TapAt(GUIManager.Instance.GetComponentInChildren<Camera>(), widget.transform.position);
+	}
+
+	private static void TapUi(GameObject widget)
+	{
+		TapUi(widget.transform);
+	}
+
+	// The first building of the tutorial realm with the tag.
+	private static void TapBuilding(string tag)
+	{
+		TapAt(Camera.main, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindFirstBuildingByTag(tag).buildingTile.transform.position);
+	}
+
+	// The selected building's dashboard button once the tutorial's arrow points at it.
+	private static void TapDashboardButton(Func<GUIDashboardButton, bool> pick, int stage)
+	{
+		GUIDashboardButton button = null;
+		Assert.True(EngineHost.RunUntil(() => (button = FUXManager.Instance.cachedBuildingSelectedDialog.ActiveButtons.FirstOrDefault(pick)) != null
+			&& button.button.isEnabled && FUXMainDialogManager.Instance.pointyArrow.activeSelf, 5f));
+		TapUi(button);
+		Stage(2, stage);
+	}
+
+	// Five taps on the training panel's unit card, which the tutorial leaves alone in the panel.
+	private static void Recruit(int stage)
+	{
+		GUIUnitCard card = FUXManager.Instance.cachedHUDBuildUnitsPanel.TemplateCards[0];
+		for (int i = 0; i < 5; i++) {
+			TapUi(card);
+		}
+		Stage(2, stage);
+	}
+
+	// A finger held on the first place, then drawn to the second, and lifted there.
+	private static void Draw(Vector3 from, Vector3 to)
+	{
+		List<Vector2> path = new List<Vector2>();
+		for (int i = 0; i <= 21; i++) {
+			Vector3 screen = Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, Math.Min(1f, Math.Max(0, i - 5) / 15f)));
+			path.Add(new Vector2(screen.x, screen.y));
+		}
+		EngineHost.QueueTouch(0, path.ToArray());
+		for (int i = 0; i < 25; i++) {
+			EngineHost.Step();
+		}
 	}
 
 	private void StartGame()
