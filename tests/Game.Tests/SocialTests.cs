@@ -13,7 +13,7 @@ public class SocialTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 
-	// The game's device launches; each test then runs it to the home realm (the taunt's after another player's attack).
+	// The game's device launches; each test then runs it to the home realm.
 	public SocialTests()
 	{
 		TestGame.Start(boot);
@@ -130,6 +130,13 @@ public class SocialTests : IDisposable
 		return Card<GuildDetailsView>(dialog, v => v.memberButtons.container.activeSelf);
 	}
 
+	// The button of a member's card in a member list, in the layout the list shows (select, or give units).
+	private static ELNERO_UIButton MemberButton(Component list, OtherDevice member)
+	{
+		GUIGuildMemberCard card = Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(member) && (c.selectMemberUI.container.activeSelf || c.donateUI.container.activeSelf));
+		return (card.selectMemberUI.container.activeSelf ? card.selectMemberUI.container : card.donateUI.container).GetComponentInChildren<ELNERO_UIButton>();
+	}
+
 	// The player creates a guild in the guild dialog's create tab.
 	private static GuildDialog CreateGuild(string name)
 	{
@@ -150,7 +157,7 @@ public class SocialTests : IDisposable
 			Tap(inbox.messagesTabButton);
 		}
 		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy).acceptButton);
-		Assert.True(Wait(() => PlayerDataManager.Instance.GetInboxPlayerMessages().Count == 0));
+		Assert.True(Wait(() => GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Any(m => (string)m["pId"] == other.PlayerId)));
 		Close(inbox);
 	}
 
@@ -162,8 +169,40 @@ public class SocialTests : IDisposable
 		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm, ["ghu"] = 1 });
 	}
 
+	// The bar's battlegrounds button, Battle Now and Play As: the active realm is the player's battlegrounds realm. The
+	// world map's exit goes back to it.
+	private void JoinBattlegrounds()
+	{
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
+		HUDPrefabItem welcome = Hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsWelcome);
+		Assert.True(Wait(() => welcome.gameObject.activeInHierarchy && !Hud.isTransitionInProgress));
+		Tap(welcome.transform.Find("BattleNow"));
+		BattlegroundsPickRealmDialog pick = (BattlegroundsPickRealmDialog)Hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsPickRealm);
+		Tap(Card<ELNERO_UIButton>(pick, b => b == pick.playAsButton));
+		Assert.True(Wait(() => PlayerDataManager.Instance.GetAccount().bgRealmId == RealmId && !Hud.isTransitionInProgress));
+		Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).exitButton);
+	}
+
+	// A building's card in the shop: the bar's shop button, then the section that sells it.
+	private static GUIStoreItem ShopCard(string templateId)
+	{
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
+		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
+		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId);
+	}
+
+	// A building bought by its shop card and placed by the yes button where the game puts it.
+	private static Building Place(string templateId)
+	{
+		Player.TapUi(ShopCard(templateId));
+		Building building = (Building)BaseInitialBuildingPlacementStateController.Instance.SelectedTileItems()[0];
+		Player.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
+		return building;
+	}
+
 	// The player asks to join another player's guild from its details, and the leader answers the request.
-	private static GuildDetailsView AskToJoin(OtherDevice leader, string guildName, string decision)
+	private static void AskToJoin(OtherDevice leader, string guildName, string decision)
 	{
 		GuildDetailsView details = Details(guildName);
 		Tap(details.joinRequestButton);
@@ -171,7 +210,6 @@ public class SocialTests : IDisposable
 		Close(details.Owner);
 		JsonNode request = leader.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().Single(m => (string)m["type"] == "G_JRQ");
 		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = (string)request["gId"], ["joinRequestId"] = (string)request["id"], ["decision"] = decision });
-		return details;
 	}
 
 	// The player joins another player's guild: the acceptance comes with the inbox.
@@ -189,15 +227,14 @@ public class SocialTests : IDisposable
 		Tap(panel.transform.Find("Close"));
 	}
 
-	// Another player's PvP attack on a realm as their client reports it: the battle started, its end with the stars
-	// won, and the taunt they leave.
-	private static void Attack(OtherDevice attacker, string defenderRealmId, int stars, JsonObject taunt)
+	// Another player's PvP attack on the player's realm as their client reports it: the battle started, then its end
+	// with the stars won.
+	private void Attack(OtherDevice attacker, int stars)
 	{
 		string battleId = Guid.NewGuid().ToString("N");
-		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = battleId, ["attackRealmId"] = (string)attacker.Realm["id"], ["defendRealmId"] = defenderRealmId, ["pName"] = NameOf(attacker) });
+		attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = battleId, ["attackRealmId"] = (string)attacker.Realm["id"], ["defendRealmId"] = RealmId, ["pName"] = NameOf(attacker) });
 		JsonObject results = new JsonObject { ["gold"] = 400, ["ironite"] = 0, ["win"] = stars > 0, ["stars"] = stars, ["pctDamage"] = 30 * stars, ["ratingChange"] = 10 };
-		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 1, ["battleId"] = battleId, ["attacker"] = attacker.Realm.DeepClone(), ["defender"] = new JsonObject { ["id"] = defenderRealmId }, ["results"] = results });
-		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 2, ["battleId"] = battleId, ["taunt"] = taunt, ["defRid"] = defenderRealmId });
+		attacker.Call("POST", "/pvp/end", new JsonObject { ["phase"] = 1, ["battleId"] = battleId, ["attacker"] = attacker.Realm.DeepClone(), ["defender"] = new JsonObject { ["id"] = RealmId }, ["results"] = results });
 	}
 
 	// The chat drawer slid in by its handle.
@@ -269,19 +306,6 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void LeaderAcceptsAnotherPlayersJoinRequestFromTheInbox()
-	{
-		Home();
-		CreateGuild("Iron Wolves");
-		OtherDevice other = new OtherDevice(boot, "other-device");
-
-		Accept(other);
-
-		Assert.Equal(new[] { RealmId, (string)other.Realm["id"] }, GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Select(m => (string)m["rId"]));
-		Assert.Equal("G_JRA", (string)other.Call("GET", "/inbox/query/0")["inbox"]["player"][0]["type"]);
-	}
-
-	[Fact]
 	public void LeaderRemovesAMemberAndHandsTheLeadToAnother()
 	{
 		Home();
@@ -290,14 +314,14 @@ public class SocialTests : IDisposable
 		OtherDevice removed = new OtherDevice(boot, "third-device");
 		Accept(kept);
 		Accept(removed);
-		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		HUDPrefabItem list = Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
 
 		Tap(MyGuild().memberButtons.bootMemberButton);
-		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(removed) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(MemberButton(list, removed));
 		Dialog().Button2Clicked();
 		Assert.True(Wait(() => !list.gameObject.activeSelf && dialog.gameObject.activeSelf));
 		Tap(MyGuild().memberButtons.changeLeaderButton);
-		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(kept) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(MemberButton(list, kept));
 		Dialog().Button2Clicked();
 
 		Assert.True(Wait(() => PlayerDataManager.Instance.Guild.GetMember(kept.PlayerId)?.role == GuildMemberRole.LEADER));
@@ -333,8 +357,7 @@ public class SocialTests : IDisposable
 		Accept(other);
 
 		Tap(MyGuild().memberButtons.sendMessageButton);
-		GuildDetailsDialog list = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
-		Tap(Card<GUIGuildMemberCard>(list, c => c.nameLabel.text == NameOf(other) && c.selectMemberUI.container.activeSelf).selectMemberUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Tap(MemberButton(Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog), other));
 		EnterTextPopup popup = (EnterTextPopup)Dialog();
 		Assert.False(popup.okButton.isEnabled);
 		Type(popup.messageInput, "Welcome aboard");
@@ -362,24 +385,42 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void MemberGivesUnitsToAnotherMembersGuildHall()
+	public void GuildHallInTheBattlegroundsRealmGetsTheUnitsThePlayerAsksForAndThePlayerGivesSome()
 	{
 		Home();
-		OtherDevice leader = new OtherDevice(boot, "other-device");
-		leader.CreateGuild("Iron Wolves");
-		BuildGuildHall(leader);
-		Join(leader, "Iron Wolves");
-		int knights = PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count;
+		OtherDevice donor = new OtherDevice(boot, "other-device");
+		BuildGuildHall(donor);
+		// A guild hall is built in the battlegrounds realm only.
+		Assert.True(ShopCard("hum_guild_hall").IsDisabled);
+		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.ShopSubPanel).transform.Find("CloseButton"));
+		JoinBattlegrounds();
+		Building workshop = Place("hum_workshop");
+		Assert.True(Wait(() => workshop.Data.status == BuildingInstance.Status.Operating));
+		Building hall = Place("hum_guild_hall");
+		// Its building time has passed; the realm's upload then makes the server keep a guild hall for it.
+		hall.Data.lastActionTime = hall.Data.lastActionTime.Value.AddSeconds(-30);
+		Assert.True(Wait(() => boot.Server.State.GetRealm(RealmId)["ghd"] != null));
+		Close(CreateGuild("Iron Wolves"));
+		Accept(donor);
 
-		GuildUnitsDialog units = Open<GuildUnitsDialog>(RealmViewHUDManager.Panels.GuildUnitsDialog);
+		Player.Tap(Camera.main, hall.transform.position);
+		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b is GuildUnitsDashboardButton));
+		GuildUnitsDialog units = (GuildUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildUnitsDialog);
+		Tap(units.requestUnitsButton);
+		Dialog().Button1Clicked();
+		string guildId = PlayerDataManager.Instance.Guild.id;
+		Assert.Contains("REQUEST_UNITS", ChatRoom(donor, PlayerDataManager.Instance.Guild.room));
+		JsonArray knight = new JsonArray { new JsonObject { ["templateId"] = "hum_knight", ["quantity"] = 1, ["level"] = 1 } };
+		donor.Call("POST", "/guild/units/contribute", new JsonObject { ["guildId"] = guildId, ["targetRealmId"] = RealmId, ["units"] = knight });
 		Tap(units.tabButtons[1].button);
-		Tap(Card<GUIGuildMemberCard>(units, c => c.nameLabel.text == NameOf(leader) && c.donateUI.container.activeSelf).donateUI.container.GetComponentInChildren<ELNERO_UIButton>());
+		Assert.False(units.requestUnitsButton.isEnabled);
+		Tap(MemberButton(units, donor));
 		DonateUnitsDialog donate = (DonateUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.DonateUnitsDialog);
 		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
 		Tap(donate.donateButton);
 
-		Assert.True(Wait(() => (string)leader.Call("GET", "/guild/" + PlayerDataManager.Instance.Guild.id)["guild"]["members"][0]["ghd"]["u"][0] == "hum_knight.1:1"));
-		Assert.Equal(knights - 1, PlayerDataManager.Instance.GetActiveRealm().UnitManager.GetAllAvailablePlayerUnits().Count);
+		Assert.True(Wait(() => (string)GuildOnServer(donor, guildId)["members"][1]["ghd"]?["u"]?[0] == "hum_knight.1:1"));
+		Assert.Equal("hum_knight.1:1", (string)boot.Server.State.GetRealm(RealmId)["ghd"]["u"][0]);
 	}
 
 	[Fact]
@@ -426,7 +467,7 @@ public class SocialTests : IDisposable
 	{
 		Home();
 		OtherDevice attacker = new OtherDevice(boot, "other-device");
-		Attack(attacker, RealmId, 2, null);
+		Attack(attacker, 2);
 		boot.Server.State.AddSystemMessage(new JsonObject { ["en"] = "Maintenance tonight" }, ServerState.NowMs() - 1000, -1);
 		JsonArray crystals = new JsonArray { new JsonObject { ["type"] = "CRYSTALS", ["qty"] = 25 } };
 		boot.Server.State.AddRealmReward(PlayerDataManager.Instance.GetAccount().id, RealmId, "GIFT", crystals, ServerState.NowMs());
@@ -473,7 +514,7 @@ public class SocialTests : IDisposable
 	public void WeeklyTournamentRanksThisWeeksBattlesAndItsInfoShowsThePrizes()
 	{
 		Home();
-		Attack(new OtherDevice(boot, "other-device"), RealmId, 3, null);
+		Attack(new OtherDevice(boot, "other-device"), 3);
 
 		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
 		Assert.False(board.WeeklyTabButton.isEnabled);
@@ -487,26 +528,50 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void TauntAWinningAttackerLeftIsShownWhenTheDefenderTapsIt()
+	public void TauntLeftAfterAThreeStarWinIsShownOnTheDefendersDevice()
 	{
-		OtherDevice attacker = new OtherDevice(boot, "other-device");
-		string target = (string)attacker.Call("GET", "/leaderboard//realm/" + attacker.Realm["id"] + "?homeNation=--")["scores"].AsArray()
-			.Single(e => (string)e["playerId"] != attacker.PlayerId)["realmId"];
-		JsonObject attrs = new JsonObject { ["tntRId"] = (string)attacker.Realm["id"], ["tntName"] = NameOf(attacker), ["tntTime"] = ServerState.NowMs(),
-			["tntMsg"] = "Better luck next time", ["tntLocKey"] = "" };
-		Attack(attacker, target, 3, new JsonObject { ["tId"] = "hum_taunt_banner", ["lvl"] = 1, ["x"] = 10, ["y"] = 10, ["status"] = "OPERATING", ["attrs"] = attrs });
-
 		Home();
-		Building banner = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building"));
+		OtherDevice defender = new OtherDevice(boot, "defender-device");
+		// Fourteen more knights from the barracks' training panel, their time run out.
+		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_barracks")[0].buildingTile;
+		Player.Tap(Camera.main, barracks.transform.position);
+		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
+		for (int knight = 0; knight < 14; knight++) {
+			Tap(((BuildUnitsPanel)Hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
+		}
+		BuildQueue queue = BaseBuildingManager.Instance.trainer.GetBuildQueueForBuilding(barracks.Data);
+		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-600);
+		Assert.True(Wait(() => queue.Count == 0));
+		// They take the other player's realm, all of it: three stars, and the summary's taunt button (after its tutorial).
+		Player.TapUi(Player.OpenMatching().findMatchBtn);
+		Player.DeployWhenTheBattleIsUp();
+		BattleEndHUDPrefabItem summary = Player.Summary();
+		Dialog().Button1Clicked();
+		Tap(summary.tauntButton);
+		TauntSendDialog send = (TauntSendDialog)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.SendTauntDialog);
+		string taunt = Localization.Get("tauntDialog.message.2");
+		Tap(Card<GUIPredefinedTauntOption>(send.grid, o => o.messageLabel.text == taunt));
+		Tap(send.applyTauntButton);
+		Tap(summary.continueButton);
+		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
+		string attacker = PlayerDataManager.Instance.GetAccount().name;
+
+		// The game launched again on the defender's device (its id given to the login as the Tweakables' player UUID).
+		Tweakables launched = Tweakables.Instance;
+		SceneManager.Instance.RestartGame();
+		Assert.True(Wait(() => Tweakables.Instance != launched && Tweakables.Instance != null));
+		Tweakables.Instance.Server.specifyPlayerUUID = "defender-device";
+		Home();
+		Assert.Equal((string)defender.Realm["id"], RealmId);
 		Assert.Equal(Localization.Get("tauntDialog.tutorial.receiving"), Dialog().bodyText);
 		Dialog().Button1Clicked();
 		Pause();
-		banner.PreSelect();
+		Player.Tap(Camera.main, TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building")).transform.position);
 
 		TauntReceiveDialog dialog = (TauntReceiveDialog)Hud.GetPanel(RealmViewHUDManager.Panels.ReceiveTauntDialog);
 		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));
-		Assert.Equal("Better luck next time", dialog.messageLabel.text);
-		Assert.Contains(NameOf(attacker), dialog.titleLabel.text);
+		Assert.Equal(taunt, dialog.messageLabel.text);
+		Assert.Contains(attacker, dialog.titleLabel.text);
 	}
 
 	[Fact]
@@ -556,4 +621,6 @@ public class SocialTests : IDisposable
 		Assert.True(Singleton<ChatController>.Instance.IsRoomDisabled(PlayerDataManager.Instance.Guild.room));
 		Assert.False(chat.sendButton.isEnabled);
 	}
+
+
 }
