@@ -208,8 +208,7 @@ public class RealmManagementTests : IDisposable
 			Stage(2, stage + 1);
 			GUIStoreItem card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().FirstOrDefault(c => c.ItemTemplate.Id == bought)) != null, 5f));
-			// The store's card takes a click (its collider is not on the interface's layer).
-			UICamera.Click(card.gameObject);
+			TapUi(card);
 			Stage(2, stage + 2);
 			HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
 			TapAt(Camera.main, yes.yesLayer.transform.position);
