@@ -319,9 +319,13 @@ namespace GameStart
 				foreach (string page in new[] { "First", "Next", "Prev", "Last" }) {
 					typeof(InboxDialog).GetField(page + "PageButton").SetValue(dialog, Tap(dialog, page, page + "Page", dialog.PageButtonGo));
 				}
-				foreach (string tab in new[] { "offense", "defense", "messages", "rewards" }) {
-					string handler = "Show" + char.ToUpper(tab[0]) + tab.Substring(1) + "Tab";
-					typeof(InboxDialog).GetField(tab + "TabButton").SetValue(dialog, Tap(dialog, tab + "Tab", handler));
+				string[] tabs = { "offense", "defense", "messages", "rewards" };
+				for (int i = 0; i < tabs.Length; i++) {
+					string handler = "Show" + char.ToUpper(tabs[i][0]) + tabs[i].Substring(1) + "Tab";
+					ELNERO_UIButton tab = Tap(dialog, tabs[i] + "Tab", handler);
+					// Side by side along the top, so that a tap lands on one tab.
+					tab.transform.localPosition = new Vector3(-150f + 100f * i, 250f, 0f);
+					typeof(InboxDialog).GetField(tabs[i] + "TabButton").SetValue(dialog, tab);
 				}
 				dialog.battleHistoryContainer = Child(dialog.gameObject, "Battles");
 				dialog.battleCardGrid = Scroller<UIGrid>(dialog.battleHistoryContainer, "BattleCards", out dialog.cardScroller);

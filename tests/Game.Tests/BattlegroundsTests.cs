@@ -109,8 +109,7 @@ public class BattlegroundsTests
 			// The battle's card in the inbox's rewards: its claim pays the crystals once; a second claim is refused.
 			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
 			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
-			// The inbox's tabs lie one on another (the social part's prefab): the rewards tab's handler.
-			inbox.ShowRewardsTab();
+			Player.TapUi(inbox.rewardsTabButton);
 			GUIBGBattleCard card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = inbox.rewardsCardGrid.GetComponentInChildren<GUIBGBattleCard>()) != null, 10f));
 			int crystals = account.GetCrystalBalance();
