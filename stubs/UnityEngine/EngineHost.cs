@@ -112,12 +112,13 @@ namespace UnityEngine
 			}
 		}
 
-		// Steps frames until done() is true or timeoutSeconds of real time have passed; returns done().
+		// Steps frames until done() is true or timeoutSeconds have passed, of real time and, at a fixed frame rate, of frames (so
+		// a loaded machine that runs fewer frames a second still gives the game that much time); returns done().
 		public static bool RunUntil(Func<bool> done, float timeoutSeconds)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
-			while (!done()) {
-				if (watch.Elapsed.TotalSeconds >= timeoutSeconds) {
+			for (int frame = 0; !done(); frame++) {
+				if (watch.Elapsed.TotalSeconds >= timeoutSeconds && frame >= timeoutSeconds * Time.captureFramerate) {
 					return done();
 				}
 				double before = clock.Elapsed.TotalSeconds;

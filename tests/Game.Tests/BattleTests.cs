@@ -98,11 +98,11 @@ static class Player
 		Assert.True(GUIBattleState.Instance.IsStarted());
 	}
 
-	/// <summary>The battle summary once the battle is over and Continue can be tapped.</summary>
+	/// <summary>The battle summary once the battle is over (at the latest when its round's time runs out) and Continue can be tapped.</summary>
 	public static BattleEndHUDPrefabItem Summary()
 	{
 		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
-		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 120f));
+		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, GUIBattleState.Instance.RoundLength + 60f));
 		return summary;
 	}
 
