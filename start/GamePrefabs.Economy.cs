@@ -5,7 +5,7 @@ namespace GameStart
 	/// <summary>The economy part of the prefabs: the workshop, whose workers build and upgrade the realm's buildings.</summary>
 	public static partial class GamePrefabs
 	{
-		/// <summary>The prefab of the workshops' template (hum_workshop).</summary>
+		/// <summary>The prefab of the workshops' template (human_workshop).</summary>
 		public const string WORKSHOP_PREFAB = "Workshop";
 
 		static partial void EconomyPrefabs()

@@ -21,7 +21,7 @@ namespace GameStart
 		static partial void AccountPrefabs();
 		static partial void RealmsPrefabs();
 
-		/// <summary>The prefab of the towers' template (hum_tower): a building that turns to face what it shoots.</summary>
+		/// <summary>The prefab of the towers' template (human_tower): a building that turns to face what it shoots.</summary>
 		public const string TOWER_PREFAB = "ArcherTower";
 
 		private const string CLIPS = "EntityAnimations";

@@ -246,7 +246,7 @@ public class AccountTests : IDisposable
 	{
 		int before = Scheduled().Count;
 
-		PushNotificationManager.Instance.ScheduleBuildingCompletionNotification(ResourceManager.Instance.TemplateDatabase.LookupBuilding("hum_tower"));
+		PushNotificationManager.Instance.ScheduleBuildingCompletionNotification(ResourceManager.Instance.TemplateDatabase.LookupBuilding("human_tower"));
 
 		Assert.Equal(before, Scheduled().Count);
 	}

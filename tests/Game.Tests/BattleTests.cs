@@ -72,7 +72,7 @@ static class Player
 	/// </summary>
 	public static void TrainKnights(int count)
 	{
-		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_barracks")[0].buildingTile;
+		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].buildingTile;
 		Tap(Camera.main, barracks.transform.position);
 		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>();
 		TapUi(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));

@@ -139,7 +139,7 @@ public class EconomyTests : IDisposable
 	// The realm's first worker: a workshop bought with crystals and built at once.
 	private void Workshop()
 	{
-		Building workshop = Place("hum_workshop");
+		Building workshop = Place("human_workshop");
 		Assert.True(EngineHost.RunUntil(() => workshop.Data.status == BuildingInstance.Status.Operating, 5f));
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 	}
@@ -158,7 +158,7 @@ public class EconomyTests : IDisposable
 		Assert.Equal(crystals - 250, ServerCrystals());
 		int gold = Gold;
 
-		Building mine = Place("hum_gold_mine");
+		Building mine = Place("human_gold_mine");
 
 		Assert.Equal(BuildingInstance.Status.Constructing, mine.Data.status);
 		Assert.Equal(gold - 150, Gold);
@@ -167,7 +167,7 @@ public class EconomyTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 		Assert.True(Stored(r => (string)StoredBuilding(mine.Data)?["status"] == "OPERATING"));
-		Assert.Equal("hum_gold_mine", (string)StoredBuilding(mine.Data)["tId"]);
+		Assert.Equal("human_gold_mine", (string)StoredBuilding(mine.Data)["tId"]);
 		Assert.Empty(errors);
 	}
 
@@ -175,7 +175,7 @@ public class EconomyTests : IDisposable
 	public void UpgradingTheMineFromItsDashboardSpendsGoldAndStoresItsSecondLevel()
 	{
 		Workshop();
-		Building mine = Find("hum_gold_mine");
+		Building mine = Find("human_gold_mine");
 		int gold = Gold;
 		Dashboard(mine, RealmViewHUDManager.Panels.UpgradeBuilding);
 		UpgradeDialog dialog = (UpgradeDialog)hud.GetPanel(RealmViewHUDManager.Panels.UpgradeBuilding);
@@ -194,7 +194,7 @@ public class EconomyTests : IDisposable
 	[Fact]
 	public void DraggingASelectedBuildingMovesItAndTheRealmIsStoredWithItsNewPlace()
 	{
-		Building tower = Find("hum_tower");
+		Building tower = Find("human_tower");
 		Tap(Camera.main, tower.transform.position);
 		Assert.True(tower.IsSelected);
 		int x = tower.Data.mapTilePosX;
@@ -219,7 +219,7 @@ public class EconomyTests : IDisposable
 	public void PayingToFinishAConstructionSpendsCrystalsOnTheServerAndFreesTheWorker()
 	{
 		Workshop();
-		Building mine = Place("hum_gold_mine");
+		Building mine = Place("human_gold_mine");
 		int crystals = ServerCrystals();
 		int cost = bbm.constructor.GetCostToFinish(mine.Data);
 		Assert.True(cost > 0);
@@ -237,7 +237,7 @@ public class EconomyTests : IDisposable
 	public void CancellingAConstructionRefundsHalfItsCostFreesTheWorkerAndTheServerNoLongerHasIt()
 	{
 		Workshop();
-		Building mine = Place("hum_gold_mine");
+		Building mine = Place("human_gold_mine");
 		Assert.True(Stored(r => StoredBuilding(mine.Data) != null));
 		int gold = Gold;
 
@@ -254,13 +254,13 @@ public class EconomyTests : IDisposable
 	[Fact]
 	public void TrainingAKnightAndAnArcherInTheBarracksSpendsGoldAndStoresTheUnitsWhenTheirTimeIsUp()
 	{
-		Building barracks = Find("hum_barracks");
+		Building barracks = Find("human_barracks");
 		int gold = Gold;
 		Dashboard(barracks, RealmViewHUDManager.Panels.Training);
 		BuildUnitsPanel panel = (BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training);
 		BuildQueue queue = bbm.trainer.GetBuildQueueForBuilding(barracks.Data);
 
-		foreach (GUIUnitCard card in panel.TemplateCards) {
+		foreach (GUIUnitCard card in panel.TemplateCards.Where(c => ((UnitTemplate)c.UserData).id != "human_footman")) {
 			Tap(card);
 		}
 
@@ -274,15 +274,15 @@ public class EconomyTests : IDisposable
 		IList<UnitInstance> units = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
 		Assert.True(Stored(r => r["units"].AsArray().Count(u => (string)u["loc"] == barracks.Data.id) == units.Count));
 		JsonArray stored = boot.Server.State.GetRealm(realm.id)["units"].AsArray();
-		Assert.Contains(stored, u => (string)u["tId"] == "hum_archer");
-		Assert.Equal(2, stored.Count(u => (string)u["tId"] == "hum_knight"));
+		Assert.Contains(stored, u => (string)u["tId"] == "human_archer");
+		Assert.Equal(2, stored.Count(u => (string)u["tId"] == "human_knight"));
 		Assert.Empty(errors);
 	}
 
 	[Fact]
 	public void TheBarracksWarbandIsRenamedAndGivenACrestInTheTrainingPanel()
 	{
-		Building barracks = Find("hum_barracks");
+		Building barracks = Find("human_barracks");
 		Dashboard(barracks, RealmViewHUDManager.Panels.Training);
 		WarbandConfigContainer config = ((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).warbandConfigPanel;
 		WarbandInstance warband = realm.UnitManager.GetBarracksWarband(barracks.Data.id, true);
@@ -308,10 +308,10 @@ public class EconomyTests : IDisposable
 	public void ResearchingTheKnightsSecondLevelInTheTrainingHallSpendsGoldAndIsStoredWhenItsTimeIsUp()
 	{
 		Workshop();
-		Building hall = Place("hum_training_hall");
+		Building hall = Place("human_training_hall");
 		Elapse(hall.Data, 30);
 		Assert.True(EngineHost.RunUntil(() => hall.Data.status == BuildingInstance.Status.Operating, 5f));
-		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("hum_knight");
+		UnitTemplate knight = ResourceManager.Instance.TemplateDatabase.LookupUnit("human_knight");
 		int gold = Gold;
 		Dashboard(hall, RealmViewHUDManager.Panels.UpgradeTroops);
 		UpgradeUnitsPanel panel = (UpgradeUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.UpgradeTroops);
@@ -325,7 +325,7 @@ public class EconomyTests : IDisposable
 		bbm.unitUpgrade.currentJob.StartTime = bbm.unitUpgrade.currentJob.StartTime.AddSeconds(-120);
 		Assert.True(EngineHost.RunUntil(() => bbm.unitUpgrade.CurrentUpgrade == null, 5f));
 		Assert.Equal(2, realm.TechnologyManager.GetUnitLevel(knight));
-		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "hum_knight.2")));
+		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "human_knight.2")));
 		Assert.Empty(errors);
 	}
 
@@ -333,10 +333,10 @@ public class EconomyTests : IDisposable
 	public void UpgradingTheFireballInTheAcademySpendsGoldAndIsStoredWhenItsTimeIsUp()
 	{
 		Workshop();
-		Building academy = Place("hum_academy");
+		Building academy = Place("human_academy");
 		Elapse(academy.Data, 30);
 		Assert.True(EngineHost.RunUntil(() => academy.Data.status == BuildingInstance.Status.Operating, 5f));
-		SpellTemplate fireball = ResourceManager.Instance.TemplateDatabase.LookupSpell("hum_fireball");
+		SpellTemplate fireball = ResourceManager.Instance.TemplateDatabase.LookupSpell("human_fireball");
 		int gold = Gold;
 		Dashboard(academy, RealmViewHUDManager.Panels.Spells);
 		GUISpellCard card = ((HUDSpellsPrefabItem)hud.GetPanel(RealmViewHUDManager.Panels.Spells)).spellsGrid.GetComponentInChildren<GUISpellCard>();
@@ -352,7 +352,7 @@ public class EconomyTests : IDisposable
 		job.StartTime = job.StartTime.AddSeconds(-90);
 		Assert.True(EngineHost.RunUntil(() => bbm.spellUpgrade.CurrentUpgrade == null, 5f));
 		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(fireball));
-		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "hum_fireball.2")));
+		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "human_fireball.2")));
 		Assert.Empty(errors);
 	}
 
@@ -360,11 +360,11 @@ public class EconomyTests : IDisposable
 	public void WithTheOnlyWorkerBusyANewBuildingIsRefusedWhenThePlayerWillNotPayToFreeOne()
 	{
 		Workshop();
-		Place("hum_gold_mine");
+		Place("human_gold_mine");
 		int gold = Gold;
 		int crystals = ServerCrystals();
 
-		Building second = Place("hum_ironite_mine");
+		Building second = Place("human_ironite_mine");
 		Answer(d => d.cancelButton);
 
 		Assert.Equal(BuildingInstance.Status.Buying, second.Data.status);
@@ -379,7 +379,7 @@ public class EconomyTests : IDisposable
 	public void ATapOnAMineThatHasProducedCollectsItIntoTheRealmsStorage()
 	{
 		Workshop();
-		Building mine = Place("hum_gold_mine");
+		Building mine = Place("human_gold_mine");
 		// Its build time ran out an hour ago: the mine has produced for that hour (600 gold an hour).
 		Elapse(mine.Data, 10 + 3600);
 		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
@@ -397,7 +397,7 @@ public class EconomyTests : IDisposable
 	public void TheBastionsDashboardOpensItsPanelWithItsBuildingsWhereADefenderIsTrained()
 	{
 		Workshop();
-		Building bastion = Place("hum_bastion");
+		Building bastion = Place("human_bastion");
 		Elapse(bastion.Data, 30);
 		Assert.True(EngineHost.RunUntil(() => bastion.Data.status == BuildingInstance.Status.Operating, 5f));
 		Dashboard(bastion, RealmViewHUDManager.Panels.Bastion);

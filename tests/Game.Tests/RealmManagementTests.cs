@@ -110,11 +110,11 @@ public class RealmManagementTests : IDisposable
 		Tap(bar.welcomeDialog.transform.Find("OkButton"));
 
 		// A selected building's remove button takes it out of play, to the bar as a card: the tower, then the storage.
-		Building tower = Building("hum_tower"), storage = Building("hum_storage"), mine = Building("hum_gold_mine");
+		Building tower = Building("human_tower"), storage = Building("human_gold_storage"), mine = Building("human_gold_mine");
 		Remove(tower);
 		Remove(storage);
 		Assert.True(bar.RealmBuilderIsTileRemoved(tower) && bar.RealmBuilderIsTileRemoved(storage));
-		GUIBuildingCard towerCard = bar.GetComponentsInChildren<GUIBuildingCard>().Single(c => c.DummyBuilding.Data.templateId == "hum_tower");
+		GUIBuildingCard towerCard = bar.GetComponentsInChildren<GUIBuildingCard>().Single(c => c.DummyBuilding.Data.templateId == "human_tower");
 
 		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
 		Save(1, null);

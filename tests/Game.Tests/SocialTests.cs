@@ -165,7 +165,7 @@ public class SocialTests : IDisposable
 	private static void BuildGuildHall(OtherDevice other)
 	{
 		JsonObject realm = (JsonObject)other.Realm.DeepClone();
-		realm["buildings"].AsArray().Add(new JsonObject { ["id"] = "90", ["tId"] = "hum_guild_hall", ["lvl"] = 1, ["x"] = 30, ["y"] = 16, ["status"] = "OPERATING" });
+		realm["buildings"].AsArray().Add(new JsonObject { ["id"] = "90", ["tId"] = "human_guild_hall", ["lvl"] = 1, ["x"] = 30, ["y"] = 16, ["status"] = "OPERATING" });
 		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm, ["ghu"] = 1 });
 	}
 
@@ -391,12 +391,12 @@ public class SocialTests : IDisposable
 		OtherDevice donor = new OtherDevice(boot, "other-device");
 		BuildGuildHall(donor);
 		// A guild hall is built in the battlegrounds realm only.
-		Assert.True(ShopCard("hum_guild_hall").IsDisabled);
+		Assert.True(ShopCard("human_guild_hall").IsDisabled);
 		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.ShopSubPanel).transform.Find("CloseButton"));
 		JoinBattlegrounds();
-		Building workshop = Place("hum_workshop");
+		Building workshop = Place("human_workshop");
 		Assert.True(Wait(() => workshop.Data.status == BuildingInstance.Status.Operating));
-		Building hall = Place("hum_guild_hall");
+		Building hall = Place("human_guild_hall");
 		// Its building time has passed; the realm's upload then makes the server keep a guild hall for it.
 		hall.Data.lastActionTime = hall.Data.lastActionTime.Value.AddSeconds(-30);
 		Assert.True(Wait(() => boot.Server.State.GetRealm(RealmId)["ghd"] != null));
@@ -410,7 +410,7 @@ public class SocialTests : IDisposable
 		Dialog().Button1Clicked();
 		string guildId = PlayerDataManager.Instance.Guild.id;
 		Assert.Contains("REQUEST_UNITS", ChatRoom(donor, PlayerDataManager.Instance.Guild.room));
-		JsonArray knight = new JsonArray { new JsonObject { ["templateId"] = "hum_knight", ["quantity"] = 1, ["level"] = 1 } };
+		JsonArray knight = new JsonArray { new JsonObject { ["templateId"] = "human_knight", ["quantity"] = 1, ["level"] = 1 } };
 		donor.Call("POST", "/guild/units/contribute", new JsonObject { ["guildId"] = guildId, ["targetRealmId"] = RealmId, ["units"] = knight });
 		Tap(units.tabButtons[1].button);
 		Assert.False(units.requestUnitsButton.isEnabled);
@@ -419,8 +419,8 @@ public class SocialTests : IDisposable
 		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
 		Tap(donate.donateButton);
 
-		Assert.True(Wait(() => (string)GuildOnServer(donor, guildId)["members"][1]["ghd"]?["u"]?[0] == "hum_knight.1:1"));
-		Assert.Equal("hum_knight.1:1", (string)boot.Server.State.GetRealm(RealmId)["ghd"]["u"][0]);
+		Assert.True(Wait(() => (string)GuildOnServer(donor, guildId)["members"][1]["ghd"]?["u"]?[0] == "human_knight.1:1"));
+		Assert.Equal("human_knight.1:1", (string)boot.Server.State.GetRealm(RealmId)["ghd"]["u"][0]);
 	}
 
 	[Fact]
@@ -533,7 +533,7 @@ public class SocialTests : IDisposable
 		Home();
 		OtherDevice defender = new OtherDevice(boot, "defender-device");
 		// Fourteen more knights from the barracks' training panel, their time run out.
-		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_barracks")[0].buildingTile;
+		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].buildingTile;
 		Player.Tap(Camera.main, barracks.transform.position);
 		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
 		for (int knight = 0; knight < 14; knight++) {

@@ -186,11 +186,11 @@ public class StoreTests : System.IDisposable
 
 		Show(RealmViewHUDManager.Panels.Shop_Workers);
 		GUIStoreItem workshop = Cards().First(card => card.ItemTemplate is VirtualGoodTemplate.VirtualGoodFulfillmentItem);
-		Assert.Equal("hum_workshop", workshop.ItemTemplate.Id);
+		Assert.Equal("human_workshop", workshop.ItemTemplate.Id);
 		Place(workshop);
 
 		Assert.True(EngineHost.RunUntil(() => BaseBuildingManager.Instance.constructor.TotalWorkers == 1, 5f));
-		Assert.Single(PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_workshop"));
+		Assert.Single(PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_workshop"));
 		Assert.Equal(before - 250, player.Currency["CRYSTAL"]);
 	}
 
@@ -215,9 +215,9 @@ public class StoreTests : System.IDisposable
 		Place(card);
 
 		Assert.True(EngineHost.RunUntil(() => boot.Server.State.RealmInventory(realmId).Count == 0
-			&& PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("hum_banner").Count == 1, 10f));
+			&& PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_banner").Count == 1, 10f));
 		Assert.Equal(0, PlayerDataManager.Instance.GetActiveRealm().InventoryManager.ItemCount);
-		Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(realmId)["buildings"].AsArray().Any(b => (string)b["tId"] == "hum_banner"), 10f));
+		Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(realmId)["buildings"].AsArray().Any(b => (string)b["tId"] == "human_banner"), 10f));
 	}
 
 	[Fact]
