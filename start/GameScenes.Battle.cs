@@ -301,10 +301,12 @@ namespace GameStart
 			return panel;
 		}
 
-		// The round's timer, which ends the battle when it runs out, and the retreat button.
+		// The round's timer, which ends the battle when it runs out, and the retreat button. Hidden (as the tutorial keeps
+		// it), the panel stays active, so the round still runs out.
 		private static HUDPrefabItem RetreatButton(GameObject parent)
 		{
 			HUDPrefabItem panel = BattlePanelPrefab<HUDPrefabItem>(parent, "RetreatButton");
+			panel.deactivateOnHide = false;
 			Child(panel.gameObject, "Timer").AddComponent<HUDBattleTimer>();
 			GameObject retreat = Child(panel.gameObject, "Retreat");
 			GamePrefabs.Tappable(retreat, retreat.AddComponent<RetreatFromCombat>(), "OnClick");

@@ -78,7 +78,7 @@ static class Player
 		TapUi(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
 		BuildUnitsPanel training = Panel<BuildUnitsPanel>(RealmViewHUDManager.Panels.Training);
 		for (int i = 0; i < count; i++) {
-			TapUi(training.TemplateCards[0]);
+			TapUi(training.TemplateCards.First(c => ((UnitTemplate)c.UserData).id == "human_knight"));
 		}
 		BuildQueue queue = BaseBuildingManager.Instance.trainer.GetBuildQueueForBuilding(barracks.Data);
 		while (queue.Count > 0) {
