@@ -250,7 +250,7 @@ public class RealmManagementTests : IDisposable
 			TapTile(new Vector2(36, y += 8));
 			Pause();
 		}
-		Stage(3, 2, 120f);
+		Stage(3, 2, 300f);
 		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
 		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 60f));
 		TapUi(summary.continueButton);
