@@ -76,38 +76,26 @@ namespace GameStart
 				Button(join, "Cancel", "CancelClicked", 150f, -150f);
 			}, "BattlegroundsJoinDialog");
 			Panel<BattlegroundsSelectDifficultyDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty, difficulty => {
-				UIButton[] buttons = { difficulty.easyBtn, difficulty.medBtn, difficulty.hardBtn };
-				string[] handlers = { "EasyClicked", "MediumClicked", "HardClicked" };
-				for (int i = 0; i < buttons.Length; i++) {
-					buttons[i].transform.localPosition = new Vector3(-150f + 150f * i, 0f, 0f);
-					GamePrefabs.Tappable(buttons[i].gameObject, difficulty, handlers[i]);
-				}
+				ButtonRow(difficulty, new[] { difficulty.easyBtn, difficulty.medBtn, difficulty.hardBtn },
+					new[] { "EasyClicked", "MediumClicked", "HardClicked" }, -150f, 150f, 0f);
 				Button(difficulty, "Cancel", "CancelClicked", 150f, -150f);
 			});
 			Panel<Battlegrounds_LeaderboardDialogue>(hud, RealmViewHUDManager.Panels.BattlegroundsLeaderboard, leaderboard => {
 				// The cards' grid in its clipped, scrolling panel.
 				leaderboard.ScrollingPanel.gameObject.AddComponent<UIPanel>();
 				leaderboard.CardGrid.transform.parent = leaderboard.ScrollingPanel.transform;
-				UIButton[] buttons = { leaderboard.AllTab, leaderboard.HumanTab, leaderboard.DwarfTab, leaderboard.TeguTab,
-					leaderboard.FirstPageButton, leaderboard.PrevPageButton, leaderboard.NextPageButton, leaderboard.LastPageButton };
-				string[] handlers = { "ShowAll", "ShowHumans", "ShowDwarves", "ShowTegu", "FirstPage", "PrevPage", "NextPage", "LastPage" };
-				for (int i = 0; i < buttons.Length; i++) {
-					buttons[i].transform.localPosition = new Vector3(-300f + 90f * i, 250f, 0f);
-					GamePrefabs.Tappable(buttons[i].gameObject, leaderboard, handlers[i]);
-				}
+				ButtonRow(leaderboard, new[] { leaderboard.AllTab, leaderboard.HumanTab, leaderboard.DwarfTab, leaderboard.TeguTab,
+					leaderboard.FirstPageButton, leaderboard.PrevPageButton, leaderboard.NextPageButton, leaderboard.LastPageButton },
+					new[] { "ShowAll", "ShowHumans", "ShowDwarves", "ShowTegu", "FirstPage", "PrevPage", "NextPage", "LastPage" }, -300f, 90f, 250f);
 			});
 			// The event's dialog: its stats, its leaders (cards in a clipped, scrolling panel, with pages), its prizes and
 			// the last event, a tab each, along the bottom.
 			Panel<BattlegroundsEventDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsEventStats, events => {
 				events.ScrollingPanel.gameObject.AddComponent<UIPanel>();
 				events.CardGrid.transform.parent = events.ScrollingPanel.transform;
-				UIButton[] buttons = { events.StatsTabButton, events.LeadersTabButton, events.PrizesTabButton, events.LastEventTabButton,
-					events.FirstPageButton, events.PrevPageButton, events.NextPageButton, events.LastPageButton };
-				string[] handlers = { "ShowStats", "ShowLeaders", "ShowPrizes", "ShowLastEvent", "FirstPage", "PrevPage", "NextPage", "LastPage" };
-				for (int i = 0; i < buttons.Length; i++) {
-					buttons[i].transform.localPosition = new Vector3(-300f + 90f * i, -250f, 0f);
-					GamePrefabs.Tappable(buttons[i].gameObject, events, handlers[i]);
-				}
+				ButtonRow(events, new[] { events.StatsTabButton, events.LeadersTabButton, events.PrizesTabButton, events.LastEventTabButton,
+					events.FirstPageButton, events.PrevPageButton, events.NextPageButton, events.LastPageButton },
+					new[] { "ShowStats", "ShowLeaders", "ShowPrizes", "ShowLastEvent", "FirstPage", "PrevPage", "NextPage", "LastPage" }, -300f, 90f, -250f);
 			});
 			Panel<BattlegroundsTileDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTileDialog, tile => Button(tile, "Cancel", "CancelClicked", 150f, -150f));
 			Panel<BattlegroundsSwitchRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsSwitchRealm, swap => {
@@ -129,6 +117,15 @@ namespace GameStart
 			GameObject button = Child(panel.gameObject, name);
 			button.transform.localPosition = new Vector3(x, y, 0f);
 			GamePrefabs.Tappable(button, panel, method);
+		}
+
+		// The panel's buttons in a row from x, step apart, each calling the panel's handler of the same place.
+		private static void ButtonRow(MonoBehaviour panel, UIButton[] buttons, string[] handlers, float x, float step, float y)
+		{
+			for (int i = 0; i < buttons.Length; i++) {
+				buttons[i].transform.localPosition = new Vector3(x + step * i, y, 0f);
+				GamePrefabs.Tappable(buttons[i].gameObject, panel, handlers[i]);
+			}
 		}
 
 		/// <summary>
@@ -329,12 +326,8 @@ namespace GameStart
 			summary.attackerSprite.gameObject.AddComponent<TweenScale>();
 			summary.defenderSprite.gameObject.AddComponent<TweenScale>();
 			// Its buttons in a row along the bottom.
-			UIButton[] buttons = { summary.continueButton, summary.tauntButton, summary.healAllButton, summary.recruitButton, summary.spellButton, summary.finishNowButton };
-			string[] handlers = { "OnContinueClick", "TauntClicked", "OnHealAllButtonClick", "OnRecruitDeadUnitsClick", "OnBuyAllSpellsClick", "OnFinishRecruitClick" };
-			for (int i = 0; i < buttons.Length; i++) {
-				buttons[i].transform.localPosition = new Vector3(-250f + 100f * i, -200f, 0f);
-				GamePrefabs.Tappable(buttons[i].gameObject, summary, handlers[i]);
-			}
+			ButtonRow(summary, new[] { summary.continueButton, summary.tauntButton, summary.healAllButton, summary.recruitButton, summary.spellButton, summary.finishNowButton },
+				new[] { "OnContinueClick", "TauntClicked", "OnHealAllButtonClick", "OnRecruitDeadUnitsClick", "OnBuyAllSpellsClick", "OnFinishRecruitClick" }, -250f, 100f, -200f);
 			return summary;
 		}
 	}

@@ -204,14 +204,14 @@ public class RealmManagementTests : IDisposable
 		Realm fux = PlayerDataManager.Instance.GetActiveRealm();
 		foreach (string bought in new[] { "dwarf_gold_mine", "dwarf_gold_storage", "dwarf_ironite_mine", "dwarf_ironite_storage" }) {
 			int stage = FUXManager.Instance.StageIndex;
-			TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO);
+			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 			Stage(2, stage + 1);
 			GUIStoreItem card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().FirstOrDefault(c => c.ItemTemplate.Id == bought)) != null, 5f));
-			TapUi(card);
+			Player.TapUi(card);
 			Stage(2, stage + 2);
 			HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
-			TapAt(Camera.main, yes.yesLayer.transform.position);
+			Player.Tap(Camera.main, yes.yesLayer.transform.position);
 			Stage(2, stage + 4);
 			TapDashboardButton(b => b is PayToFinishDashboardButton, stage + 5);
 			Assert.Equal(BuildingInstance.Status.Operating, fux.BuildingManager.FindAllBuildingsByTemplateID(bought).Last().status);
@@ -231,12 +231,12 @@ public class RealmManagementTests : IDisposable
 		Recruit(38);
 		Stage(2, 39);
 		// The quest button, the first quest's node on the map, and its attack button.
-		TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO);
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
 		Stage(2, 40);
 		QuestMapBattleUINode node = UnityEngine.Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node == FUXManager.Instance.FUX_CanOnlySelectQuestBattleNode);
-		TapAt(Camera.main, node.transform.position);
+		Player.Tap(Camera.main, node.transform.position);
 		Stage(2, 41);
-		TapUi(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
+		Player.TapUi(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
 
 		// The first quest: its dialog, then each warband's card and a tap on the map, until the battle's summary.
 		Stage(3, 0, 30f);
@@ -253,13 +253,13 @@ public class RealmManagementTests : IDisposable
 		Stage(3, 2, 300f);
 		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
 		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 60f));
-		TapUi(summary.continueButton);
+		Player.TapUi(summary.continueButton);
 
 		// Home again: the protection button, the farewell, then the faction confirmed and the name entered.
 		Stage(4, 0, 60f);
 		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
 		NextDialog(4, 1);
-		TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().topLeftProtectionGO.GetComponentInChildren<ELNERO_UIButton>());
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().topLeftProtectionGO.GetComponentInChildren<ELNERO_UIButton>());
 		Stage(4, 2);
 		NextDialog(4, 3);
 		FUXEndDialogManager end = FUXEndDialogManager.Instance;
@@ -326,35 +326,15 @@ public class RealmManagementTests : IDisposable
 		get { return GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>(); }
 	}
 
-	// A finger down and up at a point of the world as the camera shows it.
-	private static void TapAt(Camera camera, Vector3 world)
-	{
-		Vector3 screen = camera.WorldToScreenPoint(world);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int i = 0; i < 10; i++) {
-			EngineHost.Step();
-		}
-	}
-
 	private static void TapTile(Vector2 tile)
 	{
-		TapAt(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(tile));
-	}
-
-	private static void TapUi(Component widget)
-	{
-		TapAt(GUIManager.Instance.GetComponentInChildren<Camera>(), widget.transform.position);
-	}
-
-	private static void TapUi(GameObject widget)
-	{
-		TapUi(widget.transform);
+		Player.Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(tile));
 	}
 
 	// The first building of the tutorial realm with the tag.
 	private static void TapBuilding(string tag)
 	{
-		TapAt(Camera.main, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindFirstBuildingByTag(tag).buildingTile.transform.position);
+		Player.Tap(Camera.main, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindFirstBuildingByTag(tag).buildingTile.transform.position);
 	}
 
 	// The selected building's dashboard button once the tutorial's arrow points at it.
@@ -363,7 +343,7 @@ public class RealmManagementTests : IDisposable
 		GUIDashboardButton button = null;
 		Assert.True(EngineHost.RunUntil(() => (button = FUXManager.Instance.cachedBuildingSelectedDialog.ActiveButtons.FirstOrDefault(pick)) != null
 			&& button.button.isEnabled && FUXMainDialogManager.Instance.pointyArrow.activeSelf, 5f));
-		TapUi(button);
+		Player.TapUi(button);
 		Stage(2, stage);
 	}
 
@@ -372,7 +352,7 @@ public class RealmManagementTests : IDisposable
 	{
 		GUIUnitCard card = FUXManager.Instance.cachedHUDBuildUnitsPanel.TemplateCards[0];
 		for (int i = 0; i < 5; i++) {
-			TapUi(card);
+			Player.TapUi(card);
 		}
 		Stage(2, stage);
 	}
