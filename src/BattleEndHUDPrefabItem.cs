@@ -1531,7 +1531,7 @@ public class BattleEndHUDPrefabItem : HUDPrefabItem {
       this.StartResourceIncrementers();
     }
 
-    while (!starsAnimationFinished && numberOfRunningLootIncrementers > 0) {
+    while (!starsAnimationFinished || numberOfRunningLootIncrementers > 0) {
       yield return null;
     }
     ReturnContinuationLock(lockobj);

@@ -136,6 +136,8 @@ public class BattleTests
 			Realm home = PlayerDataManager.Instance.GetActiveRealm();
 			int gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
 
+			Player.TrainKnights(5);
+
 			// The bar's PvP button opens the map; the map's PvP button the matching panel, all factions ticked.
 			PvPHUDPrefabItem matching = Player.OpenMatching();
 			Assert.Equal(GUIButtonToggle.ToggleState.Active, matching.humanButtonParent.State);
@@ -146,16 +148,26 @@ public class BattleTests
 			Assert.Equal(defenderRealm, BattleManager.Instance.EnemyRealm.id);
 			Assert.True(home.data.GetStoredQuantity(ResourceCurrency.GOLD) < gold);
 			Assert.True(EngineHost.RunUntil(() => (long)boot.Server.State.GetRealm(defenderRealm)["lockExpiry"] > ServerState.NowMs(), 5f));
+			gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
+			int ironite = home.data.GetStoredQuantity(ResourceCurrency.IRONITE);
 
-			// The lone knight falls to the defender's tower: no star, trophies lost, the report goes to the server.
-			BattleEndHUDPrefabItem summary = Player.Summary();
-			Assert.Equal(Localization.Get("battlesummary.defeat"), summary.victoryLabel.text);
+			// The knights beat the defender and take loot; the report goes to the server. Continue is enabled only once
+			// the loot is counted into the realm.
+			BattleEndHUDPrefabItem summary = Player.VictorySummary();
+			Assert.Equal(Localization.Get("battlesummary.victory"), summary.victoryLabel.text);
+			Assert.True(BattleManager.Instance.GoldLooted > 0 && BattleManager.Instance.IroniteLooted > 0);
+			gold += BattleManager.Instance.GoldLooted;
+			ironite += BattleManager.Instance.IroniteLooted;
 			Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10f));
 			Assert.Equal(0L, (long)boot.Server.State.GetRealm(defenderRealm)["lockExpiry"]);
 			JsonNode report = Assert.Single(defender.Call("GET", "/inbox/query/0")["inbox"]["battles"].AsArray());
-			Assert.Equal(("DEF", 0), ((string)report["type"], (int)report["stars"]));
+			Assert.Equal("DEF", (string)report["type"]);
+			Assert.True((int)report["stars"] > 0);
 
 			Player.ContinueHome(summary);
+			Assert.Equal((gold, ironite), (home.data.GetStoredQuantity(ResourceCurrency.GOLD), home.data.GetStoredQuantity(ResourceCurrency.IRONITE)));
+			Assert.True(EngineHost.RunUntil(() => (int)boot.Server.State.GetRealm(home.id)["resources"]["gold"] == gold
+				&& (int)boot.Server.State.GetRealm(home.id)["resources"]["ironite"] == ironite, 40f));
 		}
 	}
 
