@@ -156,7 +156,10 @@ public class SocialTests : IDisposable
 		if (inbox.messagesTabButton.isEnabled) {
 			Tap(inbox.messagesTabButton);
 		}
-		Tap(Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy).acceptButton);
+		GUIInboxMessage request = Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.acceptButton.gameObject.activeInHierarchy);
+		// The request's card reads in words that name the guild, not as its text key.
+		Assert.Contains(PlayerDataManager.Instance.Guild.name, request.messageLabel.text);
+		Tap(request.acceptButton);
 		Assert.True(Wait(() => GuildOnServer(other, PlayerDataManager.Instance.Guild.id)["members"].AsArray().Any(m => (string)m["pId"] == other.PlayerId)));
 		Close(inbox);
 	}
