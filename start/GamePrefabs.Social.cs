@@ -425,12 +425,16 @@ namespace GameStart
 			card.gameObject.AddComponent<UIWidget>();
 			card.attackButton = Tap(card, "Attack", "AttackRealm");
 			card.contextMenuButton = Tap(card, "ContextMenu", "ShowContextMenu");
+			// One above the other, so that a tap finds each (the list lays its cards side by side).
+			card.contextMenuButton.transform.localPosition = new Vector3(0f, 60f, 0f);
+			card.attackButton.transform.localPosition = new Vector3(0f, -60f, 0f);
 			card.guildParent = Child(card.gameObject, "Guild");
 			card.labelTable = Child(card.gameObject, "Labels").AddComponent<UITable>();
 			card.guildIcon = Child(card.guildParent, "Icon").AddComponent<UISprite>();
 			card.guildNameLabel = Child(card.labelTable.gameObject, "GuildName").AddComponent<ELNERO_UILabel>();
 			card.rankWidget = Child(card.gameObject, "Rank").AddComponent<UIWidget>();
 			Wire(card, 1);
+			NGUITools.SetLayer(card.gameObject, UILayer);
 		}
 	}
 }

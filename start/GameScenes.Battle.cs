@@ -111,6 +111,15 @@ namespace GameStart
 			Panel<BattlegroundsTileTypesDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTileTypes, types => { });
 		}
 
+		// The battlegrounds voting dialog: - and + take the votes to cast down and up, Vote under them casts them, Cancel
+		// closes it.
+		private static void VotingDialog(BattlegroundsVotingDialog voting)
+		{
+			ButtonRow(voting, new UIButton[] { voting.removeVoteButton, voting.addVoteButton }, new[] { "RemoveVoteClicked", "AddVoteClicked" }, -150f, 300f, 0f);
+			ButtonRow(voting, new UIButton[] { voting.votingButton }, new[] { "VoteClicked" }, 0f, 0f, -150f);
+			Button(voting, "Cancel", "CancelClicked", 150f, -150f);
+		}
+
 		// A button of a panel, at its place on the panel, calling the panel's handler.
 		private static void Button(HUDPrefabItem panel, string name, string method, float x, float y)
 		{

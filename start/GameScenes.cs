@@ -354,7 +354,7 @@ namespace GameStart
 			hud.defaultPanels.Add(RealmViewHUDManager.Panels.BuildingPanel);
 			Panel<WorldMapHUDManager>(hud, RealmViewHUDManager.Panels.WorldMap, WorldMap);
 			Panel<BattlegroundsPickRealmDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsPickRealm, pick => GamePrefabs.Tappable(pick.playAsButton.gameObject, pick, "PlayAsClicked"));
-			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, typeof(BattlegroundsVotingDialog));
+			Panel<BattlegroundsVotingDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsVoting, VotingDialog);
 			Panel(hud, RealmViewHUDManager.Panels.BattlegroundsBattleDialog, typeof(BattlegroundsBattleDialog));
 			root.SetActive(true);
 			return hud;

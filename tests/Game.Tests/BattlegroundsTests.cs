@@ -61,20 +61,10 @@ public class BattlegroundsTests
 			Player.TapUi(difficulty.hardBtn);
 			Assert.True(EngineHost.RunUntil(() => account.bgDifficulty == BattlegroundsDifficulty.HARD, 5f));
 
-			// A tap on the humans' contested tile opens its fight dialog with the attack button over the tile; the attack
-			// pays its gold and the defender's realm is fought in the battle view.
+			// The humans' contested tile is fought and won; the result counts for the faction: a win, on record for the
+			// player's battle in that combat.
 			BattlegroundsCombatData combat = world.combat.Find(c => c.GetAttacker() == Faction.HUMANS);
-			Player.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
-			BattlegroundsBattleDialog fight = Player.Panel<BattlegroundsBattleDialog>(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
-			Assert.True(EngineHost.RunUntil(() => fight.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
-			Assert.Equal(combat.ID, fight.CombatInstance.ID);
-			Player.TapUi(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
-			Player.DeployWhenTheBattleIsUp();
-			Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
-
-			// The result counts for the faction: a win, on record for the player's battle in that combat.
-			BattleEndHUDPrefabItem summary = Player.VictorySummary();
-			Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10f));
+			BattleEndHUDPrefabItem summary = WinBattle(combat);
 			BattlegroundsCombatFactionData humans = world.GetCombatByTile(combat.TileInstance).FactionStandings.Find(f => f.Faction == Faction.HUMANS);
 			Assert.Equal((1, 0), (humans.Wins, humans.Losses));
 			// A battlegrounds summary has a second screen before Continue leaves.
@@ -134,34 +124,73 @@ public class BattlegroundsTests
 		return dashboard;
 	}
 
+	// A tap on the humans' contested tile opens its fight dialog with the attack button over the tile; the attack pays
+	// its gold and the defender's realm is fought in the battle view, and won.
+	private static BattleEndHUDPrefabItem WinBattle(BattlegroundsCombatData combat)
+	{
+		Player.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
+		BattlegroundsBattleDialog fight = Player.Panel<BattlegroundsBattleDialog>(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
+		Assert.True(EngineHost.RunUntil(() => fight.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+		Assert.Equal(combat.ID, fight.CombatInstance.ID);
+		Player.TapUi(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
+		Player.DeployWhenTheBattleIsUp();
+		Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
+		BattleEndHUDPrefabItem summary = Player.VictorySummary();
+		Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10f));
+		return summary;
+	}
+
 	[Fact]
-	public void VoteCastsTheChosenVotesOnATileAndOneTheServerRefusesLeavesTileAndBalanceAsTheyWere()
+	public void VotesABattleEarnedGoOnATileByPlusAndVoteAndAVoteWithNoneLeftIsRefused()
 	{
 		using (GameBoot boot = Player.Boot()) {
+			Player.TrainKnights(5);
 			BattlegroundsInstance world = Join();
-			BattlegroundsVotingData voting = world.voting[0];
-			BattlegroundsTileInstance tile = world.map.GetTileById(voting.VotesPerTile.Keys.First());
-			BattlegroundsVotingDialog dialog = Player.Panel<BattlegroundsVotingDialog>(RealmViewHUDManager.Panels.BattlegroundsVoting);
 			GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
+			PlayerRecord player;
+			boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
 
-			// The account counts votes the server never gave (no battle earned any): refused.
-			account.bgVotes = 2;
-			dialog.SetData(tile, voting);
-			Player.Hud.TransitionImmediately(RealmViewHUDManager.Panels.BattlegroundsVoting, RealmViewHUDManager.PanelActions.Show);
-			dialog.VoteClicked();
+			// A battle won for the humans earns votes.
+			BattleEndHUDPrefabItem summary = WinBattle(world.combat.Find(c => c.GetAttacker() == Faction.HUMANS));
+			Player.TapUi(summary.continueButton);
+			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
+			Player.ContinueHome(summary);
+			int votes = account.bgVotes;
+			Assert.True(votes >= 2);
+			Assert.Equal(votes, player.Currency["BG_VOTES"]);
+
+			// A tap on a tile the humans vote on (not the one fought over) opens the voting dialog.
+			OpenMap();
+			world = PlayerDataManager.Instance.battlegrounds;
+			BattlegroundsVotingData voting = Assert.Single(world.voting);
+			BattlegroundsTileInstance tile = voting.VotesPerTile.Keys.Select(world.map.GetTileById).First(t => world.GetCombatByTile(t) == null);
+			Player.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(tile.hexGridPos));
+			BattlegroundsVotingDialog dialog = Player.Panel<BattlegroundsVotingDialog>(RealmViewHUDManager.Panels.BattlegroundsVoting);
+			Assert.True(EngineHost.RunUntil(() => dialog.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+
+			// One vote to cast at first; + up to every vote (then + is gone), and Vote: the tile has them on the server, the
+			// account none.
+			Assert.Equal("1", dialog.votesToCastLabel.text);
+			for (int vote = 1; vote < votes; vote++) {
+				Player.TapUi(dialog.addVoteButton);
+			}
+			Assert.Equal(votes.ToString(), dialog.votesToCastLabel.text);
+			Assert.False(dialog.addVoteButton.gameObject.activeInHierarchy);
+			Player.TapUi(dialog.votingButton);
+			System.Func<int> onTile = () => (int)boot.Server.State.BattlegroundsWorld(player, "cv")["battlegrounds"]["votingInstances"].AsArray()
+				.Single(v => (string)v["id"] == voting.ID)["tiles"][tile.id];
+			Assert.True(EngineHost.RunUntil(() => voting.VotesAtTile(tile) == votes, 10f));
+			Assert.Equal((votes, 0, 0), (onTile(), player.Currency["BG_VOTES"], account.bgVotes));
+
+			// With none left the dialog casts none: + stays gone and Vote is off, and a tap on it sends nothing.
+			Assert.Equal("0", dialog.votesToCastLabel.text);
+			Assert.False(dialog.addVoteButton.gameObject.activeInHierarchy);
+			Assert.False(dialog.votingButton.isEnabled);
+			Player.TapUi(dialog.votingButton);
 			EngineHost.RunUntil(() => false, 1f);
-			dialog.CancelClicked();
-			Assert.Equal((0, 2), (voting.VotesAtTile(tile), account.bgVotes));
-
-			// Votes a battle earned (the battle end's voteBalance) go onto the tile.
-			account.bgVotes = boot.Server.State.AwardBattlegroundsVotes(account.id, 3);
-			dialog.SetData(tile, world.GetVotingByTile(tile, Faction.HUMANS));
-			Player.Hud.TransitionImmediately(RealmViewHUDManager.Panels.BattlegroundsVoting, RealmViewHUDManager.PanelActions.Show);
-			dialog.AddVoteClicked();
-			dialog.VoteClicked();
-			Assert.True(EngineHost.RunUntil(() => voting.VotesAtTile(tile) == 2, 10f));
-			dialog.CancelClicked();
-			Assert.Equal(1, account.bgVotes);
+			Assert.Equal((votes, 0), (onTile(), player.Currency["BG_VOTES"]));
+			Player.TapUi(dialog.transform.Find("Cancel"));
+			Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeInHierarchy, 5f));
 		}
 	}
 

@@ -492,7 +492,7 @@ public class SocialTests : IDisposable
 	}
 
 	[Fact]
-	public void LeaderboardRanksTheRealmsAndTheNationalTabWantsACountry()
+	public void LeaderboardRanksTheRealmsTheNationalTabWantsACountryAndAnotherPlayersCardAttacksTheirRealm()
 	{
 		Home();
 		OtherDevice other = new OtherDevice(boot, "other-device");
@@ -500,14 +500,19 @@ public class SocialTests : IDisposable
 		other.Call("POST", "/realm/update", new JsonObject { ["realm"] = other.Realm.DeepClone() });
 
 		LeaderboardDialogue board = Open<LeaderboardDialogue>(RealmViewHUDManager.Panels.LeaderboardPanel);
+		Tap(board.NationalTabButton);
+		Assert.True(board.infoScreens.noCountryScreen.activeInHierarchy);
+		Assert.False(board.pageButtonArea.activeSelf);
 		Tap(board.GlobalTabButton);
 		GUILeaderboardCard first = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "1");
 		GUILeaderboardCard second = Card<GUILeaderboardCard>(board.CardGrid, c => c.rankLabel.text == "2");
 		Assert.Equal(new[] { NameOf(other), PlayerDataManager.Instance.GetAccount().name }, new[] { first.PlayerName, second.PlayerName });
-		Tap(board.NationalTabButton);
 
-		Assert.True(board.infoScreens.noCountryScreen.activeInHierarchy);
-		Assert.False(board.pageButtonArea.activeSelf);
+		// The other player's Attack: the lookup locks their realm, and it is fought in the battle view.
+		Player.TapUi(first.attackButton);
+		Player.DeployWhenTheBattleIsUp();
+		Assert.Equal((BattleTrigger.Leaderboard, (string)other.Realm["id"]), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.id));
+		Assert.True((long)boot.Server.State.GetRealm((string)other.Realm["id"])["lockExpiry"] > ServerState.NowMs());
 	}
 
 	[Fact]
