@@ -51,7 +51,8 @@ namespace GameStart
 			panel.buildQueueGrid.transform.parent = Clip(panel.buildQueueContainer, 100f, 30f, 600f, 140f).transform;
 			panel.recruitsGrid.transform.parent = Clip(panel.recruitsScrollView, 100f, -140f, 600f, 140f).transform;
 			panel.currentlyBuildingParent.transform.localPosition = new Vector3(-250f, 30f, 0f);
-			At(panel.FinishButton, 400f, -300f).onClick.Add(new EventDelegate(panel, "FinishAllClicked"));
+			// Above the button bar's bottom right buttons, which stay shown under the panel.
+			At(panel.FinishButton, 400f, -240f).onClick.Add(new EventDelegate(panel, "FinishAllClicked"));
 			Closes(At(panel.XButton, 400f, 300f), id);
 
 			// The warband's name above its crests, which a carousel down the panel's left side shows one at a time, the one
@@ -86,7 +87,7 @@ namespace GameStart
 
 		/// <summary>
 		/// The training hall's panel: the units' cards (a tap opens the unit's upgrade dialog) in a scrolled grid and the
-		/// card of the unit whose research runs, with the button that pays to finish it.
+		/// card of the unit whose research runs, with the button that pays to finish it, and the close button.
 		/// </summary>
 		private static void UpgradeTroopsPanel(UpgradeUnitsPanel panel)
 		{
@@ -99,6 +100,7 @@ namespace GameStart
 			card.name = "CurrentlyUpgrading";
 			panel.currentlyUpgradingCard = At(card.GetComponent<GUIUnitCard>(), -300f, -200f);
 			At(panel.finishEarlyBtn, 350f, -250f).onClick.Add(new EventDelegate(panel, "OnCompleteUpgradePressed"));
+			Closes(At(GamePrefabs.Tappable(Child(panel.gameObject, "CloseButton")), 400f, 300f), RealmViewHUDManager.Panels.UpgradeTroops);
 		}
 
 		/// <summary>
@@ -131,11 +133,12 @@ namespace GameStart
 
 		/// <summary>
 		/// The academy's spell panel: a card per spell in a scrolled grid, each turning over from its buy side to its
-		/// upgrade side, and the slots of the spells held.
+		/// upgrade side, the slots of the spells held, and the close button.
 		/// </summary>
 		private static void SpellsPanel(HUDSpellsPrefabItem panel)
 		{
 			Clip(panel.scrollView, 0f, 50f, 600f, 300f);
+			Closes(At(GamePrefabs.Tappable(Child(panel.gameObject, "CloseButton")), 400f, 300f), RealmViewHUDManager.Panels.Spells);
 			GamePrefabs.Widgets(panel, "slots", 3);
 			for (int i = 0; i < panel.slots.Length; i++) {
 				At(panel.slots[i], -300f + 100f * i, -250f);

@@ -251,8 +251,20 @@ public class EconomyTests : IDisposable
 		Assert.Empty(errors);
 	}
 
+	// The back key closes the panel; opened again from the building's dashboard, its close button does.
+	private void ClosedByTheBackKeyAndItsCloseButton(Building building, RealmViewHUDManager.Panels panel)
+	{
+		EngineHost.QueueKey(KeyCode.Escape);
+		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(panel) == RealmViewHUDManager.PanelState.Hidden, 2f));
+		Assert.True(EngineHost.RunUntil(() => !hud.isTransitionInProgress, 5f));
+		Dashboard(building, panel);
+		Tap(hud.GetPanel(panel).transform.Find("CloseButton"));
+		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(panel) == RealmViewHUDManager.PanelState.Hidden, 2f));
+		Assert.True(GameBoot.AtHomeRealm());
+	}
+
 	[Fact]
-	public void TrainingAKnightAndAnArcherInTheBarracksSpendsGoldAndStoresTheUnitsWhenTheirTimeIsUp()
+	public void TrainingAKnightAndAnArcherInTheBarracksSpendsGoldAndStoresTheUnitsWhenTheirTimeIsUpOrTheyArePaidFor()
 	{
 		Building barracks = Find("human_barracks");
 		int gold = Gold;
@@ -266,11 +278,16 @@ public class EconomyTests : IDisposable
 
 		Assert.Equal(2, queue.Count);
 		Assert.Equal(gold - 50 - 60, Gold);
-		// Each unit's time is up in turn.
-		for (int i = 0; i < 2; i++) {
-			queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-30);
-			Assert.True(EngineHost.RunUntil(() => queue.Count == 1 - i, 5f));
-		}
+		// The first unit's time is up; the Finish button pays crystals for the rest, on the server and the device.
+		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-30);
+		Assert.True(EngineHost.RunUntil(() => queue.Count == 1, 5f));
+		int crystals = ServerCrystals();
+		int cost = bbm.trainer.FinishAllCost(barracks.Data).cost;
+		Assert.True(cost > 0);
+		Tap(panel.FinishButton);
+		Assert.True(EngineHost.RunUntil(() => queue.Count == 0, 5f));
+		Assert.Equal(crystals - cost, ServerCrystals());
+		Assert.Equal(crystals - cost, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
 		IList<UnitInstance> units = realm.UnitManager.FindUnitsByLocation(barracks.Data.id);
 		Assert.True(Stored(r => r["units"].AsArray().Count(u => (string)u["loc"] == barracks.Data.id) == units.Count));
 		JsonArray stored = boot.Server.State.GetRealm(realm.id)["units"].AsArray();
@@ -326,6 +343,7 @@ public class EconomyTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => bbm.unitUpgrade.CurrentUpgrade == null, 5f));
 		Assert.Equal(2, realm.TechnologyManager.GetUnitLevel(knight));
 		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "human_knight.2")));
+		ClosedByTheBackKeyAndItsCloseButton(hall, RealmViewHUDManager.Panels.UpgradeTroops);
 		Assert.Empty(errors);
 	}
 
@@ -353,6 +371,7 @@ public class EconomyTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => bbm.spellUpgrade.CurrentUpgrade == null, 5f));
 		Assert.Equal(2, realm.TechnologyManager.GetResearchLevel(fireball));
 		Assert.True(Stored(r => r["technology"]["completedResearch"].AsArray().Any(id => (string)id == "human_fireball.2")));
+		ClosedByTheBackKeyAndItsCloseButton(academy, RealmViewHUDManager.Panels.Spells);
 		Assert.Empty(errors);
 	}
 
