@@ -169,18 +169,16 @@ public class HelpContentLoader : ELNERO_MonoBehaviour
 		{
 			contentPointer += 1;
 			
-			// Scrolling down stops one entry early. Example: with 8 entries and 5 rows, the
-			// pointer is clamped to 2, so the last entry is never shown.
-			if(contentPointer >= allContent.Count - MAX_ROWS)
+			if(contentPointer > allContent.Count - MAX_ROWS)
 			{
-				contentPointer = allContent.Count - MAX_ROWS - 1;
+				contentPointer = allContent.Count - MAX_ROWS;
 				return;
 			}
 			
 			HelpContent toMove = activeContent.RemoveFromFront();
 			activeContent.AddToBack(toMove);
-			toMove.header.text = allContent[contentPointer + MAX_ROWS].heading;
-			toMove.body.text = allContent[contentPointer + MAX_ROWS].body;
+			toMove.header.text = allContent[contentPointer + MAX_ROWS - 1].heading;
+			toMove.body.text = allContent[contentPointer + MAX_ROWS - 1].body;
 			
 			
 			table.transform.localPosition = new Vector3(table.transform.localPosition.x, table.transform.localPosition.y - (firstActive.height + table.padding.y), table.transform.localPosition.z);

@@ -55,13 +55,18 @@ namespace GameStart
 			Tappable(Child(movie, "SkipButton"), controller, "OnSkipButtonClick");
 		}
 
-		// One help entry of the help panel's list, pooled by name: its heading and body over its widget.
+		// One help entry of the help panel's list, pooled by name: its heading and body over its widget, a row as wide as the
+		// list, which a finger drags the list by.
 		private static void HelpContent()
 		{
 			GameObject entry = Asset("HelpContent");
+			entry.layer = UILayer;
 			HelpContent content = entry.AddComponent<HelpContent>();
 			content.widget = entry.AddComponent<UIWidget>();
+			content.widget.SetDimensions(600, 100);
 			Wire(content, 1);
+			entry.AddComponent<BoxCollider>().size = new Vector3(600f, 100f, 1f);
+			entry.AddComponent<UIDragScrollView>();
 			entry.AddComponent<PooledObjectSource>();
 		}
 
@@ -113,19 +118,26 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The help panel: its two tabs, the help tab's list of entries (the loader fills the table under the scroll view),
-		/// the inner realm tab's web page button, and the close button.
+		/// The help panel: its two tabs, the help tab's list of entries (the loader fills the table under the scroll view, a
+		/// column of rows sorted by name, from the top of the list's window down, three rows in view), the inner realm tab's
+		/// web page button, and the close button, the buttons apart from the list.
 		/// </summary>
 		private static void HelpPanel(HUDPrefabItem panel)
 		{
 			HelpDialog help = (HelpDialog)panel;
-			Tappable(help.helpTabButton.gameObject, help, "ShowHelp");
-			Tappable(help.innerRealmTabButton.gameObject, help, "ShowInnerRealm");
+			Tappable(help.helpTabButton.gameObject, help, "ShowHelp").transform.localPosition = new Vector3(-100f, 220f, 0f);
+			Tappable(help.innerRealmTabButton.gameObject, help, "ShowInnerRealm").transform.localPosition = new Vector3(100f, 220f, 0f);
 			HelpContentLoader loader = Child(help.helpPanel, "HelpContentLoader").AddComponent<HelpContentLoader>();
 			loader.scrollview = ScrollView(help.helpPanel, "ScrollView");
+			loader.scrollview.movement = UIScrollView.Movement.Vertical;
+			loader.scrollview.panel.clipping = UIPanel.Clipping.SoftClip;
+			loader.scrollview.panel.baseClipRegion = new Vector4(0f, 0f, 600f, 300f);
 			loader.table = Child(loader.scrollview.gameObject, "Table").AddComponent<UITable>();
+			loader.table.columns = 1;
+			loader.table.sorted = true;
+			loader.table.transform.localPosition = new Vector3(-300f, 150f, 0f);
 			Tappable(Child(help.innerRealmPanel, "WebPageButton"), help, "OpenInnerRealmWebPage");
-			Tappable(Child(help.gameObject, "CloseButton"), help, "Hide");
+			Tappable(Child(help.gameObject, "CloseButton"), help, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 		}
 
 		/// <summary>

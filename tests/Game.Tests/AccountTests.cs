@@ -117,8 +117,9 @@ public class AccountTests : IDisposable
 	}
 
 	[Fact]
-	public void HelpFromSettingsListsTheHelpEntries()
+	public void HelpFromSettingsListsTheHelpEntriesAndAFingerDragsEachIntoView()
 	{
+		Player.Home(boot);
 		SettingsDialog settings = OpenSettings();
 		Tap(settings, "optionsContainer/HelpButton");
 		HelpDialog help = (HelpDialog)Hud().GetPanel(RealmViewHUDManager.Panels.HelpPanel);
@@ -128,6 +129,17 @@ public class AccountTests : IDisposable
 		HelpContent[] rows = help.helpPanel.GetComponentsInChildren<HelpContent>();
 		Assert.Equal(5, rows.Length);
 		Assert.Contains(rows, row => row.header.text == Localization.Get("helpContent.0.header") && row.body.text == Localization.Get("helpContent.0.body"));
+		// A finger on the middle of the list's window drags it up 400 points: each entry of the help comes into view.
+		UIPanel list = help.helpPanel.GetComponentInChildren<UIScrollView>().panel;
+		Vector4 window = list.finalClipRegion;
+		Vector3 from = GUIManager.Instance.GetComponentInChildren<Camera>().WorldToScreenPoint(list.transform.TransformPoint(new Vector3(window.x, window.y, 0f)));
+		EngineHost.QueueTouch(0, Enumerable.Range(0, 21).Select(i => new Vector2(from.x, from.y + 20f * i)).ToArray());
+		HashSet<string> shown = new HashSet<string>();
+		for (int i = 0; i < 60; i++) {
+			EngineHost.Step();
+			shown.UnionWith(rows.Where(row => list.IsVisible(row.widget)).Select(row => row.header.text));
+		}
+		Assert.Superset(new HashSet<string>(Enumerable.Range(0, 100).Select(i => "helpContent." + i + ".header").TakeWhile(Localization.Exists).Select(Localization.Get)), shown);
 		Tap(help.innerRealmTabButton);
 		Assert.True(help.innerRealmPanel.activeSelf);
 		Assert.False(help.helpPanel.activeSelf);
