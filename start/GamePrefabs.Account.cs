@@ -63,7 +63,6 @@ namespace GameStart
 			entry.layer = UILayer;
 			HelpContent content = entry.AddComponent<HelpContent>();
 			content.widget = entry.AddComponent<UIWidget>();
-			content.widget.SetDimensions(600, 100);
 			Wire(content, 1);
 			entry.AddComponent<BoxCollider>().size = new Vector3(600f, 100f, 1f);
 			entry.AddComponent<UIDragScrollView>();
