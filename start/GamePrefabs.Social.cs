@@ -362,6 +362,7 @@ namespace GameStart
 			GUIGiftRewardCard gift = Card<GUIGiftRewardCard>("GUIGiftRewardCard");
 			gift.collectButton = Tap(gift, "Collect", "ClaimReward");
 			Wire(gift, 1);
+			NGUITools.SetLayer(gift.gameObject, UILayer);
 			GUITournamentRewardCard tournament = Card<GUITournamentRewardCard>("GUITournamentRewardCard");
 			tournament.collectButton = Tap(tournament, "Collect", "ClaimReward");
 			Wire(tournament, 1);

@@ -961,7 +961,10 @@ namespace GameServerStandIn
 			return new JsonObject { ["inbox"] = InboxJson(call.Player) };
 		}
 
-		/// <summary>POST /realm/reward/claim {realmId, rewardId}: crystals go to the account; the reward becomes CLAIMED.</summary>
+		/// <summary>
+		/// POST /realm/reward/claim {realmId, rewardId}: crystals go to the account, buildings to the realm's inventory (which
+		/// the answer carries); the reward becomes CLAIMED.
+		/// </summary>
 		[Endpoint("POST", "/realm/reward/claim")]
 		private JsonObject ClaimRealmReward(EndpointCall call)
 		{
@@ -978,17 +981,20 @@ namespace GameServerStandIn
 			if (Text(found.Data["sts"]) == "CLAIMED") {
 				return Fail(call, 400, 0, "The reward is already claimed");
 			}
+			string realmId = Text(found.Data["prid"]);
 			int crystals;
 			call.Player.Currency.TryGetValue("CRYSTAL", out crystals);
 			foreach (JsonNode reward in found.Data["rewards"].AsArray()) {
 				if (Text(reward["type"]) == "CRYSTALS") {
 					crystals += Number(reward["qty"], 0);
+				} else if (Text(reward["type"]) == "BUILDING") {
+					AddInventoryItem(realmId, Text(reward["tId"]), Number(reward["lvl"], 1), Number(reward["qty"], 1));
 				}
 			}
 			call.Player.Currency["CRYSTAL"] = crystals;
 			found.Data["sts"] = "CLAIMED";
 			found.Data["ctime"] = call.Now;
-			return new JsonObject { ["currency"] = "CRYSTAL", ["balance"] = crystals };
+			return new JsonObject { ["currency"] = "CRYSTAL", ["balance"] = crystals, ["inventory"] = RealmInventory(realmId) };
 		}
 
 		// ---------------------------------------------------------------------------------------------------------

@@ -2,12 +2,13 @@
 // the balances the server keeps (/player/currency), the settlement of in-app purchases of its crystal packs (the receipt
 // must name the pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a
 // day, one claim a period, a missed period starting the cycle again), the goods a purchase delivers (a package's pending
-// fulfillment, a building good's buildings in the realm's inventory) and the use of inventory items, and the name and
-// language an account's demographics update sends.
+// fulfillment, a building good's upgrade of the realm's buildings), the realm's inventory (the items a claimed reward
+// gives) and the use of its items, and the name and language an account's demographics update sends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -134,8 +135,10 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// What the server gives for a good bought in a realm: a package's contents wait as a pending fulfillment of that
-		/// realm (the client places them from the shop); a building good's buildings go to the realm's inventory.
+		/// What the server gives for a good bought in a realm, as the client applies it: a package's contents wait as a
+		/// pending fulfillment of that realm (the client places them from the shop); a building good raises the realm's
+		/// buildings of its template to its level, the lowest first, as many as it counts (one at that level or above
+		/// stays as it is).
 		/// </summary>
 		private void Deliver(JsonObject good, string realmId, long now, JsonObject answer)
 		{
@@ -146,13 +149,23 @@ namespace GameServerStandIn
 				JsonNode attrs = good["attrs"];
 				string templateId = (string)attrs[(string)realms[realmId]["faction"]];
 				int level = attrs["level"] != null ? (int)attrs["level"] : 1;
-				JsonObject item = InventoryItem(realmId, templateId, level);
-				if (item == null) {
-					item = new JsonObject { ["t"] = "BUILDING", ["q"] = 0, ["a"] = new JsonObject { ["tid"] = templateId, ["lvl"] = level } };
-					Inventory(realmId).Add(item);
+				IEnumerable<JsonNode> similars = realms[realmId]["buildings"].AsArray().Where(b => (string)b["tId"] == templateId).OrderBy(b => (int)b["lvl"]).Take((int)attrs["num"]);
+				foreach (JsonNode building in similars.Where(b => (int)b["lvl"] < level).ToList()) {
+					building["lvl"] = level;
+					building["status"] = "OPERATING";
 				}
-				item["q"] = (int)item["q"] + (int)attrs["num"];
 			}
+		}
+
+		/// <summary>Puts a quantity of a building at a level into the realm's inventory.</summary>
+		private void AddInventoryItem(string realmId, string templateId, int level, int quantity)
+		{
+			JsonObject item = InventoryItem(realmId, templateId, level);
+			if (item == null) {
+				item = new JsonObject { ["t"] = "BUILDING", ["q"] = 0, ["a"] = new JsonObject { ["tid"] = templateId, ["lvl"] = level } };
+				Inventory(realmId).Add(item);
+			}
+			item["q"] = (int)item["q"] + quantity;
 		}
 
 		private JsonArray Inventory(string realmId)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameData;
 using GameServerStandIn;
 using GameStart;
@@ -59,6 +60,14 @@ public class StoreTests : System.IDisposable
 		Tap(widget.transform.position, GUIManager.Instance.GetComponentInChildren<Camera>());
 	}
 
+	// A finger down and up on a widget of the interface, in the next frame (the caller runs the frames).
+	private static void Touch(Component widget)
+	{
+		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
+		Vector3 screen = GUIManager.Instance.GetComponentInChildren<Camera>().WorldToScreenPoint(widget.transform.position);
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+	}
+
 	// A finger down and up on a point of the realm (or of the interface), and the frames the tap takes.
 	private static void Tap(Vector3 world, Camera camera = null)
 	{
@@ -78,16 +87,30 @@ public class StoreTests : System.IDisposable
 		return Hud.GetPanel(panel);
 	}
 
-	// Opens the shop section (as the realm's buttons for it do) and taps the good's card, then answers the purchase's
-	// confirmation with its first button (buy) and runs until the purchase is over.
-	private static void Buy(RealmViewHUDManager.Panels section, string id)
+	// Opens the shop section (as the realm's buttons for it do) and taps the good's card; the buy button of the
+	// purchase's confirmation (the price: in cash, the store's price; otherwise the amount of crystals, gold...).
+	private static Component BuyButton(RealmViewHUDManager.Panels section, string id)
 	{
 		Show(section);
-		Tap(Cards().First(card => card.ItemTemplate.Id == id));
-		DialogManager dialogs = DialogManager.Instance;
-		Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
-		dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
+		GUIStoreItem card = Cards().First(c => c.ItemTemplate.Id == id);
+		Tap(card);
+		PopUpDialogBox dialog = Dialog();
+		return card.ItemTemplate.BuildCosts[0].resource == ResourceCurrency.CASH ? dialog.buttonGroup1.transform : dialog.buttonGroup3.transform;
+	}
+
+	// A purchase from the shop section by its buy button, run until it is over.
+	private static void Buy(RealmViewHUDManager.Panels section, string id)
+	{
+		Tap(BuyButton(section, id));
 		EngineHost.RunUntil(() => false, 3f);
+	}
+
+	// The dialog the dialog manager shows.
+	private static PopUpDialogBox Dialog()
+	{
+		PopUpDialogBox dialog = null;
+		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().FirstOrDefault()) != null, 5f));
+		return dialog;
 	}
 
 	// A tap on a card that starts a building's placement, then on the placement's yes.
@@ -154,6 +177,13 @@ public class StoreTests : System.IDisposable
 	public void CrystalPackIsRefusedUnpaidByBillingAndOnlyACompletedPurchaseIsSettledOnce()
 	{
 		int before = ClientCrystals();
+		// The card and the confirmation's buy button show the store's price of the pack.
+		Show(RealmViewHUDManager.Panels.Shop_Currency);
+		GUIStoreItem pack = Cards().First(card => card.ItemTemplate.Id == "crystals_500");
+		Assert.Equal("$ 4.99", pack.buildCost.text);
+		Tap(pack);
+		Assert.Equal("$ 4.99", Dialog().buttonGroup1Button1Label.text);
+		Tap(Dialog().cancelButton);
 
 		Buy(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500");
 		Assert.Equal(before, ClientCrystals());
@@ -161,11 +191,7 @@ public class StoreTests : System.IDisposable
 
 		// The test's own call completes the store's purchase; the same order again is refused by the server.
 		for (int i = 0; i < 2; i++) {
-			Show(RealmViewHUDManager.Panels.Shop_Currency);
-			Tap(Cards().First(card => card.ItemTemplate.Id == "crystals_500"));
-			DialogManager dialogs = DialogManager.Instance;
-			Assert.True(EngineHost.RunUntil(() => dialogs.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f));
-			dialogs.GetComponentsInChildren<PopUpDialogBox>()[0].Button1Clicked();
+			Touch(BuyButton(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500"));
 			Assert.True(EngineHost.RunUntil(() => GoogleIAB.completePendingPurchaseForTest("order-1"), 5f));
 			EngineHost.RunUntil(() => false, 3f);
 		}
@@ -182,7 +208,7 @@ public class StoreTests : System.IDisposable
 		Assert.Equal(before - 250, player.Currency["CRYSTAL"]);
 		// The server's pending fulfillment leaves the workshop to place, as the game says.
 		Assert.Single(PlayerDataManager.Instance.GetAccount().PendingFulfillments);
-		DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().Button1Clicked();
+		Tap(Dialog().buttonGroup1.transform);
 
 		Show(RealmViewHUDManager.Panels.Shop_Workers);
 		GUIStoreItem workshop = Cards().First(card => card.ItemTemplate is VirtualGoodTemplate.VirtualGoodFulfillmentItem);
@@ -195,15 +221,24 @@ public class StoreTests : System.IDisposable
 	}
 
 	[Fact]
-	public void BuildingGoodBoughtWithCrystalsComesToTheInventoryAndIsPlacedFromItsCard()
+	public void BuildingGiftClaimedInTheInboxIsPlacedFromTheInventoryAndABuildingGoodUpgradesItOnBothSides()
 	{
-		int before = player.Currency["CRYSTAL"];
 		string realmId = PlayerDataManager.Instance.GetActiveRealm().id;
-		Buy(RealmViewHUDManager.Panels.Shop_Decorations, "banner_pack");
-		Assert.Equal(before - 50, player.Currency["CRYSTAL"]);
+		JsonArray banner = new JsonArray { new JsonObject { ["type"] = "BUILDING", ["tId"] = "human_banner", ["lvl"] = 1, ["qty"] = 1 } };
+		boot.Server.State.AddRealmReward(player.Id, realmId, "GIFT", banner, ServerState.NowMs());
 
-		// The next launch's secondary data brings the realm's inventory; the shop's inventory button opens it.
-		Relaunch();
+		// The inbox fetches the gift that came and lists it when shown again; its collect button claims it, and the claim's
+		// answer brings the realm's inventory, which the shop's inventory button opens.
+		InboxDialog inbox = (InboxDialog)Show(RealmViewHUDManager.Panels.Inbox);
+		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetRealmRewards(realmId).Count == 1, 5f));
+		Tap(inbox.transform.Find("Close"));
+		Show(RealmViewHUDManager.Panels.Inbox);
+		Tap(inbox.rewardsTabButton);
+		GUIGiftRewardCard gift = null;
+		Assert.True(EngineHost.RunUntil(() => (gift = inbox.rewardsCardGrid.GetComponentInChildren<GUIGiftRewardCard>()) != null, 5f));
+		Tap(gift.collectButton);
+		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetActiveRealm().InventoryManager.ItemCount == 1, 5f));
+		Tap(inbox.transform.Find("Close"));
 		HUDPrefabItem shop = Show(RealmViewHUDManager.Panels.Shop);
 		Tap(shop.transform.Find("InventoryButton"));
 		EngineHost.Step();
@@ -217,7 +252,22 @@ public class StoreTests : System.IDisposable
 		Assert.True(EngineHost.RunUntil(() => boot.Server.State.RealmInventory(realmId).Count == 0
 			&& PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_banner").Count == 1, 10f));
 		Assert.Equal(0, PlayerDataManager.Instance.GetActiveRealm().InventoryManager.ItemCount);
-		Assert.True(EngineHost.RunUntil(() => boot.Server.State.GetRealm(realmId)["buildings"].AsArray().Any(b => (string)b["tId"] == "human_banner"), 10f));
+		Assert.True(EngineHost.RunUntil(() => StoredBanners(realmId).Count() == 1, 10f));
+
+		// The banners good raises the realm's banners to its level, in the game and in the server's realm.
+		int before = player.Currency["CRYSTAL"];
+		Buy(RealmViewHUDManager.Panels.Shop_Decorations, "banner_pack");
+
+		Assert.Equal(before - 50, player.Currency["CRYSTAL"]);
+		Assert.Equal(2, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_banner").Single().level);
+		Assert.Equal(2, (int)StoredBanners(realmId).Single()["lvl"]);
+		Assert.Empty(boot.Server.State.RealmInventory(realmId));
+	}
+
+	// The banners of the realm the server keeps.
+	private IEnumerable<JsonNode> StoredBanners(string realmId)
+	{
+		return boot.Server.State.GetRealm(realmId)["buildings"].AsArray().Where(b => (string)b["tId"] == "human_banner");
 	}
 
 	[Fact]

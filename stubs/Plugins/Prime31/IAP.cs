@@ -1,4 +1,6 @@
-// Prime31 IAP Combo stand-in: a product query answers with the products asked for, unpriced, since no store is there to price them.
+// Prime31 IAP Combo stand-in: a product query answers with the products asked for that the game's store sells (the
+// store's catalog: its virtual good templates by product id), each priced at its template's cash cost as the game's own
+// ELNERO_IAPProduct formats a template's price.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +10,11 @@ public static class IAP
 	{
 		var products = new List<IAPProduct>();
 		foreach (string sku in androidSkus) {
-			products.Add(new IAPProduct { productId = sku, title = string.Empty, description = string.Empty, price = string.Empty, currencyCode = string.Empty, formattedPrice = string.Empty });
+			GameData.VirtualGoodTemplate good = ResourceManager.Instance.ShopDatabase.LookupByProductID(sku);
+			if (good != null) {
+				var priced = new ELNERO_IAPProduct(good);
+				products.Add(new IAPProduct { productId = priced.productId, title = priced.title, description = priced.description, price = priced.price, currencyCode = priced.currencyCode, formattedPrice = priced.formattedPrice });
+			}
 		}
 		UnityEngine.EngineHost.Post(() => completionHandler(products));
 	}
