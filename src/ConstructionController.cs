@@ -1015,10 +1015,9 @@ public class ConstructionController
         }
 
         var realm = PlayerDataManager.Instance.GetActiveRealm();
-        // Grants XP only for the levels in between, from oldLevel + 1 up to but not including
-        // level. For example, going from level 3 to level 6 grants XP for levels 4 and 5. A
-        // single-level step grants nothing here.
-        for (int i = oldLevel + 1; i < level; i++)
+        // Grants XP for each level reached, from oldLevel + 1 up to level. For example, going from
+        // level 3 to level 6 grants XP for levels 4, 5 and 6.
+        for (int i = oldLevel + 1; i <= level; i++)
         {
             realm.EarnXP(building.template.GetUpgradeXPReward(i), XPSource.BuildingUpgrade);
         }

@@ -157,6 +157,7 @@ public class EconomyTests : IDisposable
 		Workshop();
 		Assert.Equal(crystals - 250, ServerCrystals());
 		int gold = Gold;
+		int xp = realm.GetXP();
 
 		Building mine = Place("human_gold_mine");
 
@@ -165,6 +166,7 @@ public class EconomyTests : IDisposable
 		Assert.Equal(0, bbm.constructor.AvailableWorkers);
 		Elapse(mine.Data, 10);
 		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
+		Assert.Equal(xp + 10, realm.GetXP());
 		Assert.Equal(1, bbm.constructor.AvailableWorkers);
 		Assert.True(Stored(r => (string)StoredBuilding(mine.Data)?["status"] == "OPERATING"));
 		Assert.Equal("human_gold_mine", (string)StoredBuilding(mine.Data)["tId"]);
@@ -177,6 +179,7 @@ public class EconomyTests : IDisposable
 		Workshop();
 		Building mine = Find("human_gold_mine");
 		int gold = Gold;
+		int xp = realm.GetXP();
 		Dashboard(mine, RealmViewHUDManager.Panels.UpgradeBuilding);
 		UpgradeDialog dialog = (UpgradeDialog)hud.GetPanel(RealmViewHUDManager.Panels.UpgradeBuilding);
 
@@ -187,6 +190,7 @@ public class EconomyTests : IDisposable
 		Assert.False(dialog.gameObject.activeSelf);
 		Elapse(mine.Data, 30);
 		Assert.True(EngineHost.RunUntil(() => mine.Data.status == BuildingInstance.Status.Operating, 5f));
+		Assert.Equal(xp + 15, realm.GetXP());
 		Assert.True(Stored(r => (int?)StoredBuilding(mine.Data)["lvl"] == 2));
 		Assert.Empty(errors);
 	}
