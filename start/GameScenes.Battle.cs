@@ -2,13 +2,14 @@ using UnityEngine;
 
 namespace GameStart
 {
-	/// <summary>The battle part of the game's scenes: BattleView and ReplayView.</summary>
+	/// <summary>The battle part of the game's scenes: BattleView, ReplayView and RealmMicroView.</summary>
 	public static partial class GameScenes
 	{
 		static partial void BattleScenes()
 		{
 			EngineHost.RegisterScene("BattleView", BuildBattleView);
 			EngineHost.RegisterScene("ReplayView", BuildReplayView);
+			EngineHost.RegisterScene("RealmMicroView", BuildRealmMicroView);
 		}
 
 		/// <summary>
@@ -112,7 +113,7 @@ namespace GameStart
 		}
 
 		// A button of a panel, at its place on the panel, calling the panel's handler.
-		private static void Button(HUDPrefabItem panel, string name, string method, float x, float y)
+		private static void Button(MonoBehaviour panel, string name, string method, float x, float y)
 		{
 			GameObject button = Child(panel.gameObject, name);
 			button.transform.localPosition = new Vector3(x, y, 0f);
@@ -236,6 +237,7 @@ namespace GameStart
 			GameObject spells = Child(battleState, "SpellBattlebar");
 			spells.AddComponent<UIGrid>();
 			spells.AddComponent<GUISpellBattlebar>();
+			BattlePanel(hud, BattleViewHUDManager.Panels.CombatBars, CombatBars(prefabs, warbands));
 			NGUITools.SetLayer(battleState, GamePrefabs.UILayer);
 			NGUITools.SetLayer(prefabs, GamePrefabs.UILayer);
 			battleState.SetActive(true);
@@ -284,6 +286,34 @@ namespace GameStart
 			BuildDialogManager();
 		}
 
+		/// <summary>
+		/// Another player's realm viewed before an attack: its realm on the tile map with its units, the popups hung over
+		/// its buildings (a taunt's cry), the view's controller, and its HUD under the interface: the player's name and level, the loot
+		/// and trophies at stake, Attack and Home.
+		/// </summary>
+		private static void BuildRealmMicroView()
+		{
+			GameObject root = TileMapScene<NPCRealmViewInputStateController>();
+			Child(root, "BuildingPopupManager").AddComponent<BuildingPopupManager>();
+			Child(root, "RealmUnitManager").AddComponent<RealmUnitManager>();
+			GameObject gui = root.GetComponentInChildren<GUIManager>(true).gameObject;
+			NPCRealmViewHUDController hud = GamePrefabs.Wire(Child(gui, "NPCRealmViewHUD").AddComponent<NPCRealmViewHUDController>(), 1);
+			ELNERO_UILabel[] stakes = { hud.npcPlayerName, hud.npcPlayerLevel, hud.npcPlayerGoldLoot, hud.npcPlayerIroniteLoot,
+				hud.npcRealmWinTrophies, hud.npcRealmLossTrophies };
+			for (int i = 0; i < stakes.Length; i++) {
+				stakes[i].transform.localPosition = new Vector3(50f - Screen.width / 2f, Screen.height / 2f - 50f - 50f * i, 0f);
+			}
+			// Attack and Home along the bottom.
+			hud.npcRealmAttackButton.transform.localPosition = new Vector3(Screen.width / 2f - 50f, 50f - Screen.height / 2f, 0f);
+			hud.npcRealmAttackButton.onClick.Add(new EventDelegate(hud, "AttackNPCRealm"));
+			Button(hud, "Home", "TransferToHomeRealm", 50f - Screen.width / 2f, 50f - Screen.height / 2f);
+			NGUITools.SetLayer(hud.gameObject, GamePrefabs.UILayer);
+			root.SetActive(true);
+			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			Single<RealmMicroViewController>("RealmMicroViewController");
+			BuildDialogManager();
+		}
+
 		private static void BattlePanel(BattleViewHUDManager hud, BattleViewHUDManager.Panels id, HUDPrefabItem prefab)
 		{
 			hud.panelSetup.Add(new BattleViewHUDManager.PanelObject(id, hud.childPrefabs.Count));
@@ -308,6 +338,24 @@ namespace GameStart
 			GameObject retreat = Child(panel.gameObject, "Retreat");
 			GamePrefabs.Tappable(retreat, retreat.AddComponent<RetreatFromCombat>(), "OnClick");
 			return panel;
+		}
+
+		/// <summary>
+		/// The battle bar's panel, shown once the battle is up: the warband bar it shows, and the next opponent button with
+		/// the match cost on it, which finds another realm to fight before the first deploy.
+		/// </summary>
+		private static CombatBarHUDPrefabItem CombatBars(GameObject parent, GameObject warbandBar)
+		{
+			GameObject panel = Child(parent, "CombatBars");
+			CombatBarHUDPrefabItem bars = panel.AddComponent<CombatBarHUDPrefabItem>();
+			bars.activateOnShow = true;
+			bars.deactivateOnHide = true;
+			bars.warbandBar = warbandBar;
+			GameObject next = Child(panel, "NextRealm");
+			next.transform.localPosition = new Vector3(Screen.width / 2f - 50f, 0f, 0f);
+			bars.nextRealmButton = (ELNERO_UIButton)GamePrefabs.Tappable(next, bars, "StartFindNextMatch");
+			bars.matchCostLabel = Child(next, "MatchCost").AddComponent<ELNERO_UILabel>();
+			return bars;
 		}
 
 		/// <summary>

@@ -36,7 +36,7 @@ namespace GameStart
 			EngineHost.RegisterScene("CleanupScene", BuildCleanup);
 			EngineHost.RegisterScene("RealmView", BuildRealmView);
 			// The rest of the build's scene list, so that each scene keeps its build index whichever part builds it.
-			foreach (string scene in new[] { "BattleView", "IntroMovieView", "FactionSelect", "ReplayView", "RealmMicroView" }) {
+			foreach (string scene in new[] { "BattleView", "IntroMovieView", "FactionSelect", "ReplayView" }) {
 				EngineHost.RegisterScene(scene, BuildCleanup);
 			}
 			EconomyScenes();

@@ -1,7 +1,7 @@
-// Game-server stand-in: PvP matchmaking — an opponent among the other players' realms the server holds (/pvp/match),
-// the target list (/pvp/gettargets), another realm looked up for an attack (GET /realm/<id>, ?lock=1 locks it for the
-// asking realm), the lock a running battle holds on the defender (kept up by /pvp/update, released by /pvp/skip and
-// /pvp/end) and what the battle's end leaves on the defender's realm.
+// Game-server stand-in: PvP matchmaking — an opponent among the other players' realms the server holds (/pvp/match,
+// which locks it for the asking realm), the target list (/pvp/gettargets), another realm looked up for an attack
+// (GET /realm/<id>, ?lock=1 locks it for the asking realm), the lock a running battle holds on the defender (kept up
+// by /pvp/update, released by /pvp/skip and /pvp/end) and what the battle's end leaves on the defender's realm.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -23,7 +23,9 @@ namespace GameServerStandIn
 		/// <summary>
 		/// POST /pvp/match {attempt, filter{factions, realms, friendsOnly}}: a realm of another player, of one of the
 		/// factions asked for, neither shielded nor locked, not among the realms already matched; when only those are
-		/// left, one of them with "f" set (the client starts its list again). No such realm: 404.
+		/// left, one of them with "f" set (the client starts its list again). The realm given is locked for the asking
+		/// player's active realm, as an attack's lookup locks it, until the battle ends or the player skips it. No such
+		/// realm: 404.
 		/// </summary>
 		[Endpoint("POST", "/pvp/match")]
 		private JsonObject FindPvpMatch(EndpointCall call)
@@ -53,7 +55,9 @@ namespace GameServerStandIn
 			if (fresh == null && again == null) {
 				return Fail(call, 404, 0, "No opponent to match");
 			}
-			return new JsonObject { ["realm"] = (fresh ?? again).DeepClone(), ["f"] = fresh == null };
+			JsonObject answer = new JsonObject { ["realm"] = (fresh ?? again).DeepClone(), ["f"] = fresh == null };
+			LockRealm(Text((fresh ?? again)["id"]), call.Player.ActiveRealm, call.Now);
+			return answer;
 		}
 
 		/// <summary>

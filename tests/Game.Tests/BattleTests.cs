@@ -180,4 +180,52 @@ public class BattleTests
 			Assert.Equal(gold, home.data.GetStoredQuantity(ResourceCurrency.GOLD));
 		}
 	}
+
+	[Fact]
+	public void NextOpponentBeforeTheFirstDeployPaysForAnotherPlayersRealmAndIsRefundedWhenNoneIsLeft()
+	{
+		using (GameBoot boot = Player.Boot()) {
+			OtherDevice first = new OtherDevice(boot, "first-defender-device");
+			Realm home = PlayerDataManager.Instance.GetActiveRealm();
+			Player.TapUi(Player.OpenMatching().findMatchBtn);
+			CombatBarHUDPrefabItem bar = CombatBar((string)first.Realm["id"]);
+			Assert.True((long)boot.Server.State.GetRealm((string)first.Realm["id"])["lockExpiry"] > ServerState.NowMs());
+
+			// Another player's realm is there to fight: the bar's next opponent pays its cost, shown on it, and brings it;
+			// the first realm is free again.
+			OtherDevice second = new OtherDevice(boot, "second-defender-device");
+			int gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
+			int cost = int.Parse(bar.matchCostLabel.text);
+			Player.TapUi(bar.nextRealmButton);
+			bar = CombatBar((string)second.Realm["id"]);
+			Assert.Equal(gold - cost, home.data.GetStoredQuantity(ResourceCurrency.GOLD));
+			Assert.Equal(0L, (long)boot.Server.State.GetRealm((string)first.Realm["id"])["lockExpiry"]);
+
+			// Both players shield their realms: no opponent is left, the cost comes back and the battle stays, its bar shown.
+			foreach (OtherDevice device in new[] { first, second }) {
+				JsonNode realm = device.Realm.DeepClone();
+				realm["shieldExpiry"] = ServerState.NowMs() + 3600000L;
+				device.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm });
+			}
+			gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
+			Player.TapUi(bar.nextRealmButton);
+			ActionAckDialog refusal = ErrorSystemManager.Instance.actionAckDialog;
+			Assert.True(EngineHost.RunUntil(() => refusal.gameObject.activeSelf, 10f));
+			Assert.Equal(gold, home.data.GetStoredQuantity(ResourceCurrency.GOLD));
+			Assert.Equal((string)second.Realm["id"], BattleManager.Instance.EnemyRealm.id);
+			Assert.True(bar.gameObject.activeInHierarchy);
+			Player.Tap(ErrorSystemManager.Instance.GetComponentInChildren<Camera>(), refusal.transform.Find("OnClickButton").position);
+			Assert.False(refusal.gameObject.activeSelf);
+		}
+	}
+
+	// The PvP battle on the given realm up, before the first deploy, with its battle bar.
+	static CombatBarHUDPrefabItem CombatBar(string realmId)
+	{
+		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
+			&& !SceneManager.Instance.ActivelySwitchingScenes && BattleManager.Instance.EnemyRealm.id == realmId, 30f));
+		CombatBarHUDPrefabItem bar = (CombatBarHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.CombatBars);
+		Assert.True(EngineHost.RunUntil(() => bar.gameObject.activeInHierarchy, 10f));
+		return bar;
+	}
 }

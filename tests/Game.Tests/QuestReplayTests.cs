@@ -124,4 +124,37 @@ public class QuestReplayTests
 			Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
 		}
 	}
+
+	[Fact]
+	public void TheOtherPlayersRealmIsViewedFromItsInboxCardWithItsBuildingsAndStakesAndHomeTakesThePlayerBack()
+	{
+		using (GameBoot boot = Player.Boot()) {
+			OtherDevice defender = new OtherDevice(boot, "defender-device");
+			Player.TapUi(Player.OpenMatching().findMatchBtn);
+			Player.DeployWhenTheBattleIsUp();
+			Player.ContinueHome(Player.Summary());
+
+			// The battle's card in the inbox's attacks shows the defender's realm.
+			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
+			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+			Player.TapUi(inbox.offenseTabButton);
+			GUIInboxBattleCard card = null;
+			Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
+			Player.TapUi(card.viewButton);
+			Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_view_base
+				&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+
+			// Its buildings stand on the map; the HUD shows whose realm it is and what an attack stakes.
+			Realm viewed = GameManager.Instance.CurrentRealm;
+			Assert.Equal((string)defender.Realm["id"], viewed.id);
+			Assert.Equal(viewed.data.buildingInstances.Count, Object.FindObjectsOfType<Building>().Length);
+			NPCRealmViewHUDController hud = GameManager.Instance.GetComponentInChildren<NPCRealmViewHUDController>();
+			Assert.Equal((card.profileNameLabel.text, (int)viewed.data.level), (hud.PlayerName, hud.PlayerLevel));
+			Assert.True(hud.GoldLoot > 0 && hud.IroniteLoot > 0 && hud.WinTrophies > 0 && hud.LossTrophies != 0);
+			// A realm the player attacked last is not attackable from its report: Home is the way back.
+			Assert.False(hud.npcRealmAttackButton.gameObject.activeSelf);
+			Player.TapUi(hud.transform.Find("Home"));
+			Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
+		}
+	}
 }
