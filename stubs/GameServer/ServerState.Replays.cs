@@ -111,6 +111,7 @@ namespace GameServerStandIn
 				["time"] = now,
 				["prid"] = ownRealmId,
 				["rid"] = Text(opponent["id"]),
+				["att"] = realms.ContainsKey(Text(opponent["id"]) ?? string.Empty),
 				["pname"] = Text(opponent["pName"]),
 				["olvl"] = Number(opponent["level"], 1),
 				["oscore"] = Number(opponent["score"], 0),

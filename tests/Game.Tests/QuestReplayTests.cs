@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameData;
 using GameStart;
 using GarleVel.Battle.Replay;
@@ -126,35 +127,49 @@ public class QuestReplayTests
 	}
 
 	[Fact]
-	public void TheOtherPlayersRealmIsViewedFromItsInboxCardWithItsBuildingsAndStakesAndHomeTakesThePlayerBack()
+	public void TheRealmOfAPlayerWhoAttackedIsViewedFromItsInboxCardWithItsBuildingsAndStakesThenHomeOrAttack()
 	{
 		using (GameBoot boot = Player.Boot()) {
-			OtherDevice defender = new OtherDevice(boot, "defender-device");
-			Player.TapUi(Player.OpenMatching().findMatchBtn);
-			Player.DeployWhenTheBattleIsUp();
-			Player.ContinueHome(Player.Summary());
+			// Another player's device attacks this player's realm, and the battle's report comes in.
+			OtherDevice attacker = new OtherDevice(boot, "attacker-device");
+			JsonObject attackerRealm = (JsonObject)attacker.Realm.DeepClone();
+			attackerRealm["pName"] = "Raider";
+			attacker.Call("POST", "/pvp/start", new JsonObject { ["id"] = "raid", ["attackRealmId"] = (string)attackerRealm["id"],
+				["defendRealmId"] = PlayerDataManager.Instance.GetActiveRealm().id, ["pName"] = "Raider" });
+			attacker.Call("POST", "/pvp/end", new JsonObject { ["battleId"] = "raid", ["phase"] = 1, ["attacker"] = attackerRealm,
+				["results"] = new JsonObject { ["stars"] = 1 } });
 
-			// The battle's card in the inbox's attacks shows the defender's realm.
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
-			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
-			Player.TapUi(inbox.offenseTabButton);
-			GUIInboxBattleCard card = null;
-			Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
-			Player.TapUi(card.viewButton);
-			Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_view_base
-				&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-
-			// Its buildings stand on the map; the HUD shows whose realm it is and what an attack stakes.
+			// The report's card among the defences shows the attacker's realm: its buildings stand on the map, and the HUD
+			// shows whose realm it is and what an attack on it stakes. Home goes back.
+			NPCRealmViewHUDController hud = ViewRealmFromDefenceCard();
 			Realm viewed = GameManager.Instance.CurrentRealm;
-			Assert.Equal((string)defender.Realm["id"], viewed.id);
+			Assert.Equal((string)attackerRealm["id"], viewed.id);
 			Assert.Equal(viewed.data.buildingInstances.Count, Object.FindObjectsOfType<Building>().Length);
-			NPCRealmViewHUDController hud = GameManager.Instance.GetComponentInChildren<NPCRealmViewHUDController>();
-			Assert.Equal((card.profileNameLabel.text, (int)viewed.data.level), (hud.PlayerName, hud.PlayerLevel));
+			Assert.Equal(("Raider", (int)viewed.data.level), (hud.PlayerName, hud.PlayerLevel));
 			Assert.True(hud.GoldLoot > 0 && hud.IroniteLoot > 0 && hud.WinTrophies > 0 && hud.LossTrophies != 0);
-			// A realm the player attacked last is not attackable from its report: Home is the way back.
-			Assert.False(hud.npcRealmAttackButton.gameObject.activeSelf);
 			Player.TapUi(hud.transform.Find("Home"));
 			Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
+
+			// Viewed again, Attack takes revenge on it.
+			hud = ViewRealmFromDefenceCard();
+			Player.TapUi(hud.npcRealmAttackButton);
+			Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
+				&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+			Assert.Equal(((string)attackerRealm["id"], BattleTrigger.Revenge), (BattleManager.Instance.EnemyRealm.id, BattleManager.Instance.BattleTrigger));
 		}
+	}
+
+	// The inbox's defences, and the View button of the battle's card: the other player's realm in its view, with its HUD.
+	static NPCRealmViewHUDController ViewRealmFromDefenceCard()
+	{
+		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
+		InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
+		Player.TapUi(inbox.defenseTabButton);
+		GUIInboxBattleCard card = null;
+		Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
+		Player.TapUi(card.viewButton);
+		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_view_base
+			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+		return GameManager.Instance.GetComponentInChildren<NPCRealmViewHUDController>();
 	}
 }
