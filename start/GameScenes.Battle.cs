@@ -288,8 +288,8 @@ namespace GameStart
 
 		/// <summary>
 		/// Another player's realm viewed before an attack: its realm on the tile map with its units, the popups hung over
-		/// its buildings (a taunt's cry), the view's controller, and its HUD under the interface: the player's name and level, the loot
-		/// and trophies at stake, Attack and Home.
+		/// its buildings (a taunt's cry), the view's controller, and its HUD under the interface: the player's name and
+		/// level, the loot and trophies at stake, Attack and Home.
 		/// </summary>
 		private static void BuildRealmMicroView()
 		{

@@ -23,9 +23,9 @@ namespace GameServerStandIn
 		/// <summary>
 		/// POST /pvp/match {attempt, filter{factions, realms, friendsOnly}}: a realm of another player, of one of the
 		/// factions asked for, neither shielded nor locked, not among the realms already matched; when only those are
-		/// left, one of them with "f" set (the client starts its list again). The realm given is locked for the asking
-		/// player's active realm, as an attack's lookup locks it, until the battle ends or the player skips it. No such
-		/// realm: 404.
+		/// left, one of them with "f" set (the client starts its list again). The realm given (shown as it was) is locked
+		/// for the asking player's active realm, as an attack's lookup locks it, until the battle ends or the player skips
+		/// it. No such realm: 404.
 		/// </summary>
 		[Endpoint("POST", "/pvp/match")]
 		private JsonObject FindPvpMatch(EndpointCall call)
@@ -55,8 +55,9 @@ namespace GameServerStandIn
 			if (fresh == null && again == null) {
 				return Fail(call, 404, 0, "No opponent to match");
 			}
-			JsonObject answer = new JsonObject { ["realm"] = (fresh ?? again).DeepClone(), ["f"] = fresh == null };
-			LockRealm(Text((fresh ?? again)["id"]), call.Player.ActiveRealm, call.Now);
+			JsonObject opponent = fresh ?? again;
+			JsonObject answer = new JsonObject { ["realm"] = opponent.DeepClone(), ["f"] = fresh == null };
+			LockRealm(Text(opponent["id"]), call.Player.ActiveRealm, call.Now);
 			return answer;
 		}
 
