@@ -103,10 +103,14 @@ namespace GameStart
 			}
 		}
 
-		/// <summary>The card sides a FlippableCard turns (all on one side here).</summary>
+		/// <summary>
+		/// The card sides a FlippableCard turns (all on one side here), on the UI layer, which the card's buttons and widgets
+		/// take from it, so that a tap reaches them.
+		/// </summary>
 		private static T Card<T>(string name) where T : FlippableCard
 		{
 			T card = Asset(name).AddComponent<T>();
+			card.gameObject.layer = UILayer;
 			card.frontSideItems = new List<GameObject>();
 			card.backSideItems = new List<GameObject>();
 			card.bothSideItems = new List<GameObject>();
@@ -357,12 +361,10 @@ namespace GameStart
 				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, Tap(battle, button[0], button[1]));
 			}
 			Wire(battle, 1);
-			NGUITools.SetLayer(battle.gameObject, UILayer);
 
 			GUIGiftRewardCard gift = Card<GUIGiftRewardCard>("GUIGiftRewardCard");
 			gift.collectButton = Tap(gift, "Collect", "ClaimReward");
 			Wire(gift, 1);
-			NGUITools.SetLayer(gift.gameObject, UILayer);
 			GUITournamentRewardCard tournament = Card<GUITournamentRewardCard>("GUITournamentRewardCard");
 			tournament.collectButton = Tap(tournament, "Collect", "ClaimReward");
 			Wire(tournament, 1);
