@@ -20,7 +20,7 @@ namespace GameStart
 		/// </summary>
 		static partial void BattleRealmView(GameObject gameManager, RealmViewHUDManager hud)
 		{
-			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			HudManager();
 			Panel<QuestSelectionHUDPrefabItem>(hud, RealmViewHUDManager.Panels.PvP, pvp => {
 				FactionToggles(pvp.humanButtonParent, pvp.humanCheckBox, pvp.dwarfButtonParent, pvp.dwarfCheckbox, pvp.teguButtonParent, pvp.teguCheckBox);
 				FindMatchButton(pvp.findMatchBtn, pvp);
@@ -250,7 +250,7 @@ namespace GameStart
 			NGUITools.SetLayer(battleState, GamePrefabs.UILayer);
 			NGUITools.SetLayer(prefabs, GamePrefabs.UILayer);
 			battleState.SetActive(true);
-			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			HudManager();
 			Single<BattleViewController>("BattleViewController");
 			BuildDialogManager();
 		}
@@ -267,7 +267,7 @@ namespace GameStart
 			Single<BattleManager>("BattleManager");
 			// The battle's state, never started here: the recorded army's last death ends nothing.
 			Single<GUIBattleState>("GUIBattleState");
-			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			HudManager();
 
 			GameObject view = Inactive("ReplayView");
 			ReplayViewController controller = view.AddComponent<ReplayViewController>();
@@ -318,9 +318,15 @@ namespace GameStart
 			Button(hud, "Home", "TransferToHomeRealm", 50f - Screen.width / 2f, 50f - Screen.height / 2f);
 			NGUITools.SetLayer(hud.gameObject, GamePrefabs.UILayer);
 			root.SetActive(true);
-			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
+			HudManager();
 			Single<RealmMicroViewController>("RealmMicroViewController");
 			BuildDialogManager();
+		}
+
+		// The scene's HUD manager, with a reticle of each type for the units' warbands.
+		private static void HudManager()
+		{
+			Single<HUDManager>("HUDManager").Reticles.AddRange(System.Enum.GetNames(typeof(HUDManager.ReticleType)));
 		}
 
 		private static void BattlePanel(BattleViewHUDManager hud, BattleViewHUDManager.Panels id, HUDPrefabItem prefab)
