@@ -62,6 +62,7 @@ namespace GameStart
 			icons.spriteMaterial = new Material((Shader)null) { mainTexture = new Texture2D(2, 2) };
 			foreach (string card in new[] { "UnitCardPrototype_battle", GUIUnitCard.UNIT_CARD_PREFAB }) {
 				GameObject prefab = Asset(card);
+				prefab.layer = UILayer;
 				prefab.AddComponent<ELNERO_UIButton>();
 				GUIUnitCard unitCard = Wire(prefab.AddComponent<GUIUnitCard>(), 1);
 				foreach (UISprite sprite in prefab.GetComponentsInChildren<UISprite>(true)) {
@@ -72,6 +73,7 @@ namespace GameStart
 				unitCard.healCostArea.SetActive(false);
 				unitCard.experienceLabel.transform.parent = unitCard.experienceArea.transform;
 				unitCard.experienceArea.SetActive(false);
+				NGUITools.SetLayer(prefab, UILayer);
 			}
 			Asset("CooldownSprite").AddComponent<UISprite>();
 
@@ -172,6 +174,29 @@ namespace GameStart
 			Wire(component, 2);
 			NGUITools.SetLayer(card, UILayer);
 			return component;
+		}
+
+		/// <summary>Lays widgets apart: the first at a local position, each next one a step further.</summary>
+		public static void Lay(Vector3 first, Vector3 step, params GameObject[] widgets)
+		{
+			for (int i = 0; i < widgets.Length; i++) {
+				widgets[i].transform.localPosition = first + step * i;
+			}
+		}
+
+		/// <summary>
+		/// Puts a panel above the panels of a lower depth, which a touch on its widgets then does not reach: a UIPanel of
+		/// that depth on its root and the clipped areas under it one above it (a touch finds the widget of the deepest
+		/// panel first, then the deepest widget in it).
+		/// </summary>
+		public static void Above(GameObject root, int depth)
+		{
+			(root.GetComponent<UIPanel>() ?? root.AddComponent<UIPanel>()).depth = depth;
+			foreach (UIPanel area in root.GetComponentsInChildren<UIPanel>(true)) {
+				if (area.gameObject != root) {
+					area.depth = depth + 1;
+				}
+			}
 		}
 
 		/// <summary>A clipped, draggable area (UIPanel and UIScrollView) that grids and lists sit under.</summary>

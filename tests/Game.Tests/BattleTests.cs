@@ -8,8 +8,8 @@ using GarleVel.Realm;
 using UnityEngine;
 using Xunit;
 
-// What the battle tests do as a player: boot to the home realm, put the daily bonus prompt away, tap the interface and
-// the map, and wait for the battle view, its summary and the way home.
+// What the battle tests do as a player: boot to the home realm, put the daily bonus prompt away, and wait for the battle
+// view, its summary and the way home.
 static class Player
 {
 	public static GameBoot Boot()
@@ -25,7 +25,7 @@ static class Player
 		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
 		RealmViewHUDManager hud = Hud;
 		Assert.True(EngineHost.RunUntil(() => hud.allowTransition && !hud.isTransitionInProgress && UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>() != null, 10f));
-		TapUi(UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>().transform.Find("CloseButton"));
+		TestGame.Tap(UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>().transform.Find("CloseButton"));
 		Assert.True(EngineHost.RunUntil(() => !hud.isTransitionInProgress && UnityEngine.Object.FindObjectOfType<HUDDailyBonusPrompt>() == null, 5f));
 	}
 
@@ -39,28 +39,12 @@ static class Player
 		return (T)Hud.GetPanel(panel);
 	}
 
-	// A finger on the screen point of a place in the world as the camera sees it.
-	public static void Tap(Camera camera, Vector3 world)
-	{
-		Vector3 screen = camera.WorldToScreenPoint(world);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int i = 0; i < 10; i++) {
-			EngineHost.Step();
-		}
-	}
-
-	// A tap on a widget of the interface.
-	public static void TapUi(Component widget)
-	{
-		Tap(GUIManager.Instance.GetComponentInChildren<Camera>(), widget.transform.position);
-	}
-
 	/// <summary>The bar's PvP button, then the world map's: the PvP matching panel.</summary>
 	public static PvPHUDPrefabItem OpenMatching()
 	{
-		TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftPVPGO.transform);
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftPVPGO.transform);
 		Assert.True(EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 5f));
-		TapUi(Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).transform.Find("PvPButton"));
+		TestGame.Tap(Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).transform.Find("PvPButton"));
 		PvPHUDPrefabItem matching = Panel<PvPHUDPrefabItem>(RealmViewHUDManager.Panels.PvPMatching);
 		Assert.True(EngineHost.RunUntil(() => matching.gameObject.activeInHierarchy && !Hud.isTransitionInProgress, 5f));
 		return matching;
@@ -73,19 +57,19 @@ static class Player
 	public static void TrainKnights(int count)
 	{
 		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].buildingTile;
-		Tap(Camera.main, barracks.transform.position);
+		TestGame.Tap(Camera.main, barracks.transform.position);
 		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>();
-		TapUi(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
+		TestGame.Tap(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
 		BuildUnitsPanel training = Panel<BuildUnitsPanel>(RealmViewHUDManager.Panels.Training);
 		for (int i = 0; i < count; i++) {
-			TapUi(training.TemplateCards.First(c => ((UnitTemplate)c.UserData).id == "human_knight"));
+			TestGame.Tap(training.TemplateCards.First(c => ((UnitTemplate)c.UserData).id == "human_knight"));
 		}
 		BuildQueue queue = BaseBuildingManager.Instance.trainer.GetBuildQueueForBuilding(barracks.Data);
 		while (queue.Count > 0) {
 			queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-60);
 			EngineHost.Step();
 		}
-		TapUi(training.XButton);
+		TestGame.Tap(training.XButton);
 		Assert.True(EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 5f));
 	}
 
@@ -94,7 +78,7 @@ static class Player
 	{
 		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
 			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(new Vector2(4, 4)));
+		TestGame.Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(new Vector2(4, 4)));
 		Assert.True(GUIBattleState.Instance.IsStarted());
 	}
 
@@ -110,14 +94,14 @@ static class Player
 	public static BattleEndHUDPrefabItem VictorySummary()
 	{
 		BattleEndHUDPrefabItem summary = Summary();
-		TapUi(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup1.transform);
+		TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup1.transform);
 		Assert.Null(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>());
 		return summary;
 	}
 
 	public static void ContinueHome(BattleEndHUDPrefabItem summary)
 	{
-		TapUi(summary.continueButton);
+		TestGame.Tap(summary.continueButton);
 		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
 	}
 }
@@ -141,7 +125,7 @@ public class BattleTests
 			// The bar's PvP button opens the map; the map's PvP button the matching panel, all factions ticked.
 			PvPHUDPrefabItem matching = Player.OpenMatching();
 			Assert.Equal(GUIButtonToggle.ToggleState.Active, matching.humanButtonParent.State);
-			Player.TapUi(matching.findMatchBtn);
+			TestGame.Tap(matching.findMatchBtn);
 
 			// The other device's realm is the match: its cost is paid, and the battle's start locks that realm.
 			Player.DeployWhenTheBattleIsUp();
@@ -182,10 +166,10 @@ public class BattleTests
 
 			// Each faction's card unticks its toggle.
 			foreach (GUIButtonToggle toggle in new[] { matching.humanButtonParent, matching.dwarfButtonParent, matching.teguButtonParent }) {
-				Player.TapUi(toggle.GetComponentInChildren<GUIUnitCard>());
+				TestGame.Tap(toggle.GetComponentInChildren<GUIUnitCard>());
 				Assert.Equal(GUIButtonToggle.ToggleState.Inactive, toggle.State);
 			}
-			Player.TapUi(matching.findMatchBtn);
+			TestGame.Tap(matching.findMatchBtn);
 			EngineHost.RunUntil(() => false, 1f);
 
 			Assert.True(GameBoot.AtHomeRealm());
@@ -199,7 +183,7 @@ public class BattleTests
 		using (GameBoot boot = Player.Boot()) {
 			OtherDevice first = new OtherDevice(boot, "first-defender-device");
 			Realm home = PlayerDataManager.Instance.GetActiveRealm();
-			Player.TapUi(Player.OpenMatching().findMatchBtn);
+			TestGame.Tap(Player.OpenMatching().findMatchBtn);
 			CombatBarHUDPrefabItem bar = CombatBar((string)first.Realm["id"]);
 			Assert.True((long)boot.Server.State.GetRealm((string)first.Realm["id"])["lockExpiry"] > ServerState.NowMs());
 
@@ -208,7 +192,7 @@ public class BattleTests
 			OtherDevice second = new OtherDevice(boot, "second-defender-device");
 			int gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
 			int cost = int.Parse(bar.matchCostLabel.text);
-			Player.TapUi(bar.nextRealmButton);
+			TestGame.Tap(bar.nextRealmButton);
 			bar = CombatBar((string)second.Realm["id"]);
 			Assert.Equal(gold - cost, home.data.GetStoredQuantity(ResourceCurrency.GOLD));
 			Assert.Equal(0L, (long)boot.Server.State.GetRealm((string)first.Realm["id"])["lockExpiry"]);
@@ -220,13 +204,13 @@ public class BattleTests
 				device.Call("POST", "/realm/update", new JsonObject { ["realm"] = realm });
 			}
 			gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
-			Player.TapUi(bar.nextRealmButton);
+			TestGame.Tap(bar.nextRealmButton);
 			ActionAckDialog refusal = ErrorSystemManager.Instance.actionAckDialog;
 			Assert.True(EngineHost.RunUntil(() => refusal.gameObject.activeSelf, 10f));
 			Assert.Equal(gold, home.data.GetStoredQuantity(ResourceCurrency.GOLD));
 			Assert.Equal((string)second.Realm["id"], BattleManager.Instance.EnemyRealm.id);
 			Assert.True(bar.gameObject.activeInHierarchy);
-			Player.Tap(ErrorSystemManager.Instance.GetComponentInChildren<Camera>(), refusal.transform.Find("OnClickButton").position);
+			TestGame.Tap(ErrorSystemManager.Instance.GetComponentInChildren<Camera>(), refusal.transform.Find("OnClickButton").position);
 			Assert.False(refusal.gameObject.activeSelf);
 		}
 	}

@@ -15,13 +15,13 @@ public class BattlegroundsTests
 	private static BattlegroundsInstance Join()
 	{
 		RealmViewHUDManager hud = Player.Hud;
-		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
 		BattlegroundsWelcomeDialog welcome = Player.Panel<BattlegroundsWelcomeDialog>(RealmViewHUDManager.Panels.BattlegroundsWelcome);
 		Assert.True(EngineHost.RunUntil(() => welcome.gameObject.activeInHierarchy && !hud.isTransitionInProgress, 5f));
-		Player.TapUi(welcome.transform.Find("BattleNow"));
+		TestGame.Tap(welcome.transform.Find("BattleNow"));
 		BattlegroundsPickRealmDialog pick = Player.Panel<BattlegroundsPickRealmDialog>(RealmViewHUDManager.Panels.BattlegroundsPickRealm);
 		Assert.True(EngineHost.RunUntil(() => pick.gameObject.activeInHierarchy, 5f));
-		Player.TapUi(pick.playAsButton);
+		TestGame.Tap(pick.playAsButton);
 		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.battlegrounds.voting.Count > 0 && !hud.isTransitionInProgress, 10f));
 		return PlayerDataManager.Instance.battlegrounds;
 	}
@@ -55,10 +55,10 @@ public class BattlegroundsTests
 
 			// The dashboard's difficulty button, then Hard.
 			BattlegroundsDashboard dashboard = Player.Panel<BattlegroundsDashboard>(RealmViewHUDManager.Panels.BattlegroundsDashboard);
-			Player.TapUi(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty + "Button"));
+			TestGame.Tap(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty + "Button"));
 			BattlegroundsSelectDifficultyDialog difficulty = Player.Panel<BattlegroundsSelectDifficultyDialog>(RealmViewHUDManager.Panels.BattlegroundsSelectDifficulty);
 			Assert.True(EngineHost.RunUntil(() => difficulty.gameObject.activeInHierarchy, 5f));
-			Player.TapUi(difficulty.hardBtn);
+			TestGame.Tap(difficulty.hardBtn);
 			Assert.True(EngineHost.RunUntil(() => account.bgDifficulty == BattlegroundsDifficulty.HARD, 5f));
 
 			// The humans' contested tile is fought and won; the result counts for the faction: a win, on record for the
@@ -68,20 +68,20 @@ public class BattlegroundsTests
 			BattlegroundsCombatFactionData humans = world.GetCombatByTile(combat.TileInstance).FactionStandings.Find(f => f.Faction == Faction.HUMANS);
 			Assert.Equal((1, 0), (humans.Wins, humans.Losses));
 			// A battlegrounds summary has a second screen before Continue leaves.
-			Player.TapUi(summary.continueButton);
+			TestGame.Tap(summary.continueButton);
 			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
 			Player.ContinueHome(summary);
 
 			// The event's leaders (the dashboard's event button, then the leaders tab) and the leaderboard list the
 			// player's realm.
 			dashboard = OpenMap();
-			Player.TapUi(dashboard.buttonGrid.transform.Find("EventButton"));
+			TestGame.Tap(dashboard.buttonGrid.transform.Find("EventButton"));
 			BattlegroundsEventDialog events = Player.Panel<BattlegroundsEventDialog>(RealmViewHUDManager.Panels.BattlegroundsEventStats);
 			Assert.True(EngineHost.RunUntil(() => events.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
-			Player.TapUi(events.LeadersTabButton);
+			TestGame.Tap(events.LeadersTabButton);
 			Assert.True(EngineHost.RunUntil(() => events.CardGrid.GetComponentsInChildren<BattlegroundsEventLeaderboardCard>(true)
 				.Any(c => c.leaderboardEntry != null && c.leaderboardEntry.realmId == account.bgRealmId && c.leaderboardEntry.score > 0), 10f));
-			Player.TapUi(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsLeaderboard + "Button"));
+			TestGame.Tap(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsLeaderboard + "Button"));
 			Battlegrounds_LeaderboardDialogue leaderboard = Player.Panel<Battlegrounds_LeaderboardDialogue>(RealmViewHUDManager.Panels.BattlegroundsLeaderboard);
 			Assert.True(EngineHost.RunUntil(() => leaderboard.CardGrid.GetComponentsInChildren<Battlegrounds_GUILeaderboardCard>(true)
 				.Any(c => c.leaderboardEntry != null && c.leaderboardEntry.realmId == account.bgRealmId), 10f));
@@ -91,21 +91,21 @@ public class BattlegroundsTests
 			ServerState.ClockAheadMs = 4L * 60L * 60L * 1000L;
 			GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
 			Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeInHierarchy, 30f));
-			Player.Tap(ErrorSystemManager.Instance.GetComponentInChildren<Camera>(), restart.transform.Find("OnClickButton").position);
+			TestGame.Tap(ErrorSystemManager.Instance.GetComponentInChildren<Camera>(), restart.transform.Find("OnClickButton").position);
 			Player.Home(boot);
 			account = PlayerDataManager.Instance.GetAccount();
 			Assert.Equal(BattlegroundsSlotData.SlotStatus.COMPLETE, PlayerDataManager.Instance.battlegrounds.GetPlayerCombatDataByInstanceId(combat.ID).Status);
 
 			// The battle's card in the inbox's rewards: its claim pays the crystals once; a second claim is refused.
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
+			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
 			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
-			Player.TapUi(inbox.rewardsTabButton);
+			TestGame.Tap(inbox.rewardsTabButton);
 			GUIBGBattleCard card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = inbox.rewardsCardGrid.GetComponentInChildren<GUIBGBattleCard>()) != null, 10f));
 			int crystals = account.GetCrystalBalance();
 			int reward = PlayerDataManager.Instance.battlegrounds.GetPlayerCombatDataByInstanceId(combat.ID).RewardCrystals;
 			Assert.True(reward > 0);
-			Player.TapUi(card.claimButton);
+			TestGame.Tap(card.claimButton);
 			Assert.True(EngineHost.RunUntil(() => account.GetCrystalBalance() == crystals + reward, 10f));
 			card.ClaimReward();
 			Assert.True(EngineHost.RunUntil(() => card.claimButton.isEnabled, 10f));
@@ -118,7 +118,7 @@ public class BattlegroundsTests
 	{
 		HUDRealmBuilding bar = null;
 		Assert.True(EngineHost.RunUntil(() => (bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>()) != null, 5f));
-		Player.TapUi(bar.bottomLeftBGGO.transform);
+		TestGame.Tap(bar.bottomLeftBGGO.transform);
 		BattlegroundsDashboard dashboard = Player.Panel<BattlegroundsDashboard>(RealmViewHUDManager.Panels.BattlegroundsDashboard);
 		Assert.True(EngineHost.RunUntil(() => dashboard.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
 		return dashboard;
@@ -128,11 +128,11 @@ public class BattlegroundsTests
 	// its gold and the defender's realm is fought in the battle view, and won.
 	private static BattleEndHUDPrefabItem WinBattle(BattlegroundsCombatData combat)
 	{
-		Player.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
+		TestGame.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
 		BattlegroundsBattleDialog fight = Player.Panel<BattlegroundsBattleDialog>(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
 		Assert.True(EngineHost.RunUntil(() => fight.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
 		Assert.Equal(combat.ID, fight.CombatInstance.ID);
-		Player.TapUi(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
+		TestGame.Tap(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
 		Player.DeployWhenTheBattleIsUp();
 		Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
 		BattleEndHUDPrefabItem summary = Player.VictorySummary();
@@ -152,7 +152,7 @@ public class BattlegroundsTests
 
 			// A battle won for the humans earns votes.
 			BattleEndHUDPrefabItem summary = WinBattle(world.combat.Find(c => c.GetAttacker() == Faction.HUMANS));
-			Player.TapUi(summary.continueButton);
+			TestGame.Tap(summary.continueButton);
 			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
 			Player.ContinueHome(summary);
 			int votes = account.bgVotes;
@@ -164,7 +164,7 @@ public class BattlegroundsTests
 			world = PlayerDataManager.Instance.battlegrounds;
 			BattlegroundsVotingData voting = Assert.Single(world.voting);
 			BattlegroundsTileInstance tile = voting.VotesPerTile.Keys.Select(world.map.GetTileById).First(t => world.GetCombatByTile(t) == null);
-			Player.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(tile.hexGridPos));
+			TestGame.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(tile.hexGridPos));
 			BattlegroundsVotingDialog dialog = Player.Panel<BattlegroundsVotingDialog>(RealmViewHUDManager.Panels.BattlegroundsVoting);
 			Assert.True(EngineHost.RunUntil(() => dialog.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
 
@@ -172,11 +172,11 @@ public class BattlegroundsTests
 			// account none.
 			Assert.Equal("1", dialog.votesToCastLabel.text);
 			for (int vote = 1; vote < votes; vote++) {
-				Player.TapUi(dialog.addVoteButton);
+				TestGame.Tap(dialog.addVoteButton);
 			}
 			Assert.Equal(votes.ToString(), dialog.votesToCastLabel.text);
 			Assert.False(dialog.addVoteButton.gameObject.activeInHierarchy);
-			Player.TapUi(dialog.votingButton);
+			TestGame.Tap(dialog.votingButton);
 			System.Func<int> onTile = () => (int)boot.Server.State.BattlegroundsWorld(player, "cv")["battlegrounds"]["votingInstances"].AsArray()
 				.Single(v => (string)v["id"] == voting.ID)["tiles"][tile.id];
 			Assert.True(EngineHost.RunUntil(() => voting.VotesAtTile(tile) == votes, 10f));
@@ -186,10 +186,10 @@ public class BattlegroundsTests
 			Assert.Equal("0", dialog.votesToCastLabel.text);
 			Assert.False(dialog.addVoteButton.gameObject.activeInHierarchy);
 			Assert.False(dialog.votingButton.isEnabled);
-			Player.TapUi(dialog.votingButton);
+			TestGame.Tap(dialog.votingButton);
 			EngineHost.RunUntil(() => false, 1f);
 			Assert.Equal((votes, 0), (onTile(), player.Currency["BG_VOTES"]));
-			Player.TapUi(dialog.transform.Find("Cancel"));
+			TestGame.Tap(dialog.transform.Find("Cancel"));
 			Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeInHierarchy, 5f));
 		}
 	}

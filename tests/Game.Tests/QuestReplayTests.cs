@@ -25,16 +25,16 @@ public class QuestReplayTests
 			Realm home = PlayerDataManager.Instance.GetActiveRealm();
 			Player.TrainKnights(5);
 			// The bar's quest button opens the map with the humans' campaign: the first node open, the second behind it.
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
+			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
 			QuestMapBattleUINode first = Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node.ID == "NODEv2_50");
 			Assert.True(first.NodeState.isAvailable);
 			Assert.False(Node(QuestMap.Instance.MapState, "NODEv2_51").isAvailable);
 
 			// A tap on the node offers its quest; the attack button hung over it starts the quest battle.
-			Player.Tap(Camera.main, first.transform.position);
+			TestGame.Tap(Camera.main, first.transform.position);
 			QuestBattleHUDPrefabItem offer = Player.Panel<QuestBattleHUDPrefabItem>(RealmViewHUDManager.Panels.QuestInfoPanel);
 			Assert.Equal("200", offer.goldLoot.text);
-			Player.TapUi(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
+			TestGame.Tap(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
 			Player.DeployWhenTheBattleIsUp();
 			Assert.Equal("NODEv2_50", BattleManager.Instance.CurrentQuestInfo.QuestId);
 
@@ -47,7 +47,7 @@ public class QuestReplayTests
 			Assert.StartsWith(status.StarsEarned + "|" + status.GoldRemaining + "|", saved);
 
 			// Back on the map, the next node is open.
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
+			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<QuestMapBattleUINode>().Any(n => n.node.ID == "NODEv2_51" && n.NodeState.isAvailable), 5f));
 		}
 	}
@@ -95,7 +95,7 @@ public class QuestReplayTests
 	{
 		using (GameBoot boot = Player.Boot()) {
 			new OtherDevice(boot, "defender-device");
-			Player.TapUi(Player.OpenMatching().findMatchBtn);
+			TestGame.Tap(Player.OpenMatching().findMatchBtn);
 			Player.DeployWhenTheBattleIsUp();
 			Dictionary<string, int> damage = null;
 			BattleEndedEventArgs ended = null;
@@ -106,12 +106,12 @@ public class QuestReplayTests
 			Player.ContinueHome(Player.Summary());
 
 			// The battle's card in the inbox's attacks plays its replay.
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
+			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
 			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
-			Player.TapUi(inbox.offenseTabButton);
+			TestGame.Tap(inbox.offenseTabButton);
 			GUIInboxBattleCard card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
-			Player.TapUi(card.replayButton);
+			TestGame.Tap(card.replayButton);
 			BattleReplayer replayer = null;
 			Assert.True(EngineHost.RunUntil(() => (replayer = Object.FindObjectOfType<BattleReplayer>()) != null && replayer.IsPlaying, 30f));
 			ReplayEndHUD end = Object.FindObjectOfType<ReplayEndHUD>();
@@ -121,7 +121,7 @@ public class QuestReplayTests
 			Assert.Equal(Localization.Get("battlesummary.defeat"), end.VictoryLabel.text);
 			Assert.Equal((ended.starsWon, ended.goldLooted), (replayer.StarsGained, replayer.GoldLooted));
 			Assert.Equal(damage, replayer.Defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken));
-			Player.TapUi(end.EnableThese[0].transform.Find("Home"));
+			TestGame.Tap(end.EnableThese[0].transform.Find("Home"));
 			Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
 		}
 	}
@@ -147,12 +147,12 @@ public class QuestReplayTests
 			Assert.Equal(viewed.data.buildingInstances.Count, Object.FindObjectsOfType<Building>().Length);
 			Assert.Equal(("Raider", (int)viewed.data.level), (hud.PlayerName, hud.PlayerLevel));
 			Assert.True(hud.GoldLoot > 0 && hud.IroniteLoot > 0 && hud.WinTrophies > 0 && hud.LossTrophies != 0);
-			Player.TapUi(hud.transform.Find("Home"));
+			TestGame.Tap(hud.transform.Find("Home"));
 			Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
 
 			// Viewed again, Attack takes revenge on it.
 			hud = ViewRealmFromDefenceCard();
-			Player.TapUi(hud.npcRealmAttackButton);
+			TestGame.Tap(hud.npcRealmAttackButton);
 			Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
 				&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
 			Assert.Equal(((string)attackerRealm["id"], BattleTrigger.Revenge), (BattleManager.Instance.EnemyRealm.id, BattleManager.Instance.BattleTrigger));
@@ -162,12 +162,12 @@ public class QuestReplayTests
 	// The inbox's defences, and the View button of the battle's card: the other player's realm in its view, with its HUD.
 	static NPCRealmViewHUDController ViewRealmFromDefenceCard()
 	{
-		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
 		InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
-		Player.TapUi(inbox.defenseTabButton);
+		TestGame.Tap(inbox.defenseTabButton);
 		GUIInboxBattleCard card = null;
 		Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
-		Player.TapUi(card.viewButton);
+		TestGame.Tap(card.viewButton);
 		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_view_base
 			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
 		return GameManager.Instance.GetComponentInChildren<NPCRealmViewHUDController>();

@@ -204,14 +204,14 @@ public class RealmManagementTests : IDisposable
 		Realm fux = PlayerDataManager.Instance.GetActiveRealm();
 		foreach (string bought in new[] { "dwarf_gold_mine", "dwarf_gold_storage", "dwarf_ironite_mine", "dwarf_ironite_storage" }) {
 			int stage = FUXManager.Instance.StageIndex;
-			Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 			Stage(2, stage + 1);
 			GUIStoreItem card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().FirstOrDefault(c => c.ItemTemplate.Id == bought)) != null, 5f));
-			Player.TapUi(card);
+			TestGame.Tap(card);
 			Stage(2, stage + 2);
 			HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
-			Player.Tap(Camera.main, yes.yesLayer.transform.position);
+			TestGame.Tap(Camera.main, yes.yesLayer.transform.position);
 			Stage(2, stage + 4);
 			TapDashboardButton(b => b is PayToFinishDashboardButton, stage + 5);
 			Assert.Equal(BuildingInstance.Status.Operating, fux.BuildingManager.FindAllBuildingsByTemplateID(bought).Last().status);
@@ -231,12 +231,12 @@ public class RealmManagementTests : IDisposable
 		Recruit(38);
 		Stage(2, 39);
 		// The quest button, the first quest's node on the map, and its attack button.
-		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
 		Stage(2, 40);
 		QuestMapBattleUINode node = UnityEngine.Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node == FUXManager.Instance.FUX_CanOnlySelectQuestBattleNode);
-		Player.Tap(Camera.main, node.transform.position);
+		TestGame.Tap(Camera.main, node.transform.position);
 		Stage(2, 41);
-		Player.TapUi(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
+		TestGame.Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
 
 		// The first quest: its dialog, then each warband's card and a tap on the map, until the battle's summary.
 		Stage(3, 0, 30f);
@@ -253,13 +253,13 @@ public class RealmManagementTests : IDisposable
 		Stage(3, 2, 300f);
 		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
 		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 60f));
-		Player.TapUi(summary.continueButton);
+		TestGame.Tap(summary.continueButton);
 
 		// Home again: the protection button, the farewell, then the faction confirmed and the name entered.
 		Stage(4, 0, 60f);
 		Assert.True(EngineHost.RunUntil(() => GameBoot.AtHomeRealm() && FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
 		NextDialog(4, 1);
-		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().topLeftProtectionGO.GetComponentInChildren<ELNERO_UIButton>());
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().topLeftProtectionGO.GetComponentInChildren<ELNERO_UIButton>());
 		Stage(4, 2);
 		NextDialog(4, 3);
 		FUXEndDialogManager end = FUXEndDialogManager.Instance;
@@ -328,13 +328,13 @@ public class RealmManagementTests : IDisposable
 
 	private static void TapTile(Vector2 tile)
 	{
-		Player.Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(tile));
+		TestGame.Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(tile));
 	}
 
 	// The first building of the tutorial realm with the tag.
 	private static void TapBuilding(string tag)
 	{
-		Player.Tap(Camera.main, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindFirstBuildingByTag(tag).buildingTile.transform.position);
+		TestGame.Tap(Camera.main, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindFirstBuildingByTag(tag).buildingTile.transform.position);
 	}
 
 	// The selected building's dashboard button once the tutorial's arrow points at it.
@@ -343,7 +343,7 @@ public class RealmManagementTests : IDisposable
 		GUIDashboardButton button = null;
 		Assert.True(EngineHost.RunUntil(() => (button = FUXManager.Instance.cachedBuildingSelectedDialog.ActiveButtons.FirstOrDefault(pick)) != null
 			&& button.button.isEnabled && FUXMainDialogManager.Instance.pointyArrow.activeSelf, 5f));
-		Player.TapUi(button);
+		TestGame.Tap(button);
 		Stage(2, stage);
 	}
 
@@ -352,7 +352,7 @@ public class RealmManagementTests : IDisposable
 	{
 		GUIUnitCard card = FUXManager.Instance.cachedHUDBuildUnitsPanel.TemplateCards[0];
 		for (int i = 0; i < 5; i++) {
-			Player.TapUi(card);
+			TestGame.Tap(card);
 		}
 		Stage(2, stage);
 	}

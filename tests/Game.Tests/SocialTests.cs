@@ -176,7 +176,7 @@ public class SocialTests : IDisposable
 	// world map's exit goes back to it.
 	private void JoinBattlegrounds()
 	{
-		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftBGGO.transform);
 		HUDPrefabItem welcome = Hud.GetPanel(RealmViewHUDManager.Panels.BattlegroundsWelcome);
 		Assert.True(Wait(() => welcome.gameObject.activeInHierarchy && !Hud.isTransitionInProgress));
 		Tap(welcome.transform.Find("BattleNow"));
@@ -189,18 +189,18 @@ public class SocialTests : IDisposable
 	// A building's card in the shop: the bar's shop button, then the section that sells it.
 	private static GUIStoreItem ShopCard(string templateId)
 	{
-		Player.TapUi(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
-		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
+		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
 		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId);
 	}
 
 	// A building bought by its shop card and placed by the yes button where the game puts it.
 	private static Building Place(string templateId)
 	{
-		Player.TapUi(ShopCard(templateId));
+		TestGame.Tap(ShopCard(templateId));
 		Building building = (Building)BaseInitialBuildingPlacementStateController.Instance.SelectedTileItems()[0];
-		Player.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
+		TestGame.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
 		return building;
 	}
 
@@ -395,7 +395,7 @@ public class SocialTests : IDisposable
 		BuildGuildHall(donor);
 		// A guild hall is built in the battlegrounds realm only.
 		Assert.True(ShopCard("human_guild_hall").IsDisabled);
-		Player.TapUi(Hud.GetPanel(RealmViewHUDManager.Panels.ShopSubPanel).transform.Find("CloseButton"));
+		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.ShopSubPanel).transform.Find("CloseButton"));
 		JoinBattlegrounds();
 		Building workshop = Place("human_workshop");
 		Assert.True(Wait(() => workshop.Data.status == BuildingInstance.Status.Operating));
@@ -406,7 +406,7 @@ public class SocialTests : IDisposable
 		Close(CreateGuild("Iron Wolves"));
 		Accept(donor);
 
-		Player.Tap(Camera.main, hall.transform.position);
+		TestGame.Tap(Camera.main, hall.transform.position);
 		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b is GuildUnitsDashboardButton));
 		GuildUnitsDialog units = (GuildUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildUnitsDialog);
 		Tap(units.requestUnitsButton);
@@ -512,7 +512,7 @@ public class SocialTests : IDisposable
 		Assert.Equal(new[] { NameOf(other), PlayerDataManager.Instance.GetAccount().name }, new[] { first.PlayerName, second.PlayerName });
 
 		// The other player's Attack: the lookup locks their realm, and it is fought in the battle view.
-		Player.TapUi(first.attackButton);
+		TestGame.Tap(first.attackButton);
 		Player.DeployWhenTheBattleIsUp();
 		Assert.Equal((BattleTrigger.Leaderboard, (string)other.Realm["id"]), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.id));
 		Assert.True((long)boot.Server.State.GetRealm((string)other.Realm["id"])["lockExpiry"] > ServerState.NowMs());
@@ -542,7 +542,7 @@ public class SocialTests : IDisposable
 		OtherDevice defender = new OtherDevice(boot, "defender-device");
 		// Fourteen more knights from the barracks' training panel, their time run out.
 		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].buildingTile;
-		Player.Tap(Camera.main, barracks.transform.position);
+		TestGame.Tap(Camera.main, barracks.transform.position);
 		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
 		for (int knight = 0; knight < 14; knight++) {
 			Tap(((BuildUnitsPanel)Hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
@@ -551,7 +551,7 @@ public class SocialTests : IDisposable
 		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-600);
 		Assert.True(Wait(() => queue.Count == 0));
 		// They take the other player's realm, all of it: three stars, and the summary's taunt button (after its tutorial).
-		Player.TapUi(Player.OpenMatching().findMatchBtn);
+		TestGame.Tap(Player.OpenMatching().findMatchBtn);
 		Player.DeployWhenTheBattleIsUp();
 		BattleEndHUDPrefabItem summary = Player.Summary();
 		Dialog().Button1Clicked();
@@ -574,7 +574,7 @@ public class SocialTests : IDisposable
 		Assert.Equal(Localization.Get("tauntDialog.tutorial.receiving"), Dialog().bodyText);
 		Dialog().Button1Clicked();
 		Pause();
-		Player.Tap(Camera.main, TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building")).transform.position);
+		TestGame.Tap(Camera.main, TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building")).transform.position);
 
 		TauntReceiveDialog dialog = (TauntReceiveDialog)Hud.GetPanel(RealmViewHUDManager.Panels.ReceiveTauntDialog);
 		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));

@@ -9,8 +9,10 @@ using GarleVel.Battle;
 using GarleVel.Realm;
 using MiniJSON;
 using UnityEngine;
+using Xunit;
 
-// What the tests share: the boot to a fresh game, the JSON they write with single quotes, objects under a parent.
+// What the tests share: the boot to a fresh game, a finger's tap, the JSON they write with single quotes, objects under
+// a parent.
 static class TestGame
 {
 	// A fresh world with no saved player, frames at a fixed 30 a second, and the boot's start against the game-server
@@ -23,6 +25,34 @@ static class TestGame
 		Time.captureFramerate = 30;
 		boot.Start();
 		return boot;
+	}
+
+	// A finger on a widget of the interface: a touch at its screen point as the camera that draws its layer shows it, then
+	// the two thirds of a second a player takes before the next tap. The test fails when UICamera's raycast there finds
+	// another widget or nothing: a finger would not reach this one.
+	public static void Tap(Component widget)
+	{
+		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
+		Camera camera = NGUITools.FindCameraForLayer(widget.gameObject.layer);
+		Assert.True(camera != null, "no camera shows " + widget.name);
+		Vector3 screen = camera.WorldToScreenPoint(widget.transform.position);
+		GameObject hit = UICamera.Raycast(screen);
+		Assert.True(hit == widget.gameObject, "a finger on " + NGUITools.GetHierarchy(widget.gameObject) + " touches " + (hit == null ? "nothing" : NGUITools.GetHierarchy(hit)));
+		Touch(screen);
+	}
+
+	// A finger on the screen point of a place in the world as the camera shows it (the tile map, a building, a map tile).
+	public static void Tap(Camera camera, Vector3 world)
+	{
+		Touch(camera.WorldToScreenPoint(world));
+	}
+
+	private static void Touch(Vector3 screen)
+	{
+		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		for (int frame = 0; frame < 20; frame++) {
+			EngineHost.Step();
+		}
 	}
 
 	public static IDictionary<string, object> Parse(string json)

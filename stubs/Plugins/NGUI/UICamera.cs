@@ -87,7 +87,10 @@ public class UICamera : MonoBehaviour
 		}
 	}
 
-	/// <summary>Finds the UI object under a screen point: of the first UI camera (highest depth) with hits, the hit of the front-most widget (highest depth), else the nearest hit.</summary>
+	/// <summary>
+	/// Finds the UI object under a screen point: of the first UI camera (highest depth) with hits, the hit of the
+	/// front-most widget (its panel's depth first, then its own), else the nearest hit.
+	/// </summary>
 	public static GameObject Raycast(Vector3 screenPos)
 	{
 		// Cameras drawn last (highest depth) are tried first.
@@ -107,7 +110,8 @@ public class UICamera : MonoBehaviour
 			for (int i = 0; i < hits.Length; ++i) {
 				GameObject go = hits[i].collider.gameObject;
 				UIWidget w = go.GetComponent<UIWidget>();
-				int depth = w != null ? w.depth : int.MinValue;
+				UIPanel panel = w != null ? go.GetComponentInParent<UIPanel>() : null;
+				int depth = w == null ? int.MinValue : (panel != null ? panel.depth * 1000 : 0) + w.depth;
 				if (depth > bestDepth || (depth == bestDepth && hits[i].distance < bestDist)) {
 					best = i;
 					bestDepth = depth;
