@@ -11,6 +11,10 @@ namespace GameStart
 	/// </summary>
 	public static partial class GameScenes
 	{
+		/// <summary>The panel depths of the dialog manager's dialogs and the error system's, above the scenes' panels (below 20).</summary>
+		public const int DIALOG_DEPTH = 20;
+		public const int ERROR_DEPTH = 30;
+
 		static partial void EconomyScenes();
 		static partial void BattleScenes();
 		static partial void SocialScenes();
@@ -166,6 +170,8 @@ namespace GameStart
 			GamePrefabs.Tappable(errors.bannedDialog.ReportBtn.gameObject, errors.bannedDialog, "OnClickReport");
 			// The text, colour and button styles that every scene's labels and buttons read, kept with the error system.
 			LabelStyles(Child(root, "LabelTextStyles").AddComponent<LabelTextStyles>());
+			// Above the dialog manager's dialogs and every panel of the scenes.
+			GamePrefabs.Above(root, ERROR_DEPTH);
 			root.SetActive(true);
 		}
 
@@ -529,6 +535,8 @@ namespace GameStart
 			dialogs.portraitDialogPrefab.portrait.atlas = portraits[0];
 			dialogs.callToActionDialogPrefab.portrait.atlas = portraits[0];
 			dialogs.callToActionDialogPrefab.portraitAtlases = portraits;
+			// Above every panel of the HUD, so that the back plane takes the taps behind a dialog.
+			GamePrefabs.Above(root, DIALOG_DEPTH);
 			root.SetActive(true);
 		}
 
