@@ -53,6 +53,7 @@ namespace GameStart
 			IntroMovieViewController controller = movie.AddComponent<IntroMovieViewController>();
 			controller.director = director;
 			Tappable(Child(movie, "SkipButton"), controller, "OnSkipButtonClick");
+			NGUITools.SetLayer(movie, UILayer);
 		}
 
 		// One help entry of the help panel's list, pooled by name: its heading and body over its widget, a row as wide as the
@@ -87,11 +88,15 @@ namespace GameStart
 			settings.facebookConnectedToggle = Toggle(settings.facebookConnectedToggle, settings, "ToggleFacebook", true);
 			settings.googlePlayConnectedToggle = Toggle(settings.googlePlayConnectedToggle, settings, "ToggleGooglePlayBtn", true);
 			Tappable(settings.languageSelectButton.gameObject, settings, "ShowLanguagePicker");
-			Tappable(Child(options, "HelpButton"), settings, "ShowHelp");
-			Tappable(Child(options, "ReportButton"), settings, "OnReportAnIssueClick");
-			Tappable(Child(options, "DeviceLinkButton"), settings, "StartDeviceLinkFlow");
-			Tappable(Child(options, "IntroMovieButton"), settings, "OnIntroMovieClick");
-			Tappable(Child(settings.gameObject, "CloseButton"), settings, "Hide");
+			// The toggles in a row, the buttons in a row under them, the close button at the top right corner.
+			Lay(new Vector3(-150f, 150f, 0f), new Vector3(100f, 0f, 0f), settings.musicToggle.gameObject, settings.soundToggle.gameObject,
+				settings.facebookConnectedToggle.gameObject, settings.googlePlayConnectedToggle.gameObject);
+			Lay(new Vector3(-200f, 30f, 0f), new Vector3(100f, 0f, 0f), settings.languageSelectButton.gameObject,
+				Tappable(Child(options, "HelpButton"), settings, "ShowHelp").gameObject,
+				Tappable(Child(options, "ReportButton"), settings, "OnReportAnIssueClick").gameObject,
+				Tappable(Child(options, "DeviceLinkButton"), settings, "StartDeviceLinkFlow").gameObject,
+				Tappable(Child(options, "IntroMovieButton"), settings, "OnIntroMovieClick").gameObject);
+			Tappable(Child(settings.gameObject, "CloseButton"), settings, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 			settings.languagesScroller.transform.parent = settings.languagePickerContainer.transform;
 			settings.languagePickerContainer.SetActive(false);
 		}
@@ -148,8 +153,8 @@ namespace GameStart
 			DeviceLinkDialog link = (DeviceLinkDialog)panel;
 			DeviceLinkDialog.DeviceSelectObjects select = link.deviceSelectObjects;
 			In(select.container, select.tipLabel, select.bodyLabel);
-			Tappable(Child(select.container, "GenerateCodeButton"), link, "ShowGenerateCode");
-			Tappable(Child(select.container, "EnterCodeButton"), link, "ShowEnterCode");
+			Lay(new Vector3(-100f, 30f, 0f), new Vector3(200f, 0f, 0f), Tappable(Child(select.container, "GenerateCodeButton"), link, "ShowGenerateCode").gameObject,
+				Tappable(Child(select.container, "EnterCodeButton"), link, "ShowEnterCode").gameObject);
 			DeviceLinkDialog.GenerateCodeObjects generate = link.generateCodeObjects;
 			In(generate.container, generate.progressWheelContainer.transform, generate.expireyLabel, generate.codeContainer.transform, generate.bodyLabel, generate.tipLabel);
 			In(generate.progressWheelContainer, generate.movingWedge);
@@ -157,7 +162,9 @@ namespace GameStart
 			DeviceLinkDialog.EnterCodeObjects enter = link.enterCodeObjects;
 			In(enter.container, enter.codeInputBox, enter.submitButton);
 			Tappable(enter.submitButton.gameObject, link, "SubmitCode");
-			Tappable(Child(link.gameObject, "BackButton"), link, "Back");
+			// The code field over its submit button; the back button at the top left corner, on every page.
+			Lay(new Vector3(0f, 100f, 0f), new Vector3(0f, -130f, 0f), enter.codeInputBox.gameObject, enter.submitButton.gameObject);
+			Tappable(Child(link.gameObject, "BackButton"), link, "Back").transform.localPosition = new Vector3(-450f, 330f, 0f);
 		}
 
 		// Widgets placed in a container that shows and hides them.

@@ -15,11 +15,13 @@ namespace GameStart
 			EngineHost.RegisterScene("GameRestartScene", BuildGameRestartScene);
 		}
 
-		// The intro movie: its downloader fetches the bundled movie, which holds the view controller and the director.
+		// The intro movie: its downloader fetches the bundled movie, which holds the view controller and the director, and
+		// the scene's UI camera draws the movie and turns taps on its skip button into clicks.
 		private static void BuildIntroMovieView()
 		{
 			GameObject root = Inactive("IntroMovieDownloader");
 			root.AddComponent<IntroMovieDownloader>().IntroMoviePrefab = GamePrefabs.INTRO_MOVIE_PREFAB;
+			GuiCamera(Child(root, "UICamera")).gameObject.AddComponent<UICamera>();
 			root.SetActive(true);
 		}
 

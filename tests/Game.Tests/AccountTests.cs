@@ -11,6 +11,7 @@ using GameServerStandIn;
 using GameStart;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // The account jobs from the start's boot to the home realm: the settings panel (music and sound kept across a restart,
 // the issue report, help, the intro movie, Facebook and Google Play sign-in refused by their stand-ins), the device link
@@ -23,7 +24,7 @@ public class AccountTests : IDisposable
 	public AccountTests()
 	{
 		TestGame.Start(boot);
-		Assert.True(boot.RunToHomeRealm(90f), "boot did not reach the home realm");
+		Player.Home(boot);
 		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
 	}
 
@@ -37,8 +38,7 @@ public class AccountTests : IDisposable
 		return GameManager.Instance.GetComponentInChildren<RealmViewHUDManager>(true);
 	}
 
-	// The settings panel, opened by the button bar's settings button once the daily bonus prompt, shown at the start, lets
-	// other panels through.
+	// The settings panel, opened by the button bar's settings button.
 	private static SettingsDialog OpenSettings()
 	{
 		Assert.True(EngineHost.RunUntil(() => Hud().allowTransition && !Hud().isTransitionInProgress, 10f));
@@ -46,13 +46,6 @@ public class AccountTests : IDisposable
 		SettingsDialog settings = (SettingsDialog)Hud().GetPanel(RealmViewHUDManager.Panels.Settings);
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, Hud().GetPanelState(settings));
 		return settings;
-	}
-
-	// A tap on the widget (or on its child at that path), and the frame it takes.
-	private static void Tap(Component widget, string path = null)
-	{
-		UICamera.Click(path == null ? widget.gameObject : widget.transform.Find(path).gameObject);
-		EngineHost.Step();
 	}
 
 	// The restart an error dialog's button makes, back to the home realm.
@@ -65,7 +58,7 @@ public class AccountTests : IDisposable
 	private void RestartsHome()
 	{
 		Assert.True(EngineHost.RunUntil(() => Application.loadedLevelName == "GameRestartScene", 5f));
-		Assert.True(boot.RunToHomeRealm(90f), "the restart did not reach the home realm");
+		Player.Home(boot);
 	}
 
 	[Fact]
@@ -90,7 +83,7 @@ public class AccountTests : IDisposable
 		List<string> opened = new List<string>();
 		Application.LogCallback log = (text, stack, type) => opened.Add(text);
 		Application.logMessageReceived += log;
-		Tap(settings, "optionsContainer/ReportButton");
+		Tap(settings.transform.Find("optionsContainer/ReportButton"));
 		EngineHost.Step();
 		Application.logMessageReceived -= log;
 		Assert.Contains(opened, text => text.StartsWith("Application.OpenURL: mailto:") && text.Contains(Uri.EscapeUriString(player.Id)));
@@ -103,12 +96,12 @@ public class AccountTests : IDisposable
 		Tap(settings.languageSelectButton);
 		Assert.True(settings.languagePickerContainer.activeSelf);
 		Assert.Equal(LanguageManager.LocalLanguageName("de"), settings.languagesGrid.transform.Find("SelectLanguage de").GetComponent<GUILanguageButton>().langLabel.text);
-		Tap(settings.languagesGrid.transform, "SelectLanguage de");
+		Tap(settings.languagesGrid.transform.Find("SelectLanguage de"));
 		GameRestartDialog restart = ErrorSystemManager.Instance.restartDialog;
 		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 2f));
 		Assert.Equal(Localization.Get("errdialog.restartForChanges.title"), restart.titleLabel.text);
 
-		Tap(restart, "OnClickButton");
+		Tap(restart.transform.Find("OnClickButton"));
 		RestartsHome();
 		Assert.Equal("de", LanguageManager.Instance.GetCurrentLanguage());
 		Assert.Equal("An", Localization.Get("settingsDialog.on"));
@@ -119,9 +112,8 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void HelpFromSettingsListsTheHelpEntriesAndAFingerDragsEachIntoView()
 	{
-		Player.Home(boot);
 		SettingsDialog settings = OpenSettings();
-		Tap(settings, "optionsContainer/HelpButton");
+		Tap(settings.transform.Find("optionsContainer/HelpButton"));
 		HelpDialog help = (HelpDialog)Hud().GetPanel(RealmViewHUDManager.Panels.HelpPanel);
 		Assert.True(EngineHost.RunUntil(() => help.gameObject.activeInHierarchy, 2f));
 
@@ -148,13 +140,13 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void IntroMovieFromSettingsShowsItsSubtitlesAndItsSkipButtonLeadsHome()
 	{
-		Tap(OpenSettings(), "optionsContainer/IntroMovieButton");
+		Tap(OpenSettings().transform.Find("optionsContainer/IntroMovieButton"));
 		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<IntroMovieViewController>() != null && !SceneManager.Instance.ActivelySwitchingScenes, 30f));
 		Assert.Equal(GameScene.IntroMovieView, SceneManager.Instance.CurrentGameScene);
 		IntroMovieViewController movie = UnityEngine.Object.FindObjectOfType<IntroMovieViewController>();
 		Assert.True(EngineHost.RunUntil(() => movie.director.subtitleLabel.text == Localization.Get("intromovie.subtitle.01"), 5f));
 
-		Tap(movie, "SkipButton");
+		Tap(movie.transform.Find("SkipButton"));
 		Assert.True(boot.RunToHomeRealm(30f));
 	}
 
@@ -168,7 +160,7 @@ public class AccountTests : IDisposable
 		Assert.Equal(Localization.Get("errdialog.fbconnect.fail.title"), errors.actionAckDialog.titleLabel.text);
 		Assert.Equal(GUIButtonToggle.ToggleState.Inactive, settings.facebookConnectedToggle.State);
 		Assert.True(settings.facebookConnectedToggle.GetComponent<Collider>().enabled);
-		Tap(errors.actionAckDialog, "OnClickButton");
+		Tap(errors.actionAckDialog.transform.Find("OnClickButton"));
 
 		Tap(settings.googlePlayConnectedToggle);
 		Assert.True(EngineHost.RunUntil(() => !errors.inProgressDialog.gameObject.activeSelf, 5f));
@@ -305,7 +297,7 @@ public class AccountTests : IDisposable
 	// The device link panel, opened from the settings panel.
 	private static DeviceLinkDialog OpenDeviceLink()
 	{
-		Tap(OpenSettings(), "optionsContainer/DeviceLinkButton");
+		Tap(OpenSettings().transform.Find("optionsContainer/DeviceLinkButton"));
 		DeviceLinkDialog dialog = (DeviceLinkDialog)Hud().GetPanel(RealmViewHUDManager.Panels.DeviceLinkDialog);
 		Assert.True(EngineHost.RunUntil(() => dialog.deviceSelectObjects.container.activeInHierarchy, 2f));
 		return dialog;
@@ -313,7 +305,7 @@ public class AccountTests : IDisposable
 
 	private static void EnterCode(DeviceLinkDialog dialog, string code)
 	{
-		Tap(dialog.deviceSelectObjects.container.transform, "EnterCodeButton");
+		Tap(dialog.deviceSelectObjects.container.transform.Find("EnterCodeButton"));
 		dialog.enterCodeObjects.codeInputBox.Insert(code);
 		Tap(dialog.enterCodeObjects.submitButton);
 	}
@@ -322,7 +314,7 @@ public class AccountTests : IDisposable
 	public void CodeShownOnThisDeviceLinksTheOtherDeviceToThisAccount()
 	{
 		DeviceLinkDialog dialog = OpenDeviceLink();
-		Tap(dialog.deviceSelectObjects.container.transform, "GenerateCodeButton");
+		Tap(dialog.deviceSelectObjects.container.transform.Find("GenerateCodeButton"));
 		Assert.True(EngineHost.RunUntil(() => dialog.generateCodeObjects.codeContainer.activeSelf, 5f));
 		string shown = dialog.generateCodeObjects.codeLabel.text;
 		Assert.Matches("^[0-9A-F]{4} [0-9A-F]{4} [0-9A-F]{2}$", shown);
@@ -344,7 +336,7 @@ public class AccountTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => restart.gameObject.activeSelf, 5f));
 		Assert.False(NetworkManager.Instance.GameServer.Enabled);
 
-		Tap(restart, "OnClickButton");
+		Tap(restart.transform.Find("OnClickButton"));
 		RestartsHome();
 		Assert.Equal(other.PlayerId, PlayerDataManager.Instance.GetAccount().id);
 	}
@@ -357,11 +349,11 @@ public class AccountTests : IDisposable
 		EnterCode(dialog, "ABCD 1234 EF");
 		Assert.True(EngineHost.RunUntil(() => ack.gameObject.activeSelf, 5f));
 		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.fail.title"), ack.titleLabel.text);
-		Tap(ack, "OnClickButton");
+		Tap(ack.transform.Find("OnClickButton"));
 
 		// This account's own code.
 		GenerateAcctLinkTokenRequest own = Send(new GenerateAcctLinkTokenRequest());
-		Tap(dialog, "BackButton");
+		Tap(dialog.transform.Find("BackButton"));
 		EnterCode(dialog, own.response.token);
 		Assert.True(EngineHost.RunUntil(() => ack.gameObject.activeSelf, 5f));
 		Assert.Equal(Localization.Get("popup.linkDevices.enterCode.alreadyLinkedError.title"), ack.titleLabel.text);
