@@ -49,9 +49,11 @@ namespace GameStart
 			Button(item.filterGo, "FilterButton", bar.filterController, "ToggleFilterView");
 			Button(item.filterGo, "HelpButton", bar.filterController, "HelpClicked");
 			Button(item.exitGo, "ExitButton", item, "ExitRealmBuilderView");
-			Button(root, "SaveButton", bar, "SaveClicked");
-			Button(root, "LoadButton", bar, "LoadClicked");
-			Button(root, "SetLiveButton", bar, "TrySetLive");
+			// Filter and Help at the top left, Exit in the top right corner and Save, Load and Set Live down the right side:
+			// off the screen's centre and its left edge, where the chat drawer's handle lies.
+			Lay(new Vector3(-300f, 330f, 0f), new Vector3(100f, 0f, 0f), item.filterGo.transform.Find("FilterButton").gameObject, item.filterGo.transform.Find("HelpButton").gameObject);
+			Lay(new Vector3(450f, 330f, 0f), new Vector3(0f, -100f, 0f), item.exitGo, Button(root, "SaveButton", bar, "SaveClicked").gameObject,
+				Button(root, "LoadButton", bar, "LoadClicked").gameObject, Button(root, "SetLiveButton", bar, "TrySetLive").gameObject);
 
 			bar.saveDialog = SlotDialog<RealmBuilderSaveDialog>(root, "SaveDialog", "saveBtn", "saveNameLabel", "mainSaveButton", "SaveClicked");
 			bar.loadDialog = SlotDialog<RealmBuilderLoadDialog>(root, "LoadDialog", "loadBtn", "loadNameLabel", "mainLoadButton", "LoadClicked");
@@ -62,6 +64,11 @@ namespace GameStart
 			bar.helpDialog = RealmDialog<RealmBuilderHelpDialog>(root, "HelpDialog");
 			bar.welcomeDialog = RealmDialog<RealmBuilderDialog>(root, "WelcomeDialog");
 			Wire(bar, 1);
+			// The panel above the HUD's others, its dialogs above its bar.
+			Above(root, 10);
+			foreach (HUDPrefabItem dialog in new HUDPrefabItem[] { bar.saveDialog, bar.loadDialog, bar.helpDialog, bar.welcomeDialog }) {
+				Above(dialog.gameObject, 12);
+			}
 		}
 
 		// A realm builder dialog, hidden until shown, with its sprites and text and its OK button.
@@ -72,7 +79,7 @@ namespace GameStart
 			T dialog = Wire(dialogObject.AddComponent<T>(), 1);
 			dialog.activateOnShow = true;
 			dialog.deactivateOnHide = true;
-			Button(dialogObject, "OkButton", dialog, "OkClicked");
+			Button(dialogObject, "OkButton", dialog, "OkClicked").transform.localPosition = new Vector3(0f, -150f, 0f);
 			return dialog;
 		}
 
@@ -84,13 +91,15 @@ namespace GameStart
 			T dialog = (T)dialogObject.AddComponent(typeof(T));
 			dialog.activateOnShow = true;
 			dialog.deactivateOnHide = true;
+			// The slots in a row above the main button and Cancel.
 			for (int slot = 1; slot <= 3; slot++) {
 				ELNERO_UIButton button = Button(dialogObject, slotButton + slot, dialog, "OnSaveSlot" + slot + "Clicked");
+				button.transform.localPosition = new Vector3(200f * slot - 400f, 100f, 0f);
 				typeof(T).GetField(slotButton + slot).SetValue(dialog, button);
 				typeof(T).GetField(slotLabel + slot).SetValue(dialog, Child(button.gameObject, slotLabel + slot).AddComponent<ELNERO_UILabel>());
 			}
 			typeof(T).GetField(mainButton).SetValue(dialog, Button(dialogObject, mainButton, dialog, mainMethod));
-			Button(dialogObject, "CancelButton", dialog, "CancelClicked");
+			Lay(new Vector3(-100f, -150f, 0f), new Vector3(200f, 0f, 0f), dialogObject.transform.Find(mainButton).gameObject, Button(dialogObject, "CancelButton", dialog, "CancelClicked").gameObject);
 			return Wire(dialog, 1);
 		}
 
@@ -112,7 +121,12 @@ namespace GameStart
 			Button(dialog.info.newRealmInfoBox, "NewRealmButton", dialog, "NewRealm");
 			Button(dialog.info.joinBGRealm, "JoinButton", dialog, "SwitchRealm");
 			Button(dialog.info.switchBGRealm, "SwitchButton", dialog, "SwitchRealm");
-			Button(dialog.gameObject, "CloseButton", dialog, "Hide");
+			// The slots in a row at the top, the info boxes' buttons in a row below, Close in the top right corner; above the
+			// button bar it opens from.
+			Lay(new Vector3(-300f, 150f, 0f), new Vector3(300f, 0f, 0f), dialog.slotButtons.ConvertAll(b => b.gameObject).ToArray());
+			Lay(new Vector3(-300f, -200f, 0f), new Vector3(200f, 0f, 0f), dialog.info.playRealmInfoBox, dialog.info.newRealmInfoBox, dialog.info.joinBGRealm, dialog.info.switchBGRealm);
+			Button(dialog.gameObject, "CloseButton", dialog, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
+			Above(dialog.gameObject, 10);
 		}
 
 		/// <summary>
@@ -128,10 +142,14 @@ namespace GameStart
 			dialog.deactivateOnHide = true;
 			// The box also shows outside the realm view, where no building can be selected.
 			dialog.deselectBuildingsOnShow = false;
-			Button(dialog.buttonGroup1, "Button1", dialog, "Button1Clicked");
-			dialog.buttonGroup2Button1Label.transform.parent = Button(dialog.buttonGroup2, "Button1", dialog, "Button1Clicked").transform;
-			dialog.buttonGroup2Button2Label.transform.parent = Button(dialog.buttonGroup2, "Button2", dialog, "Button2Clicked").transform;
-			dialog.cancelButton.onClick.Add(new EventDelegate(dialog, "CancelClicked"));
+			// OK below the text, yes and no beside each other, cancel in the top right corner.
+			Button(dialog.buttonGroup1, "Button1", dialog, "Button1Clicked").transform.localPosition = new Vector3(0f, -200f, 0f);
+			GameObject yes = Button(dialog.buttonGroup2, "Button1", dialog, "Button1Clicked").gameObject;
+			GameObject no = Button(dialog.buttonGroup2, "Button2", dialog, "Button2Clicked").gameObject;
+			dialog.buttonGroup2Button1Label.transform.parent = yes.transform;
+			dialog.buttonGroup2Button2Label.transform.parent = no.transform;
+			Lay(new Vector3(-150f, -200f, 0f), new Vector3(300f, 0f, 0f), yes, no);
+			Tappable(dialog.cancelButton.gameObject, dialog, "CancelClicked").transform.localPosition = new Vector3(400f, 250f, 0f);
 			return dialog;
 		}
 

@@ -237,7 +237,7 @@ namespace GameStart
 			BattlePanel(hud, BattleViewHUDManager.Panels.BattleSummaryScreen, BattleSummary(prefabs));
 			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, SendTaunt(BattlePanelPrefab<TauntSendDialog>(prefabs, "SendTauntDialog")));
 			// The battle bar: the warband cards in a scroll view, then the spell cards.
-			GameObject warbands = Child(Child(battleState, "WarbandScrollView").AddComponent<UIScrollView>().gameObject, "WarbandBattlebar");
+			GameObject warbands = Child(GamePrefabs.ScrollView(battleState, "WarbandScrollView").gameObject, "WarbandBattlebar");
 			warbands.AddComponent<UIGrid>();
 			warbands.AddComponent<UIAnchor>();
 			GUIWarbandBattlebar warbandBar = GamePrefabs.Wire(warbands.AddComponent<GUIWarbandBattlebar>(), 1);

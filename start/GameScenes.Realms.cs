@@ -33,27 +33,31 @@ namespace GameStart
 			Child(fux, "Section4").AddComponent<FUXSection4>();
 			fux.SetActive(true);
 
+			// The tutorial's interface, on the UI layer, drawn above the HUD and its dialogs.
 			GameObject mainObject = Inactive("FUXMainDialogManager");
+			mainObject.layer = GamePrefabs.UILayer;
 			FUXMainDialogManager main = GamePrefabs.Wire(mainObject.AddComponent<FUXMainDialogManager>(), 2);
 			FUXMainDialog dialog = main.fuxMainDialog;
 			dialog.activateOnShow = true;
 			dialog.deactivateOnHide = true;
 			dialog.deselectBuildingsOnShow = false;
 			dialog.gameObject.SetActive(false);
-			dialog.button1.gameObject.AddComponent<BoxCollider>();
-			dialog.button1.onClick.Add(new EventDelegate(main, "Button1Clicked"));
+			GamePrefabs.Tappable(dialog.button1.gameObject, main, "Button1Clicked");
 			main.defaultFullScreenMask.deselectBuildingsOnShow = false;
 			main.defaultFullScreenMask.gameObject.SetActive(false);
 			main.pointyArrow.AddComponent<FUXArrow>();
 			Child(main.pointyArrow, "Arrow").AddComponent<UISprite>();
 			main.pointyArrow.SetActive(false);
 			main.skipButton.transform.parent = main.topRightAnchorObj.transform;
-			main.skipButton.gameObject.AddComponent<BoxCollider>();
-			main.skipButton.onClick.Add(new EventDelegate(main, "SkipTutorialClicked"));
+			GamePrefabs.Tappable(main.skipButton.gameObject, main, "SkipTutorialClicked");
+			main.topRightAnchorObj.transform.localPosition = new Vector3(Screen.width / 2f - 50f, Screen.height / 2f - 50f, 0f);
 			main.topRightAnchorObj.SetActive(false);
+			GamePrefabs.Above(mainObject, 40);
 			mainObject.SetActive(true);
 
+			// The closing dialogs, above the tutorial's and the realm's dialog manager with its back plane.
 			GameObject endObject = Inactive("FUXEndDialogManager");
+			endObject.layer = GamePrefabs.UILayer;
 			FUXEndDialogManager end = endObject.AddComponent<FUXEndDialogManager>();
 			end.fuxDialogBox = GamePrefabs.FUXDialogBox(endObject);
 			end.dimPanel = Child(endObject, "DimPanel").AddComponent<UISprite>();
@@ -62,7 +66,8 @@ namespace GameStart
 			end.nicknameField = Child(nickname, "Nickname").AddComponent<ELNERO_UILabel>();
 			end.nicknameInput = end.nicknameField.gameObject.AddComponent<UIInput>();
 			end.nicknameInput.label = end.nicknameField;
-			GamePrefabs.Button(nickname, "NewNameButton", end.fuxDialogBox, "Button2Clicked");
+			GamePrefabs.Button(nickname, "NewNameButton", end.fuxDialogBox, "Button2Clicked").transform.localPosition = new Vector3(0f, -280f, 0f);
+			GamePrefabs.Above(endObject, 45);
 			endObject.SetActive(true);
 		}
 
@@ -80,16 +85,21 @@ namespace GameStart
 		{
 			Single<FactionSelectViewController>("FactionSelectViewController");
 			GameObject ui = Inactive("UIRoot");
-			Child(ui, "UICamera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+			ui.layer = GamePrefabs.UILayer;
+			GuiCamera(Child(ui, "UICamera")).gameObject.AddComponent<UICamera>();
 			FactionSelect select = Child(ui, "FactionSelect").AddComponent<FactionSelect>();
 			foreach (string faction in new[] { "Human", "Dwarf", "Tegu" }) {
 				select.buttons.Add(GamePrefabs.Button(select.gameObject, faction + "Button", select, faction + "ButtonClicked"));
 			}
 			select.backButton = GamePrefabs.Button(select.gameObject, "BackButton", select, "BackButtonClicked");
+			// The factions in a row, Back in the bottom left corner.
+			GamePrefabs.Lay(new Vector3(-300f, 50f, 0f), new Vector3(300f, 0f, 0f), select.buttons.ConvertAll(b => b.gameObject).ToArray());
+			select.backButton.transform.localPosition = new Vector3(-350f, -300f, 0f);
 
 			GameObject popups = Inactive("FUXPopupDialogManager");
 			FUXPopupDialogManager manager = popups.AddComponent<FUXPopupDialogManager>();
 			manager.fuxDialogBox = GamePrefabs.FUXDialogBox(ui);
+			GamePrefabs.Above(manager.fuxDialogBox.gameObject, 10);
 			manager.dimPanel = Child(ui, "DimPanel").AddComponent<UISprite>();
 			manager.dimPanel.gameObject.SetActive(false);
 			ui.SetActive(true);

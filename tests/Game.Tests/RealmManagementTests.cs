@@ -8,6 +8,7 @@ using GarleVel.Battle;
 using GarleVel.Realm;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // A player's several realms (Manage Factions: a new realm of each faction in a free slot, switching the active realm), the
 // realm builder's layouts, and a new device's first launch into the tutorial, through the start's scenes, panels and
@@ -34,8 +35,8 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void ManageFactionsListsTheRealmsMakesADwarfAndATeguRealmAndPlaysTheFirstAgain()
 	{
-		StartGame();
-		Assert.True(boot.RunToHomeRealm(90f));
+		boot.Start();
+		Player.Home(boot);
 		string firstRealm = PlayerDataManager.Instance.GetActiveRealm().id;
 
 		ManageFactionDialog dialog = OpenManageFactions();
@@ -65,8 +66,8 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void NewRealmInAnOccupiedSlotIsRefusedAndAsksForARestart()
 	{
-		StartGame();
-		Assert.True(boot.RunToHomeRealm(90f));
+		boot.Start();
+		Player.Home(boot);
 		Realm home = PlayerDataManager.Instance.GetActiveRealm();
 
 		SceneManager.Instance.TransitionFactionSelect(home.data.slot);
@@ -82,8 +83,8 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void RealmsTheAccountListsButTheDeviceDoesNotHoldAreLoadedBeforeTheSlotsFill()
 	{
-		StartGame();
-		Assert.True(boot.RunToHomeRealm(90f));
+		boot.Start();
+		Player.Home(boot);
 		// A realm of the account that this device has not loaded, as a session reply carrying only the active realm leaves it.
 		using (CreateRealmRequest create = new CreateRealmRequest(Faction.HUMANS, 3)) {
 			create.SendToServer();
@@ -100,8 +101,8 @@ public class RealmManagementTests : IDisposable
 	[Fact]
 	public void RealmBuilderTakesBuildingsOutSavesDragsOneBackLoadsEachLayoutAndExitsToTheLiveLayout()
 	{
-		StartGame();
-		Assert.True(boot.RunToHomeRealm(90f));
+		boot.Start();
+		Player.Home(boot);
 		Dictionary<string, Vector2> live = OnMap();
 		// The button bar's realm builder button, tapped again while the HUD is still busy with the prompts it opens with.
 		GameObject builderButton = GUIManager.Instance.GetComponentsInChildren<Transform>(true).Single(t => t.name == "RealmBuilderButton").gameObject;
@@ -111,6 +112,7 @@ public class RealmManagementTests : IDisposable
 
 		// A selected building's remove button takes it out of play, to the bar as a card: the tower, then the storage.
 		Building tower = Building("human_tower"), storage = Building("human_gold_storage"), mine = Building("human_gold_mine");
+		Vector3 towerAt = tower.transform.position;
 		Remove(tower);
 		Remove(storage);
 		Assert.True(bar.RealmBuilderIsTileRemoved(tower) && bar.RealmBuilderIsTileRemoved(storage));
@@ -118,25 +120,26 @@ public class RealmManagementTests : IDisposable
 
 		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
 		Save(1, null);
-		Answer(PopUpDialogBox.Button.Button1);
+		Answer();
 		Assert.Empty(bar.SavedLayouts);
 		Save(1, "Open");
 		Assert.Single(bar.SavedLayouts);
 		Save(1, "Open");
-		Answer(PopUpDialogBox.Button.Button1);
+		Answer();
 		Assert.False(bar.saveDialog.gameObject.activeSelf);
 
-		// The tower's card dragged up from the bar onto its old place, where the finger lets go (UICamera's drag messages,
-		// then the input state's release of that finger): the tower is back. With the mine out, this layout goes to slot 2.
-		Vector3 screen = Camera.main.WorldToScreenPoint(TileMap.Instance.GetWorldPosFromTileLoc(live[tower.Data.id]));
-		UICamera.currentTouchID = 0;
-		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = screen, delta = new Vector2(0f, 100f), totalDelta = new Vector2(0f, 100f) };
-		towerCard.SendMessage("OnDragStart");
-		towerCard.SendMessage("OnDrag", new Vector2(0f, 100f));
-		UICamera.currentTouch = null;
-		BaseBuildingInputStateController input = (BaseBuildingInputStateController)InputManager.Instance.CurrentStateController;
-		input.ClickUp(input.Clicks[0]);
-		EngineHost.Step();
+		// The tower's card dragged up from the bar by a finger, which lets go where the tower stood: the tower is back. With
+		// the mine out, this layout goes to slot 2.
+		Vector3 card = NGUITools.FindCameraForLayer(towerCard.gameObject.layer).WorldToScreenPoint(towerCard.transform.position);
+		Vector3 stood = Camera.main.WorldToScreenPoint(towerAt);
+		Vector2[] drag = new Vector2[12];
+		for (int i = 0; i < drag.Length; i++) {
+			drag[i] = Vector2.Lerp(new Vector2(card.x, card.y), new Vector2(stood.x, stood.y), Math.Min(1f, i / 10f));
+		}
+		EngineHost.QueueTouch(0, drag);
+		for (int i = 0; i < 20; i++) {
+			EngineHost.Step();
+		}
 		Assert.False(bar.RealmBuilderIsTileRemoved(tower));
 		Remove(mine);
 		Save(2, "Tower");
@@ -271,7 +274,7 @@ public class RealmManagementTests : IDisposable
 		// dialog again, and no realm is made.
 		foreach (string refused in new[] { " ", "Stupidface", "Player 1" }) {
 			EnterName(end, refused);
-			EngineHost.RunUntil(() => false, 2f);
+			Answer();
 			Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
 			Assert.True(end.fuxDialogBox.nicknameGO.activeInHierarchy);
 		}
@@ -371,11 +374,6 @@ public class RealmManagementTests : IDisposable
 		}
 	}
 
-	private void StartGame()
-	{
-		boot.Start();
-	}
-
 	// The button bar's Manage Factions button, tapped until the HUD shows the panel.
 	private static ManageFactionDialog OpenManageFactions()
 	{
@@ -388,7 +386,7 @@ public class RealmManagementTests : IDisposable
 	private static bool TapUntil(GameObject button, Func<bool> done)
 	{
 		for (int tries = 0; tries < 10 && !done(); tries++) {
-			UICamera.Click(button);
+			Tap(button.transform);
 			EngineHost.RunUntil(done, 0.7f);
 		}
 		return done();
@@ -401,13 +399,6 @@ public class RealmManagementTests : IDisposable
 		Tap(FUXPopupDialogManager.Instance.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
 	}
 
-	// A tap on a button: UICamera sends it OnClick, which runs its onClick with UIButton.current set.
-	private static void Tap(Component button)
-	{
-		UICamera.Click(button.gameObject);
-		EngineHost.Step();
-	}
-
 	// Where each building of the realm stands on the tile map.
 	private static Dictionary<string, Vector2> OnMap()
 	{
@@ -417,8 +408,7 @@ public class RealmManagementTests : IDisposable
 	// A tap on the building, then on the remove button of its dashboard.
 	private static void Remove(Building building)
 	{
-		Vector3 screen = Camera.main.WorldToScreenPoint(building.transform.position);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
+		Tap(Camera.main, building.transform.position);
 		Assert.True(EngineHost.RunUntil(() => building.IsSelected, 2f));
 		Tap(GUIManager.Instance.GetComponentsInChildren<GUIDashboardButtonRealmBuilderModeOnly>().First(b => b.button.onClick[0].methodName == "RemoveSelectedBuildingsFromMap"));
 	}
@@ -449,17 +439,12 @@ public class RealmManagementTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeSelf, 2f));
 	}
 
-	// The answer to the question the realm's dialog manager shows.
-	private static void Answer(PopUpDialogBox.Button button)
+	// The first answer (OK, or Yes) to the question the realm's dialog manager shows.
+	private static void Answer()
 	{
 		Assert.True(EngineHost.RunUntil(() => DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>().Length > 0, 5f), "no question asked");
 		PopUpDialogBox dialog = DialogManager.Instance.GetComponentsInChildren<PopUpDialogBox>()[0];
-		if (button == PopUpDialogBox.Button.Button1) {
-			dialog.Button1Clicked();
-		} else {
-			dialog.Button2Clicked();
-		}
-		EngineHost.Step();
+		Tap(dialog.buttonGroup2.activeInHierarchy ? dialog.buttonGroup2Button1.transform : dialog.buttonGroup1.transform);
 	}
 
 	// The account as the stand-in holds it.

@@ -4,6 +4,7 @@ using System.Linq;
 using GameStart;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // The realm scene as a player uses it, from the boot: a tap on a building selects it and brings up its dashboard, a tap
 // on the ground puts it away, and the button bar's buttons open their panels.
@@ -11,15 +12,13 @@ public class RealmSceneTests : IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
 	private readonly List<string> errors = new List<string>();
-	private readonly Camera guiCamera;
 	private readonly RealmViewHUDManager hud;
 
 	public RealmSceneTests()
 	{
 		TestGame.Start(boot);
-		Assert.True(boot.RunToHomeRealm(90f));
+		Player.Home(boot);
 		Application.logMessageReceived += OnLog;
-		guiCamera = GUIManager.Instance.GetComponentInChildren<Camera>();
 		hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
 	}
 
@@ -33,16 +32,6 @@ public class RealmSceneTests : IDisposable
 	{
 		if (type == LogType.Exception) {
 			errors.Add(message + "\n" + stackTrace);
-		}
-	}
-
-	// A finger down and up at a point of the world as the camera shows it, then the frames the taps' tweens take.
-	private static void Tap(Camera camera, Vector3 world)
-	{
-		Vector3 screen = camera.WorldToScreenPoint(world);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int i = 0; i < 20; i++) {
-			EngineHost.Step();
 		}
 	}
 
@@ -73,12 +62,9 @@ public class RealmSceneTests : IDisposable
 	public void TheButtonBarsMapButtonOpensTheWorldMapAndTheBackKeyBringsTheRealmBack()
 	{
 		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
-		// The daily bonus prompt opens after the realm's first seconds; the player closes it.
-		Assert.True(EngineHost.RunUntil(() => hud.GetPanelState(RealmViewHUDManager.Panels.DailyBonusPrompt) == RealmViewHUDManager.PanelState.Visible && !hud.isTransitionInProgress, 10f));
-		hud.GetPanel(RealmViewHUDManager.Panels.DailyBonusPrompt).Hide();
 
 		// The map shows the quest map, an inactive child of GameManager that GameManager registered as a singleton.
-		Tap(guiCamera, bar.bottomLeftQuestGO.transform.position);
+		Tap(bar.bottomLeftQuestGO.transform);
 
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.WorldMap));
 		Assert.False(bar.gameObject.activeInHierarchy);
@@ -103,7 +89,7 @@ public class RealmSceneTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => (dialog = DialogManager.Instance.GetComponentInChildren<CallToActionPopupDialogBox>()) != null, 2f));
 		Assert.Equal(Localization.Get("achieve.popup.title"), dialog.titleText);
 
-		Tap(guiCamera, dialog.buttonGroup1.transform.position);
+		Tap(dialog.buttonGroup1.transform);
 
 		Assert.True(answered);
 		Assert.Empty(errors);
