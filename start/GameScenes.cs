@@ -11,9 +11,12 @@ namespace GameStart
 	/// </summary>
 	public static partial class GameScenes
 	{
-		/// <summary>The panel depths of the dialog manager's dialogs and the error system's, above the scenes' panels (below 20).</summary>
+		/// <summary>
+		/// The panel depths of the realm's dialog manager, above the HUD's panels, and of the error system, above every
+		/// panel and dialog of the scenes (the tutorial's among them).
+		/// </summary>
 		public const int DIALOG_DEPTH = 20;
-		public const int ERROR_DEPTH = 30;
+		public const int ERROR_DEPTH = 50;
 
 		static partial void EconomyScenes();
 		static partial void BattleScenes();
