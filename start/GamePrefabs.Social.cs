@@ -18,9 +18,12 @@ namespace GameStart
 			EnterTextPopup enterText = EnterText();
 			GuildDetailsView details = GuildDetails(MemberCard(enterText));
 			GuildDialogPanel(details);
-			HudPanel<GuildDetailsDialog>(dialog => {
+			HudPanel<GuildDetailsDialog>(3, dialog => {
 				dialog.guildDetailsViewPrefab = details;
 				dialog.backPanel = Child(dialog.gameObject, "BackPanel").AddComponent<UISprite>();
+				// Its copy of the details a column right of the guild dialog's lists under it.
+				dialog.guildViewParent = Child(dialog.gameObject, "guildViewParent");
+				dialog.guildViewParent.transform.localPosition = new Vector3(100f, 0f, 0f);
 			});
 			GuildOptionsPanel();
 			GuildUnitsPanel(details);
@@ -28,7 +31,7 @@ namespace GameStart
 			InboxPanel();
 			LeaderboardPanel();
 			LeaderboardInfoPanel();
-			HudPanel<TauntReceiveDialog>(dialog => Tap(dialog, "Revenge", "RevengeClicked"));
+			HudPanel<TauntReceiveDialog>(1, dialog => Tap(dialog, "Revenge", "RevengeClicked"));
 			InboxCards();
 			LeaderboardCard();
 			GameObject cry = Asset(HUDTauntCryPopup.PrefabName());
@@ -37,9 +40,10 @@ namespace GameStart
 
 		/// <summary>
 		/// A realm HUD panel prefab (a dialog, shown and hidden by the HUD): references set first (the prefabs it copies,
-		/// its own views and buttons), then its other widgets, and a close button that hides it through the HUD.
+		/// its own views and buttons), then its other widgets, and a close button in the top right corner that hides it
+		/// through the HUD. Its panel has the given depth, above the panels it opens over (its lists one above it).
 		/// </summary>
-		private static T HudPanel<T>(Action<T> references) where T : HUDPrefabItem
+		private static T HudPanel<T>(int depth, Action<T> references) where T : HUDPrefabItem
 		{
 			GameObject prefab = Asset(typeof(T).Name);
 			prefab.SetActive(false);
@@ -50,6 +54,8 @@ namespace GameStart
 			panel.deactivateOnHide = true;
 			RealmViewHUDTrigger close = Trigger(Child(prefab, "Close"), (RealmViewHUDManager.Panels)Enum.Parse(typeof(RealmViewHUDManager.Panels), PanelNames[typeof(T)]));
 			close.panelAction = RealmViewHUDManager.PanelActions.Hide;
+			close.transform.localPosition = new Vector3(450f, 300f, 0f);
+			Above(prefab, depth);
 			return panel;
 		}
 
@@ -134,6 +140,16 @@ namespace GameStart
 			Wire(popup, 1);
 			popup.activateOnShow = true;
 			popup.deactivateOnHide = true;
+			// Where the dialog manager's dialogs have their buttons, above its back plane, on the interface's layer; the
+			// two-button group's buttons in their group, hidden with it.
+			popup.okButton.transform.localPosition = new Vector3(0f, -100f, 0f);
+			popup.cancelButton.transform.localPosition = new Vector3(250f, 150f, 0f);
+			popup.buttonGroup2Button1.transform.parent = popup.buttonGroup2Button2.transform.parent = popup.buttonGroup2.transform;
+			Lay(new Vector3(-150f, -100f, 0f), new Vector3(300f, 0f, 0f), popup.buttonGroup2Button1.gameObject, popup.buttonGroup2Button2.gameObject);
+			foreach (UIButton button in new UIButton[] { popup.okButton, popup.cancelButton, popup.buttonGroup2Button1, popup.buttonGroup2Button2 }) {
+				button.GetComponent<UIWidget>().depth = 60;
+			}
+			NGUITools.SetLayer(prefab, UILayer);
 			return popup;
 		}
 
@@ -151,6 +167,7 @@ namespace GameStart
 			card.donateUI = Group<GUIGuildMemberCard.DonateUI>(prefab, "Donate");
 			Tap(card, "Donate", "DonateButtonClicked", card.donateUI.container);
 			Wire(card, 1);
+			NGUITools.SetLayer(prefab, UILayer);
 			return card;
 		}
 
@@ -162,6 +179,9 @@ namespace GameStart
 			prefab.AddComponent<UIWidget>();
 			view.memberCardPrototype = memberCard;
 			view.memberCardTable = Scroller<UITable>(prefab, "Members", out view.memberCardScroller);
+			// The members in a column down the left, the buttons in a row along the bottom.
+			view.memberCardTable.columns = 1;
+			view.memberCardScroller.transform.localPosition = new Vector3(-450f, 200f, 0f);
 			view.statValueLabels = new List<ELNERO_UILabel>();
 			foreach (string stat in new[] { "Faction", "Points", "BattlesWon", "Members", "HighestPoints" }) {
 				view.statValueLabels.Add(Child(prefab, stat).AddComponent<ELNERO_UILabel>());
@@ -174,20 +194,26 @@ namespace GameStart
 			Tappable(view.memberButtons.sendMessageButton.gameObject, view, "SendMessageClicked");
 			view.abandonPostGo = Child(prefab, "AbandonPost");
 			Tap(view, "Abandon", "AbandonPostClicked", view.abandonPostGo);
+			Lay(new Vector3(-200f, -250f, 0f), new Vector3(100f, 0f, 0f), view.abandonPostGo, view.joinRequestButton.gameObject, view.memberButtons.leaveGuildButton.gameObject,
+				view.memberButtons.changeLeaderButton.gameObject, view.memberButtons.bootMemberButton.gameObject, view.memberButtons.sendMessageButton.gameObject);
 			Wire(view, 1);
+			NGUITools.SetLayer(prefab, UILayer);
 			return view;
 		}
 
 		// The guild dialog: tabs for the player's guild, creating or editing one, and the ranking of all guilds.
 		private static void GuildDialogPanel(GuildDetailsView details)
 		{
-			HudPanel<GuildDialog>(dialog => {
+			HudPanel<GuildDialog>(1, dialog => {
 				dialog.guildDetailsViewPrefab = details;
 				dialog.tabTable = Child(dialog.gameObject, "Tabs").AddComponent<UITable>();
+				// The tabs along the top left (the table lays them in a row), the settings button after them.
+				dialog.tabTable.transform.localPosition = new Vector3(-450f, 300f, 0f);
 				dialog.myGuildTab = Tap(dialog, "MyGuildTab", "ShowMyGuild", dialog.tabTable.gameObject);
 				dialog.editGuildTab = Tap(dialog, "EditGuildTab", "ShowEditGuild", dialog.tabTable.gameObject);
 				dialog.allGuildsTab = Tap(dialog, "AllGuildsTab", "ShowAllGuilds", dialog.tabTable.gameObject);
 				dialog.settingsButton = Tap(dialog, "Settings", "SettingsButtonClicked");
+				dialog.settingsButton.transform.localPosition = new Vector3(-100f, 250f, 0f);
 				dialog.allGuildsView = AllGuilds(dialog);
 				dialog.editGuildView = EditGuild(dialog);
 			});
@@ -212,7 +238,13 @@ namespace GameStart
 				typeof(GUIPaginator).GetField(page + "Button").SetValue(view.pageButtons, button);
 			}
 			Wire(view.pageButtons, 1);
+			// The filters along the top after the tabs, the page buttons along the bottom, the guilds in a column on the left.
+			Lay(new Vector3(0f, 250f, 0f), new Vector3(100f, 0f, 0f), view.filterButtons.ConvertAll(filter => filter.button.gameObject).ToArray());
+			Lay(new Vector3(0f, -250f, 0f), new Vector3(100f, 0f, 0f), view.pageButtons.firstButton.gameObject, view.pageButtons.prevButton.gameObject,
+				view.pageButtons.nextButton.gameObject, view.pageButtons.lastButton.gameObject);
 			view.guildCardTable = Scroller<UITable>(view.gameObject, "Guilds", out view.guildCardScroller);
+			view.guildCardTable.columns = 1;
+			view.guildCardScroller.transform.localPosition = new Vector3(-450f, 200f, 0f);
 			view.guildCardPrototype = Child(view.guildCardTable.gameObject, "GuildCard");
 			GUIGuildCard card = view.guildCardPrototype.AddComponent<GUIGuildCard>();
 			card.view = view;
@@ -235,17 +267,23 @@ namespace GameStart
 			view.selectedNameInput.characterLimit = 20;
 			view.selectedManifestInput.characterLimit = 80;
 			view.updateGuildButton = Tap(view, "UpdateGuild", "CreateGuildButtonClicked");
+			view.updateGuildButton.transform.localPosition = new Vector3(300f, 50f, 0f);
+			// The selector buttons in two rows of six under the tabs.
+			int row = 0;
 			foreach (string[] button in new[] {
 				new[] { "editNameButton", "EnableNameSelector" }, new[] { "nameButton", "EnableNameSelector" }, new[] { "crestButton", "EnableCrestSelector" },
 				new[] { "joinRuleButton", "EnableJoinRuleSelector" }, new[] { "levelButton", "EnableMinLevelSelector" },
 				new[] { "manifestoButton", "EnableManifestoSelector" }, new[] { "joinRuleEveryoneButton", "JoinRuleAllWelcomeClicked" },
 				new[] { "joinRuleInviteButton", "JoinRuleInviteOnlyClicked" }, new[] { "joinRuleClosedButton", "JoinRuleClosedClicked" } }) {
 				ELNERO_UIButton tappable = Tap(view, button[0], button[1]);
+				tappable.transform.localPosition = new Vector3(-300f + 100f * (row % 6), 150f - 100f * (row++ / 6), 0f);
 				Styles(tappable.gameObject, "Default", "Selected", "Disabled");
 				typeof(GuildDialogEditView).GetField(button[0]).SetValue(view, tappable);
 			}
 			view.crestSelector = Child(view.gameObject, "CrestSelector");
 			view.crestButtonTable = Scroller<UIGrid>(view.crestSelector, "Crests", out view.crestButtonScroller);
+			// Each selector's choices in a row below the selector buttons.
+			view.crestSelector.transform.localPosition = new Vector3(-300f, -180f, 0f);
 			view.crestButtonPrototype = Child(view.crestButtonTable.gameObject, "Crest");
 			view.crestButtonPrototype.SetActive(false);
 			GuildEditCrestButton crest = view.crestButtonPrototype.AddComponent<GuildEditCrestButton>();
@@ -254,6 +292,7 @@ namespace GameStart
 			Wire(crest, 1);
 			view.levelReqSelector = Child(view.gameObject, "LevelSelector");
 			view.levelButtonTable = Scroller<UITable>(view.levelReqSelector, "Levels", out view.levelButtonScroller);
+			view.levelReqSelector.transform.localPosition = new Vector3(-350f, -130f, 0f);
 			view.levelButtonPrototype = Child(view.levelButtonTable.gameObject, "Level");
 			view.levelButtonPrototype.SetActive(false);
 			GuildRequirementButton level = view.levelButtonPrototype.AddComponent<GuildRequirementButton>();
@@ -268,8 +307,10 @@ namespace GameStart
 		// lead and remove members).
 		private static void GuildOptionsPanel()
 		{
-			HudPanel<GuildOptionsDialog>(dialog => {
+			HudPanel<GuildOptionsDialog>(3, dialog => {
 				dialog.buttonTable = Child(dialog.gameObject, "Buttons").AddComponent<UITable>();
+				// The table lays the buttons in a row above the dialogs' buttons.
+				dialog.buttonTable.transform.localPosition = new Vector3(-250f, 100f, 0f);
 				Dictionary<string, ELNERO_UIButton> buttons = new Dictionary<string, ELNERO_UIButton>();
 				foreach (string handler in new[] { "ChangeLeaderClicked", "BootPlayerClicked", "SendMessageClicked", "FacebookInviteClicked", "LeaveGuildClicked" }) {
 					buttons[handler] = Tap(dialog, handler.Replace("Clicked", string.Empty), handler, dialog.buttonTable.gameObject);
@@ -287,17 +328,23 @@ namespace GameStart
 		// The guild hall's units: the units members gave the player (each removable) and the members to give units to.
 		private static void GuildUnitsPanel(GuildDetailsView details)
 		{
-			HudPanel<GuildUnitsDialog>(dialog => {
+			HudPanel<GuildUnitsDialog>(3, dialog => {
 				dialog.guildDetailsViewPrefab = details;
 				dialog.myUnitsGo = Child(dialog.gameObject, "MyUnits");
 				dialog.availableUnitsGrid = Scroller<UIGrid>(dialog.myUnitsGo, "Units", out dialog.availableUnitsScroller);
 				dialog.requestUnitsButton = Tap(dialog, "RequestUnits", "RequestUnitsClicked", dialog.myUnitsGo);
+				// The units in a row, the request button below them; the details as in the guild details dialog.
+				dialog.availableUnitsScroller.transform.localPosition = new Vector3(-300f, 100f, 0f);
+				dialog.requestUnitsButton.transform.localPosition = new Vector3(300f, -250f, 0f);
+				dialog.donateUnitsGo = Child(dialog.gameObject, "donateUnitsGo");
+				dialog.donateUnitsGo.transform.localPosition = new Vector3(100f, 0f, 0f);
 				dialog.tabButtons = new List<GuildUnitsDialog.TabButton>();
 				foreach (string tab in new[] { "MyUnits", "DonateUnits" }) {
 					GuildUnitsDialog.TabButton button = new GuildUnitsDialog.TabButton { name = tab, button = Tap(dialog, tab + "Tab", tab + "Clicked") };
 					button.highlight = Child(button.button.gameObject, "Highlight").AddComponent<UISprite>();
 					dialog.tabButtons.Add(button);
 				}
+				Lay(new Vector3(-400f, 250f, 0f), new Vector3(100f, 0f, 0f), dialog.tabButtons.ConvertAll(tab => tab.button.gameObject).ToArray());
 			});
 		}
 
@@ -305,23 +352,31 @@ namespace GameStart
 		// switch between.
 		private static void DonateUnitsPanel()
 		{
-			HudPanel<DonateUnitsDialog>(dialog => {
+			HudPanel<DonateUnitsDialog>(5, dialog => {
 				dialog.backButton = Tap(dialog, "Back", "BackButtonClicked");
 				dialog.donateButton = Tap(dialog, "Donate", "DonateClicked");
 				dialog.nextMemberButton = Tap(dialog, "NextMember", "NextMemberClicked");
 				dialog.prevMemberButton = Tap(dialog, "PrevMember", "PreviousMemberClicked");
 				dialog.availableUnitsGrid = Scroller<UIGrid>(dialog.gameObject, "Available", out dialog.availableUnitsScroller);
 				dialog.donatedUnitsGrid = Scroller<UIGrid>(dialog.gameObject, "Donated", out dialog.donatedUnitsScroller);
+				// The buttons in a row along the bottom, the units to give above the units given.
+				Lay(new Vector3(-400f, -250f, 0f), new Vector3(200f, 0f, 0f), dialog.backButton.gameObject, dialog.donateButton.gameObject,
+					dialog.prevMemberButton.gameObject, dialog.nextMemberButton.gameObject);
+				Lay(new Vector3(-300f, 150f, 0f), new Vector3(0f, -180f, 0f), dialog.availableUnitsScroller.gameObject, dialog.donatedUnitsScroller.gameObject);
 			});
 		}
 
 		// The inbox: tabs for attacks, defences, messages and rewards, page buttons, and the lists the cards go in.
 		private static void InboxPanel()
 		{
-			HudPanel<InboxDialog>(dialog => {
+			HudPanel<InboxDialog>(3, dialog => {
 				dialog.PageButtonGo = Child(dialog.gameObject, "Pages");
-				foreach (string page in new[] { "First", "Next", "Prev", "Last" }) {
-					typeof(InboxDialog).GetField(page + "PageButton").SetValue(dialog, Tap(dialog, page, page + "Page", dialog.PageButtonGo));
+				string[] pages = { "First", "Next", "Prev", "Last" };
+				for (int i = 0; i < pages.Length; i++) {
+					ELNERO_UIButton page = Tap(dialog, pages[i], pages[i] + "Page", dialog.PageButtonGo);
+					// In a row along the bottom.
+					page.transform.localPosition = new Vector3(-300f + 100f * i, -250f, 0f);
+					typeof(InboxDialog).GetField(pages[i] + "PageButton").SetValue(dialog, page);
 				}
 				string[] tabs = { "offense", "defense", "messages", "rewards" };
 				for (int i = 0; i < tabs.Length; i++) {
@@ -337,6 +392,10 @@ namespace GameStart
 				dialog.systemMessageTable = Scroller<UITable>(dialog.messagesContainer, "MessageCards", out dialog.systemMessageScroller);
 				dialog.rewardsContainer = Child(dialog.gameObject, "Rewards");
 				dialog.rewardsCardGrid = Scroller<UIGrid>(dialog.rewardsContainer, "RewardCards", out dialog.rewardsCardScroller);
+				// The cards between the tabs and the page buttons: the battles and rewards in a row, the messages in a column.
+				dialog.cardScroller.transform.localPosition = dialog.rewardsCardScroller.transform.localPosition = new Vector3(-300f, 80f, 0f);
+				dialog.systemMessageTable.columns = 1;
+				dialog.systemMessageScroller.transform.localPosition = new Vector3(-450f, 200f, 0f);
 			});
 		}
 
@@ -351,14 +410,21 @@ namespace GameStart
 			message.approvalButtonContainer = Child(message.gameObject, "Approval");
 			message.acceptButton = Tap(message, "Accept", "AcceptButtonClicked", message.approvalButtonContainer);
 			message.rejectButton = Tap(message, "Reject", "RejectButtonClicked", message.approvalButtonContainer);
+			// Side by side on the card, on the interface's layer.
+			Lay(new Vector3(-100f, 0f, 0f), new Vector3(100f, 0f, 0f), message.acceptButton.gameObject, message.rejectButton.gameObject, message.closeButton.gameObject);
 			Wire(message, 1);
+			NGUITools.SetLayer(message.gameObject, UILayer);
 
 			GUIInboxBattleCard battle = Card<GUIInboxBattleCard>(GUIInboxBattleCard.PREFAB_NAME);
 			battle.trophiesEarnedLabel = Child(battle.gameObject, "Trophies").AddComponent<ELNERO_UILabel>();
 			Child(battle.trophiesEarnedLabel.gameObject, "Shadow").AddComponent<ELNERO_UILabel>();
+			int corner = 0;
 			foreach (string[] button in new[] { new[] { "viewButton", "ViewRealm" }, new[] { "attackButton", "AttackRealm" },
 				new[] { "revengeButton", "AttackRealm" }, new[] { "replayButton", "ViewReplay" } }) {
-				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, Tap(battle, button[0], button[1]));
+				ELNERO_UIButton tappable = Tap(battle, button[0], button[1]);
+				// One in each corner of the card.
+				tappable.transform.localPosition = new Vector3(corner % 2 == 0 ? -45f : 45f, corner++ < 2 ? 45f : -45f, 0f);
+				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, tappable);
 			}
 			Wire(battle, 1);
 
@@ -374,8 +440,9 @@ namespace GameStart
 		// instead of a list, and the weekly tournament's time and info.
 		private static void LeaderboardPanel()
 		{
-			HudPanel<LeaderboardDialogue>(dialog => {
+			HudPanel<LeaderboardDialogue>(1, dialog => {
 				dialog.CardGrid = Scroller<UIGrid>(dialog.gameObject, "Cards", out dialog.ScrollingPanel);
+				dialog.ScrollingPanel.transform.localPosition = new Vector3(-300f, 0f, 0f);
 				foreach (string[] tab in new[] { new[] { "Weekly", "ShowWeekly" }, new[] { "Global", "ShowGlobal" }, new[] { "National", "ShowNational" }, new[] { "Friends", "ShowFriends" } }) {
 					ELNERO_UIButton button = Tap(dialog, tab[0] + "Tab", tab[1]);
 					button.gameObject.AddComponent<LeaderboardTab>().sortTarget = button.GetComponent<UISprite>();
@@ -402,16 +469,29 @@ namespace GameStart
 					toggle.setInactive = toggle.toggleObjects = new GameObject[0];
 					typeof(LeaderboardDialogue).GetField(faction + "ButtonParent").SetValue(dialog, toggle);
 				}
+				// The tabs and the weekly tournament's buttons along the top, the cards' row across the middle, the info
+				// screens, faction filters, invites and pages below it.
+				Lay(new Vector3(-400f, 250f, 0f), new Vector3(100f, 0f, 0f), dialog.WeeklyTabButton.gameObject, dialog.GlobalTabButton.gameObject,
+					dialog.NationalTabButton.gameObject, dialog.FriendsTabButton.gameObject, dialog.weeklyInfoButton, dialog.swapWeekButton.gameObject);
+				dialog.infoScreens.container.transform.localPosition = new Vector3(300f, -150f, 0f);
+				dialog.factionButtonsContainer.transform.localPosition = new Vector3(-100f, -150f, 0f);
+				Lay(Vector3.zero, new Vector3(100f, 0f, 0f), dialog.factionButtonsContainer.transform.Find("AllFactions").gameObject, dialog.humanButtonParent.gameObject,
+					dialog.dwarfButtonParent.gameObject, dialog.teguButtonParent.gameObject);
+				dialog.inviteFriendsArea.transform.localPosition = new Vector3(-400f, -250f, 0f);
+				Lay(Vector3.zero, new Vector3(100f, 0f, 0f), dialog.inviteFacebookButton, dialog.smsButton);
+				dialog.pageButtonArea.transform.localPosition = new Vector3(-100f, -250f, 0f);
+				Lay(Vector3.zero, new Vector3(100f, 0f, 0f), dialog.FirstPageButton.gameObject, dialog.PrevPageButton.gameObject, dialog.NextPageButton.gameObject, dialog.LastPageButton.gameObject);
 			});
 		}
 
 		// The tournament info: how the weekly tournament works, and the prizes of the running one by rank.
 		private static void LeaderboardInfoPanel()
 		{
-			HudPanel<LeaderboardInfoDialog>(dialog => {
+			HudPanel<LeaderboardInfoDialog>(3, dialog => {
 				dialog.infoTabButton = Tap(dialog, "InfoTab", "ShowInfo");
 				dialog.prizesTabButton = Tap(dialog, "PrizesTab", "ShowPrizes");
-				Tap(dialog, "Back", "BackButtonClicked");
+				// Along the top.
+				Lay(new Vector3(-400f, 250f, 0f), new Vector3(100f, 0f, 0f), dialog.infoTabButton.gameObject, dialog.prizesTabButton.gameObject, Tap(dialog, "Back", "BackButtonClicked").gameObject);
 				dialog.infoTabMembers = Group<LeaderboardInfoDialog.InfoTabMembers>(dialog.gameObject, "Info");
 				dialog.infoContainer = dialog.infoTabMembers.TouramentsHelpLabel.transform.parent.gameObject;
 				dialog.prizeTabMembers = Group<LeaderboardInfoDialog.PrizeTabMembers>(dialog.gameObject, "Prizes");

@@ -25,8 +25,10 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The chat drawer: off screen to the left until its handle slides it in; the room tabs, the message list (rows
-		/// copied from an inactive prototype), the entry box with its input, and the send and invite buttons.
+		/// The chat drawer: off screen to the left until its handle, at the screen's left edge, slides it in; the room tabs
+		/// along its top, the message list (rows copied from an inactive prototype), the entry box with its input, and
+		/// the send and invite buttons along its bottom. Open, it covers the screen's left 400 units, its handle at its
+		/// right edge.
 		/// </summary>
 		private static void BuildChat(GameObject gui)
 		{
@@ -39,7 +41,7 @@ namespace GameStart
 			chat.chatUIRoot.width = 400;
 			chat.chatUIRoot.transform.localPosition = new Vector3(-chat.chatUIRoot.width, 0f, 0f);
 			GameObject drawer = chat.chatUIRoot.gameObject;
-			GamePrefabs.Tap(chat, "Handle", "ToggleChat", drawer);
+			GamePrefabs.Tap(chat, "Handle", "ToggleChat", drawer).transform.localPosition = new Vector3(-72f, 0f, 0f);
 			chat.globalTab = GamePrefabs.Tap(chat, "GlobalTab", "ChangeToGlobalRoom", drawer);
 			chat.factionTab = GamePrefabs.Tap(chat, "FactionTab", "ChangeToFactionRoom", drawer);
 			chat.guildTab = GamePrefabs.Tap(chat, "GuildTab", "ChangeToGuildRoom", drawer);
@@ -51,7 +53,11 @@ namespace GameStart
 			input.label = chat.entryBox;
 			input.characterLimit = 140;
 			chat.entryBox.gameObject.AddComponent<BoxCollider>();
+			GamePrefabs.Lay(new Vector3(-450f, 250f, 0f), new Vector3(100f, 0f, 0f), chat.globalTab.gameObject, chat.factionTab.gameObject, chat.guildTab.gameObject);
+			GamePrefabs.Lay(new Vector3(-450f, -200f, 0f), new Vector3(100f, 0f, 0f), chat.entryBox.gameObject, chat.sendButton.gameObject,
+				chat.facebookInviteButton.gameObject, chat.smsInviteButton.gameObject);
 			GameObject messages = GamePrefabs.ScrollView(drawer, "Messages").gameObject;
+			messages.transform.localPosition = new Vector3(-450f, 150f, 0f);
 			GameObject grid = Child(messages, "Grid");
 			grid.AddComponent<UIGrid>();
 			GameObject row = Child(grid, "Message");

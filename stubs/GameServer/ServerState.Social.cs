@@ -366,7 +366,8 @@ namespace GameServerStandIn
 					return Fail(call, 404, GUILD_NOT_FOUND, "No such invite");
 				}
 				guild.Invites.Remove(inviteId);
-				AddMember(guild, call.Player, call.Player.ActiveRealm, call.Now);
+				// The invite stands for the guild's acceptance: its leader's.
+				AddMember(guild, call.Player, call.Player.ActiveRealm, players[guild.Members.Find(m => m.Role == "LEADER").PlayerId], call.Now);
 				return new JsonObject();
 			}
 			if (guild.BlockList.Contains(call.Player.Id)) {
@@ -422,7 +423,7 @@ namespace GameServerStandIn
 					return Fail(call, 400, GUILD_FULL, "The guild is full");
 				}
 				RemoveJoinRequest(guild, requestId);
-				AddMember(guild, requester, request.Value, call.Now);
+				AddMember(guild, requester, request.Value, call.Player, call.Now);
 			} else {
 				RemoveJoinRequest(guild, requestId);
 				bool block = decision == "REJECT_AND_BLOCK";
@@ -702,11 +703,14 @@ namespace GameServerStandIn
 			return true;
 		}
 
-		/// <summary>The realm joins; the player learns it from a G_JRA in the inbox, the guild chat from the game's notice.</summary>
-		private void AddMember(Guild guild, PlayerRecord player, string realmId, long now)
+		/// <summary>
+		/// The realm joins; the player learns it from a G_JRA in the inbox, sent by the member who accepted, the guild chat
+		/// from the game's notice.
+		/// </summary>
+		private void AddMember(Guild guild, PlayerRecord player, string realmId, PlayerRecord acceptedBy, long now)
 		{
 			guild.Members.Add(new GuildMember { RealmId = realmId, PlayerId = player.Id, Role = "MEMBER", Join = now });
-			AddInbox(player.Id, "player", GuildMessage(NextId("m"), "G_JRA", guild, player, now), now);
+			AddInbox(player.Id, "player", GuildMessage(NextId("m"), "G_JRA", guild, acceptedBy, now), now);
 		}
 
 		/// <summary>

@@ -6,6 +6,7 @@ using GameServerStandIn;
 using GameStart;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // Guilds, chat, inbox, leaderboards and taunts from the start's boot: the realm HUD's panels opened as their triggers
 // open them, their buttons tapped, against the game-server stand-in; other players are other devices on it.
@@ -57,15 +58,6 @@ public class SocialTests : IDisposable
 		Assert.True(Wait(() => panel.gameObject.activeInHierarchy));
 		Pause();
 		return panel;
-	}
-
-	// A finger on a button or card: its OnClick runs if it is shown and, being a button, enabled.
-	private static void Tap(Component target)
-	{
-		UIButton button = target.GetComponent<UIButton>();
-		Assert.True(target.gameObject.activeInHierarchy && (button == null || button.isEnabled), target.name + " cannot be tapped");
-		target.SendMessage("OnClick");
-		Pause();
 	}
 
 	// Two thirds of a second, the time a player takes between two taps.
@@ -215,13 +207,13 @@ public class SocialTests : IDisposable
 		leader.Call("POST", "/guild/join-request/process", new JsonObject { ["guildId"] = (string)request["gId"], ["joinRequestId"] = (string)request["id"], ["decision"] = decision });
 	}
 
-	// The player joins another player's guild: the acceptance comes with the inbox.
-	private static void Join(OtherDevice leader, string guildName)
+	// The player joins another player's guild: the acceptance comes with the inbox, left open.
+	private static InboxDialog Join(OtherDevice leader, string guildName)
 	{
 		AskToJoin(leader, guildName, "ACCEPT");
 		InboxDialog inbox = Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
 		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
-		Close(inbox);
+		return inbox;
 	}
 
 	// A panel's close button.
@@ -321,11 +313,11 @@ public class SocialTests : IDisposable
 
 		Tap(MyGuild().memberButtons.bootMemberButton);
 		Tap(MemberButton(list, removed));
-		Dialog().Button2Clicked();
+		Tap(Dialog().buttonGroup2Button2);
 		Assert.True(Wait(() => !list.gameObject.activeSelf && dialog.gameObject.activeSelf));
 		Tap(MyGuild().memberButtons.changeLeaderButton);
 		Tap(MemberButton(list, kept));
-		Dialog().Button2Clicked();
+		Tap(Dialog().buttonGroup2Button2);
 
 		Assert.True(Wait(() => PlayerDataManager.Instance.Guild.GetMember(kept.PlayerId)?.role == GuildMemberRole.LEADER));
 		JsonArray members = GuildOnServer(kept, PlayerDataManager.Instance.Guild.id)["members"].AsArray();
@@ -378,10 +370,14 @@ public class SocialTests : IDisposable
 		OtherDevice leader = new OtherDevice(boot, "other-device");
 		string guildId = leader.CreateGuild("Iron Wolves");
 
-		Join(leader, "Iron Wolves");
+		InboxDialog inbox = Join(leader, "Iron Wolves");
 		Assert.Equal(guildId, PlayerDataManager.Instance.Guild.id);
+		// The acceptance's card names the leader who accepted the request.
+		Tap(inbox.messagesTabButton);
+		Assert.Contains(NameOf(leader), Card<GUIInboxMessage>(inbox.systemMessageTable, m => m.messageLabel.text.Contains("Iron Wolves")).messageLabel.text);
+		Close(inbox);
 		Tap(MyGuild().memberButtons.leaveGuildButton);
-		Dialog().Button2Clicked();
+		Tap(Dialog().buttonGroup2Button2);
 
 		Assert.True(Wait(() => !PlayerDataManager.Instance.IsInGuild()));
 		Assert.Equal(leader.PlayerId, (string)GuildOnServer(leader, guildId)["members"].AsArray().Single()["pId"]);
@@ -410,7 +406,7 @@ public class SocialTests : IDisposable
 		Tap(GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>().ActiveButtons.First(b => b is GuildUnitsDashboardButton));
 		GuildUnitsDialog units = (GuildUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildUnitsDialog);
 		Tap(units.requestUnitsButton);
-		Dialog().Button1Clicked();
+		Tap(Dialog().buttonGroup1.transform);
 		string guildId = PlayerDataManager.Instance.Guild.id;
 		Assert.Contains("REQUEST_UNITS", ChatRoom(donor, PlayerDataManager.Instance.Guild.room));
 		JsonArray knight = new JsonArray { new JsonObject { ["templateId"] = "human_knight", ["quantity"] = 1, ["level"] = 1 } };
@@ -554,7 +550,7 @@ public class SocialTests : IDisposable
 		TestGame.Tap(Player.OpenMatching().findMatchBtn);
 		Player.DeployWhenTheBattleIsUp();
 		BattleEndHUDPrefabItem summary = Player.Summary();
-		Dialog().Button1Clicked();
+		Tap(Dialog().buttonGroup1.transform);
 		Tap(summary.tauntButton);
 		TauntSendDialog send = (TauntSendDialog)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.SendTauntDialog);
 		string taunt = Localization.Get("tauntDialog.message.2");
@@ -572,7 +568,7 @@ public class SocialTests : IDisposable
 		Home();
 		Assert.Equal((string)defender.Realm["id"], RealmId);
 		Assert.Equal(Localization.Get("tauntDialog.tutorial.receiving"), Dialog().bodyText);
-		Dialog().Button1Clicked();
+		Tap(Dialog().buttonGroup1.transform);
 		Pause();
 		TestGame.Tap(Camera.main, TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.template.HasTag("taunt_building")).transform.position);
 
@@ -620,7 +616,7 @@ public class SocialTests : IDisposable
 		Home();
 		OtherDevice leader = new OtherDevice(boot, "other-device");
 		leader.CreateGuild("Iron Wolves");
-		Join(leader, "Iron Wolves");
+		Close(Join(leader, "Iron Wolves"));
 		ChatUIController chat = OpenChat();
 		Tap(chat.guildTab);
 		leader.Call("POST", "/guild/member/kick", new JsonObject { ["guildId"] = PlayerDataManager.Instance.Guild.id, ["rId"] = RealmId });
