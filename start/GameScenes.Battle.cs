@@ -113,9 +113,14 @@ namespace GameStart
 		}
 
 		// The battlegrounds voting dialog: - and + take the votes to cast down and up, Vote under them casts them, Cancel
-		// closes it.
+		// closes it. Its background behind them takes the touches inside the dialog (on Vote when it is off too), which
+		// the map under it would take for a tap on a tile.
 		private static void VotingDialog(BattlegroundsVotingDialog voting)
 		{
+			GameObject background = Child(voting.gameObject, "Background");
+			background.AddComponent<UISprite>();
+			background.AddComponent<BoxCollider>().size = new Vector3(500f, 400f, 1f);
+			background.transform.localPosition = new Vector3(0f, -75f, 0f);
 			ButtonRow(voting, new UIButton[] { voting.removeVoteButton, voting.addVoteButton }, new[] { "RemoveVoteClicked", "AddVoteClicked" }, -150f, 300f, 0f);
 			ButtonRow(voting, new UIButton[] { voting.votingButton }, new[] { "VoteClicked" }, 0f, 0f, -150f);
 			Button(voting, "Cancel", "CancelClicked", 150f, -150f);
@@ -206,11 +211,13 @@ namespace GameStart
 
 		/// <summary>
 		/// A faction filter: pairs of a faction's toggle (where its card goes, in a row) and the checkbox its state ticks.
+		/// The toggle is no button of its own: the faction's card on it takes the touch and passes its click on to it.
 		/// </summary>
 		private static void FactionToggles(params Component[] toggleAndCheckBox)
 		{
 			for (int i = 0; i < toggleAndCheckBox.Length; i += 2) {
 				GUIButtonToggle toggle = (GUIButtonToggle)toggleAndCheckBox[i];
+				Object.DestroyImmediate(toggle.GetComponent<Collider>());
 				toggle.transform.localPosition = new Vector3(-150f + 75f * i, 0f, 0f);
 				toggle.toggleStateObject = toggleAndCheckBox[i + 1].gameObject;
 				toggle.setActive = new[] { toggle.toggleStateObject };
@@ -235,7 +242,12 @@ namespace GameStart
 			prefabs.SetActive(false);
 			BattlePanel(hud, BattleViewHUDManager.Panels.RetreatButton, RetreatButton(prefabs));
 			BattlePanel(hud, BattleViewHUDManager.Panels.BattleSummaryScreen, BattleSummary(prefabs));
-			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, SendTaunt(BattlePanelPrefab<TauntSendDialog>(prefabs, "SendTauntDialog")));
+			// The taunt dialog, hidden until the summary's taunt button opens it over the summary; Apply under its messages.
+			TauntSendDialog taunt = SendTaunt(BattlePanelPrefab<TauntSendDialog>(prefabs, "SendTauntDialog"));
+			taunt.gameObject.SetActive(false);
+			taunt.applyTauntButton.transform.localPosition = new Vector3(0f, -100f, 0f);
+			GamePrefabs.Above(taunt.gameObject, 10);
+			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, taunt);
 			// The battle bar: the warband cards in a scroll view, then the spell cards.
 			GameObject warbands = Child(Child(battleState, "WarbandScrollView").AddComponent<UIScrollView>().gameObject, "WarbandBattlebar");
 			warbands.AddComponent<UIGrid>();
@@ -243,7 +255,9 @@ namespace GameStart
 			GUIWarbandBattlebar warbandBar = GamePrefabs.Wire(warbands.AddComponent<GUIWarbandBattlebar>(), 1);
 			warbandBar.contentsBar.Tweener = warbandBar.contentsBar.gameObject.AddComponent<TweenScale>();
 			warbandBar.CrestAtlas.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
+			// The spell cards in a row along the top, apart from the warband cards.
 			GameObject spells = Child(battleState, "SpellBattlebar");
+			spells.transform.localPosition = new Vector3(150f - Screen.width / 2f, Screen.height / 2f - 50f, 0f);
 			spells.AddComponent<UIGrid>();
 			spells.AddComponent<GUISpellBattlebar>();
 			BattlePanel(hud, BattleViewHUDManager.Panels.CombatBars, CombatBars(prefabs, warbands));
@@ -286,7 +300,8 @@ namespace GameStart
 			end.DamageInfoDisplay = Child(screen, "DamageInfo");
 			end.DeadAttackerUnitsGrid = Child(screen, "DeadAttackerUnits").AddComponent<UIGrid>();
 			end.DeadDefenderUnitsGrid = Child(screen, "DeadDefenderUnits").AddComponent<UIGrid>();
-			GamePrefabs.Tappable(Child(screen, "Replay"), end, "Replay");
+			// Replay cleans up as Home does (the player's realm active again) before the replay's scene loads anew.
+			GamePrefabs.Tappable(Child(screen, "Replay"), controller, "RestartReplay");
 			GameObject home = Child(screen, "Home");
 			home.transform.localPosition = new Vector3(100f, 0f, 0f);
 			GamePrefabs.Tappable(home, controller, "TransferToHomeRealm");
@@ -343,14 +358,18 @@ namespace GameStart
 			return panel;
 		}
 
-		// The round's timer, which ends the battle when it runs out, and the retreat button. Hidden (as the tutorial keeps
-		// it), the panel stays active, so the round still runs out.
+		// The round's timer, which ends the battle when it runs out, and the retreat button in the bottom left corner.
+		// Hidden (as the tutorial keeps it, and at the battle's end), only the button goes, with its transition: the panel
+		// stays active, so the round still runs out.
 		private static HUDPrefabItem RetreatButton(GameObject parent)
 		{
 			HUDPrefabItem panel = BattlePanelPrefab<HUDPrefabItem>(parent, "RetreatButton");
-			panel.deactivateOnHide = false;
 			Child(panel.gameObject, "Timer").AddComponent<HUDBattleTimer>();
 			GameObject retreat = Child(panel.gameObject, "Retreat");
+			retreat.transform.localPosition = new Vector3(50f - Screen.width / 2f, 50f - Screen.height / 2f, 0f);
+			// At once: a hide still under way would take the button away again once a show has run.
+			panel.transitionTween = retreat.AddComponent<TweenScale>();
+			panel.transitionTween.duration = 0f;
 			GamePrefabs.Tappable(retreat, retreat.AddComponent<RetreatFromCombat>(), "OnClick");
 			return panel;
 		}

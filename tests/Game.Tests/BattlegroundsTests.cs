@@ -96,7 +96,7 @@ public class BattlegroundsTests
 			account = PlayerDataManager.Instance.GetAccount();
 			Assert.Equal(BattlegroundsSlotData.SlotStatus.COMPLETE, PlayerDataManager.Instance.battlegrounds.GetPlayerCombatDataByInstanceId(combat.ID).Status);
 
-			// The battle's card in the inbox's rewards: its claim pays the crystals once; a second claim is refused.
+			// The battle's card in the inbox's rewards: its claim pays the crystals once, and its claim button is off then.
 			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
 			InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
 			TestGame.Tap(inbox.rewardsTabButton);
@@ -107,8 +107,8 @@ public class BattlegroundsTests
 			Assert.True(reward > 0);
 			TestGame.Tap(card.claimButton);
 			Assert.True(EngineHost.RunUntil(() => account.GetCrystalBalance() == crystals + reward, 10f));
-			card.ClaimReward();
-			Assert.True(EngineHost.RunUntil(() => card.claimButton.isEnabled, 10f));
+			EngineHost.RunUntil(() => false, 1f);
+			Assert.False(card.claimButton.isEnabled);
 			Assert.Equal(crystals + reward, account.GetCrystalBalance());
 		}
 	}
@@ -182,13 +182,16 @@ public class BattlegroundsTests
 			Assert.True(EngineHost.RunUntil(() => voting.VotesAtTile(tile) == votes, 10f));
 			Assert.Equal((votes, 0, 0), (onTile(), player.Currency["BG_VOTES"], account.bgVotes));
 
-			// With none left the dialog casts none: + stays gone and Vote is off, and a tap on it sends nothing.
+			// With none left the dialog casts none: + stays gone and Vote is off, and a finger on it sends nothing and leaves
+			// the dialog open (the map under it takes no tap).
 			Assert.Equal("0", dialog.votesToCastLabel.text);
 			Assert.False(dialog.addVoteButton.gameObject.activeInHierarchy);
 			Assert.False(dialog.votingButton.isEnabled);
-			TestGame.Tap(dialog.votingButton);
+			Vector3 off = NGUITools.FindCameraForLayer(dialog.gameObject.layer).WorldToScreenPoint(dialog.votingButton.transform.position);
+			EngineHost.QueueTouch(0, new Vector2(off.x, off.y));
 			EngineHost.RunUntil(() => false, 1f);
 			Assert.Equal((votes, 0), (onTile(), player.Currency["BG_VOTES"]));
+			Assert.True(dialog.gameObject.activeInHierarchy);
 			TestGame.Tap(dialog.transform.Find("Cancel"));
 			Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeInHierarchy, 5f));
 		}

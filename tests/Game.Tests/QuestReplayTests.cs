@@ -91,10 +91,11 @@ public class QuestReplayTests
 	}
 
 	[Fact]
-	public void PvPBattleReplaysFromItsInboxCardToTheSameOutcomeAndHomeTakesThePlayerBack()
+	public void PvPBattleReplaysFromItsInboxCardToTheSameOutcomeAndReplayThenHomeTakesThePlayerBack()
 	{
 		using (GameBoot boot = Player.Boot()) {
 			new OtherDevice(boot, "defender-device");
+			Realm home = PlayerDataManager.Instance.GetActiveRealm();
 			TestGame.Tap(Player.OpenMatching().findMatchBtn);
 			Player.DeployWhenTheBattleIsUp();
 			Dictionary<string, int> damage = null;
@@ -121,8 +122,17 @@ public class QuestReplayTests
 			Assert.Equal(Localization.Get("battlesummary.defeat"), end.VictoryLabel.text);
 			Assert.Equal((ended.starsWon, ended.goldLooted), (replayer.StarsGained, replayer.GoldLooted));
 			Assert.Equal(damage, replayer.Defender.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken));
+			int gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
+
+			// Replay plays it again; Home then brings back the player's own realm, with its gold and its inbox.
+			ReplayEndHUD first = end;
+			TestGame.Tap(end.EnableThese[0].transform.Find("Replay"));
+			Assert.True(EngineHost.RunUntil(() => (end = Object.FindObjectOfType<ReplayEndHUD>()) != first && end != null && end.EnableThese[0].activeSelf, 150f));
 			TestGame.Tap(end.EnableThese[0].transform.Find("Home"));
 			Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
+			Realm active = PlayerDataManager.Instance.GetActiveRealm();
+			Assert.Equal((home.id, gold), (active.id, active.data.GetStoredQuantity(ResourceCurrency.GOLD)));
+			Assert.NotEmpty(PlayerDataManager.Instance.GetInboxBattleMessages(active.id));
 		}
 	}
 
