@@ -174,7 +174,10 @@ public class QuestReplayTests
 	{
 		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
 		InboxDialog inbox = Player.Panel<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
-		TestGame.Tap(inbox.defenseTabButton);
+		// The inbox may open on its defences, whose tab is then off.
+		if (inbox.defenseTabButton.isEnabled) {
+			TestGame.Tap(inbox.defenseTabButton);
+		}
 		GUIInboxBattleCard card = null;
 		Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
 		TestGame.Tap(card.viewButton);
