@@ -2,7 +2,8 @@
 // the balances the server keeps (/player/currency), the settlement of in-app purchases of its crystal packs (the receipt
 // must name the pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a
 // day, one claim a period, a missed period starting the cycle again), the goods a purchase delivers (a package's pending
-// fulfillment, a building good's upgrade of the realm's buildings), the realm's inventory (the items a claimed reward
+// fulfillment, kept per realm until the client's fulfillment records say all of its contents are delivered; a building
+// good's upgrade of the realm's buildings), the realm's inventory (the items a claimed reward
 // gives) and the use of its items, and the name and language an account's demographics update sends.
 using System;
 using System.Collections.Generic;
@@ -54,6 +55,9 @@ namespace GameServerStandIn
 		private readonly HashSet<string> settledOrders = new HashSet<string>();
 		// Per realm id: the realm's inventory in RealmInventoryItem's form ({t, q, a: {tid, lvl}}).
 		private readonly Dictionary<string, JsonArray> realmInventories = new Dictionary<string, JsonArray>();
+		// Per realm id: the packages bought in it whose contents are not all delivered ({id, r, ts, vg}, vg the good with
+		// its contents' delivered counts in their attrs).
+		private readonly Dictionary<string, JsonArray> pendingDeliveries = new Dictionary<string, JsonArray>();
 
 		/// <summary>
 		/// The store the server runs now, as /player/secdata and /player/stores/latest carry it: its goods, and a schedule
@@ -144,7 +148,12 @@ namespace GameServerStandIn
 		{
 			string type = (string)good["type"];
 			if (type == "PACKAGE") {
-				answer["pendingFulfillment"] = new JsonObject { ["id"] = Guid.NewGuid().ToString("N"), ["r"] = realmId, ["ts"] = now, ["vg"] = good.DeepClone() };
+				JsonObject delivery = new JsonObject { ["id"] = Guid.NewGuid().ToString("N"), ["r"] = realmId, ["ts"] = now, ["vg"] = good.DeepClone() };
+				if (!pendingDeliveries.ContainsKey(realmId)) {
+					pendingDeliveries[realmId] = new JsonArray();
+				}
+				pendingDeliveries[realmId].Add(delivery);
+				answer["pendingFulfillment"] = delivery.DeepClone();
 			} else if (type == "BUILDING") {
 				JsonNode attrs = good["attrs"];
 				string templateId = (string)attrs[(string)realms[realmId]["faction"]];
@@ -155,6 +164,59 @@ namespace GameServerStandIn
 					building["status"] = "OPERATING";
 				}
 			}
+		}
+
+		/// <summary>
+		/// The fulfillment records a realm update brings ({id, item, built | upgraded: n | used: true}, as the client's
+		/// VirtualGoodFulfillment makes them): each adds to its content's delivered count in the realm's pending delivery;
+		/// a delivery whose contents are all delivered (a building's num built or upgraded, another good used) is dropped.
+		/// </summary>
+		private void ApplyFulfillments(string realmId, JsonArray records)
+		{
+			JsonArray deliveries;
+			if (records == null || !pendingDeliveries.TryGetValue(realmId, out deliveries)) {
+				return;
+			}
+			foreach (JsonNode record in records) {
+				JsonNode delivery = deliveries.FirstOrDefault(d => (string)d["id"] == (string)record["id"]);
+				JsonNode item = delivery?["vg"]["contents"].AsArray().FirstOrDefault(c => (string)c["id"] == (string)record["item"]);
+				JsonObject attrs = item?["attrs"].AsObject();
+				foreach (string key in new[] { "built", "upgraded" }) {
+					if (attrs != null && record[key] != null) {
+						attrs[key] = Number(attrs[key], 0) + Number(record[key], 0);
+					}
+				}
+				if (attrs != null && record["used"] != null) {
+					attrs["used"] = (bool)record["used"];
+				}
+			}
+			foreach (JsonNode done in deliveries.Where(d => d["vg"]["contents"].AsArray().All(Delivered)).ToList()) {
+				deliveries.Remove(done);
+			}
+		}
+
+		// A package's content delivered in full: a building's num built or upgraded, another good used.
+		private static bool Delivered(JsonNode content)
+		{
+			JsonNode attrs = content["attrs"];
+			if ((string)content["type"] == "BUILDING") {
+				return Number(attrs["built"], 0) + Number(attrs["upgraded"], 0) >= Number(attrs["num"], 0);
+			}
+			return attrs["used"] != null && (bool)attrs["used"];
+		}
+
+		/// <summary>The pending deliveries of all of the player's realms, as the account and a realm update carry them.</summary>
+		public JsonArray Fulfillments(PlayerRecord player)
+		{
+			JsonArray list = new JsonArray();
+			foreach (string realmId in player.RealmIds) {
+				if (pendingDeliveries.ContainsKey(realmId)) {
+					foreach (JsonNode delivery in pendingDeliveries[realmId]) {
+						list.Add(delivery.DeepClone());
+					}
+				}
+			}
+			return list;
 		}
 
 		/// <summary>Puts a quantity of a building at a level into the realm's inventory.</summary>

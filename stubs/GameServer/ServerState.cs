@@ -208,8 +208,11 @@ namespace GameServerStandIn
 			return answer;
 		}
 
-		/// <summary>POST /realm/update: the posted realm replaces the stored one, if it is one of the player's.</summary>
-		public JsonObject UpdateRealm(PlayerRecord player, JsonObject realm, long now, out string failure)
+		/// <summary>
+		/// POST /realm/update: the posted realm replaces the stored one, if it is one of the player's, and the fulfillment
+		/// records sent with it count towards its pending deliveries; the answer lists the player's pending deliveries.
+		/// </summary>
+		public JsonObject UpdateRealm(PlayerRecord player, JsonObject realm, JsonArray fulfillment, long now, out string failure)
 		{
 			failure = null;
 			string realmId = realm == null ? null : (string)realm["id"];
@@ -221,7 +224,8 @@ namespace GameServerStandIn
 			stored["playerId"] = player.Id;
 			stored["updateDt"] = now;
 			realms[realmId] = stored;
-			return new JsonObject { ["realmId"] = realmId };
+			ApplyFulfillments(realmId, fulfillment);
+			return new JsonObject { ["realmId"] = realmId, ["fulfillments"] = Fulfillments(player) };
 		}
 
 		/// <summary>POST /realm/create {id, faction, slot}: a new realm laid out from the faction's starter realm.</summary>
@@ -314,6 +318,7 @@ namespace GameServerStandIn
 				["prefs"] = new JsonObject(),
 				["stats"] = player.Stats.DeepClone(),
 				["achievements"] = player.Achievements.DeepClone(),
+				["fulfillments"] = Fulfillments(player),
 				["tags"] = new JsonArray()
 			};
 			AddBattlegroundsAccount(player, account);

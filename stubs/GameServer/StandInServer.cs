@@ -215,7 +215,7 @@ namespace GameServerStandIn
 				answer = state.BattlegroundsWorld(player, query["type"]);
 			} else if (method == "POST" && endpoint == "/realm/update") {
 				JsonObject posted = ParseObject(body);
-				answer = state.UpdateRealm(player, state.WithGuildHall(ReadPostedRealm(posted), posted["ghu"]), now, out failure);
+				answer = state.UpdateRealm(player, state.WithGuildHall(ReadPostedRealm(posted), posted["ghu"]), posted["fulfillment"] as JsonArray, now, out failure);
 			} else if (method == "POST" && endpoint == "/realm/create") {
 				answer = state.CreateRealm(player, ParseObject(body), now, out failure);
 			} else {

@@ -7,6 +7,7 @@ using GameServerStandIn;
 using GameStart;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // The home realm economy from the boot, as a player taps it: a shop card starts a building's placement and the yes
 // button its construction; a tap on a building brings up its dashboard, whose buttons open the upgrade, training,
@@ -74,22 +75,6 @@ public class EconomyTests : IDisposable
 	private JsonNode StoredBuilding(BuildingInstance building)
 	{
 		return boot.Server.State.GetRealm(realm.id)["buildings"].AsArray().FirstOrDefault(b => (string)b["id"] == building.id);
-	}
-
-	// A finger down and up at a point of the world as the camera shows it, then the frames the tap's tweens take.
-	private static void Tap(Camera camera, Vector3 world)
-	{
-		Vector3 screen = camera.WorldToScreenPoint(world);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int i = 0; i < 20; i++) {
-			EngineHost.Step();
-		}
-	}
-
-	private void Tap(Component widget)
-	{
-		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
-		Tap(guiCamera, widget.transform.position);
 	}
 
 	private Building Find(string templateId)

@@ -6,11 +6,12 @@ using GameServerStandIn;
 using GameStart;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // The store jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
 // (the shipped goods the stand-in's store lists), buying with crystals and the shield refusal, a crystal pack through
-// in-app purchase (billing answers unpaid unless the test completes the purchase), the worker package placed from the
-// Workers section, a building good through the inventory, the daily bonus at the summon gate, achievements, and the
+// in-app purchase (billing answers unpaid, and the system's alert says so, unless the test completes the purchase), the
+// worker package placed from the Workers section after a relaunch, a building good through the inventory, the daily bonus at the summon gate, achievements, and the
 // language choice.
 public class StoreTests : System.IDisposable
 {
@@ -53,13 +54,6 @@ public class StoreTests : System.IDisposable
 		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
 	}
 
-	// A finger on a widget of the interface, as the interface's camera shows it.
-	private static void Tap(Component widget)
-	{
-		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
-		Tap(widget.transform.position, GUIManager.Instance.GetComponentInChildren<Camera>());
-	}
-
 	// A finger down and up on a widget of the interface, in the next frame (the caller runs the frames).
 	private static void Touch(Component widget)
 	{
@@ -68,30 +62,28 @@ public class StoreTests : System.IDisposable
 		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
 	}
 
-	// A finger down and up on a point of the realm (or of the interface), and the frames the tap takes.
-	private static void Tap(Vector3 world, Camera camera = null)
-	{
-		Vector3 screen = (camera ?? Camera.main).WorldToScreenPoint(world);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int i = 0; i < 20; i++) {
-			EngineHost.Step();
-		}
-	}
-
-	// Shows a realm HUD panel as its button does, once the HUD takes a new panel.
-	private static HUDPrefabItem Show(RealmViewHUDManager.Panels panel)
+	// A tap on the button bar's button for the panel (the shop, the inbox, the achievements), once the HUD takes a new
+	// panel; the panel.
+	private static HUDPrefabItem Open(RealmViewHUDManager.Panels panel)
 	{
 		EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 2f);
-		Assert.True(Hud.Transition(panel, RealmViewHUDManager.PanelActions.Show));
-		EngineHost.Step();
+		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
+		GameObject button = panel == RealmViewHUDManager.Panels.Inbox ? bar.bottomRightInboxGO : panel == RealmViewHUDManager.Panels.Achievements ? bar.topLeftAchieveGO : bar.bottomRightShopGO;
+		Tap(button.transform);
 		return Hud.GetPanel(panel);
 	}
 
-	// Opens the shop section (as the realm's buttons for it do) and taps the good's card; the buy button of the
-	// purchase's confirmation (the price: in cash, the store's price; otherwise the amount of crystals, gold...).
-	private static Component BuyButton(RealmViewHUDManager.Panels section, string id)
+	// The shop opened from the button bar, and its section of the shop's goods by that section's button.
+	private static void Section(Shop shop)
 	{
-		Show(section);
+		Tap(Open(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
+	}
+
+	// Opens the shop section and taps the good's card; the buy button of the purchase's confirmation (the price: in cash,
+	// the store's price; otherwise the amount of crystals, gold...).
+	private static Component BuyButton(Shop shop, string id)
+	{
+		Section(shop);
 		GUIStoreItem card = Cards().First(c => c.ItemTemplate.Id == id);
 		Tap(card);
 		PopUpDialogBox dialog = Dialog();
@@ -99,9 +91,9 @@ public class StoreTests : System.IDisposable
 	}
 
 	// A purchase from the shop section by its buy button, run until it is over.
-	private static void Buy(RealmViewHUDManager.Panels section, string id)
+	private static void Buy(Shop shop, string id)
 	{
-		Tap(BuyButton(section, id));
+		Tap(BuyButton(shop, id));
 		EngineHost.RunUntil(() => false, 3f);
 	}
 
@@ -118,7 +110,7 @@ public class StoreTests : System.IDisposable
 	{
 		Tap(card);
 		HUDYesNoPopup yes = Object.FindObjectsOfType<HUDYesNoPopup>().First(popup => popup.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes && popup.IsShowing);
-		Tap(yes.transform.position);
+		Tap(Camera.main, yes.transform.position);
 	}
 
 	// The game's own restart (as when the player comes back after a while): a new launch against the same server.
@@ -134,7 +126,7 @@ public class StoreTests : System.IDisposable
 	public void EveryShopSectionOfTheShopHubOpensTheCardsOfTheGoodsAndBuildingsItSells()
 	{
 		Faction faction = PlayerDataManager.Instance.GetActiveRealm().faction;
-		HUDPrefabItem shop = Show(RealmViewHUDManager.Panels.Shop);
+		HUDPrefabItem shop = Open(RealmViewHUDManager.Panels.Shop);
 		foreach (GUIStoreTarget section in shop.GetComponentsInChildren<GUIStoreTarget>()) {
 			Tap(section);
 
@@ -157,13 +149,13 @@ public class StoreTests : System.IDisposable
 	{
 		int before = player.Currency["CRYSTAL"];
 
-		Buy(RealmViewHUDManager.Panels.Shop_Protection, "shield_2d");
+		Buy(Shop.SUMMON_GATES, "shield_2d");
 
 		Assert.Equal(before - 100, player.Currency["CRYSTAL"]);
 		Assert.Equal(player.Currency["CRYSTAL"], ClientCrystals());
 		Assert.InRange(PlayerDataManager.Instance.GetActiveRealm().data.shieldExpiry, System.DateTime.UtcNow.AddDays(2).AddHours(-1), System.DateTime.UtcNow.AddDays(2));
 		// The other shields' cards are disabled with the reason, and a tap on one buys nothing.
-		Show(RealmViewHUDManager.Panels.Shop_Protection);
+		Section(Shop.SUMMON_GATES);
 		GUIStoreItem week = Cards().First(card => card.ItemTemplate.Id == "shield_7d");
 		Assert.True(week.IsDisabled);
 		Assert.Equal("Your realm's shield is already up.", week.disabledReasonLabel.text);
@@ -178,20 +170,25 @@ public class StoreTests : System.IDisposable
 	{
 		int before = ClientCrystals();
 		// The card and the confirmation's buy button show the store's price of the pack.
-		Show(RealmViewHUDManager.Panels.Shop_Currency);
+		Section(Shop.CURRENCY);
 		GUIStoreItem pack = Cards().First(card => card.ItemTemplate.Id == "crystals_500");
 		Assert.Equal("$ 4.99", pack.buildCost.text);
 		Tap(pack);
 		Assert.Equal("$ 4.99", Dialog().buttonGroup1Button1Label.text);
 		Tap(Dialog().cancelButton);
 
-		Buy(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500");
+		// Refused, the purchase's failure comes up as the system's alert.
+		int alerts = Prime31.EtceteraAndroid.alerts.Count;
+		Buy(Shop.CURRENCY, "crystals_500");
+		Prime31.EtceteraAndroid.Alert alert = Assert.Single(Prime31.EtceteraAndroid.alerts.Skip(alerts));
+		Assert.Equal("Purchase failed", alert.title);
+		Assert.Equal("Your purchase could not be completed. You were not charged.", alert.message);
 		Assert.Equal(before, ClientCrystals());
 		Assert.Equal(before, player.Currency["CRYSTAL"]);
 
 		// The test's own call completes the store's purchase; the same order again is refused by the server.
 		for (int i = 0; i < 2; i++) {
-			Touch(BuyButton(RealmViewHUDManager.Panels.Shop_Currency, "crystals_500"));
+			Touch(BuyButton(Shop.CURRENCY, "crystals_500"));
 			Assert.True(EngineHost.RunUntil(() => GoogleIAB.completePendingPurchaseForTest("order-1"), 5f));
 			EngineHost.RunUntil(() => false, 3f);
 		}
@@ -201,16 +198,18 @@ public class StoreTests : System.IDisposable
 	}
 
 	[Fact]
-	public void WorkerPackageBoughtWithCrystalsWaitsInTheWorkersSectionAndItsWorkshopIsPlacedForAWorker()
+	public void WorkerPackageBoughtWithCrystalsWaitsInTheWorkersSectionAcrossARelaunchAndItsPlacedWorkshopEndsTheDelivery()
 	{
 		int before = player.Currency["CRYSTAL"];
-		Buy(RealmViewHUDManager.Panels.Shop_Gamepacks, "worker_pack");
+		Buy(Shop.PACKAGES, "worker_pack");
 		Assert.Equal(before - 250, player.Currency["CRYSTAL"]);
 		// The server's pending fulfillment leaves the workshop to place, as the game says.
 		Assert.Single(PlayerDataManager.Instance.GetAccount().PendingFulfillments);
 		Tap(Dialog().buttonGroup1.transform);
 
-		Show(RealmViewHUDManager.Panels.Shop_Workers);
+		// The server keeps the delivery: after a relaunch the workshop still waits in the Workers section.
+		Relaunch();
+		Section(Shop.RESOURCES);
 		GUIStoreItem workshop = Cards().First(card => card.ItemTemplate is VirtualGoodTemplate.VirtualGoodFulfillmentItem);
 		Assert.Equal("human_workshop", workshop.ItemTemplate.Id);
 		Place(workshop);
@@ -218,6 +217,8 @@ public class StoreTests : System.IDisposable
 		Assert.True(EngineHost.RunUntil(() => BaseBuildingManager.Instance.constructor.TotalWorkers == 1, 5f));
 		Assert.Single(PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_workshop"));
 		Assert.Equal(before - 250, player.Currency["CRYSTAL"]);
+		// The realm's upload tells the server the workshop is placed: the delivery is done, on the server and in the account.
+		Assert.True(EngineHost.RunUntil(() => boot.Server.State.Fulfillments(player).Count == 0 && PlayerDataManager.Instance.GetAccount().PendingFulfillments.Count == 0, 10f));
 	}
 
 	[Fact]
@@ -229,17 +230,17 @@ public class StoreTests : System.IDisposable
 
 		// The inbox fetches the gift that came and lists it when shown again; its collect button claims it, and the claim's
 		// answer brings the realm's inventory, which the shop's inventory button opens.
-		InboxDialog inbox = (InboxDialog)Show(RealmViewHUDManager.Panels.Inbox);
+		InboxDialog inbox = (InboxDialog)Open(RealmViewHUDManager.Panels.Inbox);
 		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetRealmRewards(realmId).Count == 1, 5f));
 		Tap(inbox.transform.Find("Close"));
-		Show(RealmViewHUDManager.Panels.Inbox);
+		Open(RealmViewHUDManager.Panels.Inbox);
 		Tap(inbox.rewardsTabButton);
 		GUIGiftRewardCard gift = null;
 		Assert.True(EngineHost.RunUntil(() => (gift = inbox.rewardsCardGrid.GetComponentInChildren<GUIGiftRewardCard>()) != null, 5f));
 		Tap(gift.collectButton);
 		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetActiveRealm().InventoryManager.ItemCount == 1, 5f));
 		Tap(inbox.transform.Find("Close"));
-		HUDPrefabItem shop = Show(RealmViewHUDManager.Panels.Shop);
+		HUDPrefabItem shop = Open(RealmViewHUDManager.Panels.Shop);
 		Tap(shop.transform.Find("InventoryButton"));
 		EngineHost.Step();
 		GUIInventoryItem card = Hud.GetPanel(RealmViewHUDManager.Panels.Inventory).GetComponentsInChildren<GUIInventoryItem>().Single();
@@ -256,7 +257,7 @@ public class StoreTests : System.IDisposable
 
 		// The banners good raises the realm's banners to its level, in the game and in the server's realm.
 		int before = player.Currency["CRYSTAL"];
-		Buy(RealmViewHUDManager.Panels.Shop_Decorations, "banner_pack");
+		Buy(Shop.SPECIAL_OFFERS, "banner_pack");
 
 		Assert.Equal(before - 50, player.Currency["CRYSTAL"]);
 		Assert.Equal(2, PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_banner").Single().level);
@@ -277,14 +278,14 @@ public class StoreTests : System.IDisposable
 		Building gate = TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().First(b => b.Data.template.HasTag("summon_gate"));
 		int before = player.Currency["CRYSTAL"];
 
-		Tap(gate.transform.position);
+		Tap(Camera.main, gate.transform.position);
 		Assert.True(EngineHost.RunUntil(() => DailyBonusManager.Instance.HasClaimed() && DailyBonusManager.Instance.ClaimInProgress(), 5f));
 
 		Assert.Equal(before + 1, player.Currency["CRYSTAL"]);
 		Assert.Equal(player.Currency["CRYSTAL"], ClientCrystals());
 		Assert.True(gate.GetComponent<SummonGateController>().DailyBonusClickEffect.activeSelf);
 		// The gate's next tap selects it; the server refuses a second claim in the period.
-		Tap(gate.transform.position);
+		Tap(Camera.main, gate.transform.position);
 		Assert.True(gate.IsSelected);
 		using (BonusClaimRequest again = new BonusClaimRequest()) {
 			again.SendToServer();
@@ -304,7 +305,7 @@ public class StoreTests : System.IDisposable
 			Relaunch();
 		}
 		int before = player.Currency["CRYSTAL"];
-		HUDPrefabItem panel = Show(RealmViewHUDManager.Panels.Achievements);
+		HUDPrefabItem panel = Open(RealmViewHUDManager.Panels.Achievements);
 		GUIAchievement card = null;
 		// Shown, the panel sends the earned level to the server; its card offers the claim.
 		Assert.True(EngineHost.RunUntil(() => player.Achievements.Count > 0

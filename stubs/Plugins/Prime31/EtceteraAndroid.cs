@@ -1,4 +1,4 @@
-// Prime31 Etcetera (Android) stand-in: alerts are not drawn and answer with their first button; local notifications are kept in a list that cancel removes from; no SMS composer and no store review.
+// Prime31 Etcetera (Android) stand-in: alerts are not drawn: each is kept in a list (its title and message) and answers with its first button; local notifications are kept in a list that cancel removes from; no SMS composer and no store review.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +14,13 @@ namespace Prime31
 			public string subtitle;
 		}
 
+		public class Alert
+		{
+			public string title;
+			public string message;
+		}
+
+		public static readonly List<Alert> alerts = new List<Alert>();
 		public static readonly List<ScheduledNotification> notifications = new List<ScheduledNotification>();
 		private static int lastNotificationId;
 
@@ -23,6 +30,7 @@ namespace Prime31
 
 		public static void showAlert(string title, string message, string positiveButton)
 		{
+			alerts.Add(new Alert { title = title, message = message });
 			UnityEngine.EngineHost.Post(() => EtceteraAndroidManager.raiseAlertButtonClicked(positiveButton));
 		}
 

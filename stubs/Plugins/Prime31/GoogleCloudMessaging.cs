@@ -9,6 +9,11 @@ namespace Prime31
 		{
 			UnityEngine.EngineHost.Post(() => GoogleCloudMessagingManager.raiseRegistrationFailed("Push service is not available"));
 		}
+
+		// The notifications that came while the app was not running: with no push service, none ever came.
+		public static void checkForNotifications()
+		{
+		}
 	}
 
 	public static class GoogleCloudMessagingManager
