@@ -3,8 +3,8 @@
 // must name the pack and the order, and an order settles once), each player's daily bonus (a cycle of claim periods of a
 // day, one claim a period, a missed period starting the cycle again), the goods a purchase delivers (a package's pending
 // fulfillment, kept per realm until the client's fulfillment records say all of its contents are delivered; a building
-// good's upgrade of the realm's buildings), the realm's inventory (the items a claimed reward
-// gives) and the use of its items, and the name and language an account's demographics update sends.
+// good's upgrade of the realm's buildings), the realm's inventory (the items a claimed reward gives) and the use of its
+// items, and the name and language an account's demographics update sends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -210,7 +210,8 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// POST /realm/update: the posted realm replaces the stored one, if it is one of the player's, and the fulfillment
-		/// records sent with it count towards its pending deliveries; the answer lists the player's pending deliveries.
+		/// records sent with it count towards its pending deliveries; with records, the answer lists the player's pending
+		/// deliveries.
 		/// </summary>
 		public JsonObject UpdateRealm(PlayerRecord player, JsonObject realm, JsonArray fulfillment, long now, out string failure)
 		{
@@ -224,8 +225,13 @@ namespace GameServerStandIn
 			stored["playerId"] = player.Id;
 			stored["updateDt"] = now;
 			realms[realmId] = stored;
-			ApplyFulfillments(realmId, fulfillment);
-			return new JsonObject { ["realmId"] = realmId, ["fulfillments"] = Fulfillments(player) };
+			JsonObject answer = new JsonObject { ["realmId"] = realmId };
+			// The records change the deliveries the client holds: the answer gives the list it replaces them with.
+			if (fulfillment != null) {
+				ApplyFulfillments(realmId, fulfillment);
+				answer["fulfillments"] = Fulfillments(player);
+			}
+			return answer;
 		}
 
 		/// <summary>POST /realm/create {id, faction, slot}: a new realm laid out from the faction's starter realm.</summary>
