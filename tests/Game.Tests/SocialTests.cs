@@ -44,16 +44,10 @@ public class SocialTests : IDisposable
 		return EngineHost.RunUntil(done, 10f);
 	}
 
-	// A panel opened by its button on the realm's button bar, or as the panel that opens it does.
+	// A panel opened by its button on the realm's button bar.
 	private static T Open<T>(RealmViewHUDManager.Panels id) where T : HUDPrefabItem
 	{
-		RealmViewHUDTrigger trigger = Hud.GetPanel(RealmViewHUDManager.Panels.MainRealmView).GetComponentsInChildren<RealmViewHUDTrigger>()
-			.FirstOrDefault(t => t.targetPanel == id);
-		if (trigger != null) {
-			Tap(trigger);
-		} else {
-			Assert.True(Wait(() => Hud.Transition(id, RealmViewHUDManager.PanelActions.Show)));
-		}
+		Tap(Hud.GetPanel(RealmViewHUDManager.Panels.MainRealmView).GetComponentsInChildren<RealmViewHUDTrigger>().First(t => t.targetPanel == id));
 		T panel = (T)Hud.GetPanel(id);
 		Assert.True(Wait(() => panel.gameObject.activeInHierarchy));
 		Pause();

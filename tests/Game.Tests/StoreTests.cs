@@ -54,14 +54,6 @@ public class StoreTests : System.IDisposable
 		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
 	}
 
-	// A finger down and up on a widget of the interface, in the next frame (the caller runs the frames).
-	private static void Touch(Component widget)
-	{
-		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
-		Vector3 screen = GUIManager.Instance.GetComponentInChildren<Camera>().WorldToScreenPoint(widget.transform.position);
-		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-	}
-
 	// A tap on the button bar's button for the panel (the shop, the inbox, the achievements), once the HUD takes a new
 	// panel; the panel.
 	private static HUDPrefabItem Open(RealmViewHUDManager.Panels panel)
@@ -188,7 +180,7 @@ public class StoreTests : System.IDisposable
 
 		// The test's own call completes the store's purchase; the same order again is refused by the server.
 		for (int i = 0; i < 2; i++) {
-			Touch(BuyButton(Shop.CURRENCY, "crystals_500"));
+			Tap(BuyButton(Shop.CURRENCY, "crystals_500"), 0);
 			Assert.True(EngineHost.RunUntil(() => GoogleIAB.completePendingPurchaseForTest("order-1"), 5f));
 			EngineHost.RunUntil(() => false, 3f);
 		}

@@ -28,9 +28,9 @@ static class TestGame
 	}
 
 	// A finger on a widget of the interface: a touch at its screen point as the camera that draws its layer shows it, then
-	// the two thirds of a second a player takes before the next tap. The test fails when UICamera's raycast there finds
-	// another widget or nothing: a finger would not reach this one.
-	public static void Tap(Component widget)
+	// the frames a player takes before the next tap (two thirds of a second; none where the caller runs them). The test
+	// fails when UICamera's raycast there finds another widget or nothing: a finger would not reach this one.
+	public static void Tap(Component widget, int frames = 20)
 	{
 		Assert.True(widget.gameObject.activeInHierarchy, widget.name + " is not shown");
 		Camera camera = NGUITools.FindCameraForLayer(widget.gameObject.layer);
@@ -38,19 +38,19 @@ static class TestGame
 		Vector3 screen = camera.WorldToScreenPoint(widget.transform.position);
 		GameObject hit = UICamera.Raycast(screen);
 		Assert.True(hit == widget.gameObject, "a finger on " + NGUITools.GetHierarchy(widget.gameObject) + " touches " + (hit == null ? "nothing" : NGUITools.GetHierarchy(hit)));
-		Touch(screen);
+		Touch(screen, frames);
 	}
 
 	// A finger on the screen point of a place in the world as the camera shows it (the tile map, a building, a map tile).
 	public static void Tap(Camera camera, Vector3 world)
 	{
-		Touch(camera.WorldToScreenPoint(world));
+		Touch(camera.WorldToScreenPoint(world), 20);
 	}
 
-	private static void Touch(Vector3 screen)
+	private static void Touch(Vector3 screen, int frames)
 	{
 		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int frame = 0; frame < 20; frame++) {
+		for (int frame = 0; frame < frames; frame++) {
 			EngineHost.Step();
 		}
 	}
