@@ -46,12 +46,11 @@ namespace GameStart
 			bar.filterController = item.filterGo.AddComponent<RealmBuilderFilterController>();
 			bar.filterController.realmBuilderHud = item;
 			bar.filterController.buildingBar = barObject;
-			Button(item.filterGo, "FilterButton", bar.filterController, "ToggleFilterView");
-			Button(item.filterGo, "HelpButton", bar.filterController, "HelpClicked");
 			Button(item.exitGo, "ExitButton", item, "ExitRealmBuilderView");
 			// Filter and Help at the top left, Exit in the top right corner and Save, Load and Set Live down the right side:
 			// off the screen's centre and its left edge, where the chat drawer's handle lies.
-			Lay(new Vector3(-300f, 330f, 0f), new Vector3(100f, 0f, 0f), item.filterGo.transform.Find("FilterButton").gameObject, item.filterGo.transform.Find("HelpButton").gameObject);
+			Lay(new Vector3(-300f, 330f, 0f), new Vector3(100f, 0f, 0f), Button(item.filterGo, "FilterButton", bar.filterController, "ToggleFilterView").gameObject,
+				Button(item.filterGo, "HelpButton", bar.filterController, "HelpClicked").gameObject);
 			Lay(new Vector3(450f, 330f, 0f), new Vector3(0f, -100f, 0f), item.exitGo, Button(root, "SaveButton", bar, "SaveClicked").gameObject,
 				Button(root, "LoadButton", bar, "LoadClicked").gameObject, Button(root, "SetLiveButton", bar, "TrySetLive").gameObject);
 
@@ -98,8 +97,9 @@ namespace GameStart
 				typeof(T).GetField(slotButton + slot).SetValue(dialog, button);
 				typeof(T).GetField(slotLabel + slot).SetValue(dialog, Child(button.gameObject, slotLabel + slot).AddComponent<ELNERO_UILabel>());
 			}
-			typeof(T).GetField(mainButton).SetValue(dialog, Button(dialogObject, mainButton, dialog, mainMethod));
-			Lay(new Vector3(-100f, -150f, 0f), new Vector3(200f, 0f, 0f), dialogObject.transform.Find(mainButton).gameObject, Button(dialogObject, "CancelButton", dialog, "CancelClicked").gameObject);
+			ELNERO_UIButton main = Button(dialogObject, mainButton, dialog, mainMethod);
+			typeof(T).GetField(mainButton).SetValue(dialog, main);
+			Lay(new Vector3(-100f, -150f, 0f), new Vector3(200f, 0f, 0f), main.gameObject, Button(dialogObject, "CancelButton", dialog, "CancelClicked").gameObject);
 			return Wire(dialog, 1);
 		}
 

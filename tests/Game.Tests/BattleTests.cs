@@ -39,6 +39,14 @@ static class Player
 		return (T)Hud.GetPanel(panel);
 	}
 
+	/// <summary>A realm HUD panel opened by its button on the button bar, once the HUD takes a new panel; the panel.</summary>
+	public static T Open<T>(RealmViewHUDManager.Panels id) where T : HUDPrefabItem
+	{
+		EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 2f);
+		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.MainRealmView).GetComponentsInChildren<RealmViewHUDTrigger>().First(t => t.targetPanel == id));
+		return Panel<T>(id);
+	}
+
 	/// <summary>The bar's PvP button, then the world map's: the PvP matching panel.</summary>
 	public static PvPHUDPrefabItem OpenMatching()
 	{

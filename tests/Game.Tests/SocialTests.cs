@@ -47,8 +47,7 @@ public class SocialTests : IDisposable
 	// A panel opened by its button on the realm's button bar.
 	private static T Open<T>(RealmViewHUDManager.Panels id) where T : HUDPrefabItem
 	{
-		Tap(Hud.GetPanel(RealmViewHUDManager.Panels.MainRealmView).GetComponentsInChildren<RealmViewHUDTrigger>().First(t => t.targetPanel == id));
-		T panel = (T)Hud.GetPanel(id);
+		T panel = Player.Open<T>(id);
 		Assert.True(Wait(() => panel.gameObject.activeInHierarchy));
 		Pause();
 		return panel;

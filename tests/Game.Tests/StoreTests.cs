@@ -11,8 +11,8 @@ using static TestGame;
 // The store jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
 // (the shipped goods the stand-in's store lists), buying with crystals and the shield refusal, a crystal pack through
 // in-app purchase (billing answers unpaid, and the system's alert says so, unless the test completes the purchase), the
-// worker package placed from the Workers section after a relaunch, a building good through the inventory, the daily bonus at the summon gate, achievements, and the
-// language choice.
+// worker package placed from the Workers section after a relaunch, a building good through the inventory, the daily
+// bonus at the summon gate, achievements, and the language choice.
 public class StoreTests : System.IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -54,21 +54,10 @@ public class StoreTests : System.IDisposable
 		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().ToList();
 	}
 
-	// A tap on the button bar's button for the panel (the shop, the inbox, the achievements), once the HUD takes a new
-	// panel; the panel.
-	private static HUDPrefabItem Open(RealmViewHUDManager.Panels panel)
-	{
-		EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 2f);
-		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
-		GameObject button = panel == RealmViewHUDManager.Panels.Inbox ? bar.bottomRightInboxGO : panel == RealmViewHUDManager.Panels.Achievements ? bar.topLeftAchieveGO : bar.bottomRightShopGO;
-		Tap(button.transform);
-		return Hud.GetPanel(panel);
-	}
-
 	// The shop opened from the button bar, and its section of the shop's goods by that section's button.
 	private static void Section(Shop shop)
 	{
-		Tap(Open(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
+		Tap(Player.Open<HUDPrefabItem>(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
 	}
 
 	// Opens the shop section and taps the good's card; the buy button of the purchase's confirmation (the price: in cash,
@@ -118,7 +107,7 @@ public class StoreTests : System.IDisposable
 	public void EveryShopSectionOfTheShopHubOpensTheCardsOfTheGoodsAndBuildingsItSells()
 	{
 		Faction faction = PlayerDataManager.Instance.GetActiveRealm().faction;
-		HUDPrefabItem shop = Open(RealmViewHUDManager.Panels.Shop);
+		HUDPrefabItem shop = Player.Open<HUDPrefabItem>(RealmViewHUDManager.Panels.Shop);
 		foreach (GUIStoreTarget section in shop.GetComponentsInChildren<GUIStoreTarget>()) {
 			Tap(section);
 
@@ -222,17 +211,17 @@ public class StoreTests : System.IDisposable
 
 		// The inbox fetches the gift that came and lists it when shown again; its collect button claims it, and the claim's
 		// answer brings the realm's inventory, which the shop's inventory button opens.
-		InboxDialog inbox = (InboxDialog)Open(RealmViewHUDManager.Panels.Inbox);
+		InboxDialog inbox = Player.Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
 		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetRealmRewards(realmId).Count == 1, 5f));
 		Tap(inbox.transform.Find("Close"));
-		Open(RealmViewHUDManager.Panels.Inbox);
+		Player.Open<HUDPrefabItem>(RealmViewHUDManager.Panels.Inbox);
 		Tap(inbox.rewardsTabButton);
 		GUIGiftRewardCard gift = null;
 		Assert.True(EngineHost.RunUntil(() => (gift = inbox.rewardsCardGrid.GetComponentInChildren<GUIGiftRewardCard>()) != null, 5f));
 		Tap(gift.collectButton);
 		Assert.True(EngineHost.RunUntil(() => PlayerDataManager.Instance.GetActiveRealm().InventoryManager.ItemCount == 1, 5f));
 		Tap(inbox.transform.Find("Close"));
-		HUDPrefabItem shop = Open(RealmViewHUDManager.Panels.Shop);
+		HUDPrefabItem shop = Player.Open<HUDPrefabItem>(RealmViewHUDManager.Panels.Shop);
 		Tap(shop.transform.Find("InventoryButton"));
 		EngineHost.Step();
 		GUIInventoryItem card = Hud.GetPanel(RealmViewHUDManager.Panels.Inventory).GetComponentsInChildren<GUIInventoryItem>().Single();
@@ -297,7 +286,7 @@ public class StoreTests : System.IDisposable
 			Relaunch();
 		}
 		int before = player.Currency["CRYSTAL"];
-		HUDPrefabItem panel = Open(RealmViewHUDManager.Panels.Achievements);
+		HUDPrefabItem panel = Player.Open<HUDPrefabItem>(RealmViewHUDManager.Panels.Achievements);
 		GUIAchievement card = null;
 		// Shown, the panel sends the earned level to the server; its card offers the claim.
 		Assert.True(EngineHost.RunUntil(() => player.Achievements.Count > 0
