@@ -295,7 +295,7 @@ public class EconomyTests : IDisposable
 
 		// A tap on the name, typing on the keyboard, its return key.
 		Tap(config.itemNameLabel);
-		config.itemNameLabel.GetComponent<UIInput>().Insert("Iron Guard\n");
+		TestGame.Type("Iron Guard\n");
 		// The crest carousel, dragged up: the crest that stops in its middle is the warband's.
 		UICenterOnChild carousel = config.crestsGrid.GetComponent<UICenterOnChild>();
 		string first = warband.icon;

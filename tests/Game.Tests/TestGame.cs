@@ -11,8 +11,8 @@ using MiniJSON;
 using UnityEngine;
 using Xunit;
 
-// What the tests share: the boot to a fresh game, a finger's tap, the JSON they write with single quotes, objects under
-// a parent.
+// What the tests share: the boot to a fresh game, a finger's tap, typing on the keyboard, the JSON they write with
+// single quotes, objects under a parent.
 static class TestGame
 {
 	// A fresh world with no saved player, frames at a fixed 30 a second, and the boot's start against the game-server
@@ -51,6 +51,18 @@ static class TestGame
 	{
 		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
 		for (int frame = 0; frame < frames; frame++) {
+			EngineHost.Step();
+		}
+	}
+
+	// Typing on the keyboard into the field that is selected (a tap on a field selects it; the game selects some itself):
+	// the field's own text erased first, then the text, "\n" its return key; then the frames until the next key.
+	public static void Type(string text)
+	{
+		UIInput field = UIInput.selection;
+		Assert.True(field != null, "no field is selected to type " + text + " into");
+		field.Insert(new string('\b', field.value.Length) + text);
+		for (int frame = 0; frame < 5; frame++) {
 			EngineHost.Step();
 		}
 	}

@@ -1,4 +1,4 @@
-// NGUI stand-in: UICamera turns touches into OnPress/OnDrag/OnClick messages sent to the UI object under the touch.
+// NGUI stand-in: UICamera turns touches into OnPress/OnSelect/OnDrag/OnClick messages sent to the UI object under the touch.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -36,6 +36,22 @@ public class UICamera : MonoBehaviour
 	public static Camera currentCamera = null;
 	/// <summary>The last ray hit that found a UI object.</summary>
 	public static RaycastHit lastHit;
+
+	static GameObject mSelected;
+
+	/// <summary>The selected object (the last one pressed): changing it sends OnSelect(false) to the old one, OnSelect(true) to the new.</summary>
+	public static GameObject selectedObject
+	{
+		get { return mSelected; }
+		set
+		{
+			if (mSelected == value) return;
+			GameObject old = mSelected;
+			mSelected = value;
+			Notify(old, "OnSelect", false);
+			Notify(value, "OnSelect", true);
+		}
+	}
 
 	public LayerMask eventReceiverMask = -1;
 	public float touchDragThreshold = 40f;
@@ -171,6 +187,7 @@ public class UICamera : MonoBehaviour
 				touch.clickNotification = ClickNotification.Always;
 				touch.pressTime = RealTime.time;
 				Notify(touch.pressed, "OnPress", true);
+				selectedObject = touch.pressed;
 				return;
 			}
 			touch.touchBegan = false;

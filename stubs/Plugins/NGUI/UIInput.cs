@@ -55,8 +55,12 @@ public class UIInput : MonoBehaviour
 		set
 		{
 			if (!value) {
-				if (isSelected) selection = null;
+				if (isSelected) {
+					selection = null;
+					UICamera.selectedObject = null;
+				}
 			} else {
+				UICamera.selectedObject = gameObject;
 				selection = this;
 			}
 		}
@@ -82,7 +86,10 @@ public class UIInput : MonoBehaviour
 		if (selection == this) selection = null;
 	}
 
-	/// <summary>Adds typed text the way a keyboard would: each character passes validation and the limit, "\n" submits.</summary>
+	/// <summary>
+	/// Adds typed text the way a keyboard would: "\b" erases the last character, each other character passes validation
+	/// and the limit, "\n" submits.
+	/// </summary>
 	public void Insert(string text)
 	{
 		StringBuilder sb = new StringBuilder(value);
@@ -92,6 +99,10 @@ public class UIInput : MonoBehaviour
 				value = sb.ToString();
 				Submit();
 				return;
+			}
+			if (c == '\b') {
+				if (sb.Length > 0) sb.Length--;
+				continue;
 			}
 			if (characterLimit > 0 && sb.Length >= characterLimit) break;
 			if (onValidate != null) {
