@@ -18,10 +18,13 @@ namespace GameStart
 			UIAtlas icons = Asset("UnitIconAtlas").GetComponent<UIAtlas>();
 			icons.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
 			// The quest map's markers: a battle node with a pin in each enemy faction's colour and its three stars; an
-			// info node with its place's name and region.
+			// info node with its place's name and region. A pin and its sprite take a touch on their node only: colliders of
+			// the node's size in world units; the sprite's stays on when the game turns a locked node's pin off.
 			QuestMapBattleUINode battle = QuestNode<QuestMapBattleUINode>("QuestMapBattlePrototype");
 			foreach (HUDImageButton pin in new[] { battle.blueSprite, battle.greenSprite, battle.redSprite, battle.yellowSprite }) {
 				pin.target = Sprite(pin.gameObject, "Sprite").GetComponent<tk2dSprite>();
+				pin.GetComponent<BoxCollider>().size = battle.GetComponent<BoxCollider>().size;
+				pin.target.gameObject.AddComponent<BoxCollider>().size = battle.GetComponent<BoxCollider>().size;
 			}
 			battle.starImages = new ELNERO_Sprite[3];
 			for (int i = 0; i < battle.starImages.Length; i++) {

@@ -29,6 +29,11 @@ public class QuestReplayTests
 			QuestMapBattleUINode first = Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node.ID == "NODEv2_50");
 			Assert.True(first.NodeState.isAvailable);
 			Assert.False(Node(QuestMap.Instance.MapState, "NODEv2_51").isAvailable);
+			// A tap on the locked node is refused: the map says so and offers no quest.
+			QuestMapBattleUINode second = Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node.ID == "NODEv2_51");
+			TestGame.Tap(Camera.main, second.transform.position);
+			Assert.Contains(MessageDisplay.Instance.GetComponentsInChildren<ELNERO_UILabel>(), m => m.text == Localization.Get("questIconButton.locked"));
+			Assert.False(Player.Panel<QuestBattleHUDPrefabItem>(RealmViewHUDManager.Panels.QuestInfoPanel).gameObject.activeInHierarchy);
 
 			// A tap on the node offers its quest; the attack button hung over it starts the quest battle.
 			TestGame.Tap(Camera.main, first.transform.position);
@@ -46,9 +51,13 @@ public class QuestReplayTests
 			string saved = (string)boot.Server.State.GetRealm(home.id)["campaign"]["quests"]["NODEv2_50"];
 			Assert.StartsWith(status.StarsEarned + "|" + status.GoldRemaining + "|", saved);
 
-			// Back on the map, the next node is open.
+			// Back on the map, the next node is open, and a tap on it offers its own quest.
 			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
 			Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<QuestMapBattleUINode>().Any(n => n.node.ID == "NODEv2_51" && n.NodeState.isAvailable), 5f));
+			second = Object.FindObjectsOfType<QuestMapBattleUINode>().Single(n => n.node.ID == "NODEv2_51");
+			TestGame.Tap(Camera.main, second.transform.position);
+			offer = Player.Panel<QuestBattleHUDPrefabItem>(RealmViewHUDManager.Panels.QuestInfoPanel);
+			Assert.Equal(("NODEv2_51", "300"), (offer.mapNode.node.ID, offer.goldLoot.text));
 		}
 	}
 
