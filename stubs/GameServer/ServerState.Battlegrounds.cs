@@ -20,6 +20,7 @@ namespace GameServerStandIn
 		private const int BG_ADJACENT_SUPPORT_MOD = 5;
 		private const int BG_SWITCH_CRYSTAL_COST = 50;
 		private const int BG_BOOST_CRYSTAL_COST = 10;
+		private const int BG_BOOST_POINT_MULTIPLIER = 2;
 		private const long BG_SLOT_LENGTH_MS = 4L * 60L * 60L * 1000L;
 		private const long BG_EVENT_LENGTH_MS = 7L * 24L * 60L * 60L * 1000L;
 		private static readonly string[] BgFactions = { "DWARVES", "HUMANS", "TEGU" };
@@ -568,6 +569,7 @@ namespace GameServerStandIn
 					["adjacentTileSupportMod"] = BG_ADJACENT_SUPPORT_MOD,
 					["factionSwitchCrystalCost"] = BG_SWITCH_CRYSTAL_COST,
 					["battleBoostCrystalCost"] = BG_BOOST_CRYSTAL_COST,
+					["battleBoostPointMultipler"] = BG_BOOST_POINT_MULTIPLIER,
 					["baseVotePointCost"] = BG_VOTE_POINT_COST
 				},
 				["rankDefinitions"] = ranks

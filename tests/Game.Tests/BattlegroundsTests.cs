@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using GameData;
 using GameServerStandIn;
 using GameStart;
@@ -62,14 +64,24 @@ public class BattlegroundsTests
 			Assert.True(EngineHost.RunUntil(() => account.bgDifficulty == BattlegroundsDifficulty.HARD, 5f));
 
 			// The humans' contested tile is fought and won; the result counts for the faction: a win, on record for the
-			// player's battle in that combat.
+			// player's battle in that combat. The general rules the game reads on the way are all served: a missing one logs
+			// an error.
+			List<string> missingRules = new List<string>();
+			Application.LogCallback onLog = (text, stack, type) => {
+				if (type == LogType.Error && text.EndsWith(" not in general rules.")) {
+					missingRules.Add(text);
+				}
+			};
+			Application.logMessageReceived += onLog;
 			BattlegroundsCombatData combat = world.combat.Find(c => c.GetAttacker() == Faction.HUMANS);
-			BattleEndHUDPrefabItem summary = WinBattle(combat);
+			BattleEndHUDPrefabItem summary = WinBattle(boot, combat);
 			BattlegroundsCombatFactionData humans = world.GetCombatByTile(combat.TileInstance).FactionStandings.Find(f => f.Faction == Faction.HUMANS);
 			Assert.Equal((1, 0), (humans.Wins, humans.Losses));
 			// A battlegrounds summary has a second screen before Continue leaves.
 			TestGame.Tap(summary.continueButton);
 			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
+			Application.logMessageReceived -= onLog;
+			Assert.Empty(missingRules);
 			Player.ContinueHome(summary);
 
 			// The event's leaders (the dashboard's event button, then the leaders tab) and the leaderboard list the
@@ -124,15 +136,22 @@ public class BattlegroundsTests
 		return dashboard;
 	}
 
-	// A tap on the humans' contested tile opens its fight dialog with the attack button over the tile; the attack pays
-	// its gold and the defender's realm is fought in the battle view, and won.
-	private static BattleEndHUDPrefabItem WinBattle(BattlegroundsCombatData combat)
+	// A tap on the humans' contested tile opens its fight dialog with the attack button over the tile, whose boost bubble
+	// shows the point multiplier of the server's rules; the attack pays its gold and the defender's realm is fought in the
+	// battle view, and won.
+	private static BattleEndHUDPrefabItem WinBattle(GameBoot boot, BattlegroundsCombatData combat)
 	{
 		TestGame.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
 		BattlegroundsBattleDialog fight = Player.Panel<BattlegroundsBattleDialog>(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
 		Assert.True(EngineHost.RunUntil(() => fight.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
 		Assert.Equal(combat.ID, fight.CombatInstance.ID);
-		TestGame.Tap(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
+		GUIWorldMapAttackButton attack = Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton;
+		PlayerRecord player;
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
+		JsonNode multiplier = boot.Server.State.BattlegroundsWorld(player, "all")["rules"]["generalRules"]["battleBoostPointMultipler"];
+		Assert.True(attack.bgBubbleDoubleMultiplierLabel.gameObject.activeInHierarchy);
+		Assert.Equal("x" + multiplier, attack.bgBubbleDoubleMultiplierLabel.text);
+		TestGame.Tap(attack);
 		Player.DeployWhenTheBattleIsUp();
 		Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
 		BattleEndHUDPrefabItem summary = Player.VictorySummary();
@@ -151,7 +170,7 @@ public class BattlegroundsTests
 			boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
 
 			// A battle won for the humans earns votes.
-			BattleEndHUDPrefabItem summary = WinBattle(world.combat.Find(c => c.GetAttacker() == Faction.HUMANS));
+			BattleEndHUDPrefabItem summary = WinBattle(boot, world.combat.Find(c => c.GetAttacker() == Faction.HUMANS));
 			TestGame.Tap(summary.continueButton);
 			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 5f));
 			Player.ContinueHome(summary);
