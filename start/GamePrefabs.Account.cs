@@ -162,7 +162,10 @@ namespace GameStart
 			DeviceLinkDialog.EnterCodeObjects enter = link.enterCodeObjects;
 			In(enter.container, enter.codeInputBox, enter.submitButton);
 			Tappable(enter.submitButton.gameObject, link, "SubmitCode");
-			// The code field over its submit button; the back button at the top left corner, on every page.
+			// The code field: a background and its collider, which a tap selects it by.
+			enter.codeInputBox.gameObject.AddComponent<UISprite>();
+			enter.codeInputBox.gameObject.AddComponent<BoxCollider>().size = new Vector3(240f, 60f, 1f);
+			// The code field over its submit button, apart from it; the back button at the top left corner, on every page.
 			Lay(new Vector3(0f, 100f, 0f), new Vector3(0f, -130f, 0f), enter.codeInputBox.gameObject, enter.submitButton.gameObject);
 			Tappable(Child(link.gameObject, "BackButton"), link, "Back").transform.localPosition = new Vector3(-450f, 330f, 0f);
 		}

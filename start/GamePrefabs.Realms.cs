@@ -56,9 +56,11 @@ namespace GameStart
 
 			bar.saveDialog = SlotDialog<RealmBuilderSaveDialog>(root, "SaveDialog", "saveBtn", "saveNameLabel", "mainSaveButton", "SaveClicked");
 			bar.loadDialog = SlotDialog<RealmBuilderLoadDialog>(root, "LoadDialog", "loadBtn", "loadNameLabel", "mainLoadButton", "LoadClicked");
-			// A save slot's name is typed into its label.
+			// A save slot's name is typed into its label, a field under its slot button that a tap selects.
 			foreach (ELNERO_UILabel name in new[] { bar.saveDialog.saveNameLabel1, bar.saveDialog.saveNameLabel2, bar.saveDialog.saveNameLabel3 }) {
 				name.gameObject.AddComponent<UIInput>().label = name;
+				name.gameObject.AddComponent<BoxCollider>().size = new Vector3(160f, 40f, 1f);
+				name.transform.localPosition = new Vector3(0f, -70f, 0f);
 			}
 			bar.helpDialog = RealmDialog<RealmBuilderHelpDialog>(root, "HelpDialog");
 			bar.welcomeDialog = RealmDialog<RealmBuilderDialog>(root, "WelcomeDialog");

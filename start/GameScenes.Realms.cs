@@ -66,6 +66,10 @@ namespace GameStart
 			end.nicknameField = Child(nickname, "Nickname").AddComponent<ELNERO_UILabel>();
 			end.nicknameInput = end.nicknameField.gameObject.AddComponent<UIInput>();
 			end.nicknameInput.label = end.nicknameField;
+			// The name field, which a tap selects, above OK and the new-name button, and above the buttons of the realm's
+			// dialogs, which show under this box (a refused name's message).
+			end.nicknameField.gameObject.AddComponent<BoxCollider>().size = new Vector3(300f, 60f, 1f);
+			end.nicknameField.transform.localPosition = new Vector3(0f, 50f, 0f);
 			GamePrefabs.Button(nickname, "NewNameButton", end.fuxDialogBox, "Button2Clicked").transform.localPosition = new Vector3(0f, -280f, 0f);
 			GamePrefabs.Above(endObject, 45);
 			endObject.SetActive(true);

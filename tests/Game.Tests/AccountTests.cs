@@ -305,8 +305,10 @@ public class AccountTests : IDisposable
 
 	private static void EnterCode(DeviceLinkDialog dialog, string code)
 	{
+		// The page selects its code field when it opens: the code is typed with no tap on it.
 		Tap(dialog.deviceSelectObjects.container.transform.Find("EnterCodeButton"));
-		dialog.enterCodeObjects.codeInputBox.Insert(code);
+		Assert.Same(dialog.enterCodeObjects.codeInputBox, UIInput.selection);
+		TestGame.Type(code);
 		Tap(dialog.enterCodeObjects.submitButton);
 	}
 

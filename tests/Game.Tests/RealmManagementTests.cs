@@ -418,14 +418,16 @@ public class RealmManagementTests : IDisposable
 		return TileMap.Instance.ParentBuildings.GetComponentsInChildren<Building>().Single(b => b.Data.templateId == templateId);
 	}
 
-	// The realm builder's Save button, a slot, its name typed in (none: the placeholder stays), then the dialog's Save.
+	// The realm builder's Save button, a slot, its name typed in after a tap on its field (none: the placeholder stays),
+	// then the dialog's Save.
 	private static void Save(int slot, string name)
 	{
 		RealmBuilderSaveDialog dialog = GUIRealmBuilderBar.Instance.saveDialog;
 		Tap(GUIRealmBuilderBar.Instance.GetComponentInParent<RealmBuilderBarHUDPrefabItem>().transform.Find("SaveButton"));
 		Tap(dialog.transform.Find("saveBtn" + slot));
 		if (name != null) {
-			dialog.transform.Find("saveBtn" + slot).GetComponentInChildren<UIInput>().value = name;
+			Tap(dialog.transform.Find("saveBtn" + slot).GetComponentInChildren<UIInput>());
+			TestGame.Type(name);
 		}
 		Tap(dialog.mainSaveButton);
 	}
@@ -455,10 +457,11 @@ public class RealmManagementTests : IDisposable
 		return player;
 	}
 
-	// Types the name into the nickname field and taps the dialog's OK.
+	// A tap on the nickname field, the name typed into it, then the dialog's OK.
 	private static void EnterName(FUXEndDialogManager end, string name)
 	{
-		end.nicknameInput.value = name;
+		Tap(end.nicknameInput);
+		TestGame.Type(name);
 		Tap(end.fuxDialogBox.buttonGroup1.transform.Find("Button1"));
 	}
 
