@@ -141,7 +141,10 @@ namespace GameStart
 			popup.activateOnShow = true;
 			popup.deactivateOnHide = true;
 			// Where the dialog manager's dialogs have their buttons, above its back plane, on the interface's layer; the
-			// two-button group's buttons in their group, hidden with it.
+			// two-button group's buttons in their group, hidden with it. The message's field in the middle above OK, with
+			// a collider of its size, which a tap selects it by.
+			popup.messageInput.gameObject.AddComponent<BoxCollider>().size = new Vector3(400f, 40f, 1f);
+			popup.messageInput.label.depth = 60;
 			popup.okButton.transform.localPosition = new Vector3(0f, -100f, 0f);
 			popup.cancelButton.transform.localPosition = new Vector3(250f, 150f, 0f);
 			popup.buttonGroup2Button1.transform.parent = popup.buttonGroup2Button2.transform.parent = popup.buttonGroup2.transform;
@@ -266,6 +269,12 @@ namespace GameStart
 			}
 			view.selectedNameInput.characterLimit = 20;
 			view.selectedManifestInput.characterLimit = 80;
+			// The name right of the selector buttons' second row, the slogan under them above the selectors' choices, each
+			// with a collider of its size, which a tap selects it by.
+			view.selectedNameInput.transform.localPosition = new Vector3(100f, 50f, 0f);
+			view.selectedNameInput.gameObject.AddComponent<BoxCollider>().size = new Vector3(200f, 40f, 1f);
+			view.selectedManifestInput.transform.localPosition = new Vector3(0f, -40f, 0f);
+			view.selectedManifestInput.gameObject.AddComponent<BoxCollider>().size = new Vector3(400f, 40f, 1f);
 			view.updateGuildButton = Tap(view, "UpdateGuild", "CreateGuildButtonClicked");
 			view.updateGuildButton.transform.localPosition = new Vector3(300f, 50f, 0f);
 			// The selector buttons in two rows of six under the tabs.

@@ -80,6 +80,8 @@ namespace GameStart
 			option.transform.parent = dialog.grid.transform.parent.parent = dialog.predefinedMessageView.transform;
 			dialog.customMessageInput.transform.parent = dialog.fromLabel.transform.parent = dialog.customMessageView.transform;
 			dialog.customMessageInput.label = dialog.customMessageInput.gameObject.AddComponent<ELNERO_UILabel>();
+			// A collider of the field's size, which a tap selects it by.
+			dialog.customMessageInput.gameObject.AddComponent<BoxCollider>().size = new Vector3(400f, 40f, 1f);
 			dialog.applyTauntButton.onClick.Add(new EventDelegate(dialog, "ApplyTaunt"));
 			return dialog;
 		}

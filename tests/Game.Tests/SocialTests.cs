@@ -61,13 +61,6 @@ public class SocialTests : IDisposable
 		}
 	}
 
-	private static void Type(UIInput input, string text)
-	{
-		EngineHost.Step();
-		input.value = string.Empty;
-		input.Insert(text);
-	}
-
 	// The dialog the dialog manager shows now.
 	private static PopUpDialogBox Dialog()
 	{
@@ -127,7 +120,8 @@ public class SocialTests : IDisposable
 	{
 		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
 		Tap(dialog.editGuildTab);
-		Type(dialog.editGuildView.selectedNameInput, name);
+		Tap(dialog.editGuildView.selectedNameInput);
+		Type(name);
 		Tap(dialog.editGuildView.updateGuildButton);
 		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
 		return dialog;
@@ -262,14 +256,17 @@ public class SocialTests : IDisposable
 		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
 		Tap(dialog.editGuildTab);
 		GuildDialogEditView form = dialog.editGuildView;
-		Type(form.selectedNameInput, "   ");
+		Tap(form.selectedNameInput);
+		Type("   ");
 		Assert.False(form.updateGuildButton.isEnabled);
 		foreach (string[] refused in new[] { new[] { "Ox", "guild.error.notEnoughChars" }, new[] { "stone bears", "guild.create.nameUnavailable" } }) {
-			Type(form.selectedNameInput, refused[0]);
+			Tap(form.selectedNameInput);
+			Type(refused[0]);
 			Tap(form.updateGuildButton);
 			Assert.True(Wait(() => ErrorSystemManager.Instance.actionAckDialog.bodyLabel.text == Localization.Get(refused[1])));
 		}
-		Type(form.selectedNameInput, "Iron Wolves");
+		Tap(form.selectedNameInput);
+		Type("Iron Wolves");
 		Tap(form.updateGuildButton);
 
 		Assert.True(Wait(() => PlayerDataManager.Instance.IsInGuild()));
@@ -285,7 +282,8 @@ public class SocialTests : IDisposable
 		GuildDialog dialog = CreateGuild("Iron Wolves");
 
 		Tap(dialog.editGuildTab);
-		Type(dialog.editGuildView.selectedManifestInput, "Stand together");
+		Tap(dialog.editGuildView.selectedManifestInput);
+		Type("Stand together");
 		Tap(dialog.editGuildView.updateGuildButton);
 
 		Assert.True(Wait(() => dialog.editGuildView.updatedSuccessSprite.gameObject.activeSelf));
@@ -348,7 +346,8 @@ public class SocialTests : IDisposable
 		Tap(MemberButton(Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog), other));
 		EnterTextPopup popup = (EnterTextPopup)Dialog();
 		Assert.False(popup.okButton.isEnabled);
-		Type(popup.messageInput, "Welcome aboard");
+		// The popup selects its field when it shows.
+		Type("Welcome aboard");
 		Tap(popup.okButton);
 
 		JsonNode message = null;
@@ -425,7 +424,8 @@ public class SocialTests : IDisposable
 		ChatUIController chat = OpenChat();
 		Card<ChatMessageUI>(chat, row => row.messageLabel.text == "anyone here?");
 		Tap(chat.sendButton);
-		Type(chat.entryBox.GetComponent<UIInput>(), "hi there");
+		Tap(chat.entryBox);
+		Type("hi there");
 		Tap(chat.sendButton);
 		Assert.True(Wait(() => ChatRoom(other, "global").Length == 2));
 		other.Chat("global", "welcome!");
@@ -447,7 +447,8 @@ public class SocialTests : IDisposable
 		Accept(other);
 
 		OpenChat();
-		Type(chat.entryBox.GetComponent<UIInput>(), "guild meeting");
+		Tap(chat.entryBox);
+		Type("guild meeting");
 		Tap(chat.sendButton);
 
 		Assert.True(Wait(() => ChatRoom(other, PlayerDataManager.Instance.Guild.room).Contains("guild meeting")));
