@@ -157,7 +157,10 @@ namespace GameStart
 			errors.inProgressDialog = Dialog<InProgressDialog>(root, "InProgressDialog");
 			GamePrefabs.Tappable(errors.inProgressDialog.cancelBtn.gameObject, errors, "HideInProgressDialog");
 			errors.purchaseFailureDialog = Dialog<PurchaseFailureDialog>(root, "PurchaseFailureDialog");
-			ErrorButton(errors.purchaseFailureDialog.buttonLabel, errors.purchaseFailureDialog, "OnClick");
+			// On Android the dialog shows the system's alert instead of its own button, and the support mail that the
+			// alert's button starts runs on the dialog's object: the object is active, its button hidden.
+			ErrorButton(errors.purchaseFailureDialog.buttonLabel, errors.purchaseFailureDialog, "OnClick").SetActive(false);
+			errors.purchaseFailureDialog.gameObject.SetActive(true);
 			errors.updateDialog = Dialog<GameUpdateDialog>(root, "UpdateDialog");
 			ErrorButton(errors.updateDialog.soloUpdateButtonLabel, errors.updateDialog, "OnUpdateClick");
 			ErrorButton(errors.updateDialog.updateButtonLabel, errors.updateDialog, "OnUpdateClick").transform.localPosition += Vector3.left * 150f;

@@ -10,9 +10,9 @@ using static TestGame;
 
 // The store jobs from the start's home realm against the game-server stand-in: the shop hub's sections and their cards
 // (the shipped goods the stand-in's store lists), buying with crystals and the shield refusal, a crystal pack through
-// in-app purchase (billing answers unpaid, and the system's alert says so, unless the test completes the purchase), the
-// worker package placed from the Workers section after a relaunch, a building good through the inventory, the daily
-// bonus at the summon gate, achievements, and the language choice.
+// in-app purchase (billing answers unpaid, and the system's alert says so and its Contact Us opens the support mail,
+// unless the test completes the purchase), the worker package placed from the Workers section after a relaunch, a
+// building good through the inventory, the daily bonus at the summon gate, achievements, and the language choice.
 public class StoreTests : System.IDisposable
 {
 	private readonly GameBoot boot = new GameBoot();
@@ -158,12 +158,22 @@ public class StoreTests : System.IDisposable
 		Assert.Equal("$ 4.99", Dialog().buttonGroup1Button1Label.text);
 		Tap(Dialog().cancelButton);
 
-		// Refused, the purchase's failure comes up as the system's alert.
+		// Refused, the purchase's failure comes up as the system's alert; the player presses its button, Contact Us (the
+		// stand-in answers an alert with its first button), and the support mail opens with the purchase in it.
 		int alerts = Prime31.EtceteraAndroid.alerts.Count;
+		int urls = Application.openedURLs.Count;
 		Buy(Shop.CURRENCY, "crystals_500");
 		Prime31.EtceteraAndroid.Alert alert = Assert.Single(Prime31.EtceteraAndroid.alerts.Skip(alerts));
 		Assert.Equal("Purchase failed", alert.title);
 		Assert.Equal("Your purchase could not be completed. You were not charged.", alert.message);
+		string mail = System.Uri.UnescapeDataString(Assert.Single(Application.openedURLs.Skip(urls)));
+		Assert.StartsWith("mailto:support@studio.example?subject=", mail);
+		Assert.Contains("Purchase Error - Player: " + PlayerDataManager.Instance.GetAccount().name + "&body=", mail);
+		// The body's player dump holds the refused purchase in its details.
+		int dump = mail.IndexOf("Do Not Delete This<br/>") + "Do Not Delete This<br/>".Length;
+		JsonNode purchase = JsonNode.Parse(mail.Substring(dump, mail.IndexOf("<br/>", dump) - dump))["details"]["purchase"];
+		Assert.Equal("crystals_500", (string)purchase["item"]["productId"]);
+		Assert.Equal("Failure", (string)purchase["status"]);
 		Assert.Equal(before, ClientCrystals());
 		Assert.Equal(before, player.Currency["CRYSTAL"]);
 
