@@ -1,7 +1,5 @@
-// UnityEngine stand-in: Application, the paths, platform and level loading of the standalone player that runs the game;
-// OpenURL opens nothing and keeps each URL.
+// UnityEngine stand-in: Application, the paths, platform and level loading of the standalone player that runs the game.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -170,13 +168,9 @@ namespace UnityEngine
 			return Scene.RequestLoadAsync(Scene.NameOf(index) ?? index.ToString());
 		}
 
-		// Each URL the game opened, in order (a mailto: URL is a mail the game composed); nothing is opened.
-		public static readonly List<string> openedURLs = new List<string>();
-
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application.OpenURL: " + url);
-			openedURLs.Add(url);
 		}
 
 		internal static bool quitRequested;

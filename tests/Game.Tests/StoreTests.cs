@@ -161,13 +161,16 @@ public class StoreTests : System.IDisposable
 		// Refused, the purchase's failure comes up as the system's alert; the player presses its button, Contact Us (the
 		// stand-in answers an alert with its first button), and the support mail opens with the purchase in it.
 		int alerts = Prime31.EtceteraAndroid.alerts.Count;
-		int urls = Application.openedURLs.Count;
+		List<string> opened = new List<string>();
+		Application.LogCallback log = (text, stack, type) => opened.Add(text);
+		Application.logMessageReceived += log;
 		Buy(Shop.CURRENCY, "crystals_500");
+		Application.logMessageReceived -= log;
 		Prime31.EtceteraAndroid.Alert alert = Assert.Single(Prime31.EtceteraAndroid.alerts.Skip(alerts));
 		Assert.Equal("Purchase failed", alert.title);
 		Assert.Equal("Your purchase could not be completed. You were not charged.", alert.message);
-		string mail = System.Uri.UnescapeDataString(Assert.Single(Application.openedURLs.Skip(urls)));
-		Assert.StartsWith("mailto:support@studio.example?subject=", mail);
+		string mail = System.Uri.UnescapeDataString(Assert.Single(opened, text => text.StartsWith("Application.OpenURL: mailto:")));
+		Assert.StartsWith("Application.OpenURL: mailto:support@studio.example?subject=", mail);
 		Assert.Contains("Purchase Error - Player: " + PlayerDataManager.Instance.GetAccount().name + "&body=", mail);
 		// The body's player dump holds the refused purchase in its details.
 		int dump = mail.IndexOf("Do Not Delete This<br/>") + "Do Not Delete This<br/>".Length;
