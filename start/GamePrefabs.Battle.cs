@@ -18,8 +18,9 @@ namespace GameStart
 			UIAtlas icons = Asset("UnitIconAtlas").GetComponent<UIAtlas>();
 			icons.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
 			// The quest map's markers: a battle node with a pin in each enemy faction's colour and its three stars; an
-			// info node with its place's name and region. A pin and its sprite take a touch on their node only: colliders of
-			// the node's size in world units; the sprite's stays on when the game turns a locked node's pin off.
+			// info node with its place's name and region. The map finds a touched node above the object hit, so the pins take
+			// the touch: a battle pin, its sprite and an info node's pin have colliders of the node's size in world units, on
+			// their node only; a battle pin's sprite's stays on when the game turns a locked node's pin off.
 			QuestMapBattleUINode battle = QuestNode<QuestMapBattleUINode>("QuestMapBattlePrototype");
 			foreach (HUDImageButton pin in new[] { battle.blueSprite, battle.greenSprite, battle.redSprite, battle.yellowSprite }) {
 				pin.target = Sprite(pin.gameObject, "Sprite").GetComponent<tk2dSprite>();
@@ -30,7 +31,8 @@ namespace GameStart
 			for (int i = 0; i < battle.starImages.Length; i++) {
 				battle.starImages[i] = Sprite(battle.gameObject, "Star" + (i + 1));
 			}
-			QuestNode<QuestMapInfoUINode>("QuestMapInfoPrototype");
+			QuestMapInfoUINode info = QuestNode<QuestMapInfoUINode>("QuestMapInfoPrototype");
+			info.pinSprite.AddComponent<BoxCollider>().size = info.GetComponent<BoxCollider>().size;
 
 			// The battlegrounds' cards: a realm's standing on the leaderboard and on the event's, and a battle fought with
 			// its reward to claim.

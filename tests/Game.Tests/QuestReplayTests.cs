@@ -34,6 +34,10 @@ public class QuestReplayTests
 			TestGame.Tap(Camera.main, second.transform.position);
 			Assert.Contains(MessageDisplay.Instance.GetComponentsInChildren<ELNERO_UILabel>(), m => m.text == Localization.Get("questIconButton.locked"));
 			Assert.False(Player.Panel<QuestBattleHUDPrefabItem>(RealmViewHUDManager.Panels.QuestInfoPanel).gameObject.activeInHierarchy);
+			// A tap on the info node beside them tells its place: the map's info panel takes the place's region.
+			QuestMapInfoUINode coast = Object.FindObjectsOfType<QuestMapInfoUINode>().Single(n => n.node.ID == "NODEv2_60");
+			TestGame.Tap(Camera.main, coast.transform.position);
+			Assert.Equal("Iron Coast", Player.Panel<QuestInfoHUDPrefabItem>(RealmViewHUDManager.Panels.MapInfoPanel).statsBox.infoStats[1].dataLabel.text);
 
 			// A tap on the node offers its quest; the attack button hung over it starts the quest battle.
 			TestGame.Tap(Camera.main, first.transform.position);
