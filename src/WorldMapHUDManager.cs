@@ -192,8 +192,10 @@ public class WorldMapHUDManager : HUDPrefabItem
         }
 
         RealmViewHUDManager.Panels panel = currentPanel;
+        // A panel never shown yet (Unknown) counts as hidden, as Swap counts it; so does no panel open yet (None has no
+        // panel, so its state is Unknown).
         RealmViewHUDManager.PanelState panelState = Manager.GetPanelState(mainPanel);
-        // No panel open yet (None has no panel, so its state is Unknown) counts as a hidden one.
+        panelState = panelState == RealmViewHUDManager.PanelState.Unknown ? RealmViewHUDManager.PanelState.Hidden : panelState;
         RealmViewHUDManager.PanelState panelState2 = panel == RealmViewHUDManager.Panels.None ? RealmViewHUDManager.PanelState.Hidden : Manager.GetPanelState(panel);
         if (mainPanel == panel && panelState != RealmViewHUDManager.PanelState.Hidden)
         {

@@ -37,11 +37,14 @@ public class QuestReplayTests
 			// A tap on the info node beside them tells its place: the map's info panel takes the place's region.
 			QuestMapInfoUINode coast = Object.FindObjectsOfType<QuestMapInfoUINode>().Single(n => n.node.ID == "NODEv2_60");
 			TestGame.Tap(Camera.main, coast.transform.position);
-			Assert.Equal("Iron Coast", Player.Panel<QuestInfoHUDPrefabItem>(RealmViewHUDManager.Panels.MapInfoPanel).statsBox.infoStats[1].dataLabel.text);
+			QuestInfoHUDPrefabItem place = Player.Panel<QuestInfoHUDPrefabItem>(RealmViewHUDManager.Panels.MapInfoPanel);
+			Assert.True(place.gameObject.activeInHierarchy);
+			Assert.Equal("Iron Coast", place.statsBox.infoStats[1].dataLabel.text);
 
 			// A tap on the node offers its quest; the attack button hung over it starts the quest battle.
 			TestGame.Tap(Camera.main, first.transform.position);
 			QuestBattleHUDPrefabItem offer = Player.Panel<QuestBattleHUDPrefabItem>(RealmViewHUDManager.Panels.QuestInfoPanel);
+			Assert.True(EngineHost.RunUntil(() => offer.gameObject.activeInHierarchy, 2f));
 			Assert.Equal("200", offer.goldLoot.text);
 			TestGame.Tap(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
 			Player.DeployWhenTheBattleIsUp();
