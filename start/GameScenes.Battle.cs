@@ -144,8 +144,9 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The world map's buttons of the battles: the attack button hung over the selected node or tile, and the button
-		/// that opens the PvP matching panel. The map's prefab is built once per world.
+		/// The world map's buttons of the battles: the attack button hung over the selected node or tile, with the
+		/// battlegrounds' boost bubble above it, and the button that opens the PvP matching panel. The map's prefab is built
+		/// once per world.
 		/// </summary>
 		private static void WorldMapButtons(RealmViewHUDManager hud)
 		{
@@ -156,6 +157,15 @@ namespace GameStart
 			// Out of the way until it follows a node.
 			map.attackButton.transform.localPosition = new Vector3(Screen.width / 2f - 50f, 50f - Screen.height / 2f, 0f);
 			GamePrefabs.Tappable(map.attackButton.gameObject, map.attackButton, "AttackClicked");
+			// The boost bubble, holding its crystal cost and point multiplier, shows in the battlegrounds' mode only (off until
+			// the button is shown over a tile in that mode), where a tap on it starts the boosted fight.
+			GUIWorldMapAttackButton attack = map.attackButton;
+			attack.battlegroundsMode.SetActive(false);
+			attack.x2Bubble.transform.parent = attack.battlegroundsMode.transform;
+			attack.bgBubbleDoubleCostLabel.transform.parent = attack.x2Bubble.transform;
+			attack.bgBubbleDoubleMultiplierLabel.transform.parent = attack.x2Bubble.transform;
+			attack.x2Bubble.transform.localPosition = new Vector3(0f, 90f, 0f);
+			GamePrefabs.Tappable(attack.x2Bubble, attack, "AttackClickedDoublePoints");
 			GameObject pvp = Child(map.gameObject, "PvPButton");
 			pvp.transform.localPosition = new Vector3(50f - Screen.width / 2f, 50f - Screen.height / 2f, 0f);
 			GamePrefabs.Trigger(pvp, RealmViewHUDManager.Panels.PvPMatching);

@@ -46,6 +46,9 @@ namespace GameServerStandIn
 			public string Faction;
 			public string Difficulty = "EASY";
 			public int Switches;
+			// A boost bought at a match: its battle's points count BG_BOOST_POINT_MULTIPLIER times (the battle's end
+			// says nothing of it, and a next opponent's match buys none and keeps it, as the game keeps its own flag).
+			public bool Boosted;
 			public readonly JsonArray Votes = new JsonArray();
 			public readonly JsonArray Battles = new JsonArray();
 		}
@@ -263,6 +266,7 @@ namespace GameServerStandIn
 				}
 				crystals -= BG_BOOST_CRYSTAL_COST;
 				call.Player.Currency["CRYSTAL"] = crystals;
+				bg.Boosted = true;
 			}
 			List<string> fought = new List<string>();
 			foreach (JsonNode id in call.Body["realms"] as JsonArray ?? new JsonArray()) {
@@ -301,19 +305,27 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>
-		/// A battlegrounds battle's stars count for the player's faction in the combat: points by the player's difficulty,
-		/// a win or a loss, and votes (one a star); the player's own battle in that combat keeps the sums. The answer has
+		/// A battlegrounds battle's stars count for the player's faction in the combat: points by the player's rank (times
+		/// the boost's multiplier when one was bought), a win or a loss, and votes (one for every BG_VOTE_POINT_COST points);
+		/// the player's own battle in that combat keeps the sums. The battle ends the boost, counted or not. The answer has
 		/// the combat as it stands (its keys, and under "instance") and the player's points, votes and balance.
 		/// </summary>
 		private JsonObject BattlegroundsBattleEnded(EndpointCall call, string instanceId, int stars)
 		{
 			BgPlayer bg = BattlegroundsPlayer(call);
+			bool boosted = bg != null && bg.Boosted;
+			if (bg != null) {
+				bg.Boosted = false;
+			}
 			JsonObject combat = FindSlot(bgCombat, instanceId);
 			if (bg == null || combat == null || (string)combat["status"] != "IN_PROGRESS") {
 				return Fail(call, 400, BG_INVALID_BATTLE, "No combat of the player's in progress: " + instanceId);
 			}
 			int rank = BattlegroundsRank(bg);
 			int points = stars > 0 ? BgRankPointsForStars[rank - 1][Math.Min(stars, 3) - 1] : 0;
+			if (boosted) {
+				points *= BG_BOOST_POINT_MULTIPLIER;
+			}
 			foreach (JsonNode standing in combat["factionData"].AsArray()) {
 				if ((string)standing["faction"] == bg.Faction) {
 					standing["points"] = standing["points"].GetValue<int>() + points;

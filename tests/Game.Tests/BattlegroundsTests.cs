@@ -137,9 +137,9 @@ public class BattlegroundsTests
 	}
 
 	// A tap on the humans' contested tile opens its fight dialog with the attack button over the tile, whose boost bubble
-	// shows the point multiplier of the server's rules; the attack pays its gold and the defender's realm is fought in the
-	// battle view, and won.
-	private static BattleEndHUDPrefabItem WinBattle(GameBoot boot, BattlegroundsCombatData combat)
+	// shows the point multiplier of the server's rules; the attack (with boost, the bubble: the boosted fight) pays its gold
+	// and the defender's realm is fought in the battle view, and won.
+	private static BattleEndHUDPrefabItem WinBattle(GameBoot boot, BattlegroundsCombatData combat, bool boost = false)
 	{
 		TestGame.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(combat.TileInstance.hexGridPos));
 		BattlegroundsBattleDialog fight = Player.Panel<BattlegroundsBattleDialog>(RealmViewHUDManager.Panels.BattlegroundsBattleDialog);
@@ -151,12 +151,45 @@ public class BattlegroundsTests
 		JsonNode multiplier = boot.Server.State.BattlegroundsWorld(player, "all")["rules"]["generalRules"]["battleBoostPointMultipler"];
 		Assert.True(attack.bgBubbleDoubleMultiplierLabel.gameObject.activeInHierarchy);
 		Assert.Equal("x" + multiplier, attack.bgBubbleDoubleMultiplierLabel.text);
-		TestGame.Tap(attack);
+		TestGame.Tap(boost ? attack.x2Bubble.transform : attack.transform);
 		Player.DeployWhenTheBattleIsUp();
 		Assert.Equal((BattleTrigger.BattleGrounds, combat.GetDefender()), (BattleManager.Instance.BattleTrigger, BattleManager.Instance.EnemyRealm.faction));
 		BattleEndHUDPrefabItem summary = Player.VictorySummary();
 		Assert.True(EngineHost.RunUntil(() => ChangeWatcher.Instance.BattleEndReportResponseReceived, 10f));
 		return summary;
+	}
+
+	[Fact]
+	public void TheBoostBubblesFightIsPaidInCrystalsAndItsPointsCountTheMultiplierTimesOnTheServerAsTheSummaryShows()
+	{
+		using (GameBoot boot = Player.Boot()) {
+			Player.TrainKnights(5);
+			BattlegroundsInstance world = Join();
+			GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
+			PlayerRecord player;
+			boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
+			BattlegroundsRules.BattlegroundsGeneralRules rules = BattlegroundsRules.Instance.GeneralRules;
+			int crystals = account.GetCrystalBalance();
+
+			// The bubble's fight: its crystals go on the device and the server, and the battle is won.
+			BattlegroundsCombatData combat = world.combat.Find(c => c.GetAttacker() == Faction.HUMANS);
+			BattleEndHUDPrefabItem summary = WinBattle(boot, combat, true);
+			Assert.Equal((crystals - rules.BattleBoostCrystalCost, crystals - rules.BattleBoostCrystalCost), (account.GetCrystalBalance(), player.Currency["CRYSTAL"]));
+
+			// The summary's second screen: an unboosted battle's points for the stars at the first rank, times the multiplier.
+			// The server stores that many for the humans in the combat, for the player's battle in it and as the player's points.
+			int points = BattlegroundsRules.Instance.rankDefinitions[1].PointsForStars(BattleManager.Instance.BattleStarCount);
+			TestGame.Tap(summary.continueButton);
+			Assert.True(EngineHost.RunUntil(() => summary.PointsLabel.text == "+" + points, 5f));
+			Assert.True(summary.pointsDoublerGO.activeInHierarchy);
+			Assert.Equal("x" + rules.BattleBoostPointMultiplier, summary.pointsDoublerLabel.text);
+			JsonNode stored = boot.Server.State.BattlegroundsWorld(player, "all");
+			int humans = (int)stored["battlegrounds"]["combatInstances"].AsArray().Single(c => (string)c["id"] == combat.ID)["factionData"]
+				.AsArray().Single(f => (string)f["faction"] == "HUMANS")["points"];
+			int own = (int)stored["playerData"]["battles"].AsArray().Single(b => (string)b["id"] == combat.ID)["p"];
+			points *= rules.BattleBoostPointMultiplier;
+			Assert.Equal((points, points, points), (humans, own, account.bgPoints));
+		}
 	}
 
 	[Fact]
