@@ -19,6 +19,14 @@ static class Player
 		return boot;
 	}
 
+	// The player's record on the game-server stand-in, found by the game's session.
+	public static PlayerRecord Record(GameBoot boot)
+	{
+		PlayerRecord player;
+		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
+		return player;
+	}
+
 	// The home realm reached, with the daily bonus prompt it opens with put away.
 	public static void Home(GameBoot boot)
 	{

@@ -146,9 +146,7 @@ public class BattlegroundsTests
 		Assert.True(EngineHost.RunUntil(() => fight.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
 		Assert.Equal(combat.ID, fight.CombatInstance.ID);
 		GUIWorldMapAttackButton attack = Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton;
-		PlayerRecord player;
-		boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
-		JsonNode multiplier = boot.Server.State.BattlegroundsWorld(player, "all")["rules"]["generalRules"]["battleBoostPointMultipler"];
+		JsonNode multiplier = boot.Server.State.BattlegroundsWorld(Player.Record(boot), "all")["rules"]["generalRules"]["battleBoostPointMultipler"];
 		Assert.True(attack.bgBubbleDoubleMultiplierLabel.gameObject.activeInHierarchy);
 		Assert.Equal("x" + multiplier, attack.bgBubbleDoubleMultiplierLabel.text);
 		TestGame.Tap(boost ? attack.x2Bubble.transform : attack.transform);
@@ -166,8 +164,7 @@ public class BattlegroundsTests
 			Player.TrainKnights(5);
 			BattlegroundsInstance world = Join();
 			GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
-			PlayerRecord player;
-			boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
+			PlayerRecord player = Player.Record(boot);
 			BattlegroundsRules.BattlegroundsGeneralRules rules = BattlegroundsRules.Instance.GeneralRules;
 			int crystals = account.GetCrystalBalance();
 
@@ -199,8 +196,7 @@ public class BattlegroundsTests
 			Player.TrainKnights(5);
 			BattlegroundsInstance world = Join();
 			GarleVel.Player.PlayerAccount account = PlayerDataManager.Instance.GetAccount();
-			PlayerRecord player;
-			boot.Server.State.CheckSession(NetworkManager.Instance.GameServer.ActiveSession.token, ServerState.NowMs(), out player);
+			PlayerRecord player = Player.Record(boot);
 
 			// A battle won for the humans earns votes.
 			BattleEndHUDPrefabItem summary = WinBattle(boot, world.combat.Find(c => c.GetAttacker() == Faction.HUMANS));

@@ -56,9 +56,7 @@ public class SocialTests : IDisposable
 	// Two thirds of a second, the time a player takes between two taps.
 	private static void Pause()
 	{
-		for (int frame = 0; frame < 20; frame++) {
-			EngineHost.Step();
-		}
+		TestGame.Frames(20);
 	}
 
 	// The dialog the dialog manager shows now.

@@ -50,7 +50,13 @@ static class TestGame
 	private static void Touch(Vector3 screen, int frames)
 	{
 		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
-		for (int frame = 0; frame < frames; frame++) {
+		Frames(frames);
+	}
+
+	// The game's frames run one after another, at the fixed frame rate.
+	public static void Frames(int count)
+	{
+		for (int frame = 0; frame < count; frame++) {
 			EngineHost.Step();
 		}
 	}
@@ -62,9 +68,7 @@ static class TestGame
 		UIInput field = UIInput.selection;
 		Assert.True(field != null, "no field is selected to type " + text + " into");
 		field.Insert(new string('\b', field.value.Length) + text);
-		for (int frame = 0; frame < 5; frame++) {
-			EngineHost.Step();
-		}
+		Frames(5);
 	}
 
 	public static IDictionary<string, object> Parse(string json)

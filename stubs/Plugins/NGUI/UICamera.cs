@@ -1,4 +1,5 @@
-// NGUI stand-in: UICamera turns touches into OnPress/OnSelect/OnDrag/OnClick messages sent to the UI object under the touch.
+// NGUI stand-in: UICamera turns touches into OnPress/OnSelect/OnDrag/OnClick messages sent to the UI object under the
+// touch.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -39,7 +40,10 @@ public class UICamera : MonoBehaviour
 
 	static GameObject mSelected;
 
-	/// <summary>The selected object (the last one pressed): changing it sends OnSelect(false) to the old one, OnSelect(true) to the new.</summary>
+	/// <summary>
+	/// The selected object (the last one pressed): changing it sends OnSelect(false) to the old one, OnSelect(true) to the
+	/// new.
+	/// </summary>
 	public static GameObject selectedObject
 	{
 		get { return mSelected; }
