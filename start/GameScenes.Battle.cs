@@ -32,7 +32,12 @@ namespace GameStart
 			});
 			// The quest map's panels: a place's description and stats, and a quest's offer with its loot and stars.
 			Panel<QuestInfoHUDPrefabItem>(hud, RealmViewHUDManager.Panels.MapInfoPanel, info => GamePrefabs.Widgets(info.statsBox, "infoStats", 3));
-			Panel<QuestBattleHUDPrefabItem>(hud, RealmViewHUDManager.Panels.QuestInfoPanel, quest => GamePrefabs.Widgets(quest, "stars", 3));
+			// The offer's faction cards carry their button on the card's object, as the unit card prefabs do (a card's Reset sets its sounds).
+			Panel<QuestBattleHUDPrefabItem>(hud, RealmViewHUDManager.Panels.QuestInfoPanel, quest => {
+				GamePrefabs.Widgets(quest, "stars", 3);
+				quest.faction1.gameObject.AddComponent<ELNERO_UIButton>();
+				quest.faction2.gameObject.AddComponent<ELNERO_UIButton>();
+			});
 			BattlegroundsPanels(hud);
 			WorldMapButtons(hud);
 			QuestMapParts(gameManager.GetComponentInChildren<QuestMap>(true));

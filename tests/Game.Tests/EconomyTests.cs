@@ -293,9 +293,10 @@ public class EconomyTests : IDisposable
 		WarbandConfigContainer config = ((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).warbandConfigPanel;
 		WarbandInstance warband = realm.UnitManager.GetBarracksWarband(barracks.Data.id, true);
 
-		// A tap on the name, typing on the keyboard, its return key.
+		// A tap on the name, typing on the keyboard past the field's limit, its return key: the trimmed name is submitted.
 		Tap(config.itemNameLabel);
-		TestGame.Type("Iron Guard\n");
+		TestGame.Type("  Iron Guard of the North Gate\n");
+		Assert.Equal("Iron Guard of the", config.itemNameLabel.GetComponent<UIInput>().value);
 		// The crest carousel, dragged up: the crest that stops in its middle is the warband's.
 		UICenterOnChild carousel = config.crestsGrid.GetComponent<UICenterOnChild>();
 		string first = warband.icon;
@@ -303,10 +304,10 @@ public class EconomyTests : IDisposable
 		EngineHost.QueueTouch(0, Enumerable.Range(0, 9).Select(i => new Vector2(from.x, from.y + 20f * i)).ToArray());
 		Assert.True(EngineHost.RunUntil(() => warband.icon != first && warband.icon == carousel.centeredObject.GetComponent<UISprite>().spriteName, 5f));
 
-		Assert.Equal("Iron Guard", warband.name);
+		Assert.Equal("Iron Guard of the", warband.name);
 		// The next change of the realm (a knight to train) takes them to the server.
 		Tap(((BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training)).TemplateCards[0]);
-		Assert.True(Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard" && (string)w["icon"] == warband.icon)));
+		Assert.True(Stored(r => r["warbands"].AsArray().Any(w => (string)w["name"] == "Iron Guard of the" && (string)w["icon"] == warband.icon)));
 		Assert.Empty(errors);
 	}
 

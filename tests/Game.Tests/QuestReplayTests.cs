@@ -41,10 +41,20 @@ public class QuestReplayTests
 			Assert.True(place.gameObject.activeInHierarchy);
 			Assert.Equal("Iron Coast", place.statsBox.infoStats[1].dataLabel.text);
 
-			// A tap on the node offers its quest; the attack button hung over it starts the quest battle.
+			// A tap on the node offers its quest, its faction cards up without a fault; the attack button hung over it starts
+			// the quest battle.
+			List<string> faults = new List<string>();
+			Application.LogCallback onLog = (text, stack, type) => {
+				if (type == LogType.Exception) {
+					faults.Add(text);
+				}
+			};
+			Application.logMessageReceived += onLog;
 			TestGame.Tap(Camera.main, first.transform.position);
 			QuestBattleHUDPrefabItem offer = Player.Panel<QuestBattleHUDPrefabItem>(RealmViewHUDManager.Panels.QuestInfoPanel);
 			Assert.True(EngineHost.RunUntil(() => offer.gameObject.activeInHierarchy, 2f));
+			Application.logMessageReceived -= onLog;
+			Assert.Empty(faults);
 			Assert.Equal("200", offer.goldLoot.text);
 			TestGame.Tap(Player.Panel<WorldMapHUDManager>(RealmViewHUDManager.Panels.WorldMap).attackButton);
 			Player.DeployWhenTheBattleIsUp();

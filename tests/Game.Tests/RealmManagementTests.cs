@@ -118,8 +118,10 @@ public class RealmManagementTests : IDisposable
 		Assert.True(bar.RealmBuilderIsTileRemoved(tower) && bar.RealmBuilderIsTileRemoved(storage));
 		GUIBuildingCard towerCard = bar.GetComponentsInChildren<GUIBuildingCard>().Single(c => c.DummyBuilding.Data.templateId == "human_tower");
 
-		// Saving under the slot's placeholder name is refused; a typed name saves, and saving over it asks first.
+		// The empty slot shows its prompt from the first opening, and saving under it is refused; a typed name saves, and
+		// saving over it asks first.
 		Save(1, null);
+		Assert.Equal(Localization.Get("realmbuilder.entername"), bar.saveDialog.saveNameLabel1.text);
 		Answer();
 		Assert.Empty(bar.SavedLayouts);
 		Save(1, "Open");

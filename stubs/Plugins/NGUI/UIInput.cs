@@ -33,6 +33,7 @@ public class UIInput : MonoBehaviour
 	public OnValidate onValidate;
 
 	[SerializeField] protected string mValue;
+	string mDefaultText = "";
 
 	/// <summary>The text; setting it applies the character limit, shows it on the label and runs onChange when it changed.</summary>
 	public string value
@@ -68,7 +69,8 @@ public class UIInput : MonoBehaviour
 
 	void Start()
 	{
-		if (mValue == null && label != null) mValue = label.text;
+		// The label's text at start is the field's default text, shown while the field is empty.
+		if (label != null) mDefaultText = label.text;
 		UpdateLabel();
 	}
 
@@ -88,7 +90,7 @@ public class UIInput : MonoBehaviour
 
 	/// <summary>
 	/// Adds typed text the way a keyboard would: "\b" erases the last character, each other character passes validation
-	/// and the limit, "\n" submits.
+	/// and the limit, "\n" submits whatever the limit.
 	/// </summary>
 	public void Insert(string text)
 	{
@@ -104,7 +106,7 @@ public class UIInput : MonoBehaviour
 				if (sb.Length > 0) sb.Length--;
 				continue;
 			}
-			if (characterLimit > 0 && sb.Length >= characterLimit) break;
+			if (characterLimit > 0 && sb.Length >= characterLimit) continue;
 			if (onValidate != null) {
 				c = onValidate(sb.ToString(), sb.Length, c);
 			} else if (validation != Validation.None) {
@@ -146,7 +148,7 @@ public class UIInput : MonoBehaviour
 
 	void UpdateLabel()
 	{
-		if (label != null) label.text = value;
+		if (label != null) label.text = value.Length > 0 ? value : mDefaultText;
 	}
 
 	void ExecuteOnChange()
