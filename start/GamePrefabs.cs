@@ -207,6 +207,16 @@ namespace GameStart
 			return view.AddComponent<UIScrollView>();
 		}
 
+		/// <summary>A scroll view placed in its panel, showing the area of that size around its place.</summary>
+		public static UIScrollView Clip(UIScrollView view, float x, float y, float width, float height)
+		{
+			UIPanel panel = view.GetComponent<UIPanel>() ?? view.gameObject.AddComponent<UIPanel>();
+			panel.clipping = UIPanel.Clipping.SoftClip;
+			panel.baseClipRegion = new Vector4(0f, 0f, width, height);
+			view.transform.localPosition = new Vector3(x, y, 0f);
+			return view;
+		}
+
 		/// <summary>
 		/// A list or array field of widgets (filter buttons, slot buttons, tweeners...): count objects under the owner,
 		/// each with the element type (or the given concrete type) wired, tappable if it is a button.

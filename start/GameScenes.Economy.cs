@@ -47,9 +47,9 @@ namespace GameStart
 			panel.barracksFullKey = "buildUnitsDialog.barracksFull";
 			// Each grid of cards in its own scroll view: the units to train, the queue (the unit in training beside it) and
 			// the recruited units.
-			panel.templatesGrid.transform.parent = Clip(panel.templatesScrollView, 100f, 200f, 600f, 140f).transform;
-			panel.buildQueueGrid.transform.parent = Clip(panel.buildQueueContainer, 100f, 30f, 600f, 140f).transform;
-			panel.recruitsGrid.transform.parent = Clip(panel.recruitsScrollView, 100f, -140f, 600f, 140f).transform;
+			panel.templatesGrid.transform.parent = GamePrefabs.Clip(panel.templatesScrollView, 100f, 200f, 600f, 140f).transform;
+			panel.buildQueueGrid.transform.parent = GamePrefabs.Clip(panel.buildQueueContainer, 100f, 30f, 600f, 140f).transform;
+			panel.recruitsGrid.transform.parent = GamePrefabs.Clip(panel.recruitsScrollView, 100f, -140f, 600f, 140f).transform;
 			panel.currentlyBuildingParent.transform.localPosition = new Vector3(-250f, 30f, 0f);
 			// Above the button bar's bottom right buttons, which stay shown under the panel.
 			At(panel.FinishButton, 400f, -240f).onClick.Add(new EventDelegate(panel, "FinishAllClicked"));
@@ -62,7 +62,7 @@ namespace GameStart
 			warband.editTextCharacterLimit = 20;
 			warband.levelStars = Objects(warband.gameObject, "Star", 3);
 			At(warband.itemNameLabel, 0f, 150f).gameObject.AddComponent<BoxCollider>().size = new Vector3(160f, 40f, 1f);
-			UIScrollView crests = Clip(GamePrefabs.ScrollView(warband.gameObject, "CrestsScrollView"), 0f, 0f, 80f, 80f);
+			UIScrollView crests = GamePrefabs.Clip(GamePrefabs.ScrollView(warband.gameObject, "CrestsScrollView"), 0f, 0f, 80f, 80f);
 			crests.movement = UIScrollView.Movement.Vertical;
 			warband.crestsGrid.transform.parent = crests.transform;
 			warband.crestsGrid.arrangement = UIGrid.Arrangement.Vertical;
@@ -76,7 +76,7 @@ namespace GameStart
 			BuildingSelectionContainer buildings = panel.buildingSelectionPanel;
 			At(buildings, -420f, 150f);
 			buildings.levelStars = Objects(buildings.gameObject, "Star", 3);
-			UIScrollView carousel = Clip(GamePrefabs.ScrollView(buildings.gameObject, "BuildingsScrollView"), 0f, 0f, 120f, 120f);
+			UIScrollView carousel = GamePrefabs.Clip(GamePrefabs.ScrollView(buildings.gameObject, "BuildingsScrollView"), 0f, 0f, 120f, 120f);
 			carousel.movement = UIScrollView.Movement.Vertical;
 			buildings.buildingIconParent.transform.parent = carousel.transform;
 			UIGrid icons = buildings.buildingIconParent.gameObject.AddComponent<UIGrid>();
@@ -92,7 +92,7 @@ namespace GameStart
 		private static void UpgradeTroopsPanel(UpgradeUnitsPanel panel)
 		{
 			panel.templateCardSize = new Vector2(100f, 120f);
-			Clip(panel.templatesScrollView, 0f, 100f, 600f, 140f);
+			GamePrefabs.Clip(panel.templatesScrollView, 0f, 100f, 600f, 140f);
 			// The running research's card is a unit card placed in the panel; the selected card is only remembered.
 			Object.DestroyImmediate(panel.selectedCard.gameObject);
 			Object.DestroyImmediate(panel.currentlyUpgradingCard.gameObject);
@@ -137,7 +137,7 @@ namespace GameStart
 		/// </summary>
 		private static void SpellsPanel(HUDSpellsPrefabItem panel)
 		{
-			Clip(panel.scrollView, 0f, 50f, 600f, 300f);
+			GamePrefabs.Clip(panel.scrollView, 0f, 50f, 600f, 300f);
 			Closes(At(GamePrefabs.Tappable(Child(panel.gameObject, "CloseButton")), 400f, 300f), RealmViewHUDManager.Panels.Spells);
 			GamePrefabs.Widgets(panel, "slots", 3);
 			for (int i = 0; i < panel.slots.Length; i++) {
@@ -179,15 +179,6 @@ namespace GameStart
 				objects.Add(Child(parent, name + i));
 			}
 			return objects;
-		}
-
-		// A scroll view placed in its panel, showing the area of that size around its place.
-		private static UIScrollView Clip(UIScrollView view, float x, float y, float width, float height)
-		{
-			UIPanel panel = view.GetComponent<UIPanel>() ?? view.gameObject.AddComponent<UIPanel>();
-			panel.clipping = UIPanel.Clipping.SoftClip;
-			panel.baseClipRegion = new Vector4(0f, 0f, width, height);
-			return At(view, x, y);
 		}
 
 		// A widget placed in its panel.

@@ -55,9 +55,10 @@ namespace GameStart
 			GamePrefabs.Above(mainObject, 40);
 			mainObject.SetActive(true);
 
-			// The closing dialogs, above the tutorial's and the realm's dialog manager with its back plane.
-			GameObject endObject = Inactive("FUXEndDialogManager");
-			endObject.layer = GamePrefabs.UILayer;
+			// The closing dialogs, above the tutorial's and the realm's dialog manager with its back plane; under the
+			// tutorial's dialog manager, which the tutorial's end removes, taking them along.
+			GameObject endObject = Child(mainObject, "FUXEndDialogManager");
+			endObject.SetActive(false);
 			FUXEndDialogManager end = endObject.AddComponent<FUXEndDialogManager>();
 			end.fuxDialogBox = GamePrefabs.FUXDialogBox(endObject);
 			end.dimPanel = Child(endObject, "DimPanel").AddComponent<UISprite>();

@@ -122,9 +122,15 @@ namespace UnityEngine
 			Queue(1000 + (int)key, new Vector2[0]);
 		}
 
-		// A single position is a tap: down on one frame, up on the next.
+		// A single position is a tap: down on one frame, up on the next. A screen reports no touch or click outside
+		// itself, so a point off the screen is refused.
 		static void Queue(int key, Vector2[] path)
 		{
+			foreach (Vector2 p in path) {
+				if (p.x < 0f || p.y < 0f || p.x >= Screen.width || p.y >= Screen.height) {
+					throw new System.ArgumentOutOfRangeException(nameof(path), "(" + p.x + ", " + p.y + ") is off the " + Screen.width + "x" + Screen.height + " screen");
+				}
+			}
 			Gesture g = new Gesture();
 			g.key = key;
 			g.path = path.Length >= 2 ? path : new Vector2[] { path.Length == 1 ? path[0] : Vector2.zero, path.Length == 1 ? path[0] : Vector2.zero };

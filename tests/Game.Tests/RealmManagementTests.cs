@@ -287,6 +287,8 @@ public class RealmManagementTests : IDisposable
 		Assert.Equal(Faction.DWARVES, home.faction);
 		Assert.Equal(playerId, (string)boot.Server.State.GetRealm(home.id)["playerId"]);
 		Assert.False(FUXManager.Exists());
+		// The name box went with the tutorial: no closing dialog is left over the home realm.
+		Assert.True(end == null && !FUXEndDialogManager.Exists() && UnityEngine.Object.FindObjectOfType<FUXPopupDialogBox>() == null);
 		Assert.Equal(1, PlayerPrefs.GetInt("fux_iscomplete"));
 		EngineHost.RunUntil(() => false, 2f);
 		Assert.Equal("Aldric", ServerAccount().name);

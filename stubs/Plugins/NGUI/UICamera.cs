@@ -120,17 +120,21 @@ public class UICamera : MonoBehaviour
 			UICamera uc = cams[c];
 			Camera cam = uc.cachedCamera;
 			if (cam == null || !cam.enabled || !uc.enabled) continue;
+			// A point outside the camera's view is not its touch.
+			if (!cam.pixelRect.Contains(screenPos)) continue;
 			Ray ray = cam.ScreenPointToRay(screenPos);
 			int mask = cam.cullingMask & (int)uc.eventReceiverMask;
 			RaycastHit[] hits = Physics.RaycastAll(ray, cam.farClipPlane, mask);
-			if (hits.Length == 0) continue;
 			int best = -1;
 			int bestDepth = int.MinValue;
 			float bestDist = float.MaxValue;
 			for (int i = 0; i < hits.Length; ++i) {
 				GameObject go = hits[i].collider.gameObject;
+				// A widget outside its clipped panel's window is not shown, and takes no touch.
+				UIPanel clip = go.GetComponentInParent<UIPanel>();
+				if (clip != null && !clip.IsVisible(hits[i].point)) continue;
 				UIWidget w = go.GetComponent<UIWidget>();
-				UIPanel panel = w != null ? go.GetComponentInParent<UIPanel>() : null;
+				UIPanel panel = w != null ? clip : null;
 				int depth = w == null ? int.MinValue : (panel != null ? panel.depth * 1000 : 0) + w.depth;
 				if (depth > bestDepth || (depth == bestDepth && hits[i].distance < bestDist)) {
 					best = i;
@@ -138,6 +142,7 @@ public class UICamera : MonoBehaviour
 					bestDist = hits[i].distance;
 				}
 			}
+			if (best < 0) continue;
 			lastHit = hits[best];
 			currentCamera = cam;
 			return lastHit.collider.gameObject;
