@@ -62,6 +62,8 @@ namespace GameStart
 					sprite.atlas = sprite.atlas ?? icons;
 				}
 			}
+			// A warband card passes drags to the battle bar's row it sits in.
+			Asset("UnitCardPrototype_battle").AddComponent<UIDragScrollView>();
 		}
 
 		/// <summary>

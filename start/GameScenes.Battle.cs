@@ -263,13 +263,24 @@ namespace GameStart
 			taunt.applyTauntButton.transform.localPosition = new Vector3(0f, -100f, 0f);
 			GamePrefabs.Above(taunt.gameObject, 10);
 			BattlePanel(hud, BattleViewHUDManager.Panels.SendTauntDialog, taunt);
-			// The battle bar: the warband cards in a scroll view, then the spell cards.
-			GameObject warbands = Child(GamePrefabs.ScrollView(battleState, "WarbandScrollView").gameObject, "WarbandBattlebar");
-			warbands.AddComponent<UIGrid>();
-			warbands.AddComponent<UIAnchor>();
-			GUIWarbandBattlebar warbandBar = GamePrefabs.Wire(warbands.AddComponent<GUIWarbandBattlebar>(), 1);
-			warbandBar.contentsBar.Tweener = warbandBar.contentsBar.gameObject.AddComponent<TweenScale>();
+			// The battle bar: the warband cards in a row along the bottom, in a scroll view whose window spans the screen
+			// between the retreat button and the right edge and which a drag on a card moves along the row (its default
+			// movement); the bar's anchor puts the first card at the window's left end, where the scroll view's reset puts it.
+			// Then the spell cards.
+			UIScrollView row = GamePrefabs.Clip(GamePrefabs.ScrollView(battleState, "WarbandScrollView"), 50f, 80f - Screen.height / 2f, 820f, 140f);
+			GameObject warbands = Child(row.gameObject, "WarbandBattlebar");
+			warbands.AddComponent<UIGrid>().cellWidth = 130f;
+			UIAnchor anchor = warbands.AddComponent<UIAnchor>();
+			anchor.container = row.gameObject;
+			anchor.side = UIAnchor.Side.Left;
+			anchor.pixelOffset = new Vector2(60f, 0f);
+			GUIWarbandBattlebar warbandBar = warbands.AddComponent<GUIWarbandBattlebar>();
+			// The crest atlas and the contents bar (a warband's units, over the row) apart: the grid holds the cards alone.
+			warbandBar.CrestAtlas = Child(battleState, "CrestAtlas").AddComponent<UIAtlas>();
 			warbandBar.CrestAtlas.spriteMaterial = new Material(Shader.Find("Unlit/Transparent Colored"));
+			warbandBar.contentsBar = Child(battleState, "WarbandContentsBar").AddComponent<GUIWarbandContentsBar>();
+			warbandBar.contentsBar.transform.localPosition = new Vector3(0f, 200f - Screen.height / 2f, 0f);
+			warbandBar.contentsBar.Tweener = warbandBar.contentsBar.gameObject.AddComponent<TweenScale>();
 			// The spell cards in a row along the top, apart from the warband cards.
 			GameObject spells = Child(battleState, "SpellBattlebar");
 			spells.transform.localPosition = new Vector3(150f - Screen.width / 2f, Screen.height / 2f - 50f, 0f);

@@ -89,12 +89,22 @@ static class Player
 		Assert.True(EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 5f));
 	}
 
-	/// <summary>Waits for the battle view to be up; a tap on the tile map then deploys the selected warband.</summary>
+	/// <summary>
+	/// Waits for the battle view to be up; a tap on the tile map then deploys the selected warband: on the tile nearest the
+	/// middle of the screen where the realm lets it deploy (clear of its buildings), as the battle's camera shows it and no
+	/// widget of the HUD covers it.
+	/// </summary>
 	public static void DeployWhenTheBattleIsUp()
 	{
 		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
 			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
-		TestGame.Tap(Camera.main, TileMap.Instance.GetWorldPosFromTileLoc(new Vector2(4, 4)));
+		TileMap map = TileMap.Instance;
+		Camera camera = Camera.main;
+		Rect screen = new Rect(0f, 0f, Screen.width, Screen.height);
+		TestGame.Tap(camera, Enumerable.Range(0, map.tileNumberX * map.tileNumberY).Select(i => new Vector2(i % map.tileNumberX, i / map.tileNumberX))
+			.Where(map.IsValidWarbandPlayerDeployPosition).Select(map.GetWorldPosFromTileLoc)
+			.Where(world => screen.Contains(camera.WorldToScreenPoint(world)) && UICamera.Raycast(camera.WorldToScreenPoint(world)) == null)
+			.OrderBy(world => Vector2.Distance(world, camera.transform.position)).First());
 		Assert.True(GUIBattleState.Instance.IsStarted());
 	}
 
