@@ -99,6 +99,16 @@ namespace GameStart
 			return Child(scroller.gameObject, "Cards").AddComponent<T>();
 		}
 
+		/// <summary>
+		/// A list's card that a finger drags its list by, as NGUI's cards pass their drags to their scroll view: a collider
+		/// of that size on the card, under its buttons (a tap on a button reaches the button).
+		/// </summary>
+		private static void Drags(GameObject card, float width, float height)
+		{
+			card.AddComponent<BoxCollider>().size = new Vector3(width, height, 1f);
+			card.AddComponent<UIDragScrollView>();
+		}
+
 		/// <summary>The named looks a WidgetGroupStyleSwapper switches the object between.</summary>
 		private static void Styles(GameObject target, params string[] names)
 		{
@@ -169,6 +179,9 @@ namespace GameStart
 			Tap(card, "Select", "SelectClicked", card.selectMemberUI.container);
 			card.donateUI = Group<GUIGuildMemberCard.DonateUI>(prefab, "Donate");
 			Tap(card, "Donate", "DonateButtonClicked", card.donateUI.container);
+			// Each layout's buttons at the right of the row, beside the member's name, which a finger drags the list by.
+			Lay(new Vector3(100f, 0f, 0f), Vector3.zero, card.defaultUI.container, card.selectMemberUI.container, card.donateUI.container);
+			Drags(prefab, 100f, 100f);
 			Wire(card, 1);
 			NGUITools.SetLayer(prefab, UILayer);
 			return card;
@@ -182,9 +195,11 @@ namespace GameStart
 			prefab.AddComponent<UIWidget>();
 			view.memberCardPrototype = memberCard;
 			view.memberCardTable = Scroller<UITable>(prefab, "Members", out view.memberCardScroller);
-			// The members in a column down the left, the buttons in a row along the bottom.
+			// The members in a column down the left, which a finger drags up and down in its window (the rows from its left
+			// edge), the buttons in a row along the bottom.
 			view.memberCardTable.columns = 1;
-			view.memberCardScroller.transform.localPosition = new Vector3(-450f, 200f, 0f);
+			Clip(view.memberCardScroller, -400f, -20f, 200f, 400f).movement = UIScrollView.Movement.Vertical;
+			view.memberCardTable.transform.localPosition = new Vector3(-100f, 0f, 0f);
 			view.statValueLabels = new List<ELNERO_UILabel>();
 			foreach (string stat in new[] { "Faction", "Points", "BattlesWon", "Members", "HighestPoints" }) {
 				view.statValueLabels.Add(Child(prefab, stat).AddComponent<ELNERO_UILabel>());
@@ -241,17 +256,21 @@ namespace GameStart
 				typeof(GUIPaginator).GetField(page + "Button").SetValue(view.pageButtons, button);
 			}
 			Wire(view.pageButtons, 1);
-			// The filters along the top after the tabs, the page buttons along the bottom, the guilds in a column on the left.
+			// The filters along the top after the tabs, the page buttons along the bottom, the guilds in a column on the left,
+			// which a finger drags up and down in its window (a page's 20 rows, four at a time, from its left edge). A row:
+			// the guild's rank, name and points, which a finger drags the list by, and its Details button at the right.
 			Lay(new Vector3(0f, 250f, 0f), new Vector3(100f, 0f, 0f), view.filterButtons.ConvertAll(filter => filter.button.gameObject).ToArray());
 			Lay(new Vector3(0f, -250f, 0f), new Vector3(100f, 0f, 0f), view.pageButtons.firstButton.gameObject, view.pageButtons.prevButton.gameObject,
 				view.pageButtons.nextButton.gameObject, view.pageButtons.lastButton.gameObject);
 			view.guildCardTable = Scroller<UITable>(view.gameObject, "Guilds", out view.guildCardScroller);
 			view.guildCardTable.columns = 1;
-			view.guildCardScroller.transform.localPosition = new Vector3(-450f, 200f, 0f);
+			Clip(view.guildCardScroller, -400f, -20f, 200f, 400f).movement = UIScrollView.Movement.Vertical;
+			view.guildCardTable.transform.localPosition = new Vector3(-100f, 0f, 0f);
 			view.guildCardPrototype = Child(view.guildCardTable.gameObject, "GuildCard");
 			GUIGuildCard card = view.guildCardPrototype.AddComponent<GUIGuildCard>();
 			card.view = view;
-			Tap(card, "Details", "ShowDetailsClicked");
+			Tap(card, "Details", "ShowDetailsClicked").transform.localPosition = new Vector3(100f, 0f, 0f);
+			Drags(view.guildCardPrototype, 100f, 100f);
 			Wire(card, 1);
 			Wire(view, 1);
 			return view;
@@ -291,21 +310,27 @@ namespace GameStart
 			}
 			view.crestSelector = Child(view.gameObject, "CrestSelector");
 			view.crestButtonTable = Scroller<UIGrid>(view.crestSelector, "Crests", out view.crestButtonScroller);
-			// Each selector's choices in a row below the selector buttons.
+			// Each selector's choices in a row below the selector buttons, in a window across the screen's middle, which a
+			// finger drags sideways by a choice; the crests from the window's left edge.
 			view.crestSelector.transform.localPosition = new Vector3(-300f, -180f, 0f);
+			Clip(view.crestButtonScroller, 300f, 0f, 800f, 120f);
+			view.crestButtonTable.transform.localPosition = new Vector3(-350f, 0f, 0f);
 			view.crestButtonPrototype = Child(view.crestButtonTable.gameObject, "Crest");
 			view.crestButtonPrototype.SetActive(false);
 			GuildEditCrestButton crest = view.crestButtonPrototype.AddComponent<GuildEditCrestButton>();
 			crest.button = Tap(crest, "Button", "Clicked");
+			Drags(view.crestButtonPrototype, 200f, 100f);
 			Styles(view.crestButtonPrototype, "locked", "unlocked");
 			Wire(crest, 1);
 			view.levelReqSelector = Child(view.gameObject, "LevelSelector");
 			view.levelButtonTable = Scroller<UITable>(view.levelReqSelector, "Levels", out view.levelButtonScroller);
 			view.levelReqSelector.transform.localPosition = new Vector3(-350f, -130f, 0f);
+			Clip(view.levelButtonScroller, 350f, -50f, 800f, 120f);
 			view.levelButtonPrototype = Child(view.levelButtonTable.gameObject, "Level");
 			view.levelButtonPrototype.SetActive(false);
 			GuildRequirementButton level = view.levelButtonPrototype.AddComponent<GuildRequirementButton>();
 			level.button = Tap(level, "Button", "Clicked");
+			Drags(view.levelButtonPrototype, 100f, 100f);
 			Styles(level.button.gameObject, "Default", "Selected", "Disabled");
 			Wire(level, 1);
 			Wire(view, 1);
@@ -342,8 +367,9 @@ namespace GameStart
 				dialog.myUnitsGo = Child(dialog.gameObject, "MyUnits");
 				dialog.availableUnitsGrid = Scroller<UIGrid>(dialog.myUnitsGo, "Units", out dialog.availableUnitsScroller);
 				dialog.requestUnitsButton = Tap(dialog, "RequestUnits", "RequestUnitsClicked", dialog.myUnitsGo);
-				// The units in a row, the request button below them; the details as in the guild details dialog.
-				dialog.availableUnitsScroller.transform.localPosition = new Vector3(-300f, 100f, 0f);
+				// The units in a row across the middle, the request button below them; the details as in the guild details
+				// dialog.
+				Clip(dialog.availableUnitsScroller, 0f, 80f, 800f, 220f);
 				dialog.requestUnitsButton.transform.localPosition = new Vector3(300f, -250f, 0f);
 				dialog.donateUnitsGo = Child(dialog.gameObject, "donateUnitsGo");
 				dialog.donateUnitsGo.transform.localPosition = new Vector3(100f, 0f, 0f);
@@ -368,10 +394,11 @@ namespace GameStart
 				dialog.prevMemberButton = Tap(dialog, "PrevMember", "PreviousMemberClicked");
 				dialog.availableUnitsGrid = Scroller<UIGrid>(dialog.gameObject, "Available", out dialog.availableUnitsScroller);
 				dialog.donatedUnitsGrid = Scroller<UIGrid>(dialog.gameObject, "Donated", out dialog.donatedUnitsScroller);
-				// The buttons in a row along the bottom, the units to give above the units given.
+				// The buttons in a row along the bottom, the row of units to give above the row of units given.
 				Lay(new Vector3(-400f, -250f, 0f), new Vector3(200f, 0f, 0f), dialog.backButton.gameObject, dialog.donateButton.gameObject,
 					dialog.prevMemberButton.gameObject, dialog.nextMemberButton.gameObject);
-				Lay(new Vector3(-300f, 150f, 0f), new Vector3(0f, -180f, 0f), dialog.availableUnitsScroller.gameObject, dialog.donatedUnitsScroller.gameObject);
+				Clip(dialog.availableUnitsScroller, 0f, 150f, 800f, 160f);
+				Clip(dialog.donatedUnitsScroller, 0f, -30f, 800f, 160f);
 			});
 		}
 
@@ -401,10 +428,12 @@ namespace GameStart
 				dialog.systemMessageTable = Scroller<UITable>(dialog.messagesContainer, "MessageCards", out dialog.systemMessageScroller);
 				dialog.rewardsContainer = Child(dialog.gameObject, "Rewards");
 				dialog.rewardsCardGrid = Scroller<UIGrid>(dialog.rewardsContainer, "RewardCards", out dialog.rewardsCardScroller);
-				// The cards between the tabs and the page buttons: the battles and rewards in a row, the messages in a column.
-				dialog.cardScroller.transform.localPosition = dialog.rewardsCardScroller.transform.localPosition = new Vector3(-300f, 80f, 0f);
+				// The cards between the tabs and the page buttons, each list in its window: the battles and rewards in a row,
+				// which a finger drags sideways, the messages in a column, dragged up and down.
+				Clip(dialog.cardScroller, 0f, 80f, 800f, 220f);
+				Clip(dialog.rewardsCardScroller, 0f, 80f, 800f, 220f);
 				dialog.systemMessageTable.columns = 1;
-				dialog.systemMessageScroller.transform.localPosition = new Vector3(-450f, 200f, 0f);
+				Clip(dialog.systemMessageScroller, 0f, 0f, 600f, 400f).movement = UIScrollView.Movement.Vertical;
 			});
 		}
 
@@ -421,6 +450,7 @@ namespace GameStart
 			message.rejectButton = Tap(message, "Reject", "RejectButtonClicked", message.approvalButtonContainer);
 			// Side by side on the card, on the interface's layer.
 			Lay(new Vector3(-100f, 0f, 0f), new Vector3(100f, 0f, 0f), message.acceptButton.gameObject, message.rejectButton.gameObject, message.closeButton.gameObject);
+			Drags(message.gameObject, 600f, 100f);
 			Wire(message, 1);
 			NGUITools.SetLayer(message.gameObject, UILayer);
 
@@ -435,13 +465,16 @@ namespace GameStart
 				tappable.transform.localPosition = new Vector3(corner % 2 == 0 ? -45f : 45f, corner++ < 2 ? 45f : -45f, 0f);
 				typeof(GUIInboxBattleCard).GetField(button[0]).SetValue(battle, tappable);
 			}
+			Drags(battle.gameObject, 180f, 180f);
 			Wire(battle, 1);
 
 			GUIGiftRewardCard gift = Card<GUIGiftRewardCard>("GUIGiftRewardCard");
 			gift.collectButton = Tap(gift, "Collect", "ClaimReward");
+			Drags(gift.gameObject, 180f, 180f);
 			Wire(gift, 1);
 			GUITournamentRewardCard tournament = Card<GUITournamentRewardCard>("GUITournamentRewardCard");
 			tournament.collectButton = Tap(tournament, "Collect", "ClaimReward");
+			Drags(tournament.gameObject, 180f, 180f);
 			Wire(tournament, 1);
 		}
 
@@ -451,7 +484,7 @@ namespace GameStart
 		{
 			HudPanel<LeaderboardDialogue>(1, dialog => {
 				dialog.CardGrid = Scroller<UIGrid>(dialog.gameObject, "Cards", out dialog.ScrollingPanel);
-				dialog.ScrollingPanel.transform.localPosition = new Vector3(-300f, 0f, 0f);
+				Clip(dialog.ScrollingPanel, 0f, 0f, 800f, 220f);
 				foreach (string[] tab in new[] { new[] { "Weekly", "ShowWeekly" }, new[] { "Global", "ShowGlobal" }, new[] { "National", "ShowNational" }, new[] { "Friends", "ShowFriends" } }) {
 					ELNERO_UIButton button = Tap(dialog, tab[0] + "Tab", tab[1]);
 					button.gameObject.AddComponent<LeaderboardTab>().sortTarget = button.GetComponent<UISprite>();
@@ -478,7 +511,8 @@ namespace GameStart
 					toggle.setInactive = toggle.toggleObjects = new GameObject[0];
 					typeof(LeaderboardDialogue).GetField(faction + "ButtonParent").SetValue(dialog, toggle);
 				}
-				// The tabs and the weekly tournament's buttons along the top, the cards' row across the middle, the info
+				// The tabs and the weekly tournament's buttons along the top, the cards' row across the middle (its window
+				// centred, where the game scrolls the player's card to; a finger drags the row sideways), the info
 				// screens, faction filters, invites and pages below it.
 				Lay(new Vector3(-400f, 250f, 0f), new Vector3(100f, 0f, 0f), dialog.WeeklyTabButton.gameObject, dialog.GlobalTabButton.gameObject,
 					dialog.NationalTabButton.gameObject, dialog.FriendsTabButton.gameObject, dialog.weeklyInfoButton, dialog.swapWeekButton.gameObject);
@@ -520,6 +554,7 @@ namespace GameStart
 			// One above the other, so that a tap finds each (the list lays its cards side by side).
 			card.contextMenuButton.transform.localPosition = new Vector3(0f, 60f, 0f);
 			card.attackButton.transform.localPosition = new Vector3(0f, -60f, 0f);
+			Drags(card.gameObject, 180f, 220f);
 			card.guildParent = Child(card.gameObject, "Guild");
 			card.labelTable = Child(card.gameObject, "Labels").AddComponent<UITable>();
 			card.guildIcon = Child(card.guildParent, "Icon").AddComponent<UISprite>();

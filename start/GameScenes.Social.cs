@@ -56,14 +56,22 @@ namespace GameStart
 			GamePrefabs.Lay(new Vector3(-450f, 250f, 0f), new Vector3(100f, 0f, 0f), chat.globalTab.gameObject, chat.factionTab.gameObject, chat.guildTab.gameObject);
 			GamePrefabs.Lay(new Vector3(-450f, -200f, 0f), new Vector3(100f, 0f, 0f), chat.entryBox.gameObject, chat.sendButton.gameObject,
 				chat.facebookInviteButton.gameObject, chat.smsInviteButton.gameObject);
-			GameObject messages = GamePrefabs.ScrollView(drawer, "Messages").gameObject;
-			messages.transform.localPosition = new Vector3(-450f, 150f, 0f);
-			GameObject grid = Child(messages, "Grid");
-			grid.AddComponent<UIGrid>();
+			// The messages in a column between the tabs and the entry box, in a window as wide as the drawer, which a finger
+			// drags up and down by a row (a row as wide as the window).
+			UIScrollView messages = GamePrefabs.Clip(GamePrefabs.ScrollView(drawer, "Messages"), -312f, 25f, 400f, 360f);
+			messages.movement = UIScrollView.Movement.Vertical;
+			GameObject grid = Child(messages.gameObject, "Grid");
+			grid.transform.localPosition = Vector3.zero;
+			UIGrid column = grid.AddComponent<UIGrid>();
+			column.arrangement = UIGrid.Arrangement.Vertical;
+			column.cellHeight = 100f;
 			GameObject row = Child(grid, "Message");
 			row.SetActive(false);
 			chat.messagePrototype = GamePrefabs.Card<ChatMessageUI>(row);
-			chat.waitIndicator = Child(messages, "Wait").AddComponent<WaitIndicatorSpinner>();
+			row.GetComponent<UISprite>().width = 400;
+			row.GetComponent<BoxCollider>().size = new Vector3(400f, 80f, 1f);
+			row.AddComponent<UIDragScrollView>();
+			chat.waitIndicator = Child(messages.gameObject, "Wait").AddComponent<WaitIndicatorSpinner>();
 			chat.newMessageIndicator = Child(drawer, "NewMessages");
 			GamePrefabs.Wire(chat, 1);
 		}
@@ -88,12 +96,13 @@ namespace GameStart
 
 		/// <summary>
 		/// The context menu that opens over a chat message, a leaderboard row or a guild member (inactive until then): view
-		/// the realm, report the message, invite the player to the guild.
+		/// the realm, report the message, invite the player to the guild. Its panel is above the lists it opens over.
 		/// </summary>
 		private static void BuildContextMenu(GameObject gui)
 		{
 			GameObject root = Child(gui, "ContextMenu");
 			root.SetActive(false);
+			GamePrefabs.Above(root, 10);
 			ContextMenuDisplay menu = root.AddComponent<ContextMenuDisplay>();
 			menu.buttonTable = Child(root, "Buttons").AddComponent<UITable>();
 			menu.viewButton = GamePrefabs.Tap(menu, "View", "ViewRealmClicked", menu.buttonTable.gameObject);

@@ -581,6 +581,16 @@ public class SocialTests : IDisposable
 		GuildDialog dialog = Open<GuildDialog>(RealmViewHUDManager.Panels.GuildDialog);
 		GUIPaginator pages = dialog.allGuildsView.pageButtons;
 		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 20));
+		// A finger drags the list up by its third row; the sixth, below the list's window until then, comes up and stops
+		// there, and its Details opens that guild.
+		GUIGuildCard[] rows = dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>();
+		Vector3 from = NGUITools.FindCameraForLayer(rows[2].gameObject.layer).WorldToScreenPoint(rows[2].transform.position);
+		EngineHost.QueueTouch(0, Enumerable.Range(0, 16).Select(i => new Vector2(from.x, from.y + 20f * i)).ToArray());
+		Frames(60);
+		Tap(rows[5].GetComponentInChildren<ELNERO_UIButton>());
+		GuildDetailsDialog details = (GuildDetailsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog);
+		Assert.True(Wait(() => details.GetComponentInChildren<GuildDetailsView>()?.guildNameLabel.text == rows[5].nameLabel.text));
+		Close(details);
 		Tap(pages.nextButton);
 
 		Assert.True(Wait(() => dialog.allGuildsView.guildCardTable.GetComponentsInChildren<GUIGuildCard>().Length == 2));
