@@ -24,6 +24,8 @@ namespace GameStart
 			GameObject card = Asset(GUIUnitCard.UNIT_CARD_PREFAB);
 			GUIUnitCard unitCard = card.GetComponent<GUIUnitCard>();
 			card.AddComponent<BoxCollider>().size = new Vector3(90f, 110f, 1f);
+			// A drag on the card moves the list it lies in.
+			card.AddComponent<UIDragScrollView>();
 			unitCard.infoButton.transform.localPosition = new Vector3(35f, 45f, 0f);
 			Tappable(unitCard.infoButton.gameObject, unitCard, "OnInfoButtonClick").GetComponent<BoxCollider>().size = new Vector3(20f, 20f, 1f);
 		}

@@ -29,8 +29,12 @@ namespace GameStart
 		/// </summary>
 		internal static void ShopPanel(MainShopPanel shop)
 		{
+			// The sections in two rows of four across the middle of the screen, under the corner buttons.
 			GameObject buttons = Child(shop.gameObject, "Buttons");
-			buttons.AddComponent<UIGrid>().sorted = true;
+			UIGrid grid = buttons.AddComponent<UIGrid>();
+			grid.sorted = true;
+			grid.maxPerLine = 4;
+			buttons.transform.localPosition = new Vector3(-300f, 100f, 0f);
 			foreach (Shop section in new[] { Shop.PACKAGES, Shop.CURRENCY, Shop.RESOURCES, Shop.PRODUCTIVITY, Shop.DEFENCES, Shop.SUMMON_GATES, Shop.SPECIAL_OFFERS, Shop.HALFLING }) {
 				GameObject button = Child(buttons, section.ToString());
 				Tappable(button);
@@ -63,6 +67,8 @@ namespace GameStart
 			store.currencyItemPrototype = StoreCard("StoreCurrencyCard");
 			store.halflingItemPrototype = StoreCard("StoreHalflingCard");
 			Wire(store, 2);
+			// The cards in a row across the screen (the currency's in two), four in the window at a time; a drag moves them.
+			Clip(store.scrollView, 0f, 50f, 800f, 500f);
 			RealmViewDirectPanelSwitch back = store.backButton.gameObject.AddComponent<RealmViewDirectPanelSwitch>();
 			back.fromPanel = RealmViewHUDManager.Panels.ShopSubPanel;
 			back.toPanel = RealmViewHUDManager.Panels.Shop;
@@ -75,13 +81,14 @@ namespace GameStart
 		/// <summary>
 		/// A store card: the card (tapped, it buys its item) with its name, description, cost and build labels, the
 		/// item's sprite view, the building sprite, the cost icons per currency, the disabled layer with its reason, and
-		/// the style swapper that shows it enabled or disabled.
+		/// the style swapper that shows it enabled or disabled; a drag on it moves the cards' list.
 		/// </summary>
 		private static GUIStoreItem StoreCard(string name)
 		{
 			GUIStoreItem card = Card<GUIStoreItem>(Asset(name));
 			card.itemView.AddComponent<UISprite>();
 			card.background.gameObject.AddComponent<ELNERO_UIButton>();
+			card.gameObject.AddComponent<UIDragScrollView>();
 			card.disabledReasonLabel.transform.parent = Child(card.gameObject, "DisabledLayer").transform;
 			foreach (ResourceCurrency currency in new[] { ResourceCurrency.CRYSTAL, ResourceCurrency.GOLD, ResourceCurrency.IRONITE }) {
 				GUIStoreItem.CostSpriteInfo cost = new GUIStoreItem.CostSpriteInfo();
@@ -103,6 +110,9 @@ namespace GameStart
 			GUIInventoryItem card = inventory.inventoryItemPrototype;
 			card.gameObject.SetActive(false);
 			Tappable(card.gameObject, card, "Clicked");
+			// The cards in two rows across the screen, four in the window at a time; a drag on a card moves them.
+			card.gameObject.AddComponent<UIDragScrollView>();
+			Clip(inventory.scrollView, 0f, 50f, 800f, 500f);
 			card.disabledReasonLabel.transform.parent = card.disabledLayer.transform;
 			StyleSwapper(card, card.disabledLayer);
 			RealmViewDirectPanelSwitch back = Child(inventory.gameObject, "BackButton").AddComponent<RealmViewDirectPanelSwitch>();
@@ -134,6 +144,8 @@ namespace GameStart
 			card.gameObject.SetActive(false);
 			card.claimButton.onClick.Add(new EventDelegate(card, "ClaimReward"));
 			card.starTweeners = new UITweener[] { card.star1.gameObject.AddComponent<TweenScale>(), card.star2.gameObject.AddComponent<TweenScale>(), card.star3.gameObject.AddComponent<TweenScale>() };
+			// The cards in a row across the screen, four in the window at a time.
+			Clip(hud.scrollView, 0f, 0f, 800f, 400f);
 			Tappable(Child(hud.gameObject, "CloseButton"), hud, "Hide").transform.localPosition = new Vector3(450f, 330f, 0f);
 		}
 

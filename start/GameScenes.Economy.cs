@@ -29,7 +29,9 @@ namespace GameStart
 		{
 			GamePrefabs.Widgets(dialog.statBlock, "sliders", 5);
 			GamePrefabs.Widgets(dialog.combatDescription, "combatStats", 4);
-			Child(GamePrefabs.ScrollView(dialog.unlocksDescription.gameObject, "UnlocksScrollView").gameObject, "UnlocksGrid").AddComponent<UIGrid>();
+			// The unlocked cards in a row above the upgrade button, between the pages' buttons.
+			UIScrollView unlocks = GamePrefabs.Clip(GamePrefabs.ScrollView(dialog.unlocksDescription.gameObject, "UnlocksScrollView"), 0f, -110f, 560f, 160f);
+			Child(unlocks.gameObject, "UnlocksGrid").AddComponent<UIGrid>();
 			Pages(dialog.magicDescription.panelShifter, "infoDialog.magicBuilding.defense", "infoDialog.magicBuilding.offense", "infoDialog.magicBuilding.upgrade");
 			At(dialog.upgradeButton, 0f, -250f).onClick.Add(new EventDelegate(dialog, "UpgradeClicked"));
 			Closes(dialog.upgradeButton, RealmViewHUDManager.Panels.UpgradeBuilding);
@@ -47,9 +49,9 @@ namespace GameStart
 			panel.barracksFullKey = "buildUnitsDialog.barracksFull";
 			// Each grid of cards in its own scroll view: the units to train, the queue (the unit in training beside it) and
 			// the recruited units.
-			panel.templatesGrid.transform.parent = GamePrefabs.Clip(panel.templatesScrollView, 100f, 200f, 600f, 140f).transform;
-			panel.buildQueueGrid.transform.parent = GamePrefabs.Clip(panel.buildQueueContainer, 100f, 30f, 600f, 140f).transform;
-			panel.recruitsGrid.transform.parent = GamePrefabs.Clip(panel.recruitsScrollView, 100f, -140f, 600f, 140f).transform;
+			Into(panel.templatesGrid, GamePrefabs.Clip(panel.templatesScrollView, 100f, 200f, 600f, 140f));
+			Into(panel.buildQueueGrid, GamePrefabs.Clip(panel.buildQueueContainer, 100f, 30f, 600f, 140f));
+			Into(panel.recruitsGrid, GamePrefabs.Clip(panel.recruitsScrollView, 100f, -140f, 600f, 140f));
 			panel.currentlyBuildingParent.transform.localPosition = new Vector3(-250f, 30f, 0f);
 			// Above the button bar's bottom right buttons, which stay shown under the panel.
 			At(panel.FinishButton, 400f, -240f).onClick.Add(new EventDelegate(panel, "FinishAllClicked"));
@@ -64,7 +66,7 @@ namespace GameStart
 			At(warband.itemNameLabel, 0f, 150f).gameObject.AddComponent<BoxCollider>().size = new Vector3(160f, 40f, 1f);
 			UIScrollView crests = GamePrefabs.Clip(GamePrefabs.ScrollView(warband.gameObject, "CrestsScrollView"), 0f, 0f, 80f, 80f);
 			crests.movement = UIScrollView.Movement.Vertical;
-			warband.crestsGrid.transform.parent = crests.transform;
+			Into(warband.crestsGrid, crests);
 			warband.crestsGrid.arrangement = UIGrid.Arrangement.Vertical;
 			warband.crestsGrid.cellHeight = 80f;
 			warband.crestsGrid.gameObject.AddComponent<UICenterOnChild>();
@@ -78,7 +80,7 @@ namespace GameStart
 			buildings.levelStars = Objects(buildings.gameObject, "Star", 3);
 			UIScrollView carousel = GamePrefabs.Clip(GamePrefabs.ScrollView(buildings.gameObject, "BuildingsScrollView"), 0f, 0f, 120f, 120f);
 			carousel.movement = UIScrollView.Movement.Vertical;
-			buildings.buildingIconParent.transform.parent = carousel.transform;
+			Into(buildings.buildingIconParent, carousel);
 			UIGrid icons = buildings.buildingIconParent.gameObject.AddComponent<UIGrid>();
 			icons.arrangement = UIGrid.Arrangement.Vertical;
 			icons.cellHeight = 120f;
@@ -179,6 +181,13 @@ namespace GameStart
 				objects.Add(Child(parent, name + i));
 			}
 			return objects;
+		}
+
+		// A grid moved into its scroll view, at the view's place in the window's middle (a moved object keeps its world place).
+		private static void Into(Component grid, UIScrollView view)
+		{
+			grid.transform.parent = view.transform;
+			grid.transform.localPosition = Vector3.zero;
 		}
 
 		// A widget placed in its panel.

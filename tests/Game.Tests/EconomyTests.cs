@@ -97,14 +97,16 @@ public class EconomyTests : IDisposable
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(panel));
 	}
 
-	// The building bought in the shop: the button bar's shop button, the section that sells it, its card; then a tap on
-	// the yes button over the building the player places.
+	// The building bought in the shop: the button bar's shop button, the section that sells it, its card (the list dragged
+	// to it when it lies beyond the window); then a tap on the yes button over the building the player places.
 	private Building Place(string templateId)
 	{
 		Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
 		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
-		Tap(hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId));
+		GUIStoreItem card = hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
+		StoreTests.DragIntoWindow(card);
+		Tap(card);
 		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
 		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
 		HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
