@@ -1,10 +1,11 @@
-// UnityEngine stand-in: TextAsset, ScriptableObject and AssetBundle (a bundle is read as a zip archive of named entries: text assets, the project's prefabs by name, ScriptableObjects by class name).
+// UnityEngine stand-in: TextAsset, ScriptableObject and AssetBundle (a bundle is read as a zip archive of named entries: text assets, the project's prefabs by name, ScriptableObjects by class name, with the fields their JSON sets).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 using System.Text;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -95,7 +96,7 @@ namespace UnityEngine
 
 		// Entries of a zip archive, keyed by file name with and without extension; the first entry is the main asset.
 		// A .prefab entry is the project's prefab of that name, an .asset entry the ScriptableObject class its text names,
-		// any other entry a text asset.
+		// with the fields that the JSON after the name sets, any other entry a text asset.
 		internal static AssetBundle FromBytes(byte[] data, string name)
 		{
 			AssetBundle bundle = new AssetBundle();
@@ -160,7 +161,13 @@ namespace UnityEngine
 				GameObject prefab = Cloner.CloneAsset((GameObject)Resources.Load(Path.GetFileNameWithoutExtension(name)));
 				o = type == typeof(GameObject) || type == typeof(Object) ? prefab : prefab.GetComponent(type);
 			} else if (kind == ".asset" && type != typeof(TextAsset)) {
-				ScriptableObject asset = ScriptableObject.CreateInstance(Encoding.UTF8.GetString(data).Trim());
+				// The class name, then the fields it sets, if any, in JSON (as JsonUtility.FromJsonOverwrite reads them).
+				string[] text = Encoding.UTF8.GetString(data).Trim().Split(new[] { ' ' }, 2);
+				ScriptableObject asset = ScriptableObject.CreateInstance(text[0]);
+				foreach (JsonProperty field in JsonDocument.Parse(text.Length > 1 ? text[1] : "{}").RootElement.EnumerateObject()) {
+					FieldInfo f = asset.GetType().GetField(field.Name);
+					f.SetValue(asset, field.Value.Deserialize(f.FieldType, new JsonSerializerOptions { IncludeFields = true }));
+				}
 				asset.name = Path.GetFileNameWithoutExtension(name);
 				o = type.IsInstanceOfType(asset) ? asset : null;
 			} else {

@@ -121,11 +121,11 @@ public class AccountTests : IDisposable
 		HelpContent[] rows = help.helpPanel.GetComponentsInChildren<HelpContent>();
 		Assert.Equal(5, rows.Length);
 		Assert.Contains(rows, row => row.header.text == Localization.Get("helpContent.0.header") && row.body.text == Localization.Get("helpContent.0.body"));
-		// A finger on the middle of the list's window drags it up 400 points: each entry of the help comes into view.
+		// A finger on the middle of the list's window drags it up 300 points: each entry of the help comes into view.
 		UIPanel list = help.helpPanel.GetComponentInChildren<UIScrollView>().panel;
 		Vector4 window = list.finalClipRegion;
 		Vector3 from = GUIManager.Instance.GetComponentInChildren<Camera>().WorldToScreenPoint(list.transform.TransformPoint(new Vector3(window.x, window.y, 0f)));
-		EngineHost.QueueTouch(0, Enumerable.Range(0, 21).Select(i => new Vector2(from.x, from.y + 20f * i)).ToArray());
+		EngineHost.QueueTouch(0, Enumerable.Range(0, 21).Select(i => new Vector2(from.x, from.y + 15f * i)).ToArray());
 		HashSet<string> shown = new HashSet<string>();
 		for (int i = 0; i < 60; i++) {
 			EngineHost.Step();
