@@ -168,6 +168,8 @@ public class UIScrollView : MonoBehaviour
 	{
 		if (!mPressed || UICamera.currentTouch == null) return;
 		mDragStarted = true;
+		// A touch that drags the list clicks nothing once it has moved past the click threshold.
+		UICamera.currentTouch.clickNotification = UICamera.ClickNotification.BasedOnDelta;
 		Vector2 d = UICamera.currentTouch.delta;
 		UIRoot root = GetComponentInParent<UIRoot>();
 		float adjust = root != null ? root.GetPixelSizeAdjustment(Screen.height) : 1f;
