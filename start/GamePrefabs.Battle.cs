@@ -45,6 +45,8 @@ namespace GameStart
 			eventStanding.rankProgressBar.gameObject.AddComponent<UISprite>();
 			GUIBGBattleCard battleCard = Card<GUIBGBattleCard>(Asset(GUIBGBattleCard.PREFAB_NAME));
 			battleCard.gameObject.AddComponent<PooledObjectSource>();
+			// In the inbox's rewards row, it passes drags to the row.
+			battleCard.gameObject.AddComponent<UIDragScrollView>();
 			battleCard.frontSideItems = new List<GameObject>();
 			battleCard.backSideItems = new List<GameObject>();
 			battleCard.bothSideItems = new List<GameObject>();
