@@ -105,7 +105,7 @@ public class EconomyTests : IDisposable
 		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
 		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
 		GUIStoreItem card = hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
-		StoreTests.DragIntoWindow(card);
+		DragIntoWindow(card);
 		Tap(card);
 		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
 		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));

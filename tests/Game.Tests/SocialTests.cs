@@ -163,13 +163,15 @@ public class SocialTests : IDisposable
 		Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).exitButton);
 	}
 
-	// A building's card in the shop: the bar's shop button, then the section that sells it.
+	// A building's card in the shop: the bar's shop button, the section that sells it, a drag of its list to the card.
 	private static GUIStoreItem ShopCard(string templateId)
 	{
 		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
 		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
 		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
-		return Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(card => card.ItemTemplate.Id == templateId);
+		GUIStoreItem card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
+		TestGame.DragIntoWindow(card);
+		return card;
 	}
 
 	// A building bought by its shop card and placed by the yes button where the game puts it.

@@ -60,21 +60,6 @@ public class StoreTests : System.IDisposable
 		Tap(Player.Open<HUDPrefabItem>(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
 	}
 
-	// A card beyond its list's window is brought into it as a player would: a finger on the window's last card drags the
-	// list by the way to the card (and up off the cards, so the lift taps none), and the list comes to rest.
-	internal static void DragIntoWindow(Component card)
-	{
-		UIScrollView list = card.GetComponentInParent<UIScrollView>();
-		if (list.panel.IsVisible(card.transform.position)) {
-			return;
-		}
-		Camera camera = NGUITools.FindCameraForLayer(card.gameObject.layer);
-		Vector2 from = camera.WorldToScreenPoint(list.GetComponentsInChildren<UIDragScrollView>().Select(c => c.transform.position).Where(list.panel.IsVisible).OrderBy(p => p.x).Last());
-		Vector2 to = from + new Vector2(from.x - camera.WorldToScreenPoint(card.transform.position).x, 60f);
-		EngineHost.QueueTouch(0, Enumerable.Range(0, 11).Select(i => Vector2.Lerp(from, to, i / 10f)).ToArray());
-		Assert.True(EngineHost.RunUntil(() => list.currentMomentum == Vector3.zero && list.GetComponent<SpringPanel>()?.enabled != true && list.panel.IsVisible(card.transform.position), 5f));
-	}
-
 	// Opens the shop section and taps the good's card; the buy button of the purchase's confirmation (the price: in cash,
 	// the store's price; otherwise the amount of crystals, gold...).
 	private static Component BuyButton(Shop shop, string id)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -11,8 +12,8 @@ using MiniJSON;
 using UnityEngine;
 using Xunit;
 
-// What the tests share: the boot to a fresh game, a finger's tap, typing on the keyboard, the JSON they write with
-// single quotes, objects under a parent.
+// What the tests share: the boot to a fresh game, a finger's tap, a drag that brings a list's card into its window,
+// typing on the keyboard, the JSON they write with single quotes, objects under a parent.
 static class TestGame
 {
 	// A fresh world with no saved player, frames at a fixed 30 a second, and the boot's start against the game-server
@@ -51,6 +52,21 @@ static class TestGame
 	{
 		EngineHost.QueueTouch(0, new Vector2(screen.x, screen.y));
 		Frames(frames);
+	}
+
+	// A card beyond its list's window is brought into it as a player would: a finger on the window's last card drags the
+	// list by the way to the card (and up off the cards, so the lift taps none), and the list comes to rest.
+	public static void DragIntoWindow(Component card)
+	{
+		UIScrollView list = card.GetComponentInParent<UIScrollView>();
+		if (list.panel.IsVisible(card.transform.position)) {
+			return;
+		}
+		Camera camera = NGUITools.FindCameraForLayer(card.gameObject.layer);
+		Vector2 from = camera.WorldToScreenPoint(list.GetComponentsInChildren<UIDragScrollView>().Select(c => c.transform.position).Where(list.panel.IsVisible).OrderBy(p => p.x).Last());
+		Vector2 to = from + new Vector2(from.x - camera.WorldToScreenPoint(card.transform.position).x, 60f);
+		EngineHost.QueueTouch(0, Enumerable.Range(0, 11).Select(i => Vector2.Lerp(from, to, i / 10f)).ToArray());
+		Assert.True(EngineHost.RunUntil(() => list.currentMomentum == Vector3.zero && list.GetComponent<SpringPanel>()?.enabled != true && list.panel.IsVisible(card.transform.position), 5f));
 	}
 
 	// The game's frames run one after another, at the fixed frame rate.
