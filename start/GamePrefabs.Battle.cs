@@ -35,13 +35,18 @@ namespace GameStart
 			info.pinSprite.AddComponent<BoxCollider>().size = info.GetComponent<BoxCollider>().size;
 
 			// The battlegrounds' cards: a realm's standing on the leaderboard and on the event's, and a battle fought with
-			// its reward to claim.
+			// its reward to claim. A standing's context menu button is a widget of the card, above its middle (the card hides
+			// it on the player's own realm).
 			Battlegrounds_GUILeaderboardCard standing = Card<Battlegrounds_GUILeaderboardCard>(Asset("Battlegrounds_GUILeaderboardCard"));
 			standing.gameObject.AddComponent<PooledObjectSource>();
+			standing.contextMenuButton = Tap(standing, "ContextMenu", "ShowContextMenu");
+			standing.contextMenuButton.transform.localPosition = new Vector3(0f, 60f, 0f);
 			// The rank's progress bar is a sprite the card moves with the guild's name.
 			standing.rankProgressBar.gameObject.AddComponent<UISprite>();
 			BattlegroundsEventLeaderboardCard eventStanding = Card<BattlegroundsEventLeaderboardCard>(Asset("Battlegrounds_GUIEventLeaderboardCard"));
 			eventStanding.gameObject.AddComponent<PooledObjectSource>();
+			eventStanding.contextMenuButton = Tap(eventStanding, "ContextMenu", "ShowContextMenu");
+			eventStanding.contextMenuButton.transform.localPosition = new Vector3(0f, 60f, 0f);
 			eventStanding.rankProgressBar.gameObject.AddComponent<UISprite>();
 			GUIBGBattleCard battleCard = Card<GUIBGBattleCard>(Asset(GUIBGBattleCard.PREFAB_NAME));
 			battleCard.gameObject.AddComponent<PooledObjectSource>();

@@ -84,19 +84,35 @@ public class BattlegroundsTests
 			Assert.Empty(missingRules);
 			Player.ContinueHome(summary);
 
-			// The event's leaders (the dashboard's event button, then the leaders tab) and the leaderboard list the
-			// player's realm.
+			// A dwarf's device joins with a dwarves' realm and wins a battle in their attack.
+			OtherDevice dwarf = new OtherDevice(boot, "dwarf-device");
+			string dwarfRealmId = System.Guid.NewGuid().ToString("N");
+			dwarf.Call("POST", "/realm/create", new JsonObject { ["id"] = dwarfRealmId, ["faction"] = "DWARVES", ["slot"] = 2 });
+			dwarf.Call("POST", "/battlegrounds/join", new JsonObject { ["realmId"] = dwarfRealmId, ["faction"] = "DWARVES" });
+			string dwarvesCombat = world.combat.Find(c => c.GetAttacker() == Faction.DWARVES).ID;
+			dwarf.Call("POST", "/battlegrounds/battle/end", new JsonObject { ["instance"] = dwarvesCombat, ["stars"] = 3 });
+
+			// The event's leaders (the dashboard's event button, then the leaders tab) and the leaderboard show the player's
+			// realm.
 			dashboard = OpenMap();
 			TestGame.Tap(dashboard.buttonGrid.transform.Find("EventButton"));
 			BattlegroundsEventDialog events = Player.Panel<BattlegroundsEventDialog>(RealmViewHUDManager.Panels.BattlegroundsEventStats);
 			Assert.True(EngineHost.RunUntil(() => events.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
 			TestGame.Tap(events.LeadersTabButton);
-			Assert.True(EngineHost.RunUntil(() => events.CardGrid.GetComponentsInChildren<BattlegroundsEventLeaderboardCard>(true)
+			Assert.True(EngineHost.RunUntil(() => events.CardGrid.GetComponentsInChildren<BattlegroundsEventLeaderboardCard>(false)
 				.Any(c => c.leaderboardEntry != null && c.leaderboardEntry.realmId == account.bgRealmId && c.leaderboardEntry.score > 0), 10f));
 			TestGame.Tap(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsLeaderboard + "Button"));
 			Battlegrounds_LeaderboardDialogue leaderboard = Player.Panel<Battlegrounds_LeaderboardDialogue>(RealmViewHUDManager.Panels.BattlegroundsLeaderboard);
-			Assert.True(EngineHost.RunUntil(() => leaderboard.CardGrid.GetComponentsInChildren<Battlegrounds_GUILeaderboardCard>(true)
-				.Any(c => c.leaderboardEntry != null && c.leaderboardEntry.realmId == account.bgRealmId), 10f));
+			System.Func<string[]> shown = () => leaderboard.CardGrid.GetComponentsInChildren<Battlegrounds_GUILeaderboardCard>(false)
+				.Select(c => c.leaderboardEntry == null ? null : c.leaderboardEntry.faction + " " + c.leaderboardEntry.realmId).ToArray();
+			Assert.True(EngineHost.RunUntil(() => shown().Contains("HUMANS " + account.bgRealmId), 10f));
+			// The dwarves' tab shows their realm's card alone, the humans' tab the player's.
+			TestGame.Tap(leaderboard.DwarfTab);
+			Assert.True(EngineHost.RunUntil(() => shown().Contains("DWARVES " + dwarfRealmId), 10f));
+			Assert.Equal(new[] { "DWARVES " + dwarfRealmId }, shown());
+			TestGame.Tap(leaderboard.HumanTab);
+			Assert.True(EngineHost.RunUntil(() => shown().Contains("HUMANS " + account.bgRealmId), 10f));
+			Assert.Equal(new[] { "HUMANS " + account.bgRealmId }, shown());
 
 			// Four hours on the combat is decided for the humans. The session has run out by then: the next request's failure
 			// brings up the restart dialog, and the restarted game fetches the whole world.
