@@ -31,7 +31,7 @@ namespace GameStart
 			InboxPanel();
 			LeaderboardPanel();
 			LeaderboardInfoPanel();
-			HudPanel<TauntReceiveDialog>(1, dialog => Tap(dialog, "Revenge", "RevengeClicked"));
+			HudPanel<TauntReceiveDialog>(1, dialog => dialog.revengeButton = Tap(dialog, "Revenge", "RevengeClicked"));
 			InboxCards();
 			LeaderboardCard();
 			GameObject cry = Asset(HUDTauntCryPopup.PrefabName());

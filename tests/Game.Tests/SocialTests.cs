@@ -553,6 +553,7 @@ public class SocialTests : IDisposable
 		Tap(summary.continueButton);
 		Assert.True(EngineHost.RunUntil(GameBoot.AtHomeRealm, 20f));
 		string attacker = PlayerDataManager.Instance.GetAccount().name;
+		string attackerRealm = RealmId;
 
 		// The game launched again on the defender's device (its id given to the login as the Tweakables' player UUID).
 		Tweakables launched = Tweakables.Instance;
@@ -570,6 +571,13 @@ public class SocialTests : IDisposable
 		Assert.True(Wait(() => dialog.gameObject.activeInHierarchy));
 		Assert.Equal(taunt, dialog.messageLabel.text);
 		Assert.Contains(attacker, dialog.titleLabel.text);
+
+		// Revenge: the finger reaches the dialog's own button, the one the attack disables while it looks the realm up, and
+		// it attacks the taunter's realm.
+		Tap(dialog.revengeButton);
+		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
+			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
+		Assert.Equal((attackerRealm, BattleTrigger.Revenge), (BattleManager.Instance.EnemyRealm.id, BattleManager.Instance.BattleTrigger));
 	}
 
 	[Fact]
