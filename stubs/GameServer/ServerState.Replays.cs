@@ -57,7 +57,8 @@ namespace GameServerStandIn
 
 		/// <summary>
 		/// POST /pvp/end: phase 1 (BATTLE_ENDED) keeps the replay and results of the battle and files the battle report
-		/// for both sides; a later phase (heal and taunt) leaves the attacker's taunt in the defender's realm.
+		/// for both sides; a later phase (heal and taunt) settles the summary's spend and the attacker's realm and leaves
+		/// the attacker's taunt in the defender's realm.
 		/// </summary>
 		[Endpoint("POST", "/pvp/end")]
 		private JsonObject EndPvpBattle(EndpointCall call)
@@ -69,8 +70,7 @@ namespace GameServerStandIn
 				return Fail(call, 404, 0, "No such battle");
 			}
 			if (Number(body["phase"], 0) != PHASE_BATTLE_ENDED) {
-				LeaveTaunt(battle.DefendRealmId, body["taunt"] as JsonObject);
-				return new JsonObject();
+				return HealAndTaunt(call, battle, body);
 			}
 			JsonObject attacker = body["attacker"] as JsonObject ?? new JsonObject();
 			JsonObject defender = body["defender"] as JsonObject ?? new JsonObject();
@@ -94,6 +94,31 @@ namespace GameServerStandIn
 				call.Failure = null;
 			}
 			return answer;
+		}
+
+		/// <summary>
+		/// The heal and taunt phase: the summary's spend ({cur, amt, rsn}: the crystals that finished the recruits, which
+		/// the device spent on itself only) comes off the account's balance as /player/currency spends it, and a spend over
+		/// the balance refuses the whole phase; the attacker's realm, as the device holds it after the army's recovery (the
+		/// ironite spent, the units healed and recruited, the spells bought), is stored as /realm/update stores it; the
+		/// taunt is left in the defender's realm.
+		/// </summary>
+		private JsonObject HealAndTaunt(EndpointCall call, BattleRecord battle, JsonObject body)
+		{
+			JsonObject attacker = body["attacker"] as JsonObject;
+			if (attacker != null && (Text(attacker["id"]) != battle.AttackRealmId || !call.Player.RealmIds.Contains(battle.AttackRealmId))) {
+				return Fail(call, 400, 0, "Not the player's attacking realm: " + Text(attacker["id"]));
+			}
+			JsonObject spend = body["spend"] as JsonObject;
+			if (spend != null && !ChangeBalance(call, Text(spend["cur"]) ?? string.Empty, Number(spend["amt"], 0), true)) {
+				return null;
+			}
+			if (attacker != null) {
+				string failure;
+				UpdateRealm(call.Player, WithGuildHall((JsonObject)attacker.DeepClone(), null), null, call.Now, out failure);
+			}
+			LeaveTaunt(battle.DefendRealmId, body["taunt"] as JsonObject);
+			return new JsonObject();
 		}
 
 		/// <summary>A battle report (BattleInboxMessage's keys) in the inbox of the owner of ownRealmId, if a player owns it.</summary>

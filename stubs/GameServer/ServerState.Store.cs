@@ -118,14 +118,9 @@ namespace GameServerStandIn
 			string currency = (string)call.Body["currency"] ?? string.Empty;
 			int amount = call.Body["amount"] != null ? (int)call.Body["amount"] : 0;
 			bool spend = (string)call.Body["operation"] == "SPEND";
-			int balance;
-			call.Player.Currency.TryGetValue(currency, out balance);
-			if (amount < 0 || (spend && amount > balance)) {
-				call.Failure = "Can't " + (spend ? "spend " : "add ") + amount + " " + currency + " with a balance of " + balance;
-				call.FailureCode = INSUFFICIENT_CURRENCY_AVAILABLE;
+			if (!ChangeBalance(call, currency, amount, spend)) {
 				return null;
 			}
-			call.Player.Currency[currency] = spend ? balance - amount : balance + amount;
 			JsonObject answer = new JsonObject { ["currency"] = currency, ["balance"] = call.Player.Currency[currency] };
 			if (currency == "CRYSTAL") {
 				answer["totalSpent"] = spend ? amount : 0;
@@ -136,6 +131,23 @@ namespace GameServerStandIn
 				Deliver(good, realmId, call.Now, answer);
 			}
 			return answer;
+		}
+
+		/// <summary>
+		/// Adds the amount to the player's balance of the currency or spends it from it; a negative amount or a spend over
+		/// the balance is refused (the call's failure) and changes nothing.
+		/// </summary>
+		private bool ChangeBalance(EndpointCall call, string currency, int amount, bool spend)
+		{
+			int balance;
+			call.Player.Currency.TryGetValue(currency, out balance);
+			if (amount < 0 || (spend && amount > balance)) {
+				call.Failure = "Can't " + (spend ? "spend " : "add ") + amount + " " + currency + " with a balance of " + balance;
+				call.FailureCode = INSUFFICIENT_CURRENCY_AVAILABLE;
+				return false;
+			}
+			call.Player.Currency[currency] = spend ? balance - amount : balance + amount;
+			return true;
 		}
 
 		/// <summary>

@@ -55,6 +55,11 @@ public class EconomyTests : IDisposable
 		get { return realm.data.GetStoredQuantity(ResourceCurrency.GOLD); }
 	}
 
+	private int Ironite
+	{
+		get { return realm.data.GetStoredQuantity(ResourceCurrency.IRONITE); }
+	}
+
 	private int ServerCrystals()
 	{
 		PlayerRecord player;
@@ -255,10 +260,10 @@ public class EconomyTests : IDisposable
 	}
 
 	[Fact]
-	public void TrainingAKnightAndAnArcherInTheBarracksSpendsGoldAndStoresTheUnitsWhenTheirTimeIsUpOrTheyArePaidFor()
+	public void TrainingAKnightAndAnArcherInTheBarracksSpendsIroniteAndStoresTheUnitsWhenTheirTimeIsUpOrTheyArePaidFor()
 	{
 		Building barracks = Find("human_barracks");
-		int gold = Gold;
+		int ironite = Ironite;
 		Dashboard(barracks, RealmViewHUDManager.Panels.Training);
 		BuildUnitsPanel panel = (BuildUnitsPanel)hud.GetPanel(RealmViewHUDManager.Panels.Training);
 		BuildQueue queue = bbm.trainer.GetBuildQueueForBuilding(barracks.Data);
@@ -268,7 +273,7 @@ public class EconomyTests : IDisposable
 		}
 
 		Assert.Equal(2, queue.Count);
-		Assert.Equal(gold - 50 - 60, Gold);
+		Assert.Equal(ironite - 50 - 60, Ironite);
 		// The first unit's time is up; the Finish button pays crystals for the rest, on the server and the device.
 		queue.CurrentJob.StartTime = queue.CurrentJob.StartTime.AddSeconds(-30);
 		Assert.True(EngineHost.RunUntil(() => queue.Count == 1, 5f));
