@@ -396,7 +396,9 @@ namespace GameStart
 			// At once: a hide still under way would take the button away again once a show has run.
 			panel.transitionTween = retreat.AddComponent<TweenScale>();
 			panel.transitionTween.duration = 0f;
-			GamePrefabs.Tappable(retreat, retreat.AddComponent<RetreatFromCombat>(), "OnClick");
+			// The touch's OnClick message reaches the button's RetreatFromCombat, once.
+			GamePrefabs.Tappable(retreat);
+			retreat.AddComponent<RetreatFromCombat>();
 			return panel;
 		}
 
@@ -436,7 +438,26 @@ namespace GameStart
 			// Its buttons in a row along the bottom.
 			ButtonRow(summary, new[] { summary.continueButton, summary.tauntButton, summary.healAllButton, summary.recruitButton, summary.spellButton, summary.finishNowButton },
 				new[] { "OnContinueClick", "TauntClicked", "OnHealAllButtonClick", "OnRecruitDeadUnitsClick", "OnBuyAllSpellsClick", "OnFinishRecruitClick" }, -250f, 100f, -200f);
+			// The army's recovery above them, a row each: the wounded units' cards to heal, the dead units' to recruit and the
+			// used spells' to buy back.
+			CardArea(summary.healGO, summary.healUnitArea, 210f);
+			CardArea(summary.deadGO, summary.deadUnitArea, 70f);
+			CardArea(summary.spellGO, summary.buySpellArea, -70f);
+			// Hidden until the summary shows them: what was healed, recruited and refilled, the recruits' timer and Finish now.
+			foreach (GameObject shown in new[] { summary.healedLabel.gameObject, summary.recruitedLabel.gameObject, summary.refilledLabel.gameObject,
+				summary.timerGO, summary.finishNowButton.gameObject, summary.percOffGO }) {
+				shown.SetActive(false);
+			}
 			return summary;
+		}
+
+		// A card area of the summary: its grid's scroll view in the group the summary shows and hides, clipped to a window
+		// across the screen at that height, which a drag on a card moves along the row.
+		private static void CardArea(GameObject group, UIGrid grid, float y)
+		{
+			UIScrollView view = grid.transform.parent.GetComponent<UIScrollView>();
+			view.transform.parent = group.transform;
+			GamePrefabs.Clip(view, 0f, y, 800f, 140f);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using GameData;
@@ -73,10 +74,7 @@ static class Player
 	public static void TrainKnights(int count)
 	{
 		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].buildingTile;
-		TestGame.Tap(Camera.main, barracks.transform.position);
-		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>();
-		TestGame.Tap(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == RealmViewHUDManager.Panels.Training));
-		BuildUnitsPanel training = Panel<BuildUnitsPanel>(RealmViewHUDManager.Panels.Training);
+		BuildUnitsPanel training = Dashboard<BuildUnitsPanel>(barracks, RealmViewHUDManager.Panels.Training);
 		for (int i = 0; i < count; i++) {
 			TestGame.Tap(training.TemplateCards.First(c => ((UnitTemplate)c.UserData).id == "human_knight"));
 		}
@@ -87,6 +85,36 @@ static class Player
 		}
 		TestGame.Tap(training.XButton);
 		Assert.True(EngineHost.RunUntil(() => !Hud.isTransitionInProgress, 5f));
+	}
+
+	/// <summary>A tap on the building, then one on its dashboard's button that opens the panel; the panel.</summary>
+	public static T Dashboard<T>(Building building, RealmViewHUDManager.Panels panel) where T : HUDPrefabItem
+	{
+		TestGame.Tap(Camera.main, building.transform.position);
+		BuildingSelectedDialog dashboard = GUIManager.Instance.GetComponentInChildren<BuildingSelectedDialog>();
+		TestGame.Tap(dashboard.ActiveButtons.First(b => b.GetComponent<RealmViewHUDTrigger>()?.targetPanel == panel));
+		return Panel<T>(panel);
+	}
+
+	/// <summary>
+	/// A building bought in the shop and built: the button bar's shop button, the section that sells it, its card (the list
+	/// dragged to it), the yes over the place the game gives it; its construction's time then runs out.
+	/// </summary>
+	public static Building Build(string templateId)
+	{
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
+		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
+		GUIStoreItem card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
+		TestGame.DragIntoWindow(card);
+		TestGame.Tap(card);
+		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
+		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
+		Building building = (Building)placement.SelectedTileItems()[0];
+		TestGame.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
+		building.Data.lastActionTime = building.Data.lastActionTime?.AddSeconds(-building.Data.template.BuildTime);
+		Assert.True(EngineHost.RunUntil(() => building.Data.status == BuildingInstance.Status.Operating, 5f));
+		return building;
 	}
 
 	/// <summary>
@@ -158,6 +186,10 @@ public class BattleTests
 			Assert.Equal(defenderRealm, BattleManager.Instance.EnemyRealm.id);
 			Assert.True(home.data.GetStoredQuantity(ResourceCurrency.GOLD) < gold);
 			Assert.True(EngineHost.RunUntil(() => (long)boot.Server.State.GetRealm(defenderRealm)["lockExpiry"] > ServerState.NowMs(), 5f));
+			// A touch on Retreat asks once: after No, no question is left and the battle goes on.
+			TestGame.Tap(UnityEngine.Object.FindObjectOfType<RetreatFromCombat>());
+			TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup2Button2);
+			Assert.Null(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>());
 			gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
 			int ironite = home.data.GetStoredQuantity(ResourceCurrency.IRONITE);
 
@@ -178,6 +210,73 @@ public class BattleTests
 			Assert.Equal((gold, ironite), (home.data.GetStoredQuantity(ResourceCurrency.GOLD), home.data.GetStoredQuantity(ResourceCurrency.IRONITE)));
 			Assert.True(EngineHost.RunUntil(() => (int)boot.Server.State.GetRealm(home.id)["resources"]["gold"] == gold
 				&& (int)boot.Server.State.GetRealm(home.id)["resources"]["ironite"] == ironite, 40f));
+		}
+	}
+
+	[Fact]
+	public void AfterARetreatTheSummaryHealsRecruitsAndBuysBackTheSpellForIroniteAndFinishesTheRecruitsForCrystals()
+	{
+		using (GameBoot boot = Player.Boot()) {
+			new OtherDevice(boot, "defender-device");
+			Realm home = PlayerDataManager.Instance.GetActiveRealm();
+			Player.TrainKnights(2);
+			// A fireball bought at an academy, built by the worker of a workshop.
+			Player.Build("human_workshop");
+			HUDSpellsPrefabItem academy = Player.Dashboard<HUDSpellsPrefabItem>(Player.Build("human_academy"), RealmViewHUDManager.Panels.Spells);
+			TestGame.Tap(academy.spellsGrid.GetComponentInChildren<GUISpellCard>().buyButton);
+			Assert.Single(home.SpellManager.FindAllSpells());
+			TestGame.Tap(academy.transform.Find("CloseButton"));
+
+			// The fireball cast, then the retreat once a knight has fallen and another is wounded.
+			TestGame.Tap(Player.OpenMatching().findMatchBtn);
+			Player.DeployWhenTheBattleIsUp();
+			TestGame.Tap(GUISpellBattlebar.Instance.Buttons[0]);
+			TestGame.Tap(Camera.main, Camera.main.transform.position);
+			IList<UnitInstance> knights = home.UnitManager.GetAllUnits();
+			Assert.True(EngineHost.RunUntil(() => knights.Any(u => u.IsDead()) && knights.Any(u => u.IsInjured() && !u.IsDead()), 60f));
+			UnitInstance dead = knights.First(u => u.IsDead());
+			UnitInstance wounded = knights.First(u => u.IsInjured() && !u.IsDead());
+			TestGame.Tap(UnityEngine.Object.FindObjectOfType<RetreatFromCombat>());
+			TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup2Button1);
+			BattleEndHUDPrefabItem summary = Player.Summary();
+			Assert.DoesNotContain(wounded, home.UnitManager.GetAllUnits());
+			Assert.Empty(home.SpellManager.FindAllSpells());
+
+			// Each card by its touch, paid in ironite: the wounded knight healed back into the realm, the fallen one queued in
+			// the barracks, the fireball back.
+			Assert.False(summary.finishNowButton.gameObject.activeInHierarchy);
+			int ironite = home.data.GetStoredQuantity(ResourceCurrency.IRONITE);
+			GUIUnitCard[] cards = { summary.healUnitArea.GetComponentInChildren<GUIUnitCard>(), summary.deadUnitArea.GetComponentInChildren<GUIUnitCard>(),
+				summary.buySpellArea.GetComponentInChildren<GUIUnitCard>() };
+			int[] costs = cards.Select(c => c.HealCostAmount).ToArray();
+			Assert.True(costs[0] > 0);
+			Assert.Equal(new[] { 50 * knights.Count(u => u.IsDead()), 100 }, costs.Skip(1));
+			foreach (GUIUnitCard card in cards) {
+				TestGame.DragIntoWindow(card);
+				TestGame.Tap(card);
+			}
+			Assert.Equal(ironite - costs.Sum(), home.data.GetStoredQuantity(ResourceCurrency.IRONITE));
+			Assert.Equal((0, true), (wounded.damageTaken, home.UnitManager.GetAllUnits().Contains(wounded)));
+			IList<BuildJob> queue = home.BuildingManager.FindBuilding(dead.location).unitBuildQueue;
+			Assert.Equal(dead.template, Assert.Single(queue).Template);
+			Assert.Single(home.SpellManager.FindAllSpells());
+
+			// Finish now, for crystals: the fallen knight back in the realm at once.
+			int crystals = PlayerDataManager.Instance.GetAccount().GetCrystalBalance();
+			int cost = int.Parse(summary.finishNowCostLabel.text);
+			Assert.True(cost > 0);
+			TestGame.Tap(summary.finishNowButton);
+			TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup2Button1);
+			Assert.Empty(queue);
+			Assert.Contains(dead, home.UnitManager.GetAllUnits());
+			Assert.Equal(crystals - cost, PlayerDataManager.Instance.GetAccount().GetCrystalBalance());
+
+			// The report and the realm's upload bring the server to the device's crystals and ironite.
+			Player.ContinueHome(summary);
+			Func<(int, int)> device = () => (PlayerDataManager.Instance.GetAccount().GetCrystalBalance(), home.data.GetStoredQuantity(ResourceCurrency.IRONITE));
+			Func<(int, int)> server = () => (Player.Record(boot).Currency["CRYSTAL"], (int)boot.Server.State.GetRealm(home.id)["resources"]["ironite"]);
+			EngineHost.RunUntil(() => server() == device(), 40f);
+			Assert.Equal(device(), server());
 		}
 	}
 
