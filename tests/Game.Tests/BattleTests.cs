@@ -255,6 +255,8 @@ public class BattleTests
 				TestGame.DragIntoWindow(card);
 				TestGame.Tap(card);
 			}
+			// The spent ironite is counted down while Continue waits.
+			Assert.True(EngineHost.RunUntil(() => summary.continueButton.isEnabled, 10f));
 			Assert.Equal(ironite - costs.Sum(), home.data.GetStoredQuantity(ResourceCurrency.IRONITE));
 			Assert.Equal((0, true), (wounded.damageTaken, home.UnitManager.GetAllUnits().Contains(wounded)));
 			IList<BuildJob> queue = home.BuildingManager.FindBuilding(dead.location).unitBuildQueue;
