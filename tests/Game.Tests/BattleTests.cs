@@ -96,22 +96,10 @@ static class Player
 		return Panel<T>(panel);
 	}
 
-	/// <summary>
-	/// A building bought in the shop and built: the button bar's shop button, the section that sells it, its card (the list
-	/// dragged to it), the yes over the place the game gives it; its construction's time then runs out.
-	/// </summary>
+	/// <summary>A building bought in the shop and placed; its construction's time then runs out.</summary>
 	public static Building Build(string templateId)
 	{
-		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
-		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
-		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
-		GUIStoreItem card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
-		TestGame.DragIntoWindow(card);
-		TestGame.Tap(card);
-		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
-		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
-		Building building = (Building)placement.SelectedTileItems()[0];
-		TestGame.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
+		Building building = TestGame.Place(templateId);
 		building.Data.lastActionTime = building.Data.lastActionTime?.AddSeconds(-building.Data.template.BuildTime);
 		Assert.True(EngineHost.RunUntil(() => building.Data.status == BuildingInstance.Status.Operating, 5f));
 		return building;

@@ -102,24 +102,6 @@ public class EconomyTests : IDisposable
 		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(panel));
 	}
 
-	// The building bought in the shop: the button bar's shop button, the section that sells it, its card (the list dragged
-	// to it when it lies beyond the window); then a tap on the yes button over the building the player places.
-	private Building Place(string templateId)
-	{
-		Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
-		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
-		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
-		GUIStoreItem card = hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
-		DragIntoWindow(card);
-		Tap(card);
-		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
-		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
-		HUDYesNoPopup yes = UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes);
-		Building building = placement.SelectedTileItems()[0] as Building;
-		Tap(Camera.main, yes.yesLayer.transform.position);
-		return building;
-	}
-
 	// A tap on the button of the question the dialog manager shows that the test picks.
 	private void Answer(Func<PopUpDialogBox, Component> button)
 	{

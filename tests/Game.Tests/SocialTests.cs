@@ -163,26 +163,6 @@ public class SocialTests : IDisposable
 		Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).exitButton);
 	}
 
-	// A building's card in the shop: the bar's shop button, the section that sells it, a drag of its list to the card.
-	private static GUIStoreItem ShopCard(string templateId)
-	{
-		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
-		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
-		TestGame.Tap(Hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(t => t.shop == shop));
-		GUIStoreItem card = Hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
-		TestGame.DragIntoWindow(card);
-		return card;
-	}
-
-	// A building bought by its shop card and placed by the yes button where the game puts it.
-	private static Building Place(string templateId)
-	{
-		TestGame.Tap(ShopCard(templateId));
-		Building building = (Building)BaseInitialBuildingPlacementStateController.Instance.SelectedTileItems()[0];
-		TestGame.Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
-		return building;
-	}
-
 	// The player asks to join another player's guild from its details, and the leader answers the request.
 	private static void AskToJoin(OtherDevice leader, string guildName, string decision)
 	{

@@ -12,8 +12,9 @@ using MiniJSON;
 using UnityEngine;
 using Xunit;
 
-// What the tests share: the boot to a fresh game, a finger's tap, a drag that brings a list's card into its window,
-// typing on the keyboard, the JSON they write with single quotes, objects under a parent.
+// What the tests share: the boot to a fresh game, a finger's tap, a drag that brings a list's card into its window, a
+// building bought in the shop and placed, typing on the keyboard, the JSON they write with single quotes, objects under
+// a parent.
 static class TestGame
 {
 	// A fresh world with no saved player, frames at a fixed 30 a second, and the boot's start against the game-server
@@ -67,6 +68,29 @@ static class TestGame
 		Vector2 to = from + new Vector2(from.x - camera.WorldToScreenPoint(card.transform.position).x, 60f);
 		EngineHost.QueueTouch(0, Enumerable.Range(0, 11).Select(i => Vector2.Lerp(from, to, i / 10f)).ToArray());
 		Assert.True(EngineHost.RunUntil(() => list.currentMomentum == Vector3.zero && list.GetComponent<SpringPanel>()?.enabled != true && list.panel.IsVisible(card.transform.position), 5f));
+	}
+
+	// A building's card in the shop: the button bar's shop button, the section that sells it, a drag of its list to the card.
+	public static GUIStoreItem ShopCard(string templateId)
+	{
+		RealmViewHUDManager hud = GUIManager.Instance.GetComponentInChildren<RealmViewHUDManager>();
+		Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightShopGO.transform);
+		Shop shop = ResourceManager.Instance.TemplateDatabase.LookupBuilding(templateId).shop;
+		Tap(hud.GetPanel(RealmViewHUDManager.Panels.Shop).GetComponentsInChildren<GUIStoreTarget>().First(target => target.shop == shop));
+		GUIStoreItem card = hud.StoreController.GetComponentsInChildren<GUIStoreItem>().First(c => c.ItemTemplate.Id == templateId);
+		DragIntoWindow(card);
+		return card;
+	}
+
+	// A building bought by its shop card and placed by the yes button over the place the game gives it.
+	public static Building Place(string templateId)
+	{
+		Tap(ShopCard(templateId));
+		BaseInitialBuildingPlacementStateController placement = BaseInitialBuildingPlacementStateController.Instance;
+		Assert.True(EngineHost.RunUntil(() => InputManager.Instance.CurrentStateController == placement, 2f));
+		Building building = (Building)placement.SelectedTileItems()[0];
+		Tap(Camera.main, UnityEngine.Object.FindObjectsOfType<HUDYesNoPopup>().First(p => p.Type == HUDYesNoPopup.HUDYesNoPopupType.Yes).yesLayer.transform.position);
+		return building;
 	}
 
 	// The game's frames run one after another, at the fixed frame rate.
