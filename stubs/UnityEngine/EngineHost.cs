@@ -133,7 +133,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		// Destroys every object and clears the scene, coroutines, timers and clock (one fresh world per test).
+		// Destroys every object and clears the scene, coroutines and timers (one fresh world per test); the clock goes on.
 		public static void Reset()
 		{
 			foreach (GameObject go in Scene.AllObjects()) {
@@ -153,15 +153,13 @@ namespace UnityEngine
 			Action ignored;
 			while (posted.TryDequeue(out ignored)) {
 			}
-			Time.timeValue = 0f;
-			Time.unscaledTimeValue = 0f;
+			// As a process's clock does: the game's statics (a spell's cooldown end) outlive the world.
 			Time.deltaTimeValue = 0f;
 			Time.unscaledDeltaTimeValue = 0f;
-			Time.fixedTimeValue = 0f;
 			Time.frameCountValue = 0;
 			Time.timeScale = 1f;
 			Time.captureFramerate = 0;
-			levelLoadTime = 0f;
+			levelLoadTime = Time.timeValue;
 			lastFrameReal = -1;
 		}
 
