@@ -153,7 +153,8 @@ namespace UnityEngine
 			Action ignored;
 			while (posted.TryDequeue(out ignored)) {
 			}
-			// As a process's clock does: the game's statics (a spell's cooldown end) outlive the world.
+			// Time, unscaled time and fixed time are left to go on, as a process's clock does: the game's statics (a spell's
+			// cooldown end) outlive the world.
 			Time.deltaTimeValue = 0f;
 			Time.unscaledDeltaTimeValue = 0f;
 			Time.frameCountValue = 0;
