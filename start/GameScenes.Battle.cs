@@ -399,6 +399,8 @@ namespace GameStart
 			// The touch's OnClick message reaches the button's RetreatFromCombat, once.
 			GamePrefabs.Tappable(retreat);
 			retreat.AddComponent<RetreatFromCombat>();
+			// Built hidden: the panel's Show activates it, once the HUD's copy is under the HUD, where its Awake finds the HUD.
+			retreat.SetActive(false);
 			return panel;
 		}
 

@@ -174,10 +174,24 @@ public class BattleTests
 			Assert.Equal(defenderRealm, BattleManager.Instance.EnemyRealm.id);
 			Assert.True(home.data.GetStoredQuantity(ResourceCurrency.GOLD) < gold);
 			Assert.True(EngineHost.RunUntil(() => (long)boot.Server.State.GetRealm(defenderRealm)["lockExpiry"] > ServerState.NowMs(), 5f));
-			// A touch on Retreat asks once: after No, no question is left and the battle goes on.
+			// A touch on Retreat asks once: after No, no question is left, the retreat panel is shown again (its transition
+			// plays) without an exception, and the battle goes on.
+			HUDPrefabItem retreatPanel = UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.RetreatButton);
+			bool shown = false;
+			EventDelegate.Add(retreatPanel.transitionTween.onFinished, () => shown = true);
+			List<string> exceptions = new List<string>();
+			Application.LogCallback onLog = (text, stack, type) => {
+				if (type == LogType.Exception) {
+					exceptions.Add(text);
+				}
+			};
+			Application.logMessageReceived += onLog;
 			TestGame.Tap(UnityEngine.Object.FindObjectOfType<RetreatFromCombat>());
 			TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup2Button2);
+			Application.logMessageReceived -= onLog;
 			Assert.Null(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>());
+			Assert.Empty(exceptions);
+			Assert.True(shown);
 			gold = home.data.GetStoredQuantity(ResourceCurrency.GOLD);
 			int ironite = home.data.GetStoredQuantity(ResourceCurrency.IRONITE);
 
