@@ -462,7 +462,14 @@ namespace GameData
 		/// </summary>
 		public RealmInstance Clone()
 		{
-			RealmInstance copy = new RealmInstance(JsonCopy(Encode(false)), true);
+			IDictionary<string, object> data = JsonCopy(Encode(false));
+			// A building with no timer is encoded with "-1", which decodes as 1970: the copy's mine would hold its capacity.
+			foreach (object b in ListOrEmpty(Keys.BUILDINGS, data)) {
+				if ("-1".Equals(((IDictionary<string, object>)b)[Keys.LAST_ACTION])) {
+					((IDictionary<string, object>)b).Remove(Keys.LAST_ACTION);
+				}
+			}
+			RealmInstance copy = new RealmInstance(data, true);
 			copy.playerActivity = playerActivity;
 			copy.originalRealmId = originalRealmId;
 			return copy;

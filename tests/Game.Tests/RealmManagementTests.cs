@@ -258,6 +258,8 @@ public class RealmManagementTests : IDisposable
 		Stage(3, 2, 300f);
 		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
 		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 60f));
+		// The loot the summary shows (its tally spaces the thousands).
+		(int gold, int ironite) shown = (int.Parse(summary.goldLootLabel_pve.text.Replace(" ", "")), int.Parse(summary.ironiteLootLabel_pve.text.Replace(" ", "")));
 		TestGame.Tap(summary.continueButton);
 
 		// Home again: the protection button, the farewell, then the faction confirmed and the name entered.
@@ -286,6 +288,14 @@ public class RealmManagementTests : IDisposable
 		Realm home = PlayerDataManager.Instance.GetActiveRealm();
 		Assert.Equal(Faction.DWARVES, home.faction);
 		Assert.Equal(playerId, (string)boot.Server.State.GetRealm(home.id)["playerId"]);
+		// The starter realm's 1000 gold and 1000 ironite and the quest's loot the summary showed, on the device and the
+		// server; the quest keeps what its reward has left, none below zero.
+		(int, int) expected = (1000 + shown.gold, 1000 + shown.ironite);
+		Assert.Equal(expected, (home.data.GetStoredQuantity(ResourceCurrency.GOLD), home.data.GetStoredQuantity(ResourceCurrency.IRONITE)));
+		Assert.True(EngineHost.RunUntil(() => ((int)boot.Server.State.GetRealm(home.id)["resources"]["gold"], (int)boot.Server.State.GetRealm(home.id)["resources"]["ironite"]).Equals(expected), 10f));
+		QuestStatus quest = home.CampaignManager.LookupQuestStatus("NODEv2_0");
+		Assert.True(quest.GoldRemaining >= 0 && quest.IroniteRemaining >= 0, "quest left " + quest.GoldRemaining + " gold, " + quest.IroniteRemaining + " ironite");
+		Assert.Equal(quest.GoldRemaining + "|" + quest.IroniteRemaining, string.Join("|", ((string)boot.Server.State.GetRealm(home.id)["campaign"]["quests"]["NODEv2_0"]).Split('|')[1..3]));
 		Assert.False(FUXManager.Exists());
 		// The name box went with the tutorial: no closing dialog is left over the home realm.
 		Assert.True(end == null && !FUXEndDialogManager.Exists() && UnityEngine.Object.FindObjectOfType<FUXPopupDialogBox>() == null);
