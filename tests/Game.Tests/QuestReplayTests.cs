@@ -126,11 +126,14 @@ public class QuestReplayTests
 			Player.DeployWhenTheBattleIsUp();
 			Dictionary<string, int> damage = null;
 			BattleEndedEventArgs ended = null;
-			Dispatcher.Subscribe<BattleEndedEventArgs>((sender, args) => {
+			Dispatcher.Event<BattleEndedEventArgs>.Handler onEnded = (sender, args) => {
 				ended = args;
 				damage = args.defenderRealm.data.buildingInstances.ToDictionary(b => b.id, b => b.damageTaken);
-			});
+			};
+			Dispatcher.Subscribe<BattleEndedEventArgs>(onEnded);
 			Player.ContinueHome(Player.Summary());
+			// The game's dispatcher outlives the test: a later test's battle end would reach this handler.
+			Dispatcher.Unsubscribe<BattleEndedEventArgs>(onEnded);
 
 			// The battle's card in the inbox's attacks plays its replay.
 			TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomRightInboxGO.transform);
