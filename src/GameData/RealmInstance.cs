@@ -464,9 +464,9 @@ namespace GameData
 		{
 			IDictionary<string, object> data = JsonCopy(Encode(false));
 			// A building with no timer is encoded with "-1", which decodes as 1970: the copy's mine would hold its capacity.
-			foreach (object b in ListOrEmpty(Keys.BUILDINGS, data)) {
-				if ("-1".Equals(((IDictionary<string, object>)b)[Keys.LAST_ACTION])) {
-					((IDictionary<string, object>)b).Remove(Keys.LAST_ACTION);
+			foreach (IDictionary<string, object> building in ListOrEmpty(Keys.BUILDINGS, data)) {
+				if ("-1".Equals(building[Keys.LAST_ACTION])) {
+					building.Remove(Keys.LAST_ACTION);
 				}
 			}
 			RealmInstance copy = new RealmInstance(data, true);
