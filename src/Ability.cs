@@ -166,17 +166,17 @@ public class Ability
         if (Attribute1 == null)
         {
             Debug.LogError("Attribute 1 is null on " + ID);
-            attributes[0] = new AbilityAttribute(100);
+            attributes.Add(new AbilityAttribute(100));
         }
 
         if (Attribute2 == null)
         {
-            attributes[1] = new AbilityAttribute(10);
+            attributes.Add(new AbilityAttribute(10));
         }
 
         if (Attribute3 == null)
         {
-            attributes[2] = new AbilityAttribute(10);
+            attributes.Add(new AbilityAttribute(10));
         }
     }
 
