@@ -1181,7 +1181,7 @@ public class AssetManager : ELNERO_MonoBehaviour {
                   tk2dSpriteCollectionData platSCData = platSC.GetComponent<tk2dSpriteCollectionData>();
                   scData.platformSpecificData = platSCData;
                }
-            } else {
+            } else if (scData.platformSpecificData == null) {
                scData.platformSpecificData = scData;
             }
          }
