@@ -43,10 +43,6 @@ public class AssetManagerSetupStep : LoadStep
       downloadManifest = true;
     }
 
-    // The new version is saved before the downloads; if one fails, the next start may trust old or
-    // empty cached manifests.
-    PlayerPrefs.SetInt(LastVersionPrefsKey, NetworkManager.Instance.VersionInfo.ContentVersionInt);
-
     string manifestText = string.Empty;
 
     bool v2AssetManifest = false;
@@ -182,9 +178,16 @@ public class AssetManagerSetupStep : LoadStep
     AssetManager.Instance.SetBundleNames(bundles);
     AssetManager.Instance.SetCollectionToBundleMap(collectiontobundle);
 
-    // In v1 fallback manifestText is still empty, so an empty manifest is cached; later starts
-    // with the same version then load no bundles.
-    PlayerPrefs.SetString(AssetManifestKey, manifestText);
+    // In v1 fallback manifestText is still empty, so no manifest is cached and the next start
+    // downloads again.
+    if (v2AssetManifest)
+    {
+      PlayerPrefs.SetString(AssetManifestKey, manifestText);
+    }
+    else
+    {
+      PlayerPrefs.DeleteKey(AssetManifestKey);
+    }
 
     {
       TaskPerformanceLog loadLog = LoadPerformanceLogger.StartTask("Asset Manager - Predownload prefabs");
@@ -238,6 +241,9 @@ public class AssetManagerSetupStep : LoadStep
 
       PlayerPrefs.SetString(PrefabManifestKey, prefabManifestText);
     }
+
+    // The new version is saved only after all downloads succeed.
+    PlayerPrefs.SetInt(LastVersionPrefsKey, NetworkManager.Instance.VersionInfo.ContentVersionInt);
 
     Status = StepStatus.COMPLETE;
 
