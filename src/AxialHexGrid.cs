@@ -264,8 +264,11 @@ public class AxialHexGrid : Singleton<AxialHexGrid>
 
 		// The pixel origin is taken from this world position, so every pixel/hex conversion
 		// depends on it; it must be computed after the grid has moved.
-		hexZeroZeroWorldPos = meshGrid.transform.TransformPoint(meshGrid.GetHexCentre(Vector2.zero));
-		hexZeroZeroPixelPos = ConvertWorldPosToPixel(hexZeroZeroWorldPos);
+		if (meshGrid != null)
+		{
+			hexZeroZeroWorldPos = meshGrid.transform.TransformPoint(meshGrid.GetHexCentre(Vector2.zero));
+			hexZeroZeroPixelPos = ConvertWorldPosToPixel(hexZeroZeroWorldPos);
+		}
 
 		FillHexesFromData();
 
