@@ -1336,7 +1336,7 @@ public class BIManager : Singleton<BIManager> {
 			}
 		}
 		catch (Exception ex) {
-            Debug.LogError ("Unexpected error found in BI: " + ex.Message);
+            Debug.LogWarning ("Unexpected error found in BI: " + ex.Message);
 		}
 	}
 
