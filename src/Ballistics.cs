@@ -61,7 +61,7 @@ public static class Ballistics
 
 		// This is the discriminant for launch angle with g signed. A negative root means speed is
 		// too low to reach the target.
-		root = v2 * v2 - g * (g * r * r + 2 * deltaY * v2);
+		root = v2 * v2 - g * (g * r * r - 2 * deltaY * v2);
 
 		if (root >= 0)
 		{
@@ -73,7 +73,7 @@ public static class Ballistics
 			if (denom != 0)
 			{
 				var angle = System.Math.Atan( (v2 + (useHighArc ? root : -root)) / denom );
-				deltaDir = Quaternion.AngleAxis((float)angle, Vector3.Cross(deltaDir, Vector3.up)) * deltaDir;
+				deltaDir = Quaternion.AngleAxis(-(float)angle * Mathf.Rad2Deg, Vector3.Cross(deltaDir, Vector3.up)) * deltaDir;
 			}
 			return deltaDir * speed;
 		}
