@@ -62,7 +62,7 @@ public class BarracksBuildQueue : UIGrid
             float gridWidth = active.Count * cellWidth;
 
             // Example: container width 400, cellWidth 100, two children, so start is -200. Left
-            // shifts each child by -150, Center by -100, and Right by +50.
+            // shifts each child by -150, Center by -50, and Right by +50.
             float start = -width * 0.5f;
             float offset = cellWidth * 0.5f;
 
@@ -71,7 +71,7 @@ public class BarracksBuildQueue : UIGrid
                 case Alignment.Left:
                     break;
                 case Alignment.Center:
-                    offset = (width - gridWidth) * 0.5f;
+                    offset = (width - gridWidth) * 0.5f + cellWidth * 0.5f;
                     break;
                 case Alignment.Right:
                     offset = width - gridWidth + cellWidth * 0.5f;
