@@ -1099,7 +1099,7 @@ public class BaseBuildingInputStateController : InputStateTileMapController
     /// <summary>
     /// Walks outward from the start in steps of one building cell (2 tiles) along the row and
     /// selects each connected wall. The start wall is reached back from its neighbours, so a lone
-    /// wall selects nothing. Membership in the selection marks visited cells.
+    /// wall selects nothing. Each visited cell is recorded so it is checked only once.
     /// </summary>
     public void SelectRowOfWalls(TileItem start)
     {
@@ -1108,6 +1108,7 @@ public class BaseBuildingInputStateController : InputStateTileMapController
         Stack<Vector2> locsToVisit = new Stack<Vector2>();
         locsToVisit.Push(start.TileMapBaseLoc + new Vector2(2,0));
         locsToVisit.Push(start.TileMapBaseLoc + new Vector2(-2, 0));
+        HashSet<Vector2> visited = new HashSet<Vector2>();
 
         bool first = true;
         while (locsToVisit.Count > 0)
@@ -1117,7 +1118,7 @@ public class BaseBuildingInputStateController : InputStateTileMapController
 
             if (testingBuilding && testingBuilding.IsWall)
             {
-                if (!selectedTileItems.Contains(testingBuilding))
+                if (!selectedTileItems.Contains(testingBuilding) && visited.Add(loc))
                 {
                     if (first)
                     {
@@ -1146,6 +1147,7 @@ public class BaseBuildingInputStateController : InputStateTileMapController
         Stack<Vector2> locsToVisit = new Stack<Vector2>();
         locsToVisit.Push(start.TileMapBaseLoc + new Vector2(0, 2));
         locsToVisit.Push(start.TileMapBaseLoc + new Vector2(0, -2));
+        HashSet<Vector2> visited = new HashSet<Vector2>();
 
         bool first = true;
         while (locsToVisit.Count > 0)
@@ -1155,7 +1157,7 @@ public class BaseBuildingInputStateController : InputStateTileMapController
 
             if (testingBuilding && testingBuilding.IsWall)
             {
-                if (!selectedTileItems.Contains(testingBuilding))
+                if (!selectedTileItems.Contains(testingBuilding) && visited.Add(loc))
                 {
                     if (first)
                     {
