@@ -176,6 +176,11 @@ public class BaseBuildingManager : Singleton<BaseBuildingManager>
 			
 			// Clear existing data
 			ClearControllers();
+			constructionController = new ConstructionController();
+			unitUpgradeController = new UnitUpgradeController();
+			spellUpgradeController = new SpellUpgradeController();
+			stronghold = null;
+			mSelectedBuildings.Clear();
 			
 			// Initialize...
 			List<BuildingInstance> allBuildings = (currentRealm.BuildingManager.FindAllBuildings());
