@@ -50,6 +50,7 @@ public class BaseInitialBuildingPlacementStateController : InputStateTileMapCont
     private bool buildingPlaced = false;
 
     private bool noWorker = false;
+    private bool awaitingConstruction = false;
     private GameData.RealmInventoryItem itemUsed = null;
     private Queue<BuildingInstance> buildingQueue = new Queue<BuildingInstance>();
 
@@ -92,7 +93,7 @@ public class BaseInitialBuildingPlacementStateController : InputStateTileMapCont
             isTileItemDragging = false;
         }
 
-        yesButton.IsEnabled = IsValidLocation();
+        yesButton.IsEnabled = IsValidLocation() && !awaitingConstruction;
 
         ProcessYesNoButtons(click);
 
@@ -334,6 +335,7 @@ public class BaseInitialBuildingPlacementStateController : InputStateTileMapCont
             }
             else
             {
+                awaitingConstruction = true;
                 StartCoroutine(WaitForClickResult(building));
             }
         }
@@ -353,6 +355,7 @@ public class BaseInitialBuildingPlacementStateController : InputStateTileMapCont
     {
         Coroutine<bool> result = this.StartCoroutine<bool>(Singleton<BaseBuildingManager>.Instance.constructor.RequestStartConstruction(building.Data));
         yield return result.coroutine;
+        awaitingConstruction = false;
 
         if (result.Value)
         {
