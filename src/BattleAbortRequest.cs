@@ -41,11 +41,10 @@ public class BattleAbortRequest : ServerRequest {
     }
 
     /// <summary>
-    /// The stored type is RateMatchRequestEventArgs, so the typed response property gives null
-    /// unless that type derives from BattleAbortRequestEventArgs.
+    /// The stored type is BattleAbortRequestEventArgs, so the typed response property returns it.
     /// </summary>
     public override void SetResponse(int statusCode, System.Collections.Generic.Dictionary<string, object> jsonData) {
-        internalResponse = new RateMatchRequestEventArgs(statusCode, jsonData);
+        internalResponse = new BattleAbortRequestEventArgs(statusCode, jsonData);
     }
     public override void Dispose() {
         base.Dispose();
