@@ -718,7 +718,7 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 
 
 		// prevVisualPathNode keeps the tile before the tail; an order sent from an off-map release
-		// uses it as its tile.
+		// uses the tail as its tile.
 		prevVisualPathNode = lastVisualPathNode;
 
 		lastVisualPathNode = gridLoc;
@@ -1516,11 +1516,11 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 
 		//for drawing - off-map locations aren't allowed, revert to last pathdraw position
 
-		if (isFromDrawing && prevVisualPathNode != LinkedVisualPathNode.EMPTY_NODE) {
+		if (isFromDrawing && lastVisualPathNode != LinkedVisualPathNode.EMPTY_NODE) {
 
 			if (gridLoc.x < 0 || gridLoc.y < 0 || gridLoc.x >= visualPathNodes.GetLength(0) || gridLoc.y >= visualPathNodes.GetLength(1)) {
 
-				gridLoc = prevVisualPathNode;
+				gridLoc = lastVisualPathNode;
 
 			}
 
@@ -1904,7 +1904,7 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 
 				AttackAction atkAction = selectedWarbandForDrawing.LeadUnit.AiSystem.CreateAttackAction(order);
 
-				atkAction.target = Target.CreateForCombatEntity((order as AttackOrder).target.GetEntity(), pos);
+				atkAction.target = Target.CreateForCombatEntity((order as AttackOrder).target.GetEntity(), Singleton<TileMap>.Instance.GetTileLocationFromWorldPos(pos));
 
 				addDrawActions.Add(atkAction);
 
