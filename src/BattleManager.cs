@@ -465,7 +465,7 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
         if (searcher == null && (warband == null || warband.LeadUnit == null)) {
             return null;
         }
-        if (warband != null) {
+        if (warband != null && warband.LeadUnit != null) {
             // Use the lead unit in the warband for the sight radius and position.
             searcher = warband.LeadUnit;
         }
@@ -1107,8 +1107,8 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
     /// <returns></returns>
     private ELNERO_List<ICombatEntity> GetDeadEntitiesForTeam(GameData.Team t)
     {
-        // Dead lists are created lazily like the live ones. ClearOutBattleData neither clears them
-        // nor resets bastionsDestroyed, so both carry into the next battle.
+        // Dead lists are created lazily like the live ones. ClearOutBattleData clears them and
+        // resets bastionsDestroyed, so neither carries into the next battle.
         if(deadEntities.Count == 0)
         {
             foreach (GameData.Team e in System.Enum.GetValues(typeof(GameData.Team)))
@@ -1154,6 +1154,8 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
         }
         enemyTeamWarbands.Clear();
         combatEntities.Clear();
+        deadEntities.Clear();
+        bastionsDestroyed = 0;
         buildingDeathRemaining = 0;
         totalBuildingCount = 0;
         usedSpells.Clear();
@@ -1607,10 +1609,10 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
         if (CurrentQuestInfo != null) {
             foreach (var reputationMapping in CurrentQuestInfo.ReputationRewards) {
                 bool destroyedAllBuildings = buildingDeathRemaining == 0;
-                // This is true when at most half the buildings are destroyed, the opposite of the
+                // This is true when at least half the buildings are destroyed, matching the
                 // half-base star test in OnDeath. With 10 buildings and 3 left standing it is
-                // false, and with 6 left it is true.
-                bool destroyedHalfBuildings = 1.0f - ((float)buildingDeathRemaining / totalBuildingCount) <= 0.5f;
+                // true, and with 6 left it is false.
+                bool destroyedHalfBuildings = 1.0f - ((float)buildingDeathRemaining / totalBuildingCount) >= 0.5f;
                 bool destroyedStronghold = strongholdsLeft == 0;
                 int reputationChange = PlayerDataManager.Instance.GetActiveRealm().CalculateQuestReputationChange(
                     reputationMapping.Key, 
@@ -1721,7 +1723,7 @@ public class BattleManager : Singleton<BattleManager>, ICombatEntityListener
                 }
             }
             // update player realm statistics
-            if (!IsQuestBattle) {
+            if (args.questInfo == null) {
                 if (args.win) {
                     args.attackerRealm.data.stats.Increment("TV", 1); // total victories
                     if (args.enemyFaction == GameData.Faction.DWARVES) {
