@@ -309,6 +309,11 @@ public class BattleReplayer : ELNERO_MonoBehaviour
 	{
 		elapsedTime = 0;
 		StarsGained = 0;
+		hitIndex = healIndex = chargeIndex = attackIndex = eventIndex = 0;
+		hits.Clear(); heals.Clear(); charges.Clear(); attacks.Clear();
+		trackedUnits.Clear(); trackedBuildings.Clear();
+		battleEvents = new EventLog();
+		entityMap = new ReverseEntityMapping();
 
 		ResolveEntities();
 
