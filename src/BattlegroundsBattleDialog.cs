@@ -396,6 +396,8 @@ public class BattlegroundsBattleDialog : HUDPrefabItem
                 "popup.ok", true));
 
             yield return dialog.coroutine;
+            IsFightButtonProcessing = false;
+            CancelClicked();
         }
         else
         {
@@ -486,6 +488,7 @@ public class BattlegroundsBattleDialog : HUDPrefabItem
                     {
                         Singleton<ErrorSystemManager>.Instance.HideInProgressDialog();
                     }
+                    IsFightButtonProcessing = false;
                     yield return false;
                 }
                 else
