@@ -359,8 +359,9 @@ public class BattlegroundsEventDialog : HUDPrefabItem
 		{
 			isAtEnd = true;
 		}
-		BattlegroundsEventLeaderboardRequest req = new BattlegroundsEventLeaderboardRequest(activeEvent.Id, PlayerDataManager.Instance.activeRealmId, requestCount, startRank);
-		StartCoroutine(RetrieveAndDisplay(req, false, isAtEnd));
+		bool showingLastEvent = !LastEventTabButton.isEnabled;
+		BattlegroundsEventLeaderboardRequest req = new BattlegroundsEventLeaderboardRequest(showingLastEvent ? prevEvent.Id : activeEvent.Id, PlayerDataManager.Instance.activeRealmId, requestCount, startRank);
+		StartCoroutine(RetrieveAndDisplay(req, showingLastEvent, isAtEnd));
 	}
 
 	private IEnumerator RetrieveAndDisplay(BattlegroundsEventLeaderboardRequest leaderboards, bool greyedOut, bool lastPage = false)
