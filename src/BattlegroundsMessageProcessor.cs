@@ -440,7 +440,8 @@ public class BattlegroundsMessageProcessor
                     playerFaction,
                     message,
                     b => b.TimeSinceEnd.TotalHours < 8,
-                    b => b.IsAttacker() && b.TileInstance != null && b.TileInstance.IsSpecial(home));
+                    b => b.IsAttacker() && b.TileInstance != null && b.TileInstance.IsSpecial(home),
+                    b => b.Result == BattlegroundsBattleHistory.CombatResult.WIN);
                 rule.lifespan = ONE_DAY;
                 activeRules.Add(rule);
             }
