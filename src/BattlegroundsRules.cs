@@ -49,10 +49,9 @@ public class BattlegroundsRules : Singleton<BattlegroundsRules>
 			Debug.Log("Battlegrounds rules version not changed. Skipping.");
 			return;
 		}
-		// Clearing happens only when the previous version was above 0, so a version-0 load
-		// followed by a higher one keeps the old ranks and tiles, and the duplicate checks then
-		// ignore the new entries with the same keys.
-		if(version > 0)
+		// Clearing happens whenever a previous payload was loaded, so the new ranks and tiles
+		// replace the old ones rather than being ignored as duplicates.
+		if(version >= 0)
 		{
 			Cleanup();
 		}
