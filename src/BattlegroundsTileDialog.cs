@@ -87,6 +87,7 @@ public class BattlegroundsTileDialog : HUDPrefabItem
 
 		string titleText = LanguageManager.TryAndGetLocString("battlegrounds.tileDialog.resourceDesc", "Currently occupied by {0}");
 		description.text = string.Format(titleText, LanguageManager.GetFactionString(tileData.owner));
+		description.gameObject.SetActive(true);
 		// The special setup is followed at once by the terrain setup on the same icon.
 		hexIcon.Setup(tileData.special);
 
