@@ -309,12 +309,13 @@ public class BattlegroundsVotingDialog : HUDPrefabItem
 				votingInstance.UpdateVotes(report.response);
 				// Temp update the voter's account data. It will be fixed next login.
 				PlayerDataManager.Instance.GetAccount().bgVotes -= votesToCast;
+				int votesCast = votesToCast;
 				InitVoteCount();
 				UpdateControls();
 				Dispatcher.FireEvent<BattlegroundsDataUpdateEventArgs>(this, new BattlegroundsDataUpdateEventArgs(BattlegroundsDataUpdateEventArgs.UpdateType.Voting));
-				// Fired after InitVoteCount has reset votesToCast, so the count sent is the new
-				// default, not the number just cast.
-				Dispatcher.FireEvent<BGVotePlacedEventArgs>(this, new BGVotePlacedEventArgs(votesToCast));
+				// Fired after InitVoteCount has reset votesToCast, so the count sent is the one
+				// saved before the reset.
+				Dispatcher.FireEvent<BGVotePlacedEventArgs>(this, new BGVotePlacedEventArgs(votesCast));
 			}
 		}
 	}
