@@ -47,6 +47,9 @@ public class Battlegrounds_LeaderboardDialogue : HUDPrefabItem
 
     private GameData.Faction selectedFaction;
 
+    // The most recently sent leaderboard request. Responses to any other request are ignored.
+    private BattlegroundsLeaderboardRequest currentRequest;
+
     private ELNERO_List<Battlegrounds_GUILeaderboardCard> cards = new ELNERO_List<Battlegrounds_GUILeaderboardCard>();
 
     /// <summary>
@@ -182,7 +185,8 @@ public class Battlegrounds_LeaderboardDialogue : HUDPrefabItem
                                                             startRank);
 
         // Earlier coroutines are not stopped, so a quick second tab press can have two requests
-        // running at once, and each draws the cards when it completes.
+        // running at once, but only the most recent one draws the cards when it completes.
+        currentRequest = request;
         StartCoroutine(RetrieveAndDisplay(request, lastPage));
     }
 
@@ -214,6 +218,11 @@ public class Battlegrounds_LeaderboardDialogue : HUDPrefabItem
             if (showedInProgDialog)
             {
                 Singleton<ErrorSystemManager>.Instance.HideInProgressDialog();
+            }
+
+            if (leaderboards != currentRequest)
+            {
+                yield break;
             }
             
             
