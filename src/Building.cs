@@ -47,6 +47,7 @@ public class Building : TileItem, ICombatEntity
     private HUDResourcesCollected amountCollectEffect;
     private Animator magicBuildingEffectAnimator;
     private BuildingMagicCombatAI magicBuildingAI;
+    private Coroutine healCoroutine;
 
     public Ability[] Abilities;
 
@@ -244,7 +245,7 @@ public class Building : TileItem, ICombatEntity
 	        {
         	    if (Singleton<BaseBuildingManager>.Exists())
         	    {
-        	        Singleton<BaseBuildingManager>.Instance.StartCoroutine(this.HealOverTime());
+        	        this.healCoroutine = Singleton<BaseBuildingManager>.Instance.StartCoroutine(this.HealOverTime());
         	    }
 	        }
 	    }
@@ -252,6 +253,8 @@ public class Building : TileItem, ICombatEntity
 
     public void OnDestroy()
     {
+        this.StopHealOverTime();
+        
         // A shared grid or range still attached to this building is reset so that it does not keep
         // following a destroyed object.
         if (this.tileMapGrid != null && this.tileMapGrid.IsOnBuilding(this))
@@ -263,6 +266,15 @@ public class Building : TileItem, ICombatEntity
         {
             this.tileMapRange.Reset();
         }
+    }
+
+    private void StopHealOverTime()
+    {
+        if (this.healCoroutine != null && Singleton<BaseBuildingManager>.Exists())
+        {
+            Singleton<BaseBuildingManager>.Instance.StopCoroutine(this.healCoroutine);
+        }
+        this.healCoroutine = null;
     }
 
     private void CreateHalo()
@@ -2122,6 +2134,8 @@ public class Building : TileItem, ICombatEntity
 
     public void RemoveBuilding()
     {
+        this.StopHealOverTime();
+        
         if (Singleton<GameManager>.Exists() && Singleton<GameManager>.Instance.IsInRealmBuilderMode && Singleton<GUIRealmBuilderBar>.Exists())
         {
             Singleton<GUIRealmBuilderBar>.Instance.CompletelyRemoveBuilding(Data);
