@@ -461,11 +461,15 @@ public class BuildingAnimator : ELNERO_MonoBehaviour
 		
 		sub.SetRoot(this);
 		
+		if (subordinates == null)
+		{
+			FindSubordinates();
+		}
+		
 		for (int i = 0; i < sub.AnimationTypes.Count; i ++)
 		{
 			AnimationTypes type = sub.AnimationTypes[i];
-			// Assumes FindSubordinates has already run; subordinates is null before the first
-			// SetSubordinates.
+			// FindSubordinates runs first above if no Play method has built the lists yet.
 			if (!subordinates.ContainsKey(type))
 			{
 				subordinates[type] = new List<BuildingAnimatorSubordinate>();
