@@ -54,6 +54,7 @@ public class BuildingAnimatorPooledSubordinate : BuildingAnimatorSubordinate
 			checkedForAdditionalSubs = false;
 			
 			Singleton<ObjectManager>.Instance.ReturnObject(obj);
+			obj = null;
 		}
 	}
 }
