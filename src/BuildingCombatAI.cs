@@ -79,9 +79,9 @@ public class BuildingCombatAI : BuildingGenericAI {
 
 			if (target != null) {
 				Facing newFacing;
+				animating = true;
 
 				if (building.RotationType != Building.RotateType.None) {
-					animating = true;
 					// Aims from the footprint centre: the base location minus half the size, e.g.
 					// base (10,10) size 4x4 gives (8,8).
 					Vector2 buildingLoc = building.TileMapBaseLoc - new Vector2(building.TileBaseSizeX , building.TileBaseSizeY) / 2.0f;
