@@ -365,6 +365,13 @@ public class BuildingPopupManager : Singleton<BuildingPopupManager>
 			Building tile = popup.First;
 			HUDPopup hud = popup.Second;
 
+			HUDPopup previous;
+			if (popups.TryGetValue(tile, out previous) && previous != null && previous != hud)
+			{
+				previous.CleanUp();
+				Singleton<ObjectManager>.Instance.ReturnObject(previous.gameObject, false);
+			}
+
 			popups[tile] = hud;
 			RepositionPopup(tile, hud);
 			hud.Setup(tile);
