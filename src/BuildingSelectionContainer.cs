@@ -56,8 +56,7 @@ public class BuildingSelectionContainer : ELNERO_MonoBehaviour
 		base.Awake();
 		iconGrid = buildingIconParent.GetComponent<UIGrid>();
 		centerer = iconGrid.GetComponent<UICenterOnChild>();
-		// The centerer is optional here, but the reposition handler below dereferences it without
-		// a check.
+		// The centerer is optional here, and the reposition handler below checks for it.
 		if (centerer != null)
 		{
 			centerer.onFinished = IconChanged;
@@ -66,7 +65,7 @@ public class BuildingSelectionContainer : ELNERO_MonoBehaviour
 		// not move the selection.
 		iconGrid.onReposition = delegate
 		{
-			if (selectedBuilding != null)
+			if (selectedBuilding != null && centerer != null)
 			{
 				// Icons are named with the building id in AddImage, which is what makes this
 				// lookup by name work.
