@@ -360,9 +360,8 @@ public class BuildingSpriteCollectionManager : ELNERO_MonoBehaviour {
 		StorageBuildingAnimator[] anims = GetComponentsInChildren<StorageBuildingAnimator>(true);
 		for (int i = 0; i < anims.Length; i++) {
 			StorageBuildingAnimator script = anims[i];
-			// newColl is the last collection searched, and it is null when there are no sprites or
-			// no collections.
-			script.SetCollectionName(newColl.name);
+			// Storage animators take the collection name for the building's current level.
+			script.SetCollectionName(collectionName);
 		}
 	}
 }
