@@ -133,9 +133,10 @@ public class Collector {
 	
 	public int SecondsUntilFull() {
 		int storeCapacity = this.mine.GetStorageCapacity(this.resource);
-		// Counts the whole remaining capacity minus the uncommitted fraction, and ignores the
-		// amount already in storage.
-		int production = Mathf.CeilToInt(storeCapacity-this.production);
+		int storeUsed = this.mine.GetStoredAmount(this.resource);
+		// Counts the capacity left after the amount already in storage, minus the uncommitted
+		// fraction.
+		int production = Mathf.CeilToInt(storeCapacity-storeUsed-this.production);
 		float seconds = production/this.productionRatePerSecond;
 		return Mathf.CeilToInt(seconds);
 	}
