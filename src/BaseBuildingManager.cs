@@ -207,8 +207,8 @@ public class BaseBuildingManager : Singleton<BaseBuildingManager>
                 }
 			}
 			
-			// Second pass resumes timers for buildings still in progress; decorations under
-			// construction pass false as the decrement flag.
+			// Second pass resumes timers for buildings still in progress; decorations, workshops and
+			// halflings under construction pass false as the decrement flag, as they take no worker.
 			for (int i = 0; i < allBuildings.Count; i++)
 			{
 				BuildingInstance building = allBuildings[i];
@@ -219,7 +219,7 @@ public class BaseBuildingManager : Singleton<BaseBuildingManager>
 				else if (building.status == BuildingInstance.Status.Constructing)
 				{
 					bool decrement = true;
-					if (building.template.HasTag("decoration"))
+					if (building.template.HasTag("decoration") || building.template.HasTag("workshop") || building.template.HasTag("halfling"))
 					{
 						decrement = false;
 					}

@@ -8,6 +8,7 @@ public class ConstructionController
 {
     private List<WorkerBuilding> workshops = new List<WorkerBuilding>();
     public List<GameData.BuildingInstance> working = new List<GameData.BuildingInstance>();
+    private List<GameData.BuildingInstance> workerFreeBuildings = new List<GameData.BuildingInstance>();
 
     /// <summary>
     /// Sorts workshops by building level, highest first, so the highest-level free workshop is
@@ -32,8 +33,8 @@ public class ConstructionController
         get
         {
             // Counts entries in working, not workshops with a target. A building started without a
-            // worker is still added to working, so it lowers this count too.
-            return this.TotalWorkers - this.working.Count;
+            // worker is still added to working, but it is not counted here.
+            return this.TotalWorkers - (this.working.Count - this.workerFreeBuildings.Count);
         }
     }
 
@@ -77,7 +78,11 @@ public class ConstructionController
         }
 
         working.Add(building);
-        if (workBegan)
+        if (!shouldUseWorker)
+        {
+            workerFreeBuildings.Add(building);
+        }
+        if (workBegan && shouldUseWorker)
         {
             // Hands the building to the first workshop without a target, which is the
             // highest-level free one because of the sort.
@@ -103,6 +108,7 @@ public class ConstructionController
         }
 
         working.Remove(building);
+        workerFreeBuildings.Remove(building);
         // Clears only the first workshop aimed at this building, matching the single target set in
         // AssignWorkerToBuilding.
         for (int i = 0; i < workshops.Count; i++)
@@ -286,6 +292,10 @@ public class ConstructionController
         for (int i = 0, count = working.Count; i < count; i++)
         {
             var b = working[i];
+            if (workerFreeBuildings.Contains(b))
+            {
+                continue;
+            }
             var t = b.GetRemainingTime();
             if (t < minTime)
             {
@@ -680,6 +690,7 @@ public class ConstructionController
         var bbm = BaseBuildingManager.Instance;
 
         List<GameData.ResourceCost> costs = new List<GameData.ResourceCost>();
+        List<GameData.BuildingInstance> included = new List<GameData.BuildingInstance>();
         for (int i = 0; i < buildings.Count; i++)
         {
             // Buildings that fail their requirements or are already at max level add nothing to
@@ -688,6 +699,7 @@ public class ConstructionController
             {
                 continue;
             }
+            included.Add(buildings[i]);
             if (costs.Count == 0)
             {
                 List<GameData.ResourceCost> c = buildings[i].GetUpgradeCosts();
@@ -736,12 +748,12 @@ public class ConstructionController
             yield return resourceResult.coroutine;
             if (resourceResult.Value)
             {
-                for (int i = 0; i < buildings.Count; i++)
+                for (int i = 0; i < included.Count; i++)
                 {
-                    StartUpgrading(buildings[i], true);
+                    StartUpgrading(included[i], true);
                     // Completes with the batch flag set, so the per-building effects, saves and
                     // notifications are skipped and done once after the loop.
-                    CompleteUpgrading(buildings[i], true, true);
+                    CompleteUpgrading(included[i], true, true);
                 }
                 if (buildings != null && buildings.Count > 0)
                 {
