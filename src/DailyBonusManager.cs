@@ -308,14 +308,15 @@ public class DailyBonusManager : ELNERO_MonoBehaviour
 				int crystalsPerClump = crystalCount / numclumps;
 
 				// get the starting position for the crystal collection animation. Default to the summon gate position.
-				Vector3 startpos = Singleton<GameManager>.Instance.CurrentRealm.BuildingManager.FindFirstBuildingByTag("summon_gate").tile.transform.position;
+				var summonGate = Singleton<GameManager>.Instance.CurrentRealm.BuildingManager.FindFirstBuildingByTag("summon_gate");
+				Vector3 startpos = summonGate != null ? summonGate.tile.transform.position : Vector3.zero;
 
 				// Create (numclumps) crystal objects with random positions. Assume each with have crystalsPerClump crystals
 				for (int i = 0; i < numclumps; ++i)
 				{
 					DailyBonusCrystal clump = GameObject.Instantiate(crystalClumpPrefab) as DailyBonusCrystal;
 					clump.transform.position = PickPositionForClump();
-					clump.ProjectileStartPosition = startpos;
+					clump.ProjectileStartPosition = summonGate != null ? startpos : clump.transform.position;
 					clump.CrystalValue = crystalsPerClump;
 					crystalClumps.Add(clump);
 				}
