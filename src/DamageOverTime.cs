@@ -46,10 +46,12 @@ public class DamageOverTime : ELNERO_MonoBehaviour {
 			if(!target.IsAlive() || damage <= 0) {
 				break;
 			}
-			if(shouldHit) {
-				target.Hit(damageTick, aggressor);
+			if(damage >= damageTick) {
+				if(shouldHit) {
+					target.Hit(damageTick, aggressor);
+				}
+				damage -= damageTick;
 			}
-			damage -= damageTick;
 			nextpulsetime = Time.time + pulseLength;
 			while(Time.time < nextpulsetime) {
 				yield return null;
