@@ -198,10 +198,10 @@ public class DialogManager : Singleton<DialogManager> {
         PopUpDialogBox.ButtonClicked        clickedDelegate     = (sender, args) => { buttonClicked = args.buttonPressed; };
         HUDPrefabItem.OnScalingFinished     fadeFinishedDelegate    = () => { fadedOut = true; };
 
-        ShowCallToActionDialog(title, body, buttonText, clickedDelegate, clickedDelegate, fadeFinishedDelegate, portraitSprite, tip, doLocalization);
+        DialogState state = ShowCallToActionDialog(title, body, buttonText, clickedDelegate, clickedDelegate, fadeFinishedDelegate, portraitSprite, tip, doLocalization) as DialogState;
 
         while (buttonClicked == PopUpDialogBox.Button.Undefined) yield return null;
-        while (!fadedOut) yield return null;
+        while (!fadedOut && state.initialized) yield return null;
 
         yield return buttonClicked;
     }
@@ -213,10 +213,10 @@ public class DialogManager : Singleton<DialogManager> {
         PopUpDialogBox.ButtonClicked        clickedDelegate     = (sender, args) => { buttonClicked = args.buttonPressed; };
         HUDPrefabItem.OnScalingFinished     fadeFinishedDelegate    = () => { fadedOut = true; };
 
-        ShowPortraitDialog(title, body, buttonText, clickedDelegate, clickedDelegate, fadeFinishedDelegate, portraitSprite, doLocalization);
+        DialogState state = ShowPortraitDialog(title, body, buttonText, clickedDelegate, clickedDelegate, fadeFinishedDelegate, portraitSprite, doLocalization) as DialogState;
 
         while (buttonClicked == PopUpDialogBox.Button.Undefined) yield return null;
-        while (!fadedOut) yield return null;
+        while (!fadedOut && state.initialized) yield return null;
 
         yield return buttonClicked;
     }
@@ -228,10 +228,10 @@ public class DialogManager : Singleton<DialogManager> {
       PopUpDialogBox.ButtonClicked        clickedDelegate     = (sender, args) => { buttonClicked = args.buttonPressed; };
       HUDPrefabItem.OnScalingFinished     fadeFinishedDelegate    = () => { fadedOut = true; };
 
-      ShowDialog(title, body, buttonText, clickedDelegate, clickedDelegate, fadeFinishedDelegate, doLocalization);
+      DialogState state = ShowDialog(title, body, buttonText, clickedDelegate, clickedDelegate, fadeFinishedDelegate, doLocalization) as DialogState;
 
       while (buttonClicked == PopUpDialogBox.Button.Undefined) yield return null;
-      while (!fadedOut) yield return null;
+      while (!fadedOut && state.initialized) yield return null;
 
       yield return buttonClicked;
   }
@@ -243,10 +243,10 @@ public class DialogManager : Singleton<DialogManager> {
       PopUpDialogBox.ButtonClicked        clickedDelegate     = (sender, args) => { buttonClicked = args.buttonPressed; };
       HUDPrefabItem.OnScalingFinished     fadeFinishedDelegate    = () => { fadedOut = true; };
 
-      ShowDialog(title, body, button1Text, clickedDelegate, button2Text, clickedDelegate, clickedDelegate, fadeFinishedDelegate, doLocalization);
+      DialogState state = ShowDialog(title, body, button1Text, clickedDelegate, button2Text, clickedDelegate, clickedDelegate, fadeFinishedDelegate, doLocalization) as DialogState;
 
       while (buttonClicked == PopUpDialogBox.Button.Undefined) yield return null;
-      while (!fadedOut) yield return null;
+      while (!fadedOut && state.initialized) yield return null;
 
       yield return buttonClicked;
   }
@@ -258,10 +258,10 @@ public class DialogManager : Singleton<DialogManager> {
       PopUpDialogBox.ButtonClicked        clickedDelegate     = (sender, args) => { buttonClicked = args.buttonPressed; };
       HUDPrefabItem.OnScalingFinished     fadeFinishedDelegate    = () => { fadedOut = true; };
 
-      ShowDialog(title, body, amount, clickedDelegate, resource, clickedDelegate, fadeFinishedDelegate, doLocalization);
+      DialogState state = ShowDialog(title, body, amount, clickedDelegate, resource, clickedDelegate, fadeFinishedDelegate, doLocalization) as DialogState;
 
       while (buttonClicked == PopUpDialogBox.Button.Undefined) yield return null;
-      while (!fadedOut) yield return null;
+      while (!fadedOut && state.initialized) yield return null;
 
       yield return buttonClicked;
   }
@@ -303,6 +303,7 @@ public class DialogManager : Singleton<DialogManager> {
       /// </summary>
       public bool             waitForUser;
       public Action           Init;
+      public bool             initialized;
 
       public PopUpDialogBox.ButtonClicked Button1Handler {
           get { PopUpDialogBox.ButtonClicked result = null; if (button1Clicked != null) result = ClickHandler; return result; }
@@ -353,6 +354,7 @@ public class DialogManager : Singleton<DialogManager> {
           parent.alphaTween.PlayForward();
 
           if (Init != null)   Init();
+          initialized = true;
       }
   }
 
