@@ -180,6 +180,8 @@ public class DonateUnitsDialog : HUDPrefabItem
         // ResetDonatedUnits disables the donate button after PopulateAvailableUnits has refreshed
         // it, so an empty donation cannot be sent.
         ResetDonatedUnits(); // This must come after populating the available units !!!!!
+        RefreshDonateButton();
+        RefreshUnitCapLabel();
     }
 
     public void NextMemberClicked()
