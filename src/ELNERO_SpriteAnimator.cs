@@ -66,6 +66,7 @@ public class ELNERO_SpriteAnimator : ELNERO_MonoBehaviour {
 	private void StopAllPlayCoroutines() {
 		// This stops every coroutine on this component, not only the play coroutines.
 		StopAllCoroutines ();
+		this.coroutineActive = false;
 	}
 
 	private WaitForSeconds FindAnimWaitFor(string animName) {
