@@ -248,9 +248,12 @@ public class ELNERO_SpriteCollectionBuilder : ELNERO_MonoBehaviour
 				{
 					yield return renderer.Current;
 				}
-				// Empty sprites are handled only in the first atlas rendered; clearing them keeps
-				// later atlases from counting or aliasing them again.
-				emptySprites.Clear();
+				// Empty sprites are handled only in the atlas holding their shared block; clearing them
+				// afterwards keeps later atlases from counting or aliasing them again.
+				if (ContainsEmptySprite(atlases[i].entries))
+				{
+					emptySprites.Clear();
+				}
 			}
 		}
 
@@ -307,7 +310,7 @@ public class ELNERO_SpriteCollectionBuilder : ELNERO_MonoBehaviour
 			// one collated sprite with 3 extra infos and 4 empty sprites gives 10 + 3 + 3 = 16
 			// definitions.
 			int count = data.entries.Length + GetCountOfCollatedSprites(data.entries);
-			if (emptySprites.Count > 0)
+			if (ContainsEmptySprite(data.entries))
 			{
 				// collate all the empty sprites into one sprite def
 				count += emptySprites.Count - 1;
@@ -458,10 +461,11 @@ public class ELNERO_SpriteCollectionBuilder : ELNERO_MonoBehaviour
 				// and the region size can vary from the original sprite size because of inpacking
 				float srcWidth = entry.src_w;
 				float srcHeight = entry.src_h;
-				float unitWidthRatio = srcWidth / atlasWidth;
-				float unitHeightRatio = srcHeight / atlasHeight;
-				float srcUnitWidthRatio = srcWidth / atlasHeight;
-				float srcUnitHeightRatio = srcHeight / atlasWidth;
+				float texelMod = (QualityManager.Level == QualityManager.QualityLevel.Low || QualityManager.Level == QualityManager.QualityLevel.Unsupported) ? 2f : 1f;
+				float unitWidthRatio = srcWidth / (atlasWidth * texelMod);
+				float unitHeightRatio = srcHeight / (atlasHeight * texelMod);
+				float srcUnitWidthRatio = srcWidth / (atlasHeight * texelMod);
+				float srcUnitHeightRatio = srcHeight / (atlasWidth * texelMod);
 				for (int i = 0; i < newSpriteDef.uvs.Length; i++)
 				{
 					Vector2 vertex = def.uvs[i];
@@ -508,13 +512,16 @@ public class ELNERO_SpriteCollectionBuilder : ELNERO_MonoBehaviour
 				}
 			}
 
-			// The last batch is rendered only while a bundle is still held; lastMaterial must then
-			// be set, since at least one quad was queued.
-			if (bundle != null)
+			// The last batch is rendered whenever lastMaterial is set, since a quad was then
+			// queued; any bundle still held is unloaded afterwards.
+			if (lastMaterial != null)
 			{
 				yield return waitForEndOfFrame;
 
 				RenderGeometry(cam, lastMaterial.mainTexture, geometry, dataWidth, dataHeight);
+			}
+			if (bundle != null)
+			{
 				assetManager.UnloadBundle(bundle);
 				bundle = null;
 			}
@@ -675,6 +682,22 @@ public class ELNERO_SpriteCollectionBuilder : ELNERO_MonoBehaviour
 			}
 		}
 		return additionalCount;
+	}
+
+	private bool ContainsEmptySprite(GarleVel.Atlas.Entry[] entries)
+	{
+		if (emptySprites.Count == 0)
+		{
+			return false;
+		}
+		for (int i = 0; i < entries.Length; i++)
+		{
+			if (usedSprites[entries[i].index] == emptySprites[0])
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	/// <summary>
