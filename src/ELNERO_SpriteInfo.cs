@@ -24,16 +24,16 @@ public class ELNERO_SpriteInfo : System.IComparable<ELNERO_SpriteInfo> {
 
 	public ELNERO_SpriteInfo(tk2dSpriteCollectionData c, int i) {
 		// The modified name combines the collection name and the sprite definition name; the
-		// bundle is looked up from that name.
+		// bundle is looked up from the collection name.
 		this.modname = AssetManager.ModifySpriteName (c.spriteCollectionName, c.inst.spriteDefinitions [i].name);
-		this.bundleName = AssetManager.BundleNameForCollection (this.modname);
+		this.bundleName = AssetManager.BundleNameForCollection (c.spriteCollectionName);
 	}
 
 	public ELNERO_SpriteInfo(string modname) {
 		this.modname = modname;
 		string origname, collname;
-		// Here the bundle is found from the collection name taken out of modname, unlike the
-		// constructor above, which passes the full modified name.
+		// Here the bundle is found from the collection name taken out of modname, as in the
+		// constructor above.
 		AssetManager.DemodifySpriteName (modname, out collname, out origname);
 		this.bundleName = AssetManager.BundleNameForCollection (collname);
 	}
