@@ -696,11 +696,11 @@ public class ELNERO_TileMapCamera : Singleton<ELNERO_TileMapCamera>
 		float currentZoom = startZoom;
 		float deltaZoom = targetZoom - currentZoom;
 
-		// Runs until the eased value equals the target exactly or isZoomEasing is cleared from
+		// Runs until the duration has elapsed or isZoomEasing is cleared from
 		// outside. MoveCameraToPositionAndZoomAndStop clears it each frame.
-		while (isZoomEasing && currentZoom != targetZoom)
+		while (isZoomEasing && zoomTime < duration)
 		{
-			zoomTime += Time.deltaTime;
+			zoomTime = Mathf.Min(zoomTime + Time.deltaTime, duration);
 			currentZoom = EasingUtils.EaseOutQuad(startZoom, deltaZoom, zoomTime, duration);
 			MyCameraZoom = currentZoom;
 
