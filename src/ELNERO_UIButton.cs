@@ -448,7 +448,9 @@ public class ELNERO_UIButton : UIButton, IClosable
                 UISprite uiSpriteCheck = tweenTarget.GetComponent<UISprite>();
                 if (uiSpriteCheck != null) {
                     if (uiSpriteCheck.spriteName.Equals(RED_BUTTON_SPRITE)) {
-                        originalSpriteName = DEFAULT_ORGINAL_BUTTON_SPRITE;
+                        if (string.IsNullOrEmpty(originalSpriteName)) {
+                            originalSpriteName = DEFAULT_ORGINAL_BUTTON_SPRITE;
+                        }
                     } else {
                         originalSpriteName = uiSpriteCheck.spriteName;
                     }
@@ -458,7 +460,9 @@ public class ELNERO_UIButton : UIButton, IClosable
                 UISprite uiSpriteCheck = tweenTarget.GetComponent<UISprite>();
                 if (uiSpriteCheck != null) {
                     if (uiSpriteCheck.spriteName.Equals(RED_BUTTON_SPRITE)) {
-                        originalSpriteName = DEFAULT_ORGINAL_BUTTON_SPRITE;
+                        if (string.IsNullOrEmpty(originalSpriteName)) {
+                            originalSpriteName = DEFAULT_ORGINAL_BUTTON_SPRITE;
+                        }
                     } else {
                         originalSpriteName = uiSpriteCheck.spriteName;
                     }
