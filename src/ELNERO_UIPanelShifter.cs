@@ -146,7 +146,7 @@ public class ELNERO_UIPanelShifter : ELNERO_MonoBehaviour
         cp.transform.parent = leavingEdge.transform;
         cp.transform.localRotation = Quaternion.identity;
         TweenRotation tw1 = TweenRotation.Begin(leavingEdge, duration, Quaternion.AngleAxis(leavingEndAngle, Vector3.up));
-        EventDelegate.Add(tw1.onFinished, () =>
+        EventDelegate.Set(tw1.onFinished, () =>
         {
             cp.gameObject.SetActive(false);
         });
