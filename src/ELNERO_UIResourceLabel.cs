@@ -156,7 +156,7 @@ public class ELNERO_UIResourceLabel : ELNERO_UILabel
 
 		// Events for other currencies are ignored, so a label showing gold never reacts to changes
 		// in other resources.
-		if (e.currency == Resource) {
+		if (cost != null && e.currency == Resource) {
 
 			// Equal to the balance counts as affordable, for example cost 500 with balance 500.
 			canAfford = Amount <= e.newBalance;
