@@ -810,12 +810,12 @@ public class FUXManager : Singleton<FUXManager>
     }
 
     /// <summary>
-    /// A special mask from the previous stage is removed only when the new stage uses a different
-    /// prefab. With a tween it is played out; without one it is destroyed at once.
+    /// A special mask from the previous stage is removed whenever a new stage is set up. With a
+    /// tween it is played out; without one it is destroyed at once.
     /// </summary>
     private void SetupNewStageFullScreenMask()
     {
-        if (currentSpecialFUXFullScreenMask != null && currentSpecialFUXFullScreenMaskPrefab != null && currentSpecialFUXFullScreenMaskPrefab != currentStage.specialFullScreenPrefab)
+        if (currentSpecialFUXFullScreenMask != null && currentSpecialFUXFullScreenMaskPrefab != null)
         {
             UITweener tweener = currentSpecialFUXFullScreenMask.GetComponent<UITweener>();
 
@@ -831,8 +831,8 @@ public class FUXManager : Singleton<FUXManager>
             }
         }
         
-        // The check comes after the cleanup above, which reads
-        // currentStage.specialFullScreenPrefab and so expects a stage to be set.
+        // The check comes after the cleanup above, so the previous stage's mask is removed even
+        // when no stage follows.
         if (currentStage == null)
         {
             return;
