@@ -80,6 +80,7 @@ public partial class FUXSection2 : FUXSection
         float minWait = 0.5f;
         float waitDecrease = 0.125f;
         float wait = maxWait;
+        bool transitioned = false;
 
         // Skips null buildings, buildings without a tile, tiles that are already active, and
         // bastions. Skipped entries use no wait and don't lower the delay.
@@ -117,14 +118,16 @@ public partial class FUXSection2 : FUXSection
 
                 buildings[i].buildingTile.TweenGrow(false);
 
-                // The stage advances only when the revealed building is the last entry in the
-                // list. If that last entry is skipped by the filter above, this branch never runs.
+                // The stage advances here when the revealed building is the last entry in the
+                // list. If that last entry is skipped by the filter above, this branch never runs
+                // and the stage advances after the loop instead.
                 if (i == buildings.Count - 1)
                 {
                     // The stage transition happens inside the loop, before the usual per-building
                     // wait. The coroutine keeps running after the transition to finish that wait
                     // and the final deselect.
                     yield return new WaitForSeconds(0.75f);
+                    transitioned = true;
                     Singleton<FUXManager>.Instance.TransitionToNextStage();
                 }
                 
@@ -136,6 +139,12 @@ public partial class FUXSection2 : FUXSection
                     wait = minWait;
                 }
             }
+        }
+
+        if (!transitioned)
+        {
+            yield return new WaitForSeconds(0.75f);
+            Singleton<FUXManager>.Instance.TransitionToNextStage();
         }
 
         // Clears the last isolated selection once every building has been shown, but only while
