@@ -434,6 +434,9 @@ public class FacebookManager : Singleton<FacebookManager> {
 
                     }
 
+                    // now that the friend list is filled from the API, report the total FB friends for BI tracking
+                    Singleton<BIManager>.Instance.SetFriendCount(GamePlatform.Facebook, friends.Count);
+
                     // compare against the cached copy to decide whether the server needs an update
                     if (friends.Count > 0) {
                         // load friends that we have already post up to the server
