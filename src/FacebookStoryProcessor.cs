@@ -219,8 +219,8 @@ public class FacebookStoryProcessor
 			return;
 		}
 		
-		// The coroutine reads the facebookFeedStory field rather than its argument, so a new story
-		// assigned while the dialog is open is the one that gets posted and flagged.
+		// The coroutine posts and flags the story passed in, even if the field changes while the
+		// dialog is open.
 		Singleton<GameManager>.Instance.StartCoroutine<bool>(this.ConfirmFBSharePrompt(facebookFeedStory));
 	}
 
@@ -239,26 +239,28 @@ public class FacebookStoryProcessor
 
 		// Button1 is the yes button, given first to WaitForDialog.
 		if(areYouSure.Value == PopUpDialogBox.Button.Button1){
-			string linkURL = facebookFeedStory.GetLinkURL();
-			string referenceParam = facebookFeedStory.GetLinkURL();
+			string linkURL = story.GetLinkURL();
+			string referenceParam = story.GetLinkURL();
 			FB.Feed(string.Empty, linkURL,
-			                facebookFeedStory.GetLinkName(),
-			                facebookFeedStory.GetLinkCaption(),
-			                facebookFeedStory.GetLinkDescription(),
-			                facebookFeedStory.GetImageURL(),
+			                story.GetLinkName(),
+			                story.GetLinkCaption(),
+			                story.GetLinkDescription(),
+			                story.GetImageURL(),
 			                string.Empty,
-			                facebookFeedStory.GetActionButtonName(),
+			                story.GetActionButtonName(),
 			                referenceParam,
-			                facebookFeedStory.GetReferenceParam(),
+			                story.GetReferenceParam(),
 					null,
 					null);
 			returnValue = true;
 		}
 
 		// The seen bit is set whether the player chose yes or no, so each milestone is offered
-		// once per realm; the pending story is then cleared.
-		SetFlagEnabled(facebookFeedStory);
-		facebookFeedStory = null;
+		// once per realm; the pending story is then cleared unless a newer one took its place.
+		SetFlagEnabled(story);
+		if(facebookFeedStory == story){
+			facebookFeedStory = null;
+		}
 
 		yield return returnValue;
 	}
