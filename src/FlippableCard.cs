@@ -189,12 +189,15 @@ public class FlippableCard : ELNERO_MonoBehaviour
 				}
 			}
 
+			// A Leaving state means a flip tween is running and FlipFinished will notify subscribers.
+			bool flipPending = flipState == FlipState.LeavingFront || flipState == FlipState.LeavingBack;
+
 			// This is only the midpoint state. FlipFinished later settles it to Front or Back.
 			flipState = ( showingFront ) ? FlipState.EnteringFront : FlipState.EnteringBack;
 
-            // With the AtEnd trigger, Flipped fires here at the midpoint and again in
-            // FlipFinished, so subscribers are notified twice per flip.
-            if (Singleton<Tweakables>.Instance.UI.itemCards.unflipTrigger == Tweakables.UITweaks.ItemCardUnflipTrigger.AtEnd)
+            // With the AtEnd trigger, Flipped fires here only for side changes that no flip
+            // tween will finish, so subscribers are notified once per flip.
+            if (!flipPending && Singleton<Tweakables>.Instance.UI.itemCards.unflipTrigger == Tweakables.UITweaks.ItemCardUnflipTrigger.AtEnd)
             {
                 FireFlipped();
             }
