@@ -253,6 +253,7 @@ public class GUIBGBattleCard : FlippableCard
 		if (this.combatData == null)
 		{
 			UnityEngine.Debug.LogError("Could not get Combat Data for " + battleHistory.Instance);
+			this.claimButton.isEnabled = false;
 			return;
 		}
 
