@@ -125,6 +125,8 @@ public class GUIInboxBattleCard : FlippableCard
         star3.gameObject.SetActive(false);
 
         inboxDialog = null;
+        isAttackButtonRevenge = false;
+        replayButton.isEnabled = true;
 
         ReturnCards();
     }
@@ -257,7 +259,7 @@ public class GUIInboxBattleCard : FlippableCard
         // where this was a defensive engagement...
         if (source.IsDefenceMsg())
         {
-            // Once set, this flag is never cleared anywhere in this class, not even by Reset.
+            // This flag is cleared by Reset before every setup.
             isAttackButtonRevenge = true;
         }
         
@@ -271,7 +273,7 @@ public class GUIInboxBattleCard : FlippableCard
         }
         else
         {
-            attackButton.gameObject.SetActive(false);
+            attackButton.gameObject.SetActive(true);
             revengeButton.gameObject.SetActive(false);
             attackButton.isEnabled = attackable;
             replayButton.transform.localPosition = replayButtonOffensePos;
