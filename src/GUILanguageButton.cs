@@ -57,14 +57,19 @@ public class GUILanguageButton : ELNERO_MonoBehaviour
             langSpriteLabel.width = (int)(langSpriteLabel.localSize.x / 2);
             langSpriteLabel.height = (int)(langSpriteLabel.localSize.y / 2);
             langSpriteLabel.gameObject.SetActive(true);
-            langLabel.gameObject.SetActive(false);
+            if (langLabel != null)
+            {
+                langLabel.gameObject.SetActive(false);
+            }
         }
         else if (langLabel != null)
         {
             langLabel.text = LanguageManager.LocalLanguageName(language);
-            // This branch assumes langSpriteLabel is assigned even though the first branch checks
-            // it for null.
-            langSpriteLabel.gameObject.SetActive(false);
+            // langSpriteLabel is optional here, as in the first branch.
+            if (langSpriteLabel != null)
+            {
+                langSpriteLabel.gameObject.SetActive(false);
+            }
             langLabel.gameObject.SetActive(true);
         }
     }
