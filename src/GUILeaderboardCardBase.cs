@@ -24,6 +24,7 @@ public class GUILeaderboardCardBase : ELNERO_MonoBehaviour
     [HideInInspector]
     public string realmId;
     protected string playerName;
+    private Texture2D croppedIcon;
 
     public bool CurrentRealm
     {
@@ -157,6 +158,16 @@ public class GUILeaderboardCardBase : ELNERO_MonoBehaviour
                         width = Math.Min(tex.width, playerIcon.width);
                         height = (int)(width / aspectRatio);
                     }
+                    if (width > tex.width)
+                    {
+                        width = tex.width;
+                        height = (int)(width / aspectRatio);
+                    }
+                    if (height > tex.height)
+                    {
+                        height = tex.height;
+                        width = (int)(height * aspectRatio);
+                    }
 
                     // Centres the crop on the source image, taking (256-100)/2 = 78 pixels from
                     // the left.
@@ -166,7 +177,13 @@ public class GUILeaderboardCardBase : ELNERO_MonoBehaviour
                     Texture2D newtex = new Texture2D(width, height, tex.format, false);
                     newtex.SetPixels(tex.GetPixels(x, y, width, height));
                     newtex.Apply();
+                    Destroy(tex);
 
+                    if (croppedIcon != null)
+                    {
+                        Destroy(croppedIcon);
+                    }
+                    croppedIcon = newtex;
                     uitex.mainTexture = newtex;
                     uitex.depth = playerIcon.depth;
                     // The UITexture is given the sprite's depth and size so it sits exactly over
