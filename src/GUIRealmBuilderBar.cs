@@ -244,8 +244,11 @@ public class GUIRealmBuilderBar : Singleton<GUIRealmBuilderBar>
 				if (sortedBuildings[i].template.HasTag("taunt_building"))
 				{
 					//Remove from map if it is there
-					Singleton<TileMap>.Instance.RemoveTileItemFromLocation(sortedBuildings[i].buildingTile);
-					Singleton<ObjectManager>.Instance.ReturnObject(sortedBuildings[i].buildingTile.gameObject, false, true);
+					if (sortedBuildings[i].buildingTile != null)
+					{
+						Singleton<TileMap>.Instance.RemoveTileItemFromLocation(sortedBuildings[i].buildingTile);
+						Singleton<ObjectManager>.Instance.ReturnObject(sortedBuildings[i].buildingTile.gameObject, false, true);
+					}
 					PlayerDataManager.Instance.GetActiveRealm().BuildingManager.RemoveBuilding(sortedBuildings[i]);
 				}
 				continue;
