@@ -160,6 +160,10 @@ public class GUITileMapGrid : ELNERO_MonoBehaviour
 	private void FadeInComplete( object o )
 	{
 		isTweening = false;
+		if( doFadeInWhenDone )
+		{
+			FadeOut();
+		}
 	}
 	
 	/// <summary>
@@ -186,6 +190,10 @@ public class GUITileMapGrid : ELNERO_MonoBehaviour
 			.colorProp( "color", newColor, false );
 		
 		// Create tween.
+		if( isTweening && fadeTween != null )
+		{
+			fadeTween.destroy();
+		}
 		fadeTween = Go.to( sprite, fadeTime, fadeOutTweenConfig );
 		fadeTween.setOnCompleteHandler( FadeOutComplete );
 		isTweening = true;
