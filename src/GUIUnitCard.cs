@@ -938,7 +938,7 @@ public class GUIUnitCard : ELNERO_MonoBehaviour
             xpLevel += inst.level;
         }
         this.UnitCount = count;
-        this.maxUnitCount = count;
+        this.UnitCountMax = count;
         this.HealCost = new GameData.ResourceCost(GameData.ResourceCurrency.IRONITE, healCost);
         // An empty collection shows a count of zero and a zero IRONITE heal cost, but leaves Level
         // and Reputation as they were.
