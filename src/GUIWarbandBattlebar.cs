@@ -285,6 +285,8 @@ public class GUIWarbandBattlebar : Singleton<GUIWarbandBattlebar>
 		GUIUnitCard card = (btn as GUIUnitCard);
 		card.backgroundHighlightSprite.spriteName = UnselectedSpriteName;
 		card.backgroundHighlightSprite.color = Color.white;
+		card.selectionHighlight.enabled = false;
+		card.selectionHighlight.color = Color.white;
 	}
 	
 	private void OnWarbandButtonPressed(object btn, System.EventArgs args)
