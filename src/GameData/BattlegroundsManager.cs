@@ -542,8 +542,8 @@ namespace GameData
 		}
 
 		/// <summary>
-		/// Replacement goes into the regular combat list only. If the id was found among event
-		/// battles, IndexOf returns -1 and the indexer throws.
+		/// Replacement goes into whichever list holds the battle: the regular combat list, or the
+		/// active event battles when the id was found there.
 		/// </summary>
 		public bool UpdateCombat( BattlegroundsCombatData newInstance )
 		{
@@ -552,7 +552,15 @@ namespace GameData
 			if (instance != null)
 			{
 				int indx = combat.IndexOf(instance);
-				combat[indx] = newInstance;
+				if (indx >= 0)
+				{
+					combat[indx] = newInstance;
+				}
+				else
+				{
+					indx = activeEvent.ActiveBattles.IndexOf(instance);
+					activeEvent.ActiveBattles[indx] = newInstance;
+				}
 
 				return true;
 			}
