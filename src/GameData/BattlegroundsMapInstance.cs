@@ -85,7 +85,7 @@ public class BattlegroundsMapInstance : IEnumerable, IEnumerable<BattlegroundsTi
     // On every early return above, mTiles keeps whatever it held before, while the width or height
     // may already have been overwritten by TryParse.
     mTiles = new ELNERO_List<BattlegroundsTileInstance>(mapTileCount);
-    for (int i = 0, max = tileData.Length; i < max; i += 4) {
+    for (int i = 0, max = mapTileCount * 4; i < max; i += 4) {
       int tileNum = i / 4;
       int row = tileNum / mMapWidth;
       int col = tileNum % mMapWidth;
