@@ -71,10 +71,10 @@ namespace GameData
 		}
 		public int WinPercentageAtTile(BattlegroundsTileInstance tile)
 		{
-			if (IsTileVoting(tile)) {
-				// This lookup assumes every voting tile also has a win score. IsTileVoting only
-				// checks votesPerTile.
-				return winPercentage[tile.id];
+			int percentage;
+			if (IsTileVoting(tile) && winPercentage.TryGetValue(tile.id, out percentage)) {
+				// IsTileVoting only checks votesPerTile, so a voting tile may still lack a win score.
+				return percentage;
 			}
 			return -1;
 		}
@@ -111,9 +111,11 @@ namespace GameData
 			
 			//create a new tile id->votes dictionary to patch the new votes with
 			var votesPerTile = new Dictionary<string, int>(this.votesPerTile);
-			// The total is rebuilt only from the tiles in this patch. Tiles not in the patch keep
-			// their old counts but are left out of the total.
+			// The total starts from the counts of all known tiles and is adjusted for each
+			// tile in this patch.
 			var total = 0;
+			foreach (int tileVotes in votesPerTile.Values)
+				total += tileVotes;
 			
 			foreach (string tileId in votingData.Keys)
 			{
@@ -125,8 +127,8 @@ namespace GameData
 					// as it was.
 					if (votes > -1)
 					{
+						total += votes - votesPerTile[tileId];
 						votesPerTile[tileId] = votes;
-						total += votes;
 					}
 				}
 				else
