@@ -44,8 +44,8 @@ namespace GameData
 		}
 
 		/// <summary>
-		/// Returns null when the instance or its template is null, but the animator check at the
-		/// end still reads the result in that case.
+		/// Returns null when the instance or its template is null; the animator check at the end
+		/// is then skipped.
 		/// </summary>
 		public override Building CreateBuilding(BuildingInstance buildingInstance)
 		{
@@ -223,7 +223,7 @@ namespace GameData
 				}
 				// Matches each ability component to the template's ability data for this level by
 				// ID, falling back to default data when none matches.
-				for (int l = 0; l < result.Abilities.Length; l++)
+				for (int l = 0; result != null && l < result.Abilities.Length; l++)
 				{
 					BuildingAbilityTemplate buildingAbilityTemplate = null;
 					List<BuildingAbilityTemplate> abilities = buildingInstance.template.GetAttrsByLevel(buildingInstance.level).abilities;
@@ -246,8 +246,8 @@ namespace GameData
 					}
 				}
 			}
-			BuildingAnimator component2 = result.GetComponent<BuildingAnimator>();
-			if (component2 == null)
+			BuildingAnimator component2 = (result != null) ? result.GetComponent<BuildingAnimator>() : null;
+			if (result != null && component2 == null)
 			{
 				Debug.LogError("BuildingFactoryTk2d.CreateBuilding: " + result.GetName() + " created with null animator");
 			}
