@@ -797,6 +797,11 @@ namespace GameData
 
             lastActionTime = storedTime;
 
+            if( mStorage != null )
+            {
+                RemoveFromStore( resource, GetStoredAmount( resource ) );
+            }
+
             return collected;
         }
 
