@@ -158,6 +158,14 @@ namespace GameData
 			result.Add ("targetingRules", targetingRules.Encode());
 			result.Add ("prefab", prefab);
 
+			Dictionary<string, object> limitData = new Dictionary<string, object> ();
+			foreach (KeyValuePair<int, int> pair in buildLimits) {
+				limitData.Add (pair.Key.ToString (), pair.Value);
+			}
+			result.Add ("buildLimits", limitData);
+			result.Add ("shop", shop.ToString ());
+			result.Add ("shopOrder", shopOrder);
+
 			return result;
 		}
 
