@@ -72,13 +72,13 @@ namespace GameData
 				{
 					result.Add(stat.Encode());
 				}
-				// This is written under "damageBonus" and elevation under "moveElevation". The
-				// constructor reads "damageBonuses" and "elevation", so these values do not
+				// This is written under "damageBonuses" and elevation under "elevation". The
+				// constructor reads "damageBonuses" and "elevation", so these values
 				// round-trip.
-				map.Add("damageBonus", result);
+				map.Add("damageBonuses", result);
 			}
 			map.Add("speed", _speed / GlobalMovementModifier);
-			map.Add("moveElevation", _elevation.ToString());
+			map.Add("elevation", _elevation.ToString());
 			map["minRange"] = _minRange;
 			map["splashRadius"] = _splashRadius;
 			return map;
