@@ -98,8 +98,8 @@ namespace GameData
 			{
 				realms.Clear();
 			}
-			// After Clear, realms is null, so any later lookup or add throws.
-			realms = null;
+			// After Clear, realms is empty, so the database can be reused.
+			realms = new Dictionary<string, RealmInstance>();
 		}
 
 	}
