@@ -421,10 +421,9 @@ namespace GameData {
 
 			var reqs = new Dictionary<string, object>();
 			reqs[LEVEL] = minLevel;
-			// The List copies dereference both lists, so they must be set, either by a "reqs"
-			// entry or by the LocalInboxMessage constructor.
-			reqs[FACTIONS] = new List<Faction>(requiredFactions);
-			reqs[COUNTRIES] = new List<string>(requiredCountries);
+			// A list that was never set is written as an empty list.
+			reqs[FACTIONS] = requiredFactions != null ? new List<Faction>(requiredFactions) : new List<Faction>();
+			reqs[COUNTRIES] = requiredCountries != null ? new List<string>(requiredCountries) : new List<string>();
 			data[REQS] = reqs;
 
 			var msgs = new Dictionary<string, object>();
@@ -529,6 +528,9 @@ namespace GameData {
 			
 			data[RECEIVER_ID] = receiverId;
 			data[RECEIVER_NAME] = receiverName;
+			
+			data[GUILD_NAME] = guildName;
+			data[GUILD_ID] = guildId;
 			
 			if(attributes != null) {
 				data[ATTRIBUTES] = attributes;
