@@ -178,7 +178,7 @@ namespace GameData
 		
 		public int NumTags()
 		{
-			return tags.Count;
+			return tags != null ? tags.Count : 0;
 		}
 	}
 }
