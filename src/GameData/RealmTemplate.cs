@@ -36,6 +36,7 @@ namespace GameData
 		{
 			IDictionary<string, object> dict = base.Encode();
 			dict["baseFaction"] = baseFaction.ToString();
+			dict["tags"] = tags;
 			dict.Add("RealmTileMapAttributes", realmTileMapAttrs.Encode());
 			return dict;
 		}
