@@ -35,6 +35,10 @@ namespace GameData
 			{
 				stats = new AttributeMap(data[STATS] as IDictionary<string, object>);
 			}
+			else
+			{
+				stats = new AttributeMap(new Dictionary<string, object>());
+			}
 			joinTime = DataAccessHelper.GetLong(JOIN_TIME, data);
 		}
 
