@@ -20,8 +20,7 @@ namespace GameData
 		
 		public ResearchTemplate(IDictionary<string, object> data) : base((IDictionary<string, object>) data)
 		{
-			// "cost" is required and read as a list; Encode writes it back under "costs", so the
-			// two keys differ.
+			// "cost" is required and read as a list; Encode writes it back under the same key.
 			this.costs = ResourceCost.CreateFromArray(data["cost"] as List<object>);
 
 			researchTime = DataAccessHelper.GetInt("researchTime", data);
@@ -62,7 +61,7 @@ namespace GameData
 		public override IDictionary<string, object> Encode()
 		{
 			IDictionary<string, object> dict = base.Encode();
-			dict["costs"] = ResourceCost.ConvertToObjectList(this.costs);
+			dict["cost"] = ResourceCost.ConvertToObjectList(this.costs);
 			
 			dict["researchTime"] = this.researchTime;
 			dict["type"] = this.type.ToString();
