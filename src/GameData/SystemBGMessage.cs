@@ -160,10 +160,10 @@ namespace GameData
 
             Dictionary<string, object> reqs = new Dictionary<string, object>();
             reqs [LEVEL] = this.minLevel;
-            // Copying the requirement lists requires them to be non-null. They are set only when
-            // reqs was present or by LocalBGMessage.
-            reqs [FACTIONS] = new List<Faction> (this.requiredFactions);
-            reqs [COUNTRIES] = new List<string> (this.requiredCountries);
+            // A requirement list that was never set is written as an empty list. An empty list
+            // also means there is no restriction.
+            reqs [FACTIONS] = this.requiredFactions != null ? new List<Faction> (this.requiredFactions) : new List<Faction> ();
+            reqs [COUNTRIES] = this.requiredCountries != null ? new List<string> (this.requiredCountries) : new List<string> ();
 
             data [REQS] = reqs;
 
