@@ -44,15 +44,15 @@ namespace GameData
         }
 
         /// <summary>
-        /// Built once and cached. With an empty id it returns null, and every caller here indexes
-        /// the result without checking for that.
+        /// Built once and cached. With an empty id or no package it returns an empty list, so
+        /// callers here can index the result directly.
         /// </summary>
         public IList<VirtualGoodTemplate.VirtualGoodFulfillmentItem> GetShopItems()
         {
-            if (!String.IsNullOrEmpty(this.id) && this._shopItems == null)
+            if (this._shopItems == null)
             {
                 this._shopItems = new List<VirtualGoodTemplate.VirtualGoodFulfillmentItem>();
-                for (int i = 0; i < this.source.packageContents.Count; i++)
+                for (int i = 0; !String.IsNullOrEmpty(this.id) && this.source != null && i < this.source.packageContents.Count; i++)
                 {
                     var item = this.source.packageContents[i];
                     this._shopItems.Add(new VirtualGoodTemplate.VirtualGoodFulfillmentItem(this, item));
