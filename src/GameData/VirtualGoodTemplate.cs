@@ -903,7 +903,7 @@ namespace GameData
 			get
 			{
 				IList<ResourceCost> result = GetUnalteredBuildCosts();
-				if (attributes.ContainsKey(ATTR_COST_MOD))
+				if (attributes != null && attributes.ContainsKey(ATTR_COST_MOD))
 				{
 					// The modifier is applied to a copy made in GetUnalteredBuildCosts, so the
 					// stored retail cost is unchanged and the sale price is recomputed on each
