@@ -9,10 +9,14 @@ public class GameEnd : ELNERO_MonoBehaviour
     // Use this for initialization
     private void Start()
     {
-        // Subscribed in Start but unsubscribed in OnDisable, so a component that is disabled and
-        // enabled again will not receive battle end events after that.
-        Dispatcher.Subscribe<BattleEndedEventArgs>(OnGameEnd);
         hud = gameObject.GetComponent<BattleViewHUDManager>();
+    }
+
+    private void OnEnable()
+    {
+        // Subscribed in OnEnable and unsubscribed in OnDisable, so a component that is disabled and
+        // enabled again still receives battle end events.
+        Dispatcher.Subscribe<BattleEndedEventArgs>(OnGameEnd);
     }
 
     private void OnDisable()
