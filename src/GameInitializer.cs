@@ -74,6 +74,7 @@ public class GameInitializer : ELNERO_MonoBehaviour
     {
         completedPhases.Clear();
         loadSteps.Clear();
+        activePhase = LoadPhase.None;
 
         State = null;
 
@@ -110,7 +111,7 @@ public class GameInitializer : ELNERO_MonoBehaviour
 
         step = gameObject.AddComponent<AssetManagerSetupStep>();
         step.Owner = this;
-        step.enabled = (this != null);
+        step.enabled = false;
         loadStepGroup.Add(step);
 
         step = gameObject.AddComponent<LocalizationSetupStep>();
@@ -125,12 +126,12 @@ public class GameInitializer : ELNERO_MonoBehaviour
 
         step = gameObject.AddComponent<BISetupStep>();
         step.Owner = this;
-        step.enabled = (this != null);
+        step.enabled = false;
         loadStepGroup.Add(step);
 
         step = gameObject.AddComponent<QualityManagerSetupStep>();
         step.Owner = this;
-        step.enabled = (this != null);
+        step.enabled = false;
         loadStepGroup.Add(step);
         
         step = gameObject.AddComponent<AppVersionCheckStep>();
@@ -150,7 +151,7 @@ public class GameInitializer : ELNERO_MonoBehaviour
 
         step = gameObject.AddComponent<SoundSystemInitStep>();
         step.Owner = this;
-        step.enabled = (this != null);
+        step.enabled = false;
         group.Add(step);
 
         step = gameObject.AddComponent<TemplateDataLoadStep>();
