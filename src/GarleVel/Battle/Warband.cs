@@ -1095,14 +1095,24 @@ namespace GarleVel.Battle {
             bool setup = true;
 
             Unit prevUnit = null;
+            HashSet<Vector2> triedLocations = new HashSet<Vector2>(Vector2Comparer.Comparer);
             while (unitStack.Count > 0) {
+                if (deployableLocations.Count == 0) {
+                    break;
+                }
+
                 Vector2 point = deployableLocations.Dequeue();
+                if (triedLocations.Add(point) == false) {
+                    continue;
+                }
+
                 Unit unit = unitStack.Pop();
                 Unit curUnit = unit;
                 curUnit.ActiveWarband = this;
                 // If the location does not fit the unit, the unit goes back on top of the stack
                 // and the next queued location is tried.
                 if (IsValidLoc(curUnit, point)) {
+                    triedLocations.Clear();
                     GameObject unitObject = unit.GetGameObject();
                     if (curUnit.IsSingleTileFootprint) {
                         unitObject.transform.position = Singleton<TileMap>.Instance.GetWorldPosFromTileLoc(point);
@@ -1538,6 +1548,7 @@ namespace GarleVel.Battle {
             if (numMem == 0 && warbandIcon != null) {
                 warbandIcon.gameObject.SetActive(false);
                 Singleton<ObjectManager>.Instance.ReturnObject(warbandIcon.gameObject);
+                warbandIcon = null;
             }
         }
 
@@ -1747,6 +1758,13 @@ namespace GarleVel.Battle {
 
                                 nodeMap[tempX, tempY].occupyingTileItems.AddItemToContainer(
                                     (TileItem) entity);
+
+                                Vector2 diagLoc = new Vector2(tempX, tempY);
+                                if (toBeOccupiedTileList.ContainsKey(diagLoc) == false) {
+                                    toBeOccupiedTileList.Add(diagLoc, new TileItemContainer());
+                                }
+
+                                toBeOccupiedTileList[diagLoc].AddItemToContainer((TileItem) entity);
                             }
                         }
                     }
@@ -2102,7 +2120,7 @@ namespace GarleVel.Battle {
         /// longer tracks the nodes.
         /// </summary>
         public void FadeOutAllVisualPathNodesOverTime() {
-            if (visualPathNodes.Count > 0) {
+            if (visualPathNodes != null && visualPathNodes.Count > 0) {
                 for (int i = 0; i < visualPathNodes.Count; i++) {
                     if (visualPathNodes[i] != null) {
                         visualPathNodes[i].StartDrawnPathReturnTimer();
@@ -2122,7 +2140,7 @@ namespace GarleVel.Battle {
         }
 
         public void FadeOutAllVisualPathNodesInstantly() {
-            if (visualPathNodes.Count > 0) {
+            if (visualPathNodes != null && visualPathNodes.Count > 0) {
                 for (int i = 0; i < visualPathNodes.Count; i++) {
                     if (visualPathNodes[i] != null) {
                         visualPathNodes[i].FadeOutImmediately();
@@ -2217,14 +2235,14 @@ namespace GarleVel.Battle {
 
                 // Animation only starts once two nodes exist. After that, each new node starts the
                 // one before it, unless that one is already moving.
-                if (visualPathNodes.Count == 2) {
+                if (visualPathNodes != null && visualPathNodes.Count == 2) {
                     visualPathNodes[0].InitForDrawnDynamicPath(isForMove);
                     visualPathNodes[1].InitForDrawnDynamicPath(isForMove);
                     visualPathNodes[0].FadeInAndStartMovingForDynamicPath();
                     visualPathNodes[0].NextNodeFinal = true;
                     lastMovingVisualPathNodeIndex = 0;
                 }
-                else if (visualPathNodes.Count > 2) {
+                else if (visualPathNodes != null && visualPathNodes.Count > 2) {
                     script.InitForDrawnDynamicPath(isForMove);
                     if (visualPathNodes[visualPathNodes.Count - 2].isMoving == false) {
                         visualPathNodes[visualPathNodes.Count - 2].FadeInAndStartMovingForDynamicPath();
