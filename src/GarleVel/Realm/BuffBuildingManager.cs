@@ -316,6 +316,10 @@ namespace GarleVel.Realm
             }
 
             var buffData = FindBuff(buffBuilding.Data);
+            if (buffData == null)
+            {
+                return buffedBuildings;
+            }
             // The sphere only gathers candidates that have 3D colliders. IsInRange below makes the
             // actual decision.
             var colliders = Physics.OverlapSphere(buffBuilding.transform.position, buffData.BuildingRange * Singleton<TileMap>.Instance.TileUnitSizeWidth);
