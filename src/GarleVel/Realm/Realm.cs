@@ -382,10 +382,10 @@ namespace GarleVel.Realm
             int newLevel = XPLevelEngine.GetLevelForXP((int)instance.xp);
             if (newLevel > (int)instance.level)
             {
+                int oldLevel = (int)instance.level;
                 instance.level = newLevel;
-                // The level is updated before the event is built, so both level arguments hold the
-                // new level.
-                RealmLevelUpEventArgs realmLevelUpEvent = new RealmLevelUpEventArgs((int)instance.level, newLevel, amount, source);
+                // The previous level is kept so the event reports both the old and the new level.
+                RealmLevelUpEventArgs realmLevelUpEvent = new RealmLevelUpEventArgs(newLevel, oldLevel, amount, source);
                 realmLevelUpEvent.goldReward = XPLevelEngine.GetResourceRewardForLevel(newLevel, GameData.ResourceCurrency.GOLD);
                 realmLevelUpEvent.ironiteReward = XPLevelEngine.GetResourceRewardForLevel(newLevel, GameData.ResourceCurrency.IRONITE);
                 realmLevelUpEvent.crystalReward = XPLevelEngine.GetResourceRewardForLevel(newLevel, GameData.ResourceCurrency.CRYSTAL);
@@ -554,9 +554,8 @@ namespace GarleVel.Realm
 			}
 		}
 		/// <summary>
-		/// Throws when the realm has no guild hall. For each template, only the first count units
-		/// are checked, so matches further along the list are skipped, and a unit may be added
-		/// under two entries.
+		/// Throws when the realm has no guild hall. For each template, up to count matching units
+		/// are queued, and no unit is queued twice.
 		/// </summary>
 		public void RemoveGuildHallUnits(IList<UnitTemplateByLevel> unitTemplates)
 		{
@@ -566,12 +565,14 @@ namespace GarleVel.Realm
 			for (int i = 0; i < unitTemplates.Count; i++)
 			{
 				UnitTemplateByLevel tmplt = unitTemplates[i];
-				for (int j = 0; j < availableUnits.Count && j < tmplt.count; j++)
+				int found = 0;
+				for (int j = 0; j < availableUnits.Count && found < tmplt.count; j++)
 				{
 					UnitInstance unit = availableUnits[j];
-					if (unit.template == tmplt.template && unit.level == tmplt.level)
+					if (unit.template == tmplt.template && unit.level == tmplt.level && !unitsToRemove.Contains(unit))
 					{
 						unitsToRemove.Add(unit);
+						found++;
 					}
 				}
 			}
