@@ -122,11 +122,12 @@ namespace GarleVel.Utils.AI
 			}
 			
 			// Update the currentStateID and currentState
-			currentStateID = id;
 			foreach (FSMState state in states)
 			{
-				if (state.ID == currentStateID)
+				if (state.ID == id)
 				{
+					currentStateID = id;
+
 					// Do the post processing state before ending
 					currentState.DoBeforeLeaving();
 
@@ -134,9 +135,11 @@ namespace GarleVel.Utils.AI
 					
 					// Reset the state to its desired condition before it can reason or act
 					currentState.DoBeforeEntering();
-					break;
+					return;
 				}
 			}
+			Debug.LogError("FSM ERROR: Impossible to perform transition " + trans.ToString() +
+				" because target state " + id.ToString() + " is not on the list of states");
 		} //PerformTransition()
 	} //class FSMSystem
 }
