@@ -142,13 +142,16 @@ namespace GarleVel.Utils {
 			}
 		}
 		
-		// this should fail and return an empty attributemap of the key is not present or the value is not a IDictionary<string,object> object
+		// this should fail and return an empty attributemap of the key is not present or the value is not a IDictionary<string,object> or JSON object
 		public AttributeMap GetSubMap(string key) {
 			object subMap;
 			if (dataMap.TryGetValue(key, out subMap) && subMap is IDictionary<string,object>) {
 				// The sub-map is a copy of the entries, so edits to it never reach this map or its
 				// history.
 				return new AttributeMap(subMap as IDictionary<string,object>);
+			}
+			else if (subMap is LitJson.JsonData && ((LitJson.JsonData)subMap).IsObject) {
+				return new AttributeMap((LitJson.JsonData)subMap);
 			}
 			else {
 				return new AttributeMap();
