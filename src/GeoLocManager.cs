@@ -100,7 +100,7 @@ public class GeoLocManager : ELNERO_MonoBehaviour {
 		while (!loaded && tries > 0)
 		{
 			tries--;
-			WWW www = new WWW("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + latitude + "," + longitude + "&sensor=true");
+			WWW www = new WWW("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" + latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&sensor=true");
 			yield return www;
 			if (www.isDone && www.error == null)
 			{
