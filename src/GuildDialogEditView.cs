@@ -395,6 +395,7 @@ public class GuildDialogEditView : ELNERO_MonoBehaviour {
 				playerGuild.icon = guild.icon;
 				playerGuild.joinRule = guild.joinRule;
 				playerGuild.minLevel = guild.minLevel;
+				playerGuild.minScore = guild.minScore;
 				playerGuild.slogan = guild.slogan;
 
 				ShowUpdateSuccessLabel();
