@@ -7,8 +7,9 @@ public class GuildLookupEventArgs : ServerEventArgs {
 	public bool hasOutstandingJoinRequest;
 	
 	public GuildLookupEventArgs(int statusCode, Dictionary<string, object> jsonData) : base(statusCode, jsonData) {
-		// Uses the indexer directly, so a response without "guild" throws KeyNotFoundException.
-		guildData = new GuildData(jsonData["guild"] as IDictionary<string, object>);
+		// A response without "guild" leaves guildData null.
+		object guildObj;
+		guildData = jsonData.TryGetValue("guild", out guildObj) ? new GuildData(guildObj as IDictionary<string, object>) : null;
 		hasOutstandingJoinRequest = DataAccessHelper.GetBool("joinReqOutstanding", jsonData, false);
 	}
 }
