@@ -247,8 +247,8 @@ public class GuildUnitsDialog : HUDPrefabItem
 
     /// <summary>
     /// Waits for any pending server removal to finish, so the cards are built from updated hall
-    /// data. After 10 seconds it shows a failure dialog and stops without populating. The progress
-    /// dialog is not hidden on that path.
+    /// data. After 10 seconds it shows a failure dialog, hides the progress dialog and populates
+    /// from the current data.
     /// </summary>
     private IEnumerator PopulateUnitsWhenReady()
     {
@@ -268,7 +268,7 @@ public class GuildUnitsDialog : HUDPrefabItem
                   "guild.fail.title",
                   "guild.fail.message",
                   "OK");
-                yield break;
+                break;
             }
 
             yield return null;
@@ -280,7 +280,7 @@ public class GuildUnitsDialog : HUDPrefabItem
 
     /// <summary>
     /// Reuses existing cards by index and creates only the extra ones. Cards beyond the collated
-    /// count are left untouched.
+    /// count are released.
     /// </summary>
     public void PopulateAvailableUnits()
     {
@@ -318,11 +318,20 @@ public class GuildUnitsDialog : HUDPrefabItem
             else
             {
                 card = cards[i];
+                card.UserData = u.template;
             }
 
             card.SetIcon(u.template);
             card.UnitCount = u.count;
             card.Level = u.level;
+        }
+
+        for (int i = collatedUnits.Count; i < cards.Length; i++)
+        {
+            cards[i].InfoButtonClicked -= HandleInfoButtonClicked;
+            cards[i].Click -= RemoveUnitClicked;
+            cards[i].Reset();
+            GUIUnitCard.Release(cards[i]);
         }
 
         availableUnitsGrid.Reposition();
@@ -430,9 +439,11 @@ public class GuildUnitsDialog : HUDPrefabItem
 
         // Set before sending so PopulateUnitsWhenReady waits until the queue has been processed.
         processingUnitRemoval = true;
+        var queuedUnits = new List<UnitTemplateByLevel>(unitsToRemove);
+        unitsToRemove.Clear();
 
         using (GuildRemoveGuildHallUnitsRequest request
-            = new GuildRemoveGuildHallUnitsRequest(PlayerDataManager.Instance.Guild.id, unitsToRemove))
+            = new GuildRemoveGuildHallUnitsRequest(PlayerDataManager.Instance.Guild.id, queuedUnits))
 		{
 			request.SendToServer();
 
@@ -445,7 +456,7 @@ public class GuildUnitsDialog : HUDPrefabItem
 			if (success)
             {
                 Debug.Log("removed units from guild hall");
-                PlayerDataManager.Instance.GetActiveRealm().RemoveGuildHallUnits(unitsToRemove);
+                PlayerDataManager.Instance.GetActiveRealm().RemoveGuildHallUnits(queuedUnits);
             }
             else
             {
@@ -460,7 +471,6 @@ public class GuildUnitsDialog : HUDPrefabItem
             }
         }
 
-        unitsToRemove.Clear();
         processingUnitRemoval = false;
     }
 
