@@ -108,7 +108,7 @@ public class HUDBuildBar : ELNERO_MonoBehaviour {
             // Each tween should have only one pending restart. An older entry is dropped before
             // the new time is queued.
             KeyValuePair<GoTweenConfig, GoTween> configToTweenMap = tweens[sprite];
-            for (int j = 0; i < tweenRestartQueue.Count; j++) {
+            for (int j = 0; j < tweenRestartQueue.Count; j++) {
                 KeyValuePair<float, GoTween> pair = tweenRestartQueue[j];
                 if (pair.Value == configToTweenMap.Value) {
                     tweenRestartQueue.Remove(pair);
