@@ -101,10 +101,13 @@ public class HUDRecruitPopup : HUDPortraitProgressPopupBase
 
 	protected override void Cleanup()
 	{
-        // Unsubscribes so a pooled popup is not updated by its old queue.
+        // Unsubscribes and forgets the queue and its unit, so a pooled popup is not updated by its
+        // old queue and takes its next queue's handler when it is set up again.
         if (queue != null)
         {
             queue.CurrentJobChanged -= HandleCurrentJobChanged;
+            _queue = null;
+            unit = null;
         }
 
 		base.Cleanup();
