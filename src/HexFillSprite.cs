@@ -216,8 +216,8 @@ public class HexFillSprite : HexSpriteBase
         SetSprite(backgroundSprite, spritename);
         backgroundSprite.color = color;
 
-        // Only the main icon is hidden here; the defence icon is shown when
-        // ShouldShowDefensiveIcon holds but is not hidden when it fails.
+        // The main icon is hidden here when there is no special to show; the defence icon is
+        // shown when ShouldShowDefensiveIcon holds and hidden when it fails.
         if (mData.special == GameData.BattlegroundsSpecialTile.NONE || !GameData.BattlegroundsHelper.ShouldShowSpecialIcon(mData))
         {
             showMainIcon = false;
@@ -233,6 +233,10 @@ public class HexFillSprite : HexSpriteBase
             string defenseIconSprite = GameData.BattlegroundsHelper.GetDefenseLevelSpriteForSpecial(mData.special);
             SetSprite(defenseIcon, defenseIconSprite);
             showDefenseIcon = true;
+        }
+        else
+        {
+            showDefenseIcon = false;
         }
     }
 
