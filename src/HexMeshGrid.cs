@@ -246,6 +246,7 @@ public class HexMeshGrid : ELNERO_MonoBehaviour
         }
         // The renderer stays off while the arrays are swapped.
         mr.enabled = false;
+        mesh.Clear();
         mesh.vertices = vertices;
         mesh.uv = uv;
         mesh.colors32 = color;
