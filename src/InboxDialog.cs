@@ -322,6 +322,14 @@ public class InboxDialog : HUDPrefabItem
             tournamentCard.Reset();
             Singleton<ObjectManager>.Instance.ReturnObject(tournamentCard.gameObject);
         }
+
+        GUIGiftRewardCard[] giftCards = base.gameObject.GetComponentsInChildren<GUIGiftRewardCard>(true);
+
+        foreach (GUIGiftRewardCard giftCard in giftCards)
+        {
+            giftCard.Reset();
+            Singleton<ObjectManager>.Instance.ReturnObject(giftCard.gameObject);
+        }
     }
     void DisplayBattleCards()
     {
