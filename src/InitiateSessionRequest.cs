@@ -26,16 +26,22 @@ public class SessionEventArgs : ServerEventArgs
 		Dictionary<string, object> data)
 		: base(statusCode, data)
 	{
-		// sessionData is read by indexer, so a reply without it throws here; the other fields are
-		// optional.
-		session = new Session(data["sessionData"] as Dictionary<string, object>);
+		// sessionData is only present on a successful reply, so session stays null without it; the
+		// other fields are optional.
+		if (data.ContainsKey("sessionData"))
+		{
+			session = new Session(data["sessionData"] as Dictionary<string, object>);
+		}
 		playerData = DataAccessHelper.GetObject<Dictionary<string, object>>("playerData", data);
 		rulesData = DataAccessHelper.GetString("rules", data, null);
 		rulesHash = DataAccessHelper.GetString("hash", data, null);
 		dailyBonusData = DataAccessHelper.GetString("dailyBonusData", data, null);
 
 		// preload the session to a time ~10s before it expires so it gets a token refresh on next request
-		GameConfig.SessionExpireBoostMs = session.expires - serverTime - 10000;
+		if (session != null)
+		{
+			GameConfig.SessionExpireBoostMs = session.expires - serverTime - 10000;
+		}
 	}
 };
 
@@ -91,7 +97,10 @@ public class InitiateSessionRequest : ServerRequest
 		// The session is handed to the game server before the response is published, so anything
 		// reading the response sees the new session already in place.
 		var args = new SessionEventArgs(statusCode, jsonData);
-		gameServer.SetSession(args.session);
+		if (args.session != null)
+		{
+			gameServer.SetSession(args.session);
+		}
 		internalResponse = args;
 	}
 
