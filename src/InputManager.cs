@@ -335,6 +335,7 @@ public class InputManager : Singleton<InputManager>
 						
 					}
 					break;
+				case TouchPhase.Canceled:
 				case TouchPhase.Ended:
 					if (currentStateController.ClicksFingerIdIsValid(touch.fingerId))
 					{
