@@ -220,8 +220,8 @@ public class InputStateQuestMapController : InputStateTileMapController
                 return;
             }
 
-            infoHud.title.text = infoNode.node.LocalizedTitle;
-            infoHud.description.text = infoNode.node.LocalizedDescription;
+            infoHud.title.text = infoNode.node != null ? infoNode.node.LocalizedTitle : string.Empty;
+            infoHud.description.text = infoNode.node != null ? infoNode.node.LocalizedDescription : string.Empty;
 
             infoHud.statsBox.description.text = infoNode.LocationInfo.RuledByText;
             // Expects at least three infoStats entries on the panel: type, region and populace.
