@@ -21,19 +21,24 @@ public class JsonLevelDataLoader : LevelDataLoader
         DirectoryInfo dirInfo = new DirectoryInfo(directory);
         FileInfo[] realmXMLFiles = dirInfo.GetFiles("*.json");
         IDictionary<string, object> jsonFile;
+        bool realmsCreated = false;
         foreach (FileInfo realmFile in realmXMLFiles)
         {
             jsonFile = FileHelper.LoadJSONData(realmFile.FullName);
             if(jsonFile.ContainsKey("REALMS_DATA"))
             {
-                // A new dictionary is created for each file that has REALMS_DATA, so after the
-                // loop only the realms of the last such file remain. If no file has it,
+                // A new dictionary is created for the first file that has REALMS_DATA, and the
+                // realms of every later such file are added to it. If no file has it,
                 // myRealmInfos keeps its earlier value.
-                myRealmInfos = new Dictionary<string, RealmInstance>();
+                if (!realmsCreated)
+                {
+                    myRealmInfos = new Dictionary<string, RealmInstance>();
+                    realmsCreated = true;
+                }
                 foreach(IDictionary<string, object> realmJSON in (jsonFile["REALMS_DATA"] as List<object>))
                 {
                     RealmInstance realmInstance = new RealmInstance(realmJSON, true);
-                    // Add throws ArgumentException when a realm id is repeated within one file.
+                    // Add throws ArgumentException when a realm id is repeated, within one file or across files.
                     myRealmInfos.Add(realmInstance.id, realmInstance);
                 }
             }
@@ -41,8 +46,8 @@ public class JsonLevelDataLoader : LevelDataLoader
 	}
 
 	/// <summary>
-	/// Same steps as LoadAllMyRealmData, but fills otherRealmInfos, with the same last-file-wins
-	/// rule.
+	/// Reads the files like LoadAllMyRealmData, but fills otherRealmInfos, and only the realms of
+	/// the last file that has REALMS_DATA remain.
 	/// </summary>
 	public override void LoadOtherRealmData(string directory)
 	{
@@ -65,8 +70,8 @@ public class JsonLevelDataLoader : LevelDataLoader
 	}
 
 	/// <summary>
-	/// Same steps as LoadAllMyRealmData, but fills questmapRealmInfos, with the same last-file-wins
-	/// rule.
+	/// Reads the files like LoadAllMyRealmData, but fills questmapRealmInfos, and only the realms of
+	/// the last file that has REALMS_DATA remain.
 	/// </summary>
 	public override void LoadQuestmapRealmData(string directory)
 	{
