@@ -446,7 +446,7 @@ public class LanguageManager : ELNERO_MonoBehaviour
             TextAsset asset = kvp.Value;
             ByteReader reader = new ByteReader(asset);
             // Lines before any section header count as [match] entries. Blank lines are added as
-            // entries too.
+            // [match] entries too.
             bool match = true;
 
             HashSet<string> matches = null;
@@ -479,7 +479,7 @@ public class LanguageManager : ELNERO_MonoBehaviour
                 {
                     matches.Add(line);
                 }
-                else
+                else if (!string.IsNullOrEmpty(line))
                 {
                     contains.Add(line);
                 }
