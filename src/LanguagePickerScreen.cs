@@ -24,8 +24,16 @@ public class LanguagePickerScreen : ELNERO_MonoBehaviour
 
 		Screen.SetActive(true);
 		List<string> langs = LanguageManager.Instance.AvailableLanguages;
-		// Each opening adds a new button for every language and never clears the old ones, so
-		// opening twice gives duplicates.
+		// Buttons from an earlier opening are removed first, then a new button is added for every language.
+		for (int i = Grid.transform.childCount - 1; i >= 0; i--)
+		{
+			Transform old = Grid.transform.GetChild(i);
+			if (old.name.StartsWith("Set Language "))
+			{
+				old.parent = null;
+				Destroy(old.gameObject);
+			}
+		}
 		for (int i = 0; i < langs.Count; i++)
 		{
 			GUILanguageButton b = (GUILanguageButton)Instantiate(LargeButton);
