@@ -283,7 +283,7 @@ public abstract class LevelDataLoader : ELNERO_MonoBehaviour {
 
                     if (unit != null) {
                         var bastion = realm.BuildingManager.FindBuilding(unit.location);
-                        if (bastion.template.HasAnyTag("bastion", "guild_hall")) {
+                        if (bastion != null && bastion.template.HasAnyTag("bastion", "guild_hall")) {
                             continue;
                         }
                     }
@@ -317,7 +317,7 @@ public abstract class LevelDataLoader : ELNERO_MonoBehaviour {
 
                     if (unit != null) {
                         var bastion = realm.BuildingManager.FindBuilding(unit.location);
-                        if (bastion.template.HasAnyTag("bastion", "guild_hall"))
+                        if (bastion != null && bastion.template.HasAnyTag("bastion", "guild_hall"))
                             continue;
 
                     }
@@ -326,6 +326,7 @@ public abstract class LevelDataLoader : ELNERO_MonoBehaviour {
             }
 
             var units = new ELNERO_List<Unit>();
+            building = null;
 
             foreach (var unitId in warband.unitIds) {
                 Unit unit = null;
