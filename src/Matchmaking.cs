@@ -54,8 +54,11 @@ public static class Matchmaking
 			playerRealm = SceneManager.Instance.MyRealm;
 
 			// make sure active in case something disabled it
-			attackBtn.enabled = true;
-			attackBtn.isEnabled = true;
+			if ( attackBtn != null )
+			{
+				attackBtn.enabled = true;
+				attackBtn.isEnabled = true;
+			}
 
             var spend = new CurrencySpend();
 			// StartAttack fills the spend before it is committed; every refusal path below hands
