@@ -200,14 +200,19 @@ public class NPCRealmViewInputStateController : InputStateTileMapController
 	{
 		if(AreTilesSelected())
 		{
-			// The loop ends only if the first item is a Building, since DeselectBuilding removes
-			// it; any other type there would loop forever.
+			// DeselectBuilding removes the first item when it is a live Building; any other
+			// entry left in place is removed directly so the loop always ends.
 			while(selectedTileItems.Count > 0)
 			{
+				int countBefore = selectedTileItems.Count;
 				TileItem item = (TileItem) selectedTileItems[0];
 				if(item is Building)
 				{
 					DeselectBuilding(item as Building);
+				}
+				if (selectedTileItems.Count == countBefore)
+				{
+					selectedTileItems.RemoveAt(0);
 				}
 			}
 		}
