@@ -23,6 +23,8 @@ public class ParticleBuildingAttractor : ELNERO_MonoBehaviour
 
 	void OnEnable()
 	{
+		targets = null;
+		particleTargets = null;
 		var list = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.GetMatchingBuildings(IsMatchingStorage);
 		if(list != null && list.Count > 0)
 		{
@@ -39,6 +41,9 @@ public class ParticleBuildingAttractor : ELNERO_MonoBehaviour
 
 	void Update () 
 	{
+		if (targets == null)
+			return;
+
 		int count = source.particleCount;
 
 		// When there are no particles the component disables itself, but the rest of this frame
