@@ -251,7 +251,7 @@ public class PathFinder2D : Singleton<PathFinder2D>
 				tileLocation = Singleton<TileMap>.Instance.GetWorldPosFromTileLoc(i, j, Singleton<TileMap>.Instance.LayerGroundParent.position.z);
 
                 //create tile
-                groundMap[i, j] = new PathGridNode(i, j, tileLocation.x, tileLocation.y, tileLocation.z, i * tileNumberX + j, null, null);
+                groundMap[i, j] = new PathGridNode(i, j, tileLocation.x, tileLocation.y, tileLocation.z, i * tileNumberY + j, null, null);
 			}
 		}
 
@@ -345,8 +345,15 @@ public class PathFinder2D : Singleton<PathFinder2D>
             //else overwrite the queue with this new one
             else
             {
-                // The replaced queue is not returned to the pool here. If its coroutine has
-                // already started, that coroutine still finishes and returns the queue itself.
+                // A replaced queue that has not started is returned to the pool here. If its
+                // coroutine has already started, that coroutine still finishes and returns the queue itself.
+                PathQueue replaced = warbandQueues[w];
+                if (replaced != null && replaced != queue &&
+                    !replaced.isInPoolUnused && !replaced.isProcessingStarted &&
+                    replaced.pathingUnit != null && ((Unit)replaced.pathingUnit).ActiveWarband == w)
+                {
+                    ReturnPathQueueToPool(replaced);
+                }
                 warbandQueues[w] = queue;
             }
         }
@@ -1394,8 +1401,8 @@ public class PathFinder2D : Singleton<PathFinder2D>
 
 		for (int z = (pathableZ - 1); z < (pathableZ + 2); z++)
 		{
-			// This loop still visits all 8 neighbours, diagonals included. Only the cost filter
-			// below differs from NeighbourCheck.
+			// This loop walks the 3x3 block, but diagonal neighbours are skipped below. The cost
+			// filter below also differs from NeighbourCheck.
 			for (int x = (pathableX - 1); x < (pathableX + 2); x++)
 			{
 				//check for out of bounds
@@ -1403,7 +1410,7 @@ public class PathFinder2D : Singleton<PathFinder2D>
 					x > -1 && x < queue.nodeMap.GetLength(0))
 				{
 					//make sure its not the current node
-					if (z != pathableZ || x != pathableX)
+					if ((z != pathableZ || x != pathableX) && (z == pathableZ || x == pathableX))
 					{
 						//make sure we are able to travel to it, and not already closed the node: travel costs high for wall nodes etc.
 						if (GetMovementCost (queue.pathingUnit, queue.nodeMap [pathableX, pathableZ], queue.nodeMap [x, z]) < 14 &&
