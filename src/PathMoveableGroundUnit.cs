@@ -209,11 +209,10 @@ public abstract class PathMoveableGroundUnit : TileItem
                 // if is close enough to next movement point, set this unit onto the selected tile and remove that worldPosition point from the path	
                 Vector2 newLoc = Singleton<TileMap>.Instance.GetTileLocationFromWorldPos(nodes[0]);
                 Singleton<TileMap>.Instance.SetTileItemLocation(this, (int)newLoc.x, (int)newLoc.y);
-                myTransform.position = smoothedPath[0];
-
                 // these checks are to make sure we're in sync between the smoothed and unsmoothed paths
                 if (smoothedPath != null && smoothedPath.Count > 0 && nodes[0] == smoothedPath[0])
                 {
+                    myTransform.position = smoothedPath[0];
                     smoothedPath.RemoveAt(0);
                 }
                 nodes.RemoveAt(0);
@@ -306,6 +305,7 @@ public abstract class PathMoveableGroundUnit : TileItem
 		if(newPath == null) { return; }
 		
 		SmallerTilePath.Clear();
+		BiggerTilePath.Clear();
 		
 		if(newPath.Count > 0)
 		{
