@@ -161,7 +161,7 @@ public class PathNodeReturnToPool : ELNERO_MonoBehaviour
             nodePosIndex = 0;
         }
 
-        nextNodePos = warband.VisualPathNodePositions[nodePosIndex + 1];
+        nextNodePos = warband.VisualPathNodePositions[Mathf.Min(nodePosIndex + 1, warband.VisualPathNodePositions.Count - 1)];
         nextNodeFinal = false;
         
         isMoving = true;
@@ -217,7 +217,7 @@ public class PathNodeReturnToPool : ELNERO_MonoBehaviour
             nodePosIndex = 0;
         }
 
-        nextNodePos = warband.VisualPathNodePositions[nodePosIndex + 1];
+        nextNodePos = warband.VisualPathNodePositions[Mathf.Min(nodePosIndex + 1, warband.VisualPathNodePositions.Count - 1)];
         isMoving = true;
 
 		if(currentReturnAfterSecs > 0) { yield return  currentWaitForReturnSecs; }
@@ -295,7 +295,7 @@ public class PathNodeReturnToPool : ELNERO_MonoBehaviour
             MoveToStartOfLine();
             // After wrapping, the marker stands on node 0, so node 1 is the next target; the line
             // loops for as long as the marker moves.
-            nodePosIndex = 1;
+            nodePosIndex = Mathf.Min(1, warband.VisualPathNodePositions.Count - 1);
         }
 
         nextNodePos = warband.VisualPathNodePositions[nodePosIndex];
