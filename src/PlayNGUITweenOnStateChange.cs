@@ -8,6 +8,11 @@ public class PlayNGUITweenOnStateChange : ELNERO_MonoBehaviour
     protected override void Awake() {
         Singleton<GameManager>.Instance.OnChangedState += OnStateChanged;
     }
+    void OnDestroy() {
+        if (Singleton<GameManager>.Exists()) {
+            Singleton<GameManager>.Instance.OnChangedState -= OnStateChanged;
+        }
+    }
     /// <summary>
     /// Only the matching state schedules play, after delay seconds, by method name through Invoke.
     /// </summary>
