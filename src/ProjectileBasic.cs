@@ -154,6 +154,7 @@ public class ProjectileBasic : AttackEffect
             // move projectile all the way forward - it will hit anyways
             transform.position = end_pos;
             ProjectileImpact(hitAbility, target);
+            Singleton<ObjectManager>.Instance.ReturnObject(gameObject);
         }
 	}
 	
