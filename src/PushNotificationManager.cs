@@ -480,7 +480,7 @@ public class PushNotificationManager : ELNERO_MonoBehaviour
             bool foundReference = false;
             for ( int i = 0; i < notifications.Count; ++i )
             {
-                if ( (notifications[ i ].type == reference.type) && (bldg.id.Equals( reference.bldg.id ) == true) )
+                if ( (notifications[ i ].type == reference.type) && (notifications[ i ].bldg.id.Equals( reference.bldg.id ) == true) && (notifications[ i ].level == reference.level) )
                 {
                     foundReference = true;
                 }
