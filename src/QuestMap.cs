@@ -124,9 +124,9 @@ public class QuestMap : Singleton<QuestMap> {
 		// Remove any backgrounds created at edit time
 		if (Application.isPlaying && backgroundLayer != null)
 		{
-			foreach (Transform child in backgroundLayer)
+			for (int childIndex = backgroundLayer.childCount - 1; childIndex >= 0; --childIndex)
 			{
-                DestroyImmediate(child.gameObject);
+                DestroyImmediate(backgroundLayer.GetChild(childIndex).gameObject);
 			}
 		}
 	}
@@ -188,10 +188,11 @@ public class QuestMap : Singleton<QuestMap> {
 			level = 512;
 		}
 
-		if (showBounds && !inEditMode)
+		if (!inEditMode)
 		{
 			Bounds cameraBounds = ELNERO_TileMapCamera.Instance.CameraBounds;
-            GarleVel.Utils.DebugUtils.DrawBounds(cameraBounds, Color.blue);
+            if (showBounds)
+                GarleVel.Utils.DebugUtils.DrawBounds(cameraBounds, Color.blue);
             
 			for (int i = 0, imax = backgroundTiles.Length; i < imax; ++i)
 			{
@@ -859,6 +860,7 @@ public class QuestMap : Singleton<QuestMap> {
             VectorLine line = lines[lineIndex];
             lineManager.RemoveLine(line);
         }
+        lines = new ELNERO_List<VectorLine>(10);
 	}
 
 	private void RemoveIcons()
@@ -869,6 +871,7 @@ public class QuestMap : Singleton<QuestMap> {
         {
             ObjectManager.Release(icons[i].gameObject, false, false);
         }
+        icons = null;
 	}
 
 	private void RemoveQuestMap()
