@@ -68,7 +68,7 @@ public class QuestMapBattleUINode : QuestMapUINode
     {
         base.SetupFromNode();
         // The faction picks which coloured pin is shown; an unknown faction leaves activeSprite
-        // null, and the lines after the switch then dereference it.
+        // null, and the lines after the switch then skip it.
         switch (BattleInfo.EnemyFaction)
         {
             case GameData.Faction.HUMANS:
@@ -116,7 +116,7 @@ public class QuestMapBattleUINode : QuestMapUINode
 
         // Only an open node the player has not tried yet pulses; any other state stops a pulse
         // left from an earlier setup.
-        if (!NodeState.HasPlayerAttempted && NodeState.isAvailable)
+        if (!NodeState.HasPlayerAttempted && NodeState.isAvailable && activeSprite != null)
         {
             TweenFade();
         }
@@ -125,15 +125,18 @@ public class QuestMapBattleUINode : QuestMapUINode
             RemoveTweenFade();
         }
 
-        //this needs to be the outer HUDImageButton(s)
-        activeSprite.isEnabled = NodeState.isAvailable;
-        // The pressed sprite is saved before it may be overwritten, so Reset can put it back when
-        // the node is reused.
-        originalPressedSprite = activeSprite.pressedSprite;
-
-        if (!NodeState.isAvailable)
+        if (activeSprite != null)
         {
-            activeSprite.pressedSprite = activeSprite.disabledSprite;
+            //this needs to be the outer HUDImageButton(s)
+            activeSprite.isEnabled = NodeState.isAvailable;
+            // The pressed sprite is saved before it may be overwritten, so Reset can put it back when
+            // the node is reused.
+            originalPressedSprite = activeSprite.pressedSprite;
+
+            if (!NodeState.isAvailable)
+            {
+                activeSprite.pressedSprite = activeSprite.disabledSprite;
+            }
         }
 
         // don't show the super loot icon until now because the battleInfo might not have been updated until now
