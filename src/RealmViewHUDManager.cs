@@ -708,24 +708,27 @@ public class RealmViewHUDManager : HUDPrefabManager
 
         if (from != null) {
             if (to != null) {
-                // The handlers are stored in fields so they can remove themselves. A second Swap
-                // before the first finishes overwrites them, so the earlier handler can no longer
-                // remove itself.
-                this.hideFinishedDelegate = delegate(object sender, EventArgs e) {
-                    from.HideFinished -= hideFinishedDelegate;
+                // Each handler is held in a local so it can remove itself, even when a second Swap
+                // starts before the first finishes.
+                HUDPrefabItem.HideFinishedEventHandler hideHandler = null;
+                hideHandler = delegate(object sender, EventArgs e) {
+                    from.HideFinished -= hideHandler;
                     if (onShowFinished != null) {
-                        this.showFinishedDelegate = delegate(object sender2, EventArgs e2) {
-                            to.ShowFinished -= showFinishedDelegate;
+                        HUDPrefabItem.ShowFinishedEventHandler showHandler = null;
+                        showHandler = delegate(object sender2, EventArgs e2) {
+                            to.ShowFinished -= showHandler;
                             onShowFinished(sender2, EventArgs.Empty);
                         };
-                        to.ShowFinished += showFinishedDelegate;
+                        this.showFinishedDelegate = showHandler;
+                        to.ShowFinished += showHandler;
                     }
                     // The to panel shows only after from's HideFinished fires. These direct Show
                     // and Hide calls skip the panelStates updates and the burndown used by
                     // Transition.
                     to.Show();
                 };
-                from.HideFinished += hideFinishedDelegate;
+                this.hideFinishedDelegate = hideHandler;
+                from.HideFinished += hideHandler;
             }
             from.Hide();
         } else if (to != null) {
