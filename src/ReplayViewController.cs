@@ -108,6 +108,7 @@ public class ReplayViewController : ELNERO_MonoBehaviour
     private void CleanUp()
     {
         Replayer.ReplaySpeed = BattleReplayer.Speed.Normal;
+        Replayer.ReplayComplete -= OnReplayComplete;
         if (attacker != null)
         {
             PlayerDataManager.Instance.DeleteRealm(attacker.id);
