@@ -219,17 +219,22 @@ public class ResourceManager : ELNERO_MonoBehaviour
 		{
 			// Each zip entry is parsed as one JSON document. Any failure is only logged, so
 			// loading can continue with a partial database.
-			var zipFile = new ZipFile(this.ContentZipFilePath);
+			using (var zipFile = new ZipFile(this.ContentZipFilePath))
+			{
 			zipFile.Password = "ZIP_PASSWORD_PLACEHOLDER";
 			
 			var zipCount = zipFile.Count;
 			for (int i = 0; i < zipCount; ++i)
 			{
 				// Entries are read in zip index order. The loop gives no ordering by name.
-				var jsonContent = FileHelper.LoadJSONData(zipFile.GetInputStream(i));
-				this.LoadTemplates(jsonContent);
-				jsonContent.Clear();
-				jsonContent = null;
+				using (var entryStream = zipFile.GetInputStream(i))
+				{
+					var jsonContent = FileHelper.LoadJSONData(entryStream);
+					this.LoadTemplates(jsonContent);
+					jsonContent.Clear();
+					jsonContent = null;
+				}
+			}
 			}
 		}
 		catch (Exception e)
