@@ -52,9 +52,9 @@ internal class ResourceManagerSetupStep : LoadStep
 		Debug.Log(ResourceManager.QuestmapBundlePath);
 		Stopwatch watch = new Stopwatch();
 		watch.Start();
-		// Version 0 is passed to LoadFromCacheOrDownload, so the cache does not tell map versions
-		// apart; the stored content version makes that decision instead.
-		using (WWW www = WWW.LoadFromCacheOrDownload(ResourceManager.QuestmapBundlePath, 0))
+		// A version derived from the content version is passed to LoadFromCacheOrDownload, so the
+		// cache tells map versions apart; the stored content version decides whether to load at all.
+		using (WWW www = WWW.LoadFromCacheOrDownload(ResourceManager.QuestmapBundlePath, NetworkManager.Instance.VersionInfo.ContentVersionInt))
 		{
 			yield return www;
 
