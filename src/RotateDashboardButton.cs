@@ -17,9 +17,9 @@ public class RotateDashboardButton : GUIDashboardButton
 
         // Only a selection of several walls can be rotated
         var selected = ((InputStateTileMapController)Singleton<InputManager>.Instance.CurrentStateController).SelectedTileItems();
-        // Needs two or more selected items, all of them walls; each item is cast to Building, so
-        // any other item type throws.
-        return selected.Count > 1 && selected.Find(item => !((Building)item).HasTag("wall")) == null;
+        // Needs two or more selected items, all of them walls; any item that is not a Building
+        // counts as a non-wall.
+        return selected.Count > 1 && selected.Find(item => !(item is Building) || !((Building)item).HasTag("wall")) == null;
     }
 
     public override void OnClick()
