@@ -33,6 +33,7 @@ public class SettingsDialog : HUDPrefabItem
 	public UILabel LoginPrompt;
 
 	private bool isSetup;
+	private bool isLanguagePickerSetup;
 
 	/// <summary>
 	/// Setup also reruns from Update while any required reference is missing, so Start is only the
@@ -101,9 +102,12 @@ public class SettingsDialog : HUDPrefabItem
 			this.isSetup = false;
 		}
 
-		// Runs on every call, including retries from Update, and each run instantiates another
-		// full set of language buttons.
-		this.SetupLanguagePicker();
+		// Builds the language buttons once, and only after the language button is assigned.
+		if (!this.isLanguagePickerSetup && languageSelectButton != null)
+		{
+			this.isLanguagePickerSetup = true;
+			this.SetupLanguagePicker();
+		}
 	}
 
 	/// <summary>
