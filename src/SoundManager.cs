@@ -409,6 +409,10 @@ public class SoundManager : ELNERO_MonoBehaviour
 		{
 			PlayMusic(mQueuedMusicToPlayAfterFade, true);
 		}
+		else
+		{
+			mLastMusicPlayed = string.Empty;
+		}
 		mQueuedMusicToPlayAfterFade = string.Empty;
 	}
 
