@@ -99,28 +99,32 @@ public class SpellUpgradeController
     }
     
     /// <summary>
-    /// The last yielded bool is the result. A yield return false does not end the iterator, so each
-    /// guard logs its failure and then execution carries on to the next check.
+    /// The last yielded bool is the result. Each guard logs its failure, yields false and then ends
+    /// the iterator.
     /// </summary>
     public IEnumerator RequestSpellUpgrade(GameData.SpellTemplate spell) {
         if (building == null) {
             Debug.LogError("No training hall");
             yield return false;
+            yield break;
         }
 
         if (CurrentUpgrade != null) {
             Debug.LogError("Currently upgrading: " + CurrentUpgrade.id);
             yield return false;
+            yield break;
         }
         
         if (!techMgr.IsResearchAvailable(spell)) {
             Debug.LogError("No research available for: " + spell.id);
             yield return false;
+            yield break;
         }
         
         if (building.status != GameData.BuildingInstance.Status.Operating) {
             Debug.LogError("Building isn't operating. Can't upgrade.");
             yield return false;
+            yield break;
         }
         
         List<GameData.ResourceCost> cost = techMgr.GetNextLevelUpgradeCosts(spell);
@@ -141,6 +145,7 @@ public class SpellUpgradeController
         if (!resourceResult.Value) {
             Debug.LogWarning("Can't spend the resources to start the upgrade");
             yield return false;
+            yield break;
         }
 
         CurrentJob = new GameData.SpellUpgradeJob(spell, building.id);
@@ -170,6 +175,7 @@ public class SpellUpgradeController
         if (CurrentJob == null) {
             Debug.LogError("No unit upgrade in progress.");
             yield return false;
+            yield break;
         }
 
         BaseBuildingManager bbm = Singleton<BaseBuildingManager>.Instance;
