@@ -340,12 +340,12 @@ public class TemporaryEffect : ELNERO_MonoBehaviour {
 			int hpGained = 0;
 			Unit unit = entity as Unit;
 			if(unit != null) {
-				hpGained = ShieldAmount;
+				hpGained = Mathf.Min(ShieldAmount, unit.Data.damageTaken);
 				ShieldAmount -= unit.Data.damageTaken;
 			}
 			Building building = entity as Building;
 			if(building != null) {
-				hpGained = ShieldAmount;
+				hpGained = Mathf.Min(ShieldAmount, building.Data.damageTaken);
 				ShieldAmount -= building.Data.damageTaken;
 			}
 
