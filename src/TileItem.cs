@@ -187,11 +187,11 @@ public abstract class TileItem : ELNERO_MonoBehaviour
 	 * returns the sprite to treat as the top visible part of the object
 	 */
 	public ELNERO_Sprite FindMainSprite() {
-		// Includes inactive children. It skips the sprite already held, so calling this again
-		// returns a different child named STATIC_MAINSPRITE_NAME, or null if there is none.
+		// Includes inactive children. Returns the first child named STATIC_MAINSPRITE_NAME, or
+		// null if there is none.
 		ELNERO_Sprite[] childSprites = gameObject.GetComponentsInChildren<ELNERO_Sprite>(true);
 		for (int i = 0; i < childSprites.Length; i++) {
-			if (childSprites[i] != null && childSprites[i] != mySprite && childSprites[i].name == STATIC_MAINSPRITE_NAME) {
+			if (childSprites[i] != null && childSprites[i].name == STATIC_MAINSPRITE_NAME) {
 				return childSprites[i];
 			}
 		}
