@@ -1485,11 +1485,11 @@ public class TileMap : Singleton<TileMap>
 		for(int k = 0; k < searchFromTiles.Count; k++)
 		{
 			centerTile = searchFromTiles[k];
-			// The loop bound is exclusive, so the scanned square covers from center - radius to
-			// center + radius - 1. Tiles at +radius on either axis are never visited.
-			for(int i = (int)centerTile.x - radius; i < (int)centerTile.x + radius; ++i)
+			// The loop bound is inclusive, so the scanned square covers from center - radius to
+			// center + radius on both axes.
+			for(int i = (int)centerTile.x - radius; i <= (int)centerTile.x + radius; ++i)
 			{
-				for(int j = (int)centerTile.y - radius; j < (int)centerTile.y + radius; ++j)
+				for(int j = (int)centerTile.y - radius; j <= (int)centerTile.y + radius; ++j)
 				{
 					var testTile = new Vector2(i, j);
 
