@@ -709,6 +709,12 @@ public class UnitAISystem : ELNERO_MonoBehaviour, IActionManager, ICombatEntityL
             yield return StartCoroutine(FindPathAndCreateActions(targ, transform.position, isAttack, order, unit.GetCombinedWarbandNodeAirMap()));
         }
 
+        if (order.IsCancelled() || activeOrder != order || !order.IsSame(unit.ActiveWarband.currentOrder))
+        {
+            planningInProgress = false;
+            yield break;
+        }
+
         // The planned actions replace the queue. An empty plan means no path, and the order is
         // cancelled.
         actionQueue.Clear();
@@ -854,14 +860,15 @@ public class UnitAISystem : ELNERO_MonoBehaviour, IActionManager, ICombatEntityL
                     }
 
                     // The next leg starts at the end of this leg's last move that has a path; the
-                    // loop runs backwards without a break, so the earliest such move is the one
-                    // that wins.
+                    // loop runs backwards and stops at the first such move it finds, which is the
+                    // latest one.
                     for (int p = planningActionQueue.Count - 1; p >= 0; p--)
                     {
                         if (planningActionQueue[p] is MoveAction && ((MoveAction)planningActionQueue[p]).BiggerTilePath != null && ((MoveAction)planningActionQueue[p]).BiggerTilePath.Count > 0)
                         {
                             MoveAction ma = (MoveAction)planningActionQueue[p];
                             prevNodePos = ma.BiggerTilePath[ma.BiggerTilePath.Count - 1];
+                            break;
                         }
                     }
                 }
@@ -920,6 +927,7 @@ public class UnitAISystem : ELNERO_MonoBehaviour, IActionManager, ICombatEntityL
                         {
                             MoveAction ma = (MoveAction)planningActionQueue[p];
                             prevNodePos = ma.BiggerTilePath[ma.BiggerTilePath.Count - 1];
+                            break;
                         }
                     }
                 }
@@ -1088,6 +1096,7 @@ public class UnitAISystem : ELNERO_MonoBehaviour, IActionManager, ICombatEntityL
         {
             Vector2 closestTile = container.GetBuildingItem().FindClosestPerimeter(unit.GetTileMapBaseLoc());
             targ.SetWaypoint(closestTile);
+            targetPos = closestTile;
         }
 
 
