@@ -306,10 +306,12 @@ public class BuildQueue : IEnumerable<GameData.BuildJob>
                 Debug.LogError("Couldn't complete building " 
                     + timesToBuild + " unit(s) of " + currentJob.Template.name
                     + ", completed " + timesBuilt);
-                // A shortfall in building units drops the whole queue, including the jobs not yet
-                // started.
-                queue.Clear();
-                currentJob = null;
+                // A shortfall in building units keeps the job and the rest of the queue, so
+                // building resumes once storage frees up.
+                sharedEventArgs.template = currentJob.Template;
+                if (JobUpdatedHandler != null) {
+                    JobUpdatedHandler(this, sharedEventArgs);
+                }
             }else {
                 // StartTime is moved back by the leftover time, so partial progress carries into
                 // the next unit.
@@ -574,9 +576,10 @@ public class UnitTrainingController
         {
             GameData.BuildJob job         = queue.GetJob(template);
             ResourceController resourceCon = Singleton<BaseBuildingManager>.Instance.resources;
-            // The job's full BuildCost is refunded, even though only one unit is removed. The job
-            // lookup is not checked for null.
-            resourceCon.AddToStorage(job.BuildCost, false);
+            // The job's full BuildCost is refunded, even though only one unit is removed. Nothing
+            // is refunded when no job is found.
+            if (job != null)
+                resourceCon.AddToStorage(job.BuildCost, false);
             queue.Remove(template);
             Singleton<GameManager>.Instance.CurrentRealm.MarkDirty(this);
         }
