@@ -247,16 +247,24 @@ public class UpgradeAllWallsDashboardButton : GUIDashboardButtonWithCost
 	}
 
     /// <summary>
-    /// Tells the player which stronghold level the first non-upgradeable wall needs for its next
-    /// level; falls back to the current stronghold level when no higher level is required or no
+    /// Tells the player which stronghold level the first non-upgradeable wall below max level needs
+    /// for its next level; falls back to the current stronghold level when no higher level is required or no
     /// data exists for the next level.
     /// </summary>
     public IEnumerator NoneUpgradeable() {
 
-        if (mNotUpgradeableBuildings != null && mNotUpgradeableBuildings.Count >= 1 && mNotUpgradeableBuildings[0] is Building)
+        if (mNotUpgradeableBuildings != null && mNotUpgradeableBuildings.Count >= 1)
         {
 
-            GameData.BuildingInstance building = ((Building)mNotUpgradeableBuildings[0]).Data;
+            GameData.BuildingInstance building = null;
+
+            for (int i = 0; i < mNotUpgradeableBuildings.Count && building == null; i++)
+            {
+                if (mNotUpgradeableBuildings[i] is Building && ((Building)mNotUpgradeableBuildings[i]).Data != null && !((Building)mNotUpgradeableBuildings[i]).Data.IsMaxLevel)
+                {
+                    building = ((Building)mNotUpgradeableBuildings[i]).Data;
+                }
+            }
 
             if (building != null)
             {
