@@ -285,7 +285,9 @@ public class UpgradeUnitDialog : HUDPrefabItem {
         }
         
         // Select the first combat trait icon
-        SelectCombatTraitIcon(combatTraitIcons[0]);
+        if(combatTraitIcons.Count > 0) {
+            SelectCombatTraitIcon(combatTraitIcons[0]);
+        }
         
                 
         RepositionCombatTraitScroller();
@@ -366,9 +368,9 @@ public class UpgradeUnitDialog : HUDPrefabItem {
             if(nextLevelAbilityStats != null && !isAtMaxLevel && !isCooldown) {
                 string nextValue = nextLevelAbilityStats.AttributeByIndex(i+1);
                 if(nextValue != value) {
-                    // Both values are parsed as integers, so the delta works only for whole-number
-                    // attributes. For example, values "5" and "8" display as "5 ( +3 )".
-                    int deltaValue = Convert.ToInt32(nextValue) - Convert.ToInt32(value);
+                    // Both values are parsed as numbers, so fractional attributes are supported.
+                    // For example, values "5" and "8" display as "5 ( +3 )".
+                    float deltaValue = Convert.ToSingle(nextValue) - Convert.ToSingle(value);
                     value = string.Format("{0} ( +{1} )", value, deltaValue);
                 }
             }
