@@ -255,14 +255,14 @@ public class UpgradeUnitsPanel : HUDPrefabItem
 			
 			GUIUnitCard card;
 			
-			if (this.templateCards.Count <= i)
+			if (this.templateCards.Count <= count)
 			{
 				card = GUIUnitCard.Create(this.templatesGrid.transform, "UnitCardPrototype");
 				this.templateCards.Add(card);
 			}
 			else
 			{
-				card = this.templateCards[i];
+				card = this.templateCards[count];
 				card.Reset();
 			}
 			
