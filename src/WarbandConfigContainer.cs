@@ -246,7 +246,7 @@ public class WarbandConfigContainer : ELNERO_MonoBehaviour
 		
 		// A saved icon that is not among this faction's crests is replaced by the first key in the
 		// map and written back to the warband.
-		if(crestMap.ContainsKey(activeWarband.icon))
+		if(activeWarband.icon != null && crestMap.ContainsKey(activeWarband.icon))
 		{
 			crestToCenterOn = activeWarband.icon;
 		}
