@@ -130,9 +130,9 @@ public class WorkerBuilding : ELNERO_MonoBehaviour
             {
                 int level = building.Data.level;
                 Vector2 tileloc = building.GetTileMapBaseLoc() - building.Perimeter[0];
-                // Tops the warband up to one member: with no members one worker is created, and
-                // with one or more none are.
-                for(int numLeft = this.warband.GetNumMembers(); numLeft < 1; numLeft++ )
+                // Tops the warband up to the building level: one worker is created for each
+                // missing member.
+                for(int numLeft = this.warband.GetNumMembers(); numLeft < level; numLeft++ )
                 {
                     UnitInstance instance = new UnitInstance(template, level);
                     Unit unit = GameDataLoader.Instance.MyUnitFactory.CreateUnit( instance, GameData.Team.Player );
@@ -230,11 +230,10 @@ public class WorkerBuilding : ELNERO_MonoBehaviour
 
             case Status.Working:
             {
-                // Calling the iterator directly without StartCoroutine creates it but never runs
-                // its body.
+                // Sends out more workers while the warband is smaller than the building level.
                 if(this.warband.GetNumMembers() < building.Data.level)
                 {
-                    this.SendOutWorkers();
+                    StartCoroutine( this.SendOutWorkers() );
                 }
             }
             break;
