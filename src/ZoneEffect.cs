@@ -57,7 +57,7 @@ public class ZoneEffect : ELNERO_MonoBehaviour {
             // The next pulse is timed from this one, so a pulselength of zero still waits one
             // frame between pulses.
             this.nextPulseTime = Time.time + this.pulselength;
-            while(Time.time < this.nextPulseTime) yield return null;
+            do { yield return null; } while(Time.time < this.nextPulseTime);
 
         }
 
