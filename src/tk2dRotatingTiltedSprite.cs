@@ -104,11 +104,11 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 		{
 			return;
 		}
-		if (tk2dSpriteDefinition.normals.Length != meshNormals.Length)
+		if ((tk2dSpriteDefinition.normals != null ? tk2dSpriteDefinition.normals.Length : 0) != meshNormals.Length)
 		{
 			meshNormals = ((tk2dSpriteDefinition.normals != null && tk2dSpriteDefinition.normals.Length > 0) ? new Vector3[tk2dSpriteDefinition.normals.Length] : new Vector3[0]);
 		}
-		if (tk2dSpriteDefinition.tangents.Length != meshTangents.Length)
+		if ((tk2dSpriteDefinition.tangents != null ? tk2dSpriteDefinition.tangents.Length : 0) != meshTangents.Length)
 		{
 			meshTangents = ((tk2dSpriteDefinition.tangents != null && tk2dSpriteDefinition.tangents.Length > 0) ? new Vector4[tk2dSpriteDefinition.tangents.Length] : new Vector4[0]);
 		}
