@@ -206,6 +206,31 @@ public class BattlegroundsTests
 	}
 
 	[Fact]
+	public void TheSummonGatesInfoSaysWhoHoldsItAfterTheInfoOfATileThePlayersFactionHolds()
+	{
+		using (GameBoot boot = Player.Boot()) {
+			BattlegroundsInstance world = Join();
+			System.Func<BattlegroundsTileInstance, bool> plain = t => world.GetCombatByTile(t) == null && world.GetVotingByTile(t, Faction.HUMANS) == null;
+			BattlegroundsTileInstance own = world.map.GetTiles(t => t.owner == Faction.HUMANS && t.special == BattlegroundsSpecialTile.NONE).First(t => plain(t));
+			BattlegroundsTileInstance gate = world.map.GetTiles(t => t.IsSpecial(BattlegroundsSpecialTile.SUMMON_GATE)).First(t => plain(t));
+			BattlegroundsTileDialog dialog = Player.Panel<BattlegroundsTileDialog>(RealmViewHUDManager.Panels.BattlegroundsTileDialog);
+
+			// The info of a tile the humans hold has no win chance to tell; Cancel closes it.
+			TestGame.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(own.hexGridPos));
+			Assert.True(EngineHost.RunUntil(() => dialog.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+			Assert.False(dialog.description.gameObject.activeInHierarchy);
+			TestGame.Tap(dialog.transform.Find("Cancel"));
+			Assert.True(EngineHost.RunUntil(() => !dialog.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+
+			// The summon gate's info then says who holds it.
+			TestGame.Tap(Camera.main, AxialHexGrid.Instance.GetWorldPosFromAxialHexCoord(gate.hexGridPos));
+			Assert.True(EngineHost.RunUntil(() => dialog.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+			Assert.True(dialog.description.gameObject.activeInHierarchy);
+			Assert.Equal(string.Format(Localization.Get("battlegrounds.tileDialog.resourceDesc"), LanguageManager.GetFactionString(gate.owner)), dialog.description.text);
+		}
+	}
+
+	[Fact]
 	public void VotesABattleEarnedGoOnATileByPlusAndVoteAndAVoteWithNoneLeftIsRefused()
 	{
 		using (GameBoot boot = Player.Boot()) {
