@@ -388,6 +388,12 @@ public class SocialTests : IDisposable
 		Tap(MemberButton(units, donor));
 		DonateUnitsDialog donate = (DonateUnitsDialog)Hud.GetPanel(RealmViewHUDManager.Panels.DonateUnitsDialog);
 		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
+		Assert.StartsWith("1/", donate.unitCapLabel.text);
+		// Back and to the member again: the units picked before are put back, and the hall's cap counts none of them.
+		Tap(donate.backButton);
+		Tap(MemberButton(units, donor));
+		Assert.StartsWith("0/", donate.unitCapLabel.text);
+		Tap(Card<GUIUnitCard>(donate.availableUnitsGrid, c => c.UnitCount > 0));
 		Tap(donate.donateButton);
 
 		Assert.True(Wait(() => (string)GuildOnServer(donor, guildId)["members"][1]["ghd"]?["u"]?[0] == "human_knight.1:1"));
