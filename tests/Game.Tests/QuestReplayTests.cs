@@ -141,6 +141,9 @@ public class QuestReplayTests
 			TestGame.Tap(inbox.offenseTabButton);
 			GUIInboxBattleCard card = null;
 			Assert.True(EngineHost.RunUntil(() => (card = inbox.battleCardGrid.GetComponentInChildren<GUIInboxBattleCard>()) != null, 10f));
+			// An attack's report offers Attack on the realm it fought, not Revenge.
+			Assert.True(card.attackButton.gameObject.activeInHierarchy && card.attackButton.isEnabled);
+			Assert.False(card.revengeButton.gameObject.activeInHierarchy);
 			TestGame.Tap(card.replayButton);
 			BattleReplayer replayer = null;
 			Assert.True(EngineHost.RunUntil(() => (replayer = Object.FindObjectOfType<BattleReplayer>()) != null && replayer.IsPlaying, 30f));
