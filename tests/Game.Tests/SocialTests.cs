@@ -464,6 +464,12 @@ public class SocialTests : IDisposable
 		Close(inbox);
 		Open<InboxDialog>(RealmViewHUDManager.Panels.Inbox);
 		Tap(inbox.rewardsTabButton);
+		// Shown again after another tab, the rewards tab lists the gift once.
+		Card<GUIGiftRewardCard>(inbox.rewardsCardGrid, c => true);
+		Tap(inbox.messagesTabButton);
+		Tap(inbox.rewardsTabButton);
+		Card<GUIGiftRewardCard>(inbox.rewardsCardGrid, c => true);
+		Assert.Single(inbox.rewardsCardGrid.GetComponentsInChildren<GUIGiftRewardCard>());
 		Tap(Card<GUIGiftRewardCard>(inbox.rewardsCardGrid, c => true).collectButton);
 
 		Assert.True(Wait(() => PlayerDataManager.Instance.GetAccount().GetCrystalBalance() == balance + 25));
