@@ -73,7 +73,7 @@ public class BaseMap : ELNERO_MonoBehaviour
 		while (!loaded && tries > 0)
 		{
 			tries--;
-			WWW bundleLoader = WWW.LoadFromCacheOrDownload(bundleName, 0);
+			WWW bundleLoader = WWW.LoadFromCacheOrDownload(bundleName, NetworkManager.Instance.VersionInfo.ContentVersionInt);
 			yield return bundleLoader;
 			if (bundleLoader.isDone && string.IsNullOrEmpty(bundleLoader.error))
 			{
