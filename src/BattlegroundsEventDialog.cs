@@ -19,6 +19,9 @@ public class BattlegroundsEventDialog : HUDPrefabItem
 	private BattlegroundsEventData prevEvent;
 	private BattlegroundsInstance bgInst = null;
 
+	// The most recently sent leaderboard request. Responses to any other request are ignored.
+	private BattlegroundsEventLeaderboardRequest currentRequest;
+
 	public GameObject statsPanel;
 	public GameObject scrollerPanel;
 	public GameObject prizesPanel;
@@ -361,6 +364,7 @@ public class BattlegroundsEventDialog : HUDPrefabItem
 		}
 		bool showingLastEvent = !LastEventTabButton.isEnabled;
 		BattlegroundsEventLeaderboardRequest req = new BattlegroundsEventLeaderboardRequest(showingLastEvent ? prevEvent.Id : activeEvent.Id, PlayerDataManager.Instance.activeRealmId, requestCount, startRank);
+		currentRequest = req;
 		StartCoroutine(RetrieveAndDisplay(req, showingLastEvent, isAtEnd));
 	}
 
@@ -390,6 +394,11 @@ public class BattlegroundsEventDialog : HUDPrefabItem
 			if (showedInProgDialog)
 			{
 				ErrorSystemManager.Instance.HideInProgressDialog();
+			}
+
+			if (leaderboards != currentRequest)
+			{
+				yield break;
 			}
 
 			bool success = leaderboards.response != null && leaderboards.response.success;
@@ -514,6 +523,7 @@ public class BattlegroundsEventDialog : HUDPrefabItem
 		// A count and start of 0 let the server choose the page around the active realm; the
 		// page's start rank is read back from the response.
 		BattlegroundsEventLeaderboardRequest req = new BattlegroundsEventLeaderboardRequest(eventId, PlayerDataManager.Instance.activeRealmId, 0, 0);
+		currentRequest = req;
 		StartCoroutine(RetrieveAndDisplay(req, greyedOut, false));
 	}
 
