@@ -354,6 +354,10 @@ public class GUITileMapBuildingRange : ELNERO_MonoBehaviour
 	private void FadeInComplete( object o )
 	{
 		isTweening = false;
+		if( doFadeInWhenDone )
+		{
+			FadeOut();
+		}
 	}
 	
 	public void FadeOut()
@@ -369,6 +373,14 @@ public class GUITileMapBuildingRange : ELNERO_MonoBehaviour
 		// The fade-out keeps the colour of the first sprite and only drops alpha to zero.
 		newColor = new Color( originalColor.r, gridColor.g, gridColor.b, 0 );
 		if( range_sprites != null && fadeOutTweenConfigs != null && fadeTweens != null) {
+			// Tweens still running are destroyed, so only the fade-out animates the colour.
+			for( int i = 0; i < fadeTweens.Length; ++i )
+			{
+				if( fadeTweens[i] != null )
+				{
+					fadeTweens[i].destroy();
+				}
+			}
 			for( int i = 0; i < range_sprites.Length; ++i )
 			{
 				// Configure.
