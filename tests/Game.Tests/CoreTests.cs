@@ -6,7 +6,7 @@ using MiniJSON;
 using UnityEngine;
 using Xunit;
 
-// The game's base classes and helpers (issue 7) as the game's own code uses them.
+// The game's base classes and helpers as the game's own code uses them.
 public class CoreTests
 {
 	public CoreTests()

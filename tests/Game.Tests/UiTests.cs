@@ -5,7 +5,7 @@ using GameData;
 using UnityEngine;
 using Xunit;
 
-// The game's own UI and map classes (issue 9) as the game's code uses them: the daily bonus periods, and
+// The game's own UI and map classes as the game's code uses them: the daily bonus periods, and
 // battlegrounds outlines walked hex by hex. (Chat and the guild list run from the start in SocialTests.)
 public class UiTests
 {
