@@ -152,14 +152,14 @@ public class GUIButtonToggle : ELNERO_MonoBehaviour
         // their start and disabled.
         var goodUITweens=new List<UITweener>();
         foreach(var tgt in obj.GetComponentsInChildren<UIButtonScale>(true)) {
-            TweenScale scathis;
+            TweenScale scaleTween;
             if(tgt.tweenTarget!=null) {
-                scathis=tgt.tweenTarget.GetComponent<TweenScale>();
+                scaleTween=tgt.tweenTarget.GetComponent<TweenScale>();
             } else {
-                scathis=tgt.GetComponent<TweenScale>();
+                scaleTween=tgt.GetComponent<TweenScale>();
             }
-            if(scathis!=null) {
-                goodUITweens.Add(scathis);
+            if(scaleTween!=null) {
+                goodUITweens.Add(scaleTween);
             }
         }
 

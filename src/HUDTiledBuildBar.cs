@@ -40,8 +40,8 @@ public class HUDTiledBuildBar : HUDBuildBar
         }
 
         if (percent >= 0) {
-            var ELNERO_Sprites = GetComponentsInChildren<ELNERO_Sprite>();
-            foreach (ELNERO_Sprite riSprite in ELNERO_Sprites)
+            var sprites = GetComponentsInChildren<ELNERO_Sprite>();
+            foreach (ELNERO_Sprite riSprite in sprites)
             {
                 riSprite.GetComponent<Renderer>().enabled = true;
             }

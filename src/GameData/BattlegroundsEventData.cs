@@ -659,13 +659,13 @@ namespace GameData
 
 		private ELNERO_List<RewardTier> LoadRewardTier(IList<object> tierData)
 		{
-			ELNERO_List<RewardTier> elneRo_List = new ELNERO_List<RewardTier>(tierData.Count);
+			ELNERO_List<RewardTier> rewardTiers = new ELNERO_List<RewardTier>(tierData.Count);
 			for (int i = 0; i < tierData.Count; i++)
 			{
 				RewardTier item = new RewardTier(tierData[i] as IDictionary<string, object>);
-				elneRo_List.Add(item);
+				rewardTiers.Add(item);
 			}
-			return elneRo_List;
+			return rewardTiers;
 		}
 	}
 
