@@ -27,7 +27,7 @@ public class BaseMap : ELNERO_MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((Object)sourceBundle != (Object)null)
+		if (sourceBundle != null)
 		{
 			// Unload(true) also frees assets loaded from the bundle, including the map data and
 			// tile textures. So the map owns the bundle for its whole lifetime.
@@ -78,10 +78,10 @@ public class BaseMap : ELNERO_MonoBehaviour
 			if (bundleLoader.isDone && string.IsNullOrEmpty(bundleLoader.error))
 			{
 				sourceBundle = bundleLoader.assetBundle;
-				if ((Object)sourceBundle != (Object)null)
+				if (sourceBundle != null)
 				{
 					mapdata = sourceBundle.mainAsset as BaseMapData;
-					if ((Object)mapdata == (Object)null)
+					if (mapdata == null)
 					{
 						sourceBundle.Unload(true);
 					}
@@ -100,16 +100,16 @@ public class BaseMap : ELNERO_MonoBehaviour
 			// In the fallback case, sourceBundle stays null, so the map has no bundle to unload.
 			mapdata = Resources.Load<BaseMapData>(mapname);
 			string text = "Loading map from resources: " + bundleName + " error " + uselessError;
-			Debug.LogWarning((object)text);
+			Debug.LogWarning(text);
 			BIManager.LogClientError(uselessError, GameClientErrorEventArgs.ErrorType.BundleLoadFailure, text);
 		}
-		if ((Object)mapdata != (Object)null)
+		if (mapdata != null)
 		{
 			go = CreateBaseMap(mapdata, mapname, sourceBundle);
 		}
 		else
 		{
-			Debug.LogError((object)("Unable to find basemap " + mapname));
+			Debug.LogError("Unable to find basemap " + mapname);
 		}
 		// The last yielded value is the map object, or null on failure. Callers read it from the
 		// enumerator's Current.
@@ -119,7 +119,7 @@ public class BaseMap : ELNERO_MonoBehaviour
 	public static GameObject CreateBaseMap(BaseMapData mapdata, string mapname, AssetBundle sourceBundle)
 	{
 		GameObject mapObject = null;
-		if ((Object)mapdata != (Object)null)
+		if (mapdata != null)
 		{
 			mapObject = new GameObject(mapname);
 			mapObject.layer = LayerMask.NameToLayer("BasemapOnly");
@@ -167,10 +167,10 @@ public class BaseMap : ELNERO_MonoBehaviour
 				MeshRenderer meshRenderer = tileObject.AddComponent<MeshRenderer>();
 				MeshFilter meshFilter = tileObject.AddComponent<MeshFilter>();
 				Material material = new Material(Shader.Find("GarleVel/SolidVertexColor"));
-				((Object)material).hideFlags = HideFlags.DontSave;
-				material.mainTexture = (Texture)(object)baseMapTileData.texture;
-				((Renderer)meshRenderer).material = material;
-				((Renderer)meshRenderer).sortingOrder = -32767;
+				material.hideFlags = HideFlags.DontSave;
+				material.mainTexture = baseMapTileData.texture;
+				meshRenderer.material = material;
+				meshRenderer.sortingOrder = -32767;
 				Color[] colors = new Color[4]
 				{
 					baseMapTileData.color,
@@ -196,7 +196,7 @@ public class BaseMap : ELNERO_MonoBehaviour
 			bool showAllEffects = Singleton<GameManager>.Exists() && Singleton<GameManager>.Instance.CurrentState != GameData.GameStates.tilemap_battle_attack && Singleton<GameManager>.Instance.CurrentState != GameData.GameStates.tilemap_battle_defend && !(Singleton<GameManager>.Instance.CurrentState == GameData.GameStates.tilemap_replay_video);
 			for (int j = 0; j < mapdata.mapEffects.Count; j++)
 			{
-				if (showAllEffects || !((Object)mapdata.mapEffects[j]).name.Equals("Snowfall"))
+				if (showAllEffects || !mapdata.mapEffects[j].name.Equals("Snowfall"))
 				{
 					GameObject effect = Object.Instantiate<GameObject>(mapdata.mapEffects[j]);
 					effect.transform.parent = tm;

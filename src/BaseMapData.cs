@@ -71,7 +71,7 @@ public class BaseMapData : ScriptableObject
 		int result = -1;
 		string basementName = $"basement_{x}x{y}";
 		string groundTileName = $"groundtile_{x}x{y}";
-		if ((Object)extraSprites != (Object)null)
+		if (extraSprites != null)
 		{
 			tk2dSpriteDefinition[] spriteDefinitions = extraSprites.inst.spriteDefinitions;
 			for (int i = 0; i < spriteDefinitions.Length; i++)

@@ -145,7 +145,7 @@ public class GUISpellBattlebar : Singleton<GUISpellBattlebar>
         // Marks the pooled instance as in the pool before destroying it, then re-lays out the grid
         // to close the gap.
         GUIUnitCard component = ((tween as GoTween).target as Transform).GetComponent<GUIUnitCard>();
-        ((Component)component).GetComponent<PooledObjectInstance>().InPool = true;
+        component.GetComponent<PooledObjectInstance>().InPool = true;
         NGUITools.SetActive(component.gameObject, false);
         UnityEngine.Object.Destroy(component.gameObject);
         base.GetComponent<UIGrid>().Reposition();

@@ -367,12 +367,12 @@ public class GUISpellCard : FlippableCard
         }
         // NGUI changes are made with the object active and then its earlier inactive state is
         // restored. The same pattern runs through the Change helpers and both Disable methods.
-        bool activeSelf = ((Component)label).gameObject.activeSelf;
-        NGUITools.SetActive(((Component)label).gameObject, true);
+        bool activeSelf = label.gameObject.activeSelf;
+        NGUITools.SetActive(label.gameObject, true);
         label.color = newColour;
         if (!activeSelf)
         {
-            NGUITools.SetActive(((Component)label).gameObject, activeSelf);
+            NGUITools.SetActive(label.gameObject, activeSelf);
         }
     }
 

@@ -176,7 +176,7 @@ public class InfoDialog : HUDPrefabItem
 		}
 
 		// make a new icon
-		GameObject newIcon = ShopIconDatabase.MakeIconGroupFromBuilding((object)mBuilding.tile as Building, buildingIconParent.transform, true, false);    // use the tile; it has the modifedWorld position and scale
+		GameObject newIcon = ShopIconDatabase.MakeIconGroupFromBuilding(mBuilding.tile as Building, buildingIconParent.transform, true, false);    // use the tile; it has the modifedWorld position and scale
 		if(newIcon != null)
 		{
 
