@@ -170,7 +170,7 @@ public class BaseMap : ELNERO_MonoBehaviour
 				material.hideFlags = HideFlags.DontSave;
 				material.mainTexture = baseMapTileData.texture;
 				meshRenderer.material = material;
-				meshRenderer.sortingOrder = -32767;
+				meshRenderer.sortingOrder = (int)GameData.DrawOrderings.BASEMAPS;
 				Color[] colors = new Color[4]
 				{
 					baseMapTileData.color,
