@@ -590,8 +590,7 @@ namespace GameData
 		{
 			object value = null;
 			this.attributes.TryGetValue(name, out value);
-			string result = value as string;
-			return result;
+			return value as string;
 		}
 
 		public ELNERO_List<RewardTier> TopPlayerRewards

@@ -361,8 +361,7 @@ namespace GameData
 		{
 			get
 			{
-				bool result = BattlegroundsHelper.ShouldShowTerrainIcon(this);
-				return result;
+				return BattlegroundsHelper.ShouldShowTerrainIcon(this);
 			}
 		}
 	}
