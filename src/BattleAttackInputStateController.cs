@@ -69,7 +69,7 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 
 	protected float visualPathUnitDistance = 0.5f;	//distance from one pathpoint to another point (for line resolution while drawing)
 
-	protected float visathPathUnitDistanceFudgeFactor = 0.01f; //account for floating point calc error
+	protected float visualPathUnitDistanceFudgeFactor = 0.01f; //account for floating point calc error
 
 	protected Vector2 firstVisualPathNode = LinkedVisualPathNode.EMPTY_NODE;	//first pathdrawing visual path node
 
@@ -478,7 +478,7 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 				// still count as a step despite float error. Example: with the finger 1.3 from the
 				// last point, two nodes are tried, at 0.5 and 1.0, and the loop stops with 0.3
 				// left.
-				while (Vector3.Distance(currWorldTouchPos, currPos) > visualPathUnitDistance - visathPathUnitDistanceFudgeFactor) {
+				while (Vector3.Distance(currWorldTouchPos, currPos) > visualPathUnitDistance - visualPathUnitDistanceFudgeFactor) {
 
 					currPos = FindNextV3PointAlongLine(currPos, currWorldTouchPos, visualPathUnitDistance);					
 
@@ -487,7 +487,7 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 					// The loop stops at the first step that leaves the map or reaches a used tile,
 					// so the path never jumps past a gap. The distance test stops a second node on
 					// the same spot.
-					if (gridLoc3.x >= 0 && gridLoc3.y >= 0 && gridLoc3.x < visualPathNodes.GetLength(0) && gridLoc3.y < visualPathNodes.GetLength(1) && visualPathNodes[(int)gridLoc3.x, (int)gridLoc3.y].isOccupied == false && Vector3.Distance(currPos, lastPathDrawPoint) >= (visualPathUnitDistance - visathPathUnitDistanceFudgeFactor)) {
+					if (gridLoc3.x >= 0 && gridLoc3.y >= 0 && gridLoc3.x < visualPathNodes.GetLength(0) && gridLoc3.y < visualPathNodes.GetLength(1) && visualPathNodes[(int)gridLoc3.x, (int)gridLoc3.y].isOccupied == false && Vector3.Distance(currPos, lastPathDrawPoint) >= (visualPathUnitDistance - visualPathUnitDistanceFudgeFactor)) {
 
 						AddVisualPathNode(gridLoc3, currPos);
 
@@ -525,13 +525,13 @@ public class BattleAttackInputStateController : InputStateTileMapController {
 
 		// With no edge or crossing in the way, the path is filled toward the finger in the same
 		// 0.5 steps, so a fast swipe leaves no holes between nodes.
-		while (Vector3.Distance(currWorldTouchPos, currPos2) > visualPathUnitDistance - visathPathUnitDistanceFudgeFactor) {
+		while (Vector3.Distance(currWorldTouchPos, currPos2) > visualPathUnitDistance - visualPathUnitDistanceFudgeFactor) {
 
 			currPos2 = FindNextV3PointAlongLine(currPos2, currWorldTouchPos, visualPathUnitDistance);	
 
 			Vector2 gridLoc3 = Singleton<TileMap>.Instance.GetTileLocationFromWorldPos(currPos2);
 
-			if (gridLoc3.x >= 0 && gridLoc3.y >= 0 && gridLoc3.x < visualPathNodes.GetLength(0) && gridLoc3.y < visualPathNodes.GetLength(1) && visualPathNodes[(int)gridLoc3.x, (int)gridLoc3.y].isOccupied == false && Vector3.Distance(currPos2, lastPathDrawPoint) >= (visualPathUnitDistance - visathPathUnitDistanceFudgeFactor)) {
+			if (gridLoc3.x >= 0 && gridLoc3.y >= 0 && gridLoc3.x < visualPathNodes.GetLength(0) && gridLoc3.y < visualPathNodes.GetLength(1) && visualPathNodes[(int)gridLoc3.x, (int)gridLoc3.y].isOccupied == false && Vector3.Distance(currPos2, lastPathDrawPoint) >= (visualPathUnitDistance - visualPathUnitDistanceFudgeFactor)) {
 
 				AddVisualPathNode(gridLoc3, currPos2);
 

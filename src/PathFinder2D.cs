@@ -1488,13 +1488,13 @@ public class PathFinder2D : Singleton<PathFinder2D>
     private int GetHeuristics(PathGridNode endNode, int x, int y, PathMoveableGroundUnit pathUnit)
     {
 		//manhattan distance weighted by the heuristic aggression
-		int bauth = HeuristicAggression;
-		int bauth1 = bauth >= 0 ? bauth : 0;
+		int aggression = HeuristicAggression;
+		int clampedAggression = aggression >= 0 ? aggression : 0;
         // With aggression 2, each tile of Manhattan distance weighs 1 + 1*2 = 3, so a distance of
         // dx 3, dy 4 gives 21. Negative aggression is clamped to 0, which gives plain Manhattan
         // distance. Weighting above 0 makes the heuristic overestimate, so the search gets faster
         // but paths may not be the shortest.
-        return Mathf.Abs(x - endNode.x) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * bauth1)) + Mathf.Abs(y - endNode.y) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * bauth1));
+        return Mathf.Abs(x - endNode.x) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * clampedAggression)) + Mathf.Abs(y - endNode.y) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * clampedAggression));
     }
     /// <summary>
     /// This is the same formula as the overload above but takes two nodes. It is used by
@@ -1503,9 +1503,9 @@ public class PathFinder2D : Singleton<PathFinder2D>
     private int GetHeuristics(PathGridNode a, PathGridNode b, PathMoveableGroundUnit pathUnit)
     {
 		//manhattan distance weighted by the heuristic aggression
-		int bauth = HeuristicAggression;
-		int bauth1 = bauth >= 0 ? bauth : 0;
-		return Mathf.Abs(a.x - b.x) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * bauth1)) + Mathf.Abs(a.y - b.y) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * bauth1));
+		int aggression = HeuristicAggression;
+		int clampedAggression = aggression >= 0 ? aggression : 0;
+		return Mathf.Abs(a.x - b.x) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * clampedAggression)) + Mathf.Abs(a.y - b.y) * (movementBaseCostOneEmptyTile + (movementBaseCostOneEmptyTile * clampedAggression));
     }
 
 	/// <summary>
