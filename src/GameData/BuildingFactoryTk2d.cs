@@ -191,9 +191,9 @@ namespace GameData
 								tk2dSprite3.SortingOrder = -32764;
 							}
 							ELNERO_Sprite[] componentsInChildren2 = tk2dSprite3.gameObject.GetComponentsInChildren<ELNERO_Sprite>();
-							foreach (ELNERO_Sprite elneRo_Sprite in componentsInChildren2)
+							foreach (ELNERO_Sprite sprite in componentsInChildren2)
 							{
-								if (elneRo_Sprite != null)
+								if (sprite != null)
 								{
 									tk2dSprite3 = (tk2dSprite)result.ShadowSprite.SpriteObj;
 									if (tk2dSprite3 != null)
