@@ -156,7 +156,7 @@ public class GUIUnitCard : ELNERO_MonoBehaviour
         this.unitCountInitialPos = this.unitCountLabel.transform.localPosition;
 
         //Remove "Exceptions" to height from "Child Sprite" List
-        ELNERO_List<UISprite> spriteList = new ELNERO_List<UISprite>((ICollection<UISprite>)this.gameObject.GetComponentsInChildren<UISprite>(true));
+        ELNERO_List<UISprite> spriteList = new ELNERO_List<UISprite>(this.gameObject.GetComponentsInChildren<UISprite>(true));
         for (int i = 0, max = this.alwaysColoured.Length; i < max; i++)
         {
             UISprite sprite = this.alwaysColoured[i];

@@ -32,7 +32,7 @@ public class ParticleBuildingAttractor : ELNERO_MonoBehaviour
 			for (int i = 0; i < list.Count; i++) 
 			{
 				// The tile transform is used, not the building's.
-				targets[i] = ((Component)list[i].tile).transform; // really want tile position not building position
+				targets[i] = list[i].tile.transform; // really want tile position not building position
 			}
 		}
 

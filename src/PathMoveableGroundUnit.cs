@@ -106,7 +106,7 @@ public abstract class PathMoveableGroundUnit : TileItem
     {
         // Units with a one-tile footprint walk the small-tile path; all others walk the
         // building-tile path.
-        if (((Unit)(object)this).IsSingleTileFootprint)
+        if (((Unit)this).IsSingleTileFootprint)
         {
             return SmallerTilePath != null && SmallerTilePath.Count > 0;
         }
@@ -124,7 +124,7 @@ public abstract class PathMoveableGroundUnit : TileItem
 
     public void Move()
     {
-        ELNERO_List<Vector3> pathToUse = ((Unit)(object)this).IsSingleTileFootprint ? SmallerTilePath : BiggerTilePath;
+        ELNERO_List<Vector3> pathToUse = ((Unit)this).IsSingleTileFootprint ? SmallerTilePath : BiggerTilePath;
 
         if (pathToUse.Count > 0 && Singleton<TileMap>.Instance != null && GetSpeed() > 0)
         {
@@ -291,7 +291,7 @@ public abstract class PathMoveableGroundUnit : TileItem
 	
 	public Facing GetDirectionToNextNode()
     {
-        ELNERO_List<Vector3> pathToUse = ((Unit)(object)this).IsSingleTileFootprint ? SmallerTilePath : BiggerTilePath;
+        ELNERO_List<Vector3> pathToUse = ((Unit)this).IsSingleTileFootprint ? SmallerTilePath : BiggerTilePath;
 
 		if (pathToUse.Count > 0) 
 		{
@@ -566,7 +566,7 @@ public abstract class PathMoveableGroundUnit : TileItem
 	
 	public void CreateDebugPath()
 	{
-        ELNERO_List<Vector3> pathToUse = ((Unit)(object)this).IsSingleTileFootprint ? SmallerTilePath : BiggerTilePath;
+        ELNERO_List<Vector3> pathToUse = ((Unit)this).IsSingleTileFootprint ? SmallerTilePath : BiggerTilePath;
 
         foreach (Vector3 v in pathToUse)
         {

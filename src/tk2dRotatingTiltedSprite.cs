@@ -33,9 +33,9 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 		// DontSave keeps the runtime mesh out of the saved scene, since this also runs in edit
 		// mode. OnDestroy destroys it.
 		mesh = new Mesh();
-		((Object)mesh).hideFlags = HideFlags.DontSave;
+		mesh.hideFlags = HideFlags.DontSave;
 		GetComponent<MeshFilter>().mesh = mesh;
-		if ((Object)(object)Collection != (Object)null)
+		if (Collection != null)
 		{
 			// An out-of-range id falls back to sprite 0 before the first Build, which indexes
 			// spriteDefinitions with it.
@@ -60,7 +60,7 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 	{
 		// Skipped until Build has allocated the vertex arrays. After that, geometry is recomputed
 		// each frame so the rotation follows Time.time.
-		if ((Object)(object)mesh != (Object)null && meshVertices != null)
+		if (mesh != null && meshVertices != null)
 		{
 			UpdateGeometry();
 		}
@@ -68,20 +68,20 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 
 	protected void OnDestroy()
 	{
-		if ((Object)(object)mesh != (Object)null)
+		if (mesh != null)
 		{
-			Object.Destroy((Object)(object)mesh);
+			Object.Destroy(mesh);
 		}
-		if ((Object)(object)meshColliderMesh != (Object)null)
+		if (meshColliderMesh != null)
 		{
-			Object.Destroy((Object)(object)meshColliderMesh);
+			Object.Destroy(meshColliderMesh);
 		}
 	}
 
 	protected override void UpdateMaterial()
 	{
 		// The material is assigned only when it differs from the one already on the renderer.
-		if ((Object)(object)GetComponent<Renderer>().sharedMaterial != (Object)(object)collectionInst.spriteDefinitions[spriteId].materialInst)
+		if (GetComponent<Renderer>().sharedMaterial != collectionInst.spriteDefinitions[spriteId].materialInst)
 		{
 			GetComponent<Renderer>().material = collectionInst.spriteDefinitions[spriteId].materialInst;
 		}
@@ -90,7 +90,7 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 	protected override void UpdateColors()
 	{
 		// Does nothing until Build or UpdateGeometry has allocated the color array.
-		if (!((Object)(object)mesh == (Object)null) && meshColors != null && meshColors.Length != 0)
+		if (!(mesh == null) && meshColors != null && meshColors.Length != 0)
 		{
 			SetColors(meshColors);
 			mesh.colors32 = meshColors;
@@ -100,7 +100,7 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 	protected override void UpdateVertices()
 	{
 		tk2dSpriteDefinition tk2dSpriteDefinition = collectionInst.spriteDefinitions[spriteId];
-		if ((Object)(object)mesh == (Object)null || meshVertices == null || meshVertices.Length == 0)
+		if (mesh == null || meshVertices == null || meshVertices.Length == 0)
 		{
 			return;
 		}
@@ -122,7 +122,7 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 
 	protected override void UpdateGeometry()
 	{
-		if ((Object)(object)mesh == (Object)null)
+		if (mesh == null)
 		{
 			return;
 		}
@@ -176,10 +176,10 @@ public class tk2dRotatingTiltedSprite : tk2dBaseSprite
 		}
 		SetRotatedPositions(meshVertices, meshNormals, meshTangents);
 		SetColors(meshColors);
-		if ((Object)(object)mesh == (Object)null)
+		if (mesh == null)
 		{
 			mesh = new Mesh();
-			((Object)mesh).hideFlags = HideFlags.DontSave;
+			mesh.hideFlags = HideFlags.DontSave;
 			GetComponent<MeshFilter>().mesh = mesh;
 		}
 		mesh.Clear();

@@ -156,7 +156,7 @@ namespace GameData
 								// Basement and shadow sit at the bottom of the sort range, with
 								// basement -32765 drawn below shadow -32764, under the building at
 								// 0.
-								tk2dSprite2.SortingOrder = -32765;
+								tk2dSprite2.SortingOrder = (int)DrawOrderings.BUILDING_BASEMENT;
 								// Sprites named with "empty" keep their own look and get no
 								// basement tile from the base map.
 								if (tk2dSprite2.CurrentSprite != null && !tk2dSprite2.CurrentSprite.name.Contains("empty") && TileMap.Exists())
@@ -188,7 +188,7 @@ namespace GameData
 							if (tk2dSprite3 != null)
 							{
 								tk2dSprite3.gameObject.layer = basementLayer;
-								tk2dSprite3.SortingOrder = -32764;
+								tk2dSprite3.SortingOrder = (int)DrawOrderings.BUILDING_SHADOW;
 							}
 							ELNERO_Sprite[] componentsInChildren2 = tk2dSprite3.gameObject.GetComponentsInChildren<ELNERO_Sprite>();
 							foreach (ELNERO_Sprite sprite in componentsInChildren2)
@@ -199,7 +199,7 @@ namespace GameData
 									if (tk2dSprite3 != null)
 									{
 										tk2dSprite3.gameObject.layer = basementLayer;
-										tk2dSprite3.SortingOrder = -32764;
+										tk2dSprite3.SortingOrder = (int)DrawOrderings.BUILDING_SHADOW;
 									}
 								}
 							}
