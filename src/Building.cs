@@ -831,7 +831,7 @@ public class Building : TileItem, ICombatEntity
             // These fixed sorting orders sit near short.MinValue so that the basement, grid, range
             // and halo draw under every normal sprite. The grid at -32766 draws below the basement
             // at -32765.
-            this.basementSprite.SortingOrder = -32765;
+            this.basementSprite.SortingOrder = (int)DrawOrderings.BUILDING_BASEMENT;
         }
         
         if (this.SelectionHalo != null && this.IsSelected)
@@ -839,18 +839,18 @@ public class Building : TileItem, ICombatEntity
             ELNERO_Sprite sprite = this.SelectionHalo.GetComponentInChildren<ELNERO_Sprite>();
             if (sprite != null)
             {
-                sprite.SortingOrder = -32762;
+                sprite.SortingOrder = (int)DrawOrderings.BUILDING_RETICLE;
             }
         }
 
         if (this.IsSelected && this.tileMapGrid != null && this.tileMapGrid.IsOnBuilding(this))
         {
-            this.tileMapGrid.sortingOrder = -32766;
+            this.tileMapGrid.sortingOrder = (int)DrawOrderings.BUILDING_GRID;
         }
         
         if (this.IsSelected && this.tileMapRange != null && this.tileMapRange.IsOnBuilding(this))
         {
-            this.tileMapRange.sortingOrder = -32766;
+            this.tileMapRange.sortingOrder = (int)DrawOrderings.BUILDING_GRID;
         }
     }
 

@@ -313,7 +313,7 @@ public class BuildingAnimator : ELNERO_MonoBehaviour
 		
 		var building = this.building;
 		// Pushes the dead building's sprite behind everything else in sort order.
-		building.MySprite.SortingOrder = -32763;
+		building.MySprite.SortingOrder = (int)GameData.DrawOrderings.BUILDING_DEBRIS;
 		
 		if(building.ShadowSprite != null)
 			building.ShadowSprite.gameObject.SetActive(false);

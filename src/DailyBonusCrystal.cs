@@ -91,7 +91,7 @@ public class DailyBonusCrystal : ELNERO_MonoBehaviour
 		//Setup the crystal sprite
 		Sprite.SetSprite(this.PossibleSpriteNames[UnityEngine.Random.Range(0, PossibleSpriteNames.Length)]);
 		// Gives -32759, a few steps above the lowest value of a 16-bit order.
-		Sprite.SortingOrder = -32767 + 8;
+		Sprite.SortingOrder = TileMap.MIN_SORTING_ORDER + 8;
 
 		GameObject spawnEffect = Singleton<ObjectManager>.Instance.GetObject(SpawnEffectName);
 		spawnEffect.transform.position = this.transform.position;

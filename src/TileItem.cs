@@ -535,7 +535,7 @@ public abstract class TileItem : ELNERO_MonoBehaviour
 
 			if (building != null && !building.IsAlive() && isInit) {
 				// make dead buildings always lowest order, since rebuild/selling will likely flip this value again
-				result = -32763;
+				result = (int)GameData.DrawOrderings.BUILDING_DEBRIS;
 			}
 
 			mySprite.SortingOrder = result;
