@@ -152,6 +152,11 @@ public class GUITileMapBuildingRange : ELNERO_MonoBehaviour
 	{
 		RemoveFromBuilding();
 		isTweening = false;
+		DestroyFadeTweens();
+	}
+	
+	private void DestroyFadeTweens()
+	{
 		if( fadeTweens != null )
 		{
 			for( int i = 0; i < fadeTweens.Length; ++i )
@@ -374,13 +379,7 @@ public class GUITileMapBuildingRange : ELNERO_MonoBehaviour
 		newColor = new Color( originalColor.r, gridColor.g, gridColor.b, 0 );
 		if( range_sprites != null && fadeOutTweenConfigs != null && fadeTweens != null) {
 			// Tweens still running are destroyed, so only the fade-out animates the colour.
-			for( int i = 0; i < fadeTweens.Length; ++i )
-			{
-				if( fadeTweens[i] != null )
-				{
-					fadeTweens[i].destroy();
-				}
-			}
+			DestroyFadeTweens();
 			for( int i = 0; i < range_sprites.Length; ++i )
 			{
 				// Configure.
