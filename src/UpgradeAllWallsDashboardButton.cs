@@ -260,9 +260,10 @@ public class UpgradeAllWallsDashboardButton : GUIDashboardButtonWithCost
 
             for (int i = 0; i < mNotUpgradeableBuildings.Count && building == null; i++)
             {
-                if (mNotUpgradeableBuildings[i] is Building && ((Building)mNotUpgradeableBuildings[i]).Data != null && !((Building)mNotUpgradeableBuildings[i]).Data.IsMaxLevel)
+                Building candidate = mNotUpgradeableBuildings[i] as Building;
+                if (candidate != null && candidate.Data != null && !candidate.Data.IsMaxLevel)
                 {
-                    building = ((Building)mNotUpgradeableBuildings[i]).Data;
+                    building = candidate.Data;
                 }
             }
 
