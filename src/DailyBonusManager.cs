@@ -307,16 +307,16 @@ public class DailyBonusManager : ELNERO_MonoBehaviour
 				int numclumps = Mathf.Min(crystalCount, UnityEngine.Random.Range(MinCollectionNodes, MaxCollectionNodes + 1));
 				int crystalsPerClump = crystalCount / numclumps;
 
-				// get the starting position for the crystal collection animation. Default to the summon gate position.
+				// get the starting position for the crystal collection animation: the summon gate's, or
+				// each clump's own place when the player has deleted the gate.
 				var summonGate = Singleton<GameManager>.Instance.CurrentRealm.BuildingManager.FindFirstBuildingByTag("summon_gate");
-				Vector3 startpos = summonGate != null ? summonGate.tile.transform.position : Vector3.zero;
 
 				// Create (numclumps) crystal objects with random positions. Assume each with have crystalsPerClump crystals
 				for (int i = 0; i < numclumps; ++i)
 				{
 					DailyBonusCrystal clump = GameObject.Instantiate(crystalClumpPrefab) as DailyBonusCrystal;
 					clump.transform.position = PickPositionForClump();
-					clump.ProjectileStartPosition = summonGate != null ? startpos : clump.transform.position;
+					clump.ProjectileStartPosition = summonGate != null ? summonGate.tile.transform.position : clump.transform.position;
 					clump.CrystalValue = crystalsPerClump;
 					crystalClumps.Add(clump);
 				}
