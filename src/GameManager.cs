@@ -8,8 +8,8 @@ using GarleVel.Realm;
 using Vectrosity;
 
 /// <summary>
-/// Drives every screen change: resolves the target realm, records old and new states, prepares
-/// input, GUI, factories and the tile map for the new state, then tears down the previous state and
+/// Drives every screen change: resolves the target realm, records old and new states, tears down
+/// the previous state, prepares input, GUI, factories and the tile map for the new state and
 /// reports progress from 0 to 1.
 /// </summary>
 public class GameManager : Singleton<GameManager>
@@ -165,6 +165,10 @@ public class GameManager : Singleton<GameManager>
 
     previousState = currentState;
     currentState = newState;
+
+    // Teardown runs before the new state is loaded, so the previous state's exit code cannot undo
+    // the new state's setup.
+    TransitionOutOfState();
 
     // Assets are cleared for every state change, including a switch back to the menu.
     AssetManager.Instance.Clear();
@@ -467,10 +471,6 @@ public class GameManager : Singleton<GameManager>
 
         break;
     }
-
-    // Teardown runs after the new state is loaded, so the previous state's exit code sees the new
-    // state already in place.
-    TransitionOutOfState();
 
     if (OnChangedState != null)
     {
