@@ -9,8 +9,8 @@ public class InputManager : Singleton<InputManager>
 {
 	/// <summary>
 	/// The dead area is compared against a squared distance, so 100 here means about 10 px of
-	/// travel at 163 dpi. It is scaled by 163 / Screen.dpi: on a 326 dpi screen the threshold
-	/// becomes 50.
+	/// travel at 163 dpi. It is scaled by Screen.dpi / 163: on a 326 dpi screen the threshold
+	/// becomes 200.
 	/// </summary>
 	private const float deadArea = 100f; //100 px on a 163dpi device(our base scaling), is final deadArea on all devices will be reflect DPI changes
 	private const float DEFAULT_DPI = 163f;
@@ -383,7 +383,7 @@ public class InputManager : Singleton<InputManager>
 							// The dead zone and hasLeftDeadZone are shared by all fingers and
 							// reset by each new Began. Once the zone is left, moves stay drags
 							// until the next press.
-							if (!hasLeftDeadZone && (touch.position - dragStart).sqrMagnitude < ((baseDPIForDeadArea / GetScreenDPI()) * deadArea))
+							if (!hasLeftDeadZone && (touch.position - dragStart).sqrMagnitude < ((GetScreenDPI() / baseDPIForDeadArea) * deadArea))
 							{
 								currentStateController.ClickStationary(currentStateController.Clicks[touch.fingerId]);
 							}
@@ -468,7 +468,7 @@ public class InputManager : Singleton<InputManager>
 				currentStateController.Clicks[0].position = mousePosition;
 				// A frame with no movement reports stationary even after a drag has started.
 				if (currentStateController.Clicks[0].deltaPosition == Vector2.zero ||
-				    (!hasLeftDeadZone && (mousePosition - dragStart).sqrMagnitude < ((baseDPIForDeadArea / GetScreenDPI()) * deadArea)))
+				    (!hasLeftDeadZone && (mousePosition - dragStart).sqrMagnitude < ((GetScreenDPI() / baseDPIForDeadArea) * deadArea)))
 				{
 					currentStateController.ClickStationary(currentStateController.Clicks[0]);
 				}

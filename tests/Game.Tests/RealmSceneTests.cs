@@ -59,6 +59,18 @@ public class RealmSceneTests : IDisposable
 	}
 
 	[Fact]
+	public void AFingerDrawnTenPixelsOverTheGroundPansTheMap()
+	{
+		// 10 px on the stand-in's 96 dpi screen is 2.6 mm, beyond the dead zone (10 px at 163 dpi, 1.6 mm): a drag, not a tap.
+		Vector3 camera = Camera.main.transform.position;
+		EngineHost.QueueTouch(0, new Vector2(700f, 700f), new Vector2(705f, 700f), new Vector2(710f, 700f), new Vector2(710f, 700f));
+		Frames(20);
+
+		Assert.NotEqual(camera, Camera.main.transform.position);
+		Assert.Empty(errors);
+	}
+
+	[Fact]
 	public void TheButtonBarsMapButtonOpensTheWorldMapAndTheBackKeyBringsTheRealmBack()
 	{
 		HUDRealmBuilding bar = GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>();
