@@ -7,13 +7,13 @@ using GameData;
 public class QualityManager : ELNERO_MonoBehaviour
 {
 	/// <summary>
-	/// Order matters: comparisons with &gt;= treat Unsupported as above High.
+	/// Order matters: comparisons with &gt;= and &lt; treat Unsupported as below Low.
 	/// </summary>
 	public enum QualityLevel
 	{
 		Low,
 		High,
-		Unsupported,
+		Unsupported = -1,
 	}
 	
 	private static QualityManager instance = null;
