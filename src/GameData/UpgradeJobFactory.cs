@@ -40,7 +40,15 @@ public class UpgradeJobFactory
         }
         else if(template.HasTag("academy"))
         {
-            job = new SpellUpgradeJob(data, buildingId);
+            SpellUpgradeJob newJob = new SpellUpgradeJob(data, buildingId);
+            if(newJob.Template != null)
+            {
+                job = newJob;
+            }
+            else
+            {
+                Debug.LogError("Bad SpellUpgradeJob. Ignoring.");
+            }
         }
         else
         {
