@@ -400,7 +400,7 @@ public class GameConfig
 
 	public const string ServerVersionPrefix = "";
 
-	public const int GameServerPort = 80;
+	public const int GameServerPort = 443;
 
 	private static bool mockServerEnabled = false;
 
@@ -516,7 +516,7 @@ public class GameConfig
 
 	public static int GetGameServerPort()
 	{
-		return ServerSetting != null ? new System.Uri("http://" + ServerSetting).Port : GameServerPort;
+		return ServerSetting != null ? new System.Uri("https://" + ServerSetting).Port : GameServerPort;
 	}
 
 	public static string GetNetworkTestURL()

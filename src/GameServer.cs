@@ -135,7 +135,7 @@ public class HttpGameServer : GameServer
 {
 	private readonly TimeSpan SESSION_REFRESH_TIME = TimeSpan.FromMinutes( 1 );
 
-	private const string HOSTNAME_PATTERN = "http://{0}:{1}/game{2}";
+	private const string HOSTNAME_PATTERN = "https://{0}:{1}/game{2}";
 
 	private Session mySession;
 	private int sequenceNumber;

@@ -51,8 +51,8 @@ namespace GameStart
 		}
 
 		/// <summary>
-		/// The device trusts the stand-in's certificate for its host, so the CDN's https reaches it (manifests, asset
-		/// bundles and the quest maps are downloaded at boot).
+		/// The device trusts the stand-in's certificate for its host, so the game server's and the CDN's https reach it
+		/// (manifests, asset bundles and the quest maps are downloaded at boot).
 		/// </summary>
 		private void SeedCachedContent()
 		{

@@ -1,7 +1,7 @@
 // Game-server stand-in: a small HTTP server on 127.0.0.1 (free port) that answers the game's endpoints and the CDN paths
 // the game fetches, each from its in-memory state (ServerState, Cdn) and the request. The same port speaks https with a
-// certificate made at start (the CDN's URLs are https), which the device is told to trust for this host only. Replies are
-// plain JSON: /versions says "noencrypt", so the client never encrypts.
+// certificate made at start (the game server's and the CDN's URLs are https), which the device is told to trust for this
+// host only. Replies are plain JSON: /versions says "noencrypt", so the client never encrypts the payloads itself.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

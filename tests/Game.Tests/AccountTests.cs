@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -325,6 +327,23 @@ public class AccountTests : IDisposable
 
 		// The other device's next start opens this account.
 		Assert.Equal(player.Id, new OtherDevice(boot, "other-device").PlayerId);
+	}
+
+	[Fact]
+	public void CodeIsAskedForOverTlsSoTheSessionTokenIsNotSentInTheClear()
+	{
+		DeviceLinkDialog dialog = OpenDeviceLink();
+		// A listener in the server's place: the game's request opens its connection with a TLS handshake record.
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		Environment.SetEnvironmentVariable("GAME_SERVER", listener.LocalEndpoint.ToString());
+		System.Threading.Tasks.Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+		Tap(dialog.deviceSelectObjects.container.transform.Find("GenerateCodeButton"));
+		Assert.True(accept.Wait(10000));
+		using (TcpClient device = accept.Result) {
+			Assert.Equal(0x16, device.GetStream().ReadByte());
+		}
+		listener.Stop();
 	}
 
 	[Fact]
