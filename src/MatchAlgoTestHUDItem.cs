@@ -25,7 +25,7 @@ public class MatchAlgoTestHUDItem : HUDPrefabItem
 
 
     /// <summary>
-    /// NextMatch runs here and again after the report finishes, so one click starts two searches.
+    /// Each button reports its rating and starts the next match search at once; the report goes on beside it.
     /// </summary>
     public void EasyClicked()
     {
@@ -81,8 +81,6 @@ public class MatchAlgoTestHUDItem : HUDPrefabItem
             {
                 Debug.LogError("Reporting failed: " + report.GetErrorMessage());
             }
-
-            NextMatch();
         }
     }
 
