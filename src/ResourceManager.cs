@@ -199,6 +199,12 @@ public class ResourceManager : ELNERO_MonoBehaviour
 			this.LoadTemplateDBFromFilesystem();
 		}
 		
+		// A content zip that failed to load leaves its error for the load step; nothing is built on a partial database.
+		if (this.gameContentDownloadError != null)
+		{
+			return;
+		}
+		
 		// These steps must run after every template file has been loaded, because they read across
 		// all template types. Quest links in particular need every node present.
 		this.templateDb.RegenerateShopDatabase();
@@ -217,8 +223,8 @@ public class ResourceManager : ELNERO_MonoBehaviour
 		
 		try
 		{
-			// Each zip entry is parsed as one JSON document. Any failure is only logged, so
-			// loading can continue with a partial database.
+			// Each zip entry is parsed as one JSON document. A failure is kept as the content
+			// error (GameContentDownloadError) for the load step.
 			using (var zipFile = new ZipFile(this.ContentZipFilePath))
 			{
 			zipFile.Password = "ZIP_PASSWORD_PLACEHOLDER";
@@ -239,6 +245,7 @@ public class ResourceManager : ELNERO_MonoBehaviour
 		}
 		catch (Exception e)
 		{
+			this.gameContentDownloadError = "Failed to load templates: " + e.Message;
 			UnityEngine.Debug.LogError("Failed to load templates: " + e.Message);
 		}
 	}

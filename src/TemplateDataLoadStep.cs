@@ -28,6 +28,13 @@ internal class TemplateDataLoadStep : LoadStep
 
         // The template database loads only after the data files are current.
         rMgr.LoadTemplateDatabase();
+		if (rMgr.GameContentDownloadError != null)
+		{
+            Singleton<ErrorSystemManager>.Instance.ShowConnectionErrorDialog();
+			Status = StepStatus.FAILED;
+            BIManager.LogClientError(this, GameClientErrorEventArgs.ErrorType.ContentUnpackError, rMgr.GameContentDownloadError);
+			yield break;
+		}
 
 		// Mark this step is complete
         initializer.State.IsGameContentTemplatesReady = true;
