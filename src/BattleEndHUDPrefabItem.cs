@@ -484,8 +484,8 @@ public class BattleEndHUDPrefabItem : HUDPrefabItem {
     this.deadUnits = removals;
 
 
-    Dictionary<GameData.UnitTemplate, int> units = CollateUnits(deadUnits);
-    Dictionary<GameData.UnitTemplate, ELNERO_List<GameData.UnitInstance>> unitInstances = GroupUnitInstances(deadUnits);
+    Dictionary<GameData.UnitTemplate, int> units = CollateUnits(this.deadUnits);
+    Dictionary<GameData.UnitTemplate, ELNERO_List<GameData.UnitInstance>> unitInstances = GroupUnitInstances(this.deadUnits);
     Dictionary<GameData.UnitTemplate, int> allUnitCount = CollateUnits(allUnits);
     int numUnits = units.Count;
 
