@@ -1018,10 +1018,10 @@ public class BattleEndHUDPrefabItem : HUDPrefabItem {
     }
 
     if (units.Count > 0) {
-      //remove the unit from the recruit list and the deadUnits list:
+      //remove the card's units from the recruit list and the deadUnits list:
       List<Unit> unitmatches = new List<Unit>();
       for (int i = 0; i < deadUnits.Count; i++) {
-        if (deadUnits[i].Data == units[0]) {
+        if (units.Contains(deadUnits[i].Data)) {
           unitmatches.Add(deadUnits[i]);
         }
       }

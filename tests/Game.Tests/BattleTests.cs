@@ -68,15 +68,15 @@ static class Player
 	}
 
 	/// <summary>
-	/// An army that wins: knights trained in the barracks from its dashboard's training panel, their time run out, and
-	/// the panel closed again.
+	/// An army that wins: knights (or the given unit) trained in the barracks from its dashboard's training panel, their
+	/// time run out, and the panel closed again.
 	/// </summary>
-	public static void TrainKnights(int count)
+	public static void TrainKnights(int count, string unit = "human_knight")
 	{
 		Building barracks = PlayerDataManager.Instance.GetActiveRealm().BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].buildingTile;
 		BuildUnitsPanel training = Dashboard<BuildUnitsPanel>(barracks, RealmViewHUDManager.Panels.Training);
 		for (int i = 0; i < count; i++) {
-			TestGame.Tap(training.TemplateCards.First(c => ((UnitTemplate)c.UserData).id == "human_knight"));
+			TestGame.Tap(training.TemplateCards.First(c => ((UnitTemplate)c.UserData).id == unit));
 		}
 		BuildQueue queue = BaseBuildingManager.Instance.trainer.GetBuildQueueForBuilding(barracks.Data);
 		while (queue.Count > 0) {
@@ -107,10 +107,10 @@ static class Player
 
 	/// <summary>
 	/// Waits for the battle view to be up; a tap on the tile map then deploys the selected warband: on the tile nearest the
-	/// middle of the screen where the realm lets it deploy (clear of its buildings), as the battle's camera shows it and no
-	/// widget of the HUD covers it.
+	/// middle of the screen (or the enemy's building of the given template) where the realm lets it deploy (clear of its
+	/// buildings), as the battle's camera shows it and no widget of the HUD covers it.
 	/// </summary>
-	public static void DeployWhenTheBattleIsUp()
+	public static void DeployWhenTheBattleIsUp(string nearBuilding = null)
 	{
 		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack
 			&& !SceneManager.Instance.ActivelySwitchingScenes, 30f));
@@ -120,7 +120,8 @@ static class Player
 		TestGame.Tap(camera, Enumerable.Range(0, map.tileNumberX * map.tileNumberY).Select(i => new Vector2(i % map.tileNumberX, i / map.tileNumberX))
 			.Where(map.IsValidWarbandPlayerDeployPosition).Select(map.GetWorldPosFromTileLoc)
 			.Where(world => screen.Contains(camera.WorldToScreenPoint(world)) && UICamera.Raycast(camera.WorldToScreenPoint(world)) == null)
-			.OrderBy(world => Vector2.Distance(world, camera.transform.position)).First());
+			.OrderBy(world => Vector2.Distance(world, nearBuilding == null ? camera.transform.position
+				: UnityEngine.Object.FindObjectsOfType<Building>().First(b => b.Data.template.id == nearBuilding).transform.position)).First());
 		Assert.True(GUIBattleState.Instance.IsStarted());
 	}
 
@@ -281,6 +282,35 @@ public class BattleTests
 			Func<(int, int)> server = () => (Player.Record(boot).Currency["CRYSTAL"], (int)boot.Server.State.GetRealm(home.id)["resources"]["ironite"]);
 			EngineHost.RunUntil(() => server() == device(), 40f);
 			Assert.Equal(device(), server());
+		}
+	}
+
+	[Fact]
+	public void AfterARetreatACardOfSeveralFallenUnitsAndThenRecruitAllQueueEachFallenUnitOnce()
+	{
+		using (GameBoot boot = Player.Boot()) {
+			new OtherDevice(boot, "defender-device");
+			Realm home = PlayerDataManager.Instance.GetActiveRealm();
+			Player.TrainKnights(2, "human_footman");
+			Player.TrainKnights(1);
+			// Deployed beside the defender's tower, which fells them one by one: the retreat once both footmen and a knight
+			// have fallen.
+			TestGame.Tap(Player.OpenMatching().findMatchBtn);
+			Player.DeployWhenTheBattleIsUp("human_tower");
+			IList<UnitInstance> units = home.UnitManager.GetAllUnits();
+			Func<string, int> fallen = id => units.Count(u => u.IsDead() && u.template.id == id);
+			Assert.True(EngineHost.RunUntil(() => fallen("human_footman") == 2 && fallen("human_knight") > 0, 60f));
+			TestGame.Tap(UnityEngine.Object.FindObjectOfType<RetreatFromCombat>());
+			TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup2Button1);
+			BattleEndHUDPrefabItem summary = Player.Summary();
+
+			// The footmen's card, then Recruit All for the rest: each fallen unit queued in the barracks once.
+			GUIUnitCard footmen = summary.deadUnitArea.GetComponentsInChildren<GUIUnitCard>().Single(c => c.UnitCount == 2);
+			TestGame.DragIntoWindow(footmen);
+			TestGame.Tap(footmen);
+			TestGame.Tap(summary.recruitButton);
+			IList<BuildJob> queue = home.BuildingManager.FindAllBuildingsByTemplateID("human_barracks")[0].unitBuildQueue;
+			Assert.Equal(units.Count(u => u.IsDead()), queue.Sum(j => j.Count));
 		}
 	}
 
