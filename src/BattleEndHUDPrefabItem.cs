@@ -981,6 +981,7 @@ public class BattleEndHUDPrefabItem : HUDPrefabItem {
       units[i].damageTaken = 0;
       realm.UnitManager.AddUnit(units[i]);
     }
+    damagedUnits.RemoveAll(u => units.Contains(u.Data));
     card.gameObject.SetActive(false);
     healAllCost -= ironiteCost;
     UpdateHealAllButton(healAllCost);
