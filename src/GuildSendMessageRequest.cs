@@ -33,12 +33,8 @@ public class GuildSendMessageRequest : ServerRequest
 		}
 	}
 	
-	/// <summary>
-	/// Reports GUILD_ROLE_CHANGE, so anything keyed on request type cannot tell this request apart
-	/// from a role change.
-	/// </summary>
 	public override GameRequests RequestType() {
-		return GameRequests.GUILD_ROLE_CHANGE;
+		return GameRequests.GUILD_MESSAGE;
 	}
 	
 	public override ServerRequestArgs GetServerRequestArgs()

@@ -333,6 +333,16 @@ public class SocialTests : IDisposable
 		JsonNode message = null;
 		Assert.True(Wait(() => (message = other.Call("GET", "/inbox/query/0")["inbox"]["player"].AsArray().FirstOrDefault(m => (string)m["type"] == "P_MSG")) != null));
 		Assert.Equal("Welcome aboard", (string)message["msg"]);
+
+		// The other player leaves before the next message: its failure is reported as a guild message's.
+		Tap(Dialog().buttonGroup1.transform);
+		other.Call("POST", "/guild/member/leave", new JsonObject { ["guildId"] = PlayerDataManager.Instance.Guild.id, ["rId"] = (string)other.Realm["id"] });
+		Tap(MemberButton(Hud.GetPanel(RealmViewHUDManager.Panels.GuildDetailsDialog), other));
+		popup = (EnterTextPopup)Dialog();
+		Type("Still there?");
+		Tap(popup.okButton);
+		Assert.True(Wait(() => ErrorSystemManager.Instance.actionAckDialog.bodyLabel.text == Localization.Get("guild.options.sendMessage.fail.body")));
+		Assert.Contains(Localytics.events, e => e.name == "ServerError" && e.attributes["requestType"] == "GUILD_MESSAGE");
 	}
 
 	[Fact]
