@@ -380,7 +380,14 @@ public class ChatUIController : ELNERO_MonoBehaviour
 		currentRoomType = RoomType.FACTION;
 		PlayerPrefs.SetInt( "lastChatTab", ( int )currentRoomType );
 
-		SetRoom( string.Format( factionBGRoomFormatString, PlayerFaction.ToString().ToLowerInvariant() ) );
+		// Without a BG realm the tab shows the active realm's faction, so that faction's room is joined
+		GameData.Faction faction = PlayerFaction;
+		if( PlayerBGRealmId.Equals( string.Empty ) )
+		{
+			faction = PlayerDataManager.Instance.GetActiveRealm().faction;
+		}
+
+		SetRoom( string.Format( factionBGRoomFormatString, faction.ToString().ToLowerInvariant() ) );
 	}
 
 	public void ChangeToGlobalRoom()

@@ -754,7 +754,8 @@ namespace GameServerStandIn
 		}
 
 		// ---------------------------------------------------------------------------------------------------------
-		// Chat: rooms "global", "gld-<guild id>" (members only) and "bg-<faction>" (players of that battlegrounds faction).
+		// Chat: rooms "global", "gld-<guild id>" (members only) and "bg-<faction>" (players of that battlegrounds faction, and
+		// players not in the battlegrounds whose active realm is of that faction).
 
 		private bool MayUseRoom(PlayerRecord player, string room)
 		{
@@ -767,7 +768,8 @@ namespace GameServerStandIn
 			}
 			if (room.StartsWith("bg-", StringComparison.Ordinal)) {
 				BgPlayer bg;
-				return bgPlayers.TryGetValue(player.Id, out bg) && string.Equals(bg.Faction, room.Substring(3), StringComparison.OrdinalIgnoreCase);
+				string faction = bgPlayers.TryGetValue(player.Id, out bg) ? bg.Faction : Text(ActiveRealmOf(player)?["faction"]);
+				return string.Equals(faction, room.Substring(3), StringComparison.OrdinalIgnoreCase);
 			}
 			return false;
 		}

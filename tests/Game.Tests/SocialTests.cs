@@ -428,6 +428,10 @@ public class SocialTests : IDisposable
 
 		Assert.Equal(new[] { "anyone here?", "hi there" }, ChatRoom(other, "global").Take(2));
 		Assert.True(EngineHost.RunUntil(() => chat.GetComponentsInChildren<ChatMessageUI>().Any(row => row.messageLabel.text == "welcome!"), 15f));
+		// Not in the battlegrounds yet, the player's faction tab is their realm's faction's room.
+		other.Chat("bg-humans", "for the humans");
+		Tap(chat.factionTab);
+		Assert.True(EngineHost.RunUntil(() => chat.GetComponentsInChildren<ChatMessageUI>().Any(row => row.messageLabel.text == "for the humans"), 15f));
 	}
 
 	[Fact]
