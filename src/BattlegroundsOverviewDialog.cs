@@ -217,7 +217,7 @@ public class BattlegroundsOverviewDialog : HUDPrefabItem {
 			}
 			else {
 				for(int i = 0; i < showing2Tweens.Count; i++) {
-					showing2Tweens[i].PlayForward();
+					showing2Tweens[i].PlayReverse();
 				}
 			}
 			
@@ -225,7 +225,7 @@ public class BattlegroundsOverviewDialog : HUDPrefabItem {
 			
 			if(showing1) {
 				for(int i = 0; i < showing2Tweens.Count; i++) {
-					showing2Tweens[i].PlayReverse();
+					showing2Tweens[i].PlayForward();
 				}
 				showing1 = false;
 			}
