@@ -381,9 +381,9 @@ public class BattlegroundsOverviewDialog : HUDPrefabItem {
 		int mostTilesWeeklyChanged = dwarfTilesChanged;
 		int secondMostWeeklyChanged = humanTilesChanged;
 		Faction controlChange = Faction.DWARVES;
-		float dwarfPercentageChanged = dwarfTilesChanged != 0 ? (dwarfTilesControlled - dwarfTilesChanged) / dwarfTilesChanged * 100 : 0;
-		float humanPercentageChanged = humanTilesChanged != 0 ? (humanTilesControlled - humanTilesChanged) / humanTilesChanged * 100 : 0;
-		float teguPercentageChanged = teguTilesChanged != 0 ? (teguTilesControlled - teguTilesChanged) / teguTilesChanged * 100 : 0;
+		float dwarfPercentageChanged = dwarfTilesChanged != 0 ? (float)dwarfTilesChanged / (dwarfTilesControlled - dwarfTilesChanged) * 100 : 0;
+		float humanPercentageChanged = humanTilesChanged != 0 ? (float)humanTilesChanged / (humanTilesControlled - humanTilesChanged) * 100 : 0;
+		float teguPercentageChanged = teguTilesChanged != 0 ? (float)teguTilesChanged / (teguTilesControlled - teguTilesChanged) * 100 : 0;
 		
 		//just use this to quickly tally things
 		float highestPercentageChanged = dwarfPercentageChanged;
