@@ -74,11 +74,11 @@ public class BattlegroundsOverviewPassiveMessage : PassiveMessageBase
 			#region determineWhoTookOverFaction
 			var factionTookOver = GameData.Faction.DWARVES;
 
-			// This is the percentage gain of First over Second, with a zero Second counting as 0.
-			// For example, First 46 and Second 40 give (46 - 40) / 40 * 100 = 15.
-			float dwarfPercentage = yesterdayDwarfTiles != 0 ? (float)(dwarfAmount.First - yesterdayDwarfTiles) / yesterdayDwarfTiles * 100 : 0;
-			float humanPercentage = yesterdayHumanTiles != 0 ? (float)(humanAmount.First - yesterdayHumanTiles) / yesterdayHumanTiles * 100 : 0;
-			float teguPercentage = yesterdayTeguTiles != 0 ? (float)(teguAmount.First - yesterdayTeguTiles) / yesterdayTeguTiles * 100 : 0;
+			// This is Second as a percentage of the tiles held before it (First - Second), with a zero
+			// Second counting as 0. For example, First 46 and Second 6 give 6 / (46 - 6) * 100 = 15.
+			float dwarfPercentage = yesterdayDwarfTiles != 0 ? (float)yesterdayDwarfTiles / (dwarfAmount.First - yesterdayDwarfTiles) * 100 : 0;
+			float humanPercentage = yesterdayHumanTiles != 0 ? (float)yesterdayHumanTiles / (humanAmount.First - yesterdayHumanTiles) * 100 : 0;
+			float teguPercentage = yesterdayTeguTiles != 0 ? (float)yesterdayTeguTiles / (teguAmount.First - yesterdayTeguTiles) * 100 : 0;
 
 			// setup default
 			var highestPercentage = dwarfPercentage;
