@@ -108,7 +108,36 @@ namespace GameStart
 				Button(swap, "ManageRealms", "ManageRealmsClicked", 0f, -150f);
 				Button(swap, "Cancel", "CancelClicked", 150f, -150f);
 			});
-			Panel<BattlegroundsOverviewDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsOverview, overview => { });
+			// The overview's entrance, which the dialog plays (its tweens are off until then): the podiums move and colour in,
+			// each faction's figure on them colours in, the heading and the stats fade in. Once the stats are in, their two
+			// sides take turns, side 2 hidden at first.
+			Panel<BattlegroundsOverviewDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsOverview, overview => {
+				System.Collections.Generic.List<UITweener> tweens = new System.Collections.Generic.List<UITweener>();
+				foreach (UIWidget podium in new[] { overview.overviewPodium1, overview.overviewPodium2, overview.overviewPodium3 }) {
+					tweens.Add(podium.gameObject.AddComponent<TweenPosition>());
+					tweens.Add(podium.gameObject.AddComponent<TweenColor>());
+				}
+				foreach (UIWidget figure in new[] { overview.overviewPodium1Dwarf, overview.overviewPodium1Human, overview.overviewPodium1Tegu,
+					overview.overviewPodium2Dwarf, overview.overviewPodium2Human, overview.overviewPodium2Tegu,
+					overview.overviewPodium3Dwarf, overview.overviewPodium3Human, overview.overviewPodium3Tegu }) {
+					tweens.Add(figure.gameObject.AddComponent<TweenColor>());
+				}
+				foreach (UIWidget faded in new UIWidget[] { overview.overviewHeading, overview.overviewStats1, overview.overviewStats2, overview.overviewStats3, overview.overviewStats }) {
+					tweens.Add(faded.gameObject.AddComponent<TweenAlpha>());
+				}
+				overview.overviewStats.GetComponent<TweenAlpha>().onFinished.Add(new EventDelegate(overview, "StartOverviewStatsInfiniteFading"));
+				UIWidget[] sides = { overview.overviewStats1stSide1, overview.overviewStats1stSide2, overview.overviewStats2ndSide1, overview.overviewStats2ndSide2,
+					overview.overviewStats3rdSide1, overview.overviewStats3rdSide2 };
+				for (int i = 0; i < sides.Length; i++) {
+					TweenAlpha fade = sides[i].gameObject.AddComponent<TweenAlpha>();
+					fade.from = 0f;
+					sides[i].alpha = i % 2 == 0 ? 1f : 0f;
+					tweens.Add(fade);
+				}
+				foreach (UITweener tween in tweens) {
+					tween.enabled = false;
+				}
+			});
 			Panel<BattlegroundsTutorialDialog>(hud, RealmViewHUDManager.Panels.BattlegroundsTutorial, tutorial => {
 				GamePrefabs.Tappable(tutorial.mapTabButton.gameObject, tutorial, "MapClicked");
 				GamePrefabs.Tappable(tutorial.scoringTabButton.gameObject, tutorial, "ScoringClicked");
