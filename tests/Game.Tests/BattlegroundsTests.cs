@@ -114,6 +114,23 @@ public class BattlegroundsTests
 			Assert.True(EngineHost.RunUntil(() => shown().Contains("HUMANS " + account.bgRealmId), 10f));
 			Assert.Equal(new[] { "HUMANS " + account.bgRealmId }, shown());
 
+			// The dashboard's overview button opens the overview with no exception; after its stats' first swap the second
+			// side shows and the first is faded out.
+			List<string> exceptions = new List<string>();
+			Application.LogCallback onException = (text, stack, type) => {
+				if (type == LogType.Exception) {
+					exceptions.Add(text);
+				}
+			};
+			Application.logMessageReceived += onException;
+			TestGame.Tap(dashboard.buttonGrid.transform.Find(RealmViewHUDManager.Panels.BattlegroundsOverview + "Button"));
+			BattlegroundsOverviewDialog overview = Player.Panel<BattlegroundsOverviewDialog>(RealmViewHUDManager.Panels.BattlegroundsOverview);
+			Assert.True(EngineHost.RunUntil(() => overview.gameObject.activeInHierarchy && !Player.Hud.isTransitionInProgress, 5f));
+			EngineHost.RunUntil(() => overview.overviewStats1stSide2.alpha == 1f && overview.overviewStats1stSide1.alpha == 0f, 8f);
+			Application.logMessageReceived -= onException;
+			Assert.Empty(exceptions);
+			Assert.Equal((0f, 1f), (overview.overviewStats1stSide1.alpha, overview.overviewStats1stSide2.alpha));
+
 			// Four hours on the combat is decided for the humans. The session has run out by then: the next request's failure
 			// brings up the restart dialog, and the restarted game fetches the whole world.
 			ServerState.ClockAheadMs = 4L * 60L * 60L * 1000L;
