@@ -83,9 +83,14 @@ public class FUXEventListener : ICombatEntityListener
 
 	public FUXEventListener()
 	{
-		// The subscription is taken here and only released in the finalizer, so the listener keeps
-		// receiving battle-end events until it is collected.
+		// The subscription is taken here and released by Unsubscribe when the owner is destroyed;
+		// the dispatcher holds this listener until then, so the finalizer cannot release it.
 		Dispatcher.Subscribe<BattleEndedEventArgs>(OnBattleEnded);
+	}
+
+	public void Unsubscribe()
+	{
+		Dispatcher.Unsubscribe<BattleEndedEventArgs>(OnBattleEnded);
 	}
 	/// <summary>
 	/// Runs on the garbage collector's finalizer thread at an unspecified time, not when the

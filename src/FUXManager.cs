@@ -276,6 +276,12 @@ public class FUXManager : Singleton<FUXManager>
         sections.AddRange(gameObject.GetComponentsInChildren<FUXSection>(true));
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        fuxEventListener.Unsubscribe();
+    }
+
     public GameObject CurrentSpecialFUXFullScreenMask
     {
         get

@@ -156,11 +156,10 @@ public class RealmManagementTests : IDisposable
 		Assert.Equal(live, OnMap());
 	}
 
-	[Fact]
-	public void FirstLaunchPlaysTheWholeTutorialByTapsThenTakesAFreeNameIntoItsNewRealm()
+	// A first launch's tutorial by taps, from the faction pick (the dwarves) to its first quest's battle, its dialog read;
+	// the player's id.
+	private string TutorialToItsQuestBattle()
 	{
-		// Another player, whose account the stand-in names "Player 1".
-		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
 		boot.StartFirstLaunch();
 		Assert.True(boot.RunToFactionPick(90f));
 		Assert.True(PlayerDataManager.Instance.IsFreshPlayer());
@@ -243,12 +242,22 @@ public class RealmManagementTests : IDisposable
 		Stage(2, 41);
 		TestGame.Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
 
-		// The first quest: its dialog, then each warband's card and a tap on the map, until the battle's summary.
+		// The first quest: its dialog.
 		Stage(3, 0, 30f);
 		Assert.True(EngineHost.RunUntil(() => GameManager.Exists() && GameManager.Instance.CurrentState == GameStates.tilemap_battle_attack && !SceneManager.Instance.ActivelySwitchingScenes
 			&& FUXMainDialogManager.Instance.fuxMainDialog.button1.gameObject.activeInHierarchy, 30f));
 		Assert.Equal("NODEv2_0", BattleManager.Instance.CurrentQuestInfo.QuestId);
 		NextDialog(3, 1);
+		return playerId;
+	}
+
+	[Fact]
+	public void FirstLaunchPlaysTheWholeTutorialByTapsThenTakesAFreeNameIntoItsNewRealm()
+	{
+		// Another player, whose account the stand-in names "Player 1".
+		boot.Server.State.OpenAccount("IOS", "another-device", null, GameServerStandIn.ServerState.NowMs());
+		string playerId = TutorialToItsQuestBattle();
+		// Each warband's card and a tap on the map, until the battle's summary.
 		int y = 40;
 		foreach (Warband warband in BattleManager.Instance.PlayerTeamWarbands.Values.ToList()) {
 			Tap(warband.GuiWarbandButton);
@@ -309,6 +318,37 @@ public class RealmManagementTests : IDisposable
 		Assert.True(boot.RunToHomeRealm(90f));
 		Assert.Equal(home.id, PlayerDataManager.Instance.GetActiveRealm().id);
 		Assert.False(FUXManager.Exists());
+	}
+
+	// The tutorial skipped in its quest's battle: the realm is made, and the next battle's end comes to its summary.
+	[Fact]
+	public void TutorialSkippedInItsQuestBattleLeavesTheNextBattleItsSummary()
+	{
+		TutorialToItsQuestBattle();
+		// The skip button, yes to the skip and to the faction, then a name.
+		Tap(FUXMainDialogManager.Instance.skipButton);
+		FUXEndDialogManager end = FUXEndDialogManager.Instance;
+		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup2.activeInHierarchy, 5f));
+		Tap(end.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
+		Pause();
+		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.buttonGroup2.activeInHierarchy, 5f));
+		Tap(end.fuxDialogBox.buttonGroup2.transform.Find("Button1"));
+		Assert.True(EngineHost.RunUntil(() => end.fuxDialogBox.nicknameGO.activeInHierarchy, 5f));
+		EnterName(end, "Aldric");
+		Assert.True(EngineHost.RunUntil(() => !FUXManager.Exists(), 30f));
+		Player.Home(boot);
+
+		// The first quest again from the quest map, and a retreat.
+		TestGame.Tap(GUIManager.Instance.GetComponentInChildren<HUDRealmBuilding>().bottomLeftQuestGO.transform);
+		QuestMapBattleUINode node = null;
+		Assert.True(EngineHost.RunUntil(() => (node = UnityEngine.Object.FindObjectsOfType<QuestMapBattleUINode>().FirstOrDefault(n => n.node.ID == "NODEv2_0")) != null, 10f));
+		TestGame.Tap(Camera.main, node.transform.position);
+		TestGame.Tap(((WorldMapHUDManager)Hud.GetPanel(RealmViewHUDManager.Panels.WorldMap)).attackButton);
+		Player.DeployWhenTheBattleIsUp();
+		TestGame.Tap(UnityEngine.Object.FindObjectOfType<RetreatFromCombat>());
+		TestGame.Tap(DialogManager.Instance.GetComponentInChildren<PopUpDialogBox>().buttonGroup2Button1);
+		BattleEndHUDPrefabItem summary = (BattleEndHUDPrefabItem)UnityEngine.Object.FindObjectOfType<BattleViewHUDManager>().FindPanel(BattleViewHUDManager.Panels.BattleSummaryScreen);
+		Assert.True(EngineHost.RunUntil(() => summary.gameObject.activeInHierarchy && summary.continueButton.isEnabled, 20f));
 	}
 
 	// Frames until the tutorial is at the stage, then the second a player takes to read it.
