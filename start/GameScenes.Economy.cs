@@ -45,6 +45,8 @@ namespace GameStart
 		private static void TrainingPanel(BuildUnitsPanel panel, RealmViewHUDManager.Panels id)
 		{
 			panel.templateCardSize = new Vector2(100f, 120f);
+			// Each show (back from a unit's info too) trains for the selected building: the panel keeps it selected.
+			panel.deselectBuildingsOnShow = false;
 			panel.queueEmptyKey = "buildUnitsDialog.queueEmpty";
 			panel.barracksFullKey = "buildUnitsDialog.barracksFull";
 			// Each grid of cards in its own scroll view: the units to train, the queue (the unit in training beside it) and
@@ -111,6 +113,8 @@ namespace GameStart
 		/// </summary>
 		private static void UpgradeTroopsDialog(UpgradeUnitDialog dialog)
 		{
+			// Its back button returns to the training panel, which needs its building still selected.
+			dialog.deselectBuildingsOnShow = false;
 			At(dialog.initUpgradeButton, 0f, -250f).onClick.Add(new EventDelegate(dialog, "startUnitUpgrade"));
 			dialog.backButton.fromPanel = RealmViewHUDManager.Panels.UpgradeTroopsDialog;
 			GamePrefabs.Tappable(At(dialog.backButton, -350f, 250f).gameObject, dialog.backButton, "Transition");

@@ -271,6 +271,14 @@ public class EconomyTests : IDisposable
 		JsonArray stored = boot.Server.State.GetRealm(realm.id)["units"].AsArray();
 		Assert.Contains(stored, u => (string)u["tId"] == "human_archer");
 		Assert.Equal(2, stored.Count(u => (string)u["tId"] == "human_knight"));
+
+		// A card's info button opens the unit's dialog; its back button brings the panel back with its cards to train.
+		Tap(panel.TemplateCards[0].infoButton);
+		Assert.Equal(RealmViewHUDManager.PanelState.Visible, hud.GetPanelState(RealmViewHUDManager.Panels.UpgradeTroopsDialog));
+		Tap(hud.UnitInfoAndUpgradeDialog.backButton);
+		Assert.NotEmpty(panel.TemplateCards);
+		Tap(panel.TemplateCards[0]);
+		Assert.Equal(1, queue.Count);
 		Assert.Empty(errors);
 	}
 
